@@ -1,0 +1,8 @@
+namespace IxneNor.CBus.CGate.RestApi;
+
+internal class RestConnection
+{
+    public RestConnection()
+    {
+    }
+}

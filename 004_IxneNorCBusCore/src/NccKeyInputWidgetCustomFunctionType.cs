@@ -1,0 +1,78 @@
+namespace IxneNor.CBus.Core
+{
+    public enum NccKeyInputWidgetCustomFunctionType
+    {
+        /// <summary>
+        /// Unused is 0xFF and lies outside the contiguous run from 0x00 to 0x3F, so zero maps to
+        /// Custom0, not Unused.
+        /// </summary>
+        Unused = 0xFF,
+        Custom0 = 0x00,
+        Custom1 = 0x01,
+        Custom2 = 0x02,
+        Custom3 = 0x03,
+        Toggle = 0x04,
+        On = 0x05,
+        Off = 0x06,
+        Preset = 0x07,
+        ToggleDimmer = 0x08,
+        MemoryToggleDimmer = 0x09,
+        ToggleDimmerDown = 0x0A,
+        ToggleDimmerUp = 0x0B,
+        MemoryToggleDimmerDown = 0x0C,
+        MemoryToggleDimmerUp = 0x0D,
+        DimmerDown = 0x0E,
+        DimmerUp = 0x0F,
+        Down = 0x10,
+        Up = 0x11,
+        SoftDown = 0x12,
+        SoftUp = 0x13,
+        NudgeDown = 0x14,
+        NudgeUp = 0x15,
+        BellPress = 0x16,
+        SceneToggle = 0x17,
+        SceneSet = 0x18,
+        SceneOff = 0x19,
+        SceneOffDown = 0x1A,
+        SceneOnUp = 0x1B,
+        RetriggerTimer = 0x1C,
+        ToggleTimer = 0x1D,
+        DelayTimer = 0x1E,
+        PulseTimer = 0x1F,
+        ShutterToggle = 0x20,
+        ShutterOpenStop = 0x21,
+        ShutterCloseStop = 0x22,
+        ShutterOpen = 0x23,
+        ShutterClose = 0x24,
+        ShutterStop = 0x25,
+        SequenceToggle = 0x26,
+        SequenceStart = 0x27,
+        SequenceOff = 0x28,
+        SequenceReverseToggle = 0x29,
+        SequenceReverseOff = 0x2A,
+        SequenceStop = 0x2B,
+        VolumeUp = 0x2C,
+        VolumeDown = 0x2D,
+        VolumeCycle = 0x2E,
+        TrebleUp = 0x2F,
+        TrebleDown = 0x30,
+        TrebleCycle = 0x31,
+        BassUp = 0x32,
+        BassDown = 0x33,
+        BassCycle = 0x34,
+        BalanceLeft = 0x35,
+        BalanceRight = 0x36,
+        BalanceCycle = 0x37,
+        NextSource = 0x38,
+        PreviousSource = 0x39,
+        PresetSource = 0x3A,
+        Dynamic1 = 0x3B,
+        Dynamic2 = 0x3C,
+        ToggleTimerwithOn = 0x3D,
+        PresetonShortPress = 0x3E,
+        /// <summary>
+        /// 0x3F (63) ends the contiguous run; no member here uses the values from 0x40 to 0xFE.
+        /// </summary>
+        PresetonLongPress = 0x3F
+    }
+}

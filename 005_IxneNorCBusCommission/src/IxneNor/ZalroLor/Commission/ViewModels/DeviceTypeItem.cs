@@ -1,0 +1,8 @@
+using IxneNor.ZalroLor.Services;
+
+namespace IxneNor.ZalroLor.Commission.ViewModels;
+
+/// <summary>
+/// Pairs a display name with the network type to create. Equality compares both values.
+/// </summary>
+public record DeviceTypeItem(string Name, CreateNetworkType CreateType);

@@ -1,0 +1,155 @@
+using ReactiveUI;
+using IxneNor.CBus.CGate.Client;
+using IxneNor.CBus.CGate.Client.Impl;
+using IxneNor.CBus.Models;
+using IxneNor.CBus.Models.Application;
+using IxneNor.CBus.Models.Application.CGate;
+using IxneNor.CBus.Models.Application.ReadOnlyObjects.Device;
+using IxneNor.CBus.Models.Application.ReadOnlyObjects.Group;
+using IxneNor.CBus.Models.Application.WriteObjects;
+using IxneNor.CBus.Models.CGate;
+using IxneNor.CBus.Models.Dali;
+using IxneNor.CBus.Models.Dali.EcgParams;
+using IxneNor.CBus.Models.Dali.ExtParams;
+using IxneNor.CBus.Models.Enums.Dali;
+using IxneNor.CBus.PropertyEditor;
+using IxneNor.CBus.PropertyEditor.Events.Arguments;
+using IxneNor.CBus.PropertyEditor.Model;
+using IxneNor.CBus.PropertyEditor.Model.Devices;
+using IxneNor.CBus.PropertyEditor.Model.Group;
+using IxneNor.CBus.Services.Interfaces;
+using IxneNor.CBus.Services.Interfaces.Queue;
+using IxneNor.CBus.Services.Interfaces.Services;
+using IxneNor.CBus.Services.Interfaces.Services.DataServices;
+using IxneNor.CBus.Services.Interfaces.Services.DataServices.HelperModels;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+
+namespace IxneNor.CBus.Commission.Services
+{
+	public partial class PropertyEditorService : BaseDataService, IPropertyEditorService
+	{
+		async Task<bool> SaveCBusDeviceObjectAsync(IPropertyEditorObject device, PropertyEditorSaveArgs args)
+		{
+			if (device == null) throw new ArgumentNullException(nameof(device));
+			if (args == null) throw new ArgumentNullException(nameof(args));
+			if (!(device is PropertyEditor.Model.Devices.CBusDevice)) throw new ArgumentException("device must be of type CBusDevice");
+			if (!args.Network.HasValue) throw new ArgumentException("args.Network must not be null");
+
+			var objbase = (PropertyEditor.Model.Devices.CBusDevice)device;
+			var network = args.Network.GetValueOrDefault();
+			var application = objbase.UnitAddress;
+			if (objbase.IsNetworkDevice)
+			{
+				// Network devices serialise every attribute, while database devices below
+				// serialise only modified ones.
+				device.SerialiseAllAttributes(out var oidattributes, out var projattributes, out var secondaryattributes, out var modifieddali);
+
+				var daliagent = DeviceRegistry.GetGroupAgents(objbase.UnitType);
+				// When the unit type has a registered group agent, it filters which project
+				// attributes are saved; otherwise they pass through unchanged.
+				projattributes = daliagent != null ? daliagent.GetValidAttributesForSaving(projattributes) : projattributes;
+
+				(var projectsaveresult, var secondaryresult) = await this.SaveNetworkDevice(device, args, oidattributes, projattributes, secondaryattributes);
+				// DALI gateway writes run only after the project save succeeds. Once they run, the
+				// method returns true even if the secondary save failed.
+				if (projectsaveresult && modifieddali != null && modifieddali.Any())
+				{
+					await WriteDaliGatewayNetworkAttributesAsync(objbase, modifieddali);
+
+					if ("SYS_DAL2".Equals(objbase.UnitType))
+					{
+						Log.Trace("SaveCBusDeviceObjectAsync IsNetwork=true Create CreateDeployDaliGatewayJob");
+						// Passes false when a secondary save is selected and null otherwise, so
+						// the job never receives true.
+						bool? deploysecondary = SecondarySaveIsSelected ? false : null;
+						var deploymentjob = this.deploymentQueueService.CreateDeployDaliGatewayJob(args.ProjectName, network, application, -1, objbase.TagName ?? objbase.Name, deploysecondary);
+
+						deploymentjob.WhenAnyValue(x => x.State).Subscribe(x => Log.Trace("[Commisson -> {0}] Network Deployment Job State: {1}", device.Name, x));
+						// The deployment job is queued before the save-to-memory job, so memory is
+						// saved after the new settings are deployed.
+						await deploymentQueueService.AddJobAsync(deploymentjob);
+						Log.Trace("SaveCBusDeviceObjectAsync IsNetwork=true Create CreateSaveToNvmDaliJob");
+						var nvmjob = this.deploymentQueueService.CreateSaveToNvmDaliJob(args.ProjectName, network, application, -1, objbase.TagName ?? objbase.Name);
+						await deploymentQueueService.AddJobAsync(nvmjob);
+					}
+
+					return true;
+				}
+
+				return projectsaveresult && secondaryresult;
+			}
+			else
+			{
+				device.SerialiseModifiedAttributes(out var oidattributes, out var projattributes, out var secondaryattributes, out var modifieddali);
+
+				var shouldsaveindb = await SaveDbDevice(device, args, oidattributes, projattributes, secondaryattributes);
+				if (shouldsaveindb && modifieddali != null && modifieddali.Any())
+				{
+					await WriteDaliGatewayProjectAttributesAsync(objbase, args, modifieddali);
+				}
+
+				// The secondary save runs only after the database save succeeded.
+				if (shouldsaveindb) await DbSecondarysave(device, args);
+				return shouldsaveindb;
+			}
+		}
+
+		async Task<bool> SaveNetworkGroup(IPropertyEditorObject deviceGroup, PropertyEditorSaveArgs args)
+		{
+			if (deviceGroup == null) throw new ArgumentNullException(nameof(deviceGroup));
+			if (args == null) throw new ArgumentNullException(nameof(args));
+			if (!args.Network.HasValue) throw new ArgumentException("args.Network must not be null");
+			if (!(deviceGroup is CBusDeviceGroup)) throw new ArgumentException("deviceGroup must be of type CBusDeviceGroup");
+
+			deviceGroup.SerialiseModifiedAttributes
+			(out var modifiedoidattributes,
+				out var modifiedprojattributes,
+				out var modifiedsecondaryattributes,
+				out var modifieddaliattributes);
+
+			var shouldsaveininproject = false;
+
+			// The group's own attributes sit under the default key. Each one is sent as a set
+			// command on "!OID/key". If the entry is present but empty, the project is still
+			// marked for saving.
+			if (modifiedoidattributes != null && modifiedoidattributes.ContainsKey(default(AttribueDetail)))
+			{
+				if (modifiedoidattributes[default(AttribueDetail)] != null && modifiedoidattributes[default(AttribueDetail)].Any())
+				{
+					foreach (var modifiedattribute in modifiedoidattributes[default(AttribueDetail)])
+					{
+						var key = modifiedattribute.Key;
+						var value = modifiedattribute.Value;
+						await CGate.SendDBSetCommandAsync($"!{deviceGroup.OID}/{key}", value);
+					}
+				}
+
+				shouldsaveininproject = true;
+			}
+
+			if (modifiedsecondaryattributes != null && modifiedsecondaryattributes.Any())
+			{
+				await TryUpdateCustomAttributes(modifiedsecondaryattributes, $"//{args.ProjectName}/!{deviceGroup.OID}");
+				shouldsaveininproject = true;
+			}
+
+			if (modifiedoidattributes != null && modifiedoidattributes.Any(x => x.Key.Equals("DeviceName")))
+			{
+				await deviceservice.UpdateDeviceNameInGroup(Convert.ToInt32(args.Network), deviceGroup.OID);
+				shouldsaveininproject = true;
+			}
+
+			// The project is saved once, after all group changes have been sent.
+			if (shouldsaveininproject)
+				await CGate.SendProjectSaveAsync(args.ProjectName);
+
+			// The result is true whenever no exception was thrown, whether or not anything was
+			// saved.
+			return true;
+		}
+	}
+}

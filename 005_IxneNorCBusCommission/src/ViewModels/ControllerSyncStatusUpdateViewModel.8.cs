@@ -1,0 +1,5 @@
+namespace IxneNor.CBus.Commission.ViewModels;
+
+public partial class ControllerSyncStatusUpdateViewModel : ValidatableViewModel
+{
+}

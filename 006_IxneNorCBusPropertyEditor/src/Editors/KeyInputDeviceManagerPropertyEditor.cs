@@ -1,0 +1,13 @@
+namespace IxneNor.CBus.PropertyEditor.Editors
+{
+    using ActiproSoftware.Windows.Controls.Grids.PropertyEditors;
+
+    public class KeyInputDeviceManagerPropertyEditor : PropertyEditor
+    {
+        public KeyInputDeviceManagerPropertyEditor()
+        {
+            // This must equal the value template's resource key in the grid resources.
+            ValueTemplateKey = "KeyInputDeviceManagerPropertyEditorTemplate";
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace IxneNor.CBus.PropertyEditor.Editors
+{
+    using ActiproSoftware.Windows.Controls.Grids.PropertyEditors;
+
+    public class NccKeyInputProfileEnableGroupEditor : PropertyEditor
+    {
+        public NccKeyInputProfileEnableGroupEditor()
+        {
+            // This must equal the value template's resource key in the grid resources.
+            ValueTemplateKey = "NccKeyInputProfileEnableGroupPECustomTemplate";
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace IxneNor.CBus.PropertyEditor.Editors
+{
+    using ActiproSoftware.Windows.Controls.Grids.PropertyEditors;
+
+    public class NccKeyInputWidgetIndexTypeEditor : PropertyEditor
+    {
+        public NccKeyInputWidgetIndexTypeEditor()
+        {
+            // This must equal the value template's resource key in the grid resources.
+            ValueTemplateKey = "NccKeyInputWidgetIndexTypeEditorTemplate";
+        }
+    }
+}

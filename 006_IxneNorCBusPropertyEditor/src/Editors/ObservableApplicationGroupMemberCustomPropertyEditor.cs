@@ -1,0 +1,18 @@
+using ActiproSoftware.Windows.Controls.Grids.PropertyEditors;
+using System.Windows;
+
+namespace IxneNor.CBus.PropertyEditor.Editors
+{
+    /// <summary>
+    /// Value editor whose cell layout comes from a keyed template resource.
+    /// </summary>
+    public class ObservableApplicationGroupMemberCustomPropertyEditor : ActiproSoftware.Windows.Controls.Grids.PropertyEditors.PropertyEditor
+    {
+        public ObservableApplicationGroupMemberCustomPropertyEditor()
+        {
+            // This key must match a template defined in the loaded resources exactly.
+            ValueTemplateKey = "ObservableApplicationGroupMemberCustomPETemplate";
+            
+        }
+    }
+}

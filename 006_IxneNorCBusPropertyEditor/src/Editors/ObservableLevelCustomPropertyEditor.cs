@@ -1,0 +1,17 @@
+using ActiproSoftware.Windows.Controls.Grids.PropertyEditors;
+using System.Windows;
+
+namespace IxneNor.CBus.PropertyEditor.Editors
+{
+    /// <summary>
+    /// Value editor whose cell layout comes from a keyed template resource.
+    /// </summary>
+    public class ObservableLevelCustomPropertyEditor : ActiproSoftware.Windows.Controls.Grids.PropertyEditors.PropertyEditor
+    {
+        public ObservableLevelCustomPropertyEditor()
+        {
+            // This key must match a template defined in the loaded resources.
+            ValueTemplateKey = "ObservableLevelCustomPropertyEditorTemplate";
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+
+#nullable enable
+namespace IxneNor.CBus.PropertyEditor.Model.Devices
+{
+    /// <summary>
+    /// GetCustomFunctionEvents may return null; IsCustomFunction is observable rather than a plain
+    /// value.
+    /// </summary>
+    public interface INccKeyInputCustomFunctionSupport
+    {
+        (int, int, int, int)? GetCustomFunctionEvents();
+
+        void SetCustomFunctionEvents(NccKeyInputCustomFunctionEventsDetails customFunctionDetails);
+
+        IObservable<bool> IsCustomFunction();
+    }
+}
+#nullable restore

@@ -1,0 +1,19 @@
+using System.Text.Json.Serialization;
+using System.Xml.Serialization;
+
+namespace IxneNor.CBus.Services
+{
+    /// <summary>
+    /// Unit group node carrying an address; OID is written to XML but left out of JSON.
+    /// </summary>
+    public record DOUnitGroup : INodeDataObject
+    {
+        [JsonIgnore]
+        [XmlElement("OID")]
+        public string OID { get; set; }
+
+        [XmlElement("Address")]
+        [JsonPropertyName("Address")]
+        public int Address { get; set; }
+    }
+}

@@ -1,0 +1,85 @@
+namespace IxneNor.CBus.Services
+{
+    public enum CommissionPasteNodeType
+    {
+        UnSpecified,
+        Project,
+        Network,
+        Application,
+        Unit,
+        Group,
+        Level,
+        Channel
+    }
+
+    public enum CreateNetworkType
+    {
+        SERIAL,
+        CNI,
+        LORAX,
+        WISER,
+        BRIDGE
+    }
+
+    public enum DialogButton
+    {
+        Ok,
+        Cancel,
+        Yes,
+        No,
+        Abort,
+        Retry,
+        Ignore,
+        Replace,
+        Save,
+        Discard,
+        Continue,
+        Exit
+    }
+
+    /// <summary>
+    /// Because None comes first, each shared member is one higher than in DialogButton: Ok is 0
+    /// there and 1 here. Casting between the two gives the wrong member, and Exit has no
+    /// counterpart here.
+    /// </summary>
+    public enum DialogReason
+    {
+        None,
+        Ok,
+        Cancel,
+        Yes,
+        No,
+        Abort,
+        Retry,
+        Ignore,
+        Replace,
+        Save,
+        Discard,
+        Continue
+    }
+
+    public enum DialogType
+    {
+        None,
+        Information,
+        Confirmation,
+        Warning,
+        Error,
+        Success,
+        Safety
+    }
+
+    /// <summary>
+    /// The names mean 5 to 30 days in steps of five, but the numeric values run 0 to 5, not the day
+    /// counts.
+    /// </summary>
+    public enum ExtractLog
+    {
+        FiveDays,
+        TenDays,
+        FifteenDays,
+        TwentyDays,
+        TwentyFiveDays,
+        ThirtyDays
+    }
+}
