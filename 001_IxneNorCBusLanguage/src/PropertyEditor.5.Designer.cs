@@ -948,5 +948,46 @@ namespace IxneNor.CBus.Language {
                 return ResourceManager.GetString("KeyInputUnit.SequenceManagerWindow.Level", resourceCulture);
             }
         }
+        public static string TurnOn {
+            get {
+                return ResourceManager.GetString("TurnOn", resourceCulture);
+            }
+        }
+        
+        public static string TurnOff {
+            get {
+                return ResourceManager.GetString("TurnOff", resourceCulture);
+            }
+        }
+        
+        public static string Preset {
+            get {
+                return ResourceManager.GetString("Preset", resourceCulture);
+            }
+        }
+        
+        public static string TurnOnAndStartTimer {
+            get {
+                return ResourceManager.GetString("TurnOnAndStartTimer", resourceCulture);
+            }
+        }
+        
+        public static string TurnOffAndStartTimer {
+            get {
+                return ResourceManager.GetString("TurnOffAndStartTimer", resourceCulture);
+            }
+        }
+        
+        public static string StartTimer {
+            get {
+                return ResourceManager.GetString("StartTimer", resourceCulture);
+            }
+        }
+        
+        public static string TriggerEvent {
+            get {
+                return ResourceManager.GetString("TriggerEvent", resourceCulture);
+            }
+        }
     }
 }

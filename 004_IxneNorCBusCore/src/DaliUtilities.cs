@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using IxneNor.CBus.Core.Enums;
 
 namespace IxneNor.CBus.Core
 {

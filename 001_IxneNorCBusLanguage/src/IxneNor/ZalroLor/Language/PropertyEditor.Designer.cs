@@ -1,4 +1,4 @@
-namespace IxneNor.ZalroLor.Language {
+namespace IxneNor.CBus.Language {
     public partial class PropertyEditor {
         
         public static string KeyInputUnit_SequenceManagerWindow_Move {
