@@ -646,5 +646,17 @@ namespace IxneNor.CBus.Language {
                 return ResourceManager.GetString("Message.Starting", resourceCulture);
             }
         }
+        
+        public static string Error_Dali_No_Power {
+            get {
+                return ResourceManager.GetString("Error.Dali.No.Power", resourceCulture);
+            }
+        }
+        
+        public static string Error_DeviceCreation_MaximumNumberOfDevicesExceeded {
+            get {
+                return ResourceManager.GetString("Error.DeviceCreation.MaximumNumberOfDevicesExceeded", resourceCulture);
+            }
+        }
     }
 }

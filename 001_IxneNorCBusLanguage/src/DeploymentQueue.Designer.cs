@@ -478,5 +478,23 @@ namespace IxneNor.CBus.Language {
                 return ResourceManager.GetString("Warning.DeployExtractUnsupportedDevice", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Extract DALI all.
+        /// </summary>
+        public static string Job_Activity_ExtractDaliAll {
+            get {
+                return ResourceManager.GetString("Job.Activity.ExtractDaliAll", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Extract DALI line {0}.
+        /// </summary>
+        public static string Job_Activity_ExtractDaliLine {
+            get {
+                return ResourceManager.GetString("Job.Activity.ExtractDaliLine", resourceCulture);
+            }
+        }
     }
 }

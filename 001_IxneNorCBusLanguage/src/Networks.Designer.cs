@@ -6066,5 +6066,149 @@ namespace IxneNor.CBus.Language {
                 return ResourceManager.GetString("Warning", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Application logs.
+        /// </summary>
+        public static string ApplicationLog_ApplicationLogs {
+            get {
+                return ResourceManager.GetString("ApplicationLog.ApplicationLogs", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Start channel ID.
+        /// </summary>
+        public static string ChannelSettings_StartChannelId {
+            get {
+                return ResourceManager.GetString("ChannelSettings.StartChannelId", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unit type.
+        /// </summary>
+        public static string ChannelSettings_UnitType {
+            get {
+                return ResourceManager.GetString("ChannelSettings.UnitType", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add channels per device.
+        /// </summary>
+        public static string DeviceChannel_AddChannelsPerDevice {
+            get {
+                return ResourceManager.GetString("DeviceChannel.AddChannelsPerDevice", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add device list channel.
+        /// </summary>
+        public static string DeviceChannel_AddDeviceListChannel {
+            get {
+                return ResourceManager.GetString("DeviceChannel.AddDeviceListChannel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Channel timeout.
+        /// </summary>
+        public static string DeviceChannel_ChannelTimeout {
+            get {
+                return ResourceManager.GetString("DeviceChannel.ChannelTimeout", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Device channel title.
+        /// </summary>
+        public static string DeviceChannel_DeviceChannelTitle {
+            get {
+                return ResourceManager.GetString("DeviceChannel.DeviceChannelTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Device channel generate.
+        /// </summary>
+        public static string DeviceChannel_Generate {
+            get {
+                return ResourceManager.GetString("DeviceChannel.Generate", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Starting device ID.
+        /// </summary>
+        public static string DeviceChannel_StartingDeviceId {
+            get {
+                return ResourceManager.GetString("DeviceChannel.StartingDeviceId", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Remove project device caption.
+        /// </summary>
+        public static string Error_Dali_RemoveProjectDeviceCaption {
+            get {
+                return ResourceManager.GetString("Error.Dali.RemoveProjectDeviceCaption", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Refresh network failed caption.
+        /// </summary>
+        public static string Error_RefreshNetworkFailedCaption {
+            get {
+                return ResourceManager.GetString("Error.RefreshNetworkFailedCaption", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Log value.
+        /// </summary>
+        public static string MeasurementApplication_Log_Value {
+            get {
+                return ResourceManager.GetString("MeasurementApplication.Log.Value", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Channel prefix.
+        /// </summary>
+        public static string NameSettings_ChannelPrefix {
+            get {
+                return ResourceManager.GetString("NameSettings.ChannelPrefix", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Device edit name.
+        /// </summary>
+        public static string NameSettings_DeviceEditName {
+            get {
+                return ResourceManager.GetString("NameSettings.DeviceEditName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Device prefix.
+        /// </summary>
+        public static string NameSettings_DevicePrefix {
+            get {
+                return ResourceManager.GetString("NameSettings.DevicePrefix", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Name settings preview.
+        /// </summary>
+        public static string NameSettings_Preview {
+            get {
+                return ResourceManager.GetString("NameSettings.Preview", resourceCulture);
+            }
+        }
     }
 }

@@ -1143,5 +1143,863 @@ namespace IxneNor.CBus.Language {
                 return ResourceManager.GetString("Configuration.BrokenDeviceReportingNestedInConfiguration.DurationTestMaxDelayExceededDescription", resourceCulture);
             }
         }
+        
+        public static string NetworkHardwareBurdenDescription {
+            get {
+                return ResourceManager.GetString("NetworkHardwareBurdenDescription", resourceCulture);
+            }
+        }
+        
+        public static string NetworkHardwareBurdenTooltipInfo {
+            get {
+                return ResourceManager.GetString("NetworkHardwareBurdenTooltipInfo", resourceCulture);
+            }
+        }
+        
+        public static string NoChannelsInterlock {
+            get {
+                return ResourceManager.GetString("NoChannelsInterlock", resourceCulture);
+            }
+        }
+        
+        public static string None {
+            get {
+                return ResourceManager.GetString("None", resourceCulture);
+            }
+        }
+        
+        public static string Noneavailable {
+            get {
+                return ResourceManager.GetString("Noneavailable", resourceCulture);
+            }
+        }
+        
+        public static string NotEnabled {
+            get {
+                return ResourceManager.GetString("NotEnabled", resourceCulture);
+            }
+        }
+        
+        public static string Notes {
+            get {
+                return ResourceManager.GetString("Notes", resourceCulture);
+            }
+        }
+        
+        public static string NotesDescription {
+            get {
+                return ResourceManager.GetString("NotesDescription", resourceCulture);
+            }
+        }
+        
+        public static string NumberOfChannelToInterlock {
+            get {
+                return ResourceManager.GetString("NumberOfChannelToInterlock", resourceCulture);
+            }
+        }
+        
+        public static string OR {
+            get {
+                return ResourceManager.GetString("OR", resourceCulture);
+            }
+        }
+        
+        public static string ObjectSync_ExtractJobError {
+            get {
+                return ResourceManager.GetString("ObjectSync.ExtractJobError", resourceCulture);
+            }
+        }
+        
+        public static string ObjectSync_ObjectListSaveInProgress {
+            get {
+                return ResourceManager.GetString("ObjectSync.ObjectListSaveInProgress", resourceCulture);
+            }
+        }
+        
+        public static string Off {
+            get {
+                return ResourceManager.GetString("Off", resourceCulture);
+            }
+        }
+        
+        public static string Offline {
+            get {
+                return ResourceManager.GetString("Offline", resourceCulture);
+            }
+        }
+        
+        public static string Ohm {
+            get {
+                return ResourceManager.GetString("Ohm", resourceCulture);
+            }
+        }
+        
+        public static string Ohms {
+            get {
+                return ResourceManager.GetString("Ohms", resourceCulture);
+            }
+        }
+        
+        public static string On {
+            get {
+                return ResourceManager.GetString("On", resourceCulture);
+            }
+        }
+        
+        public static string OperationFailed {
+            get {
+                return ResourceManager.GetString("OperationFailed", resourceCulture);
+            }
+        }
+        
+        public static string Orange {
+            get {
+                return ResourceManager.GetString("Orange", resourceCulture);
+            }
+        }
+        
+        public static string OverCurr {
+            get {
+                return ResourceManager.GetString("OverCurr", resourceCulture);
+            }
+        }
+        
+        public static string PESaveToolTipMessage {
+            get {
+                return ResourceManager.GetString("PESaveToolTipMessage", resourceCulture);
+            }
+        }
+        
+        public static string PartName {
+            get {
+                return ResourceManager.GetString("PartName", resourceCulture);
+            }
+        }
+        
+        public static string PartNameDescription {
+            get {
+                return ResourceManager.GetString("PartNameDescription", resourceCulture);
+            }
+        }
+        
+        public static string PowerOnDelay {
+            get {
+                return ResourceManager.GetString("PowerOnDelay", resourceCulture);
+            }
+        }
+        
+        public static string PowerOnDelayDescription {
+            get {
+                return ResourceManager.GetString("PowerOnDelayDescription", resourceCulture);
+            }
+        }
+        
+        public static string PowerRecovery {
+            get {
+                return ResourceManager.GetString("PowerRecovery", resourceCulture);
+            }
+        }
+        
+        public static string PowerRecoveryDescription {
+            get {
+                return ResourceManager.GetString("PowerRecoveryDescription", resourceCulture);
+            }
+        }
+        
+        public static string PowerSupplyLoad {
+            get {
+                return ResourceManager.GetString("PowerSupplyLoad", resourceCulture);
+            }
+        }
+        
+        public static string PowerSupplyOutputVoltage {
+            get {
+                return ResourceManager.GetString("PowerSupplyOutputVoltage", resourceCulture);
+            }
+        }
+        
+        public static string PowerSupplyToggleCaption {
+            get {
+                return ResourceManager.GetString("PowerSupplyToggleCaption", resourceCulture);
+            }
+        }
+        
+        public static string PowerSupplyToggleMesageText {
+            get {
+                return ResourceManager.GetString("PowerSupplyToggleMesageText", resourceCulture);
+            }
+        }
+        
+        public static string Project {
+            get {
+                return ResourceManager.GetString("Project", resourceCulture);
+            }
+        }
+        
+        public static string ProjectDescription {
+            get {
+                return ResourceManager.GetString("ProjectDescription", resourceCulture);
+            }
+        }
+        
+        public static string ProjectSettingsUpdatingMessage {
+            get {
+                return ResourceManager.GetString("ProjectSettingsUpdatingMessage", resourceCulture);
+            }
+        }
+        
+        public static string PropertyShouldBeInGivenRange {
+            get {
+                return ResourceManager.GetString("PropertyShouldBeInGivenRange", resourceCulture);
+            }
+        }
+        
+        public static string Red {
+            get {
+                return ResourceManager.GetString("Red", resourceCulture);
+            }
+        }
+        
+        public static string RefreshStatus {
+            get {
+                return ResourceManager.GetString("RefreshStatus", resourceCulture);
+            }
+        }
+        
+        public static string RegularBroadCastInterval {
+            get {
+                return ResourceManager.GetString("RegularBroadCastInterval", resourceCulture);
+            }
+        }
+        
+        public static string RegularBroadCastOption {
+            get {
+                return ResourceManager.GetString("RegularBroadCastOption", resourceCulture);
+            }
+        }
+        
+        public static string RegularReporting {
+            get {
+                return ResourceManager.GetString("RegularReporting", resourceCulture);
+            }
+        }
+        
+        public static string RegularReportingTooltipMessage {
+            get {
+                return ResourceManager.GetString("RegularReportingTooltipMessage", resourceCulture);
+            }
+        }
+        
+        public static string RelayTurnOnThreshold {
+            get {
+                return ResourceManager.GetString("RelayTurnOnThreshold", resourceCulture);
+            }
+        }
+        
+        public static string RemoteCbusPortDescription {
+            get {
+                return ResourceManager.GetString("RemoteCbusPortDescription", resourceCulture);
+            }
+        }
+        
+        public static string RemoteHostIpAddressDescription {
+            get {
+                return ResourceManager.GetString("RemoteHostIpAddressDescription", resourceCulture);
+            }
+        }
+        
+        public static string RemoteHttpPortDescription {
+            get {
+                return ResourceManager.GetString("RemoteHttpPortDescription", resourceCulture);
+            }
+        }
+        
+        public static string RemoteHttpsPortDescription {
+            get {
+                return ResourceManager.GetString("RemoteHttpsPortDescription", resourceCulture);
+            }
+        }
+        
+        public static string RestoreToPrevious {
+            get {
+                return ResourceManager.GetString("RestoreToPrevious", resourceCulture);
+            }
+        }
+        
+        public static string RestrikeDelay {
+            get {
+                return ResourceManager.GetString("RestrikeDelay", resourceCulture);
+            }
+        }
+        
+        public static string RestrikeDelayDescription {
+            get {
+                return ResourceManager.GetString("RestrikeDelayDescription", resourceCulture);
+            }
+        }
+        
+        public static string RestrikeDelayInfo {
+            get {
+                return ResourceManager.GetString("RestrikeDelayInfo", resourceCulture);
+            }
+        }
+        
+        public static string SaveChangesCaption {
+            get {
+                return ResourceManager.GetString("SaveChangesCaption", resourceCulture);
+            }
+        }
+        
+        public static string SaveChangesConfirmationMessage {
+            get {
+                return ResourceManager.GetString("SaveChangesConfirmationMessage", resourceCulture);
+            }
+        }
+        
+        public static string SavingInFileFailed {
+            get {
+                return ResourceManager.GetString("SavingInFileFailed", resourceCulture);
+            }
+        }
+        
+        public static string SecondarySaveToNetwork {
+            get {
+                return ResourceManager.GetString("SecondarySaveToNetwork", resourceCulture);
+            }
+        }
+        
+        public static string SecondarySaveToProject {
+            get {
+                return ResourceManager.GetString("SecondarySaveToProject", resourceCulture);
+            }
+        }
+        
+        public static string SelectRemoteNetworkValidation {
+            get {
+                return ResourceManager.GetString("SelectRemoteNetworkValidation", resourceCulture);
+            }
+        }
+        
+        public static string SensorStabillizationDelayInfoMessage {
+            get {
+                return ResourceManager.GetString("SensorStabillizationDelayInfoMessage", resourceCulture);
+            }
+        }
+        
+        public static string SerialNumber {
+            get {
+                return ResourceManager.GetString("SerialNumber", resourceCulture);
+            }
+        }
+        
+        public static string SerialNumberDescription {
+            get {
+                return ResourceManager.GetString("SerialNumberDescription", resourceCulture);
+            }
+        }
+        
+        public static string StandardDimmingCurve {
+            get {
+                return ResourceManager.GetString("StandardDimmingCurve", resourceCulture);
+            }
+        }
+        
+        public static string StatusPropertiesLoadingPleaseWait {
+            get {
+                return ResourceManager.GetString("StatusPropertiesLoadingPleaseWait", resourceCulture);
+            }
+        }
+        
+        public static string TagName {
+            get {
+                return ResourceManager.GetString("TagName", resourceCulture);
+            }
+        }
+        
+        public static string TagNameDescription {
+            get {
+                return ResourceManager.GetString("TagNameDescription", resourceCulture);
+            }
+        }
+        
+        public static string Temp {
+            get {
+                return ResourceManager.GetString("Temp", resourceCulture);
+            }
+        }
+        
+        public static string TempShdn {
+            get {
+                return ResourceManager.GetString("TempShdn", resourceCulture);
+            }
+        }
+        
+        public static string TempWbak {
+            get {
+                return ResourceManager.GetString("TempWbak", resourceCulture);
+            }
+        }
+        
+        public static string TrailingEdge {
+            get {
+                return ResourceManager.GetString("TrailingEdge", resourceCulture);
+            }
+        }
+        
+        public static string TrailingEdgeAbreviated {
+            get {
+                return ResourceManager.GetString("TrailingEdgeAbreviated", resourceCulture);
+            }
+        }
+        
+        public static string TurnOnThreshold {
+            get {
+                return ResourceManager.GetString("TurnOnThreshold", resourceCulture);
+            }
+        }
+        
+        public static string Type {
+            get {
+                return ResourceManager.GetString("Type", resourceCulture);
+            }
+        }
+        
+        public static string UnitAddress {
+            get {
+                return ResourceManager.GetString("UnitAddress", resourceCulture);
+            }
+        }
+        
+        public static string UnitAddressDescription {
+            get {
+                return ResourceManager.GetString("UnitAddressDescription", resourceCulture);
+            }
+        }
+        
+        public static string UnitHumidity {
+            get {
+                return ResourceManager.GetString("UnitHumidity", resourceCulture);
+            }
+        }
+        
+        public static string UnitOverTemperatureClearThreshold {
+            get {
+                return ResourceManager.GetString("UnitOverTemperatureClearThreshold", resourceCulture);
+            }
+        }
+        
+        public static string UnitOverTemperatureClearThresholdTooltipMessage {
+            get {
+                return ResourceManager.GetString("UnitOverTemperatureClearThresholdTooltipMessage", resourceCulture);
+            }
+        }
+        
+        public static string UnitOverTemperatureSetThreshold {
+            get {
+                return ResourceManager.GetString("UnitOverTemperatureSetThreshold", resourceCulture);
+            }
+        }
+        
+        public static string UnitOverTemperatureSetThresholdTooltipMessage {
+            get {
+                return ResourceManager.GetString("UnitOverTemperatureSetThresholdTooltipMessage", resourceCulture);
+            }
+        }
+        
+        public static string UnitParameters_StatusRequestIntervalDesc {
+            get {
+                return ResourceManager.GetString("UnitParameters.StatusRequestIntervalDesc", resourceCulture);
+            }
+        }
+        
+        public static string UnitTemp {
+            get {
+                return ResourceManager.GetString("UnitTemp", resourceCulture);
+            }
+        }
+        
+        public static string UnitTemperature {
+            get {
+                return ResourceManager.GetString("UnitTemperature", resourceCulture);
+            }
+        }
+        
+        public static string UnitType {
+            get {
+                return ResourceManager.GetString("UnitType", resourceCulture);
+            }
+        }
+        
+        public static string UnitTypeDescription {
+            get {
+                return ResourceManager.GetString("UnitTypeDescription", resourceCulture);
+            }
+        }
+        
+        public static string UnusedApplicationName {
+            get {
+                return ResourceManager.GetString("UnusedApplicationName", resourceCulture);
+            }
+        }
+        
+        public static string UpdateWidgetConfirmation {
+            get {
+                return ResourceManager.GetString("UpdateWidgetConfirmation", resourceCulture);
+            }
+        }
+        
+        public static string UsbIpAddress {
+            get {
+                return ResourceManager.GetString("UsbIpAddress", resourceCulture);
+            }
+        }
+        
+        public static string UsbIpAddressDescription {
+            get {
+                return ResourceManager.GetString("UsbIpAddressDescription", resourceCulture);
+            }
+        }
+        
+        public static string UseMaximumLevel {
+            get {
+                return ResourceManager.GetString("UseMaximumLevel", resourceCulture);
+            }
+        }
+        
+        public static string UseMinimumLevel {
+            get {
+                return ResourceManager.GetString("UseMinimumLevel", resourceCulture);
+            }
+        }
+        
+        public static string UseOffLevel {
+            get {
+                return ResourceManager.GetString("UseOffLevel", resourceCulture);
+            }
+        }
+        
+        public static string User1 {
+            get {
+                return ResourceManager.GetString("User1", resourceCulture);
+            }
+        }
+        
+        public static string User2 {
+            get {
+                return ResourceManager.GetString("User2", resourceCulture);
+            }
+        }
+        
+        public static string Validation_NotEmpty {
+            get {
+                return ResourceManager.GetString("Validation.NotEmpty", resourceCulture);
+            }
+        }
+        
+        public static string Validation_ValueInRange {
+            get {
+                return ResourceManager.GetString("Validation.ValueInRange", resourceCulture);
+            }
+        }
+        
+        public static string ValueNo {
+            get {
+                return ResourceManager.GetString("ValueNo", resourceCulture);
+            }
+        }
+        
+        public static string ValueYes {
+            get {
+                return ResourceManager.GetString("ValueYes", resourceCulture);
+            }
+        }
+        
+        public static string Voltage {
+            get {
+                return ResourceManager.GetString("Voltage", resourceCulture);
+            }
+        }
+        
+        public static string VoltageDescription {
+            get {
+                return ResourceManager.GetString("VoltageDescription", resourceCulture);
+            }
+        }
+        
+        public static string Volts {
+            get {
+                return ResourceManager.GetString("Volts", resourceCulture);
+            }
+        }
+        
+        public static string WBOModeControlledbyGroup {
+            get {
+                return ResourceManager.GetString("WBOModeControlledbyGroup", resourceCulture);
+            }
+        }
+        
+        public static string WBOModeDisabled {
+            get {
+                return ResourceManager.GetString("WBOModeDisabled", resourceCulture);
+            }
+        }
+        
+        public static string WBOModeEnabled {
+            get {
+                return ResourceManager.GetString("WBOModeEnabled", resourceCulture);
+            }
+        }
+        
+        public static string WBORecoveryLevel {
+            get {
+                return ResourceManager.GetString("WBORecoveryLevel", resourceCulture);
+            }
+        }
+        
+        public static string WBORestoreToDisabled {
+            get {
+                return ResourceManager.GetString("WBORestoreToDisabled", resourceCulture);
+            }
+        }
+        
+        public static string WBORestoreToEnabled {
+            get {
+                return ResourceManager.GetString("WBORestoreToEnabled", resourceCulture);
+            }
+        }
+        
+        public static string WarnBeforeOffLevel {
+            get {
+                return ResourceManager.GetString("WarnBeforeOffLevel", resourceCulture);
+            }
+        }
+        
+        public static string WarnBeforeOffLevelDescription {
+            get {
+                return ResourceManager.GetString("WarnBeforeOffLevelDescription", resourceCulture);
+            }
+        }
+        
+        public static string WarnBeforeOffSectionEnableGroup {
+            get {
+                return ResourceManager.GetString("WarnBeforeOffSectionEnableGroup", resourceCulture);
+            }
+        }
+        
+        public static string WarnBeforeOffTime {
+            get {
+                return ResourceManager.GetString("WarnBeforeOffTime", resourceCulture);
+            }
+        }
+        
+        public static string WarnBeforeOffTimeDescription {
+            get {
+                return ResourceManager.GetString("WarnBeforeOffTimeDescription", resourceCulture);
+            }
+        }
+        
+        public static string White {
+            get {
+                return ResourceManager.GetString("White", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_ActionSelector {
+            get {
+                return ResourceManager.GetString("WidgetType.ActionSelector", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_ControlWidget {
+            get {
+                return ResourceManager.GetString("WidgetType.ControlWidget", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_CustomFunction {
+            get {
+                return ResourceManager.GetString("WidgetType.CustomFunction", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_DisableLinkInThisProfile {
+            get {
+                return ResourceManager.GetString("WidgetType.DisableLinkInThisProfile", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_DisableLinkInThisProfileInfo {
+            get {
+                return ResourceManager.GetString("WidgetType.DisableLinkInThisProfileInfo", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_Duration {
+            get {
+                return ResourceManager.GetString("WidgetType.Duration", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_EnableGroup {
+            get {
+                return ResourceManager.GetString("WidgetType.EnableGroup", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_EnableTimerFlash {
+            get {
+                return ResourceManager.GetString("WidgetType.EnableTimerFlash", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_EnableValue {
+            get {
+                return ResourceManager.GetString("WidgetType.EnableValue", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_ExpiryLevel {
+            get {
+                return ResourceManager.GetString("WidgetType.ExpiryLevel", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_ExpiryRampRate {
+            get {
+                return ResourceManager.GetString("WidgetType.ExpiryRampRate", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_Group {
+            get {
+                return ResourceManager.GetString("WidgetType.Group", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_Level {
+            get {
+                return ResourceManager.GetString("WidgetType.Level", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_LinkedAction {
+            get {
+                return ResourceManager.GetString("WidgetType.LinkedAction", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_LinkedEvent {
+            get {
+                return ResourceManager.GetString("WidgetType.LinkedEvent", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_LongPress {
+            get {
+                return ResourceManager.GetString("WidgetType.LongPress", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_LongRelease {
+            get {
+                return ResourceManager.GetString("WidgetType.LongRelease", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_Multiplexer {
+            get {
+                return ResourceManager.GetString("WidgetType.Multiplexer", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_NudgeLevel {
+            get {
+                return ResourceManager.GetString("WidgetType.NudgeLevel", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_PresetLevel {
+            get {
+                return ResourceManager.GetString("WidgetType.PresetLevel", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_RampRate {
+            get {
+                return ResourceManager.GetString("WidgetType.RampRate", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_RampRateOff {
+            get {
+                return ResourceManager.GetString("WidgetType.RampRateOff", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_RestoreLevel {
+            get {
+                return ResourceManager.GetString("WidgetType.RestoreLevel", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_RestoreLevelInfo {
+            get {
+                return ResourceManager.GetString("WidgetType.RestoreLevelInfo", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_ReturnToPreviousLevel {
+            get {
+                return ResourceManager.GetString("WidgetType.ReturnToPreviousLevel", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_SequenceLabel {
+            get {
+                return ResourceManager.GetString("WidgetType.SequenceLabel", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_SourceNumber {
+            get {
+                return ResourceManager.GetString("WidgetType.SourceNumber", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_TimerLevel {
+            get {
+                return ResourceManager.GetString("WidgetType.TimerLevel", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_TriggerGroup {
+            get {
+                return ResourceManager.GetString("WidgetType.TriggerGroup", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_UseDelayForOff {
+            get {
+                return ResourceManager.GetString("WidgetType.UseDelayForOff", resourceCulture);
+            }
+        }
+        
+        public static string WidgetType_ZoneNumber {
+            get {
+                return ResourceManager.GetString("WidgetType.ZoneNumber", resourceCulture);
+            }
+        }
+        
+        public static string Yellow {
+            get {
+                return ResourceManager.GetString("Yellow", resourceCulture);
+            }
+        }
+        
+        public static string secs {
+            get {
+                return ResourceManager.GetString("secs", resourceCulture);
+            }
+        }
     }
 }

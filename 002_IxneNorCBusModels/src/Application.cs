@@ -132,6 +132,15 @@ namespace IxneNor.CBus.Models
         {
             groupscache.AddOrUpdate(group);
         }
+
+        /// <summary>
+        /// Hands over the groups read from the project: groups equal in address, name and custom
+        /// properties keep their instance (and so their levels); GroupCount is recalculated.
+        /// </summary>
+        public void SetLoadedGroups(IEnumerable<Group> groups)
+        {
+            UpdateGroups(groups, new GroupCoreEqualityComparer());
+        }
         #endregion
 
         #region DeviceChannel
@@ -155,6 +164,15 @@ namespace IxneNor.CBus.Models
         public void AddDeviceChannel(DeviceChannel device)
         {
             devicescache.AddOrUpdate(device);
+        }
+
+        /// <summary>
+        /// Hands over the devices read from the project with their channels already filled, so
+        /// every device is replaced in one change set.
+        /// </summary>
+        public void SetLoadedDeviceChannels(IEnumerable<DeviceChannel> devices)
+        {
+            UpdateDeviceChannels(devices);
         }
         #endregion
 

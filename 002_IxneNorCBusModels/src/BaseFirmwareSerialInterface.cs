@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Linq;
-using IxneNor.CBus.Base;
 
 namespace IxneNor.CBus.Models
 {

@@ -89,7 +89,7 @@ namespace IxneNor.CBus.Models
             {
                 // Parsed index i maps to DaliGroup(i+1), so the result needs at least sixteen
                 // entries.
-                var bit = channel.DaliEcg.CommonParams102.groupMembershipBitmask16.ParseBitmask16();
+                var bit = BitmaskUtilities.ParseBitmask16(channel.DaliEcg.CommonParams102.groupMembershipBitmask16);
                 DaliGroup1 = bit[0];
                 DaliGroup2 = bit[1];
                 DaliGroup3 = bit[2];

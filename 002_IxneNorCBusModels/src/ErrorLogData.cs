@@ -36,7 +36,7 @@ namespace IxneNor.CBus.Models
             string isAck = errorLogSplitResult[6].Trim();
             string dataByte2 = errorLogSplitResult[11].Trim();
             // Left-padded to at least three characters.
-            string dataByte2Formatted = Convert.ToInt32(dataByte2).ConvertToBinary().PadLeft(3, '0');
+            string dataByte2Formatted = DataHelper.ConvertToBinary(Convert.ToInt32(dataByte2)).PadLeft(3, '0');
             // Only "y" or "1" count as true.
             bool isMostRecent = mostRecent == "y" || mostRecent == "1";
             bool isMostSevere = mostSevere == "y" || mostSevere == "1";

@@ -100,7 +100,7 @@ namespace IxneNor.CBus.Models
             // Each reported device type is turned into display text using the emergency sub-type,
             // and the results are joined with ", ". Two types give "A, B", and a null DeviceTypes
             // on the response gives an empty string.
-            DeviceType = string.Join(", ", device.DeviceTypes?.DeviceTypes.Select(x => x.ToDaliDisplayDeviceType(device.EmergencySubType)) ?? Enumerable.Empty<string>());
+            DeviceType = string.Join(", ", device.DeviceTypes?.DeviceTypes.Select(x => DaliConstants.ToDaliDisplayDeviceType(x, device.EmergencySubType)) ?? Enumerable.Empty<string>());
 
             // The group membership bitmask16, if present.
             if (device.CommonParams102 != null && device.CommonParams102.groupMembershipBitmask16 >= 0)

@@ -62,6 +62,31 @@ namespace IxneNor.CBus.CGate.CommandApi
 		/// This command will not override any other ramping command that is in progress
 		/// and will not send any status updates back.
 		/// </summary>
-		NoBackground
+		NoBackground,
+
+		// Names the callers use for the same levels.
+		Priority0 = Lowest,
+		Background = Lowest,
+		EngineeringBackground = Lower2,
+		ListDownlad = Lower2,
+		LevelSource = Lower2,
+		Priority3 = Lower1,
+		Low = Lower1,
+		Priority_4 = Default,
+		priority4 = Default,
+		Normal = Default,
+		Medium = Default,
+		High = Higher1,
+		Interactive = Higher1,
+		UserAction = Higher1,
+		UserInitiated = Higher1,
+		Application = Higher1,
+		HighPriorityDeploymentCommand = Higher2,
+		Immediate = Higher4,
+		Priority9 = Highest,
+		Critical = Highest,
+		System = Highest,
+		Priority_10 = NoBackground,
+		AboveNormal_10 = NoBackground
 	}
 }

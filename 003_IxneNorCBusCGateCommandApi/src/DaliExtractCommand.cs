@@ -22,12 +22,12 @@ namespace IxneNor.CBus.CGate.CommandApi
         /// <summary>
         /// Class constructor
         /// </summary>
-        public DaliExtractCommand(string sessionidentifier, string networkaddress, DaliConstants.DaliLine line = DaliConstants.DaliLine.All, DaliConstants.DaliExtractType type = DaliConstants.DaliExtractType.All, string optionalparams = null)
+        public DaliExtractCommand(string sessionidentifier, string networkaddress, DaliConstants.DaliLine line = DaliConstants.DaliLine.BOTH, DaliConstants.DaliExtractType type = DaliConstants.DaliExtractType.FULL, string optionalparams = null)
         {
             Log.Trace("Entered DaliExtractCommand constructor (networkaddress)");
 
             // Only the session identifier and network address are required. Line and type default
-            // to All, and OptionalParams defaults to null.
+            // to BOTH and FULL, and OptionalParams defaults to null.
             SessionIdentifier = sessionidentifier;
             NetworkAddress = networkaddress;
             ExtractLine = line;

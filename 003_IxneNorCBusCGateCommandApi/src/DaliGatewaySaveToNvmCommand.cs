@@ -22,12 +22,12 @@ namespace IxneNor.CBus.CGate.CommandApi
         /// <summary>
         /// Class constructor
         /// </summary>
-        public DaliGatewaySaveToNvmCommand(string address, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.Execute)
+        public DaliGatewaySaveToNvmCommand(string address, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC)
         {
             Log.Trace("Entered DaliGatewaySaveToNvmCommand constructor (address)");
 
             Address = address;
-            // Mode defaults to Execute, so any other mode must be passed explicitly.
+            // Mode defaults to EXEC, so any other mode must be passed explicitly.
             Mode = mode;
 
             Log.Trace("Exited DaliGatewaySaveToNvmCommand constructor (address)");

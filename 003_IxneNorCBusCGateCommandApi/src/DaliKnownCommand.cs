@@ -22,13 +22,13 @@ namespace IxneNor.CBus.CGate.CommandApi
         /// <summary>
         /// Class constructor
         /// </summary>
-        public DaliKnownCommand(string address, DaliConstants.DaliLine line, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.Execute)
+        public DaliKnownCommand(string address, DaliConstants.DaliLine line, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC)
         {
             Log.Trace("Entered DaliKnownCommand constructor (address, line)");
 
             Address = address;
             Line = line;
-            // Line is a DaliLine enum here rather than an int. Mode defaults to Execute.
+            // Line is a DaliLine enum here rather than an int. Mode defaults to EXEC.
             Mode = mode;
 
             Log.Trace("Exited DaliKnownCommand constructor (address, line)");

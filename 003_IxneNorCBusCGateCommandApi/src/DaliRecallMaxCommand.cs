@@ -15,13 +15,13 @@ public class DaliRecallMaxCommand : CGateCommand
         Log.Trace("Exited constructor");
     }
 
-    public DaliRecallMaxCommand(string address, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.ExecAsDali)
+    public DaliRecallMaxCommand(string address, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC)
     {
         Log.Trace("Entered DaliRecallMaxCommand constructor (address)");
         this.Address = address;
-        // NotUsed is rejected here. The parameterless constructor and the Line setter do not
+        // BOTH is rejected here. The parameterless constructor and the Line setter do not
         // repeat this check.
-        if (line == DaliConstants.DaliLine.NotUsed)
+        if (line == DaliConstants.DaliLine.BOTH)
         {
             throw new ArgumentOutOfRangeException(nameof(line));
         }
@@ -58,7 +58,7 @@ public class DaliRecallMaxCommand : CGateCommand
         {
             string modestring = this.Mode.ToString() ?? string.Empty;
             // The trailing space separates the mode name from the address. By default the line
-            // reads "ExecAsDali " followed by the address.
+            // reads "EXEC " followed by the address.
             modestring = $"{modestring} ";
             return $"{base.ToString()} {"DALI RECALL_MAX"} {modestring}{this.Address} {(int)this.Line} {this.SelectedAddress} \r\n";
         }

@@ -15,13 +15,13 @@ public class DaliRecallMaxManyCommand : CGateCommand
         Log.Trace("Exited constructor");
     }
 
-    public DaliRecallMaxManyCommand(string address, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.ExecAsDali)
+    public DaliRecallMaxManyCommand(string address, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC)
     {
         Log.Trace("Entered DaliRecallMaxManyCommand constructor (address)");
         this.Address = address;
-        // NotUsed is refused as a line. The check runs only in this constructor, not in the Line
+        // BOTH is refused as a line. The check runs only in this constructor, not in the Line
         // setter or the parameterless constructor.
-        if (line == DaliConstants.DaliLine.NotUsed)
+        if (line == DaliConstants.DaliLine.BOTH)
         {
             throw new ArgumentOutOfRangeException(nameof(line));
         }
@@ -58,7 +58,7 @@ public class DaliRecallMaxManyCommand : CGateCommand
         {
             string modestring = this.Mode.ToString() ?? string.Empty;
             // Appending the space here keeps exactly one space between the mode name and the
-            // address, as in "ExecAsDali " plus the address.
+            // address, as in "EXEC " plus the address.
             modestring = $"{modestring} ";
             return $"{base.ToString()} {"DALI RECALL_MAX_MANY"} {modestring}{this.Address} {(int)this.Line} {this.SelectedAddress} \r\n";
         }

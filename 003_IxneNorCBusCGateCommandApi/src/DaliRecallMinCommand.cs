@@ -15,13 +15,13 @@ public class DaliRecallMinCommand : CGateCommand
         Log.Trace("Exited constructor");
     }
 
-    public DaliRecallMinCommand(string address, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.ExecAsDali)
+    public DaliRecallMinCommand(string address, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC)
     {
         Log.Trace("Entered DaliRecallMinCommand constructor (address)");
         this.Address = address;
-        // NotUsed is rejected as a line. Only this constructor checks it, not the Line setter or
+        // BOTH is rejected as a line. Only this constructor checks it, not the Line setter or
         // the parameterless constructor.
-        if (line == DaliConstants.DaliLine.NotUsed)
+        if (line == DaliConstants.DaliLine.BOTH)
         {
             throw new ArgumentOutOfRangeException(nameof(line));
         }
@@ -58,7 +58,7 @@ public class DaliRecallMinCommand : CGateCommand
         {
             string modestring = this.Mode.ToString() ?? string.Empty;
             // The added space puts one space between the mode name and the address, such as
-            // "ExecAsDali " and then the address.
+            // "EXEC " and then the address.
             modestring = $"{modestring} ";
             return $"{base.ToString()} {"DALI RECALL_MIN"} {modestring}{this.Address} {(int)this.Line} {this.SelectedAddress} \r\n";
         }

@@ -15,13 +15,13 @@ public class DaliRecallOffCommand : CGateCommand
         Log.Trace("Exited constructor");
     }
 
-    public DaliRecallOffCommand(string address, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.ExecAsDali)
+    public DaliRecallOffCommand(string address, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC)
     {
         Log.Trace("Entered DaliRecallOffCommand constructor (address)");
         this.Address = address;
-        // A NotUsed line throws here. Setting Line afterwards or using the parameterless
+        // A BOTH line throws here. Setting Line afterwards or using the parameterless
         // constructor skips this check.
-        if (line == DaliConstants.DaliLine.NotUsed)
+        if (line == DaliConstants.DaliLine.BOTH)
         {
             throw new ArgumentOutOfRangeException(nameof(line));
         }
@@ -58,7 +58,7 @@ public class DaliRecallOffCommand : CGateCommand
         {
             string modestring = this.Mode.ToString() ?? string.Empty;
             // Mode is written by enum name, then one space, then the address; for example
-            // "ExecAsDali " and the address.
+            // "EXEC " and the address.
             modestring = $"{modestring} ";
             return $"{base.ToString()} {"DALI RECALL_OFF"} {modestring}{this.Address} {(int)this.Line} {this.SelectedAddress} \r\n";
         }

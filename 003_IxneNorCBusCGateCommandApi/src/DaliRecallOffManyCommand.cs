@@ -15,13 +15,13 @@ public class DaliRecallOffManyCommand : CGateCommand
         Log.Trace("Exited constructor");
     }
 
-    public DaliRecallOffManyCommand(string address, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.ExecAsDali)
+    public DaliRecallOffManyCommand(string address, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC)
     {
         Log.Trace("Entered DaliRecallMaxManyCommand constructor (address)");
         this.Address = address;
-        // A NotUsed line throws. The parameterless constructor and the Line setter bypass this
+        // A BOTH line throws. The parameterless constructor and the Line setter bypass this
         // check.
-        if (line == DaliConstants.DaliLine.NotUsed)
+        if (line == DaliConstants.DaliLine.BOTH)
         {
             throw new ArgumentOutOfRangeException(nameof(line));
         }
@@ -58,7 +58,7 @@ public class DaliRecallOffManyCommand : CGateCommand
         {
             string modestring = this.Mode.ToString() ?? string.Empty;
             // The mode's enum name gets a trailing space so it stays one space from the address,
-            // as in "ExecAsDali " and then the address.
+            // as in "EXEC " and then the address.
             modestring = $"{modestring} ";
             return $"{base.ToString()} {"DALI RECALL_OFF_MANY"} {modestring}{this.Address} {(int)this.Line} {this.SelectedAddress} \r\n";
         }

@@ -15,13 +15,13 @@ public class DaliRemoveManyCommand : CGateCommand
         Log.Trace("Exited constructor");
     }
 
-    public DaliRemoveManyCommand(string address, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.ExecAsDali)
+    public DaliRemoveManyCommand(string address, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC)
     {
         Log.Trace("Entered DaliRemoveManyCommand constructor (address)");
         this.Address = address;
-        // NotUsed is rejected as a line. The parameterless constructor and the Line setter do not
+        // BOTH is rejected as a line. The parameterless constructor and the Line setter do not
         // run this check.
-        if (line == DaliConstants.DaliLine.NotUsed)
+        if (line == DaliConstants.DaliLine.BOTH)
         {
             throw new ArgumentOutOfRangeException(nameof(line));
         }

@@ -7,7 +7,7 @@ using IxneNor.CBus.Core.Classes;
 /// </summary>
 public class DaliSessionDeployCommand : CGateCommand
 {
-    public DaliSessionDeployCommand(string sessionidentifier, string networkaddress, DaliConstants.DaliLine line = DaliConstants.DaliLine.NotUsed, DaliConstants.DaliDeployType type = DaliConstants.DaliDeployType.All, string? optionalparams = null)
+    public DaliSessionDeployCommand(string sessionidentifier, string networkaddress, DaliConstants.DaliLine line = DaliConstants.DaliLine.BOTH, DaliConstants.DaliDeployType type = DaliConstants.DaliDeployType.FULL, string? optionalparams = null)
     {
         Log.Trace("Entered DaliSessionDeployCommand constructor (networkaddress)");
         this.SessionIdentifier = sessionidentifier;

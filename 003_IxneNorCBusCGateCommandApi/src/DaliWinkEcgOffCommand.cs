@@ -9,14 +9,14 @@ using IxneNor.CBus.Core.Classes;
 public class DaliWinkEcgOffCommand : CGateCommand
 {
     /// <summary>
-    /// The default mode is ExecAsDali1Module, not the ExecAsDali default of the recall commands.
+    /// The default mode is EXEC, as for the recall commands.
     /// </summary>
-    public DaliWinkEcgOffCommand(string networkaddress, DaliConstants.DaliLine line, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.ExecAsDali1Module)
+    public DaliWinkEcgOffCommand(string networkaddress, DaliConstants.DaliLine line, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC)
     {
         Log.Trace("Entered DaliWinkEcgOnCommand constructor (networkaddress)");
         this.NetworkAddress = networkaddress;
-        // NotUsed is rejected here. The Line setter does not repeat the check.
-        if (line == DaliConstants.DaliLine.NotUsed)
+        // BOTH is rejected here. The Line setter does not repeat the check.
+        if (line == DaliConstants.DaliLine.BOTH)
         {
             throw new ArgumentOutOfRangeException(nameof(line));
         }

@@ -9,13 +9,13 @@ using IxneNor.CBus.Core.Classes;
 public class DaliWinkEcgOnCommand : CGateCommand
 {
     /// <summary>
-    /// The default mode is ExecAsDali1Module, and the timeout defaults to 30.
+    /// The default mode is EXEC, and the timeout defaults to 30.
     /// </summary>
-    public DaliWinkEcgOnCommand(string networkaddress, DaliConstants.DaliLine line, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.ExecAsDali1Module, string? optionaladdress = null, int optionaltimeout = 30)
+    public DaliWinkEcgOnCommand(string networkaddress, DaliConstants.DaliLine line, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC, string? optionaladdress = null, int optionaltimeout = 30)
     {
         Log.Trace("Entered DaliWinkEcgOnCommand constructor (networkaddress)");
         this.NetworkAddress = networkaddress;
-        if (line == DaliConstants.DaliLine.NotUsed)
+        if (line == DaliConstants.DaliLine.BOTH)
         {
             throw new ArgumentOutOfRangeException(nameof(line));
         }

@@ -1,4 +1,4 @@
-using CBus.Models;
+using IxneNor.CBus.Models;
 
 namespace IxneNor.CBus.CGate.CommandApi;
 

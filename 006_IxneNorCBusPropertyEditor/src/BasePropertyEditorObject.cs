@@ -12,6 +12,7 @@ using ActiproSoftware.Windows.Controls.Grids.PropertyEditors;
 using DynamicData;
 using DynamicData.Binding;
 using FluentValidation.Results;
+using ValidationResult = FluentValidation.Results.ValidationResult;
 using NLog;
 using ReactiveUI;
 using IxneNor.CBus.PropertyEditor.Model.Devices;

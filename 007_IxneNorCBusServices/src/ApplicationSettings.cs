@@ -16,5 +16,8 @@ namespace IxneNor.CBus.Services
 
         [JsonPropertyName(nameof(DaliSettings))]
         public DaliSettings DaliSettings { get; init; } = new();
+
+        [JsonPropertyName(nameof(CGate))]
+        public CGateSettings CGate { get; init; } = new();
     }
 }

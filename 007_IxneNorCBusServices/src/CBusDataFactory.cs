@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IxneNor.CBus.Services;
-using IxneNor.CBus.Services.DataObjects;
 using IxneNor.CBus.Models;
 using System.ComponentModel.DataAnnotations;
 
@@ -13,6 +12,11 @@ namespace IxneNor.CBus.Services
     /// </summary>
     public static class CBusDataFactory
     {
+        /// <summary>
+        /// The C-Bus address that marks an application or group as unused.
+        /// </summary>
+        public const int UnusedAddress = 255;
+
         /// <summary>
         /// Creatre a <see cref="CBusDataObject"/>
         /// </summary>

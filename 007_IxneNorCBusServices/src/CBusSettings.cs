@@ -1,4 +1,3 @@
-using IxneNor.CBus.Shared;
 using System.Text.Json.Serialization;
 
 namespace IxneNor.CBus.Services

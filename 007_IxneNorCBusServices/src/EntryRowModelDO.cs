@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ReactiveUI;
-using IxneNor.CBus.Base;
-using IxneNor.CBus.Shared;
 
 namespace IxneNor.CBus.Services
 {

@@ -9,7 +9,8 @@ namespace IxneNor.CBus.Services
         Unit,
         Group,
         Level,
-        Channel
+        Channel,
+        Device
     }
 
     public enum CreateNetworkType
@@ -80,6 +81,7 @@ namespace IxneNor.CBus.Services
         FifteenDays,
         TwentyDays,
         TwentyFiveDays,
-        ThirtyDays
+        ThirtyDays,
+        Never
     }
 }

@@ -67,7 +67,7 @@ public class BlockingTasks : IBlockingTasks
     {
         // Counts networks whose state is Open; operations other than the four with texts return
         // false.
-        bool isNetworkOpenedExist = networkService.ObservableNetworksCache.Items.Any(x => x.InterfaceState.Equals(NetworkInterfaceState.Open));
+        bool isNetworkOpenedExist = networkService.ObservableNetworksCache.Items.Any(x => x.InterfaceState.Equals(NetworkInterfaceState.OPEN));
         if (!isNetworkOpenedExist) return false;
         var dialogTitleAndMessage = GetDialogTitleAndMessageForNetworkOpening(blockedOperation);
         if(string.IsNullOrEmpty(dialogTitleAndMessage.Key) || string.IsNullOrEmpty(dialogTitleAndMessage.Value))
@@ -85,17 +85,17 @@ public class BlockingTasks : IBlockingTasks
             // job types, active or pending, on that network count.
             case BlockedOperations.CloseNetwork: //only if the active job is about to the network which will be closed and job is not completed
                 return deploymentQueueService.Jobs.Items.Any(x=>(x is ExtractCBusJob || x is DeployCBusJob || x is ExtractDaliLineJob || x is DeployDaliLineJob || x is SaveToNvmDaliJob) &&
-                                                                (x.State == NetworkJobState.Active ||
+                                                                (x.State == NetworkJobState.Running ||
                                                                  x.State == NetworkJobState.Pending) && x.IsInNetwork(networkAddress!.Value));
             case BlockedOperations.CloseProject: //if there is a Job Active or Pending, since it will also close any open networks
             case BlockedOperations.SwitchProject: //if there is a Job Active or Pending, since it will also close any open networks
-            case BlockedOperations.ExitApp: //if there is a Job Active or Pending, since it will also close any open networks
+            case BlockedOperations.ExitApplication: //if there is a Job Active or Pending, since it will also close any open networks
             case BlockedOperations.CreateProject://if there is a Job Active or Pending, since it will also close any open networks
             default:
                 // By precedence, a pending job of any type counts, but an active one counts only
                 // if it is one of the five listed types.
                 return deploymentQueueService.Jobs.Items.Any(x =>
-                    ((x is ExtractCBusJob || x is DeployCBusJob || x is ExtractDaliLineJob || x is DeployDaliLineJob || x is SaveToNvmDaliJob) && x.State == NetworkJobState.Active) ||
+                    ((x is ExtractCBusJob || x is DeployCBusJob || x is ExtractDaliLineJob || x is DeployDaliLineJob || x is SaveToNvmDaliJob) && x.State == NetworkJobState.Running) ||
                     x.State == NetworkJobState.Pending);
         }
     }
@@ -112,7 +112,7 @@ public class BlockingTasks : IBlockingTasks
                 return new KeyValuePair<string, string>(Common.CloseProject, DeploymentQueue.DeploymentQueueBlockingMessage);
             case BlockedOperations.SwitchProject: //switch the open project(close and open)
                 return new KeyValuePair<string, string>(Common.SwitchProject, DeploymentQueue.DeploymentQueueBlockingMessage);
-            case BlockedOperations.ExitApp: //exit the app
+            case BlockedOperations.ExitApplication: //exit the app
                 return new KeyValuePair<string, string>(Common.ExitApplication, DeploymentQueue.DeploymentQueueBlockingMessage);
             case BlockedOperations.CreateProject ://creation of a new project or import or open
                 return new KeyValuePair<string, string>(Common.CreateProject, DeploymentQueue.DeploymentQueueBlockingMessage);
@@ -131,7 +131,7 @@ public class BlockingTasks : IBlockingTasks
            var liveNetwork = liveNetworkService.LookupLiveNetwork(networkAddress);
            if(liveNetwork != null)
            {
-               if(liveNetwork.ScanStatus == NetworkScanStatus.Scanning || liveNetwork.ScanStatus == NetworkScanStatus.Aborting)
+               if(liveNetwork.ScanStatus == NetworkScanStatus.InProgress || liveNetwork.ScanStatus == NetworkScanStatus.Cancelling)
                {
                    return true;
                }
@@ -148,7 +148,7 @@ public class BlockingTasks : IBlockingTasks
                 return new KeyValuePair<string, string>(Common.CloseProject, Networks.NetworkScanBlockingMessage);
             case BlockedOperations.SwitchProject: //switch the open project(close and open)
                 return new KeyValuePair<string, string>(Common.SwitchProject, Networks.NetworkScanBlockingMessage);
-            case BlockedOperations.ExitApp: //exit the app
+            case BlockedOperations.ExitApplication: //exit the app
                 return new KeyValuePair<string, string>(Common.ExitApplication, Networks.NetworkScanBlockingMessage);
             case BlockedOperations.CreateProject ://creation of a new project or import or open
                 return new KeyValuePair<string, string>(Common.CreateProject, Networks.NetworkScanBlockingMessage);
@@ -164,7 +164,7 @@ public class BlockingTasks : IBlockingTasks
                 return new KeyValuePair<string, string>(Common.CloseProject, Networks.OpenNetworkBlockingMessage);
             case BlockedOperations.SwitchProject: //switch the open project(close and open)
                 return new KeyValuePair<string, string>(Common.SwitchProject, Networks.OpenNetworkBlockingMessage);
-            case BlockedOperations.ExitApp: //exit the app
+            case BlockedOperations.ExitApplication: //exit the app
                 return new KeyValuePair<string, string>(Common.ExitApplication, Networks.OpenNetworkBlockingMessage);
             case BlockedOperations.CreateProject ://creation of a new project or import or open
                 return new KeyValuePair<string, string>(Common.CreateProject, Networks.OpenNetworkBlockingMessage);

@@ -26,10 +26,10 @@ public static class CommissionConstants
    /// </summary>
    public static Dictionary<CreateNetworkType, string> NetworkTypes = new()
    {
-      {CreateNetworkType.Serial, "serial"},
+      {CreateNetworkType.SERIAL, "serial"},
       {CreateNetworkType.CNI, "cni"},
-      {CreateNetworkType.Lorax, "Lorax"},
-      {CreateNetworkType.Wiser, "Wiser"},
-      {CreateNetworkType.COMMSTACK, "bridge"}
+      {CreateNetworkType.LORAX, "Lorax"},
+      {CreateNetworkType.WISER, "Wiser"},
+      {CreateNetworkType.BRIDGE, "bridge"}
    };
 }

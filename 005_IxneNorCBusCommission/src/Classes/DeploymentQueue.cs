@@ -145,7 +145,7 @@ namespace IxneNor.CBus.Commission.Classes
                             // calls skip Processing jobs, so none of them can take a job that is
                             // about to run.
                             job.Started = DateTime.Now;
-                            job.State = NetworkJobState.Processing;
+                            job.State = NetworkJobState.Running;
                             job.Message = string.Empty;
                         }
                     }
@@ -193,7 +193,7 @@ namespace IxneNor.CBus.Commission.Classes
                                 Log.Error(ex, "Error Processing Job");
                             }
 
-                            job.State = NetworkJobState.Failed;
+                            job.State = NetworkJobState.Error;
                             job.Ended = DateTime.Now;
                             // This makes an awaiting AddPriorityThenWaitAsync rethrow the job's
                             // exception.
@@ -322,7 +322,7 @@ namespace IxneNor.CBus.Commission.Classes
             {
                 // The job being processed is never removed, so the run loop can still record its
                 // result.
-                RemoveStandardJobs(standardjobs.Items.Where(j => j.State != NetworkJobState.Processing).ToList());
+                RemoveStandardJobs(standardjobs.Items.Where(j => j.State != NetworkJobState.Running).ToList());
             }
             finally
             {
@@ -364,7 +364,7 @@ namespace IxneNor.CBus.Commission.Classes
             await WaitQueueLockAsync();
             try
             {
-                RemoveStandardJobs(standardjobs.Items.Where(j => j.State == NetworkJobState.Failed).ToList());
+                RemoveStandardJobs(standardjobs.Items.Where(j => j.State == NetworkJobState.Error).ToList());
             }
             finally
             {
@@ -409,7 +409,7 @@ namespace IxneNor.CBus.Commission.Classes
             await WaitQueueLockAsync();
             try
             {
-                RemoveStandardJobs(jobs.Where(j => j.State != NetworkJobState.Processing).ToList());
+                RemoveStandardJobs(jobs.Where(j => j.State != NetworkJobState.Running).ToList());
             }
             finally
             {
@@ -429,7 +429,7 @@ namespace IxneNor.CBus.Commission.Classes
             await this.WaitQueueLockAsync();
             try
             {
-                var failed = standardjobs.Items.Where(j => j.State == NetworkJobState.Failed).ToList();
+                var failed = standardjobs.Items.Where(j => j.State == NetworkJobState.Error).ToList();
                 // Retried jobs are re-added at the end of the list, after jobs already pending, in
                 // their previous relative order.
                 standardjobs.RemoveMany(failed);

@@ -116,7 +116,7 @@ internal class ExtractCBusJob : BaseNetworkJob
     {
         var nw = networkservice.LookupNetwork(networkaddress);
 
-        if (nw == null || nw.InterfaceState != NetworkInterfaceState.Online)
+        if (nw == null || nw.InterfaceState != NetworkInterfaceState.OPEN)
             throw new NetworkJobException(DeploymentQueue.Job_Error_NetworkOffline);
 
         // The count of units answering at this address. Only exactly one may proceed: 0 means not
@@ -239,7 +239,7 @@ internal class ExtractCBusJob : BaseNetworkJob
 
         // Checked again because the calls since RunAsync's check may have taken long enough for
         // the network to drop.
-        if (nw == null || nw.InterfaceState != NetworkInterfaceState.Online)
+        if (nw == null || nw.InterfaceState != NetworkInterfaceState.OPEN)
             throw new NetworkJobException(DeploymentQueue.Job_Error_NetworkOffline);
 
         string devicePath = $"{networkaddress}/p/{unitaddress}";

@@ -50,20 +50,20 @@ namespace IxneNor.CBus.Commission.Classes
             {
                 // These are busy networks. Block off the job that's standing in line and don't get to it.
                 busy = LiveNetworkService.LiveNetworks.Items
-                    .Where(net => net.ScanStatus == NetworkScanStatus.Active ||
-                                  net.UnravelStatus == NetworkUnravelStatus.Active)
+                    .Where(net => net.ScanStatus == NetworkScanStatus.InProgress ||
+                                  net.UnravelStatus == NetworkUnravelStatus.InProgress)
                     .Select(x => x.Address)
                     .ToList();
 
                 // Only the first waiting job on a busy network gets the blocking message.
                 var jobInLine = jobs.FirstOrDefault(j =>
-                    j.State == NetworkJobState.Waiting && busy.Any(x => j.IsInNetwork(x)));
+                    j.State == NetworkJobState.Pending && busy.Any(x => j.IsInNetwork(x)));
 
                 if (jobInLine != null) jobInLine.Message = DeploymentQueue.NetworkBusy_Blocking;
             }
 
             // Returns null when every waiting job is on a busy network or nothing is waiting.
-            return jobs.FirstOrDefault(j => j.State == NetworkJobState.Waiting && busy.Any(x => j.IsInNetwork(x)) is not true);
+            return jobs.FirstOrDefault(j => j.State == NetworkJobState.Pending && busy.Any(x => j.IsInNetwork(x)) is not true);
         }
     }
 }

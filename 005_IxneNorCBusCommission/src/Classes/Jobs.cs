@@ -13,7 +13,6 @@ using ReactiveUI;
 using IxneNor.CBus.CGate.CommandApi;
 using IxneNor.CBus.Commission.Interfaces;
 using IxneNor.CBus.Core;
-using IxneNor.CBus.Core.Classes.DaliConstants;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models.Dali.ExtParams;
 using IxneNor.CBus.PropertyEditor;
@@ -21,6 +20,7 @@ using IxneNor.CBus.PropertyEditor.Model.Devices;
 using IxneNor.CBus.Services;
 using IxneNor.CBus.Services.Interfaces;
 using IxneNor.CBus.Services.Interfaces.Queue;
+using static IxneNor.CBus.Core.Classes.DaliConstants;
 using Splat;
 
 #endregion
@@ -33,7 +33,7 @@ namespace IxneNor.CBus.Commission.Classes {
 
         protected bool disposed = false;
         protected CompositeDisposable disposables = new CompositeDisposable();
-        protected NetworkJobState state = NetworkJobState.Queued;
+        protected NetworkJobState state = NetworkJobState.Pending;
         protected string message = String.Empty;
 
         private DateTime? added = null;
@@ -197,7 +197,7 @@ namespace IxneNor.CBus.Commission.Classes {
             var nw = networkservice.LookupNetwork(networkaddress);
             // The connection check runs before any lock is requested, so an offline network fails
             // at once with no lock or session left behind.
-            if (nw is null || nw.InterfaceState != Core.NetworkInterfaceState.Connected) throw new NetworkJobException(DeploymentQueue.Job_Error_NetworkOffline);
+            if (nw is null || nw.InterfaceState != Core.NetworkInterfaceState.OPEN) throw new NetworkJobException(DeploymentQueue.Job_Error_NetworkOffline);
 
             // For project "Demo" on network 254 the lock name is "SLCCv2_NetQueue_Demo_N254", and
             // unit 12 gives the session "SLCCv2_NetQueue_Demo_N254_U12".
@@ -297,7 +297,7 @@ namespace IxneNor.CBus.Commission.Classes {
         public sealed override async Task RunAsync() {
             Log.Trace("Entered (RunAsync)");
             var nw = networkservice.LookupNetwork(networkaddress);
-            if (nw is null || nw.InterfaceState != Core.NetworkInterfaceState.Connected) throw new NetworkJobException(DeploymentQueue.Job_Error_NetworkOffline);
+            if (nw is null || nw.InterfaceState != Core.NetworkInterfaceState.OPEN) throw new NetworkJobException(DeploymentQueue.Job_Error_NetworkOffline);
             var sessionid = cgateservice.GenerateDaliSessionName(projectname, networkaddress, deviceaddress, true);
             await RunSessionAsync(sessionid);
             Log.Trace("Exited (RunAsync)");

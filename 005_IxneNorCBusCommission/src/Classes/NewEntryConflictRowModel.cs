@@ -12,6 +12,7 @@ namespace IxneNor.CBus.Commission.Classes
     using FluentValidation.Results;
     using ReactiveUI;
     using Services;
+    using IxneNor.CBus.Services;
     using IxneNor.CBus.Commission.ViewModels;
     using IxneNor.CBus.Language;
 

@@ -4,6 +4,7 @@ using Interfaces;
 using Models;
 using PropertyEditor.Model.Devices;
 using Services;
+using IxneNor.CBus.Services;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -4,6 +4,7 @@ using CGate.CommandApi;
 using PropertyEditor;
 using PropertyEditor.Model.Devices;
 using Services;
+using IxneNor.CBus.Services;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -11,7 +12,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using ViewModels;
-using ViewModels.Networks;
 using Views;
 using Language = Language.Networks;
 

@@ -4,13 +4,13 @@ using CGate.CommandApi;
 using PropertyEditor;
 using PropertyEditor.Model.Devices;
 using Services;
+using IxneNor.CBus.Services;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using ViewModels;
-using ViewModels.Networks;
 using Views;
 using Language = Language.Networks;
 
@@ -112,7 +112,7 @@ internal class ObservableGroupPropertyEditorControlHandler : PropertyErrorHandle
             var applicationWhereGroupIsTobeAdded = this.networkService.LookupApplication(networkAddress, applicationAddress);
             if (applicationAddress == 255 || applicationWhereGroupIsTobeAdded == null)
             {
-                _ = this.dialogService.ShowCustomDialog(CBus.Language.Common.Error, Language.Error_NoAvailableGroupAddressesCaption, Language.Error_NoApplicationAtGivenIndex, buttons: new DialogButton[] { DialogButton.OK }, defaultButton: DialogButton.OK, type: DialogType.Error);
+                _ = this.dialogService.ShowCustomDialog(CBus.Language.Common.Error, Language.Error_NoAvailableGroupAddressesCaption, Language.Error_NoApplicationAtGivenIndex, buttons: new DialogButton[] { DialogButton.Ok }, defaultButton: DialogButton.Ok, type: DialogType.Error);
                 return null;
             }
 
@@ -129,7 +129,7 @@ internal class ObservableGroupPropertyEditorControlHandler : PropertyErrorHandle
             }
             else
             {
-                _ = this.dialogService.ShowCustomDialog(CBus.Language.Common.Error, Language.Error_NoAvailableGroupAddressesCaption, Language.Error_NoAvailableGroupAddresses, buttons: new DialogButton[] { DialogButton.OK }, defaultButton: DialogButton.OK, type: DialogType.Error);
+                _ = this.dialogService.ShowCustomDialog(CBus.Language.Common.Error, Language.Error_NoAvailableGroupAddressesCaption, Language.Error_NoAvailableGroupAddresses, buttons: new DialogButton[] { DialogButton.Ok }, defaultButton: DialogButton.Ok, type: DialogType.Error);
                 return null;
             }
         }

@@ -92,7 +92,7 @@ namespace IxneNor.CBus.Commission.Classes
             {
                 // Sent at low priority with immediate execution, so the save is not deferred by
                 // the gateway.
-                await cgateservice.SendDaliGatewaySaveToNvmCommandAsync(address, DaliExecMode.Immediate, CGate.CommandApi.CommandPriority.Low);
+                await cgateservice.SendDaliGatewaySaveToNvmCommandAsync(address, DaliExecMode.EXEC, CGate.CommandApi.CommandPriority.Low);
             }
             catch (CGate.CommandApi.CommandException ce)
             {

@@ -168,25 +168,25 @@ namespace IxneNor.CBus.Commission.Interfaces
         /// Defaults to all lines, the whole device and Low priority. Both commandid and
         /// optionalparams may be left null.
         /// </summary>
-        Task SendDaliExtractCommandAsync(string dalisessionid, int networkaddress, int deviceaddress, CommandProgressEventHandler progress, DaliConstants.DaliLine line = DaliConstants.DaliLine.all, DaliConstants.DaliExtractType type = DaliConstants.DaliExtractType.wholedevice, CommandPriority priority = CommandPriority.Low, ulong? commandid = null, string optionalparams = null);
+        Task SendDaliExtractCommandAsync(string dalisessionid, int networkaddress, int deviceaddress, CommandProgressEventHandler progress, DaliConstants.DaliLine line = DaliConstants.DaliLine.BOTH, DaliConstants.DaliExtractType type = DaliConstants.DaliExtractType.FULL, CommandPriority priority = CommandPriority.Low, ulong? commandid = null, string optionalparams = null);
         Task SendDaliAddressUnknownCommandAsync(string address, int line, CommandPriority priority = CommandPriority.Low);
-        Task SendDaliKnownCommandAsync(string address, DaliConstants.DaliLine line, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.immediate, CommandPriority priority = CommandPriority.Low);
-        Task SendDaliGatewaySaveToNvmCommandAsync(string address, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.immediate, CommandPriority priority = CommandPriority.Low);
+        Task SendDaliKnownCommandAsync(string address, DaliConstants.DaliLine line, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC, CommandPriority priority = CommandPriority.Low);
+        Task SendDaliGatewaySaveToNvmCommandAsync(string address, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC, CommandPriority priority = CommandPriority.Low);
         Task<IList<string>> SendDaliMultiGetCommandAsync(string objectidentifier, string parameteraddress, CommandPriority priority = CommandPriority.Normal, ulong? commandid = null);
         Task<IList<string>> SendDaliSessionListCommandAsync(CommandPriority priority = CommandPriority.Normal);
         Task SendDaliCreateSessionCommandAsync(string dalisessionid, CommandPriority priority = CommandPriority.Normal);
-        Task SendDaliDeployCommandAsync(string dalisessionid, string networkaddress, DaliConstants.DaliLine line = DaliConstants.DaliLine.all, DaliConstants.DaliDeployType type = DaliConstants.DaliDeployType.all, string optionalparams = null, CommandPriority priority = CommandPriority.Low, CommandProgressEventHandler progress = null, ulong? commandid = null);
+        Task SendDaliDeployCommandAsync(string dalisessionid, string networkaddress, DaliConstants.DaliLine line = DaliConstants.DaliLine.BOTH, DaliConstants.DaliDeployType type = DaliConstants.DaliDeployType.FULL, string optionalparams = null, CommandPriority priority = CommandPriority.Low, CommandProgressEventHandler progress = null, ulong? commandid = null);
         /// <summary>
         /// The optional address may be null. The timeout defaults to 30.
         /// </summary>
-        Task SendDaliWinkOnCommandAsync(string networkaddress, DaliConstants.DaliLine line, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.normal, string optionaladdress = null, int optionaltimeout = 30, CommandPriority priority = CommandPriority.Low);
-        Task SendDaliWinkOffCommandAsync(string networkaddress, DaliConstants.DaliLine line, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.normal, CommandPriority priority = CommandPriority.Low);
-        Task SendDaliRecallMaxCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.immediate, CommandPriority priority = CommandPriority.Low);
-        Task SendDaliRecallMinCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.immediate, CommandPriority priority = CommandPriority.Low);
-        Task SendDaliRecallOffCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.immediate, CommandPriority priority = CommandPriority.Low);
-        Task SendDaliRecallMaxManyCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.immediate, CommandPriority priority = CommandPriority.Low);
-        Task SendDaliRecallOffManyCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.immediate, CommandPriority priority = CommandPriority.Low);
-        Task SendDaliRemoveManyCommandAsync(string objectidentifier, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.immediate, CommandPriority priority = CommandPriority.Low);
+        Task SendDaliWinkOnCommandAsync(string networkaddress, DaliConstants.DaliLine line, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.AUTO, string optionaladdress = null, int optionaltimeout = 30, CommandPriority priority = CommandPriority.Low);
+        Task SendDaliWinkOffCommandAsync(string networkaddress, DaliConstants.DaliLine line, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.AUTO, CommandPriority priority = CommandPriority.Low);
+        Task SendDaliRecallMaxCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC, CommandPriority priority = CommandPriority.Low);
+        Task SendDaliRecallMinCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC, CommandPriority priority = CommandPriority.Low);
+        Task SendDaliRecallOffCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC, CommandPriority priority = CommandPriority.Low);
+        Task SendDaliRecallMaxManyCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC, CommandPriority priority = CommandPriority.Low);
+        Task SendDaliRecallOffManyCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC, CommandPriority priority = CommandPriority.Low);
+        Task SendDaliRemoveManyCommandAsync(string objectidentifier, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC, CommandPriority priority = CommandPriority.Low);
         Task<string> SendSessionIdAsync();
         Task<IEnumerable<Session>> SendSessionIdAllAsync();
         Task SendSessionTagAsync(string tagname);

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using IxneNor.CBus.Core.Services.CGate.Models;
-using IxneNor.CBus.Models.Services.Core.DomainModel;
 
 namespace IxneNor.CBus.Commission.Services {
     public class CBusDIMDD8CGateAgent : CBusDIMDD4CGateAgent {

@@ -410,7 +410,7 @@ namespace IxneNor.CBus.Commission.Services
 
                                 break;
                             // Linked Action
-                            case NccKeyInputWidgetType.LinkedAction:
+                            case NccKeyInputWidgetType.Linked:
                                 // A linked-action bucket packs two fields into byte 8: bits 0-1
                                 // hold the application index and bits 2-4 the action. The group is
                                 // at byte 0 and the level at byte 1.
@@ -445,10 +445,10 @@ namespace IxneNor.CBus.Commission.Services
                                         // and nothing is collected.
                                         switch ((NccKeyInputLinkedActionType)action)
                                         {
-                                            case NccKeyInputLinkedActionType.TriggerGroup:
+                                            case NccKeyInputLinkedActionType.TriggerEvent:
                                                 appAddress = CBusConstants.GROUP_TRIGGER_GROUP_APP_ADDRESS;
                                                 break;
-                                            case NccKeyInputLinkedActionType.EnableGroup:
+                                            case NccKeyInputLinkedActionType.EnableEvent:
                                                 appAddress = CBusConstants.GROUP_ENABLE_GROUP_APP_ADDRESS;
                                                 break;
                                             default:

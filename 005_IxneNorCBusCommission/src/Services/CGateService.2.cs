@@ -288,7 +288,7 @@ namespace IxneNor.CBus.Commission.Services
                     // Returning a better interpreted value 
                     return command.Response.Select(x => x.Substring(x.IndexOf("port=")));
                 }
-                else if (command.Result == CommandResult.NoNetWorksFound)
+                else if (command.Result == CommandResult.NoRecordsFound)
                 {
                     // Finding no networks is treated as an empty list, not an error.
                     return Enumerable.Empty<string>();
@@ -318,7 +318,7 @@ namespace IxneNor.CBus.Commission.Services
                     // without it throws only when the caller enumerates.
                     return command.Response.Select(x => x.Substring(x.IndexOf("network=")));
                 }
-                else if (command.Result == CommandResult.NoNetWorksFound)
+                else if (command.Result == CommandResult.NoRecordsFound)
                 {
                     return ImmutableList<string>.Empty;
                 }

@@ -317,7 +317,7 @@ namespace IxneNor.CBus.Commission.Services
                     break;
                 // An Empty reply means there are no projects. It yields an empty sequence rather
                 // than an error. Every other non-success result throws.
-                case CommandResult.Empty:
+                case CommandResult.NoRecordsFound:
                     result = Enumerable.Empty<Project>();
                     break;
                 default:
@@ -365,7 +365,7 @@ namespace IxneNor.CBus.Commission.Services
                     });
                     break;
                 // Same as Dir: Empty gives an empty sequence, and any other failure throws.
-                case CommandResult.Empty:
+                case CommandResult.NoRecordsFound:
                     result = Enumerable.Empty<Project>();
                     break;
                 default:
@@ -697,7 +697,7 @@ namespace IxneNor.CBus.Commission.Services
                     });
                     break;
                 // An Empty reply gives no sessions instead of an exception.
-                case CommandResult.Empty:
+                case CommandResult.NoRecordsFound:
                     result = Enumerable.Empty<Session>();
                     break;
                 default:

@@ -6,8 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using IxneNor.CBus.CGate;
 using IxneNor.CBus.CGate.CommandApi;
-using IxneNor.CBus.Commission.Enums;
-using IxneNor.CBus.Commission.Extensions;
 using IxneNor.CBus.Commission.Interfaces;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Language;
@@ -146,7 +144,7 @@ namespace IxneNor.CBus.Commission.Services
 			// The status is checked before the semaphore or any lock is taken, so an offline
 			// network never holds a lock.
 			NetworkInterfaceState status = await SendGetNetworkStatusCommandAsync(projectname, networkaddress);
-			if (status != NetworkInterfaceState.On)
+			if (status != NetworkInterfaceState.OPEN)
 			{
 				throw new ConnectionException(Language.DeploymentQueue.Job_Error_NetworkOffline);
 			}

@@ -5,10 +5,8 @@ using System.Threading.Tasks;
 using IxneNor.CBus.CGate.CommandApi;
 using IxneNor.CBus.Commission.Interfaces;
 using IxneNor.CBus.Core;
-using IxneNor.CBus.EventLogEntries;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Services;
-using CGateResponseHandler = IxneNor.CBus.CGate.CommandApi.CGateCommand.CGateResponseHandler;
 
 namespace IxneNor.CBus.Commission.Services
 {

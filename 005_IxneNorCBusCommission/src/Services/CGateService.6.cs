@@ -14,7 +14,7 @@ namespace IxneNor.CBus.Commission.Services
     /// <summary>
     /// A helper class for common C-Gate commands.
     /// </summary>
-    public partial class CGateService : Services.BaseService, ICGateService
+    public partial class CGateService : IxneNor.CBus.Services.BaseService, ICGateService
     {
 
         #region Methods
@@ -32,7 +32,7 @@ namespace IxneNor.CBus.Commission.Services
         /// <param name="commandid">The optional command ID to use.</param>
         /// <param name="optionalparams">The payload.</param>
         /// <returns>The task.</returns>
-        public async Task SendDaliExtractCommandAsync(string dalisessionid, int networkaddress, int deviceaddress, CommandProgressEventHandler progress, DaliConstants.DaliLine line = DaliConstants.DaliLine.Unset, DaliConstants.DaliExtractType type = DaliConstants.DaliExtractType.Normal, CommandPriority priority = CommandPriority.Normal, ulong? commandid = null, string optionalparams = null)
+        public async Task SendDaliExtractCommandAsync(string dalisessionid, int networkaddress, int deviceaddress, CommandProgressEventHandler progress, DaliConstants.DaliLine line = DaliConstants.DaliLine.BOTH, DaliConstants.DaliExtractType type = DaliConstants.DaliExtractType.FULL, CommandPriority priority = CommandPriority.Normal, ulong? commandid = null, string optionalparams = null)
         {
             Log.Trace("Entered SendDaliExtractCommandAsync");
 
@@ -445,7 +445,7 @@ namespace IxneNor.CBus.Commission.Services
         /// <param name="priority">The queueing priority of the command.</param>
         /// <param name="progress">The event handler to hook into command progress, null if not required.</param>
         /// <param name="commandid">The optional command ID to use.</param>
-        public async Task SendDaliDeployCommandAsync(string dalisessionid, string networkaddress, DaliConstants.DaliLine line = DaliConstants.DaliLine.Unset, DaliConstants.DaliDeployType type = DaliConstants.DaliDeployType.AllDevices, string? optionalparams = null, CommandPriority priority = CommandPriority.Normal, CommandProgressEventHandler? progress = null, ulong? commandid = null)
+        public async Task SendDaliDeployCommandAsync(string dalisessionid, string networkaddress, DaliConstants.DaliLine line = DaliConstants.DaliLine.BOTH, DaliConstants.DaliDeployType type = DaliConstants.DaliDeployType.FULL, string? optionalparams = null, CommandPriority priority = CommandPriority.Normal, CommandProgressEventHandler? progress = null, ulong? commandid = null)
         {
             Log.Trace("Entered SendDaliDeployCommandAsync()");
 
@@ -489,7 +489,7 @@ namespace IxneNor.CBus.Commission.Services
         /// <param name="optionaladdress">The optional address.</param>
         /// <param name="optionaltimeout">The optional timeout.</param>
         /// <param name="priority">The priority.</param>
-        public async Task SendDaliWinkOnCommandAsync(string networkaddress, DaliConstants.DaliLine line, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.Queued, string? optionaladdress = null, int optionaltimeout = 30, CommandPriority priority = CommandPriority.Normal)
+        public async Task SendDaliWinkOnCommandAsync(string networkaddress, DaliConstants.DaliLine line, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.AUTO, string? optionaladdress = null, int optionaltimeout = 30, CommandPriority priority = CommandPriority.Normal)
         {
             Log.Trace("Entered SendDaliWinkOnCommandAsync()");
 
@@ -523,7 +523,7 @@ namespace IxneNor.CBus.Commission.Services
         /// <param name="line">The Dali line.</param>
         /// <param name="mode">The mode.</param>
         /// <param name="priority">The priority.</param>
-        public async Task SendDaliWinkOffCommandAsync(string networkaddress, DaliConstants.DaliLine line, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.Queued, CommandPriority priority = CommandPriority.Normal)
+        public async Task SendDaliWinkOffCommandAsync(string networkaddress, DaliConstants.DaliLine line, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.AUTO, CommandPriority priority = CommandPriority.Normal)
         {
             Log.Trace("Entered SendDaliWinkOffCommandAsync()");
 
@@ -559,7 +559,7 @@ namespace IxneNor.CBus.Commission.Services
         /// <param name="selectedaddress">The address/string of payload data.</param>
         /// <param name="mode">The mode.</param>
         /// <param name="priority">The priority.</param>
-        public async Task SendDaliRecallMaxCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.Immediate, CommandPriority priority = CommandPriority.Normal)
+        public async Task SendDaliRecallMaxCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC, CommandPriority priority = CommandPriority.Normal)
         {
             Log.Trace("Entered SendDaliRecallMaxCommandAsync()");
 
@@ -597,7 +597,7 @@ namespace IxneNor.CBus.Commission.Services
         /// <param name="selectedaddress">The address/string of payload data.</param>
         /// <param name="mode">The mode.</param>
         /// <param name="priority">The priority.</param>
-        public async Task SendDaliRecallMinCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.Immediate, CommandPriority priority = CommandPriority.Normal)
+        public async Task SendDaliRecallMinCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC, CommandPriority priority = CommandPriority.Normal)
         {
             Log.Trace("Entered SendDaliRecallMinCommandAsync()");
 
@@ -634,7 +634,7 @@ namespace IxneNor.CBus.Commission.Services
         /// <param name="selectedaddress">The address/string of payload data.</param>
         /// <param name="mode">The mode.</param>
         /// <param name="priority">The priority.</param>
-        public async Task SendDaliRecallOffCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.Immediate, CommandPriority priority = CommandPriority.Normal)
+        public async Task SendDaliRecallOffCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC, CommandPriority priority = CommandPriority.Normal)
         {
             Log.Trace("Entered SendDaliRecallOffCommandAsync()");
 
@@ -671,7 +671,7 @@ namespace IxneNor.CBus.Commission.Services
         /// <param name="selectedaddress">The address/string of payload data.</param>
         /// <param name="mode">The mode.</param>
         /// <param name="priority">The priority.</param>
-        public async Task SendDaliRecallMaxManyCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.Immediate, CommandPriority priority = CommandPriority.Normal)
+        public async Task SendDaliRecallMaxManyCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.EXEC, CommandPriority priority = CommandPriority.Normal)
         {
             Log.Trace("Entered SendDaliRecallMaxManyCommandAsync()");
 

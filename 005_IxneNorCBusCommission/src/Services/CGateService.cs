@@ -320,7 +320,7 @@ namespace IxneNor.CBus.Commission.Services
 
             switch (command.Result)
             {
-                case CommandResult.OK:
+                case CommandResult.Success:
 
                     // Select is lazy, so each response line is parsed only when the caller
                     // enumerates the result, and every enumeration parses it again. A malformed
@@ -367,7 +367,7 @@ namespace IxneNor.CBus.Commission.Services
 
                 // UnableToStart gives an empty sequence, and every other result falls through to
                 // the exception below.
-                case CommandResult.UnableToStart:
+                case CommandResult.Failure:
 
                     return Enumerable.Empty<ApiVersion>();
             }
@@ -385,7 +385,7 @@ namespace IxneNor.CBus.Commission.Services
             var command = new GetCommand("cgate", "version");
             await SendCommandAsync(command);
 
-            if (command.Result == CommandResult.OK)
+            if (command.Result == CommandResult.Success)
             {
                 // Only the first response line is read, and an empty response throws here.
                 var response = command.Response[0];
@@ -554,7 +554,7 @@ namespace IxneNor.CBus.Commission.Services
 
             await SendCommandAsync(command);
 
-            if (command.Result != CommandResult.OK)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(Language.CGate.Error_DBAdd, command.ErrorCode,
                                            command.ErrorMessage);
@@ -609,7 +609,7 @@ namespace IxneNor.CBus.Commission.Services
 
                 await SendCommandAsync(command);
 
-                if (command.Result != CommandResult.OK)
+                if (command.Result != CommandResult.Success)
                 {
                     throw new CommandException(Language.CGate.Error_DBAdd, command.ErrorCode,
                                                command.ErrorMessage);
@@ -666,7 +666,7 @@ namespace IxneNor.CBus.Commission.Services
 
                 await SendCommandAsync(command);
 
-                if (command.Result != CommandResult.OK)
+                if (command.Result != CommandResult.Success)
                 {
                     throw new CommandException(Language.CGate.Error_DBAdd, command.ErrorCode,
                                                command.ErrorMessage);
@@ -710,7 +710,7 @@ namespace IxneNor.CBus.Commission.Services
 
                 await SendCommandAsync(command);
 
-                if (command.Result != CommandResult.OK)
+                if (command.Result != CommandResult.Success)
                 {
                     throw new CommandException(Language.CGate.Error_DBDelete, command.ErrorCode,
                                                command.ErrorMessage);
@@ -751,7 +751,7 @@ namespace IxneNor.CBus.Commission.Services
 
             await SendCommandAsync(command);
 
-            if (command.Result != CommandResult.OK)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(Language.CGate.Error_DBCopySafe, command.ErrorCode,
                                            command.ErrorMessage);
@@ -821,7 +821,7 @@ namespace IxneNor.CBus.Commission.Services
 
             await SendCommandAsync(command);
 
-            if (command.Result != CommandResult.OK)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(Language.CGate.Error_DBCopySafe, command.ErrorCode,
                                            command.ErrorMessage);
@@ -854,7 +854,7 @@ namespace IxneNor.CBus.Commission.Services
 
             await SendCommandAsync(command);
 
-            if (command.Result != CommandResult.OK)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(Language.CGate.Error_DBGet, command.ErrorCode,
                                            command.ErrorMessage);
@@ -920,7 +920,7 @@ namespace IxneNor.CBus.Commission.Services
 
                 await SendCommandAsync(command);
 
-                if (command.Result != CommandResult.OK)
+                if (command.Result != CommandResult.Success)
                 {
                     throw new CommandException(Language.CGate.Error_DBGet, command.ErrorCode,
                                                command.ErrorMessage);
@@ -964,11 +964,11 @@ namespace IxneNor.CBus.Commission.Services
 
             Dictionary<string, string> result;
 
-            if (command.Result == CommandResult.OK)
+            if (command.Result == CommandResult.Success)
             {
                 result = ParseDBGetResponse(command.Response);
             }
-            else if (command.Result == CommandResult.DataError && command.ErrorCode == 401)
+            else if (command.Result == CommandResult.Failure && command.ErrorCode == 401)
             {
                 // A DataError with code 401 is returned as an empty dictionary instead of being
                 // thrown. Every other non-OK result is logged and raised as a CommandException.
@@ -1015,7 +1015,7 @@ namespace IxneNor.CBus.Commission.Services
 
             await SendCommandAsync(command);
 
-            if (command.Result != CommandResult.OK)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(Language.CGate.Error_DBGet, command.ErrorCode,
                                            command.ErrorMessage);

@@ -35,7 +35,7 @@ namespace IxneNor.CBus.Commission.Services
 				{
 					null => DialogReason.None,
 					false => DialogReason.Cancel,
-					true => DialogReason.OK,
+					true => DialogReason.Ok,
 				};
 
 				return new DialogResult
@@ -75,7 +75,7 @@ namespace IxneNor.CBus.Commission.Services
 				{
 					null => DialogReason.None,
 					false => DialogReason.Cancel,
-					true => DialogReason.OK,
+					true => DialogReason.Ok,
 				};
 
 				return new DialogResult

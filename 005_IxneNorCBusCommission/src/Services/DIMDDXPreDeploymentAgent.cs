@@ -336,7 +336,7 @@ namespace IxneNor.CBus.Commission.Services
         {
             var dimmingModeConflictViewModel = new DimmingModeConflictViewModel(conflictModel);
 
-            var secondaryWindowArgs = new SecondaryWindowArgs(SecondaryWindow.DimmingModeConflict, dimmingModeConflictViewModel);
+            var secondaryWindowArgs = new SecondaryWindowArgs(SecondaryWindow.DimmerModeConflict, dimmingModeConflictViewModel);
 
             var result = await Interactions.DisplaySecondaryWindow.Handle(secondaryWindowArgs);
             // Convert.ToBoolean returns false for a null result, so closing the window without an

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using IxneNor.CBus.Interfaces;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.CGate.CommandApi;

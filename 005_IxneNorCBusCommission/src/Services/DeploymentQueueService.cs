@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using IxneNor.CBus.CGate.CommandApi;
 using IxneNor.CBus.Commission.Classes;
 using IxneNor.CBus.Core.Classes;
-using IxneNor.CBus.Core.Classes.Queue;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.PropertyEditor;
 using IxneNor.CBus.Services;
@@ -430,8 +429,8 @@ namespace IxneNor.CBus.Commission.Services
                 // No line number, line or short address is given, and the extract type is
                 // NetworkExt, so this job targets the gateway's network-level parameters.
                 var job = new ExtractDaliLineJob(CGate, networkservice, projectname, networkaddress, deviceaddress, -1, hsg
-                    , DaliExtractType.NetworkExt
-                    , DaliLine.None
+                    , DaliExtractType.EXT_ONLY
+                    , DaliLine.BOTH
                     , null
                     , copyProjectToNetwork, cmdid, linename);
                 return job;

@@ -1,6 +1,4 @@
 using IxneNor.CBus.Commission.Interfaces;
-using IxneNor.CBus.Commission.Models;
-using IxneNor.CBus.Commission.Utilities;
 using IxneNor.CBus.Services;
 using System;
 using System.Collections.Immutable;
@@ -62,7 +60,7 @@ namespace IxneNor.CBus.Commission.Services
 
             // Every branch ends with this save and the devices-changed event.
             await CGate.SendProjectSaveAsync(projectservice.CurrentProject.Name);
-            InvokeProjectDevicesChangedEvent(networkaddress, OperationTypes.Add);
+            InvokeProjectDevicesChangedEvent(networkaddress, OperationTypes.Added);
         }
     }
 }

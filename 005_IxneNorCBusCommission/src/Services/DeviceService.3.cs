@@ -685,7 +685,7 @@ namespace IxneNor.CBus.Commission.Services
                 await livenetworkservice.StartDaliNetworkRetrieveReconcileScan(networkaddress, deviceaddress, linenumber, finalTargetShortAddress);
 
                 var daliNetwork = livenetworkservice.LookupLiveDaliNetwork(networkaddress, deviceaddress, linenumber);
-                bool targetedScanFailed = daliNetwork == null || !String.IsNullOrEmpty(daliNetwork.ErrorMessage) || daliNetwork.ScanStatus == NetworkScanStatus.ScanFailed;
+                bool targetedScanFailed = daliNetwork == null || !String.IsNullOrEmpty(daliNetwork.ErrorMessage) || daliNetwork.ScanStatus == NetworkScanStatus.Error;
                 if (targetedScanFailed)
                 {
                     throw new ReconcileException(Error_Dali_Reconcile_FailedTargetReconcileScan);

@@ -331,7 +331,7 @@ namespace IxneNor.CBus.Commission.Services
 
                 // NOTE: Remove is always executed in mode 0 because only a tool triggered command can determine;
                 //       the other network is the one scanned and all addresses should be removed if possible
-                var execMode = DaliConstants.DaliExecMode.Mode0;
+                var execMode = DaliConstants.DaliExecMode.AUTO;
                 // One command removes every address in the bitmask at once. Only afterwards are
                 // the in-memory entries reset one by one.
                 await CGate.SendDaliRemoveManyCommandAsync(objectId, DaliConstants.ToDaliLineEnum(lineNumber), addressHexBitMask, execMode);

@@ -225,7 +225,7 @@ namespace IxneNor.CBus.Commission.Services
                 ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs
                 {
                     NetworkAddress = networkaddress,
-                    Operation = OperationTypes.Edit
+                    Operation = OperationTypes.Edited
                 });
             }
             catch (CommandException ex)
@@ -261,14 +261,14 @@ namespace IxneNor.CBus.Commission.Services
 
                 if (channelsFeatureTypes.Contains(DaliCatalogChannelType.DALI_LINE_DIMMING_CHANNEL))
                 {
-                    _supportedDeviceTypes.DeviceTypes.Add(DaliDeviceType.DALI_DEVICE_TYPE_LED);
+                    _supportedDeviceTypes.DeviceTypes.Add(DaliDeviceType.LED);
                 }
 
                 // Any one of the valid emergency catalog types is enough to mark the channel as
                 // emergency.
                 if (DaliConstants.ValidEmergencyCatalogChannelTypes.Intersect(channelsFeatureTypes).Any())
                 {
-                    _supportedDeviceTypes.DeviceTypes.Add(DaliDeviceType.DALI_DEVICE_TYPE_EMERGENCY);
+                    _supportedDeviceTypes.DeviceTypes.Add(DaliDeviceType.EMERGENCY);
                 }
 
                 if (channelsFeatureTypes.Contains(DaliCatalogChannelType.DALI_LINE_RELAY_CHANNEL))
@@ -325,7 +325,7 @@ namespace IxneNor.CBus.Commission.Services
                     await CGate.SendDaliSetCommandAsync(sessionid, $"{channelOid}/daliEcg/ledParams207", ledParamsJson);
                 }
 
-                if (_supportedDeviceTypes.DeviceTypes.Contains(DaliDeviceType.DALI_DEVICE_TYPE_EMERGENCY))
+                if (_supportedDeviceTypes.DeviceTypes.Contains(DaliDeviceType.EMERGENCY))
                 {
                     // isSwitched is true only when neither the AUTO nor the MANT emergency channel
                     // type is present.

@@ -2,45 +2,13 @@ using Flurl;
 
 using Newtonsoft.Json;
 
-using IxneNor.CBus.Commission.Dialogs;
-using IxneNor.CBus.Commission.Dialogs.Groups;
-using IxneNor.CBus.Commission.Dialogs.Views;
-using IxneNor.CBus.Commission.Services.Language;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Core.Classes;
 using IxneNor.CBus.Core.Exceptions;
-using IxneNor.CBus.Core.FileHandler;
 using IxneNor.CBus.Models;
-using IxneNor.CBus.Models.Certificates;
 using IxneNor.CBus.Models.Dali;
-using IxneNor.CBus.Models.Common;
-using IxneNor.CBus.Models.CustomButton;
-using IxneNor.CBus.Models.Dictionaries;
-using IxneNor.CBus.Models.DoubleBinding;
-using IxneNor.CBus.Models.Eula;
-using IxneNor.CBus.Models.Groups;
-using IxneNor.CBus.Models.History;
-using IxneNor.CBus.Models.PowerSaving;
-using IxneNor.CBus.Models.Project;
-using IxneNor.CBus.Models.Security;
-using IxneNor.CBus.Models.Sequence;
-using IxneNor.CBus.Models.Services;
-using IxneNor.CBus.Models.System;
-using IxneNor.CBus.Models.Triggers;
 using IxneNor.CBus.Services;
-using IxneNor.Brand;
 using IxneNor.CBus.CGate.CommandApi;
-using IxneNor.CBus.CGate.CommandApi.Results;
-using IxneNor.CBus.CGate.CommandApi.Results.AccessControl;
-using IxneNor.CBus.CGate.CommandApi.Results.Certificates;
-using IxneNor.CBus.CGate.CommandApi.Results.DALI;
-using IxneNor.CBus.CGate.CommandApi.Results.DoubleBinding;
-using IxneNor.CBus.CGate.CommandApi.Results.History;
-using IxneNor.CBus.CGate.CommandApi.Results.PowerSaving;
-using IxneNor.CBus.CGate.CommandApi.Results.System;
-using IxneNor.CBus.CGate.CommandApi.Results.Triggers;
-using IxneNor.CBus.CGate.ConnectApi;
-using Quartz;
 
 using System;
 using System.Collections.Concurrent;
@@ -49,20 +17,10 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using CBus.Quartz;
 using DynamicData.Binding;
 using GongSolutions.Wpf.DragDrop;
-using GongSolutions.Wpf.DragDrop.Utilities;
-using IxneNor.CBus.Commission.Dialogs.Models;
-using IxneNor.CBus.Models.Application;
-using IxneNor.CBus.Core.Extensions;
 using IxneNor.CBus.Language;
-using IxneNor.CBus.Models.Commissioning.LDTMDLs;
-using IxneNor.CBus.Services.PropertyEditor;
-using IxneNor.CBus.Services.PropertyEditor.Builder;
-using IxneNor.CBus.CGate.CommandApi.Results.ECG;
 using Exception = System.Exception;
-using static IxneNor.CBus.Models.SecureProjectOpenedEvent;
 
 namespace IxneNor.CBus.Commission.Services
 {
@@ -283,7 +241,7 @@ namespace IxneNor.CBus.Commission.Services
                     );
                 }
 
-                if (supportedDeviceTypes.DeviceTypes.Contains(DaliDeviceType.LED_MODULE))
+                if (supportedDeviceTypes.DeviceTypes.Contains(DaliDeviceType.LED))
                 {
                     var newLedParamsResponse207 = await CGate.SendDaliGetCommandAsync(
                         sessionId,

@@ -85,7 +85,7 @@ public partial class DeviceService : BaseDataService, IDeviceService
             }
 
             // LED and emergency parameters are required only when the device reports that type.
-            if (supportedDeviceTypeResponse.DeviceTypes.Contains(DaliDeviceType.Led) && ecgResponse.LedParams207 == null)
+            if (supportedDeviceTypeResponse.DeviceTypes.Contains(DaliDeviceType.LED) && ecgResponse.LedParams207 == null)
             {
                 Log.Error(
                     "LedParams207 has not been read, ie. full scan not complete ExtractDaliDevice_PreValidateLineDeviceAsync");
@@ -93,7 +93,7 @@ public partial class DeviceService : BaseDataService, IDeviceService
                     "LedParams207"));
             }
 
-            if (supportedDeviceTypeResponse.DeviceTypes.Contains(DaliDeviceType.Emergency) &&
+            if (supportedDeviceTypeResponse.DeviceTypes.Contains(DaliDeviceType.EMERGENCY) &&
                 ecgResponse.EmergencyParams202 == null)
             {
                 Log.Error(

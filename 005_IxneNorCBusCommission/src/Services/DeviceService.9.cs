@@ -3,11 +3,8 @@ using System.Threading.Tasks;
 using IxneNor.CBus.CGate;
 using IxneNor.CBus.Services;
 using ReactiveUI;
-using CBus.Models;
-using CBus.Services.CGateDBModels;
 using System.Dynamic;
 using IxneNor.CBus.Commission.Interfaces;
-using IxneNor.CBus.Commission.Models;
 
 namespace IxneNor.CBus.Commission.Services;
 
@@ -52,6 +49,6 @@ public partial class DeviceService : BaseDataService, IDeviceService
         await CGate.SendProjectSaveAsync(projectservice.CurrentProject.Name);
 
         // Listeners are told only after the project is saved.
-        InvokeProjectDevicesChangedEvent(networkaddress, OperationTypes.Modified);
+        InvokeProjectDevicesChangedEvent(networkaddress, OperationTypes.Edited);
     }
 }

@@ -1,10 +1,5 @@
 using ReactiveUI;
-using IxneNor.CBus.Commission.Extensions;
 using IxneNor.CBus.Commission.Interfaces;
-using IxneNor.CBus.Commission.Messages;
-using IxneNor.CBus.Commission.Models;
-using IxneNor.CBus.Commission.Services.Interfaces;
-using IxneNor.CBus.Commission.Swl.ViewModels.Dialogs;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Models.Dali.ExtParams;
@@ -176,7 +171,7 @@ namespace IxneNor.CBus.Commission.Services
 
                 //Trigger Events  
 
-                ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = networkAddress, Operation = OperationTypes.Create });
+                ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = networkAddress, Operation = OperationTypes.Added });
             }
             addingdevices.OnNext(false);
             Log.Trace("Exited AddDevice");
@@ -302,7 +297,7 @@ namespace IxneNor.CBus.Commission.Services
 
                 await CGate.SendProjectSaveAsync(projectservice.CurrentProject.Name);
                 //Trigger Events 
-                ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = networkAddress, Operation = OperationTypes.Create });
+                ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = networkAddress, Operation = OperationTypes.Added });
                 addingdevices.OnNext(false);
                 Log.Trace("Exited AddNACDevices");
             }
@@ -405,7 +400,7 @@ namespace IxneNor.CBus.Commission.Services
                 }
 
                 //Trigger Events 
-                ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = networkAddress, Operation = OperationTypes.Create });
+                ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = networkAddress, Operation = OperationTypes.Added });
                 addingdevices.OnNext(false);
                 Log.Trace("Exited AddMultipleDevice");
             }
@@ -464,7 +459,7 @@ namespace IxneNor.CBus.Commission.Services
             await CGate.SendProjectSaveAsync(projectservice.CurrentProject.Name);
 
             //Trigger Events 
-            ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = networkaddress, Operation = OperationTypes.Update });
+            ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = networkaddress, Operation = OperationTypes.Edited });
         }
 
         public async Task<bool> ConvertUnit(int networkaddress, int? unitaddress, string unittype, string cataloguenumber)
@@ -491,7 +486,7 @@ namespace IxneNor.CBus.Commission.Services
                 await CGate.SendProjectSaveAsync(projectservice.CurrentProject.Name);
 
                 //Trigger Events 
-                ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = networkaddress, Operation = OperationTypes.Update });
+                ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = networkaddress, Operation = OperationTypes.Edited });
 
                 return true;
             }
@@ -549,7 +544,7 @@ namespace IxneNor.CBus.Commission.Services
             }
             await this.CGate.SendProjectSaveAsync(projectservice.CurrentProject.Name);
             //Trigger Events 
-            ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = networkaddress, Operation = OperationTypes.Update });
+            ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = networkaddress, Operation = OperationTypes.Edited });
         }
 
         public async Task DeleteBridgeDevices(List<int> ConnectedBridgeNetworkaddresses, int unitaddress)
@@ -575,7 +570,7 @@ namespace IxneNor.CBus.Commission.Services
                     await CGate.SendDBDeleteCommandAsync($"{connectednetworkaddress}/p/{unitaddress}");
                     await this.CGate.SendProjectSaveAsync(projectservice.CurrentProject.Name);
                     //Trigger Events 
-                    ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = connectednetworkaddress, Operation = OperationTypes.Update });
+                    ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = connectednetworkaddress, Operation = OperationTypes.Edited });
                 }
 
             }
@@ -600,7 +595,7 @@ namespace IxneNor.CBus.Commission.Services
                 await CGate.SendProjectSaveAsync(projectservice.CurrentProject.Name);
 
                 //Trigger Events 
-                ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = networkaddress, Operation = OperationTypes.Rename });
+                ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = networkaddress, Operation = OperationTypes.Edited });
 
                 // Lines are rebuilt only after the save and the rename event, once the unit holds
                 // its new address.

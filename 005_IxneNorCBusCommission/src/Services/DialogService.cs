@@ -62,7 +62,7 @@ public class DialogService : BaseService, IDialogService
 
         // ConfigureAwait(true) resumes on the captured context, so callers can touch UI state
         // after awaiting the result.
-        return await this.ShowCustomDialogAsync(Common.Confirmation, caption, message, buttons, defaultbutton, DialogType.Question, options).ConfigureAwait(true);
+        return await this.ShowCustomDialogAsync(Common.Confirmation, caption, message, buttons, defaultbutton, DialogType.Confirmation, options).ConfigureAwait(true);
     }
 
     /// <summary>
@@ -209,12 +209,12 @@ public class DialogService : BaseService, IDialogService
     {
         // Two buttons, so this dialog is never suppressed as a duplicate. Cancel is the default
         // button.
-        DialogButton[] buttons = new DialogButton[] { DialogButton.ContinueAbort, DialogButton.Cancel };
+        DialogButton[] buttons = new DialogButton[] { DialogButton.Continue, DialogButton.Cancel };
         DialogResult? result = await this.ShowCustomDialogAsync(Common.Error_ContinueOrAbort, caption, message, buttons, DialogButton.Cancel, DialogType.Error, options).ConfigureAwait(true);
 
         // Only the continue reason counts as true. Cancel, closing the window, a suppressed
         // duplicate or a failure all give false.
-        return result?.Reason == DialogReason.DoContinueActionDialog;
+        return result?.Reason == DialogReason.Continue;
     }
 
     /// <summary>
@@ -225,11 +225,11 @@ public class DialogService : BaseService, IDialogService
     /// <param name="options"></param>
     public async Task<bool> ShowErrorWithRetryExitDialogAsync(string caption, string message, DialogOptions? options = null)
     {
-        DialogButton[] buttons = new DialogButton[] { DialogButton.RetryExit, DialogButton.Exit };
+        DialogButton[] buttons = new DialogButton[] { DialogButton.Retry, DialogButton.Exit };
         DialogResult? result = await this.ShowCustomDialogAsync(Common.Error, caption, message, buttons, DialogButton.Exit, DialogType.Error, options).ConfigureAwait(true);
 
         // Only the retry reason gives true. Exit, a failure or a suppressed dialog give false.
-        return result?.Reason == DialogReason.DoRetryActionDialog;
+        return result?.Reason == DialogReason.Retry;
     }
 
     /// <summary>

@@ -12,7 +12,6 @@ namespace IxneNor.CBus.Commission.Services
     using ReactiveUI;
     using Splat;
     using IxneNor.CBus.Core.Classes;
-    using IxneNor.CBus.Core.Interactions;
     using IxneNor.CBus.Commission.ViewModels;
     using IxneNor.CBus.Models;
     using IxneNor.CBus.Services;
@@ -147,7 +146,7 @@ namespace IxneNor.CBus.Commission.Services
                         var bootloader = new BootLoaderFirmwareDeviceViewModel
                         {
                             DeviceInstanceId = (string)device.GetPropertyValue("DeviceID"),
-                            OperatingMode = FirmwareOperatingMode.Bootloader,
+                            OperatingMode = FirmwareOperatingMode.BootLoader,
                             SerialPortId = string.Empty,
                         };
                         devicelist.Add(bootloader);
@@ -189,7 +188,7 @@ namespace IxneNor.CBus.Commission.Services
                     {
                         Description = usbdev.Description,
                         DeviceInstanceId = usbdev.PnpDeviceId,
-                        OperatingMode = FirmwareOperatingMode.Diagnostic,
+                        OperatingMode = FirmwareOperatingMode.Normal,
                         SerialPortId = usbdev.SerialPortId,
                     };
                 }
@@ -199,7 +198,7 @@ namespace IxneNor.CBus.Commission.Services
                     {
                         Description = usbdev.Description,
                         DeviceInstanceId = usbdev.PnpDeviceId,
-                        OperatingMode = FirmwareOperatingMode.Diagnostic,
+                        OperatingMode = FirmwareOperatingMode.Normal,
                         SerialPortId = usbdev.SerialPortId,
                     };
                 }
@@ -214,7 +213,7 @@ namespace IxneNor.CBus.Commission.Services
                         {
                             Description = usbdev.Description,
                             DeviceInstanceId = usbdev.PnpDeviceId,
-                            OperatingMode = FirmwareOperatingMode.Diagnostic,
+                            OperatingMode = FirmwareOperatingMode.Normal,
                             SerialPortId = usbdev.SerialPortId,
                         };
                     }
@@ -224,7 +223,7 @@ namespace IxneNor.CBus.Commission.Services
                         {
                             Description = usbdev.Description,
                             DeviceInstanceId = usbdev.PnpDeviceId,
-                            OperatingMode = FirmwareOperatingMode.Diagnostic,
+                            OperatingMode = FirmwareOperatingMode.Normal,
                             SerialPortId = usbdev.SerialPortId,
                         };
                     }
@@ -235,7 +234,7 @@ namespace IxneNor.CBus.Commission.Services
                     {
                         Description = usbdev.Description,
                         DeviceInstanceId = usbdev.PnpDeviceId,
-                        OperatingMode = FirmwareOperatingMode.Diagnostic,
+                        OperatingMode = FirmwareOperatingMode.Normal,
                         SerialPortId = usbdev.SerialPortId,
                     };
                 }
@@ -317,18 +316,18 @@ namespace IxneNor.CBus.Commission.Services
             // different mode per family.
             if (vid == "166A" && pid == "0306")
             {
-                this.Log.Debug($"Detected DALI-2 Gateway in {FirmwareOperatingMode.Diagnostic} mode");
-                return FirmwareOperatingMode.Diagnostic;
+                this.Log.Debug($"Detected DALI-2 Gateway in {FirmwareOperatingMode.Normal} mode");
+                return FirmwareOperatingMode.Normal;
             }
             if (vid == "1FC9" && pid == "0135")
             {
-                this.Log.Debug($"Detected DALI-2 Gateway in {FirmwareOperatingMode.Bootloader} mode");
-                return FirmwareOperatingMode.Bootloader;
+                this.Log.Debug($"Detected DALI-2 Gateway in {FirmwareOperatingMode.BootLoader} mode");
+                return FirmwareOperatingMode.BootLoader;
             }
             if (vid == "15A2" && pid == "0073")
             {
-                this.Log.Debug($"Detected DALI-2 Gateway in {FirmwareOperatingMode.Flashloader} mode");
-                return FirmwareOperatingMode.Flashloader;
+                this.Log.Debug($"Detected DALI-2 Gateway in {FirmwareOperatingMode.FlashLoader} mode");
+                return FirmwareOperatingMode.FlashLoader;
             }
             throw new ArgumentException($"VID {vid} and PID {pid} is not a recognised DALI-2 Gateway mode");
         }
@@ -346,13 +345,13 @@ namespace IxneNor.CBus.Commission.Services
             }
             if (vid == "166A" && pid == "0402")
             {
-                this.Log.Debug($"Detected DIN output control device in {FirmwareOperatingMode.Diagnostic} mode");
-                return FirmwareOperatingMode.Diagnostic;
+                this.Log.Debug($"Detected DIN output control device in {FirmwareOperatingMode.Normal} mode");
+                return FirmwareOperatingMode.Normal;
             }
             if (vid == "15A2" && pid == "0073")
             {
-                this.Log.Debug($"Detected DIN output control device in {FirmwareOperatingMode.Bootloader} mode");
-                return FirmwareOperatingMode.Bootloader;
+                this.Log.Debug($"Detected DIN output control device in {FirmwareOperatingMode.BootLoader} mode");
+                return FirmwareOperatingMode.BootLoader;
             }
             throw new ArgumentException($"VID {vid} and PID {pid} is not a recognised DIN output control mode");
         }
@@ -370,13 +369,13 @@ namespace IxneNor.CBus.Commission.Services
             }
             if (vid == "166A" && pid == "0502")
             {
-                this.Log.Debug($"Detected key input device in {FirmwareOperatingMode.Diagnostic} mode");
-                return FirmwareOperatingMode.Diagnostic;
+                this.Log.Debug($"Detected key input device in {FirmwareOperatingMode.Normal} mode");
+                return FirmwareOperatingMode.Normal;
             }
             if (vid == "15A2" && pid == "0073")
             {
-                this.Log.Debug($"Detected key input device in {FirmwareOperatingMode.Bootloader} mode");
-                return FirmwareOperatingMode.Bootloader;
+                this.Log.Debug($"Detected key input device in {FirmwareOperatingMode.BootLoader} mode");
+                return FirmwareOperatingMode.BootLoader;
             }
             throw new ArgumentException($"VID {vid} and PID {pid} is not a recognised key input mode");
         }
@@ -388,7 +387,7 @@ namespace IxneNor.CBus.Commission.Services
             if (this.IsUpgrading)
             {
                 this.Log.Warn("Active firmware updates found - denying close request");
-                interaction.SetOutput(new ProjectClosingNotification(false, ProjectComponents.Projects));
+                interaction.SetOutput(new ProjectClosingNotification(false, ProjectComponents.FirmwareUpdate));
             }
             else
             {
@@ -440,7 +439,7 @@ namespace IxneNor.CBus.Commission.Services
             {
                 return new Dali2GatewayFirmwareDeviceViewModel(null, null, null)
                 {
-                    OperatingMode = FirmwareOperatingMode.Bootloader,
+                    OperatingMode = FirmwareOperatingMode.BootLoader,
                 };
             }
 
@@ -449,7 +448,7 @@ namespace IxneNor.CBus.Commission.Services
                 this.Log.Debug("flashloader = true");
                 return new Dali2GatewayFirmwareDeviceViewModel(null, null, null)
                 {
-                    OperatingMode = FirmwareOperatingMode.Flashloader,
+                    OperatingMode = FirmwareOperatingMode.FlashLoader,
                 };
             }
 
@@ -458,7 +457,7 @@ namespace IxneNor.CBus.Commission.Services
             var gdata = this.GetSerialDeviceInfoFromWMI(vid, pid) ?? throw new Exception("Could not locate C-Bus DALI-2 Gateway device");
 
             this.Log.Debug(gdata.ToString());
-            var opmode = FirmwareOperatingMode.Diagnostic;
+            var opmode = FirmwareOperatingMode.Normal;
             this.Log.Debug($"OperatingMode = {opmode}");
             return new Dali2GatewayFirmwareDeviceViewModel(null, null, null)
             {
@@ -501,7 +500,7 @@ namespace IxneNor.CBus.Commission.Services
             {
                 DeviceInstanceId = deviceid,
                 Description = edlt.Description,
-                OperatingMode = FirmwareOperatingMode.Diagnostic,
+                OperatingMode = FirmwareOperatingMode.Normal,
                 SerialPortId = edlt.SerialPortId,
             };
         }

@@ -5,8 +5,6 @@ using Splat;
 using IxneNor.CBus.Commission.Interfaces;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Core.Classes;
-using IxneNor.CBus.Core.Extensions;
-using IxneNor.CBus.Core.Logging;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Models.Dali;
@@ -14,11 +12,8 @@ using IxneNor.CBus.Models.Dali.ExtParams;
 using IxneNor.CBus.Services;
 using IxneNor.CBus.CGate;
 using IxneNor.CBus.CGate.CommandApi;
-using IxneNor.CBus.Services.Base;
-using IxneNor.CBus.Services.EventArgs;
 using IxneNor.CBus.Services.Interfaces;
 using IxneNor.CBus.Services.Interfaces.Queue;
-using IxneNor.CBus.Services.Queue;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
 using System;
 using System.Collections.Concurrent;
@@ -32,9 +27,7 @@ using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive;
-using IxneNor.CBus.Services.Behaviour;
 using System.Text.Json;
-using Switch = IxneNor.CBus.Core.Extensions.Switch;
 
 namespace IxneNor.CBus.Commission.Services
 {
@@ -147,7 +140,7 @@ namespace IxneNor.CBus.Commission.Services
                     userstopped = true;
                 livenetwork.ErrorMessage = scex.ServerMessage;
                 livenetwork.ErrorCode = scex.ServerCode;
-                livenetwork.ScanStatus = NetworkScanStatus.CompletedError;
+                livenetwork.ScanStatus = NetworkScanStatus.Error;
             }
             catch (CommandCancelledException)
             {
@@ -183,7 +176,7 @@ namespace IxneNor.CBus.Commission.Services
             // The status leaves InProgress before the command is cancelled, so any progress line
             // still in flight is ignored by OnNetSyncProgress.
             livenetwork.NetSyncStatus = NetSyncCommandStatus.Completed;
-            livenetwork.ScanStatus = NetworkScanStatus.Stopped;
+            livenetwork.ScanStatus = NetworkScanStatus.None;
 
             try
             {
@@ -459,12 +452,12 @@ namespace IxneNor.CBus.Commission.Services
                     try
                     {
                         var device = livenetwork.GetOrCreateDevice(Convert.ToInt32(address));
-                        device.ScanStage = DeviceScanStage.Network;
+                        device.ScanStage = DeviceScanStage.Address1;
                     }
                     catch (FormatException) { }
                 }
 
-                livenetwork.NetSyncStatus = NetSyncCommandStatus.InProgress;
+                livenetwork.NetSyncStatus = NetSyncCommandStatus.Started;
                 return;
             }
 
@@ -482,7 +475,7 @@ namespace IxneNor.CBus.Commission.Services
                             device.PartName = "DUPLICATE";
                             device.IsDuplicateAddress = true;
                             device.IsScanComplete = true;
-                            device.ScanStage = DeviceScanStage.Complete;
+                            device.ScanStage = DeviceScanStage.Done;
                         }
                     }
                     catch (FormatException) { }
@@ -511,7 +504,7 @@ namespace IxneNor.CBus.Commission.Services
                         if (serials.Count() == 1)
                         {
                             device.Serial = SerialNumberUtilities.CGateToDisplay(serials.FirstOrDefault());
-                            device.ScanStage = DeviceScanStage.Serial;
+                            device.ScanStage = DeviceScanStage.SerialReceived;
                         }
                         else if (serials.Count() > 1)
                         {
@@ -543,7 +536,7 @@ namespace IxneNor.CBus.Commission.Services
                     try
                     {
                         var device = livenetwork.GetOrCreateDevice(Convert.ToInt32(address));
-                        device.ScanStage = DeviceScanStage.UnitNetwork;
+                        device.ScanStage = DeviceScanStage.Address2;
                     }
                     catch (FormatException) { }
                 }
@@ -565,7 +558,7 @@ namespace IxneNor.CBus.Commission.Services
                             device.PartName = Networks.Device_DuplicateAddress;
                             device.IsDuplicateAddress = true;
                             device.IsScanComplete = true;
-                            device.ScanStage = DeviceScanStage.Complete;
+                            device.ScanStage = DeviceScanStage.Done;
                         }
                     }
                     catch (FormatException) { }
@@ -595,7 +588,7 @@ namespace IxneNor.CBus.Commission.Services
                         device.Serial = serial;
                         device.CatalogNumber = catalog;
                         device.FirmwareVersion = version;
-                        device.ScanStage = DeviceScanStage.UnitSerial;
+                        device.ScanStage = DeviceScanStage.SyncDone;
                     }
                 }
                 catch (FormatException) { }
@@ -630,7 +623,7 @@ namespace IxneNor.CBus.Commission.Services
                         // units.
                         if (device != null && !device.IsDuplicateAddress)
                         {
-                            device.ScanStage = DeviceScanStage.Data;
+                            device.ScanStage = DeviceScanStage.ScanAttributesStarted;
                             // The data scan is queued behind the parsing work, not awaited here.
                             // CheckScanComplete runs after each device's scan, so the network can
                             // only finish once the last device reports complete.
@@ -742,7 +735,7 @@ namespace IxneNor.CBus.Commission.Services
                         //the unit keeps its address
                         livenetwork.AddUnravelResult(new UnravelResult(unit, unit)
                         {
-                            Outcome = UnravelOutcome.KeepOriginalAddress
+                            Outcome = UnravelOutcome.NOT_MOVED
                         });
                         return;
                     }
@@ -791,7 +784,7 @@ namespace IxneNor.CBus.Commission.Services
                     result.NewAddress = newAddress;
                 }
 
-                result.Outcome = UnravelOutcome.ReAddressed;
+                result.Outcome = UnravelOutcome.MOVED;
 
                 return;
             }
@@ -878,7 +871,7 @@ namespace IxneNor.CBus.Commission.Services
             // The scan is complete only when the sync command has returned, it did not fail, and
             // every device is complete. A failed scan keeps CompletedError.
             var complete = (network.NetSyncStatus == NetSyncCommandStatus.Completed) &&
-                       (network.ScanStatus != NetworkScanStatus.CompletedError) &&
+                       (network.ScanStatus != NetworkScanStatus.Error) &&
                        network.LiveDevices.Items.All(device => device.IsScanComplete);
 
             if (complete)
@@ -894,7 +887,7 @@ namespace IxneNor.CBus.Commission.Services
 
                 }
 
-                network.ScanStatus = NetworkScanStatus.CompletedOk;
+                network.ScanStatus = NetworkScanStatus.Completed;
             }
 
             Log.Trace("Exited (CheckScanComplete)");
@@ -932,7 +925,7 @@ namespace IxneNor.CBus.Commission.Services
 
             // The stages advance as each value is read, so the UI can show how far this device
             // got.
-            device.ScanStage = DeviceScanStage.PartName;
+            device.ScanStage = DeviceScanStage.PartNameReceived;
 
             var networkaddress = network.Address;
             var deviceaddress = device.Address;
@@ -941,13 +934,13 @@ namespace IxneNor.CBus.Commission.Services
                 var response = await CGate.SendGetCommandAsync($"//{projectservice.CurrentProject.Name}/{networkaddress}/p/{deviceaddress}", "NetVoltage", CommandPriority.Immediate);
                 var devicevoltage = response.FirstOrDefault().Value;
                 device.NetVoltage = devicevoltage;
-                device.ScanStage = DeviceScanStage.NetVoltage;
+                device.ScanStage = DeviceScanStage.NetVoltageReceived;
 
                 response = await CGate.SendGetCommandAsync($"//{projectservice.CurrentProject.Name}/{networkaddress}/p/{deviceaddress}", "PartName", CommandPriority.Immediate);
                 var partname = response.FirstOrDefault().Value;
 
                 device.PartName = partname;
-                device.ScanStage = DeviceScanStage.InbuiltPowerSupply;
+                device.ScanStage = DeviceScanStage.PartNameReceived;
 
                 // The group-agent reads run off the runner, so the next queued progress line is
                 // not held up by slow attribute and application reads. For the same reason the
@@ -1006,7 +999,7 @@ namespace IxneNor.CBus.Commission.Services
                         }
                         finally
                         {
-                            device.ScanStage = DeviceScanStage.Complete;
+                            device.ScanStage = DeviceScanStage.Done;
                             device.IsScanComplete = true;
                             CheckScanComplete(network);
                         }
@@ -1017,7 +1010,7 @@ namespace IxneNor.CBus.Commission.Services
             catch (Exception e)
             {
                 Log.Warn($"Exception scanning device {deviceaddress} on network {networkaddress}", e);
-                device.ScanStage = DeviceScanStage.Complete;
+                device.ScanStage = DeviceScanStage.Done;
                 device.IsScanComplete = true;
                 CheckScanComplete(network);
             }
@@ -1110,7 +1103,7 @@ namespace IxneNor.CBus.Commission.Services
         public async Task StartDaliNetworkReadOnlyScan(int networkaddress, int deviceaddress, int linenumber)
         {
             Log.Trace("Entered (StartDaliNetworkReadOnlyScan)");
-            await this.StartDaliNetworkScanExtractType(networkaddress, deviceaddress, linenumber, DaliConstants.DaliExtractType.SayHelloReadOnly);
+            await this.StartDaliNetworkScanExtractType(networkaddress, deviceaddress, linenumber, DaliConstants.DaliExtractType.READ_ONLY);
             Log.Trace("Exited (StartDaliNetworkReadOnlyScan)");
         }
 
@@ -1133,7 +1126,7 @@ namespace IxneNor.CBus.Commission.Services
 
             // One ScanAndExtract job extracts both lines of the gateway. The other line is then
             // filled from the session already extracted, with no second extraction.
-            await this.StartDaliNetworkScanExtractType(networkaddress, deviceaddress, linenumber, DaliConstants.DaliExtractType.ScanAndExtract, DaliConstants.DaliLine.BothLines);
+            await this.StartDaliNetworkScanExtractType(networkaddress, deviceaddress, linenumber, DaliConstants.DaliExtractType.FULL, DaliConstants.DaliLine.BOTH);
             await this.StartDaliNetworkAlreadyExtractedScan(networkaddress, deviceaddress, otherlinenumber);
 
             // This is looked up again because the other line may not have existed before; the
@@ -1158,35 +1151,35 @@ namespace IxneNor.CBus.Commission.Services
         public async Task StartDaliNetworkRescanFaultScan(int networkaddress, int deviceaddress, int linenumber)
         {
             Log.Trace("Entered (StartDaliNetworkRescanFaultScan)");
-            await this.StartDaliNetworkScanExtractType(networkaddress, deviceaddress, linenumber, DaliConstants.DaliExtractType.SayHelloRescanFault);
+            await this.StartDaliNetworkScanExtractType(networkaddress, deviceaddress, linenumber, DaliConstants.DaliExtractType.RESCAN_FAULT);
             Log.Trace("Exited (StartDaliNetworkRescanFaultScan)");
         }
 
         public async Task StartDaliNetworkCondQuickScan(int networkaddress, int deviceaddress, int linenumber)
         {
             Log.Trace("Entered (StartDaliNetworkCondQuickScan)");
-            await this.StartDaliNetworkScanExtractType(networkaddress, deviceaddress, linenumber, DaliConstants.DaliExtractType.SayHelloConditionalQuickScan);
+            await this.StartDaliNetworkScanExtractType(networkaddress, deviceaddress, linenumber, DaliConstants.DaliExtractType.COND_QUICK);
             Log.Trace("Exited (StartDaliNetworkCondQuickScan)");
         }
 
         public async Task StartDaliNetworkCondExtendedScan(int networkaddress, int deviceaddress, int linenumber)
         {
             Log.Trace("Entered (StartDaliNetworkCondExtendedScan)");
-            await this.StartDaliNetworkScanExtractType(networkaddress, deviceaddress, linenumber, DaliConstants.DaliExtractType.SayHelloConditionalExtended);
+            await this.StartDaliNetworkScanExtractType(networkaddress, deviceaddress, linenumber, DaliConstants.DaliExtractType.COND_EXTENDED);
             Log.Trace("Exited (StartDaliNetworkCondExtendedScan)");
         }
 
         public async Task StartDaliNetworkRetrieveReconcileScan(int networkaddress, int deviceaddress, int linenumber, int ecgShortAddress)
         {
             Log.Trace("Entered (StartDaliNetworkRetrieveReconcileScan)");
-            await this.StartDaliNetworkScanExtractType(networkaddress, deviceaddress, linenumber, DaliConstants.DaliExtractType.SayHelloRetrieveReconcileKeys, ecgShortAddress: ecgShortAddress);
+            await this.StartDaliNetworkScanExtractType(networkaddress, deviceaddress, linenumber, DaliConstants.DaliExtractType.RETRIEVE_RECONCILE, ecgShortAddress: ecgShortAddress);
             Log.Trace("Exited (StartDaliNetworkRetrieveReconcileScan)");
         }
 
         public async Task StartDaliNetworkRefreshStatusInfoScan(int networkaddress, int deviceaddress, int linenumber, int ecgShortAddress)
         {
             Log.Trace("Entered (StartDaliNetworkRefreshStatusInfoScan)");
-            await this.StartDaliNetworkScanExtractType(networkaddress, deviceaddress, linenumber, DaliConstants.DaliExtractType.SayHelloRefreshStatus, ecgShortAddress: ecgShortAddress);
+            await this.StartDaliNetworkScanExtractType(networkaddress, deviceaddress, linenumber, DaliConstants.DaliExtractType.REFRESH_STATUS_INFO, ecgShortAddress: ecgShortAddress);
             Log.Trace("Exited (StartDaliNetworkRefreshStatusInfoScan)");
         }
 
@@ -1345,7 +1338,7 @@ namespace IxneNor.CBus.Commission.Services
                 // FullScanSuccess is cleared before the job runs. It is set again only when the
                 // scan was not stopped, so a stopped or failed full scan never reads as
                 // successful.
-                if (extracttype == DaliConstants.DaliExtractType.ScanAndExtract)
+                if (extracttype == DaliConstants.DaliExtractType.FULL)
                 {
                     livedalinetwork.FullScanSuccess = false;
                 }
@@ -1354,7 +1347,7 @@ namespace IxneNor.CBus.Commission.Services
                 {
                     var extractline1 = extractline ?? DaliConstants.ToDaliLineEnum(linenumber);
                     string extractLineFriendlyName;
-                    if (extractline1 == DaliConstants.DaliLine.BothLines)
+                    if (extractline1 == DaliConstants.DaliLine.BOTH)
                     {
                         extractLineFriendlyName = (livedalinetwork.GatewayName ?? "Full Gateway") + " [BOTH Lines]";
                     }
@@ -1381,16 +1374,16 @@ namespace IxneNor.CBus.Commission.Services
 
                     livedalinetwork.ErrorMessage = sex.ServerMessage;
                     livedalinetwork.ErrorCode = sex.ServerCode;
-                    livedalinetwork.ScanStatus = NetworkScanStatus.CompletedError;
+                    livedalinetwork.ScanStatus = NetworkScanStatus.Error;
                 }
                 catch (CommandCancelledException)
                 {
                     userstopped = true;
                 }
 
-                if (!userstopped && extracttype == DaliConstants.DaliExtractType.ScanAndExtract)
+                if (!userstopped && extracttype == DaliConstants.DaliExtractType.FULL)
                 {
-                    livedalinetwork.FullScanSuccess = livedalinetwork.ScanStatus != NetworkScanStatus.CompletedError;
+                    livedalinetwork.FullScanSuccess = livedalinetwork.ScanStatus != NetworkScanStatus.Error;
                 }
             }
 
@@ -1482,7 +1475,7 @@ namespace IxneNor.CBus.Commission.Services
                         // Devices read from the session are already fully known, so they are
                         // marked complete at once and CheckDaliScanComplete does not wait on them.
                         dalidevice.IsScanComplete = true;
-                        dalidevice.ScanStage = DeviceScanStage.Complete;
+                        dalidevice.ScanStage = DeviceScanStage.Done;
                         liveDaliNetwork.AddOrReplaceDevice(dalidevice);
                     }
                     catch (Exception ex)
@@ -1686,7 +1679,7 @@ namespace IxneNor.CBus.Commission.Services
             // The status leaves InProgress first, so OnDaliExtractProgress ignores anything that
             // arrives after the stop.
             livedalinetwork.DaliQuickScanStatus = DaliQuickScanCommandStatus.Completed;
-            livedalinetwork.ScanStatus = NetworkScanStatus.Stopped;
+            livedalinetwork.ScanStatus = NetworkScanStatus.None;
 
             try
             {
@@ -1827,7 +1820,7 @@ namespace IxneNor.CBus.Commission.Services
             // The line is complete only when the extraction has finished, it did not fail, and
             // every listed device is complete. An empty device list counts as all complete.
             var complete = network.DaliQuickScanStatus == DaliQuickScanCommandStatus.Completed &&
-                           network.ScanStatus != NetworkScanStatus.CompletedError &&
+                           network.ScanStatus != NetworkScanStatus.Error &&
                            network.LiveDaliDevices.Items.All(device => device.IsScanComplete);
 
             if (complete)
@@ -1845,7 +1838,7 @@ namespace IxneNor.CBus.Commission.Services
 
                 }
 
-                network.ScanStatus = NetworkScanStatus.CompletedOk;
+                network.ScanStatus = NetworkScanStatus.Completed;
             }
 
             Log.Trace("Exited (CheckDaliScanComplete)");

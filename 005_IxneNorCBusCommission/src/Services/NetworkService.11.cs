@@ -8,17 +8,14 @@ using System.Reactive.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
-using CBus.Commission.Properties;
 
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Services;
-using IxneNor.CBus.Events;
 
 using NLog;
 
 using ReactiveUI;
-using IxneNor.CBus.Core.Enumerations;
 
 namespace IxneNor.CBus.Commission.Services
 {

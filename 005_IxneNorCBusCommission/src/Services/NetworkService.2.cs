@@ -108,7 +108,7 @@ namespace IxneNor.CBus.Commission.Services
         {
             if (networkscache.Lookup(networkaddress) is { HasValue: true, Value: { } network })
             {
-                network.InterfaceState = CBus.Core.NetworkInterfaceState.Closed;
+                network.InterfaceState = CBus.Core.NetworkInterfaceState.CLOSED;
             }
         }
 
@@ -151,7 +151,7 @@ namespace IxneNor.CBus.Commission.Services
         public IEnumerable<int> GetBridgedNetworks(int networkaddress)
         {
             var filteredBridgeNetwork = networkscache.Items.Where(x =>
-                CommissionConstants.NetworkTypes[CreateNetworkType.Bridge] == x.InterfaceType.ToLowerInvariant());
+                CommissionConstants.NetworkTypes[CreateNetworkType.BRIDGE] == x.InterfaceType.ToLowerInvariant());
 
             // Each bridge's parent is the "nearsidenetwork" number taken from its interface
             // address. Single() throws unless the pattern matches exactly once, and the conversion
@@ -211,7 +211,7 @@ namespace IxneNor.CBus.Commission.Services
             IEnumerable<int> childBridgeNetwork = Enumerable.Empty<int>();
             try
             {
-                var filteredBridgeNetwork = networkscache.Items.Where(x => CommissionConstants.NetworkTypes[CreateNetworkType.Bridge]
+                var filteredBridgeNetwork = networkscache.Items.Where(x => CommissionConstants.NetworkTypes[CreateNetworkType.BRIDGE]
                 == x.InterfaceType.ToLowerInvariant());
                 var networktree = filteredBridgeNetwork.ToList().ToTree(item => item.Address, findparent
                 => Convert.ToInt32(RegexBridgedInterfacePath.Matches(findparent.InterfaceAddress).Single().Groups["nearsidenetwork"].Value), ObservableNetworksCache);
@@ -257,10 +257,10 @@ namespace IxneNor.CBus.Commission.Services
             Array.Fill(uuid, value: "0xff");
             string remoteNetworkPath = string.Join(" ", uuid);
             var filteredBridgeNetwork = networkscache.Items.Where(x =>
-               CommissionConstants.NetworkTypes[CreateNetworkType.Bridge] == x.InterfaceType.ToLowerInvariant());
+               CommissionConstants.NetworkTypes[CreateNetworkType.BRIDGE] == x.InterfaceType.ToLowerInvariant());
 
             var filteredRemainingNetwork = networkscache.Items.Where(x =>
-                CommissionConstants.NetworkTypes[CreateNetworkType.Bridge] != x.InterfaceType.ToLowerInvariant());
+                CommissionConstants.NetworkTypes[CreateNetworkType.BRIDGE] != x.InterfaceType.ToLowerInvariant());
 
             var networktree = filteredBridgeNetwork.ToList().ToTree(item => item.Address, findparent =>
            Convert.ToInt32(RegexBridgedInterfacePath.Matches(findparent.InterfaceAddress).Single().Groups["nearsidenetwork"].Value), ObservableNetworksCache);
@@ -365,10 +365,10 @@ namespace IxneNor.CBus.Commission.Services
         {
             Dictionary<int, string> result = new();
             var filteredBridgeNetwork = networkscache.Items.Where(x =>
-               CommissionConstants.NetworkTypes[CreateNetworkType.Bridge] == x.InterfaceType.ToLowerInvariant());
+               CommissionConstants.NetworkTypes[CreateNetworkType.BRIDGE] == x.InterfaceType.ToLowerInvariant());
 
             var filteredRemainingNetwork = networkscache.Items.Where(x =>
-                CommissionConstants.NetworkTypes[CreateNetworkType.Bridge] != x.InterfaceType.ToLowerInvariant());
+                CommissionConstants.NetworkTypes[CreateNetworkType.BRIDGE] != x.InterfaceType.ToLowerInvariant());
 
             var networktree = filteredBridgeNetwork.ToList().ToTree(item => item.Address, findparent =>
            Convert.ToInt32(RegexBridgedInterfacePath.Matches(findparent.InterfaceAddress).Single().Groups["nearsidenetwork"].Value), ObservableNetworksCache);

@@ -20,8 +20,8 @@ namespace IxneNor.CBus.Commission.Services
         {
             // Only the interface type is lower-cased, so the BRIDGED entry in NetworkTypes must
             // itself be lower-case for this split to match.
-            var bridgednetworks = networkscache.Items.Where(x => CommissionConstants.NetworkTypes[CreateNetworkType.BRIDGED] == x.InterfaceType.ToLowerInvariant());
-            var othernetworks = networkscache.Items.Where(x => CommissionConstants.NetworkTypes[CreateNetworkType.BRIDGED] != x.InterfaceType.ToLowerInvariant());
+            var bridgednetworks = networkscache.Items.Where(x => CommissionConstants.NetworkTypes[CreateNetworkType.BRIDGE] == x.InterfaceType.ToLowerInvariant());
+            var othernetworks = networkscache.Items.Where(x => CommissionConstants.NetworkTypes[CreateNetworkType.BRIDGE] != x.InterfaceType.ToLowerInvariant());
 
             // The parent of each bridged network is the "nearsidenetwork" group of its interface
             // address. Single throws if the address does not match RegexBridgedInterfacePath
@@ -78,8 +78,8 @@ namespace IxneNor.CBus.Commission.Services
         /// <returns>List of reachable networks (network-numbers)</returns>
         public IEnumerable<int> GetReachableNetworks(int networkaddress, out TreeNode<Network, int> rootnode)
         {
-            var bridgednetworks = networkscache.Items.Where(x => CommissionConstants.NetworkTypes[CreateNetworkType.BRIDGED] == x.InterfaceType.ToLowerInvariant());
-            var othernetworks = networkscache.Items.Where(x => CommissionConstants.NetworkTypes[CreateNetworkType.BRIDGED] != x.InterfaceType.ToLowerInvariant());
+            var bridgednetworks = networkscache.Items.Where(x => CommissionConstants.NetworkTypes[CreateNetworkType.BRIDGE] == x.InterfaceType.ToLowerInvariant());
+            var othernetworks = networkscache.Items.Where(x => CommissionConstants.NetworkTypes[CreateNetworkType.BRIDGE] != x.InterfaceType.ToLowerInvariant());
            
             var nodes = bridgednetworks.ToList()
                 .ToTree(item => item.Address, 
@@ -152,8 +152,8 @@ namespace IxneNor.CBus.Commission.Services
 
         public IEnumerable<int> GetReachableNetworksWithoutDepth(int networkaddress)
         {
-            var bridgednetworks = networkscache.Items.Where(x => CommissionConstants.NetworkTypes[CreateNetworkType.BRIDGED] == x.InterfaceType.ToLowerInvariant());
-            var othernetworks = networkscache.Items.Where(x => CommissionConstants.NetworkTypes[CreateNetworkType.BRIDGED] != x.InterfaceType.ToLowerInvariant());
+            var bridgednetworks = networkscache.Items.Where(x => CommissionConstants.NetworkTypes[CreateNetworkType.BRIDGE] == x.InterfaceType.ToLowerInvariant());
+            var othernetworks = networkscache.Items.Where(x => CommissionConstants.NetworkTypes[CreateNetworkType.BRIDGE] != x.InterfaceType.ToLowerInvariant());
 
             var nodes = bridgednetworks.ToList()
                 .ToTree(item => item.Address,

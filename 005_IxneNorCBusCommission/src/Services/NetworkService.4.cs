@@ -168,7 +168,7 @@ namespace IxneNor.CBus.Commission.Services
                         },
                     },
                 },
-                NodeType = CBusNodeType.DOApplicationes,
+                NodeType = CBusNodeType.Application,
             };
 
             String data = JsonSerializer.Serialize(applicationstructure, new JsonSerializerOptions

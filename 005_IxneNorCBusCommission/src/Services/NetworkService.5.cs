@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace IxneNor.CBus.Commission.Services
 {
-    public partial class NetworkService : IxneNor.CBus.Services.BaseDataService, IxneNor.CBus.Services.INetworkService
+    public partial class NetworkService : BaseDataService, IxneNor.CBus.Services.INetworkService
     {
         /// <summary>
         /// Sets the "TimeoutPeriod" custom property on one device channel and saves the project.

@@ -283,7 +283,7 @@ public partial class NetworkService : BaseDataService, INetworkService
                                                                                  }
                                                                                  }
                                                             },
-                                          NodeType = CBusNodeType.CopiedLevels
+                                          NodeType = CBusNodeType.Level
                                       };
 
         string serializeddata =

@@ -1,5 +1,4 @@
 using IxneNor.CBus.Core;
-using IxneNor.CBus.Core.Extensions;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;
 

@@ -6,8 +6,6 @@ using NLog;
 using IxneNor.CBus.CGate;
 using IxneNor.CBus.CGate.CommandApi;
 using IxneNor.CBus.CGate.CommandApi.Commands;
-using IxneNor.CBus.Commission.DatabaseMigration;
-using IxneNor.CBus.Commission.Services.ProjectApi;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;

@@ -15,7 +15,6 @@ namespace IxneNor.CBus.Commission.Services {
     using System.Text.RegularExpressions;
     using IxneNor.CBus.Models.Dali;
     using IxneNor.CBus.Models.Dali.ExtParams;
-    using IxneNor.CBus.Models.Lights;
     using CGateStrings = IxneNor.CBus.Language.CGate;
 
     public partial class DeviceService : BaseDataService, IDeviceService

@@ -8,14 +8,10 @@ using Flurl;
 using Flurl.Http;
 
 using IxneNor.CBus.CGate.CommandApi;
-using IxneNor.CBus.Commission.Projectdata;
-using IxneNor.CBus.Commission.Secure;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;
-using IxneNor.CBus.Services.Entities;
-using IxneNor.CBus.Services.Scheduling;
 
 using Splat;
 

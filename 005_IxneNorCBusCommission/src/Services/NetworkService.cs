@@ -10,8 +10,6 @@ namespace IxneNor.CBus.Commission.Services
     using CBus.Commission.Classes;
     using DynamicData;
     using IxneNor.CBus.CGate.CommandApi;
-    using IxneNor.CBus.CGate.Events;
-    using IxneNor.CBus.CGate.Groups;
     using IxneNor.CBus.Commission.Interfaces;
     using IxneNor.CBus.Core;
     using IxneNor.CBus.Models;
@@ -95,11 +93,11 @@ namespace IxneNor.CBus.Commission.Services
                 // create db entry
                 var nettype = networktype switch
                 {
-                    CBus.Services.CreateNetworkType.Serial => "serial",
-                    CBus.Services.CreateNetworkType.Cni => "cni",
-                    CBus.Services.CreateNetworkType.Wiser => "Wiser",
-                    CBus.Services.CreateNetworkType.Lorax => "Lorax",
-                    CBus.Services.CreateNetworkType.Bridge => "bridge",
+                    CBus.Services.CreateNetworkType.SERIAL => "serial",
+                    CBus.Services.CreateNetworkType.CNI => "cni",
+                    CBus.Services.CreateNetworkType.WISER => "Wiser",
+                    CBus.Services.CreateNetworkType.LORAX => "Lorax",
+                    CBus.Services.CreateNetworkType.BRIDGE => "bridge",
                     _ => throw new ArgumentException($"Invalid networktype {networktype}"),
                 };
                 // The returned object id is needed to attach the default applications. The project
@@ -182,7 +180,7 @@ namespace IxneNor.CBus.Commission.Services
                     var tagname = string.Empty;
                     var interfacetype = string.Empty;
                     var interfaceaddress = string.Empty;
-                    var interfacestate = NetworkInterfaceState.Unknown;
+                    var interfacestate = NetworkInterfaceState.NA;
 
                     // Each field is looked up on its own. A missing key is logged and leaves an
                     // empty string, so one incomplete database entry does not abort the whole
@@ -344,11 +342,11 @@ namespace IxneNor.CBus.Commission.Services
                     // status other than Opened afterwards leaves the network in Opening with no
                     // error.
                     network.InterfaceOpenError = null;
-                    network.InterfaceState = NetworkInterfaceState.Opening;
+                    network.InterfaceState = NetworkInterfaceState.OPENING;
 
                     // The interface type is lowercased before being compared with the bridge type
                     // constant, so stored casing does not matter.
-                    var isbridgenetwork = network.InterfaceType.ToLowerInvariant() == CommissionConstants.NetworkTypes[CBus.Services.CreateNetworkType.Bridge];
+                    var isbridgenetwork = network.InterfaceType.ToLowerInvariant() == CommissionConstants.NetworkTypes[CBus.Services.CreateNetworkType.BRIDGE];
 
                     if (isbridgenetwork)
                     {
@@ -361,7 +359,7 @@ namespace IxneNor.CBus.Commission.Services
                         var parentopen = await OpenParentNetworksOfBridge(parentaddress);
                         if (!parentopen)
                         {
-                            network.InterfaceState = NetworkInterfaceState.ErrorOpening;
+                            network.InterfaceState = NetworkInterfaceState.CLOSED;
                             // The error text carries the parent address, e.g. "<message>-254", so
                             // the user can tell which link in the chain failed.
                             network.InterfaceOpenError = $"{CBus.Language.Networks.Error_ParentNetworkOpen}-{parentaddress}";
@@ -371,9 +369,9 @@ namespace IxneNor.CBus.Commission.Services
 
                     await CGate.SendBackgroundNetOpenCommandAsync(projectservice.CurrentProject.Name, networkaddress);
                     var status = await GetNetworkStatusAsync(networkaddress);
-                    if (status == NetworkInterfaceState.Opened)
+                    if (status == NetworkInterfaceState.OPEN)
                     {
-                        network.InterfaceState = NetworkInterfaceState.Opened;
+                        network.InterfaceState = NetworkInterfaceState.OPEN;
                         return;
                     }
                 }
@@ -385,21 +383,21 @@ namespace IxneNor.CBus.Commission.Services
                     {
                         if (network != null)
                         {
-                            network.InterfaceState = NetworkInterfaceState.ErrorOpening;
+                            network.InterfaceState = NetworkInterfaceState.CLOSED;
                             network.InterfaceOpenError = ex.ServerMessage;
                         }
                     }
                     else
                     {
                         this.Log.Error(ex, "Exception in OpenNetworkAsync");
-                        network.InterfaceState = NetworkInterfaceState.ErrorOpening;
+                        network.InterfaceState = NetworkInterfaceState.CLOSED;
                         network.InterfaceOpenError = CBus.Language.Networks.Error_GenericOpenNetworkError;
                     }
                 }
                 catch (Exception ex)
                 {
                     this.Log.Error(ex, "Exception in OpenNetworkAsync");
-                    network.InterfaceState = NetworkInterfaceState.ErrorOpening;
+                    network.InterfaceState = NetworkInterfaceState.CLOSED;
                     network.InterfaceOpenError = CBus.Language.Networks.Error_GenericOpenNetworkError;
                 }
 
@@ -423,7 +421,7 @@ namespace IxneNor.CBus.Commission.Services
                 throw new Exception($"Network for address {bridgenetworkaddress} not found. Networks must be loaded.");
             }
 
-            var isbridgenetwork = network.InterfaceType.ToLowerInvariant() == CommissionConstants.NetworkTypes[CBus.Services.CreateNetworkType.Bridge];
+            var isbridgenetwork = network.InterfaceType.ToLowerInvariant() == CommissionConstants.NetworkTypes[CBus.Services.CreateNetworkType.BRIDGE];
 
             if (isbridgenetwork)
             {
@@ -513,7 +511,7 @@ namespace IxneNor.CBus.Commission.Services
         }
         private async Task UpdateAndCloseBridgeNetwork(Network network, int bridgenetworkaddress, string errorMessage)
         {
-            network.InterfaceState = NetworkInterfaceState.ErrorOpening;
+            network.InterfaceState = NetworkInterfaceState.CLOSED;
             network.InterfaceOpenError = errorMessage;
             CloseNetworkAsync(bridgenetworkaddress);
         }
@@ -544,8 +542,8 @@ namespace IxneNor.CBus.Commission.Services
             var networkslist = GetReachableNetworks(networkaddress, out var root);
             connectednetworkaddress = new List<int>();
             TreeNode<Network, int> parentnode = new();
-            var bridgenetworks = networkscache.Items.Where(x => CommissionConstants.NetworkTypes[CBus.Services.CreateNetworkType.Bridge] == x.InterfaceType.ToLowerInvariant());
-            var interfacenetworks = networkscache.Items.Where(x => CommissionConstants.NetworkTypes[CBus.Services.CreateNetworkType.Bridge] != x.InterfaceType.ToLowerInvariant());
+            var bridgenetworks = networkscache.Items.Where(x => CommissionConstants.NetworkTypes[CBus.Services.CreateNetworkType.BRIDGE] == x.InterfaceType.ToLowerInvariant());
+            var interfacenetworks = networkscache.Items.Where(x => CommissionConstants.NetworkTypes[CBus.Services.CreateNetworkType.BRIDGE] != x.InterfaceType.ToLowerInvariant());
             var tree = bridgenetworks.ToList().ToTree
             (
                 item => item.Address,
@@ -602,7 +600,7 @@ namespace IxneNor.CBus.Commission.Services
                 {
                     throw new Exception($"Network for address {networkaddress} not found. Networks must be loaded.");
                 }
-                return (network.InterfaceType.ToLowerInvariant() == CommissionConstants.NetworkTypes[CBus.Services.CreateNetworkType.Bridge]);
+                return (network.InterfaceType.ToLowerInvariant() == CommissionConstants.NetworkTypes[CBus.Services.CreateNetworkType.BRIDGE]);
             }
             catch (Exception)
             { 
@@ -667,13 +665,13 @@ namespace IxneNor.CBus.Commission.Services
                 var status = await GetNetworkStatusAsync(parentaddress);
                 // An already open parent is not reopened, so sibling bridges that share a parent
                 // do not reopen it.
-                if (status == NetworkInterfaceState.Opened)
+                if (status == NetworkInterfaceState.OPEN)
                 {
                     return true;
                 }
                 await OpenNetworkAsync(parentaddress);
                 status = await GetNetworkStatusAsync(parentaddress);
-                return status == NetworkInterfaceState.Opened;
+                return status == NetworkInterfaceState.OPEN;
             }
             UpdateNotAccessibleNetworks();
             return false;

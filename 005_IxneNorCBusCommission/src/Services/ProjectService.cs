@@ -1,5 +1,4 @@
 using IxneNor.CBus.CGate.CommandApi;
-using IxneNor.CBus.Core.Interactions;
 using DynamicData;
 using ReactiveMarbles.ObservableEvents;
 using ReactiveUI;
@@ -536,7 +535,7 @@ namespace IxneNor.CBus.Commission.Services
 
             // Setting FinalizingProject in the cache also drives ProjectConversionIsRunning to
             // false through the WhenValueChanged subscription.
-            UpdateProjectConversionState(projectname, ProjectSqlConversionState.FinalizingProject);
+            UpdateProjectConversionState(projectname, ProjectSqlConversionState.ConversionInProgress);
 
             Log.Info("Project transformed from XML to SQL successfully migrated");
         }
@@ -605,7 +604,7 @@ namespace IxneNor.CBus.Commission.Services
                 }
                 else if (message.EventInfo.Contains("Successfully converted a project", StringComparison.OrdinalIgnoreCase))
                 {
-                    state = ProjectSqlConversionState.FinalizingProject;
+                    state = ProjectSqlConversionState.ConversionInProgress;
                 }
                 else if (message.EventInfo.Contains("Failed to convert a project", StringComparison.OrdinalIgnoreCase))
                 {

@@ -2,17 +2,10 @@ using System.Reactive.Subjects;
 using Flurl;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
-using IxneNor.CBus.Commission.Models;
 using IxneNor.CBus.Models;
-using IxneNor.CBus.Models.CGate;
-using IxneNor.CBus.Models.CGate.Extensions;
 using IxneNor.CBus.Models.Dali.ExtParams;
 using IxneNor.CBus.PropertyEditor;
 using IxneNor.CBus.Services;
-using ClassicUtilities;
-using IxneNor.CBus.Commission.Extensions;
-using IxneNor.CBus.Commission.Models.LogSpoof;
-using IxneNor.CBus.Commission.Telemetry;
 
 
 namespace IxneNor.CBus.Commission.Services;

@@ -4,7 +4,6 @@ using IxneNor.CBus.CGate.CommandApi;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Core.Classes;
 using IxneNor.CBus.Models.Dali.ExtParams;
-using IxneNor.CBus.Models.DaliDevice;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

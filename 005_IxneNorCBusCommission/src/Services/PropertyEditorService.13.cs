@@ -4,7 +4,6 @@ using IxneNor.CBus.Core;
 using IxneNor.CBus.Core.Classes;
 using IxneNor.CBus.Models.Dali.ExtParams;
 using IxneNor.CBus.PropertyEditor;
-using IxneNor.CBus.Services.Interfaces.Services;
 
 namespace IxneNor.CBus.Commission.Services {
   public partial class PropertyEditorService : BaseDataService, IPropertyEditorService {

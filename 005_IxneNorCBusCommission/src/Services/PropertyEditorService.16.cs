@@ -7,15 +7,11 @@ using Newtonsoft.Json;
 using NLog;
 using IxneNor.CBus.Commission.Interfaces;
 using IxneNor.CBus.CGate.CommandApi;
-using IxneNor.CBus.Models.Dali.DALI;
 using IxneNor.CBus.Models.Dali.EcgParams;
 using IxneNor.CBus.Models.Dali.ExtParams;
 using IxneNor.CBus.PropertyEditor;
 using IxneNor.CBus.PropertyEditor.Model;
-using IxneNor.CBus.PropertyEditor.Model.Application;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
-using IxneNor.CBus.PropertyEditor.Model.Groups;
-using IxneNor.Common.Extensions;
 
 namespace IxneNor.CBus.Commission.Services
 {

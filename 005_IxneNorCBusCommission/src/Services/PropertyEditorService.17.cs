@@ -1,9 +1,5 @@
 using NLog;
-using IxneNor.CBus.Commission.Data;
-using IxneNor.CBus.Commission.Helper;
 using IxneNor.CBus.Core;
-using IxneNor.CBus.Devices;
-using IxneNor.CBus.Models.DeployMetadataManagement;
 using IxneNor.CBus.PropertyEditor;
 using System;
 using System.Collections.Concurrent;
@@ -16,9 +12,7 @@ using System.Threading.Tasks;
 using IxneNor.CBus.Models.Dali;
 using IxneNor.CBus.Models.Dali.EcgParams;
 using IxneNor.CBus.Models.Dali.ExtParams;
-using IxneNor.CBus.Models.ProductInformationService.DeviceFw;
 using System.Text.Json.Nodes;
-using IxneNor.CBus.Core.Model;
 using Newtonsoft.Json;
 
 namespace IxneNor.CBus.Commission.Services

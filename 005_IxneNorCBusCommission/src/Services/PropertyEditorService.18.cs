@@ -1,4 +1,3 @@
-using ActiproSoftware.Windows.Controls.DataGrid;
 using DynamicData;
 using DynamicData.Kernel;
 using ReactiveUI;
@@ -6,16 +5,9 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Text.Encodings.Web;
 using System.Text.RegularExpressions;
-using IxneNor.CBus.Commission.Properties;
 using IxneNor.CBus.Core;
-using IxneNor.CBus.CustomEventArgs;
-using IxneNor.CBus.DinRail;
-using IxneNor.CBus.DinRail.Model.Devices;
 using IxneNor.CBus.PropertyEditor;
-using IxneNor.CBus.PropertyEditor.Interface;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
-using IxneNor.CBus.PropertyEditor.ModelViews;
-using IxneNor.CBus.PropertyEditor.ModelViews.Sections;
 using IxneNor.CBus.Services;
 
 namespace IxneNor.CBus.Commission.Services
@@ -70,7 +62,7 @@ namespace IxneNor.CBus.Commission.Services
                 // (false, false).
                 if (d.UnitAddress == 255)
                 {
-                    await dialogService.ShowCustomDialogAsync(Language.Networks.ExtractDevice, Language.Networks.CannotExtractDevice, string.Format(Language.Networks.ExtractFailedInfoAtInvalidAddress, d.PartName), [DialogButton.OK], DialogButton.OK, DialogType.Information).ConfigureAwait(false);
+                    await dialogService.ShowCustomDialogAsync(Language.Networks.ExtractDevice, Language.Networks.CannotExtractDevice, string.Format(Language.Networks.ExtractFailedInfoAtInvalidAddress, d.PartName), [DialogButton.Ok], DialogButton.Ok, DialogType.Information).ConfigureAwait(false);
                     return new KeyValuePair<bool, bool>(true, false);
                 }
 

@@ -8,15 +8,9 @@ using IxneNor.CBus.CGate.CommandApi;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Models.Dali.ExtParams;
-using IxneNor.CBus.Models.Dali.ExtParams.Dali1d250d3;
 using IxneNor.CBus.PropertyEditor;
-using IxneNor.CBus.PropertyEditor.Interface;
 using IxneNor.CBus.PropertyEditor.Model;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
-using IxneNor.CBus.PropertyEditor.Model.Dimmer;
-using IxneNor.CBus.PropertyEditor.Model.Gateway;
-using IxneNor.CBus.PropertyEditor.Model.Network.ApplicationIdentification;
-using IxneNor.CBus.PropertyEditor.Model.Network.Wizard;
 
 namespace IxneNor.CBus.Commission.Services
 {

@@ -1,9 +1,6 @@
-using ActiproSoftware.Properties.Shared;
 using ActiproSoftware.Windows;
-using CBus.CGate.Extensions;
 using DynamicData;
 using ReactiveUI;
-using IxneNor.CBus.Commission.Storage;
 using IxneNor.CBus.Commission.Views;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Language;
@@ -11,8 +8,6 @@ using IxneNor.CBus.Models;
 using IxneNor.CBus.PropertyEditor;
 using IxneNor.CBus.PropertyEditor.Model;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
-using IxneNor.CBus.PropertyEditor.Spis;
-using IxneNor.CBus.PropertyEditor.View;
 using IxneNor.CBus.Services;
 using System;
 using System.Collections.Generic;
@@ -21,8 +16,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using Property = IxneNor.CBus.PropertyEditor.View.Property;
-using PropertyGroup = ActiproSoftware.Properties.Shared.PropertyGroup;
 using PropertyEditor_Language = IxneNor.CBus.Language.PropertyEditor;
 using Common_Language = IxneNor.CBus.Language.Common;
 
@@ -47,7 +40,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
                     continue;
                 }
 
-                if (displayargs.ObjectType == PropertyEditorObjectType.CBusDali)
+                if (displayargs.ObjectType == PropertyEditorObjectType.DaliDevice)
                 {
                     // For DALI channels the address doubles as the device index.
                     displayargs.DeviceIndex = displayargs.Address.Value;
@@ -331,7 +324,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
             // contributes its unit address.
             foreach (var d in dataObjectList)
             {
-                if (d.ObjectType == PropertyEditorObjectType.CBusDali && d.DeviceAddress.HasValue)
+                if (d.ObjectType == PropertyEditorObjectType.DaliDevice && d.DeviceAddress.HasValue)
                 {
                     daliDeviceAddresses.Add(d.DeviceAddress.Value);
                 }
@@ -412,7 +405,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
 
                 // Only networks whose scan status is Connected are refreshed. Devices on other
                 // networks keep their current status.
-                var scannedLiveNetworks = liveNetworkService.LiveNetworks.Items.Where(x => x.ScanStatus.Equals(NetworkScanStatus.Connected));
+                var scannedLiveNetworks = liveNetworkService.LiveNetworks.Items.Where(x => x.ScanStatus.Equals(NetworkScanStatus.Completed));
                 if (scannedLiveNetworks.Any(x => x.Address.Equals(cbusDevice.NetworkAddress)))
                 {
                     await UpdateCBusDeviceStatus(cbusDevice, cbusDevice.NetworkAddress, cbusDevice.UnitAddress, cbusDevice.IsNetworkDevice);
@@ -471,20 +464,20 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
         return args.ObjectType switch
         {
             // Project
-            PropertyEditorObjectType.CBusProject => await GetProjectObjectAsync(args.OID),
+            PropertyEditorObjectType.Project => await GetProjectObjectAsync(args.OID),
             // Network
             PropertyEditorObjectType.CBusNetwork => await GetCBusNetworkObjectAsync(args.OID),
             PropertyEditorObjectType.CBusNetworkGroup => null,
             // Application
-            PropertyEditorObjectType.CBusApplication => await GetApplicationObjectAsync(args.OID),
+            PropertyEditorObjectType.Application => await GetApplicationObjectAsync(args.OID),
             // Group
-            PropertyEditorObjectType.CBusGroup => await GetGroupObjectAsync(args.OID),
-            PropertyEditorObjectType.CBusUnit => null,
+            PropertyEditorObjectType.Group => await GetGroupObjectAsync(args.OID),
+            PropertyEditorObjectType.CBusDevice => null,
             // Device
             PropertyEditorObjectType.CBusDevice => await GetCBusDeviceObjectAsync(args),
-            PropertyEditorObjectType.CBusDaliLine => null,
+            PropertyEditorObjectType.DaliLine => null,
             // DALI Channel
-            PropertyEditorObjectType.CBusDali => await GetDaliChannelObjectAsync(args),
+            PropertyEditorObjectType.DaliDevice => await GetDaliChannelObjectAsync(args),
 
             // Device group
             PropertyEditorObjectType.CBusDeviceGroup => await GetCBusDeviceGroupObjectAsync(args),

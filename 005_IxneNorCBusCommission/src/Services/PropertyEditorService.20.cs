@@ -5,26 +5,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using IxneNor.CBus.CGate.CommandApi;
-using IxneNor.CBus.Commission.Models.UnitStatus;
-using IxneNor.CBus.Commission.Serivces;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Models;
-using IxneNor.CBus.Models.BridgeAddress;
 using IxneNor.CBus.Models.Dali;
 using IxneNor.CBus.Models.Dali.ExtParams;
-using IxneNor.CBus.Models.EnumNames;
-using IxneNor.CBus.Models.POCO.BaseClasses;
-using IxneNor.CBus.Models.POCO.Validation;
-using IxneNor.CBus.Models.Project;
-using IxneNor.CBus.Models.Serial;
-using IxneNor.CBus.Models.Sync;
-using IxneNor.CBus.Models.UnitStatus;
 using IxneNor.CBus.PropertyEditor;
 using IxneNor.CBus.PropertyEditor.Model;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
-using IxneNor.CBus.PropertyEditor.Model.Devices.Observable_Models.BaseClasses;
-using IxneNor.CBus.PropertyEditor.Model.Devices.Observable_Models.BaseClasses.Dali;
-using IxneNor.CBus.PropertyEditor.Model.Ethernet;
 using IxneNor.CBus.Services;
 
 #endregion

@@ -511,7 +511,7 @@ namespace IxneNor.CBus.Commission.Services
                                                                    global::IxneNor.CBus.Language.PropertyEditor.SaveChangesConfirmationMessage,
                                                                    buttons,
                                                                    DialogButton.Yes,
-                                                                   DialogType.Question)
+                                                                   DialogType.Confirmation)
                                                    .ConfigureAwait(true);
 
             switch (result.Reason)

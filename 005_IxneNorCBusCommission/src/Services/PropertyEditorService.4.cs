@@ -1,14 +1,10 @@
 using IxneNor.CBus.Commission.Interfaces;
 using IxneNor.CBus.Core;
-using IxneNor.CBus.Core.Base;
 using IxneNor.CBus.Core.Classes;
 using IxneNor.CBus.PropertyEditor;
 using IxneNor.CBus.PropertyEditor.Model;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
-using IxneNor.CBus.PropertyEditor.Model.Devices.OEM;
-using IxneNor.CBus.PropertyEditor.Model.Interfaces.Devices;
 using IxneNor.CBus.Services;
-using IxneNor.CBus.Commission.Model;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services.Interfaces;
 using IxneNor.CBus.Services.Interfaces.Queue;
@@ -21,7 +17,6 @@ using System.Threading.Tasks;
 using System.Transactions;
 using IxneNor.CBus.CGate.CommandApi;
 
-using _prop = IxneNor.CBus.Commission.Model;
 using _enum = IxneNor.CBus.PropertyEditor.Model;
 using _msf = System.Collections.Generic.ISet<string>;
 using _msd = System.Collections.Generic.IDictionary<System.Collections.Generic.ISet<string>, string>;

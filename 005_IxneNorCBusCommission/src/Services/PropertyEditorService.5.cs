@@ -5,8 +5,6 @@ using IxneNor.CBus.Core.Classes;
 using IxneNor.CBus.Services;
 using IxneNor.CBus.PropertyEditor;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
-using IxneNor.CBus.PropertyEditor.Model.PropertyGrid;
-using IxneNor.CBus.PropertyEditor.Validators;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,16 +13,11 @@ using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using System.Reactive.Concurrency;
 using ActiproSoftware.Windows.Controls.Grids;
-using ActiproSoftware.Windows.Controls.PropertyGrid;
 using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI;
-using IxneNor.CBus.Core.Extensions;
-using IxneNor.CBus.Models.Validators;
-using IxneNor.CBus.Services.Entities;
 using IxneNor.CBus.Services.Interfaces;
 using IxneNor.CBus.Services.Interfaces.Queue;
-using static IxneNor.CBus.PropertyEditor.Messages;
 
 namespace IxneNor.CBus.Commission.Services
 {
@@ -119,7 +112,7 @@ namespace IxneNor.CBus.Commission.Services
                     // The subscription is made before the job is added so no state change is
                     // missed. Because it fires on both InProgress and Complete, the saved event
                     // can be raised twice for one job.
-                    if (s == NetworkJobState.InProgress || s == NetworkJobState.Complete)
+                    if (s == NetworkJobState.Running || s == NetworkJobState.Completed)
                     {
                         RaisePropertyEditorSaved(daliDevice);
                     }

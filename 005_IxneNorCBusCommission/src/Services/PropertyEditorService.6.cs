@@ -12,9 +12,6 @@ using FluentValidation;
 using NLog;
 using ReactiveUI;
 using IxneNor.CBus.Commission.Interfaces;
-using IxneNor.CBus.Commission.Properties;
-using IxneNor.CBus.Commission.Scripts;
-using IxneNor.CBus.Commission.Scripts.GridSortingLogic;
 using IxneNor.CBus.Commission.Views;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Core.Classes;
@@ -22,7 +19,6 @@ using IxneNor.CBus.Models;
 using IxneNor.CBus.PropertyEditor;
 using IxneNor.CBus.PropertyEditor.Model;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
-using IxneNor.CBus.PropertyEditor.Views;
 using IxneNor.CBus.CGate;
 using IxneNor.CBus.Services;
 using MessageDialogWindow = IxneNor.CBus.Commission.Views.MessageDialogWindow;
@@ -204,7 +200,7 @@ namespace IxneNor.CBus.Commission.Services
             {
                 // If clearing throws, the closing interaction gets a false notification for the
                 // property editor. On success no output is set here.
-                interaction.SetOutput(new ProjectClosingNotification(false, ProjectComponents.PropertyEditor));
+                interaction.SetOutput(new ProjectClosingNotification(false, ProjectComponents.PE));
             }
         }
 

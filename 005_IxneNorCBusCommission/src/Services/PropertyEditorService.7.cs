@@ -10,26 +10,14 @@ using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using IxneNor.CBus.CGate;
 using IxneNor.CBus.CGate.CommandApi;
-using IxneNor.CBus.Commission.Core;
-using IxneNor.CBus.Commission.Services.Database;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Core.Classes;
-using IxneNor.CBus.Core.Writer;
-using IxneNor.CBus.Core.XCoreRules;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.PropertyEditor;
 using IxneNor.CBus.PropertyEditor.Model;
-using IxneNor.CBus.PropertyEditor.Model.Attributes;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
-using IxneNor.CBus.PropertyEditor.Model.DomainTypes;
-using IxneNor.CBus.PropertyEditor.Model.Mappers;
-using IxneNor.CBus.PropertyEditor.Model.Mappers.Classes;
-using IxneNor.CBus.PropertyEditor.Model.Validators;
 using IxneNor.CBus.Services;
 using IxneNor.CBus.Services.Interfaces.Queue;
-using IxneNor.CBus.Services.Shared.Database.Classes;
-using IxneNor.CBus.Sync.PSync;
-using CGate = IxneNor.CBus.Services.CGate;
 
 namespace IxneNor.CBus.Commission.Services;
 
@@ -76,7 +64,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
         {
             // Saved is raised only on the terminal states, so listeners hear about both success
             // and failure; intermediate states are ignored.
-            if (s == NetworkJobState.Completed || s == NetworkJobState.Failed)
+            if (s == NetworkJobState.Completed || s == NetworkJobState.Error)
                 RaisePropertyEditorSaved(device);
         });
     }

@@ -10,10 +10,7 @@ using IxneNor.CBus.Models.Dali.ExtParams;
 using IxneNor.CBus.PropertyEditor;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
 using IxneNor.CBus.Core;
-using IxneNor.CBus.Models.Groups;
 using IxneNor.CBus.Services;
-using IxneNor.CBus.Services.Security.Interfaces;
-using CGateMsgDipatcher = IxneNor.CBus.CGate.CommandApi.Dispatcher;
 using Interlocked = System.Threading.Interlocked;
 
 namespace IxneNor.CBus.Commission.Services

@@ -149,7 +149,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
                     Common.Error,
                     PropertyEditor.OperationFailed,
                     PropertyEditor.Error_ClearingPropertyEditor,
-                    new DialogButton[] { DialogButton.OK });
+                    new DialogButton[] { DialogButton.Ok });
             }
         }
     }

@@ -26,7 +26,7 @@ namespace IxneNor.CBus.Commission.Services
         /// non-Ok result is raised as a CommandException carrying the server's error code and
         /// message.
         /// </summary>
-        public async Task SendDaliRecallOffManyCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.Query, CommandPriority priority = CommandPriority.Low)
+        public async Task SendDaliRecallOffManyCommandAsync(string networkaddress, string deviceaddress, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.POLL, CommandPriority priority = CommandPriority.Low)
         {
             Log.Trace("Entered SendDaliRecallOffManyCommandAsync()");
             
@@ -45,7 +45,7 @@ namespace IxneNor.CBus.Commission.Services
                 Priority = priority
             };
             await SendCommandAsync(command);
-            if (command.Result != CommandResult.Ok)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(CGate.Error_Dali_RecallOffMany, command.ErrorCode, command.ErrorMessage);
             }
@@ -56,7 +56,7 @@ namespace IxneNor.CBus.Commission.Services
         /// Unlike the recall variant, the caller supplies the full object identifier, so no "/p/"
         /// path is built here.
         /// </summary>
-        public async Task SendDaliRemoveManyCommandAsync(string objectidentifier, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.Query, CommandPriority priority = CommandPriority.Low)
+        public async Task SendDaliRemoveManyCommandAsync(string objectidentifier, DaliConstants.DaliLine line, string selectedaddress, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.POLL, CommandPriority priority = CommandPriority.Low)
         {
             Log.Trace("Entered SendDaliRemoveManyCommandAsync()");
 
@@ -72,7 +72,7 @@ namespace IxneNor.CBus.Commission.Services
                 Priority = priority
             };
             await SendCommandAsync(command);
-            if (command.Result != CommandResult.Ok)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(CGate.Error_Dali_RemoveMany, command.ErrorCode, command.ErrorMessage);
             }
@@ -99,7 +99,7 @@ namespace IxneNor.CBus.Commission.Services
                 Priority = priority
             };
             await SendCommandAsync(command);
-            if (command.Result != CommandResult.Ok)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
             }
@@ -121,7 +121,7 @@ namespace IxneNor.CBus.Commission.Services
                 Priority = priority
             };
             await SendCommandAsync(command);
-            if (command.Result != CommandResult.Ok)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
             }
@@ -176,7 +176,7 @@ namespace IxneNor.CBus.Commission.Services
                 Priority = priority
             };
             await SendCommandAsync(command);
-            if (command.Result != CommandResult.Ok)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
             }
@@ -204,7 +204,7 @@ namespace IxneNor.CBus.Commission.Services
                 Priority = priority
             };
             await SendCommandAsync(command);
-            if (command.Result != CommandResult.Ok)
+            if (command.Result != CommandResult.Success)
             {
                 // The failure message depends on the short address. 0x50 is reported with the
                 // reset-all text, and every other value gets the per-device text with the address
@@ -243,7 +243,7 @@ namespace IxneNor.CBus.Commission.Services
                 Priority = priority
             };
             await SendCommandAsync(command);
-            if (command.Result != CommandResult.Ok)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(CGate.Error_Dali_NetworkDeviceReassignOne, command.ErrorCode, command.ErrorMessage);
             }
@@ -271,7 +271,7 @@ namespace IxneNor.CBus.Commission.Services
                 Priority = priority
             };
             await SendCommandAsync(command);
-            if (command.Result != CommandResult.Ok)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(CGate.Error_Dali_NetworkDeviceReplaceBad, command.ErrorCode, command.ErrorMessage);
             }
@@ -301,7 +301,7 @@ namespace IxneNor.CBus.Commission.Services
                 Priority = priority
             };
             await SendCommandAsync(command);
-            if (command.Result != CommandResult.Ok)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(CGate.Error_Dali_NetworkDeviceSwapTwo, command.ErrorCode, command.ErrorMessage);
             }
@@ -328,7 +328,7 @@ namespace IxneNor.CBus.Commission.Services
                 Priority = priority
             };
             await SendCommandAsync(command);
-            if (command.Result != CommandResult.Ok)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(CGate.Error_Dali_Broken, command.ErrorCode, command.ErrorMessage);
             }
@@ -355,7 +355,7 @@ namespace IxneNor.CBus.Commission.Services
                 Priority = priority
             };
             await SendCommandAsync(command);
-            if (command.Result != CommandResult.Ok)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(CGate.Error_Dali_Missing, command.ErrorCode, command.ErrorMessage);
             }
@@ -382,7 +382,7 @@ namespace IxneNor.CBus.Commission.Services
                 Priority = priority
             };
             await SendCommandAsync(command);
-            if (command.Result != CommandResult.Ok)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(CGate.Error_Dali_Conflicting, command.ErrorCode, command.ErrorMessage);
             }
@@ -409,7 +409,7 @@ namespace IxneNor.CBus.Commission.Services
                 Priority = priority
             };
             await SendCommandAsync(command);
-            if (command.Result != CommandResult.Ok)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(CGate.Error_Dali_AddressUnaddresses, command.ErrorCode, command.ErrorMessage);
             }
@@ -420,7 +420,7 @@ namespace IxneNor.CBus.Commission.Services
         /// </summary>
         /// <param name="priority"></param>
         /// <returns></returns>
-        public async Task SendDaliKnownCommandAsync(string address, DaliConstants.DaliLine line, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.Query, CommandPriority priority = CommandPriority.Low)
+        public async Task SendDaliKnownCommandAsync(string address, DaliConstants.DaliLine line, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.POLL, CommandPriority priority = CommandPriority.Low)
         {
             Log.Trace("Entered SendDaliKnownCommandAsync()");
             if (string.IsNullOrWhiteSpace(address))
@@ -435,7 +435,7 @@ namespace IxneNor.CBus.Commission.Services
                 Priority = priority
             };
             await SendCommandAsync(command);
-            if (command.Result != CommandResult.Ok)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(CGate.Error_Dali_Known, command.ErrorCode, command.ErrorMessage);
             }
@@ -447,7 +447,7 @@ namespace IxneNor.CBus.Commission.Services
         /// </summary>
         /// <param name="priority"></param>
         /// <returns></returns>
-        public async Task SendDaliGatewaySaveToNvmCommandAsync(string address, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.Query, CommandPriority priority = CommandPriority.Low)
+        public async Task SendDaliGatewaySaveToNvmCommandAsync(string address, DaliConstants.DaliExecMode mode = DaliConstants.DaliExecMode.POLL, CommandPriority priority = CommandPriority.Low)
         {
             Log.Trace("Entered SendDaliGatewaySaveToNvmCommandAsync()");
             if (string.IsNullOrWhiteSpace(address))
@@ -461,7 +461,7 @@ namespace IxneNor.CBus.Commission.Services
                 Priority = priority
             };
             await SendCommandAsync(command);
-            if (command.Result != CommandResult.Ok)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(CGate.Error_Dali_SaveToNvm, command.ErrorCode, command.ErrorMessage);
             }
@@ -495,7 +495,7 @@ namespace IxneNor.CBus.Commission.Services
 
             // ErrorMessage is also used as the exception's message text, so the caller sees the
             // server's wording.
-            if (command.Result != CommandResult.Ok) // we failed to retrieve the group level from the gateway
+            if (command.Result != CommandResult.Success) // we failed to retrieve the group level from the gateway
             {
                 throw new CommandException(command.ErrorMessage, command.ErrorCode, command.ErrorMessage);
             }
@@ -559,7 +559,7 @@ namespace IxneNor.CBus.Commission.Services
 
             await SendCommandAsync(command);
 
-            if (command.Result != CommandResult.Ok) // we failed to power the group on/off
+            if (command.Result != CommandResult.Success) // we failed to power the group on/off
             {
                 throw new CommandException(command.ErrorMessage, command.ErrorCode, command.ErrorMessage);
             }
@@ -599,7 +599,7 @@ namespace IxneNor.CBus.Commission.Services
             
             await SendCommandAsync(command);
             
-            if (command.Result != CommandResult.Ok)
+            if (command.Result != CommandResult.Success)
             {
                 throw new CommandException(command.ErrorMessage, command.ErrorCode, command.ErrorMessage);
             }

@@ -20,14 +20,11 @@ using ReactiveUI;
 using Splat;
 
 using IxneNor.CBus.Commission.Classes;
-using IxneNor.CBus.Commission.States;
-using IxneNor.CBus.Commission.ViewModels.Commands;
 using IxneNor.CBus.Commission.Views;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;
-using IxneNor.CBus.Services.DataObjects;
 
 
 namespace IxneNor.CBus.Commission.ViewModels

@@ -3,7 +3,6 @@ using System.Reactive.Linq;
 using DynamicData;
 using ReactiveUI;
 using Splat;
-using IxneNor.CBus.Commission.Queries;
 using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;

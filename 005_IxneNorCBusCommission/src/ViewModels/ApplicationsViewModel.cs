@@ -13,7 +13,6 @@ using ReactiveUI;
 using Splat;
 using IxneNor.CBus.Commission.Classes;
 using IxneNor.CBus.Core;
-using IxneNor.CBus.Core.Extensions;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;

@@ -1,3 +1,4 @@
+using Splat;
 using ActiproSoftware.Windows.Controls.Grids;
 using DynamicData;
 using DynamicData.Aggregation;

@@ -1,5 +1,4 @@
 using ReactiveUI;
-using IxneNor.CBus.Commission.Models.Interfaces;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.PropertyEditor.Model.Devices;

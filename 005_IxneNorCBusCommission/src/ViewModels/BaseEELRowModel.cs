@@ -1,5 +1,4 @@
 using ReactiveUI;
-using IxneNor.CBus.Commission.Models.Interfaces;
 
 namespace IxneNor.CBus.Commission.ViewModels
 {

@@ -1,7 +1,7 @@
 namespace IxneNor.CBus.Commission.ViewModels;
 
 /// <summary>
-/// The leading underscores exist because C# identifiers cannot start with a digit.
+/// The C-Bus network bridges a bridged network can be created through.
 /// </summary>
 public enum BridgeDevice
 {

@@ -14,7 +14,6 @@ using IxneNor.CBus.Services;
 using Flurl.Http.Configuration;
 using Flurl.Http;
 using System.Net.Http;
-using IxneNor.CBus.CGate.ApplicationSpecificCommands.NetworkTopologyApplication;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 using LanguageResources = IxneNor.CBus.Language;
@@ -328,10 +327,10 @@ namespace IxneNor.CBus.Commission.ViewModels
         {
             Log.Info("Entered InitializeInterfaces");
 
-            Interfaces.Add(new ComboboxItemIntModel() { Name = LanguageResources.PropertyEditor.CBusControllerAuthentication_Interface_LocalTcpConnection, Value = (int)Interface.LocalTCPIPv4, IsEnabled = !string.IsNullOrEmpty(cbusdevicegroup?.LocalIpAddress) && IsValidPort(cbusdevicegroup?.LocalHttpsPort) });
-            Interfaces.Add(new ComboboxItemIntModel() { Name = LanguageResources.PropertyEditor.CBusControllerAuthentication_Interface_RemoteTcpConnection, Value = (int)Interface.RemoteTCPIPv4, IsEnabled = !string.IsNullOrEmpty(cbusdevicegroup?.RemoteIpAddress) && IsValidPort(cbusdevicegroup?.RemoteHttpsPort) });
-            Interfaces.Add(new ComboboxItemIntModel() { Name = LanguageResources.PropertyEditor.CBusControllerAuthentication_Interface_USBConnection, Value = (int)Interface.USBIPv4, IsEnabled = !string.IsNullOrEmpty(cbusdevicegroup?.UsbIpAddress) && IsValidPort(cbusdevicegroup?.LocalHttpsPort)});
-            Interfaces.Add(new ComboboxItemIntModel() { Name = LanguageResources.PropertyEditor.CBusControllerAuthentication_Interface_TemporaryTcpConnection, Value = (int)Interface.TemporaryTCPIPv4 });
+            Interfaces.Add(new ComboboxItemIntModel() { Name = LanguageResources.PropertyEditor.CBusControllerAuthentication_Interface_LocalTcpConnection, Value = (int)CBusControllerInterfaceType.LocalTcpConnection, IsEnabled = !string.IsNullOrEmpty(cbusdevicegroup?.LocalIpAddress) && IsValidPort(cbusdevicegroup?.LocalHttpsPort) });
+            Interfaces.Add(new ComboboxItemIntModel() { Name = LanguageResources.PropertyEditor.CBusControllerAuthentication_Interface_RemoteTcpConnection, Value = (int)CBusControllerInterfaceType.RemoteTcpConnection, IsEnabled = !string.IsNullOrEmpty(cbusdevicegroup?.RemoteIpAddress) && IsValidPort(cbusdevicegroup?.RemoteHttpsPort) });
+            Interfaces.Add(new ComboboxItemIntModel() { Name = LanguageResources.PropertyEditor.CBusControllerAuthentication_Interface_USBConnection, Value = (int)CBusControllerInterfaceType.USBConnection, IsEnabled = !string.IsNullOrEmpty(cbusdevicegroup?.UsbIpAddress) && IsValidPort(cbusdevicegroup?.LocalHttpsPort)});
+            Interfaces.Add(new ComboboxItemIntModel() { Name = LanguageResources.PropertyEditor.CBusControllerAuthentication_Interface_TemporaryTcpConnection, Value = (int)CBusControllerInterfaceType.TemporaryTcpConnection });
 
             Log.Info("Exited InitializeInterfaces");
         }
@@ -341,19 +340,19 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Info("Entered UpdateProperties");
             switch (SelectedInterface?.Value)
             {
-                case (int)Interface.LocalTCPIPv4:
+                case (int)CBusControllerInterfaceType.LocalTcpConnection:
                     IPAddress = cbusdevicegroup.LocalIpAddress;
                     HttpsPort = cbusdevicegroup.LocalHttpsPort;
                     break;
-                case (int)Interface.RemoteTCPIPv4:
+                case (int)CBusControllerInterfaceType.RemoteTcpConnection:
                     IPAddress = cbusdevicegroup.RemoteIpAddress;
                     HttpsPort = cbusdevicegroup.RemoteHttpsPort;
                     break;
-                case (int)Interface.USBIPv4:
+                case (int)CBusControllerInterfaceType.USBConnection:
                     IPAddress = cbusdevicegroup.UsbIpAddress;
                     HttpsPort = cbusdevicegroup.LocalHttpsPort;
                     break;
-                case (int)Interface.TemporaryTCPIPv4:
+                case (int)CBusControllerInterfaceType.TemporaryTcpConnection:
                     IPAddress = string.Empty;
                     HttpsPort = DEFAULT_HTTPS_PORT;
                     break;

@@ -1,4 +1,4 @@
-using CBus.Commission.Core.ViewModels;
+using Splat;
 using ReactiveUI;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;

@@ -10,7 +10,6 @@ namespace IxneNor.CBus.Commission.ViewModels
     using System.Threading;
     using System.Threading.Tasks;
     using Core;
-    using IxneNor.CBus.Models.Extensions;
     using Language;
     using ReactiveUI;
     using Services;
@@ -32,31 +31,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             NotAccess
         }
 
-        private enum PropertyEditorSource
-        {
-            None,
-            Project,
-            Network
-        }
 
-        /// <summary>
-        /// Run Scan on background Thread
-        /// </summary>
-        private async Task ExecuteScanAsync(CancellationToken ct)
-        {
-            this.Log.Trace("Entered (ExecuteScanAsync)");
-
-            foreach (var projectDevice in this.ProjectDevices)
-            {
-                // Resets every project device before the scan starts, so no match result from an
-                // earlier scan carries over.
-                projectDevice.MatchStatus = CBusDeviceMatchStatus.UNKNOWN;
-            }
-
-            await Observable.Start(() => this.RunScanAsync(), this.schedulerservice.ThreadPool);
-
-            this.Log.Trace("Exited (ExecuteScanAsync)");
-        }
 
         internal async Task ProcessNewunit(int networkaddress)
         {

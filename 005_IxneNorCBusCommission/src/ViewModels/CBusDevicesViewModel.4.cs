@@ -21,9 +21,7 @@ using System.Windows;
 using System.Windows.Controls;
 using FluentValidation.Results;
 using IxneNor.CBus.Language;
-using IxneNor.CBus.Models.Messages.CBus;
 using OxyPlot.Annotations;
-using IxneNor.CBus.Models.Messages;
 
 namespace IxneNor.CBus.Commission.ViewModels
 {

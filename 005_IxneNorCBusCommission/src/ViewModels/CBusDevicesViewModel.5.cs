@@ -5,17 +5,8 @@ using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Text.Json;
 using System.Windows;
-using CBus.Services.Quartz;
 using ReactiveUI;
-using IxneNor.CBus.Commission.Common;
-using IxneNor.CBus.Commission.LevelLighting;
-using IxneNor.CBus.Commission.Models;
-using IxneNor.CBus.Commission.PCEDeen;
 using IxneNor.CBus.Commission.Views;
-using CBus.Services.Core.Models;
-using CBus.Services.Core.SchedulingService;
-using CBus.Services.Core.Services;
-using CBus.Services.Core.Tools.Device;
 using Flurl.Http;
 using Microsoft.Win32;
 using NLog;
@@ -25,13 +16,6 @@ using ActiproSoftware.Windows.Controls.DockingWindows.Events;
 using ActiproSoftware.Windows.Controls.Grids;
 using ActiproSoftware.Windows.Controls.Grids.Commands;
 using ActiproSoftware.Windows.Controls.Grids.Display;
-using CBus.Services.Core.Services.Connector.Events;
-using CBus.Services.Core.Services.DiaglogueServices;
-using CBus.Services.Core.Services.FileLogging;
-using CBus.Services.Core.Services.GetTime;
-using CBus.Services.Core.Tools.Device.Events;
-using CBus.Services.Core.Tools.Device.UnitModel;
-using IxneNor.CBus.Commission.Views.PopUpMessage;
 
 namespace IxneNor.CBus.Commission.ViewModels
 {

@@ -1,10 +1,9 @@
 using ActiproSoftware.Windows.Controls.Grids.Cells;
 using Newtonsoft.Json;
-using IxneNor.CBus.Commission.Windows.AddDevices;
-using CBus.Core;
-using CBus.Language;
-using CBus.Models;
-using CBus.Services;
+using IxneNor.CBus.Core;
+using IxneNor.CBus.Language;
+using IxneNor.CBus.Models;
+using IxneNor.CBus.Services;
 using System;
 using System.Linq;
 using System.Net.Http;

@@ -11,7 +11,6 @@ using IxneNor.CBus.Services;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.PropertyEditor;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
-using IxneNor.CBus.PropertyEditor.Model.FileOperations;
 using System;
 using System.Reactive.Disposables;
 using System.Linq;

@@ -1,3 +1,4 @@
+using Splat;
 using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI;

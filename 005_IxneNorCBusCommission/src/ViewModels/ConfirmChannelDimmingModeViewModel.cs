@@ -12,6 +12,7 @@ using IxneNor.CBus.CGate.CommandApi;
 using IxneNor.CBus.Services;
 using Splat;
 using DynamicData.Binding;
+using Commands = IxneNor.CBus.Core.CBusConstants;
 
 namespace IxneNor.CBus.Commission.ViewModels
 {

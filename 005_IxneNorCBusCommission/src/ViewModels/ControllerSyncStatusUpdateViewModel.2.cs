@@ -3,7 +3,6 @@ using Flurl.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using IxneNor.CBus.Commission.Interfaces;
-using IxneNor.CBus.Contracts;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;

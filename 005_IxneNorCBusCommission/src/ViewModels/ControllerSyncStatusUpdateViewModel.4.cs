@@ -1,4 +1,3 @@
-using IxneNor.CBus.Commission.Validators;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;
 using System;

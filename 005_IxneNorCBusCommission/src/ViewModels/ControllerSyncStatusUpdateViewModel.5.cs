@@ -5,13 +5,7 @@ namespace IxneNor.CBus.Commission.ViewModels
     using System.Windows;
     using System.Windows.Input;
     using ReactiveUI;
-    using IxneNor.CBus.Core.Tool;
-    using IxneNor.CBus.Language.Language;
-    using IxneNor.CBus.Language.Language.ViewModels;
     using IxneNor.CBus.Models;
-    using IxneNor.CBus.Services.Controllers;
-    using IxneNor.CBus.Services.Dbo.Services;
-    using IxneNor.CBus.Services.Services;
 
     /// <summary>
     /// ControllerSyncStatusUpdateViewModel

@@ -5,11 +5,7 @@ using ReactiveUI;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;
-using IxneNor.CBus.PropertyEditor.Services;
-using IxneNor.CBus.PropertyEditor.Services.Serialization;
 using IxneNor.CBus.Services;
-using IxneNor.CBus.PropertyEditor.ViewModels.Interfaces;
-using IxneNor.CBus.PropertyEditor.ViewModels.Validators;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,8 +18,6 @@ using System.Threading.Tasks;
 namespace IxneNor.CBus.Commission.ViewModels
 {
     using Quartz;
-    using IxneNor.CBus.PropertyEditor.Services.Mapper;
-    using IxneNor.CBus.PropertyEditor.ViewModels;
     using Application = CBus.Models.Application;
 
     public partial class ControllerSyncStatusUpdateViewModel : ValidatableViewModel

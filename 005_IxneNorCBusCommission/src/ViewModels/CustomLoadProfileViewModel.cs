@@ -15,7 +15,7 @@ using static System.IO.Path;
 using System.IO;
 using static IxneNor.CBus.Core.CommonData;
 using System.Windows;
-using CBus.CGate;
+using IxneNor.CBus.CGate;
 
 namespace IxneNor.CBus.Commission.ViewModels
 {

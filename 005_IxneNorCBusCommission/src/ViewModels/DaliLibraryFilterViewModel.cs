@@ -6,7 +6,6 @@ using DynamicData;
 using DynamicData.Aggregation;
 using DynamicData.Binding;
 using ReactiveUI;
-using IxneNor.CBus.Core.Common;
 using IxneNor.CBus.Core.Classes;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;

@@ -12,11 +12,9 @@ using Splat;
 
 using IxneNor.CBus.Commission.Properties;
 using IxneNor.CBus.Core;
-using IxneNor.CBus.Core.Presentation.Services;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;
 using IxneNor.CBus.CGate.CommandApi;
-using IxneNor.CBus.CGate.Events;
 
 namespace IxneNor.CBus.Commission.ViewModels;
 

@@ -1,13 +1,8 @@
 using ReactiveUI;
 using IxneNor.CBus.Commission.Interfaces;
-using IxneNor.CBus.Commission.ViewModels.Models;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Core.Classes;
-using IxneNor.CBus.Core.Classes.Constants;
-using IxneNor.CBus.Core.Classes.Exceptions;
 using IxneNor.CBus.Core.Classes.Extensions;
-using IxneNor.CBus.Core.Classes.Messaging;
-using IxneNor.CBus.Core.Messages;
 using IxneNor.CBus.Services;
 using System;
 using System.Collections.Generic;

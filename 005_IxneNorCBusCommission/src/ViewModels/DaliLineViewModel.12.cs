@@ -4,16 +4,8 @@ using DynamicData.Binding;
 using DynamicData.Kernel;
 using ReactiveUI;
 using IxneNor.CBus.CGate.CommandApi;
-using IxneNor.CBus.CGate.Constants;
-using IxneNor.CBus.CGate.Exceptions;
-using IxneNor.CBus.Commission.Common.Enums;
-using IxneNor.CBus.Commission.Contracts;
-using IxneNor.CBus.Commission.Data;
-using IxneNor.CBus.Commission.Distribution;
 using IxneNor.CBus.Language;
-using IxneNor.CBus.Mock;
 using IxneNor.CBus.Models;
-using IxneNor.CBus.Models.Distribution;
 using IxneNor.CBus.Services;
 using System;
 using System.Collections.Generic;
@@ -185,18 +177,6 @@ namespace IxneNor.CBus.Commission.ViewModels
 
         #region UnIdentify
 
-        public async Task ExecuteStopIdentifyAsync()
-        {
-            this.Log.Trace("Entered (ExecuteStopIdentifyAsync)");
-
-            await Observable.Start(async () =>
-            {
-                var a = await this.cgateservice.SendDaliIdentifyCommand(networkaddress, deviceaddress, linenumber, 255, 255, 5);
-                return;
-            });
-
-            this.Log.Trace("Exited (ExecuteStopIdentifyAsync)");
-        }
 
         #endregion
 

@@ -20,24 +20,11 @@ using Newtonsoft.Json;
 using NLog;
 using OxyPlot.Wpf;
 using ReactiveUI;
-using Reconnect;
-using IxneNor.CBus.ImportExport;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Models.Dali;
-using IxneNor.CBus.Models.Serialised;
 using IxneNor.CBus.PropertyEditor;
-using IxneNor.CBus.PropertyEditor.EditableObjects;
-using IxneNor.CBus.PropertyEditor.Events;
-using IxneNor.CBus.PropertyEditor.Operations;
 using IxneNor.CBus.Services;
-using IxneNor.CBus.Services.Csv;
-using IxneNor.CBus.Services.File;
-using IxneNor.CBus.Services.File.Deserializers;
-using IxneNor.CBus.Services.File.Serializers;
-using IxneNor.CBus.Services.Pcf;
-using IxneNor.CBus.Services.Pcf.D30Map.Json;
-using IxneNor.CBus.Views.Dialogs;
 using Unit = System.Reactive.Unit;
 
 namespace IxneNor.CBus.Commission.ViewModels

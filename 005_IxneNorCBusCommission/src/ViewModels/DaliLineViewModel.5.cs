@@ -1,18 +1,13 @@
 namespace IxneNor.CBus.Commission.ViewModels
 {
     using Classes;
-    using CommandApi;
-    using CommandOptions;
     using DynamicData;
     using Language;
     using PropertyEditor;
-    using Queries;
     using ReactiveUI;
-    using Extensions;
     using Services;
     using IxneNor.CBus.CGate.CommandApi;
     using IxneNor.CBus.Core.Classes;
-    using IxneNor.CBus.Core.Events;
     using IxneNor.CBus.Core.Exceptions;
     using IxneNor.CBus.PropertyEditor.Model.Devices;
     using System;

@@ -5,8 +5,6 @@ using IxneNor.CBus.Core;
 using IxneNor.CBus.Core.Exceptions;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;
-using IxneNor.CBus.Models.Plugins;
-using IxneNor.CBus.Models.Plugins.Commission;
 using IxneNor.CBus.Services;
 
 namespace IxneNor.CBus.Commission.ViewModels;
@@ -26,7 +24,7 @@ public partial class DaliLineViewModel
                 bool existsInProject = checkedNetworkDevice.ExistsInProject == "Reconciled";
                 int fromshortaddress = checkedNetworkDevice.ShortAddress;
                 
-                var args = new SecondaryWindowArgs(SecondaryWindow.DaliReaddress, networkaddress, deviceaddress, linenumber, NetworkDevices, fromshortaddress);
+                var args = new SecondaryWindowArgs(SecondaryWindow.DaliNetworkDeviceReaddress, networkaddress, deviceaddress, linenumber, NetworkDevices, fromshortaddress);
                 var response = await Interactions.DisplaySecondaryWindow.Handle(args);
 
                 // The dialog must return a (bool confirmed, int address) pair. Any other shape, or
@@ -67,7 +65,7 @@ public partial class DaliLineViewModel
             // ignored.
             if (this.CheckableNetworkDevices.SingleItem is { IsMissing: true } checkedNetworkDevice)
             {
-                var args = new SecondaryWindowArgs(SecondaryWindow.DaliReplace, networkaddress, deviceaddress, linenumber, NetworkDevices, checkedNetworkDevice.ShortAddress);
+                var args = new SecondaryWindowArgs(SecondaryWindow.DaliNetworkDeviceReplace, networkaddress, deviceaddress, linenumber, NetworkDevices, checkedNetworkDevice.ShortAddress);
                 var response = await Interactions.DisplaySecondaryWindow.Handle(args);
 
                 if (response is ITuple { Length: 2 } tuple
@@ -122,7 +120,7 @@ public partial class DaliLineViewModel
             }
             
             var projectname = projectservice.CurrentProject.Name;
-            var args = new SecondaryWindowArgs(SecondaryWindow.DaliReaddressProject, projectname, networkaddress, deviceaddress, ProjectDevices, linenumber, shortaddress, objectid, deviceindex, channelindex);
+            var args = new SecondaryWindowArgs(SecondaryWindow.DaliProjectDeviceReaddress, projectname, networkaddress, deviceaddress, ProjectDevices, linenumber, shortaddress, objectid, deviceindex, channelindex);
             var response = await Interactions.DisplaySecondaryWindow.Handle(args);
 
             // This window returns a plain bool, and only true triggers a refresh.

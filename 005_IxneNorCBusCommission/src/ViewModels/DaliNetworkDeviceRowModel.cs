@@ -1,3 +1,4 @@
+using Splat;
 using System;
 using System.Linq;
 using System.Reactive.Linq;

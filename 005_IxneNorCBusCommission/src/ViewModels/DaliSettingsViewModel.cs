@@ -1,3 +1,4 @@
+using Splat;
 using System.Reactive.Disposables;
 using ReactiveUI;
 using IxneNor.CBus.Services;

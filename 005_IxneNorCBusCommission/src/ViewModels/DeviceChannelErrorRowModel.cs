@@ -11,8 +11,6 @@ using FluentValidation.Results;
 using ReactiveUI;
 using IxneNor.CBus.Commission.Classes;
 using IxneNor.CBus.Core;
-using IxneNor.CBus.Commission.Helpers;
-using IxneNor.CBus.Commission.Models;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;
 using Splat;

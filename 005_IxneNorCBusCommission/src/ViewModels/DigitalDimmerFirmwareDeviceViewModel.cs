@@ -1,3 +1,4 @@
+using Splat;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Reactive.Linq;
@@ -9,7 +10,6 @@ using IxneNor.CBus.Commission.Classes;
 using Ionic.Zip;
 using NLog;
 using ReactiveUI;
-using IxneNor.CBus.Commission.Windows;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Core.Exceptions;
 using IxneNor.CBus.Language;

@@ -5,8 +5,6 @@ using IxneNor.CBus.Commission.Classes;
 using IxneNor.CBus.Core;
 using DynamicData.Binding;
 using ReactiveUI;
-using IxneNor.CBus.Commission.Enums;
-using IxneNor.CBus.Commission.Models;
 using IxneNor.CBus.Commission.Services;
 using Splat;
 

@@ -12,11 +12,9 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using ReactiveUI;
 using IxneNor.CBus.Services;
-using IxneNor.CBus.Validation;
 using Splat;
 using System.Linq.Expressions;
 using DynamicData.Binding;
-using IxneNor.CBus.PropertyEditor.ViewModels.Devices;
 
 namespace IxneNor.CBus.Commission.ViewModels
 {

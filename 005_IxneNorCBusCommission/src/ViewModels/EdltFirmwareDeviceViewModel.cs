@@ -18,7 +18,6 @@ using IxneNor.CBus.Commission.Classes;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Core.Classes;
 using IxneNor.CBus.Core.Exceptions;
-using IxneNor.CBus.Core.Interfaces;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;

@@ -1,10 +1,10 @@
+using Splat;
 using ActiproSoftware.Windows.Controls.Grids;
 using DynamicData;
 using DynamicData.Aggregation;
 using DynamicData.Binding;
 using ReactiveUI;
 using IxneNor.CBus.Commission.Classes;
-using IxneNor.CBus.Commission.PromptWindows;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;

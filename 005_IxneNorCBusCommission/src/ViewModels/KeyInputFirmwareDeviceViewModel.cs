@@ -1,3 +1,4 @@
+using Splat;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -13,7 +14,6 @@ using IxneNor.CBus.Commission.Classes;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Core.Classes;
 using IxneNor.CBus.Core.Exceptions;
-using IxneNor.CBus.Core.Interfaces;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;
 using NLog;

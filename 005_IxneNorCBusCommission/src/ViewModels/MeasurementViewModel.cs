@@ -1,3 +1,4 @@
+using Splat;
 using ReactiveUI;
 using IxneNor.CBus.Commission.Classes;
 using IxneNor.CBus.Core;

@@ -2,7 +2,6 @@ using FluentValidation;
 
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Language;
-using IxneNor.CBus.Models.Data;
 using IxneNor.CBus.Models.Validation;
 
 using System.Linq;

@@ -6,20 +6,11 @@ using FluentValidation;
 using Newtonsoft.Json;
 using ReactiveUI;
 using IxneNor.CBus.CGate.CommandApi;
-using IxneNor.CBus.Commission.Configuration;
 using IxneNor.CBus.Commission.Services;
-using IxneNor.CBus.Commission.Wpf;
-using IxneNor.CBus.Dali;
-using IxneNor.CBus.Extensions;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;
-using IxneNor.CBus.Models.CBusConfigSchema;
-using IxneNor.CBus.Models.Enum;
-using IxneNor.CBus.Models.Exceptions;
 using IxneNor.CBus.Models.Validation;
 using IxneNor.CBus.Services;
-using IxneNor.CBus.Util;
-using IxneNor.CBus.Wpf;
 
 namespace IxneNor.CBus.Commission.ViewModels
 {

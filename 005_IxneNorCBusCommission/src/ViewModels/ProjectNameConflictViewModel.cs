@@ -1,3 +1,4 @@
+using Splat;
 using FluentValidation;
 using ReactiveUI;
 using IxneNor.CBus.Models.Validation;

@@ -1,3 +1,4 @@
+using Splat;
 using ReactiveUI;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Services;

@@ -1,3 +1,4 @@
+using Splat;
 using ReactiveUI;
 using IxneNor.CBus.CGate.CommandApi;
 using IxneNor.CBus.Core;

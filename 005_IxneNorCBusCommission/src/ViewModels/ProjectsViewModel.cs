@@ -22,9 +22,7 @@ using IxneNor.CBus.CGate;
 using Microsoft.Win32;
 using System.IO.Compression;
 using IxneNor.CBus.Core;
-using IxneNor.CBus.CGate.IniFile;
 using IxneNor.CBus.Services;
-using IxneNor.CBus.Services.Language;
 using Splat;
 using IxneNor.CBus.Language;
 

@@ -12,17 +12,11 @@ using FluentValidation;
 using FluentValidation.Results;
 using ReactiveUI;
 using IxneNor.CBus.CGate.CommandApi;
-using IxneNor.CBus.Commission.Events;
 using IxneNor.CBus.Commission.Services;
-using IxneNor.CBus.Commission.Wpf;
-using IxneNor.CBus.Dali;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Models.Dali;
-using IxneNor.CBus.Models.Event;
-using IxneNor.CBus.Models.Exceptions;
 using IxneNor.CBus.Services;
-using IxneNor.CBus.Util;
 
 namespace IxneNor.CBus.Commission.ViewModels
 {

@@ -1,3 +1,4 @@
+using Splat;
 using System;
 using System.Linq;
 using System.Reactive.Linq;
@@ -6,8 +7,6 @@ using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using ReactiveUI;
 using IxneNor.CBus.Commission.Interfaces;
-using IxneNor.CBus.Commission.Models;
-using IxneNor.CBus.Commission.Util;
 using IxneNor.CBus.Services;
 
 namespace IxneNor.CBus.Commission.ViewModels;

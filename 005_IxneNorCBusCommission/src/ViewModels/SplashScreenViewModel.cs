@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Net.Http;
 using System.Reactive.Linq;
 using ReactiveUI;
-using IxneNor.CBus.Commission.Models;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Services;
 

@@ -7,7 +7,6 @@ using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
 using IxneNor.CBus.Core.Classes;
-using IxneNor.CBus.Core.Models;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.PropertyEditor.Model;

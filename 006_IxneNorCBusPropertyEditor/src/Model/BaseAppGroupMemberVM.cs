@@ -9,7 +9,7 @@ using System.Linq;
 namespace IxneNor.CBus.PropertyEditor.Model;
 
 using Language;
-using CBus.Services;
+using IxneNor.CBus.Services;
 
 /// <summary>
 /// A lightweight ViewModel that satisfies the needs of the group control
@@ -37,11 +37,11 @@ public abstract class BaseAppGroupMemberVM : BaseCompositeVM {
     /// <summary> Gets the current applications address. </summary>
     public abstract int ApplicationAddress { get; }
     /// <summary> Gets the Group Items for the selected application. </summary>
-    public abstract ReadOnlyObservableCollection<CBus.Models.Group> GroupItemsSource { get; }
+    public abstract ReadOnlyObservableCollection<IxneNor.CBus.Models.Group> GroupItemsSource { get; }
     /// <summary> Gets or sets the selected group address. </summary>
     public abstract int SelectedGroupAddress { get; set; }
     /// <summary> Gets the name of the selected group. </summary>
-    public abstract CBus.Models.Group? SelectedGroup { get; }
+    public abstract IxneNor.CBus.Models.Group? SelectedGroup { get; }
     /// <summary> Group Member ToolTip </summary>
     public abstract string ToolTip { get; }
     /// <summary> Gets the state of the edit button. </summary>

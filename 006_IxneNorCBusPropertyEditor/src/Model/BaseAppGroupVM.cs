@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace IxneNor.CBus.PropertyEditor.Model;
 
-using CBus.Services;
+using IxneNor.CBus.Services;
 using Language;
 using ReactiveUI;
 using System.Reactive.Linq;
@@ -33,11 +33,11 @@ public abstract class BaseAppGroupVM : BaseCompositeVM {
     /// <summary> Gets the current applications address. </summary>
     public abstract int ApplicationAddress { get; }
     /// <summary> Gets the Group Items for the selected application. </summary>
-    public abstract ReadOnlyObservableCollection<CBus.Models.Group> GroupItemsSource { get; }
+    public abstract ReadOnlyObservableCollection<IxneNor.CBus.Models.Group> GroupItemsSource { get; }
     /// <summary> Gets or sets the selected group address. </summary>
     public abstract int SelectedGroupAddress { get; set; }
     /// <summary> Gets the name of the selected group. </summary>
-    public abstract CBus.Models.Group? SelectedGroup { get; }
+    public abstract IxneNor.CBus.Models.Group? SelectedGroup { get; }
     /// <summary> Gets the tool tip for the group control. </summary>
     public abstract string ToolTip { get; }
     /// <summary> Gets the state of the edit button. </summary>

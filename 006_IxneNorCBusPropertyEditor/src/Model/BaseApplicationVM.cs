@@ -8,7 +8,7 @@ using System.ComponentModel.DataAnnotations;
 
 namespace IxneNor.CBus.PropertyEditor.Model;
 
-using CBus.Services;
+using IxneNor.CBus.Services;
 using Language;
 using System.Linq;
 using IxneNor.CBus.Models;

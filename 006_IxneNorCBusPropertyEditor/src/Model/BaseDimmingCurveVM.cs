@@ -1,4 +1,3 @@
-using IxneNor.CBus.PropertyEditor.View;
 using System.Collections.ObjectModel;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -6,11 +5,9 @@ using System.Text.Json.Serialization;
 using DynamicData;
 using DynamicData.Binding;
 using IxneNor.CBus.Services;
-using lang = CBus.Language.DefaultLanguage;
 
 namespace IxneNor.CBus.PropertyEditor.Model;
 
-using DimmingCurve=Services.DeviceService.DimmingCurve;
 
 /// <summary>
 /// Base for choosing a dimming curve by index or by named entry. Derived classes supply the curve

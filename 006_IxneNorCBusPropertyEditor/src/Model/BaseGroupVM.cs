@@ -8,9 +8,7 @@ using FluentValidation.Results;
 using ReactiveUI;
 using Splat;
 using IxneNor.CBus.Models;
-using IxneNor.CBus.PropertyEditor.ViewModel.CustomValidations;
 using IxneNor.CBus.Services;
-using IxneNor.CBus.Services.NetworkService.Requests;
 
 namespace IxneNor.CBus.PropertyEditor.Model;
 

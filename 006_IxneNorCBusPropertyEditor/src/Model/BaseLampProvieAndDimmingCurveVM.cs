@@ -1,4 +1,3 @@
-using IxneNor.CBus.PropertyEditor.View;
 using IxneNor.CBus.Services;
 
 namespace IxneNor.CBus.PropertyEditor.Model;

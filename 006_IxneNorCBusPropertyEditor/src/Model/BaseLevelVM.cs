@@ -1,3 +1,6 @@
+using System.Collections.ObjectModel;
+using System.Reactive;
+using ReactiveUI;
 using IxneNor.CBus.Services;
 
 namespace IxneNor.CBus.PropertyEditor.Model;

@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 namespace IxneNor.CBus.PropertyEditor.Model;
 
 public abstract class BaseMemberComboVM : BaseCompositeVM

@@ -1,3 +1,6 @@
+using System.Collections.ObjectModel;
+using System.Reactive;
+using ReactiveUI;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.PropertyEditor.Model.CBus;
 using IxneNor.CBus.PropertyEditor.Model.Devices;

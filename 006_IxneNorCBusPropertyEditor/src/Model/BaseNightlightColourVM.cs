@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using DynamicData.Binding;
 
 namespace IxneNor.CBus.PropertyEditor.Model;

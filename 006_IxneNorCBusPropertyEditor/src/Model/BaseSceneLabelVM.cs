@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using DynamicData.Binding;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
 

@@ -9,7 +9,6 @@ using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
 using IxneNor.CBus.Services;
-using IxneNor.CBus.Services.LibraryApi;
 
 using static IxneNor.CBus.PropertyEditor.Model.Devices.CBusDevice;
 

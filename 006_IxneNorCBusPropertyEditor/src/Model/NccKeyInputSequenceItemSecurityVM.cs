@@ -6,7 +6,6 @@ using DynamicData;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Services;
-using IxneNor.CBus.Services.Model;
 using System.Reactive.Disposables;
 using static IxneNor.CBus.Language.PropertyEditor;
 using IxneNor.CBus.PropertyEditor.Classes;
@@ -14,12 +13,9 @@ using System.Reactive.Linq;
 using System.Reactive;
 using NLog;
 using IxneNor.CBus.Core.Classes;
-using IxneNor.CBus.PropertyEditor.Extensions;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
 using IxneNor.CBus.PropertyEditor.Model.CBus;
 using System.Reactive.Subjects;
-using IxneNor.CBus.PropertyEditor.Model.Scenes;
-using IxneNor.CBus.Models.Wrappers;
 using FluentValidation.Validators;
 
 namespace IxneNor.CBus.PropertyEditor.Model

@@ -13,6 +13,7 @@ using IxneNor.CBus.PropertyEditor.Model.CBus;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
 using IxneNor.CBus.PropertyEditor.Classes;
 using IxneNor.CBus.Core;
+using IxneNor.CBus.Services;
 
 using Splat;
 

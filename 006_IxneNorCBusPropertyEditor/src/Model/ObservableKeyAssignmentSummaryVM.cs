@@ -7,7 +7,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
-using IxneNor.CBus.PropertyEditor.Resources;
 
 namespace IxneNor.CBus.PropertyEditor.Model
 {

@@ -6,7 +6,6 @@ using DynamicData;
 using ReactiveUI;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Models;
-using IxneNor.CBus.Models.Data;
 using IxneNor.CBus.PropertyEditor.Model.CBus;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
 using System.Reactive.Threading.Tasks;

@@ -4,7 +4,6 @@ using DynamicData.Binding;
 using ReactiveUI;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;
-using IxneNor.CBus.Models.Data;
 using IxneNor.CBus.PropertyEditor.Model.CBus;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -1,6 +1,5 @@
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Models;
-using IxneNor.CBus.Services.Tagging;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

@@ -8,7 +8,6 @@ using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using ReactiveUI;
-using IxneNor.CBus.PropertyEditor.Services;
 using IxneNor.CBus.Services;
 
 namespace IxneNor.CBus.PropertyEditor.Model.CBus;

@@ -1,5 +1,4 @@
 namespace IxneNor.CBus.PropertyEditor.Model.Devices {
-    using ActiproSoftware.Components;
     using IxneNor.CBus.Language;
     using IxneNor.CBus.Services;
     using Splat;
@@ -8,7 +7,6 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices {
     using System.Linq;
     using System.Collections.Generic;
     using ActiproSoftware.Windows.Controls.Grids.PropertyEditors;
-    using IxneNor.CBus.Models.Devices.Settings;
     using System.Threading.Tasks;
     using IxneNor.CBus.PropertyEditor.Editors;
     using NLog;

@@ -269,5 +269,10 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             this.RaisePropertyChanged("Group");
             this.RaisePropertyChanged("Group");
         }
+
+        /// <summary>
+        /// A channel has one application: the one its group belongs to.
+        /// </summary>
+        public int GetApplication(string propertyname) => this.Group.ApplicationAddress;
     }
 }

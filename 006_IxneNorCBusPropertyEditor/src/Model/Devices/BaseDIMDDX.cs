@@ -14,7 +14,6 @@ using IxneNor.CBus.Core;
 using IxneNor.CBus.Core.Classes;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;
-using IxneNor.CBus.Models.Enumerations;
 using IxneNor.CBus.PropertyEditor.CGate;
 using IxneNor.CBus.PropertyEditor.Classes;
 using IxneNor.CBus.PropertyEditor.Editors;

@@ -8,8 +8,6 @@ using ReactiveUI;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.PropertyEditor.Editors;
-using IxneNor.CBus.PropertyEditor.Editors.ComboBox;
-using IxneNor.CBus.PropertyEditor.Editors.SpinBox;
 using System.Collections.ObjectModel;
 using DynamicData;
 using DynamicData.Binding;

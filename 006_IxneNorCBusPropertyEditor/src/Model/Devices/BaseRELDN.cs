@@ -18,12 +18,10 @@ using ReactiveUI;
 
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Language;
-using IxneNor.CBus.Models.Event;
 using IxneNor.CBus.PropertyEditor.Classes;
 using IxneNor.CBus.PropertyEditor.CGate;
 using IxneNor.CBus.PropertyEditor.Editors;
 using IxneNor.CBus.PropertyEditor.Interfaces;
-using IxneNor.CBus.PropertyEditor.Serialization;
 using IxneNor.CBus.Services;
 
 using Splat;

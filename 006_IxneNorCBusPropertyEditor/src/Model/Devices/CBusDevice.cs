@@ -3,9 +3,6 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
     using FluentValidation;
     using IxneNor.CBus.Core;
     using IxneNor.CBus.Models;
-    using IxneNor.CBus.Models.Devices;
-    using IxneNor.CBus.Models.Devices.Settings;
-    using IxneNor.CBus.Models.Devices.Settings.DirectPeerToPeer;
     using IxneNor.CBus.PropertyEditor.Editors;
     using IxneNor.CBus.PropertyEditor.Validation;
     using IxneNor.CBus.Services;
@@ -16,7 +13,6 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
     using System.IO;
     using System.Reflection;
     using System.Reactive.Concurrency;
-    using ActiproSoftware.Components;
     using System.Linq;
     using DynamicData;
     using DynamicData.Binding;

@@ -5,7 +5,6 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
     using FluentValidation;
     using FluentValidation.Results;
     using ReactiveUI;
-    using IxneNor.CBus.Classes;
     using IxneNor.CBus.Core;
     using IxneNor.CBus.Language;
     using IxneNor.CBus.Models;

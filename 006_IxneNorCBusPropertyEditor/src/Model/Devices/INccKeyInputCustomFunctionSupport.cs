@@ -9,7 +9,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
     /// </summary>
     public interface INccKeyInputCustomFunctionSupport
     {
-        (int, int, int, int)? GetCustomFunctionEvents();
+        (int shortPressed, int shortRelease, int longPress, int longRelease)? GetCustomFunctionEvents();
 
         void SetCustomFunctionEvents(NccKeyInputCustomFunctionEventsDetails customFunctionDetails);
 

@@ -1,13 +1,8 @@
-using ActiproSoftware.ComponentModel;
 using ActiproSoftware.Windows.Controls.Grids.PropertyEditors;
 using DynamicData.Binding;
 using ReactiveUI;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.PropertyEditor.Editors;
-using IxneNor.CBus.Services.DynamicValidation;
-using IxneNor.CBus.Services.NCC;
-using IxneNor.CBus.Services.UiHelper;
-using IxneNor.CBus.Services.Validation;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -15,7 +10,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Reactive;
 using System.Text.RegularExpressions;
-using IxneNor.CBus.PropertyEditor.Attributes;
 
 using LangPE = IxneNor.CBus.Language.PropertyEditor;
 
@@ -66,7 +60,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 
         [Browsable(true)]
         [Display(Name = nameof(LangPE.DimmingMode), Description = nameof(LangPE.DimmingModeDescription), ResourceType = typeof(LangPE), Order = 2)]
-        [Editor(typeof(CustomComboBoxPropertyEditor), typeof(PropertyEditor))]
+        [Editor(typeof(CustomComboBoxPropertyEditor), typeof(ActiproSoftware.Windows.Controls.Grids.PropertyEditors.PropertyEditor))]
         public int DimmingMode
         {
             get => this.dimmingMode;

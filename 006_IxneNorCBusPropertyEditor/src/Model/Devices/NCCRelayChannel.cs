@@ -1,4 +1,3 @@
-using ActiproSoftware.Windows.Data;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.PropertyEditor.Classes;

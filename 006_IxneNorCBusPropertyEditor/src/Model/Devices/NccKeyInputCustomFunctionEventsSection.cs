@@ -6,7 +6,6 @@ using DynamicData.Binding;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.PropertyEditor.Editors;
-using IxneNor.CBus.PropertyEditor.Editors.ComboBox;
 
 namespace IxneNor.CBus.PropertyEditor.Model.Devices
 {

@@ -13,7 +13,6 @@ using IxneNor.CBus.Core;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.PropertyEditor.Editors;
-using IxneNor.CBus.PropertyEditor.Languages;
 using IxneNor.CBus.PropertyEditor.Model.CBus;
 using ActiproPropertyEditor = ActiproSoftware.Windows.Controls.Grids.PropertyEditors.PropertyEditor;
 

@@ -8,7 +8,6 @@ using DynamicData.Binding;
 using ReactiveUI;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.PropertyEditor.Editors;
-using IxneNor.CBus.PropertyEditor.Languages;
 using ActiproPropertyEditor = ActiproSoftware.Windows.Controls.Grids.PropertyEditors.PropertyEditor;
 
 namespace IxneNor.CBus.PropertyEditor.Model.Devices

@@ -11,7 +11,6 @@ using ReactiveUI;
 using Splat;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Models;
-using IxneNor.CBus.PropertyEditor.Config;
 using IxneNor.CBus.PropertyEditor.Model.CBus;
 using IxneNor.CBus.PropertyEditor.Editors;
 using IxneNor.CBus.PropertyEditor.Classes;

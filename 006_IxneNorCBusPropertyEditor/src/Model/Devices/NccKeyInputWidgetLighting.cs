@@ -17,7 +17,6 @@ using IxneNor.CBus.PropertyEditor.Interfaces;
 using IxneNor.CBus.PropertyEditor.Model.CBus;
 using IxneNor.CBus.Services;
 using static IxneNor.CBus.Core.CBusConstants;
-using static IxneNor.CBus.PropertyEditor.Model.BasePropertyEditorObjectExtensions;
 
 namespace IxneNor.CBus.PropertyEditor.Model.Devices
 {

@@ -1,7 +1,6 @@
 using IxneNor.CBus.Language;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
-using BaseModelView.ReactiveUI;
 
 namespace IxneNor.CBus.PropertyEditor.Model.Devices;
 

@@ -4,7 +4,6 @@ using FluentValidation;
 using FluentValidation.Results;
 using ReactiveUI;
 using IxneNor.CBus.Core;
-using IxneNor.CBus.Core.Cache;
 using IxneNor.CBus.Core.Classes;
 using IxneNor.CBus.Core.Classes.Extensions;
 using IxneNor.CBus.Language;
@@ -26,9 +25,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using IxneNor.CBus.PropertyEditor.CGate;
-using Microsoft.Xaml.Behaviors.Core;
 using System.Reactive;
-using IxneNor.CBus.PropertyEditor.Model.Shared;
 
 namespace IxneNor.CBus.PropertyEditor.Model.Devices
 {

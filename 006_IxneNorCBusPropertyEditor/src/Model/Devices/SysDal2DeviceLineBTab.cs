@@ -1,11 +1,9 @@
 #nullable enable
 
 using ActiproSoftware.Windows.Controls.Grids;
-using ActiproSoftware.Windows.Controls.Grids.Editors;
 using ActiproSoftware.Windows.Controls.Grids.PropertyEditors;
 
 using IxneNor.CBus.Core;
-using IxneNor.CBus.Core.Attributes;
 using IxneNor.CBus.Core.Classes;
 using IxneNor.CBus.Core.Classes.Extensions;
 using IxneNor.CBus.Models;

@@ -4,8 +4,6 @@ using DynamicData.Binding;
 using FluentValidation;
 using ReactiveUI;
 using IxneNor.CBus.Core;
-using IxneNor.CBus.Models.Devices;
-using IxneNor.CBus.Models.Schedules;
 using IxneNor.CBus.PropertyEditor.CGate;
 using IxneNor.CBus.PropertyEditor.Editors;
 using IxneNor.CBus.PropertyEditor.Model.CBus;

@@ -5,7 +5,6 @@ using IxneNor.CBus.Core;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.PropertyEditor.CGate;
 using IxneNor.CBus.Services;
-using RELD = IxneNor.CBus.Core.CBusConstants.RELD;
 
 namespace IxneNor.CBus.PropertyEditor.Model.Devices.CBus
 {

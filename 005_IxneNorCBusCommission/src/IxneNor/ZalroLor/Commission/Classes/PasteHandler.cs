@@ -1,9 +1,9 @@
 using NLog;
 using ReactiveUI;
-using IxneNor.ZalroLor.Commission.ViewModels;
-using IxneNor.ZalroLor.Core;
-using IxneNor.ZalroLor.Models;
-using IxneNor.ZalroLor.Services;
+using IxneNor.CBus.Commission.ViewModels;
+using IxneNor.CBus.Core;
+using IxneNor.CBus.Models;
+using IxneNor.CBus.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +12,7 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 
-namespace IxneNor.ZalroLor.Commission.Classes
+namespace IxneNor.CBus.Commission.Classes
 {
 	/// <summary>
 	/// Pastes copied applications, groups and levels, or spreadsheet groups and levels, into a
@@ -86,9 +86,9 @@ namespace IxneNor.ZalroLor.Commission.Classes
 			{
 				// Existing rows are indexed by position. Pasted rows are indexed by their source
 				// address, which the remapping below relies on.
-				var viewmodel = new MultipleEntryConflictViewModel(range, availableaddresses, existingapplications.Select((row, index) => new EntryRowModel(index, row.Address, row.Name)), pastedapplications.Select(row => new EntryRowModel(row.Address, row.Address, row.Name, availableaddresses)), schedulerservice, data.PasteNodeType, SecondaryWindow.BrandIdentityCommissioning);
+				var viewmodel = new MultipleEntryConflictViewModel(range, availableaddresses, existingapplications.Select((row, index) => new EntryRowModel(index, row.Address, row.Name)), pastedapplications.Select(row => new EntryRowModel(row.Address, row.Address, row.Name, availableaddresses)), schedulerservice, data.PasteNodeType, SecondaryWindow.PasteConflict);
 
-				var result = await Interactions.DisplaySecondaryWindow.Handle(new SecondaryWindowArgs(SecondaryWindow.BrandIdentityCommissioning, viewmodel));
+				var result = await Interactions.DisplaySecondaryWindow.Handle(new SecondaryWindowArgs(SecondaryWindow.PasteConflict, viewmodel));
 				// Any non-null dialog result first empties the address list. Only a row list
 				// refills it, and only false aborts. A null result keeps the original addresses,
 				// and any other result goes on to the paste call with an empty list.
@@ -154,9 +154,9 @@ namespace IxneNor.ZalroLor.Commission.Classes
 			bool isvalidgroupaddress(int address) => IsValidGroupAddress(address, range, availableaddresses, existinggroups, pastedgroups);
 			if (remappingaddresses.Any() || pastedgroups.Any(x => isvalidgroupaddress(x.Address) == false || isvalidgroupname(x.Name) == false))
 			{
-				var viewmodel = new MultipleEntryConflictViewModel(range, availableaddresses, existinggroups.Select((row, index) => new EntryRowModel(index, row.Address, row.Name)), pastedgroups.Select(row => new EntryRowModel(row.Address, row.Address, row.Name, availableaddresses)), schedulerservice, data.PasteNodeType, SecondaryWindow.BrandIdentityCommissioning);
+				var viewmodel = new MultipleEntryConflictViewModel(range, availableaddresses, existinggroups.Select((row, index) => new EntryRowModel(index, row.Address, row.Name)), pastedgroups.Select(row => new EntryRowModel(row.Address, row.Address, row.Name, availableaddresses)), schedulerservice, data.PasteNodeType, SecondaryWindow.PasteConflict);
 
-				var result = await Interactions.DisplaySecondaryWindow.Handle(new SecondaryWindowArgs(SecondaryWindow.BrandIdentityCommissioning, viewmodel));
+				var result = await Interactions.DisplaySecondaryWindow.Handle(new SecondaryWindowArgs(SecondaryWindow.PasteConflict, viewmodel));
 				if (result is not null)
 					pastedaddress = Enumerable.Empty<int>();
 				if (result is IEnumerable<IEntryRowModel> remappeddata)
@@ -196,9 +196,9 @@ namespace IxneNor.ZalroLor.Commission.Classes
 				{
 					// Clipboard rows have no source address, so their index is only their
 					// position. The remapped rows are turned straight back into groups instead.
-					var viewmodel = new MultipleEntryConflictViewModel(range, availableaddresses, existinggroups.Select((row, index) => new EntryRowModel(index, row.Address, row.Name)), clipboardobject.Select((row, index) => new EntryRowModel(index, row.Address, row.Name, availableaddresses)), schedulerservice, CommissionPasteNodeType.Group, SecondaryWindow.BrandIdentityCommissioning);
+					var viewmodel = new MultipleEntryConflictViewModel(range, availableaddresses, existinggroups.Select((row, index) => new EntryRowModel(index, row.Address, row.Name)), clipboardobject.Select((row, index) => new EntryRowModel(index, row.Address, row.Name, availableaddresses)), schedulerservice, CommissionPasteNodeType.Group, SecondaryWindow.PasteConflict);
 
-					var result = await Interactions.DisplaySecondaryWindow.Handle(new SecondaryWindowArgs(SecondaryWindow.BrandIdentityCommissioning, viewmodel));
+					var result = await Interactions.DisplaySecondaryWindow.Handle(new SecondaryWindowArgs(SecondaryWindow.PasteConflict, viewmodel));
 					if (result is not null)
 						clipboardobject = Enumerable.Empty<Group>();
 					if (result is IEnumerable<IEntryRowModel> remappeddata)
@@ -257,9 +257,9 @@ namespace IxneNor.ZalroLor.Commission.Classes
 			bool isvalidleveladdress(int address) => IsValidLevelAddress(address, range, availableaddresses, existinglevels, pastedlevels);
 			if (remappingaddresses.Any() || pastedlevels.Any(x => isvalidleveladdress(x.Address) == false || isvalidlevelname(x.Name) == false))
 			{
-				var viewmodel = new MultipleEntryConflictViewModel(range, availableaddresses, existinglevels.Select((row, index) => new EntryRowModel(index, row.Address, row.Name)), pastedlevels.Select(row => new EntryRowModel(row.Address, row.Address, row.Name, availableaddresses)), schedulerservice, data.PasteNodeType, SecondaryWindow.BrandIdentityCommissioning);
+				var viewmodel = new MultipleEntryConflictViewModel(range, availableaddresses, existinglevels.Select((row, index) => new EntryRowModel(index, row.Address, row.Name)), pastedlevels.Select(row => new EntryRowModel(row.Address, row.Address, row.Name, availableaddresses)), schedulerservice, data.PasteNodeType, SecondaryWindow.PasteConflict);
 
-				var result = await Interactions.DisplaySecondaryWindow.Handle(new SecondaryWindowArgs(SecondaryWindow.BrandIdentityCommissioning, viewmodel));
+				var result = await Interactions.DisplaySecondaryWindow.Handle(new SecondaryWindowArgs(SecondaryWindow.PasteConflict, viewmodel));
 				if (result is not null)
 					pastedaddress = Enumerable.Empty<int>();
 				if (result is IEnumerable<IEntryRowModel> remappeddata)
@@ -297,9 +297,9 @@ namespace IxneNor.ZalroLor.Commission.Classes
 			bool isvalidaddress(int address) => IsValidLevelAddress(address, range, availableaddresses, existinglevels, levels);
 			if (addressconflicts.Any() || levels.Any(x => isvalidaddress(x.Address) == false || isvalidname(x.Name) == false))
 			{
-				var viewmodel = new MultipleEntryConflictViewModel(range, availableaddresses, existinglevels.Select((row, index) => new EntryRowModel(index, row.Address, row.Name)), levels.Select((row, index) => new EntryRowModel(index, row.Address, row.Name, availableaddresses)), schedulerservice, CommissionPasteNodeType.Level, SecondaryWindow.BrandIdentityCommissioning);
+				var viewmodel = new MultipleEntryConflictViewModel(range, availableaddresses, existinglevels.Select((row, index) => new EntryRowModel(index, row.Address, row.Name)), levels.Select((row, index) => new EntryRowModel(index, row.Address, row.Name, availableaddresses)), schedulerservice, CommissionPasteNodeType.Level, SecondaryWindow.PasteConflict);
 
-				var result = await Interactions.DisplaySecondaryWindow.Handle(new SecondaryWindowArgs(SecondaryWindow.BrandIdentityCommissioning, viewmodel));
+				var result = await Interactions.DisplaySecondaryWindow.Handle(new SecondaryWindowArgs(SecondaryWindow.PasteConflict, viewmodel));
 				if (result is not null)
 					levels = Enumerable.Empty<Level>();
 				if (result is IEnumerable<IEntryRowModel> remappeddata)

@@ -1,6 +1,6 @@
-using IxneNor.ZalroLor.Services;
+using IxneNor.CBus.Services;
 
-namespace IxneNor.ZalroLor.Commission.ViewModels;
+namespace IxneNor.CBus.Commission.ViewModels;
 
 /// <summary>
 /// Pairs a display name with the network type to create. Equality compares both values.

@@ -1,4 +1,4 @@
-namespace IxneNor.ZalroLor.Commission.ViewModels
+namespace IxneNor.CBus.Commission.ViewModels
 {
     /// <summary>
     /// Maps a bridge type to its display text, the near and far device type names, and its

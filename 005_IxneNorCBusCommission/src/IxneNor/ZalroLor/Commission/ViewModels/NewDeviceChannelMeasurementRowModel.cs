@@ -15,13 +15,13 @@ using ReactiveUI;
 
 using Splat;
 
-using IxneNor.ZalroLor.Commission.Classes;
-using IxneNor.ZalroLor.Language;
-using IxneNor.ZalroLor.Models;
-using IxneNor.ZalroLor.Models.Validation;
-using IxneNor.ZalroLor.Services;
+using IxneNor.CBus.Commission.Classes;
+using IxneNor.CBus.Language;
+using IxneNor.CBus.Models;
+using IxneNor.CBus.Models.Validation;
+using IxneNor.CBus.Services;
 
-namespace IxneNor.ZalroLor.Commission.ViewModels;
+namespace IxneNor.CBus.Commission.ViewModels;
 
 /// <summary>
 /// Row for adding a measurement channel. It proposes the first free device address and channel,

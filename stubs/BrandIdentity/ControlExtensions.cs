@@ -1,0 +1,53 @@
+// Stand-in for BrandIdentity: the FontIcon attached property; with no icon font here it shows a Unicode symbol for the icon.
+using System.Windows;
+using System.Windows.Controls;
+
+namespace JaldeMex.BrandIdentity.Controls
+{
+    /// <summary>The icons the project names.</summary>
+    public enum FontIcons
+    {
+        hub_connection,
+        hub_connection_error,
+        media_player_pause,
+        media_player_playrun,
+        window_cascade,
+        window_column_single,
+    }
+}
+
+namespace JaldeMex.BrandIdentity.Controls.Extensions
+{
+    public static class ControlExtensions
+    {
+        public static readonly DependencyProperty FontIconProperty = DependencyProperty.RegisterAttached(
+            "FontIcon", typeof(FontIcons), typeof(ControlExtensions), new PropertyMetadata(OnFontIconChanged));
+
+        public static FontIcons GetFontIcon(this DependencyObject element) => (FontIcons)element.GetValue(FontIconProperty);
+
+        public static void SetFontIcon(this DependencyObject element, FontIcons icon) => element.SetValue(FontIconProperty, icon);
+
+        public static void SetFontIcon(this DependencyObject element, string icon) => SetFontIcon(element, Enum.Parse<FontIcons>(icon));
+
+        private static void OnFontIconChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var symbol = (FontIcons)e.NewValue switch
+            {
+                FontIcons.hub_connection => "\u25CB",
+                FontIcons.hub_connection_error => "\u25CF",
+                FontIcons.media_player_pause => "\u23F8",
+                FontIcons.media_player_playrun => "\u25B6",
+                FontIcons.window_cascade => "\u2750",
+                _ => "\u2610",
+            };
+            if (d is HeaderedItemsControl headered)
+            {
+                headered.Header = symbol;
+            }
+            else if (d is ContentControl content)
+            {
+                content.Content = symbol;
+            }
+        }
+    }
+}

@@ -1,0 +1,116 @@
+// Stand-in for ReactiveUI.Wpf: the WPF services ReactiveUI looks up (activation, dependency property changes, UI scheduler).
+using Expression = System.Linq.Expressions.Expression;
+using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using System.Windows;
+using System.Windows.Threading;
+
+namespace ReactiveUI.Wpf
+{
+    /// <summary>Found and run by ReactiveUI when it initialises (as "ReactiveUI.Wpf.Registrations").</summary>
+    public class Registrations : IWantsToRegisterStuff
+    {
+        public void Register(Action<Func<object>, Type> registerFunction)
+        {
+            // Where WPF is absent (the plain .NET runtime of the tests) there is nothing to register.
+            if (Type.GetType("System.Windows.DependencyObject, WindowsBase") != null)
+            {
+                RegisterWpf(registerFunction);
+            }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void RegisterWpf(Action<Func<object>, Type> registerFunction)
+        {
+            registerFunction(() => new ActivationForViewFetcher(), typeof(IActivationForViewFetcher));
+            registerFunction(() => new DependencyObjectObservableForProperty(), typeof(ICreatesObservableForProperty));
+            RxApp.MainThreadScheduler = new DispatcherScheduler(Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher);
+        }
+    }
+
+    /// <summary>A view is active while it is loaded.</summary>
+    public class ActivationForViewFetcher : IActivationForViewFetcher
+    {
+        public int GetAffinityForView(Type view) => typeof(FrameworkElement).IsAssignableFrom(view) ? 10 : 0;
+
+        public IObservable<bool> GetActivationForView(IActivatableView view)
+        {
+            if (view is not FrameworkElement element)
+            {
+                return Observable.Return(false);
+            }
+
+            return Observable.Create<bool>(observer =>
+            {
+                RoutedEventHandler loaded = (_, _) => observer.OnNext(true);
+                RoutedEventHandler unloaded = (_, _) => observer.OnNext(false);
+                element.Loaded += loaded;
+                element.Unloaded += unloaded;
+                observer.OnNext(element.IsLoaded);
+                return Disposable.Create(() =>
+                {
+                    element.Loaded -= loaded;
+                    element.Unloaded -= unloaded;
+                });
+            }).DistinctUntilChanged();
+        }
+    }
+
+    /// <summary>Observes a WPF dependency property by its "NameProperty" field.</summary>
+    public class DependencyObjectObservableForProperty : ICreatesObservableForProperty
+    {
+        public int GetAffinityForObject(Type type, string propertyName, bool beforeChanged = false) =>
+            typeof(DependencyObject).IsAssignableFrom(type) && FindProperty(type, propertyName) != null ? 4 : 0;
+
+        public IObservable<IObservedChange<object, object?>> GetNotificationForProperty(
+            object sender, Expression expression, string propertyName, bool beforeChanged = false, bool suppressWarnings = false)
+        {
+            var type = sender.GetType();
+            var descriptor = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(FindProperty(type, propertyName), type);
+            return Observable.Create<IObservedChange<object, object?>>(observer =>
+            {
+                EventHandler handler = (_, _) => observer.OnNext(new ObservedChange<object, object?>(sender, expression, default));
+                descriptor.AddValueChanged(sender, handler);
+                return Disposable.Create(() => descriptor.RemoveValueChanged(sender, handler));
+            });
+        }
+
+        private static DependencyProperty? FindProperty(Type type, string propertyName) =>
+            type.GetField(propertyName + "Property", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.FlattenHierarchy)
+                ?.GetValue(null) as DependencyProperty;
+    }
+
+    /// <summary>Runs work on a WPF dispatcher.</summary>
+    public class DispatcherScheduler : LocalScheduler
+    {
+        private readonly Dispatcher dispatcher;
+
+        public DispatcherScheduler(Dispatcher dispatcher) => this.dispatcher = dispatcher;
+
+        public override IDisposable Schedule<TState>(TState state, TimeSpan dueTime, Func<IScheduler, TState, IDisposable> action)
+        {
+            var work = new SingleAssignmentDisposable();
+            if (dueTime <= TimeSpan.Zero)
+            {
+                dispatcher.BeginInvoke(() =>
+                {
+                    if (!work.IsDisposed)
+                    {
+                        work.Disposable = action(this, state);
+                    }
+                });
+                return work;
+            }
+
+            var timer = new DispatcherTimer(DispatcherPriority.Normal, dispatcher) { Interval = dueTime };
+            timer.Tick += (_, _) =>
+            {
+                timer.Stop();
+                work.Disposable = action(this, state);
+            };
+            timer.Start();
+            return new CompositeDisposable(Disposable.Create(timer.Stop), work);
+        }
+    }
+}
