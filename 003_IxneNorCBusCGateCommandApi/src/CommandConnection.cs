@@ -561,7 +561,7 @@ namespace IxneNor.CBus.CGate.CommandApi
 
                     // Everything from the server is newline-delimited lines of text, so we seek
                     // the line buffer for line ends looking to extract a server line response...
-                    while ((endindex = linebuilder.IndexOf('\n')) > -1)
+                    while ((endindex = linebuilder.ToString().IndexOf('\n')) > -1)
                     {
                         var response = linebuilder.ToString(0, endindex).TrimEnd();
                         linebuilder.Remove(0, endindex + 1);

@@ -51,7 +51,7 @@ namespace IxneNor.CBus.CGate.CommandApi
             try
             {
                 var details = IncludeDetails ? " DETAILS" : "";
-                return $"{base.ToString()} {CommandVerbs.APIVER}{details}\r\n";
+                return $"{base.ToString()} {CGateCommandStrings.ApiVer}{details}\r\n";
             }
             finally
             {
@@ -96,7 +96,7 @@ namespace IxneNor.CBus.CGate.CommandApi
 
         public override string ToString()
         {
-            return $"{base.ToString()} {CommandVerbs.CONFIRM}\r\n";
+            return $"{base.ToString()} {CGateCommandStrings.Confirm}\r\n";
         }
     }
 
@@ -145,7 +145,7 @@ namespace IxneNor.CBus.CGate.CommandApi
 
             try
             {
-                return $"{base.ToString()} {CommandVerbs.DBADD} {DBAddress} {ElementType}\r\n";
+                return $"{base.ToString()} {CGateCommandStrings.DbAdd} {DBAddress} {ElementType}\r\n";
             }
             finally
             {
@@ -224,12 +224,12 @@ namespace IxneNor.CBus.CGate.CommandApi
                 if (string.IsNullOrWhiteSpace(DestinationElementAddress) &&
                     string.IsNullOrWhiteSpace(DestinationTagName))
                 {
-                    return $"{base.ToString()} {CommandVerbs.DBADDSAFE} {DBAddress} {ElementType}\r\n";
+                    return $"{base.ToString()} {CGateCommandStrings.DbAddSafe} {DBAddress} {ElementType}\r\n";
                 }
                 else
                 {
                     return
-                        $"{base.ToString()} {CommandVerbs.DBADDSAFE} {DBAddress} {ElementType} {DestinationElementAddress} {DestinationTagName}\r\n";
+                        $"{base.ToString()} {CGateCommandStrings.DbAddSafe} {DBAddress} {ElementType} {DestinationElementAddress} {DestinationTagName}\r\n";
                 }
             }
             finally
@@ -317,12 +317,12 @@ namespace IxneNor.CBus.CGate.CommandApi
                     string.IsNullOrWhiteSpace(DestinationTagName))
                 {
                     return
-                        $"{base.ToString()} {CommandVerbs.DBCOPYSAFE} {SourceAddress} {DestinationParentAddress}\r\n";
+                        $"{base.ToString()} {CGateCommandStrings.DbCopySafe} {SourceAddress} {DestinationParentAddress}\r\n";
                 }
                 else
                 {
                     return
-                        $"{base.ToString()} {CommandVerbs.DBCOPYSAFE} {SourceAddress} {DestinationParentAddress} {DestinationElementAddress} {DestinationTagName}\r\n";
+                        $"{base.ToString()} {CGateCommandStrings.DbCopySafe} {SourceAddress} {DestinationParentAddress} {DestinationElementAddress} {DestinationTagName}\r\n";
                 }
             }
             finally

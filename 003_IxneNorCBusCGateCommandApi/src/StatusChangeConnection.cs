@@ -9,6 +9,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;
+using Splat;
 
 namespace IxneNor.CBus.CGate.CommandApi
 {

@@ -439,7 +439,7 @@ namespace IxneNor.CBus.PropertyEditor
 		{
 			return null;
 		}
-		internal void RaiseConnectedPropertyChangeFor(string propertyName)
+		internal void RaiseConnectedPropertyChangeFor([CallerMemberName] string propertyName = null)
 		{
 			var a = GetConnectedPropertiesNameList(propertyName);
 

@@ -45,6 +45,30 @@ namespace IxneNor.CBus.PropertyEditor
             ChannelIndex = channelindex;
         }
 
+        /// <summary>
+        /// Form used for DALI devices: the DALI short address and channel give the device and
+        /// channel indexes.
+        /// </summary>
+        public PropertyEditorDisplayArgs(
+            PropertyEditorObjectType type,
+            int? networkaddress,
+            int? deviceaddress,
+            string projectname,
+            int? linenumber = null,
+            int? daliAddress = null,
+            int? daliChannel = null,
+            bool? isonnetwork = null)
+        {
+            ObjectType = type;
+            NetworkAddress = networkaddress;
+            Address = deviceaddress;
+            ProjectName = projectname;
+            LineNumber = linenumber;
+            DeviceIndex = daliAddress;
+            ChannelIndex = daliChannel;
+            FromNetwork = isonnetwork;
+        }
+
         public int? LineNumber { get; set; }
 
         public int? DeviceIndex { get; set; }

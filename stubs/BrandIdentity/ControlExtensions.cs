@@ -21,17 +21,16 @@ namespace JaldeMex.BrandIdentity.Controls.Extensions
     public static class ControlExtensions
     {
         public static readonly DependencyProperty FontIconProperty = DependencyProperty.RegisterAttached(
-            "FontIcon", typeof(FontIcons), typeof(ControlExtensions), new PropertyMetadata(OnFontIconChanged));
+            "FontIcon", typeof(string), typeof(ControlExtensions), new PropertyMetadata(OnFontIconChanged));
 
-        public static FontIcons GetFontIcon(this DependencyObject element) => (FontIcons)element.GetValue(FontIconProperty);
+        /// <summary>The icon's name, one of <see cref="FontIcons"/>.</summary>
+        public static string GetFontIcon(this DependencyObject element) => (string)element.GetValue(FontIconProperty);
 
-        public static void SetFontIcon(this DependencyObject element, FontIcons icon) => element.SetValue(FontIconProperty, icon);
-
-        public static void SetFontIcon(this DependencyObject element, string icon) => SetFontIcon(element, Enum.Parse<FontIcons>(icon));
+        public static void SetFontIcon(this DependencyObject element, string icon) => element.SetValue(FontIconProperty, icon);
 
         private static void OnFontIconChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var symbol = (FontIcons)e.NewValue switch
+            var symbol = Enum.Parse<FontIcons>((string)e.NewValue) switch
             {
                 FontIcons.hub_connection => "\u25CB",
                 FontIcons.hub_connection_error => "\u25CF",

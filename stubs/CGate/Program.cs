@@ -308,6 +308,23 @@ public sealed class CGateStandInServer : IDisposable
                 }
             case "DALI":
                 return DaliCommand(sub, t);
+            case "STOP":
+                // Commands run one at a time here, so the target has always finished already.
+                return One(207, $"Stopped: {Arg(t, 1)}");
+            case "CONVERTUNIT":
+                {
+                    var unit = JsonTarget(Arg(t, 3));
+                    unit.Set("UnitType", Arg(t, 4));
+                    unit.Set("CatalogNumber", Rest(t, 5));
+                    return One(200, "OK: " + t[3]);
+                }
+            case "CALCULATOR":
+                {
+                    var (project, address) = NetworkAddress(Arg(t, 2));
+                    if (FindNetwork(project, address) == null) throw NotFound(t[2]);
+                    if (!project.OpenNetworks.Contains(address)) throw new CGateError(408, $"Network {address} is not open.");
+                    return One(134, $"Calculator test started on network {address}.");
+                }
         }
 
         throw new CGateError(400, $"Syntax error: unknown command {t[0]}.");
@@ -423,7 +440,7 @@ public sealed class CGateStandInServer : IDisposable
                     {
                         var address = int.Parse(n.Get("Address"));
                         var open = project.OpenNetworks.Contains(address);
-                        return (131, $"network={address} State={(open ? "ok" : "closed")} InterfaceState={(open ? "OPEN" : "CLOSED")} Name={n.Get("TagName")}");
+                        return (131, $"network={address} State={(open ? "ok" : "closed")} InterfaceState={(open ? "running" : "closed")} Name={n.Get("TagName")}");
                     }).ToList();
                 }
             case "OPEN":
@@ -439,6 +456,14 @@ public sealed class CGateStandInServer : IDisposable
                     if (sub == "DELETE") project.Root.Children.Remove(network);
                     if (sub is "SYNC" or "UNRAVEL" && !project.OpenNetworks.Contains(address)) throw new CGateError(408, $"Network {address} is not open.");
                     return One(200, $"OK: //{project.Name}/{address}");
+                }
+            case "SYNCNEW":
+                {
+                    var (project, address) = NetworkAddress(Arg(t, 2));
+                    if (FindNetwork(project, address) == null) throw NotFound(t[2]);
+                    if (t.Length > 3) Unit($"{t[2]}/p/{t[3]}");
+                    if (!project.OpenNetworks.Contains(address)) throw new CGateError(408, $"Network {address} is not open.");
+                    return One(303, $"OK: {Rest(t, 2)}");
                 }
             case "LOAD":
                 {
@@ -572,7 +597,7 @@ public sealed class CGateStandInServer : IDisposable
         var open = netproject.OpenNetworks.Contains(address);
         var state = parameter.ToLowerInvariant() switch
         {
-            "interfacestate" => open ? "OPEN" : "CLOSED",
+            "interfacestate" => open ? "running" : "closed",
             "state" => open ? "ok" : "closed",
             _ => net.Get(parameter) ?? throw NotFound($"{target} {parameter}"),
         };
@@ -704,7 +729,7 @@ public sealed class CGateStandInServer : IDisposable
         return lines;
     }
 
-    /// <summary>DBGETJSON addresses a unit as "net/p/unit" or a database element by path.</summary>
+    /// <summary>A unit as "net/p/unit" or one database element by path (DBGETJSON, CONVERTUNIT).</summary>
     private Node JsonTarget(string text)
     {
         var parts = text.Split('/', StringSplitOptions.RemoveEmptyEntries);

@@ -105,7 +105,10 @@ namespace OxyPlot.Wpf
         {
             base.OnMouseUp(e);
             ReleaseMouseCapture();
-            e.Handled = controller.HandleMouseUp(this, new OxyMouseEventArgs { Position = Position(e), ModifierKeys = Modifiers() });
+            var handled = controller.HandleMouseUp(this, new OxyMouseEventArgs { Position = Position(e), ModifierKeys = Modifiers() });
+
+            // A right-button release stays unhandled so that the context menu opens.
+            e.Handled = handled && e.ChangedButton != MouseButton.Right;
         }
 
         private void OnModelChanged(PlotModel oldModel)

@@ -25,6 +25,7 @@ namespace ReactiveUI.Wpf
         {
             registerFunction(() => new ActivationForViewFetcher(), typeof(IActivationForViewFetcher));
             registerFunction(() => new DependencyObjectObservableForProperty(), typeof(ICreatesObservableForProperty));
+            registerFunction(() => new BooleanToVisibilityTypeConverter(), typeof(IBindingTypeConverter));
             RxApp.MainThreadScheduler = new DispatcherScheduler(Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher);
         }
     }
@@ -61,7 +62,7 @@ namespace ReactiveUI.Wpf
     public class DependencyObjectObservableForProperty : ICreatesObservableForProperty
     {
         public int GetAffinityForObject(Type type, string propertyName, bool beforeChanged = false) =>
-            typeof(DependencyObject).IsAssignableFrom(type) && FindProperty(type, propertyName) != null ? 4 : 0;
+            !beforeChanged && typeof(DependencyObject).IsAssignableFrom(type) && FindProperty(type, propertyName) != null ? 4 : 0;
 
         public IObservable<IObservedChange<object, object?>> GetNotificationForProperty(
             object sender, Expression expression, string propertyName, bool beforeChanged = false, bool suppressWarnings = false)
@@ -81,6 +82,21 @@ namespace ReactiveUI.Wpf
                 ?.GetValue(null) as DependencyProperty;
     }
 
+    /// <summary>Binds a bool to a Visibility (true: Visible, false: Collapsed) and back.</summary>
+    public class BooleanToVisibilityTypeConverter : IBindingTypeConverter
+    {
+        public int GetAffinityForObjects(Type fromType, Type toType) =>
+            (fromType == typeof(bool) && toType == typeof(Visibility)) || (fromType == typeof(Visibility) && toType == typeof(bool)) ? 10 : 0;
+
+        public bool TryConvert(object? from, Type toType, object? conversionHint, out object? result)
+        {
+            result = toType == typeof(Visibility)
+                ? (from is true ? Visibility.Visible : Visibility.Collapsed)
+                : from is Visibility.Visible;
+            return true;
+        }
+    }
+
     /// <summary>Runs work on a WPF dispatcher.</summary>
     public class DispatcherScheduler : LocalScheduler
     {
@@ -91,26 +107,21 @@ namespace ReactiveUI.Wpf
         public override IDisposable Schedule<TState>(TState state, TimeSpan dueTime, Func<IScheduler, TState, IDisposable> action)
         {
             var work = new SingleAssignmentDisposable();
+            Action run = () =>
+            {
+                if (!work.IsDisposed)
+                {
+                    work.Disposable = action(this, state);
+                }
+            };
             if (dueTime <= TimeSpan.Zero)
             {
-                dispatcher.BeginInvoke(() =>
-                {
-                    if (!work.IsDisposed)
-                    {
-                        work.Disposable = action(this, state);
-                    }
-                });
+                dispatcher.BeginInvoke(run);
                 return work;
             }
 
-            var timer = new DispatcherTimer(DispatcherPriority.Normal, dispatcher) { Interval = dueTime };
-            timer.Tick += (_, _) =>
-            {
-                timer.Stop();
-                work.Disposable = action(this, state);
-            };
-            timer.Start();
-            return new CompositeDisposable(Disposable.Create(timer.Stop), work);
+            var timer = new Timer(_ => dispatcher.BeginInvoke(run), null, dueTime, Timeout.InfiniteTimeSpan);
+            return new CompositeDisposable(timer, work);
         }
     }
 }

@@ -19,20 +19,14 @@ namespace ReactiveUI
 
         private void ShowView()
         {
+            // Nothing is shown for no view model, or for one that has no registered view.
             var viewModel = ViewModel;
-            if (viewModel == null)
+            var view = viewModel == null ? null : ViewLocator.Current.ResolveView(viewModel);
+            if (view != null)
             {
-                Content = null;
-                return;
+                view.ViewModel = viewModel;
             }
 
-            var view = ViewLocator.Current.ResolveView(viewModel);
-            if (view == null)
-            {
-                throw new InvalidOperationException($"Couldn't find view for '{viewModel}'.");
-            }
-
-            view.ViewModel = viewModel;
             Content = view;
         }
     }

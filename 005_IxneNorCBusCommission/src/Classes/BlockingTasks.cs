@@ -42,7 +42,7 @@ public class BlockingTasks : IBlockingTasks
         if(string.IsNullOrEmpty(dialogTitleAndMessage.Key) || string.IsNullOrEmpty(dialogTitleAndMessage.Value))
             return false;
         // The title comes from the pair's key and the body from its value.
-        dialogService.ShowCustomDialog(dialogTitleAndMessage.Key, DeploymentQueue.DeploymentActivitiesUnderway, dialogTitleAndMessage.Value, new[] { DialogButton.Ok }, DialogButton.Ok, DialogType.Warning, null);
+        dialogService.ShowCustomDialog(dialogTitleAndMessage.Key, Language.DeploymentQueue.DeploymentActivitiesUnderway, dialogTitleAndMessage.Value, new[] { DialogButton.Ok }, DialogButton.Ok, DialogType.Warning, null);
         return true;
     } 
     
@@ -106,16 +106,16 @@ public class BlockingTasks : IBlockingTasks
         switch (blockedOperation)
         {
             case BlockedOperations.CloseNetwork : //close of a specific network
-                return new KeyValuePair<string, string>(Common.CloseNetwork, DeploymentQueue.DeploymentQueueNetworkBlockedMessage);
+                return new KeyValuePair<string, string>(Common.CloseNetwork, Language.DeploymentQueue.DeploymentQueueNetworkBlockedMessage);
             // Every operation but CloseNetwork shares the project-wide blocking message.
             case BlockedOperations.CloseProject : //close the project via open di
-                return new KeyValuePair<string, string>(Common.CloseProject, DeploymentQueue.DeploymentQueueBlockingMessage);
+                return new KeyValuePair<string, string>(Common.CloseProject, Language.DeploymentQueue.DeploymentQueueBlockingMessage);
             case BlockedOperations.SwitchProject: //switch the open project(close and open)
-                return new KeyValuePair<string, string>(Common.SwitchProject, DeploymentQueue.DeploymentQueueBlockingMessage);
+                return new KeyValuePair<string, string>(Common.SwitchProject, Language.DeploymentQueue.DeploymentQueueBlockingMessage);
             case BlockedOperations.ExitApplication: //exit the app
-                return new KeyValuePair<string, string>(Common.ExitApplication, DeploymentQueue.DeploymentQueueBlockingMessage);
+                return new KeyValuePair<string, string>(Common.ExitApplication, Language.DeploymentQueue.DeploymentQueueBlockingMessage);
             case BlockedOperations.CreateProject ://creation of a new project or import or open
-                return new KeyValuePair<string, string>(Common.CreateProject, DeploymentQueue.DeploymentQueueBlockingMessage);
+                return new KeyValuePair<string, string>(Common.CreateProject, Language.DeploymentQueue.DeploymentQueueBlockingMessage);
         }
         // The default pair has a null key and value, which the public checks read as "don't
         // block".

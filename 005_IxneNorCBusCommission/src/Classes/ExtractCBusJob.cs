@@ -94,13 +94,13 @@ internal class ExtractCBusJob : BaseNetworkJob
         targetnetworkhelper = networkservice.ObservableNetworksCache
             .WatchValue(networkaddress)
             .Select(n => n != null
-                ? Observable.Return(string.Format(DeploymentQueue.Job_TargetNetwork, n.TagName))
+                ? Observable.Return(string.Format(Language.DeploymentQueue.Job_TargetNetwork, n.TagName))
                 : Observable.Return(string.Empty))
             .Switch()
             .ToProperty(this, x => x.TargetNetwork)
             .DisposeWith(disposables);
 
-        Activity = string.Format(DeploymentQueue.Job_Activity_ExtractCBus, partname, unitaddress);
+        Activity = string.Format(Language.DeploymentQueue.Job_Activity_ExtractCBus, partname, unitaddress);
     }
 
     #endregion
@@ -117,16 +117,16 @@ internal class ExtractCBusJob : BaseNetworkJob
         var nw = networkservice.LookupNetwork(networkaddress);
 
         if (nw == null || nw.InterfaceState != NetworkInterfaceState.OPEN)
-            throw new NetworkJobException(DeploymentQueue.Job_Error_NetworkOffline);
+            throw new NetworkJobException(Language.DeploymentQueue.Job_Error_NetworkOffline);
 
         // The count of units answering at this address. Only exactly one may proceed: 0 means not
         // found and more than 1 means an address clash.
         int found = await cgateservice.CheckUnitAddressAsync(networkaddress, unitaddress);
 
         if (found == 0)
-            throw new NetworkJobException(DeploymentQueue.Job_Error_UnitNotFound);
+            throw new NetworkJobException(Language.DeploymentQueue.Job_Error_UnitNotFound);
 
-        if (found > 1) throw new NetworkJobException(DeploymentQueue.Job_Error_MultipleUnitsFound);
+        if (found > 1) throw new NetworkJobException(Language.DeploymentQueue.Job_Error_MultipleUnitsFound);
 
         string unitpath = $"{networkaddress}/p/{unitaddress}";
 
@@ -151,12 +151,12 @@ internal class ExtractCBusJob : BaseNetworkJob
                 typevalue = CBusUtilities.DynamicDeviceMapDictionary[typevalue];
 
             if (typevalue != devicesummary.UnitType)
-                throw new NetworkJobException(DeploymentQueue.Job_Error_UnitTypeMismatch);
+                throw new NetworkJobException(Language.DeploymentQueue.Job_Error_UnitTypeMismatch);
 
             // Any nonzero result from the version comparison stops the job before anything is
             // written.
             if (DataHelper.MajorVersionComparison(versionvalue, devicesummary.FirmwareVersion) != 0)
-                throw new NetworkJobException(DeploymentQueue.Job_Error_UnitVersionMismatch);
+                throw new NetworkJobException(Language.DeploymentQueue.Job_Error_UnitVersionMismatch);
         }
         else
         {
@@ -240,7 +240,7 @@ internal class ExtractCBusJob : BaseNetworkJob
         // Checked again because the calls since RunAsync's check may have taken long enough for
         // the network to drop.
         if (nw == null || nw.InterfaceState != NetworkInterfaceState.OPEN)
-            throw new NetworkJobException(DeploymentQueue.Job_Error_NetworkOffline);
+            throw new NetworkJobException(Language.DeploymentQueue.Job_Error_NetworkOffline);
 
         string devicePath = $"{networkaddress}/p/{unitaddress}";
 
@@ -270,7 +270,7 @@ internal class ExtractCBusJob : BaseNetworkJob
             attempt++;
         }
 
-        if (lockaquired == false) throw new NetworkJobException(DeploymentQueue.Job_Error_LockFailed);
+        if (lockaquired == false) throw new NetworkJobException(Language.DeploymentQueue.Job_Error_LockFailed);
 
         try
         {

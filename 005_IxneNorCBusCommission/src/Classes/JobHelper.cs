@@ -59,7 +59,7 @@ namespace IxneNor.CBus.Commission.Classes
                 var jobInLine = jobs.FirstOrDefault(j =>
                     j.State == NetworkJobState.Pending && busy.Any(x => j.IsInNetwork(x)));
 
-                if (jobInLine != null) jobInLine.Message = DeploymentQueue.NetworkBusy_Blocking;
+                if (jobInLine != null) jobInLine.Message = Language.DeploymentQueue.NetworkBusy_Blocking;
             }
 
             // Returns null when every waiting job is on a busy network or nothing is waiting.

@@ -197,7 +197,7 @@ namespace IxneNor.CBus.Commission.Classes {
             var nw = networkservice.LookupNetwork(networkaddress);
             // The connection check runs before any lock is requested, so an offline network fails
             // at once with no lock or session left behind.
-            if (nw is null || nw.InterfaceState != Core.NetworkInterfaceState.OPEN) throw new NetworkJobException(DeploymentQueue.Job_Error_NetworkOffline);
+            if (nw is null || nw.InterfaceState != Core.NetworkInterfaceState.OPEN) throw new NetworkJobException(Language.DeploymentQueue.Job_Error_NetworkOffline);
 
             // For project "Demo" on network 254 the lock name is "SLCCv2_NetQueue_Demo_N254", and
             // unit 12 gives the session "SLCCv2_NetQueue_Demo_N254_U12".
@@ -219,7 +219,7 @@ namespace IxneNor.CBus.Commission.Classes {
 
             // Past this point the lock is held, and the outer finally always sends the unlock,
             // even if starting the session throws.
-            if (!lockaquired) throw new NetworkJobException(DeploymentQueue.Job_Error_LockFailed);
+            if (!lockaquired) throw new NetworkJobException(Language.DeploymentQueue.Job_Error_LockFailed);
             try {
                 var sessionname = $"{lockname}_U{unitaddress}";
                 await cgateservice.SendPPStartCommandAsync(sessionname, lockname, CommandPriority.Application);
@@ -297,7 +297,7 @@ namespace IxneNor.CBus.Commission.Classes {
         public sealed override async Task RunAsync() {
             Log.Trace("Entered (RunAsync)");
             var nw = networkservice.LookupNetwork(networkaddress);
-            if (nw is null || nw.InterfaceState != Core.NetworkInterfaceState.OPEN) throw new NetworkJobException(DeploymentQueue.Job_Error_NetworkOffline);
+            if (nw is null || nw.InterfaceState != Core.NetworkInterfaceState.OPEN) throw new NetworkJobException(Language.DeploymentQueue.Job_Error_NetworkOffline);
             var sessionid = cgateservice.GenerateDaliSessionName(projectname, networkaddress, deviceaddress, true);
             await RunSessionAsync(sessionid);
             Log.Trace("Exited (RunAsync)");
@@ -481,7 +481,7 @@ namespace IxneNor.CBus.Commission.Classes {
         }
 
         private string FormatActivity(string name) =>
-            string.Format(DeploymentQueue.Job_Activity_DeployDaliLine, titleprefix, name, titleextra);
+            string.Format(Language.DeploymentQueue.Job_Activity_DeployDaliLine, titleprefix, name, titleextra);
 
         #endregion // Methods
 
@@ -587,8 +587,8 @@ namespace IxneNor.CBus.Commission.Classes {
 
         private string FormatActivity() =>
             linename == null
-                ? DeploymentQueue.Job_Activity_ExtractDaliAll
-                : string.Format(DeploymentQueue.Job_Activity_ExtractDaliLine, linename);
+                ? Language.DeploymentQueue.Job_Activity_ExtractDaliAll
+                : string.Format(Language.DeploymentQueue.Job_Activity_ExtractDaliLine, linename);
 
         #endregion // Methods
 

@@ -15,6 +15,7 @@ namespace IxneNor.CBus.Commission.Classes
     using IxneNor.CBus.Services;
     using IxneNor.CBus.Commission.ViewModels;
     using IxneNor.CBus.Language;
+    using Splat;
 
     [ExcludeFromCodeCoverage]
     public class NewEntryConflictRowModel : EntryRowModel, IValidationResultItemModel

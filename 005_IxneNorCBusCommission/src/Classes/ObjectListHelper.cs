@@ -13,6 +13,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using ViewModels;
+using Splat;
 
 /// <summary>
 /// Singleton that maps a group's NACObjectList in the gateway database to ObjectListItemModel

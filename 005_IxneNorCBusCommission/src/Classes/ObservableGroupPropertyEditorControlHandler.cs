@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using ViewModels;
 using Views;
+using Splat;
 using Language = Language.Networks;
 
 /// <summary>

@@ -2,6 +2,7 @@ namespace IxneNor.CBus.Commission.Classes;
 
 using System;
 using System.Collections.Generic;
+using NLog;
 using ReactiveUI;
 
 /// <summary>
@@ -10,8 +11,14 @@ using ReactiveUI;
 /// </summary>
 internal class PropertyErrorHandler : ReactiveObject
 {
+    private Logger log;
     private bool isvalid = true;
     private string errordescription = string.Empty;
+
+    /// <summary>
+    /// The logger, named after the handler's own type.
+    /// </summary>
+    protected Logger Log => this.log ??= LogManager.GetLogger(this.GetType().Name);
 
     public bool IsValid
     {

@@ -31,7 +31,7 @@ namespace IxneNor.CBus.Commission.Services
             {
                 // A failed catalog list is reported under Error_DBGet with the server's own code
                 // and message.
-                throw new CommandException(CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
+                throw new CommandException(Language.CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
             }
 
             List<string> result = new List<string>();
@@ -110,12 +110,12 @@ namespace IxneNor.CBus.Commission.Services
             await SendCommandAsync(command);
             if (command.Result != CommandResult.Success)
             {
-                throw new CommandException(CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
+                throw new CommandException(Language.CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
             }
 
             if (command.Response.Count != 3)
             {
-                throw new CommandException(CGate.Error_DBGet, -500, "Unexpected response length");
+                throw new CommandException(Language.CGate.Error_DBGet, -500, "Unexpected response length");
             }
 
             Log.Trace("Exited SendDaliGetCommandAsync");
@@ -176,7 +176,7 @@ namespace IxneNor.CBus.Commission.Services
             await SendCommandAsync(command);
             if (command.Result != CommandResult.Success)
             {
-                throw new CommandException(CGate.Error_DBSet, command.ErrorCode, command.ErrorMessage);
+                throw new CommandException(Language.CGate.Error_DBSet, command.ErrorCode, command.ErrorMessage);
             }
 
             Log.Trace("Exited SendDaliSetCommandAsync");
@@ -237,7 +237,7 @@ namespace IxneNor.CBus.Commission.Services
 
                 // Rethrown under Error_Dali_Reconcile with the original server code, so every
                 // failure of this check reaches callers as one error kind.
-                throw new CommandException(CGate.Error_Dali_Reconcile, ce.ServerCode, errorMessage);
+                throw new CommandException(Language.CGate.Error_Dali_Reconcile, ce.ServerCode, errorMessage);
             }
             finally
             {
@@ -479,7 +479,7 @@ namespace IxneNor.CBus.Commission.Services
                     errorMessage = ce.ServerMessage;
                 }
 
-                throw new CommandException(CGate.Error_Dali_Reconcile, ce.ServerCode, errorMessage);
+                throw new CommandException(Language.CGate.Error_Dali_Reconcile, ce.ServerCode, errorMessage);
             }
             finally
             {
@@ -538,7 +538,7 @@ namespace IxneNor.CBus.Commission.Services
 
                 // Same trimming of the server message as in the reconcile check, rethrown under
                 // the swap error with the server code kept.
-                throw new CommandException(CGate.Error_Dali_NetworkDeviceSwapTwo, ce.ServerCode, errorMessage);
+                throw new CommandException(Language.CGate.Error_Dali_NetworkDeviceSwapTwo, ce.ServerCode, errorMessage);
             }
             finally
             {
@@ -596,7 +596,7 @@ namespace IxneNor.CBus.Commission.Services
                 }
 
                 // Same trimming as above, rethrown under the reassign error.
-                throw new CommandException(CGate.Error_Dali_NetworkDeviceReassignOne, ce.ServerCode, errorMessage);
+                throw new CommandException(Language.CGate.Error_Dali_NetworkDeviceReassignOne, ce.ServerCode, errorMessage);
             }
             finally
             {
@@ -653,7 +653,7 @@ namespace IxneNor.CBus.Commission.Services
                 }
 
                 // Same trimming as above, rethrown under the replace error.
-                throw new CommandException(CGate.Error_Dali_NetworkDeviceReplaceBad, ce.ServerCode, errorMessage);
+                throw new CommandException(Language.CGate.Error_Dali_NetworkDeviceReplaceBad, ce.ServerCode, errorMessage);
             }
             finally
             {
@@ -705,7 +705,7 @@ namespace IxneNor.CBus.Commission.Services
                 }
 
                 // Same trimming as above, rethrown under Error_Dali_RemoveMany.
-                throw new CommandException(CGate.Error_Dali_RemoveMany, ce.ServerCode, errorMessage);
+                throw new CommandException(Language.CGate.Error_Dali_RemoveMany, ce.ServerCode, errorMessage);
             }
             finally
             {
@@ -731,7 +731,7 @@ namespace IxneNor.CBus.Commission.Services
             await SendCommandAsync(command);
             if (command.Result != CommandResult.Success)
             {
-                throw new CommandException(CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
+                throw new CommandException(Language.CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
             }
 
             List<string> result = new List<string>();

@@ -61,7 +61,7 @@ namespace IxneNor.CBus.Commission.Services
                 // block.
                 if (cmd.Result != CommandResult.Success)
                 {
-                    throw new CommandException(CGate.Error_Stop, cmd.ErrorCode, cmd.ErrorMessage);
+                    throw new CommandException(Language.CGate.Error_Stop, cmd.ErrorCode, cmd.ErrorMessage);
                 }
             }
             finally
@@ -100,7 +100,7 @@ namespace IxneNor.CBus.Commission.Services
 
             if (command.Result != CommandResult.Success)
             {
-                throw new CommandException(CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
+                throw new CommandException(Language.CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
             }
 
             foreach (var rawresponse in command.Response)
@@ -168,7 +168,7 @@ namespace IxneNor.CBus.Commission.Services
 
             if (command.Result != CommandResult.Success)
             {
-                throw new CommandException(CGate.Error_Dali_NacSummaryFailedResponse, command.ErrorCode, command.ErrorMessage);
+                throw new CommandException(Language.CGate.Error_Dali_NacSummaryFailedResponse, command.ErrorCode, command.ErrorMessage);
             }
 
             foreach (var rawresponse in command.Response)
@@ -233,7 +233,7 @@ namespace IxneNor.CBus.Commission.Services
                 // returns the set, so callers never receive a CommandException from this method.
                 if (command.Result != CommandResult.Success)
                 {
-                    throw new CommandException(CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
+                    throw new CommandException(Language.CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
                 }
 
                 foreach (var rawresponse in command.Response)
@@ -301,7 +301,7 @@ namespace IxneNor.CBus.Commission.Services
             {
                 if (command.ErrorCode != 450)
                 {
-                    throw new CommandException(CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
+                    throw new CommandException(Language.CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
                 }
 
                 // 450 makes it a success here
@@ -389,7 +389,7 @@ namespace IxneNor.CBus.Commission.Services
 
             if (command.Result != CommandResult.Success)
             {
-                throw new CommandException(CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
+                throw new CommandException(Language.CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
             }
 
             Log.Trace("Exited SendDaliCreateSessionCommandAsync");
@@ -427,7 +427,7 @@ namespace IxneNor.CBus.Commission.Services
             }
             else
             {
-                throw new CommandException(CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
+                throw new CommandException(Language.CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
             }
 
             Log.Trace("Exited SendDaliSessionArrayGetAsync");
@@ -474,7 +474,7 @@ namespace IxneNor.CBus.Commission.Services
 
             if (command.Result != CommandResult.Success)
             {
-                throw new CommandException(CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
+                throw new CommandException(Language.CGate.Error_DBGet, command.ErrorCode, command.ErrorMessage);
             }
 
             Log.Trace("Exited SendDaliDeployCommandAsync");
@@ -510,7 +510,7 @@ namespace IxneNor.CBus.Commission.Services
 
             if (command.Result != CommandResult.Success)
             {
-                throw new CommandException(CGate.Error_Dali_FailedResponse, command.ErrorCode, command.ErrorMessage);
+                throw new CommandException(Language.CGate.Error_Dali_FailedResponse, command.ErrorCode, command.ErrorMessage);
             }
 
             Log.Trace("Exited SendDaliWinkOnCommandAsync");
@@ -544,7 +544,7 @@ namespace IxneNor.CBus.Commission.Services
 
             if (command.Result != CommandResult.Success)
             {
-                throw new CommandException(CGate.Error_Dali_FailedResponse, command.ErrorCode, command.ErrorMessage);
+                throw new CommandException(Language.CGate.Error_Dali_FailedResponse, command.ErrorCode, command.ErrorMessage);
             }
 
             Log.Trace("Exited SendDaliWinkOffCommandAsync");
@@ -582,7 +582,7 @@ namespace IxneNor.CBus.Commission.Services
 
             if (command.Result != CommandResult.Success)
             {
-                throw new CommandException(CGate.Error_Dali_RecallMaxMany, command.ErrorCode, command.ErrorMessage);
+                throw new CommandException(Language.CGate.Error_Dali_RecallMaxMany, command.ErrorCode, command.ErrorMessage);
             }
 
             Log.Trace("Exited SendDaliRecallMaxCommandAsync");
@@ -619,7 +619,7 @@ namespace IxneNor.CBus.Commission.Services
 
             if (command.Result != CommandResult.Success)
             {
-                throw new CommandException(CGate.Error_Dali_RecallMinMany, command.ErrorCode, command.ErrorMessage);
+                throw new CommandException(Language.CGate.Error_Dali_RecallMinMany, command.ErrorCode, command.ErrorMessage);
             }
 
             Log.Trace("Exited SendDaliRecallMinCommandAsync");
@@ -656,7 +656,7 @@ namespace IxneNor.CBus.Commission.Services
 
             if (command.Result != CommandResult.Success)
             {
-                throw new CommandException(CGate.Error_Dali_RecallOffMany, command.ErrorCode, command.ErrorMessage);
+                throw new CommandException(Language.CGate.Error_Dali_RecallOffMany, command.ErrorCode, command.ErrorMessage);
             }
 
             Log.Trace("Exited SendDaliRecallOffCommandAsync");
@@ -693,7 +693,7 @@ namespace IxneNor.CBus.Commission.Services
 
             if (command.Result != CommandResult.Success)
             {
-                throw new CommandException(CGate.Error_Dali_RecallMaxMany, command.ErrorCode, command.ErrorMessage);
+                throw new CommandException(Language.CGate.Error_Dali_RecallMaxMany, command.ErrorCode, command.ErrorMessage);
             }
 
             Log.Trace("Exited SendDaliRecallMaxManyCommandAsync");

@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Splat;
 
 namespace IxneNor.CBus.Commission.Services
 {
@@ -92,12 +93,10 @@ namespace IxneNor.CBus.Commission.Services
         {
             Log.Trace("Entered ConnectCommandInterfaceAsync()");
 
-            // TimeOut is set only on this command-interface default. The event-interface default
-            // below leaves it unset.
-            var server = new CGateServer("localhost", 20023, 20123, true)
-            {
-                TimeOut = 30,
-            };
+            // The server comes from the C-Gate settings. TimeOut is set only on this
+            // command-interface default. The event-interface default below leaves it unset.
+            var server = ConfiguredServer();
+            server.TimeOut = 30;
 
             await ConnectCommandInterfaceAsync(server);
 
@@ -154,12 +153,8 @@ namespace IxneNor.CBus.Commission.Services
         public void ConnectEventInterface()
         {
             // This uses the same host, ports and SSL flag as the command default, plus the event
-            // ports that ConnectEventInterface(CGateServer) reads.
-            var server = new CGateServer("localhost", 20023, 20123, true)
-            {
-                EventPort = 20024,
-                EventSslPort = 20124,
-            };
+            // ports that ConnectEventInterface(CGateServer) reads, all from the C-Gate settings.
+            var server = ConfiguredServer();
 
             ConnectEventInterface(server);
         }
@@ -203,6 +198,22 @@ namespace IxneNor.CBus.Commission.Services
             EventConnection.Connect(server.Host, server.EventPort, server.EventSslPort, server.UseSsl);
 
             Log.Info("Event Interface connection established");
+        }
+
+        /// <summary>
+        ///     The C-Gate server that the settings name (host, ports, SSL). Without a settings
+        ///     service the built-in defaults (localhost, 20023/20123, SSL) are used.
+        /// </summary>
+        private static CGateServer ConfiguredServer()
+        {
+            var cgate = Splat.Locator.Current.GetService<ISettingsService>()?.Settings?.CGate ?? new CGateSettings();
+            return new CGateServer(cgate.Host, cgate.CommandPort, cgate.CommandSslPort, cgate.UseSsl)
+            {
+                EventPort = cgate.EventPort,
+                EventSslPort = cgate.EventSslPort,
+                StatusChangePort = cgate.StatusChangePort,
+                StatusChangeSslPort = cgate.StatusChangeSslPort,
+            };
         }
 
         /// <summary>

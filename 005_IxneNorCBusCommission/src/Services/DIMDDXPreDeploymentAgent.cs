@@ -10,6 +10,7 @@ using IxneNor.CBus.Core;
 using IxneNor.CBus.PropertyEditor;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
 using IxneNor.CBus.Services;
+using Splat;
 
 namespace IxneNor.CBus.Commission.Services
 {

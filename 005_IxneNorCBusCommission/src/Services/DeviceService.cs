@@ -92,11 +92,14 @@ namespace IxneNor.CBus.Commission.Services
         public event EventHandler<DevicesChangedEventArgs> ProjectDevicesChanged;
         public event EventHandler<DaliDevicesChangedEventArgs> ProjectDaliDevicesChanged;
 
+        // Another version of RegexUnitGroupPath (full "//project/..." paths); the one built, for the "Project/Network[n]/..." keys that SendDBGetArrayCommandAsync returns, is in DeviceService.5.cs.
+#if OTHER_VERSION
         /// <summary>
         /// Captures the network index, unit index and property name from a database array path. A
         /// trailing "/property" segment is required for a match.
         /// </summary>
         private static readonly Regex RegexUnitGroupPath = new Regex(@"^//(?<projectname>.*)/Project/Network\[address=(?<networkaddress>.*)\]/(?:Unit|UnitsGroup)\[(?<networkindex>.*)\]/(?:Unit|UnitsGroup)\[(?<unitindex>.*)\](?:/(?<propertyname>.*))$"); // Data between ( and ) characters to be captured
+#endif
 
         public async Task AddDevice(int networkAddress, CatalogDevice device, string serialno = "00000000.0000", int unitaddress = -1)
         {

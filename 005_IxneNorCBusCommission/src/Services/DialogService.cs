@@ -15,6 +15,7 @@ using IxneNor.CBus.Language;
 using IxneNor.CBus.Services;
 
 using Microsoft.Win32;
+using Splat;
 
 /// <summary>
 /// The <see cref="DialogService"/> class

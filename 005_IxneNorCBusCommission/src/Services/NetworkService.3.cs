@@ -448,6 +448,8 @@ namespace IxneNor.CBus.Commission.Services
             }
         }
 
+        // Another version of LoadApplicationsForNetworkAsync; the one built is in NetworkService.11.cs.
+#if OTHER_VERSION
         /// <summary>
         /// Retrieves all applications of a network via GetAll and adds them to the current networks application cache.
         /// If applications already exists in cache, no new reading attempt is taken.
@@ -510,7 +512,10 @@ namespace IxneNor.CBus.Commission.Services
                 Log.Trace("Exited LoadApplicationsForNetworkAsync");
             }
         }
+#endif
 
+        // Another version of LoadGroupsForApplicationAsync; the one built is in NetworkService.12.cs.
+#if OTHER_VERSION
         public async Task LoadGroupsForApplicationAsync(int networkaddress, int applicationaddress)
         {
             Log.Trace("Entered LoadGroupsForApplicationAsync");
@@ -573,7 +578,10 @@ namespace IxneNor.CBus.Commission.Services
                 Log.Trace("Exited LoadGroupsForApplicationAsync");
             }
         }
+#endif
 
+        // Another version of LoadLevelsForGroupAsync; the one built is in NetworkService.Data.cs.
+#if OTHER_VERSION
         public async Task LoadLevelsForGroupAsync(int networkaddress, int applicationaddress, int groupaddress)
         {
             Log.Trace("Entered LoadLevelsForGroupAsync");
@@ -607,7 +615,10 @@ namespace IxneNor.CBus.Commission.Services
                 Log.Trace("Exited LoadLevelsForGroupAsync");
             }
         }
+#endif
 
+        // Another version of LoadDeviceChannelsForApplicationAsync; the one built is in NetworkService.12.cs.
+#if OTHER_VERSION
         public async Task LoadDeviceChannelsForApplicationAsync(int networkaddress, int applicationaddress)
         {
             Log.Trace("Entered LoadDeviceChannelsForApplicationAsync");
@@ -654,7 +665,10 @@ namespace IxneNor.CBus.Commission.Services
                 Log.Trace("Exited LoadDeviceChannelsForApplicationAsync");
             }
         }
+#endif
 
+        // Another version of LoadChannelsForDevicesAsync; the one built is in NetworkService.11.cs.
+#if OTHER_VERSION
         public async Task LoadChannelsForDevicesAsync(int networkaddress, int applicationaddress, int deviceAddress)
         {
             Log.Trace("Entered LoadChannelsForDevicesAsync");
@@ -676,6 +690,7 @@ namespace IxneNor.CBus.Commission.Services
                 Log.Trace("Exited LoadChannelsForDevicesAsync");
             }
         }
+#endif
 
         public async Task CreateApplicationAsync(int networkaddress, int applicationaddress, string name, string description)
         {

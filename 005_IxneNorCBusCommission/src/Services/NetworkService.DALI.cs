@@ -238,6 +238,8 @@ namespace IxneNor.CBus.Commission.Services {
             }
         }
 
+        // Another version of ExtractDaliDevice_PreValidateLineDeviceAsync; the one built is in DeviceService.8.cs.
+#if OTHER_VERSION
         private async Task ExtractDaliDevice_PreValidateLineDeviceAsync(string sessionId, int lineIndex, int shortAddress)
         {
             var (bus, psu) = await CGate.SendDaliFuncGetBusPowerSupplyAsync(sessionId).ConfigureAwait(false);
@@ -267,7 +269,10 @@ namespace IxneNor.CBus.Commission.Services {
             }
 
         }
+#endif
 
+        // Another version of ExtractCascadeReconciledDeviceAsync; the one built is in DeviceService.7.cs.
+#if OTHER_VERSION
         /// <summary>
         /// Rewrites one channel's group application mappings twice, first to 255 and then back to
         /// the group address read at the start. The end state matches the start, but every entry is
@@ -293,6 +298,7 @@ namespace IxneNor.CBus.Commission.Services {
             _ = await this.CGate.SendDaliFuncSetGroupApplicationMappingAsync(sessionId, lineIndex, deviceIndex, channelIndex, shortAddress, 253, mappedGroupAddress).ConfigureAwait(false);
             _ = await this.CGate.SendDaliFuncSetGroupApplicationMappingAsync(sessionId, lineIndex, deviceIndex, channelIndex, shortAddress, 255, mappedGroupAddress).ConfigureAwait(false);
         }
+#endif
 
         /// <summary>
         /// Picks a catalog entry for a new single-channel device from the live device type text.

@@ -178,7 +178,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
 
     #region Discard
 
-    public Task DiscardChangesAsync(IPropertyEditorObject? obj)
+    public Task CancelChangesAsync(IPropertyEditorObject? obj)
     {
         if (obj is not CBusDevice cbusDevice) return Task.CompletedTask;
 

@@ -10,6 +10,7 @@ using IxneNor.CBus.Services;
 using System.Diagnostics;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using Splat;
 using Interactions = IxneNor.CBus.Core.Interactions;
 
 namespace IxneNor.CBus.Commission.Services;

@@ -1,4 +1,4 @@
-using Splat;
+using static Splat.DependencyResolverMixins;
 using System;
 
 using System.Reactive.Linq;
@@ -78,7 +78,7 @@ namespace IxneNor.CBus.Commission.ViewModels
       // Any failure while opening the support window is logged and shown in an error dialog, so it
       // does not fault the command.
       try
-      { _ = await Interactions.DisplaySecondaryWindow.Handle(new SecondaryWindowArgs(SecondaryWindow.SysInfo)).GetAwaiter();
+      { _ = await Interactions.DisplaySecondaryWindow.Handle(new SecondaryWindowArgs(SecondaryWindow.SupportInformation)).GetAwaiter();
       }
       catch (Exception Ex)
       { Log.Error(Ex);

@@ -11,6 +11,7 @@ using IxneNor.CBus.Commission.Classes;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models.Validation;
 using IxneNor.CBus.Services;
+using FluentValidation;
 
 namespace IxneNor.CBus.Commission.ViewModels
 {

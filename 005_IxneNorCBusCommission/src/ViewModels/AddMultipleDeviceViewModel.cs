@@ -577,7 +577,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     DialogResult result = await dialogservice.ShowConfirmationDialogAsync(Library.AddMultiple_Information_Caption_Max_devices_exceeded, String.Format(Library.AddMultiple_Information_Message_Max_devices_exceeded, networkAddress));
                     if (result != null)
                     {
-                        if (result.Reason == DialogReason.OK)
+                        if (result.Reason == DialogReason.Ok)
                         {
                             deviceservice.AddMultipleDevice(networkAddress, AddMultipleCatalogDeviceModels.ToList());
                         }

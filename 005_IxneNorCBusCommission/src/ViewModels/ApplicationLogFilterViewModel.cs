@@ -1,4 +1,4 @@
-using Splat;
+using static Splat.DependencyResolverMixins;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-using Splat;
+using static Splat.DependencyResolverMixins;
 using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI;
@@ -76,7 +76,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             isFilterAppliedHelper = this.WhenAnyValue(x => x.FilterViewModel.SelectedFilters)
                                         .Select(x => !x.TrueForAll(y => y == "All"))
-                                        .ToProperty(this, x => x.IsFilterApplied, startValue: false);
+                                        .ToProperty(this, x => x.IsFilterApplied, initialValue: false);
 
 
             //Load cache
@@ -261,6 +261,36 @@ namespace IxneNor.CBus.Commission.ViewModels
                     {
                         await UpdateDeviceName(newItem.Device);
                     }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Adds the unit's part name to the rows that show only its padded address, e.g. "005"
+        /// becomes "005 Kitchen". Names are fetched once per network and kept in
+        /// tempDeviceDictionary.
+        /// </summary>
+        private async Task UpdateDeviceName(string device)
+        {
+            if (string.IsNullOrEmpty(device) || !int.TryParse(device, out int address))
+            {
+                return;
+            }
+
+            if (tempDeviceDictionary.IsEmpty)
+            {
+                var devices = await deviceService.GetDevicesAsync(SelectedNetworkAddress);
+                foreach (var record in devices.Select(x => new deviceListRecord(x.Address, x.PartName)))
+                {
+                    tempDeviceDictionary.TryAdd(record.Address, record.PartName);
+                }
+            }
+
+            if (tempDeviceDictionary.TryGetValue(address, out string partname) && !string.IsNullOrEmpty(partname))
+            {
+                foreach (var row in GridDataSource.Where(x => x.Device == device))
+                {
+                    row.Device = $"{device} {partname}";
                 }
             }
         }
@@ -552,9 +582,9 @@ namespace IxneNor.CBus.Commission.ViewModels
         {
             var network = liveNetworkService.LookupLiveNetwork(SelectedNetworkAddress);
             // A network with no live entry counts as not scanned.
-            var networkStatus = network?.ScanStatus ?? NetworkScanStatus.NOT_SCANNED;
+            var networkStatus = network?.ScanStatus ?? NetworkScanStatus.None;
 
-            return networkStatus == NetworkScanStatus.SCANNED;
+            return networkStatus == NetworkScanStatus.Completed;
         }
     }
 }

@@ -204,7 +204,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             if (availableaddresses.Count() > 0)
             {
                 // ShowDialog Add Application to this network 
-                var propertyeditorargs = new SecondaryWindowArgs(SecondaryWindow.ApplicationEntry);
+                var propertyeditorargs = new SecondaryWindowArgs(SecondaryWindow.AddApplication);
 
                 var argsResult = await Interactions.DisplaySecondaryWindow.Handle(propertyeditorargs);
 
@@ -227,7 +227,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         public ReactiveCommand<Unit,Unit> Edit { get; }
         private async Task ExecuteEditAsync()
         {
-            var args = new SecondaryWindowArgs(SecondaryWindow.ApplicationEdit);
+            var args = new SecondaryWindowArgs(SecondaryWindow.EditApplication);
             
             var argsResult = await Interactions.DisplaySecondaryWindow.Handle(args);
         }
@@ -321,7 +321,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 var result = await dialogservice.ShowConfirmationDialogAsync(Networks.Confirmation_DeleteApplicationCaption, Networks.Confirmation_DeleteApplicationMessage, DialogButton.OKCancel);
 
                 // Any result other than OK leaves the application in place.
-                if (result.Reason == DialogReason.OK)
+                if (result.Reason == DialogReason.Ok)
                 {
                     try
                     {

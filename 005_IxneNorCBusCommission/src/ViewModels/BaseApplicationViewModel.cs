@@ -1,4 +1,4 @@
-using Splat;
+using static Splat.DependencyResolverMixins;
 using ActiproSoftware.Windows.Controls.Grids;
 using DynamicData;
 using DynamicData.Aggregation;

@@ -32,7 +32,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         private bool isexecuting = false;
         private bool isforceupgradeoptionsupported = false;
         private bool isselected = false;
-        private FirmwareOperatingMode operatingmode = FirmwareOperatingMode.Application;
+        private FirmwareOperatingMode operatingmode = FirmwareOperatingMode.Normal;
         private int progress = 0;
         private int progressmaximum = 0;
         private int progressminimum = 0;

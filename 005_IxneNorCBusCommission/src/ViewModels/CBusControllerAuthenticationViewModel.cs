@@ -265,8 +265,8 @@ namespace IxneNor.CBus.Commission.ViewModels
                                 LanguageResources.PropertyEditor.CBusControllerAuthentication_Title,
                                 LanguageResources.PropertyEditor.CBusControllerAuthentication_AuthenticationFailedCaption,
                                 LanguageResources.PropertyEditor.CBusControllerAuthentication_AuthenticationFailedMessage,
-                                new DialogButton[] { DialogButton.OK },
-                                DialogButton.OK,
+                                new DialogButton[] { DialogButton.Ok },
+                                DialogButton.Ok,
                                 DialogType.Error
                                 );
             }
@@ -288,8 +288,8 @@ namespace IxneNor.CBus.Commission.ViewModels
                             LanguageResources.PropertyEditor.CBusControllerAuthentication_Title,
                             LanguageResources.PropertyEditor.CBusControllerAuthentication_ControllerApiUpdateRequiredCaption,
                             LanguageResources.PropertyEditor.CBusControllerAuthentication_ControllerApiUpdateRequiredMessage,
-                            new DialogButton[] { DialogButton.OK },
-                            DialogButton.OK,
+                            new DialogButton[] { DialogButton.Ok },
+                            DialogButton.Ok,
                             DialogType.Error
                             );
             IsAuthenticatedSuccessfully = false;
@@ -304,8 +304,8 @@ namespace IxneNor.CBus.Commission.ViewModels
                             LanguageResources.PropertyEditor.CBusControllerAuthentication_Title,
                             LanguageResources.PropertyEditor.CBusControllerAuthentication_IncorrectDevice,
                             string.Format(LanguageResources.PropertyEditor.CBusControllerAuthentication_IncorrectDeviceMessage, devicetype, GetBaseUrl()),
-                            new DialogButton[] { DialogButton.OK },
-                            DialogButton.OK,
+                            new DialogButton[] { DialogButton.Ok },
+                            DialogButton.Ok,
                             DialogType.Error
                             );
             IsAuthenticatedSuccessfully = false;

@@ -1,4 +1,4 @@
-using Splat;
+using static Splat.DependencyResolverMixins;
 using ReactiveUI;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;

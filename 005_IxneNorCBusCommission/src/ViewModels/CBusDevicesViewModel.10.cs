@@ -94,7 +94,7 @@ public partial class CBusDevicesViewModel : BaseViewModel
                     // Children of group rows are not in devices. For them the lookup gives null,
                     // and the match flag is false.
                     var devicehavingMatchingNetworkDevice = GetDeviceMatchStatusForPE(devices.FirstOrDefault(x => x.Address.Equals(displayArgValue)));
-                    await propertyeditorservice.DisplaySingleObjectAsync(new PropertyEditorDisplayArgs(displayArgKey, null, networkaddress, displayArgValue, EditorMode: false, this.projectservice.CurrentProject?.Name, devicehavingMatchingNetworkDevice));
+                    await propertyeditorservice.DisplaySingleObjectAsync(new PropertyEditorDisplayArgs(displayArgKey, null, networkaddress, displayArgValue, fromnetwork: false, this.projectservice.CurrentProject?.Name, devicehavingMatchingNetworkDevice));
                 }
                 else
                 {
@@ -108,7 +108,7 @@ public partial class CBusDevicesViewModel : BaseViewModel
                         foreach (var deviceaddress in addresslist)
                         {
                             var devicehavingMatchingNetworkDevice = GetDeviceMatchStatusForPE(devices.FirstOrDefault(x => x.Address.Equals(deviceaddress)));
-                            displayargslist.Add(new PropertyEditorDisplayArgs(propertyeditorobjecttype.Key, null, networkaddress, deviceaddress, EditorMode: false, this.projectservice.CurrentProject?.Name, devicehavingMatchingNetworkDevice));
+                            displayargslist.Add(new PropertyEditorDisplayArgs(propertyeditorobjecttype.Key, null, networkaddress, deviceaddress, fromnetwork: false, this.projectservice.CurrentProject?.Name, devicehavingMatchingNetworkDevice));
                         }
                     }
 
@@ -205,9 +205,9 @@ public partial class CBusDevicesViewModel : BaseViewModel
 
         // Only non-empty lists are added, so an empty dictionary means nothing is checked.
         if (devicegrouplist.Any())
-            propertyeditorobjecttypelist.Add(PropertyEditorObjectType.App, devicegrouplist);
+            propertyeditorobjecttypelist.Add(PropertyEditorObjectType.CBusDeviceGroup, devicegrouplist);
         if (projectdevicelist.Any())
-            propertyeditorobjecttypelist.Add(PropertyEditorObjectType.Device, projectdevicelist);
+            propertyeditorobjecttypelist.Add(PropertyEditorObjectType.CBusDevice, projectdevicelist);
 
         return propertyeditorobjecttypelist;
     }
@@ -317,7 +317,7 @@ public partial class CBusDevicesViewModel : BaseViewModel
                     {
                         var deviceHaveMatchingProjectDevice = device.MatchStatus.Equals(CBusDeviceMatchStatus.FULL) || device.MatchStatus.Equals(CBusDeviceMatchStatus.PARTIAL);
                         this.propertyeditorsource = PropertyEditorSource.Network;
-                        await this.propertyeditorservice.DisplaySingleObjectAsync(new PropertyEditorDisplayArgs(PropertyEditorObjectType.Device, null, this.networkaddress, device.Address, EditorMode: true, this.projectservice.CurrentProject?.Name, deviceHaveMatchingProjectDevice));
+                        await this.propertyeditorservice.DisplaySingleObjectAsync(new PropertyEditorDisplayArgs(PropertyEditorObjectType.CBusDevice, null, this.networkaddress, device.Address, fromnetwork: true, this.projectservice.CurrentProject?.Name, deviceHaveMatchingProjectDevice));
                     }
                 }
             }
@@ -353,7 +353,7 @@ public partial class CBusDevicesViewModel : BaseViewModel
         var network = this.livenetworkservice.LookupLiveNetwork(this.networkaddress);
         // Until the network has been scanned every row stays UNKNOWN. NONE is only set after a
         // scan.
-        if (network == null || network.ScanStatus == NetworkScanStatus.NotScanned)
+        if (network == null || network.ScanStatus == NetworkScanStatus.None)
             return;
         // Match status projectdevices with network devices
         foreach (var device in this.networkdevicesobservablecollection.ToList())
@@ -456,7 +456,7 @@ public partial class CBusDevicesViewModel : BaseViewModel
         // version. The serial then decides FULL or PARTIAL, and both rows get the same status.
         if (networkDevice.Address == projDevice.Address
             && this.CheckUnitType(networkDevice, projDevice)
-            && networkDevice.Firmware.MajorVersionComparison(projDevice.Firmware) == 0)
+            && DataHelper.MajorVersionComparison(networkDevice.Firmware, projDevice.Firmware) == 0)
         {
             if (networkDevice.Serial.Equals(projDevice.Serial))
             {
@@ -481,7 +481,7 @@ public partial class CBusDevicesViewModel : BaseViewModel
         if (string.IsNullOrEmpty(networkDevice?.UnitType) || string.IsNullOrEmpty(projDevice?.UnitType))
             return false;
 
-        return networkDevice.UnitType.Equals(projDevice.UnitType) || networkDevice.UnitType.CompareDynamicUnitType(projDevice.UnitType);
+        return networkDevice.UnitType.Equals(projDevice.UnitType) || CBusUtilities.CompareDynamicUnitType(networkDevice.UnitType, projDevice.UnitType);
     }
 
     private async Task ReloadDaliExtractedIfNeeded(IEnumerable<CBusDeviceRowModel> devices)

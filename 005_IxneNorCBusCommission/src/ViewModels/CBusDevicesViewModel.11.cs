@@ -297,7 +297,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             // When the interface reports Open, the network is opened again and the scan waits
             // OPEN_SCAN_DELAY first. A failure in any of these steps is logged, and no scan runs.
-            if (network.InterfaceState == NetworkInterfaceState.Open)
+            if (network.InterfaceState == NetworkInterfaceState.OPEN)
             {
                 try
                 {

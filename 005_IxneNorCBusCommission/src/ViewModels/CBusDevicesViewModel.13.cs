@@ -13,6 +13,7 @@ namespace IxneNor.CBus.Commission.ViewModels
     using Language;
     using ReactiveUI;
     using Services;
+    using IxneNor.CBus.Services;
     using CBus.CGate.CommandApi;
     using Models;
     using NLog;
@@ -52,11 +53,11 @@ namespace IxneNor.CBus.Commission.ViewModels
                         // refreshes after units 10 and 20, and once more after the loop.
                         if (counter % 10 == 0)
                         {
-                            await Observable.Start(() => this.RefreshAsync(), this.schedulerservice.Dispatcher);
+                            await Observable.Start(() => this.ExecuteRefreshAsync(), this.schedulerservice.Dispatcher);
                         }
                     }
                     // The final refresh covers the remainder that the every-tenth check skipped.
-                    await Observable.Start(() => this.RefreshAsync(), this.schedulerservice.Dispatcher);
+                    await Observable.Start(() => this.ExecuteRefreshAsync(), this.schedulerservice.Dispatcher);
 
                 }
             }
@@ -101,7 +102,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             // A null result or Cancel leaves the network untouched.
             if (result != null
-                && result.Reason == DialogReason.OK)
+                && result.Reason == DialogReason.Ok)
             {
                 await this.UnravelNetwork.Execute();
             }
@@ -123,7 +124,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 // The window opens only when the live network is found.
                 ln.ShowUnravelResult = false;
 
-                var args = new SecondaryWindowArgs(SecondaryWindow.UnravelResultView, this.networkaddress);
+                var args = new SecondaryWindowArgs(SecondaryWindow.UnravelResult, this.networkaddress);
                 await Interactions.DisplaySecondaryWindow.Handle(args);
             }
 

@@ -23,6 +23,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
+using DynamicData.Aggregation;
 
 namespace IxneNor.CBus.Commission.ViewModels
 {
@@ -59,7 +60,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             var deploymentextractjobqueryresult = deploymentqueueservice.Jobs
                                                                         .Connect()
                                                                         .AutoRefresh()
-                                                                        .Filter(job => job.State != NetworkJobState.Complete && job.State != NetworkJobState.Failed)
+                                                                        .Filter(job => job.State != NetworkJobState.Completed && job.State != NetworkJobState.Error)
                                                                         .Filter(job => job.IsInNetwork(networkaddress));
 
             // True when no deploy or extract job of either kind is pending for this network.
@@ -219,7 +220,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                                              .ObserveOn(schedulerservice.Dispatcher);
 
 
-            var isconvertableUnit = this.WhenAnyValue(x => x.SelectedProjectDevice, x => x != null && IsConvertUnitSupportedDevice(x) && !IsMultipleDeviceSelected()).ObserveOn(schedulerservice.Dispatcher);
+            var isconvertableUnit = this.WhenAnyValue(x => x.SelectedProjectDevice, (CBusDeviceRowModel x) => x != null && IsConvertUnitSupportedDevice(x) && !IsMultipleDeviceSelected()).ObserveOn(schedulerservice.Dispatcher);
 
             // Offered only for a project device not already on the network that has at least one
             // partially matched network device at a different address. Without one there is no
@@ -302,9 +303,9 @@ namespace IxneNor.CBus.Commission.ViewModels
             // properties carry the selection, queue and status conditions.
             ReaddressNetworkDevice = ReactiveCommand.CreateFromTask(ExecuteReaddressNetworkDevice, isnotreaddressable);
 
-            ReaddressToMatchNetwork = ReactiveCommand.CreateFromTask(ExecuteReaddressToMatchNetwork, isnotreaddressable);
+            ReaddressToMatchNetwork = ReactiveCommand.CreateFromTask(ExecuteReaddressAsync, isnotreaddressable);
 
-            ReaddressToMatchProject = ReactiveCommand.CreateFromTask(ExecuteReaddressToMatchProject, isnotreaddressable);
+            ReaddressToMatchProject = ReactiveCommand.CreateFromTask(ExecuteViewMatchedUnitsAsync, isnotreaddressable);
 
             // IsExecuting feeds IsNetworkDeviceLoadingInPE, which blocks ConfirmChannelDimmingMode
             // during the load.
@@ -371,7 +372,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             deviceservice.ProjectDevicesChanged += OnProjectDevicesChanged;
             propertyeditorservice.DeploymentQueueJobComplete += OnDeploymentQueueJobCompleted;
             dispose(deviceservice.AddingDevices.Subscribe(x => OnDeviceAdditioninProgress(x)));
-            dispose(propertyeditorservice.ChangesSaved.Subscribe(obj => OnDeviceAttributeChangedInPE(obj)));
+            dispose(propertyeditorservice.ChangesSaved.Subscribe(obj => OnDeviceAttributeChangedInPE(obj, false)));
 
             // The channel-name step runs after migration finishes, whether it succeeded or failed.
             // Neither is awaited, so activation returns before they complete.

@@ -1,4 +1,3 @@
-using ActiproSoftware.Windows.Controls.Grids.Cells;
 using DynamicData;
 using DynamicData.Binding;
 using NLog;
@@ -158,7 +157,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     projectslist.Connect().Select(_ => Unit.Default),
                     // Update network devices after a scan only as tracking matchstatus on every property change has a performance penalty
                     // and updating only when a scan completes should suffice for matching to occur
-                    livenetworkservice.LiveNetworks.WatchValue(networkaddress).WhereNotNull().SelectMany(n => n.WhenAnyValue(network => network.ScanStatus)).Where(status => status == NetworkScanStatus.Complete).Delay(TimeSpan.FromMilliseconds(500)).Select(_ => Unit.Default)
+                    livenetworkservice.LiveNetworks.WatchValue(networkaddress).WhereNotNull().SelectMany(n => n.WhenAnyValue(network => network.ScanStatus)).Where(status => status == NetworkScanStatus.Completed).Delay(TimeSpan.FromMilliseconds(500)).Select(_ => Unit.Default)
                     ).Throttle(TimeSpan.FromMilliseconds(100))
                 .ObserveOn(schedulerservice.Dispatcher)
                 .Subscribe(_ => UpdateMatchStatus())

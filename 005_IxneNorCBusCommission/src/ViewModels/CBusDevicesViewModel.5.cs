@@ -10,12 +10,7 @@ using IxneNor.CBus.Commission.Views;
 using Flurl.Http;
 using Microsoft.Win32;
 using NLog;
-using Quartz;
-using ActiproSoftware.Windows.Controls.DockingWindows;
-using ActiproSoftware.Windows.Controls.DockingWindows.Events;
 using ActiproSoftware.Windows.Controls.Grids;
-using ActiproSoftware.Windows.Controls.Grids.Commands;
-using ActiproSoftware.Windows.Controls.Grids.Display;
 
 namespace IxneNor.CBus.Commission.ViewModels
 {

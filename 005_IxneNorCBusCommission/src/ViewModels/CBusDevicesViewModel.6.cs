@@ -1,4 +1,3 @@
-using ActiproSoftware.Windows.Controls.Grids.Cells;
 using Newtonsoft.Json;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Language;

@@ -147,7 +147,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     //handling PUN and group address change from PE.Update the projectlist view with PE data
                     Log.Trace("CP - OnDeviceApplicationModified call from OnChangesInDeviceInPe");
                     var devicelist = await deviceservice.GetDevicesAsync(networkaddress);
-                    await projectslist.EditAsync(lst =>
+                    projectslist.Edit(lst =>
                     {
                         foreach (var ad in devicelist)
                         {
@@ -266,7 +266,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 return;
             // A Clear operation also clears this network's property editor objects before the
             // refresh.
-            if (e.Operation == OperationTypes.Clear)
+            if (e.Operation == OperationTypes.Refresh)
             {
                 propertyeditorservice.ClearObjects(new PropertyEditorSaveArgs(networkaddress, projectservice.CurrentProject?.Name));
             }
@@ -282,17 +282,17 @@ namespace IxneNor.CBus.Commission.ViewModels
                 // by Serial; rows whose key is null are dropped, so their state is not restored.
                 var checkedNames = new HashSet<string>(projectslist.Items
                                                          .Where(x => x.IsChecked)
-                                                         .Select(x => (x as GroupRowModel) != null ? x.Name : x.Serial)
+                                                         .Select(x => (x as CBusGroupDeviceRowModel) != null ? x.Name : x.Serial)
                                                          .Where(x => x != null)
                                                          .Distinct());
 
                 var expandedNames = new HashSet<string>(projectslist.Items
                                                             .Where(x => x.IsExpanded)
-                                                            .Select(x => (x as GroupRowModel) != null ? x.Name : x.Serial)
+                                                            .Select(x => (x as CBusGroupDeviceRowModel) != null ? x.Name : x.Serial)
                                                             .Where(x => x != null)
                                                             .Distinct());
 
-                string selectedDeviceName = (SelectedProjectDevice as GroupRowModel) != null
+                string selectedDeviceName = (SelectedProjectDevice as CBusGroupDeviceRowModel) != null
                                             ? SelectedProjectDevice.Name
                                             : SelectedProjectDevice?.Serial;
 
@@ -304,7 +304,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     // The list is emptied before the project devices are fetched. If that fetch
                     // fails, the return below leaves the list empty and skips the state restore
                     // and the IsDirty notification.
-                    await projectslist.EditAsync(l => l.Clear());
+                    projectslist.Edit(l => l.Clear());
                     long networksync = 0;
 
                     // Repeats until the live network lookup returns a value; each exception is
@@ -338,7 +338,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     }
 
                     // Every row added at this point is placed at topology level 0.
-                    await projectslist.EditAsync(async l =>
+                    projectslist.Edit(l =>
                     {
                         foreach (var item in projectdevices.Items)
                         {
@@ -359,7 +359,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
                 foreach (var model in newModels)
                 {
-                    var name = (model as GroupRowModel) != null ? model.Name : model.Serial;
+                    var name = (model as CBusGroupDeviceRowModel) != null ? model.Name : model.Serial;
 
                     if (expandedNames.Contains(name))
                     {
@@ -376,7 +376,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         SelectedProjectDevice = model;
                     }
                 }
-                OnPropertyChanged("IsDirty");
+                this.RaisePropertyChanged("IsDirty");
             }
             catch (Exception e)
             {
@@ -492,7 +492,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             {
                 var result = await dialogservice.ShowConfirmationDialogAsync(Networks.Confirmation_UnravelCaption, Networks.Confirmation_UnravelMessage, DialogButton.OKCancel);
                 // A dismissed dialog (null result) is handled the same as Cancel.
-                if (result == null || result.Reason != DialogReason.OK)
+                if (result == null || result.Reason != DialogReason.Ok)
                 {
                     Log.Trace("Exited (ExecuteUnravelAsync)");
                     return;
@@ -503,7 +503,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             if (network != null)
             {
                 // A failure to open is only logged, and the unravel is still started afterwards.
-                if (network.InterfaceState == NetworkInterfaceState.Closed)
+                if (network.InterfaceState == NetworkInterfaceState.CLOSED)
                 {
                     try
                     {

@@ -43,8 +43,8 @@ namespace IxneNor.CBus.Commission.ViewModels
                 // deployed.
                 if (devices.Any(x => !DeviceRegistry.IsGroupAgentRegistered(x.UnitType)))
                 {
-                    dialogservice.ShowInformationDialogAsync(DeploymentQueue.Caption_ExtractDeployDevices,
-                        DeploymentQueue.Warning_DeployExtractUnsupportedDevice);
+                    dialogservice.ShowInformationDialogAsync(Language.DeploymentQueue.Caption_ExtractDeployDevices,
+                        Language.DeploymentQueue.Warning_DeployExtractUnsupportedDevice);
                 }
 
                 // The key is true for DIMDD4 and DIMDD8. Splitting on it makes dimmer jobs come
@@ -115,7 +115,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         .ObserveOn(schedulerservice.Dispatcher)
                         .Subscribe(s =>
                         {
-                            if (s == NetworkJobState.COMPLETED)
+                            if (s == NetworkJobState.Completed)
                             {
                                 Refresh.Execute();
                             }
@@ -219,7 +219,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     // This warning only informs the user. Unsupported rows are left out
                     // individually by the registry check below, and the others are still
                     // extracted.
-                    dialogservice.ShowInformationDialogAsync(DeploymentQueue.Caption_ExtractDeployDevices, DeploymentQueue.Warning_DeployExtractUnsupportedDevice);
+                    dialogservice.ShowInformationDialogAsync(Language.DeploymentQueue.Caption_ExtractDeployDevices, Language.DeploymentQueue.Warning_DeployExtractUnsupportedDevice);
                 }
 
                 foreach (var device in devices)
@@ -259,7 +259,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                             daliJob.WhenAnyValue(x => x.State)
                                 .Subscribe(async s =>
                                 {
-                                    if (s == NetworkJobState.COMPLETED)
+                                    if (s == NetworkJobState.Completed)
                                     {
                                         await cgateservice.TrySendSaveDaliSession(projectname,
                                             networkaddress, device.Address);
@@ -277,7 +277,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         .ObserveOn(schedulerservice.Dispatcher)
                         .Subscribe(s =>
                         {
-                            if (s == NetworkJobState.COMPLETED)
+                            if (s == NetworkJobState.Completed)
                             {
                                 Refresh.Execute();
                             }

@@ -1,4 +1,4 @@
-using Splat;
+using static Splat.DependencyResolverMixins;
 using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI;
@@ -240,18 +240,18 @@ namespace IxneNor.CBus.Commission.ViewModels
                 // scan always shows as Scanning.
                 return state switch
                 {
-                    NetworkInterfaceState.Closed => NetworkStatusEnum.Closed,
-                    NetworkInterfaceState.Opening => NetworkStatusEnum.Opening,
-                    NetworkInterfaceState.Open => scanstatus switch
+                    NetworkInterfaceState.CLOSED => NetworkStatusEnum.Closed,
+                    NetworkInterfaceState.OPENING => NetworkStatusEnum.Opening,
+                    NetworkInterfaceState.OPEN => scanstatus switch
                     {
-                        NetworkScanStatus.Idle => unravelstatus == NetworkUnravelStatus.InProgress ? NetworkStatusEnum.Unravelling : NetworkStatusEnum.Open,
+                        NetworkScanStatus.None => unravelstatus == NetworkUnravelStatus.InProgress ? NetworkStatusEnum.Unravelling : NetworkStatusEnum.Open,
                         NetworkScanStatus.InProgress => NetworkStatusEnum.Scanning,
                         NetworkScanStatus.Completed => unravelstatus == NetworkUnravelStatus.InProgress ? NetworkStatusEnum.Unravelling : NetworkStatusEnum.Scanned,
                         _ => NetworkStatusEnum.Open
                     },
                     NetworkInterfaceState.Error => NetworkStatusEnum.Closed,
-                    NetworkInterfaceState.Access => NetworkStatusEnum.Access,
-                    NetworkInterfaceState.NotAccess => NetworkStatusEnum.NotAccess,
+                    NetworkInterfaceState.Accessible => NetworkStatusEnum.Access,
+                    NetworkInterfaceState.NotAccessible => NetworkStatusEnum.NotAccess,
                     _ => NetworkStatusEnum.Closed,
                 };
             }

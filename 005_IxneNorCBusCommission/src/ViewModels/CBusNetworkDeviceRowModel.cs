@@ -235,7 +235,7 @@ namespace IxneNor.CBus.Commission.ViewModels
       }
       catch (Exception err)
       {
-        this.Log().Trace(err);
+        this.Log.Trace(err);
         return string.Empty;
       }
     }

@@ -1,4 +1,4 @@
-using Splat;
+using static Splat.DependencyResolverMixins;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;

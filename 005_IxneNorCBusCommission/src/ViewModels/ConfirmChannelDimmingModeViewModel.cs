@@ -12,7 +12,6 @@ using IxneNor.CBus.CGate.CommandApi;
 using IxneNor.CBus.Services;
 using Splat;
 using DynamicData.Binding;
-using Commands = IxneNor.CBus.Core.CBusConstants;
 
 namespace IxneNor.CBus.Commission.ViewModels
 {
@@ -173,7 +172,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                                 this.ChannelModes.Add(new ChannelModeStatusRowModel(this.WhenAnyValue(x => x.CanExecuteCommands))
                                 {
                                     ChannelIndex = i,
-                                    ChannelName = $"{PropertyEditor.Channel} {i + 1}",
+                                    ChannelName = $"{IxneNor.CBus.Language.PropertyEditor.Channel} {i + 1}",
                                     DimmingMode = GetChannelModeString(mode),
                                     CurrentChannelStatus = overriddenflag == 0 ? ChannelStatus.NotConfirmed : ChannelStatus.Confirmed,
                                     OverridenFlag = overriddenflag,
@@ -484,9 +483,9 @@ namespace IxneNor.CBus.Commission.ViewModels
             switch (mode)
             {
                 case 0:
-                    return PropertyEditor.TrailingEdge;
+                    return IxneNor.CBus.Language.PropertyEditor.TrailingEdge;
                 case 1:
-                    return PropertyEditor.LeadingEdge;
+                    return IxneNor.CBus.Language.PropertyEditor.LeadingEdge;
                 default:
                     return string.Empty;
             }

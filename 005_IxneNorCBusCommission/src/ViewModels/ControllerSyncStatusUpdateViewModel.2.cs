@@ -30,7 +30,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             try
             {
                 IsOperationCompleted = false;
-                StatusMessage = PropertyEditor.ControllerSyncStatusUpdateWindow_Status_CheckingController;
+                StatusMessage = IxneNor.CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_Status_CheckingController;
                 // The device address, IP address and device type are kept in fields for use by the
                 // later steps.
                 sysdeviceaddress = await deviceservice.GetSysDeviceAddressUnderGroup(networkaddress, groupnumber);
@@ -80,7 +80,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                             dbroutingtable.Except(controllerroutingtables).Any() || controllerroutingtables.Except(dbroutingtable).Any())
                         {
 
-                            StatusMessage = PropertyEditor.ControllerSyncStatusUpdateWindow_Status_TransferNetwork;
+                            StatusMessage = IxneNor.CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_Status_TransferNetwork;
                             // The controller's table is deleted first, then the database table is
                             // posted as a single request.
                             await authenticationViewModel.HttpClient.Request(CBusUtilities.GetNetworkPathSegment())
@@ -100,7 +100,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         //Update existing tagmap
                         if (!ControllerCancellationToken.IsCancellationRequested && tagmapupdaterequired?.Any() == true || levelstoupdate.Values?.Any() == true || newlevelstocreate.Values?.Any() == true)
                         {
-                            StatusMessage = PropertyEditor.ControllerSyncStatusUpdateWindow_Status_TransferTagmap;
+                            StatusMessage = IxneNor.CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_Status_TransferTagmap;
                             List<CacCBusTagmapExt> tagmaptoupdate = new List<CacCBusTagmapExt>();
                             if (tagmapupdaterequired.Values?.Any() == true)
                             {
@@ -139,7 +139,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         //Create new tagmap
                         if (!ControllerCancellationToken.IsCancellationRequested && newtagmapneedstocreate != null && newtagmapneedstocreate.Any())
                         {
-                            StatusMessage = PropertyEditor.ControllerSyncStatusUpdateWindow_Status_TransferTagmap;
+                            StatusMessage = IxneNor.CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_Status_TransferTagmap;
                             // Addresses with more than two slash-separated parts, such as "a/b/c",
                             // go to the objs endpoint in one request. The rest are posted to the
                             // tagmap endpoint one at a time.
@@ -186,7 +186,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
                                 // The status shows the zero-based index, so the count starts at 0
                                 // of N.
-                                StatusMessage = string.Format(PropertyEditor.ControllerSyncStatusUpdateWindow_Status_TransferObjs, i, objsupdaterequired.Count());
+                                StatusMessage = string.Format(IxneNor.CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_Status_TransferObjs, i, objsupdaterequired.Count());
                                 var obj = objsupdaterequired.ElementAt(i).Value;
                                 // Null entries and addresses in the skip list are passed over, but
                                 // the counter still advances.
@@ -225,7 +225,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                                 // left. With 750 new objects the batches cover 0–300, 300–600 and
                                 // 600–750.
                                 lastidx = (currentpacketcount + packetcount <= newobjsneedstocreate.Count() ? (currentpacketcount + packetcount) : newobjsneedstocreate.Count());
-                                StatusMessage = string.Format(PropertyEditor.ControllerSyncStatusUpdateWindow_Status_TransferObjs, currentpacketcount, newobjsneedstocreate.Count());
+                                StatusMessage = string.Format(IxneNor.CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_Status_TransferObjs, currentpacketcount, newobjsneedstocreate.Count());
                                 // The Range end is exclusive, so each batch starts exactly where
                                 // the previous one stopped, and no object is sent twice.
                                 var objsstring = JsonSerializer.Serialize(newobjsneedstocreate.Values.Take(new Range(currentpacketcount, lastidx)), typeof(IEnumerable<CacObjTag>), serializeroptionignorenull);
@@ -253,14 +253,14 @@ namespace IxneNor.CBus.Commission.ViewModels
                 // only when the user did not cancel.
                 if (!ControllerCancellationToken.IsCancellationRequested)
                 {
-                    await dialogservice.ShowCustomDialogAsync(PropertyEditor.ControllerSyncStatusUpdateWindow_Title, Common.Error, string.Format(PropertyEditor.ControllerSyncStatusUpdateWindow_TransferExceptionMessage, ex.Message), new DialogButton[] { DialogButton.Ok }, DialogButton.Ok, DialogType.Error, null);
+                    await dialogservice.ShowCustomDialogAsync(IxneNor.CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_Title, Common.Error, string.Format(IxneNor.CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_TransferExceptionMessage, ex.Message), new DialogButton[] { DialogButton.Ok }, DialogButton.Ok, DialogType.Error, null);
                 }
             }
             finally
             {
                 // This runs on success, failure and early exit alike, so the window always ends in
                 // the completed state.
-                StatusMessage = PropertyEditor.ControllerSyncStatusUpdateWindow_Status_TransferComplete;
+                StatusMessage = IxneNor.CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_Status_TransferComplete;
                 IsOperationCompleted = true;
                 // The client is disposed and cleared after every push, so the authentication view
                 // model cannot reuse it. The next operation needs a new client.

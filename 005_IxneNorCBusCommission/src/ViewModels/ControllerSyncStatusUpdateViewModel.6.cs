@@ -650,7 +650,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 // released.
                 this.popupwaitsignal = new();
                 var result = dialogservice.ShowCustomDialog(Common.Confirmation, CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_CancelControllerSync,
-                    CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_CancelControllerSyncMsg, new[] { CBus.Services.DialogButton.OK, CBus.Services.DialogButton.Cancel },
+                    CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_CancelControllerSyncMsg, new[] { CBus.Services.DialogButton.Ok, CBus.Services.DialogButton.Cancel },
                     CBus.Services.DialogButton.Cancel, CBus.Services.DialogType.Error);
 
                 if (result.Reason == CBus.Services.DialogReason.Cancel)

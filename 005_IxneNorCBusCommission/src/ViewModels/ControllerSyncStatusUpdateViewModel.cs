@@ -126,7 +126,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             dialogservice = dialogSvc ?? Locator.Current.GetService<IDialogService>();
             controllersyncservice = Locator.Current.GetService<IControllerSyncDialogService>();
             // Assigned through the property so bindings get a change notification.
-            Header=PropertyEditor.ControllerSyncStatusUpdateWindow_Header;
+            Header=IxneNor.CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_Header;
         }
     }
 }

@@ -14,7 +14,6 @@ using System.IO.Compression;
 using System.Data;
 using IxneNor.CBus.Commission.Views;
 using System.Windows.Threading;
-using Quartz.Util;
 using FluentValidation;
 using System.Security.Policy;
 using System.Reactive;
@@ -22,7 +21,6 @@ using System.Net.NetworkInformation;
 using IxneNor.CBus.Commission.Services;
 using System.Reactive.Linq;
 using System.Windows;
-using ActiproSoftware.Windows.Controls.Docking.Controls.PinBarImpl;
 using ActiproSoftware.Windows;
 using DynamicData;
 using System.Diagnostics.Eventing.Reader;
@@ -47,7 +45,7 @@ namespace IxneNor.CBus.Commission.ViewModels{
         {
             try
             {
-                statusmessage = PropertyEditor.ControllerSyncStatusUpdateWindow_Status_ComparingData;
+                statusmessage = IxneNor.CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_Status_ComparingData;
                 // The collections are rebuilt on every call so that results from an earlier
                 // comparison never carry into this one.
                 tagmapupdaterequired = new Dictionary<string, CacCBusTagmapExt>();

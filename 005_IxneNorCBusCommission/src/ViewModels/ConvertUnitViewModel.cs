@@ -99,7 +99,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             // For "DIMDN8" the arguments are "DIMDD8", '8' (the last character of the type) and
             // "1".
-            ConvertedDeviceDescription = string.Format(Projects.DeviceConversionMessage, ConvertedDeviceUnitType, ConvertedDeviceUnitType.LastOrDefault(),
+            ConvertedDeviceDescription = string.Format(IxneNor.CBus.Language.Projects.DeviceConversionMessage, ConvertedDeviceUnitType, ConvertedDeviceUnitType.LastOrDefault(),
                                                        catalognumber);
 
 
@@ -162,7 +162,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             var result = await deviceservice.ConvertUnit(NetworkAddress, SelectedProjectDevice.Address, ConvertedDeviceUnitType, ConvertedDeviceCatalogue);
             if (result == false)
             {
-                var dlgresult = await dialogservice.ShowConfirmationDialogAsync(Projects.ConvertUnit, Projects.ConvertUnit_Confirmation_ConvertUnitMessage, DialogButton.OKCancel);
+                var dlgresult = await dialogservice.ShowConfirmationDialogAsync(IxneNor.CBus.Language.Projects.ConvertUnit, IxneNor.CBus.Language.Projects.ConvertUnit_Confirmation_ConvertUnitMessage, DialogButton.OKCancel);
 
                 // BottomButton3 runs the whole conversion again. Any other choice, or a null
                 // dialog result, reports completion and stops.

@@ -506,7 +506,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     PropertyEditorLang.CancelMessage,
                     new[] { DialogButton.Yes, DialogButton.NoAndFocus },
                     DialogButton.Yes,
-                    DialogType.Question);
+                    DialogType.Confirmation);
 
                 // Closing is allowed only when the dialog reason is Dialog_Result3. Any other
                 // reason keeps the window open.

@@ -16,6 +16,7 @@ using System.IO;
 using static IxneNor.CBus.Core.CommonData;
 using System.Windows;
 using IxneNor.CBus.CGate;
+using FluentValidation;
 
 namespace IxneNor.CBus.Commission.ViewModels
 {

@@ -141,8 +141,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             triggerGroup = new CbusObservableGroup(
                 networkObservable,
                 applicationObservable,
-                groupServices: new BaseGroupVM.GroupServices(schedulerService, networkService, dialogService),
-                groupConfig: new CbusObservableGroup.GroupConfig { Sort = CbusObservableGroup.GroupConfig.SortNameAsc });
+                services: new BaseGroupVM.GroupServices(schedulerService, networkService, dialogService),
+                config: new CbusObservableGroup.GroupConfig { Sort = CbusObservableGroup.GroupConfig.SortNameAsc });
 
             IObservable<int> triggerGroupObservable = this.WhenAnyValue(x => x.triggerGroup.SelectedGroupAddress);
             IObservable<Group> groupObservable = networkObservable.TryLatestGroupObservable(applicationObservable, triggerGroupObservable, networkService);
@@ -177,7 +177,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 networkObservable,
                 applicationObservable,
                 groupObservable,
-                levelConfig: new CbusObservableLevel.LevelConfig
+                config: new CbusObservableLevel.LevelConfig
                 {
                     LoadLevelsIfNotLoadedByOwner = true,
                     Sort = CbusObservableLevel.LevelConfig.SortNameAsc,
@@ -185,7 +185,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         .Filter(l => l.Address == 256 || (l.Address >= 0 && l.Address <= 255))
                         .Filter(excludedLevelsObservable.Select(excludedLevels => (Func<Level, bool>)(l => !excludedLevels.Any(x => x == l.Address))))
                 },
-                levelServices: new BaseLevelVM.LevelServices(schedulerService, networkService, dialogService)
+                services: new BaseLevelVM.LevelServices(schedulerService, networkService, dialogService)
             );
 
             this.triggerGroupModelProvider = new StaticPropertyModelProvider<BaseGroupVM, ValidatableDevice>(triggerGroup, parentDevice);

@@ -90,7 +90,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 				return;
 			}
 
-			if (network.InterfaceState == NetworkInterfaceState.Open)
+			if (network.InterfaceState == NetworkInterfaceState.OPEN)
 			{
 				try
 				{

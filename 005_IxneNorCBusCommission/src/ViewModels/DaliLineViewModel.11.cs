@@ -185,7 +185,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             var rotatedProjectArray = projectChannelArray.Rotate(rotateIndex);
             var projectname = projectservice.CurrentProject.Name;
 
-            var param = new SecondaryWindowArgs(SecondaryWindow.FiftyFiftyDaliTransaction, rotatedProjectArray, networkaddress, linenumber, deviceaddress, projectname);
+            var param = new SecondaryWindowArgs(SecondaryWindow.FiftyFiftyTransaction, rotatedProjectArray, networkaddress, linenumber, deviceaddress, projectname);
 
             var result = await Interactions.DisplaySecondaryWindow.Handle(param);
 
@@ -223,10 +223,10 @@ namespace IxneNor.CBus.Commission.ViewModels
             try
             {
                 // Device to flash LED Off
-                await cgateservice.SendDaliWinkOffCommandAsync(path, linenumber.ToDaliLineEnum(), DaliConstants.DaliExecMode.Asynchronous, CGate.CommandApi.CommandPriority.System);
+                await cgateservice.SendDaliWinkOffCommandAsync(path, DaliConstants.ToDaliLineEnum(linenumber), DaliConstants.DaliExecMode.AUTO, CGate.CommandApi.CommandPriority.System);
 
                 // Device to flash LED On
-                await cgateservice.SendDaliWinkOnCommandAsync(path, linenumber.ToDaliLineEnum(), DaliConstants.DaliExecMode.Asynchronous, checkedShortAddress.ShortAddress.ToString(), 30, CGate.CommandApi.CommandPriority.System);
+                await cgateservice.SendDaliWinkOnCommandAsync(path, DaliConstants.ToDaliLineEnum(linenumber), DaliConstants.DaliExecMode.AUTO, checkedShortAddress.ShortAddress.ToString(), 30, CGate.CommandApi.CommandPriority.System);
 
                 // The identified address and time are recorded only after both commands have
                 // completed without a CommandException.

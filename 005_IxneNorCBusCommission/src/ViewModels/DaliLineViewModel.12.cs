@@ -146,7 +146,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
                 DialogResult? result = await this.dialogservice.ShowWarningDialogAsync(IxneNor.CBus.Language.Networks.DaliDeviceWorkspace_ResetAll, IxneNor.CBus.Language.Networks.Confirmation_Dali_ResetAllMessage);
                 // Anything other than OK leaves the devices untouched.
-                if (result is { Reason: DialogReason.OK })
+                if (result is { Reason: DialogReason.Ok })
                 {
                     int applicationAddress = 80;
                     // The factory reset targets the whole line. After it, the in-memory state is

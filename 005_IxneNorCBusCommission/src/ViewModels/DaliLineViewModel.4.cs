@@ -198,20 +198,20 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Trace("Entered (GetNetworkSyncStatus)");
             try
             {
-                var networkstate = networkservice.LookupNetwork(networkaddress)?.InterfaceState ?? NetworkInterfaceState.Closed;
+                var networkstate = networkservice.LookupNetwork(networkaddress)?.InterfaceState ?? NetworkInterfaceState.CLOSED;
                 var network = livenetworkservice.LookupLiveDaliNetwork(networkaddress, deviceaddress, linenumber);
-                var scanstatus = network?.ScanStatus ?? NetworkScanStatus.Start;
+                var scanstatus = network?.ScanStatus ?? NetworkScanStatus.None;
                 return networkstate switch
                 {
-                    NetworkInterfaceState.Closed => NetworkStatusEnum.Closed,
-                    NetworkInterfaceState.Opening => NetworkStatusEnum.Opening,
-                    NetworkInterfaceState.Access => NetworkStatusEnum.Access,
-                    NetworkInterfaceState.NotAccess => NetworkStatusEnum.NotAccess,
+                    NetworkInterfaceState.CLOSED => NetworkStatusEnum.Closed,
+                    NetworkInterfaceState.OPENING => NetworkStatusEnum.Opening,
+                    NetworkInterfaceState.Accessible => NetworkStatusEnum.Access,
+                    NetworkInterfaceState.NotAccessible => NetworkStatusEnum.NotAccess,
                     NetworkInterfaceState.Initialised => scanstatus switch
                     {
-                        NetworkScanStatus.Start => NetworkStatusEnum.Open,
-                        NetworkScanStatus.Active => NetworkStatusEnum.Scanning,
-                        NetworkScanStatus.Killed => NetworkStatusEnum.Scanned,
+                        NetworkScanStatus.None => NetworkStatusEnum.Open,
+                        NetworkScanStatus.InProgress => NetworkStatusEnum.Scanning,
+                        NetworkScanStatus.Cancelling => NetworkStatusEnum.Scanned,
                         _ => NetworkStatusEnum.Open
                     },
                     NetworkInterfaceState.Failed => NetworkStatusEnum.Closed,

@@ -6,6 +6,7 @@ namespace IxneNor.CBus.Commission.ViewModels
     using PropertyEditor;
     using ReactiveUI;
     using Services;
+    using IxneNor.CBus.Services;
     using IxneNor.CBus.CGate.CommandApi;
     using IxneNor.CBus.Core.Classes;
     using IxneNor.CBus.Core.Exceptions;
@@ -297,7 +298,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
                         await this.propertyeditorservice.DisplaySingleObjectAsync(
                             new PropertyEditorDisplayArgs(
-                                type: PropertyEditorObjectType.Dali,
+                                type: PropertyEditorObjectType.DaliDevice,
                                 networkaddress: this.networkaddress,
                                 deviceaddress: this.deviceaddress,
                                 projectname: this.projectservice?.CurrentProject?.Name,
@@ -317,7 +318,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         await this.propertyeditorservice.DisplayMultipleObjectsAsync(
                             channels.Select(x => (x.DeviceIndex.Value, x.ChannelIndex.Value)),
                             new PropertyEditorDisplayArgs(
-                                type: PropertyEditorObjectType.Dali,
+                                type: PropertyEditorObjectType.DaliDevice,
                                 networkaddress: this.networkaddress,
                                 deviceaddress: this.deviceaddress,
                                 projectname: this.projectservice?.CurrentProject?.Name,
@@ -400,7 +401,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
                         await this.propertyeditorservice.DisplaySingleObjectAsync(
                             new PropertyEditorDisplayArgs(
-                                type: PropertyEditorObjectType.Dali,
+                                type: PropertyEditorObjectType.DaliDevice,
                                 networkaddress: this.networkaddress,
                                 deviceaddress: this.deviceaddress,
                                 isonnetwork: true,
@@ -434,7 +435,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 // The broadcast wink-off stops any earlier identification before a new one starts.
                 // A failure is only logged so the wink-on below can still be sent, and with an
                 // empty selection this call alone turns blinking off.
-                await this.cgateservice.SendDaliWinkOffCommandAsync(address, DaliConstants.ToDaliLineEnum(this.linenumber), DaliConstants.DaliExecMode.Broadcast, CommandPriority.Medium);
+                await this.cgateservice.SendDaliWinkOffCommandAsync(address, DaliConstants.ToDaliLineEnum(this.linenumber), DaliConstants.DaliExecMode.AUTO, CommandPriority.Medium);
             }
             catch (CommandException ce)
             {
@@ -456,7 +457,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
                 try
                 {
-                    await this.cgateservice.SendDaliWinkOnCommandAsync(address, DaliConstants.ToDaliLineEnum(this.linenumber), DaliConstants.DaliExecMode.Broadcast, shortaddress, 30, CommandPriority.Medium);
+                    await this.cgateservice.SendDaliWinkOnCommandAsync(address, DaliConstants.ToDaliLineEnum(this.linenumber), DaliConstants.DaliExecMode.AUTO, shortaddress, 30, CommandPriority.Medium);
                 }
                 catch (CommandException ce)
                 {

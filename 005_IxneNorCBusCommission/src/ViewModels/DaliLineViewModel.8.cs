@@ -430,7 +430,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 var targetid = $"//{projectname}/{networkaddress}/p/{deviceaddress}";
 
                 // stop the identify on all the lamps on the current line
-                await cgateservice.SendDaliWinkOffCommandAsync(targetid, DaliConstants.ToDaliLineEnum(linenumber), DaliConstants.DaliExecMode.Normal, CommandPriority.Priority3);
+                await cgateservice.SendDaliWinkOffCommandAsync(targetid, DaliConstants.ToDaliLineEnum(linenumber), DaliConstants.DaliExecMode.AUTO, CommandPriority.Priority3);
                 // The identify state is cleared only after the wink-off command succeeds. After a
                 // CommandException both values keep their old state.
                 lastidentifiedshortaddress = null;

@@ -1,4 +1,4 @@
-using Splat;
+using static Splat.DependencyResolverMixins;
 using System;
 using System.Collections.Concurrent;
 using System.Reactive;
@@ -6,7 +6,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
-using ActiproSoftware.Windows.Data;
 using DynamicData;
 using DynamicData.Alias;
 using DynamicData.Binding;

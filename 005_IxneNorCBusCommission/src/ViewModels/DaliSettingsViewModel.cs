@@ -1,4 +1,4 @@
-using Splat;
+using static Splat.DependencyResolverMixins;
 using System.Reactive.Disposables;
 using ReactiveUI;
 using IxneNor.CBus.Services;

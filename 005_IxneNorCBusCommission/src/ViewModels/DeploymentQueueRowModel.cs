@@ -50,8 +50,8 @@ public class DeploymentQueueRowModel : BaseModel
         messagehelper = job.WhenAnyValue(j => j.Message, j => j.State, (message, state) =>
                        state switch
                        {
-                           NetworkJobState.Failed => string.Format(DeploymentQueue.Job_FailedMessage, message),
-                           NetworkJobState.Complete => string.IsNullOrEmpty(message) ? DeploymentQueue.Job_Done : string.Format(DeploymentQueue.Job_DoneMessage, message),
+                           NetworkJobState.Error => string.Format(DeploymentQueue.Job_FailedMessage, message),
+                           NetworkJobState.Completed => string.IsNullOrEmpty(message) ? DeploymentQueue.Job_Done : string.Format(DeploymentQueue.Job_DoneMessage, message),
                            _ => message
                        }).ToProperty(this, x => x.Message);
         // A job without an Added time gets the row's creation time, and this value is never
@@ -74,10 +74,10 @@ public class DeploymentQueueRowModel : BaseModel
     /// </summary>
     public static DeploymentStatus ConvertJobState(NetworkJobState state) => state switch
     {
-        NetworkJobState.Idle => DeploymentStatus.Waiting,
+        NetworkJobState.Pending => DeploymentStatus.Waiting,
         NetworkJobState.Running => DeploymentStatus.InProgress,
-        NetworkJobState.Complete => DeploymentStatus.Completed,
-        NetworkJobState.Failed => DeploymentStatus.Failed,
+        NetworkJobState.Completed => DeploymentStatus.Completed,
+        NetworkJobState.Error => DeploymentStatus.Failed,
         _ => DeploymentStatus.Failed
     };
 

@@ -12,6 +12,7 @@ using Splat;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Services;
 using IxneNor.CBus.Services.Interfaces.Queue;
+using IxneNor.CBus.Models;
 
 namespace IxneNor.CBus.Commission.ViewModels
 {
@@ -82,12 +83,12 @@ namespace IxneNor.CBus.Commission.ViewModels
             // emits only when the count crosses zero.
             var anyfailedobservable = changeset
                 .AutoRefresh()
-                .Filter(job => job.State == NetworkJobState.Failed)
+                .Filter(job => job.State == NetworkJobState.Error)
                 .IsNotEmpty();
 
             var anyworkingobservable = changeset
                 .AutoRefresh()
-                .Filter(job => job.State == NetworkJobState.Waiting)
+                .Filter(job => job.State == NetworkJobState.Pending)
                 .IsNotEmpty();
 
             var anycompletedobservable = changeset
@@ -308,7 +309,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                      DeploymentQueue.Confirmation_RemoveFailedMessage,
                      new DialogButton[] { DialogButton.No, DialogButton.Cancel },
                      DialogButton.Cancel,
-                     DialogType.Question);
+                     DialogType.Confirmation);
 
             // Came back with a YES?
             if (result.Reason == DialogReason.Primary)
@@ -385,6 +386,19 @@ namespace IxneNor.CBus.Commission.ViewModels
             }
 
             Log.Trace("Exited (ExecuteRemoveSelectedAsync)");
+        }
+
+        /// <summary>
+        /// The queue service has no retry for single jobs, so this retries the failed jobs as
+        /// RetryAll does.
+        /// </summary>
+        private async Task ExecuteRetry()
+        {
+            Log.Trace("Entered (ExecuteRetry)");
+
+            await deploymentqueueservice.RetryFailedJobsAsync();
+
+            Log.Trace("Exited (ExecuteRetry)");
         }
 
         private async Task ExecuteRetryAll()

@@ -182,7 +182,7 @@ public class DeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel, IEdita
             (deviceisinedit, channelisinedit, isacknowledged, networkstatus, errorcode, mostrecent, mostsevere, severity) =>
                 !(deviceisinedit || channelisinedit)
                 && !isacknowledged
-                && networkstatus == NetworkInterfaceState.Open
+                && networkstatus == NetworkInterfaceState.OPEN
                 && !string.IsNullOrEmpty(errorcode)
                 && (mostrecent || mostsevere)
                 && severity != 0
@@ -198,7 +198,7 @@ public class DeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel, IEdita
             x => x.Severity,
             (deviceisinedit, channelisinedit, networkstatus, errorcode, severity) =>
                 !(deviceisinedit || channelisinedit)
-                && networkstatus == NetworkInterfaceState.Open
+                && networkstatus == NetworkInterfaceState.OPEN
                 && !string.IsNullOrEmpty(errorcode)
                 && severity != 0
                 && severity != 1);
@@ -280,14 +280,14 @@ public class DeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel, IEdita
 
     private async Task ExecuteACKCommand()
     {
-        await networkservice.SendErrorReportMessage(Error, ErrorMessageType.Acknowledge);
+        await networkservice.SendErrorReportMessage(Error, ErrorMessageType.ACK);
     }
 
     public ReactiveCommand<Unit, Unit> ClearCommand { get; private set; }
 
     private async Task ExecuteClearCommand()
     {
-        await networkservice.SendErrorReportMessage(Error, ErrorMessageType.Clear);
+        await networkservice.SendErrorReportMessage(Error, ErrorMessageType.CLEAR);
     }
 
     /// <summary>

@@ -1,4 +1,4 @@
-using Splat;
+using static Splat.DependencyResolverMixins;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Reactive.Linq;
@@ -84,14 +84,14 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
                     {
                         Log.Debug("Attached device identified as a four channel dimmer");
 
-                        return ChannelCount == DigitalDimmerChannelCount.Four;
+                        return ChannelCount == DigitalDimmerChannelCount.FourChannel;
                     }
 
                     case "8":
                     {
                         Log.Debug("Attached device identified as an eight channel dimmer");
 
-                        return ChannelCount == DigitalDimmerChannelCount.Eight;
+                        return ChannelCount == DigitalDimmerChannelCount.EightChannel;
                     }
 
                     default:
@@ -202,11 +202,11 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
                 return new FirmwareUpgradeResult(UpgradeResult.Failed, Firmware.Error_Common_DeviceConnection);
             }
 
-            OperatingMode = identifyresults.ContainsKey("Target Detected") ? FirmwareOperatingMode.Updating : FirmwareOperatingMode.Normal;
+            OperatingMode = identifyresults.ContainsKey("Target Detected") ? FirmwareOperatingMode.Updater : FirmwareOperatingMode.Normal;
         }
         else if (firmwareservice.IsNccBootloaderDeviceConnected())
         {
-            OperatingMode = FirmwareOperatingMode.Bootloader;
+            OperatingMode = FirmwareOperatingMode.BootLoader;
         }
         else
         {
@@ -242,11 +242,11 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
 
         switch (ChannelCount)
         {
-            case DigitalDimmerChannelCount.Four:
+            case DigitalDimmerChannelCount.FourChannel:
                 serialinterface!.ControlledItemCount = 4;
                 break;
 
-            case DigitalDimmerChannelCount.Eight:
+            case DigitalDimmerChannelCount.EightChannel:
                 serialinterface!.ControlledItemCount = 8;
                 break;
 
@@ -276,16 +276,16 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
         UnzipPackage(args);
 
         bool packageok = args is { FirmwareImages: not null } &&
-                         args.FirmwareImages.ContainsKey(DigitalDimmerChannelCount.Four) &&
-                         !string.IsNullOrEmpty(args.FirmwareImages[DigitalDimmerChannelCount.Four].Firmware) &&
-                         !string.IsNullOrEmpty(args.FirmwareImages[DigitalDimmerChannelCount.Four].FirmwareSignature) &&
-                         !string.IsNullOrEmpty(args.FirmwareImages[DigitalDimmerChannelCount.Four].Updater) &&
-                         !string.IsNullOrEmpty(args.FirmwareImages[DigitalDimmerChannelCount.Four].UpdaterSignature) &&
-                         args.FirmwareImages.ContainsKey(DigitalDimmerChannelCount.Eight) &&
-                         !string.IsNullOrEmpty(args.FirmwareImages[DigitalDimmerChannelCount.Eight].Firmware) &&
-                         !string.IsNullOrEmpty(args.FirmwareImages[DigitalDimmerChannelCount.Eight].FirmwareSignature) &&
-                         !string.IsNullOrEmpty(args.FirmwareImages[DigitalDimmerChannelCount.Eight].Updater) &&
-                         !string.IsNullOrEmpty(args.FirmwareImages[DigitalDimmerChannelCount.Eight].UpdaterSignature);
+                         args.FirmwareImages.ContainsKey(DigitalDimmerChannelCount.FourChannel) &&
+                         !string.IsNullOrEmpty(args.FirmwareImages[DigitalDimmerChannelCount.FourChannel].Firmware) &&
+                         !string.IsNullOrEmpty(args.FirmwareImages[DigitalDimmerChannelCount.FourChannel].FirmwareSignature) &&
+                         !string.IsNullOrEmpty(args.FirmwareImages[DigitalDimmerChannelCount.FourChannel].Updater) &&
+                         !string.IsNullOrEmpty(args.FirmwareImages[DigitalDimmerChannelCount.FourChannel].UpdaterSignature) &&
+                         args.FirmwareImages.ContainsKey(DigitalDimmerChannelCount.EightChannel) &&
+                         !string.IsNullOrEmpty(args.FirmwareImages[DigitalDimmerChannelCount.EightChannel].Firmware) &&
+                         !string.IsNullOrEmpty(args.FirmwareImages[DigitalDimmerChannelCount.EightChannel].FirmwareSignature) &&
+                         !string.IsNullOrEmpty(args.FirmwareImages[DigitalDimmerChannelCount.EightChannel].Updater) &&
+                         !string.IsNullOrEmpty(args.FirmwareImages[DigitalDimmerChannelCount.EightChannel].UpdaterSignature);
 
         if (!packageok)
         {
@@ -299,11 +299,11 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
 
         FirmwareImage? firmware;
 
-        if (OperatingMode == FirmwareOperatingMode.Bootloader)
+        if (OperatingMode == FirmwareOperatingMode.BootLoader)
         {
             Log.Info("Channel count of device is unknown due to starting in bootloader mode, defaulting to four channel");
 
-            firmware = args.FirmwareImages[DigitalDimmerChannelCount.Four];
+            firmware = args.FirmwareImages[DigitalDimmerChannelCount.FourChannel];
 
             recheckchannelcount = true;
         }
@@ -311,19 +311,19 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
         {
             switch (args.ChannelCount)
             {
-                case DigitalDimmerChannelCount.Four:
+                case DigitalDimmerChannelCount.FourChannel:
                 {
                     Log.Info("Selected four channel firmware image for device");
 
-                    firmware = args.FirmwareImages[DigitalDimmerChannelCount.Four];
+                    firmware = args.FirmwareImages[DigitalDimmerChannelCount.FourChannel];
                     break;
                 }
 
-                case DigitalDimmerChannelCount.Eight:
+                case DigitalDimmerChannelCount.EightChannel:
                 {
                     Log.Info("Selected eight channel firmware image for device");
 
-                    firmware = args.FirmwareImages[DigitalDimmerChannelCount.Eight];
+                    firmware = args.FirmwareImages[DigitalDimmerChannelCount.EightChannel];
                     break;
                 }
 
@@ -331,7 +331,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
                 {
                     Log.Info("Unknown channel count for device, defaulting to four channel firmware image");
 
-                    firmware = args.FirmwareImages[DigitalDimmerChannelCount.Four];
+                    firmware = args.FirmwareImages[DigitalDimmerChannelCount.FourChannel];
 
                     recheckchannelcount = true;
                     break;
@@ -395,7 +395,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
 
         Log.Info("Firmware updater successfully written to device");
 
-        OperatingMode = FirmwareOperatingMode.Updating;
+        OperatingMode = FirmwareOperatingMode.Updater;
 
         Log.Info("Checking for re-connected serial device");
 
@@ -437,9 +437,9 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
                     {
                         Log.Info($"Detected four channel dimmer, using four channel firmware image for device");
 
-                        firmware = args.FirmwareImages[DigitalDimmerChannelCount.Four];
+                        firmware = args.FirmwareImages[DigitalDimmerChannelCount.FourChannel];
 
-                        ChannelCount = DigitalDimmerChannelCount.Four;
+                        ChannelCount = DigitalDimmerChannelCount.FourChannel;
 
                         serialinterface.ControlledItemCount = 4;
                         break;
@@ -449,9 +449,9 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
                     {
                         Log.Info($"Detected eight channel dimmer, using eight channel firmware image for device");
 
-                        firmware = args.FirmwareImages[DigitalDimmerChannelCount.Eight];
+                        firmware = args.FirmwareImages[DigitalDimmerChannelCount.EightChannel];
 
-                        ChannelCount = DigitalDimmerChannelCount.Eight;
+                        ChannelCount = DigitalDimmerChannelCount.EightChannel;
 
                         serialinterface.ControlledItemCount = 8;
                         break;
@@ -528,7 +528,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
         progress.Report(Firmware.Progress_Dimmer_UpdateChannels);
         Log.Info(Firmware.Progress_Dimmer_UpdateChannels);
 
-        int channelsupperbound = args.ChannelCount == DigitalDimmerChannelCount.Four ? 4 : 8;
+        int channelsupperbound = args.ChannelCount == DigitalDimmerChannelCount.FourChannel ? 4 : 8;
 
         for (int i = 1; i <= channelsupperbound; i++)
         {
@@ -570,13 +570,13 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
                         break;
                     }
 
-                    case DeviceResponse.Timeout:
+                    case DeviceResponse.TimedOut:
                     {
                         Log.Error($"Channel {i} update timed out waiting for a response");
                         break;
                     }
 
-                    case DeviceResponse.SerialPortUnavailable:
+                    case DeviceResponse.SerialPortNotFound:
                     {
                         Log.Error($"Channel {i} update failed due to the serial port not being available");
                         break;
@@ -771,8 +771,8 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
         return OperatingMode switch
         {
             FirmwareOperatingMode.Normal => string.Format(Firmware.Title_DigitalDimmer_Normal, SerialPortId),
-            FirmwareOperatingMode.Bootloader => Firmware.Title_DigitalDimmer_BootLoader,
-            FirmwareOperatingMode.Updating => string.Format(Firmware.Title_DigitalDimmer_Updater, string.IsNullOrWhiteSpace(SerialPortId) ? string.Empty : $"{SerialPortId} - "),
+            FirmwareOperatingMode.BootLoader => Firmware.Title_DigitalDimmer_BootLoader,
+            FirmwareOperatingMode.Updater => string.Format(Firmware.Title_DigitalDimmer_Updater, string.IsNullOrWhiteSpace(SerialPortId) ? string.Empty : $"{SerialPortId} - "),
             _ => Firmware.Title_DigitalDimmer_Unknown,
         };
     }
@@ -876,14 +876,14 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
         return OperatingMode switch
         {
             FirmwareOperatingMode.Normal => "0402",
-            FirmwareOperatingMode.Bootloader => "0073",
+            FirmwareOperatingMode.BootLoader => "0073",
             _ => throw new Exception($"Invalid operating mode ({OperatingMode})"),
         };
     }
 
     protected override string GetProductImage()
     {
-        if (ChannelCount == DigitalDimmerChannelCount.Four)
+        if (ChannelCount == DigitalDimmerChannelCount.FourChannel)
         {
             return Path.Combine(CommonData.CBusDeviceGraphicsDirectory, "5504D2D.png");
         }
@@ -943,7 +943,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
         return OperatingMode switch
         {
             FirmwareOperatingMode.Normal => "166A",
-            FirmwareOperatingMode.Bootloader => "15A2",
+            FirmwareOperatingMode.BootLoader => "15A2",
             _ => throw new Exception($"Invalid operating mode ({OperatingMode})"),
         };
     }
@@ -983,13 +983,13 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
                 {
                     case "4":
                     {
-                        ChannelCount = DigitalDimmerChannelCount.Four;
+                        ChannelCount = DigitalDimmerChannelCount.FourChannel;
                         break;
                     }
 
                     case "8":
                     {
-                        ChannelCount = DigitalDimmerChannelCount.Eight;
+                        ChannelCount = DigitalDimmerChannelCount.EightChannel;
                         break;
                     }
 
@@ -1003,7 +1003,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
         }
         else if (deviceidentification.ContainsKey("Target Detected"))
         {
-            OperatingMode = FirmwareOperatingMode.Updating;
+            OperatingMode = FirmwareOperatingMode.Updater;
 
             string[] parts = deviceidentification["Target Detected"].Split(" ");
 
@@ -1013,13 +1013,13 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
                 {
                     case "4":
                     {
-                        ChannelCount = DigitalDimmerChannelCount.Four;
+                        ChannelCount = DigitalDimmerChannelCount.FourChannel;
                         break;
                     }
 
                     case "8":
                     {
-                        ChannelCount = DigitalDimmerChannelCount.Eight;
+                        ChannelCount = DigitalDimmerChannelCount.EightChannel;
                         break;
                     }
 
@@ -1067,7 +1067,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
         }
         else if (vid.Contains("15A2") && pid.Contains("0073"))
         {
-            OperatingMode = FirmwareOperatingMode.Bootloader;
+            OperatingMode = FirmwareOperatingMode.BootLoader;
         }
 
         Log.Debug($"{nameof(OperatingMode)} = {OperatingMode}");
@@ -1141,15 +1141,15 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
 
                 if (extension.Contains("cer", StringComparison.OrdinalIgnoreCase))
                 {
-                    GetOrAddImage(DigitalDimmerChannelCount.Four).Certificate = destination;
-                    GetOrAddImage(DigitalDimmerChannelCount.Eight).Certificate = destination;
+                    GetOrAddImage(DigitalDimmerChannelCount.FourChannel).Certificate = destination;
+                    GetOrAddImage(DigitalDimmerChannelCount.EightChannel).Certificate = destination;
                 }
                 else if (entry.FileName.Contains("Dimmer-Updater") && extension.Contains("bin"))
                 {
                     Version updaterversion = GetUpdaterVersionFromFilename(entry.FileName);
                     Version nccversion = GetNccVersionFromUpdaterFilename(entry.FileName);
 
-                    foreach (var count in new[] { DigitalDimmerChannelCount.Four, DigitalDimmerChannelCount.Eight })
+                    foreach (var count in new[] { DigitalDimmerChannelCount.FourChannel, DigitalDimmerChannelCount.EightChannel })
                     {
                         FirmwareImage image = GetOrAddImage(count);
 
@@ -1160,30 +1160,30 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
                 }
                 else if (entry.FileName.Contains("Dimmer-Updater") && extension.Contains("sig"))
                 {
-                    GetOrAddImage(DigitalDimmerChannelCount.Four).UpdaterSignature = destination;
-                    GetOrAddImage(DigitalDimmerChannelCount.Eight).UpdaterSignature = destination;
+                    GetOrAddImage(DigitalDimmerChannelCount.FourChannel).UpdaterSignature = destination;
+                    GetOrAddImage(DigitalDimmerChannelCount.EightChannel).UpdaterSignature = destination;
                 }
                 else if (entry.FileName.Contains("DIMDD4") && extension.Contains("bin"))
                 {
-                    FirmwareImage image = GetOrAddImage(DigitalDimmerChannelCount.Four);
+                    FirmwareImage image = GetOrAddImage(DigitalDimmerChannelCount.FourChannel);
 
                     image.Firmware = destination;
                     image.FirmwareVersion = GetImageVersionFromFilename(destination);
                 }
                 else if (entry.FileName.Contains("DIMDD4") && extension.Contains("sig"))
                 {
-                    GetOrAddImage(DigitalDimmerChannelCount.Four).FirmwareSignature = destination;
+                    GetOrAddImage(DigitalDimmerChannelCount.FourChannel).FirmwareSignature = destination;
                 }
                 else if (entry.FileName.Contains("DIMDD8") && extension.Contains("bin"))
                 {
-                    FirmwareImage image = GetOrAddImage(DigitalDimmerChannelCount.Eight);
+                    FirmwareImage image = GetOrAddImage(DigitalDimmerChannelCount.EightChannel);
 
                     image.Firmware = destination;
                     image.FirmwareVersion = GetImageVersionFromFilename(destination);
                 }
                 else if (entry.FileName.Contains("DIMDD8") && extension.Contains("sig"))
                 {
-                    GetOrAddImage(DigitalDimmerChannelCount.Eight).FirmwareSignature = destination;
+                    GetOrAddImage(DigitalDimmerChannelCount.EightChannel).FirmwareSignature = destination;
                 }
                 else
                 {
@@ -1499,7 +1499,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
 
         Log.Info("Found device in bootloader mode");
 
-        OperatingMode = FirmwareOperatingMode.Bootloader;
+        OperatingMode = FirmwareOperatingMode.BootLoader;
 
         Log.Info("Erasing flash memory");
 

@@ -176,11 +176,11 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
         // The package version must appear in the list for the device's variant; this runs before
         // unpacking, so an unsupported package is never extracted.
         var packagenotsupported =
-            args.Variant == EdltVariant.EDLT_STELLARIS_PCI &&
+            args.Variant == EdltVariant.StellarisPCI &&
             !EdltFirmwareSerialInterface.StellarisPciSupportedPackageVersions.Contains(args.UpgradeFirmwareVersion) ||
-            args.Variant == EdltVariant.EDLT_TIVA_PCI &&
+            args.Variant == EdltVariant.TivaPCI &&
             !EdltFirmwareSerialInterface.TivaPciSupportedPackageVersions.Contains(args.UpgradeFirmwareVersion) ||
-            args.Variant == EdltVariant.EDLT_TIVA_NCC &&
+            args.Variant == EdltVariant.TivaNCC &&
             !EdltFirmwareSerialInterface.TivaNccSupportedPackageVersions.Contains(args.UpgradeFirmwareVersion);
         if (packagenotsupported)
             return new FirmwareUpgradeResult(UpgradeResult.UpgradeFailedIncompatiblePackage,
@@ -191,7 +191,7 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
 
         // The image for the detected variant and the font data must both have been found by
         // UnzipPackage, which is the only place these paths are set.
-        var badArchive = args.Variant == EdltVariant.EDLT_STELLARIS_PCI && string.IsNullOrWhiteSpace(args.StellarisPCIFirmwareImage) || args.Variant == EdltVariant.EDLT_TIVA_PCI && string.IsNullOrWhiteSpace(args.TivaPCIFirmwareImage) || args.Variant == EdltVariant.EDLT_TIVA_NCC && string.IsNullOrWhiteSpace(args.TivaNCCFirmwareImage) || string.IsNullOrWhiteSpace(args.FontData);
+        var badArchive = args.Variant == EdltVariant.StellarisPCI && string.IsNullOrWhiteSpace(args.StellarisPCIFirmwareImage) || args.Variant == EdltVariant.TivaPCI && string.IsNullOrWhiteSpace(args.TivaPCIFirmwareImage) || args.Variant == EdltVariant.TivaNCC && string.IsNullOrWhiteSpace(args.TivaNCCFirmwareImage) || string.IsNullOrWhiteSpace(args.FontData);
         if (badArchive)
             return new FirmwareUpgradeResult(UpgradeResult.UpgradeFailedCorruptPackage,
                 Firmware.Error_Common_CorruptPackage);
@@ -272,7 +272,7 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
                     args.UpgradeFirmwareVersion));
         Log.Info("Firmware version confirmed");
         FirmwareUpgradeResult? result = null;
-        if (args.Variant == EdltVariant.EDLT_TIVA_NCC)
+        if (args.Variant == EdltVariant.TivaNCC)
         {
             progress.Report(Firmware.Progress_Edlt_FinalisingUpdate);
             Log.Info(Firmware.Progress_Edlt_FinalisingUpdate);
@@ -538,9 +538,9 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
         // UpgradeFailedUnknown with this message.
         args.FirmwareAddress = args.Variant switch
         {
-            EdltVariant.EDLT_STELLARIS_PCI => "0x2000",
-            EdltVariant.EDLT_TIVA_PCI => "0x4000",
-            EdltVariant.EDLT_TIVA_NCC => "0x4000",
+            EdltVariant.StellarisPCI => "0x2000",
+            EdltVariant.TivaPCI => "0x4000",
+            EdltVariant.TivaNCC => "0x4000",
             _ => throw new FirmwareUpgradeException($"Device variant {args.Variant} is not supported"),
         };
         return args;

@@ -1,4 +1,4 @@
-using Splat;
+using static Splat.DependencyResolverMixins;
 using ActiproSoftware.Windows.Controls.Grids;
 using DynamicData;
 using DynamicData.Aggregation;
@@ -429,7 +429,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 {
                     this.RefreshEELDeviceData();
                 })                
-                .DisposeWith(disposable: viewDisposable);
+                .DisposeWith(viewDisposable);
 
             this.Log.Trace("Exited ViewActivated");
         }
@@ -850,7 +850,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     var isUiCompatible = false;
                     // For any other paste node type isUiCompatible stays false, which leads to the
                     // incompatible-paste dialog.
-                    if (paste.PasteNodeType == CommissionPasteNodeType.GroupAddresses)
+                    if (paste.PasteNodeType == CommissionPasteNodeType.Group)
                     {
                         // The copied data must hold exactly one network with exactly one
                         // application. Otherwise this line throws, and the general catch shows the
@@ -1194,7 +1194,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 var subchanneladdress = deviceidentifier.SubChannelID;
                 var subchannel = this.networkservice.LookupSubChannel(networkaddress, applicationaddress, deviceaddress, channeladdress, subchanneladdress);
                 var editvm = new EditEELDeviceViewModel(this.networkaddress, this.applicationaddress, deviceidentifier, subchannel, networkservice, schedulerservice); ;
-                var args = new SecondaryWindowArgs(Core.SecondaryWindow.EditEmergencyDevice, subchannel, editvm);
+                var args = new SecondaryWindowArgs(Core.SecondaryWindow.EditEELDevice, subchannel, editvm);
                 await Interactions.DisplaySecondaryWindow.Handle(args);
             }
             catch (Exception e)

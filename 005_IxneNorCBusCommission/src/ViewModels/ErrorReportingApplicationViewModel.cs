@@ -164,13 +164,13 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             // Any is prepended with no error types, so it is the first device category and the
             // default choice.
-            AvailableDeviceCategories = DeviceErrorFactory.LoadAllDevicesSupported().Prepend(new BaseEReportDeviceTypeInfo() { DeviceType = EReportDeviceType.Any, ErrorTypeIds = new List<int>() }).ToList();
+            AvailableDeviceCategories = DeviceErrorFactory.LoadAllDevicesSupported().Prepend(new BaseEReportDeviceTypeInfo() { DeviceType = EReportDeviceType.Not_Defined, ErrorTypeIds = new List<int>() }).ToList();
 
             AllErrorTypes = DeviceErrorFactory.GetAllAvailableErrors();
 
             AvailableComboBoxDeviceTypeOptions = AvailableDeviceCategories.Select(NewDeviceChannelErrorRowModel.PopulateDeviceTypes).ToList();
 
-            AddMultipleErrorDeviceType = (int)EReportDeviceType.Any;
+            AddMultipleErrorDeviceType = (int)EReportDeviceType.Not_Defined;
 
             DeviceChannels = devicechannelsobservablecollection;
 
@@ -263,7 +263,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             canenableaddmultipledevicetyecomboboxpropertyhelper = this.WhenAnyValue(
                                                 x => x.AddMultipleDeviceExists,
                                                 x => x.AddMultipleErrorDeviceType,
-                                                (bool devexists, int errordevtype) => !devexists || devexists && errordevtype == (int)EReportDeviceType.Any).ToProperty(this, o => o.CanEnableAddMultipleDeviceTypeComboBox);
+                                                (bool devexists, int errordevtype) => !devexists || devexists && errordevtype == (int)EReportDeviceType.Not_Defined).ToProperty(this, o => o.CanEnableAddMultipleDeviceTypeComboBox);
 
             addmultiplechannelspreviewhelper = this.WhenAnyValue(
                                                 x => x.AddMultipleChannelNamePrefix,
@@ -533,7 +533,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 // Picks the lowest address in 0–254 with no device. For example, devices at 0, 1
                 // and 3 give 2. If every address is taken, FirstOrDefault yields 0.
                 AddMultipleDeviceStartAddress = AddMultipleAvailableDeviceAddresses.FirstOrDefault(x => networkservice.LookupDevice(networkaddress, applicationaddress, x) == null);
-                AddMultipleErrorDeviceType = (int)EReportDeviceType.Any;
+                AddMultipleErrorDeviceType = (int)EReportDeviceType.Not_Defined;
             }
             catch (Exception ex)
             {
@@ -625,7 +625,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                             {
                                 // The Any type is never stored. A device without this property is
                                 // read back as Any in RefreshChannelsData.
-                                if (model.ErrorDeviceType != (int)EReportDeviceType.Any)
+                                if (model.ErrorDeviceType != (int)EReportDeviceType.Not_Defined)
                                     customDeviceProperties.Add(new CustomProperty() { Name = custom, Value = model.ErrorDeviceType.ToString() });
                             }
                         }
@@ -711,7 +711,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     // Custom Property Checks
                     else if ("ErrorDeviceType" == custom)
                     {
-                        if (AddMultipleErrorDeviceType != (int)EReportDeviceType.Any)
+                        if (AddMultipleErrorDeviceType != (int)EReportDeviceType.Not_Defined)
                             customDeviceProperties.Add(new CustomProperty() { Name = custom, Value = AddMultipleErrorDeviceType.ToString() });
                     }
                 }
@@ -1035,11 +1035,11 @@ namespace IxneNor.CBus.Commission.ViewModels
                 }
                 else
                 {
-                    AddMultipleErrorDeviceType = (int)EReportDeviceType.Any;
+                    AddMultipleErrorDeviceType = (int)EReportDeviceType.Not_Defined;
                 }
             }
             else {
-                AddMultipleErrorDeviceType = (int)EReportDeviceType.Any;
+                AddMultipleErrorDeviceType = (int)EReportDeviceType.Not_Defined;
             }
 
             // A device that does not exist yet offers all 256 channel addresses, 0 to 255.

@@ -486,7 +486,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     this.linenumber,
                     shortAddress,
                     objectId,
-                    createasset: true);
+                    saveOnSuccess: true);
                 // Set before the rescan and the line-off, so a failure in either still reports the
                 // match that was already recorded.
                 this.Reconciled = true;

@@ -1,4 +1,4 @@
-using Splat;
+using static Splat.DependencyResolverMixins;
 using System;
 using System.Reactive;
 using System.Reactive.Disposables;
@@ -19,7 +19,7 @@ public class GeneralSettingsViewModel : ValidatableViewModel
     /// <summary>
     /// These defaults stay in effect until InitialiseFromSettings finds stored settings.
     /// </summary>
-    private Setting<LoggingLevel> loglevel = new(LoggingLevel.Info);
+    private Setting<LoggingLevel> loglevel = new(LoggingLevel.Information);
     private Setting<bool> rememberwindowlayout = new(false);
     private Setting<Temperature> defaulttemperature = new(Temperature.Celsius);
     /// <summary>
@@ -43,7 +43,7 @@ public class GeneralSettingsViewModel : ValidatableViewModel
         IObservable<bool> extractLogCommandCanExecute = this.WhenAnyValue(x => x.IsExtracting, extract => !extract);
         ExtractLogCommand = ReactiveCommand.CreateFromTask<ExtractLog>(ExecuteExtractLog, extractLogCommandCanExecute);
         // IsExtracting follows the command's IsExecuting and starts as false.
-        _ = ExtractLogCommand.IsExecuting.ToProperty(this, x => x.IsExtracting, out isextracting, false);
+        _ = ExtractLogCommand.IsExecuting.ToProperty(this, x => x.IsExtracting, out isextracting, initialValue: false);
 
         ResetWindowLayoutCommand = ReactiveCommand.CreateFromTask(ExecuteResetWindowLayout);
         Log.Trace("Exited constructor (GeneralSettingsViewModel)");

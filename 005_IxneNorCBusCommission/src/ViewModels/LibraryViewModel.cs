@@ -241,7 +241,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 }
                // The receiving window reads these arguments by position, so their order must stay
                // as it is.
-               var args = new SecondaryWindowArgs(SecondaryWindow.LibraryAdd, new object[] { selectedCatalogDevice, catalogservice.ObservableDeviceCatalogCache,
+               var args = new SecondaryWindowArgs(SecondaryWindow.AddMultipleDevice, new object[] { selectedCatalogDevice, catalogservice.ObservableDeviceCatalogCache,
                                                      dialogservice, deviceservice, schedulerservice,this.networkAddress });
 
                    await Interactions.DisplaySecondaryWindow.Handle(args);

@@ -209,13 +209,13 @@ namespace IxneNor.CBus.Commission.ViewModels
         /// </summary>
         public bool IsAnyBlockingOperationActive()
         {
-            var haveNetworkOpening = blockingTasks.AreAnyNetworkInOpeningState(BlockedOperations.CloseProjectWithPrompt);
+            var haveNetworkOpening = blockingTasks.AreAnyNetworkInOpeningState(BlockedOperations.CloseProject);
             if (haveNetworkOpening)  return true;
 
-            var isNetworkScanRunning = blockingTasks.IsNetworkScanRunning(BlockedOperations.CloseProjectWithPrompt);
+            var isNetworkScanRunning = blockingTasks.IsNetworkScanRunning(BlockedOperations.CloseProject);
             if (isNetworkScanRunning) return true;
 
-            var hasActiveJobs = blockingTasks.AreAnyActiveNetworkJobToComplete(BlockedOperations.CloseProjectWithPrompt);
+            var hasActiveJobs = blockingTasks.AreAnyActiveNetworkJobToComplete(BlockedOperations.CloseProject);
             return hasActiveJobs;
 
         }
@@ -231,9 +231,14 @@ namespace IxneNor.CBus.Commission.ViewModels
                     return;
                 }
 
-                var server = new CGateServer("localhost", 20023, 20123, true)
+                var cgatesettings = settingservice?.Settings?.CGate ?? new CGateSettings();
+                var server = new CGateServer(cgatesettings.Host, cgatesettings.CommandPort, cgatesettings.CommandSslPort, cgatesettings.UseSsl)
                 {
-                    TimeOut = 30
+                    TimeOut = 30,
+                    EventPort = cgatesettings.EventPort,
+                    EventSslPort = cgatesettings.EventSslPort,
+                    StatusChangePort = cgatesettings.StatusChangePort,
+                    StatusChangeSslPort = cgatesettings.StatusChangeSslPort
                 };
                 Log.Debug($"{nameof(server)} = {server}");
 
@@ -436,9 +441,14 @@ namespace IxneNor.CBus.Commission.ViewModels
             try
             {
                 dialogservice.ShowWaitDialog(Language.CGate.Caption_ConnectionLost, Language.CGate.Message_Reconnecting);
-                var server = new CGateServer("localhost", 20023, 20123, true)
+                var cgatesettings = settingservice?.Settings?.CGate ?? new CGateSettings();
+                var server = new CGateServer(cgatesettings.Host, cgatesettings.CommandPort, cgatesettings.CommandSslPort, cgatesettings.UseSsl)
                 {
-                    TimeOut = 30
+                    TimeOut = 30,
+                    EventPort = cgatesettings.EventPort,
+                    EventSslPort = cgatesettings.EventSslPort,
+                    StatusChangePort = cgatesettings.StatusChangePort,
+                    StatusChangeSslPort = cgatesettings.StatusChangeSslPort
                 };
                 Log.Debug($"{nameof(server)} = {server}");
 
@@ -682,7 +692,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 var buttons = new DialogButton[] { DialogButton.Apply, DialogButton.Discard, DialogButton.Cancel };
                 // The continuation stays on the captured UI context because Apply and Discard act
                 // on the bound settings view model.
-                var result = await dialogservice.ShowCustomDialogAsync(IxneNor.CBus.Language.Common.Confirmation, IxneNor.CBus.Language.AppSettings.Confirmation_UnsavedCaption, IxneNor.CBus.Language.AppSettings.Confirmation_UnsavedMessage, buttons, DialogButton.Cancel, DialogType.Question).ConfigureAwait(continueOnCapturedContext: true);
+                var result = await dialogservice.ShowCustomDialogAsync(IxneNor.CBus.Language.Common.Confirmation, IxneNor.CBus.Language.AppSettings.Confirmation_UnsavedCaption, IxneNor.CBus.Language.AppSettings.Confirmation_UnsavedMessage, buttons, DialogButton.Cancel, DialogType.Confirmation).ConfigureAwait(continueOnCapturedContext: true);
                 // Apply or Discard allows navigation. Cancel, or a dialog that returns null, keeps
                 // the user on the settings page.
                 if (result != null)
@@ -861,7 +871,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     dialogservice.ShowCustomDialog(Language.Networks.Warning,
                         Language.Networks.CbusNetworkCurrentExceeded,
                         string.Format(Language.Networks.MaxCurrentExceedMessage, networkName),
-                        new DialogButton[] { DialogButton.OK }, DialogButton.OK, DialogType.Warning);
+                        new DialogButton[] { DialogButton.Ok }, DialogButton.Ok, DialogType.Warning);
                 }
             }
             catch (CommandException exception)

@@ -186,10 +186,10 @@ namespace IxneNor.CBus.Commission.ViewModels
             addmultiplechannels.Bind(out observableaddmultiplechannels).Subscribe().DisposeWith(disposables);
 
             //Add multiple popup
-            addmultipledevicepreviewhelper = this.WhenAnyValue(x => x.AddMultipleDeviceNamePrefix, x => x.AddMultipleDeviceStartAddress, (o) => string.IsNullOrEmpty(o.Item1) ? $"{o.Item2}" : $"{o.Item1} {o.Item2}")
+            addmultipledevicepreviewhelper = this.WhenAnyValue(x => x.AddMultipleDeviceNamePrefix, x => x.AddMultipleDeviceStartAddress).Select((o) => string.IsNullOrEmpty(o.Item1) ? $"{o.Item2}" : $"{o.Item1} {o.Item2}")
                 .ToProperty(this, x => x.AddMultipleDevicePreviewName, deferSubscription: false);
 
-            addmultiplechannelspreviewhelper = this.WhenAnyValue(x => x.AddMultipleChannelNamePrefix, x => x.AddMultipleChannelStartAddress, (o) => string.IsNullOrEmpty(o.Item1) ? $"{o.Item2}" : $"{o.Item1} {o.Item2}")
+            addmultiplechannelspreviewhelper = this.WhenAnyValue(x => x.AddMultipleChannelNamePrefix, x => x.AddMultipleChannelStartAddress).Select((o) => string.IsNullOrEmpty(o.Item1) ? $"{o.Item2}" : $"{o.Item1} {o.Item2}")
                .ToProperty(this, x => x.AddMultipleChannelPreviewName, deferSubscription: false);
 
             // Units are offered by display text, and the key is what is stored as UnitCode.
@@ -407,7 +407,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             try
             {
                 var res = await dialogservice.ShowConfirmationDialogAsync(deletedevicechannelcaption, deletedevicechannelmessage);
-                if (res?.Reason == DialogReason.OK)
+                if (res?.Reason == DialogReason.Ok)
                 {
                     // Checked rows are grouped by device so each device gets one delete call. For
                     // example, rows (3,1), (3,2) and (5,0) become {3: [1,2], 5: [0]}.

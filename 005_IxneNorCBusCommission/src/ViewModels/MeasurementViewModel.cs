@@ -1,4 +1,4 @@
-using Splat;
+using static Splat.DependencyResolverMixins;
 using ReactiveUI;
 using IxneNor.CBus.Commission.Classes;
 using IxneNor.CBus.Core;

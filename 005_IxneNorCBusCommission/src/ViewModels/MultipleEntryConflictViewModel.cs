@@ -48,7 +48,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             IEnumerable<EntryRowModel> existingentries,
             IEnumerable<EntryRowModel> pastedentries,
             ISchedulerService scvc,
-            CommissionPasteNodeType nodeType = CommissionPasteNodeType.All,
+            CommissionPasteNodeType nodeType = CommissionPasteNodeType.UnSpecified,
             SecondaryWindow window = SecondaryWindow.None)
         {
             Log.Trace("Entered constructor MultipleEntryConflictViewModel");
@@ -62,7 +62,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             // Only a secondary window uses node-type specific wording. The main window always uses
             // the All texts.
             var convertNaming = !this.CanEnableAddressColumn;
-            this.LocalizationTexts = ConflictScreenLocalizationFactory.GetLocalizationTexts(convertNaming ? nodeType : CommissionPasteNodeType.All);
+            this.LocalizationTexts = ConflictScreenLocalizationFactory.GetLocalizationTexts(convertNaming ? nodeType : CommissionPasteNodeType.UnSpecified);
 
             this.LoadBindingTexts();
 
@@ -235,7 +235,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             CommissionPasteNodeType nodeType)
         {
             var entryValidator = new EntryConflictViewModelValidator(range, nodeType);
-            var isApplicationTemplate = nodeType == CommissionPasteNodeType.ApplicationTemplates;
+            var isApplicationTemplate = nodeType == CommissionPasteNodeType.Application;
             var isApplicationDefaultWithName = CBusConstants.APPLICATIONS_DEFAULT_WITH_NAME.Keys.Contains(row.Address);
             var isAddressInRange = row.Address >= range.Start.Value && row.Address <= range.End.Value;
             var isAddressOutsideApplicationRange = row.Address < 48 || row.Address > 127;

@@ -91,8 +91,8 @@ namespace IxneNor.CBus.Commission.ViewModels
                 networkObservable: networkObservable,
                 applicationObservable: applicationObservable,
                 groupObservable: null,
-                groupConfig: triggerGroupConfig,
-                groupServices: triggerGroupServices);
+                config: triggerGroupConfig,
+                services: triggerGroupServices);
 
             // The level picker follows whichever group is currently selected in the trigger group
             // picker.
@@ -144,8 +144,8 @@ namespace IxneNor.CBus.Commission.ViewModels
                 applicationObservable: applicationObservable,
                 groupObservable: groupObservable,
                 levelObservable: null,
-                levelConfig: actionSelectorLevelConfig,
-                levelServices: actionSelectorLevelServices);
+                config: actionSelectorLevelConfig,
+                services: actionSelectorLevelServices);
 
             _triggerGroupModelProvider = new StaticPropertyModelProvider<BaseGroupVM, ValidatableDevice>(_triggerGroup, parentDevice);
             _actionSelectorModelProvider = new StaticPropertyModelProvider<BaseLevelVM, ValidatableDevice>(_actionSelector, parentDevice);

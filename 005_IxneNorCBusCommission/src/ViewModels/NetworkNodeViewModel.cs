@@ -173,8 +173,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             {
                 // Get network calculations
                 var networkCalculations = await networkService.GetNetworkCalculations(network.Address);
-                this.CurrentConsumption = $"{networkCalculations.CurrentConsumption} {PropertyEditor.MiliAmpere}";
-                this.CurrentSupply = $"{networkCalculations.CurrentSupply} {PropertyEditor.MiliAmpere}";
+                this.CurrentConsumption = $"{networkCalculations.CurrentConsumption} {IxneNor.CBus.Language.PropertyEditor.MiliAmpere}";
+                this.CurrentSupply = $"{networkCalculations.CurrentSupply} {IxneNor.CBus.Language.PropertyEditor.MiliAmpere}";
                 // Backing field set directly: OverpoweredNetwork is raised once by the caller
                 // after the whole update finishes.
                 this.currentSupplyValue = networkCalculations.CurrentSupply;
@@ -182,7 +182,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 var calculatedImpedance = networkCalculations.Impedance;
                 // The singular unit is used for values up to 1, including 0. For example, 1 shows
                 // Ohm and 1500 shows Ohms.
-                var impedanceSign = calculatedImpedance > 1 ? PropertyEditor.Ohms : PropertyEditor.Ohm;
+                var impedanceSign = calculatedImpedance > 1 ? IxneNor.CBus.Language.PropertyEditor.Ohms : IxneNor.CBus.Language.PropertyEditor.Ohm;
                 this.Impedance = $"{calculatedImpedance} {impedanceSign}";
 
                 this.DevicesCalculated = networkCalculations.DevicesCalculated;
@@ -270,9 +270,9 @@ namespace IxneNor.CBus.Commission.ViewModels
         private void ResetNetworkCalculationsDetailsToDefault()
         {
             currentSupplyValue = 0;
-            this.CurrentConsumption = "0 " + PropertyEditor.MiliAmpere;
-            this.CurrentSupply = "0 " + PropertyEditor.MiliAmpere;
-            this.Impedance = "0 " + PropertyEditor.Ohm;
+            this.CurrentConsumption = "0 " + IxneNor.CBus.Language.PropertyEditor.MiliAmpere;
+            this.CurrentSupply = "0 " + IxneNor.CBus.Language.PropertyEditor.MiliAmpere;
+            this.Impedance = "0 " + IxneNor.CBus.Language.PropertyEditor.Ohm;
             this.DevicesCalculated = 0;
             this.DevicesNotCalculated = 0;
             this.ResultsAndRecomendation = this.DeviceCount == 0 ? Networks.None : Networks.OK;

@@ -43,21 +43,21 @@ namespace IxneNor.CBus.Commission.ViewModels
 
         private static readonly DeviceTypeItem[] serialdevicetypeitems = new DeviceTypeItem[]
         {
-            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_5500PC, CreateNetworkType.Serial),
-            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_5500PCU, CreateNetworkType.Serial)
+            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_5500PC, CreateNetworkType.SERIAL),
+            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_5500PCU, CreateNetworkType.SERIAL)
         };
 
         private static readonly DeviceTypeItem[] ethernetdevicetypeitems = new DeviceTypeItem[]
         {
-            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_5500CN2, CreateNetworkType.Ethernet),
-            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_5200WHC2, CreateNetworkType.Vsp),
-            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_WHC2_5918, CreateNetworkType.Vsp),
-            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_5500NAC, CreateNetworkType.Cnc),
-            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_LSS5500NAC,  CreateNetworkType.Cnc),
-            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_5500NAC2,  CreateNetworkType.Cnc),
-            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_5500SHAC,  CreateNetworkType.Cnc),
-            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_LSS5500SHAC,  CreateNetworkType.Cnc),
-            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_5500AC2, CreateNetworkType.Cnc)
+            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_5500CN2, CreateNetworkType.CNI),
+            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_5200WHC2, CreateNetworkType.WISER),
+            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_WHC2_5918, CreateNetworkType.WISER),
+            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_5500NAC, CreateNetworkType.LORAX),
+            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_LSS5500NAC,  CreateNetworkType.LORAX),
+            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_5500NAC2,  CreateNetworkType.LORAX),
+            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_5500SHAC,  CreateNetworkType.LORAX),
+            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_LSS5500SHAC,  CreateNetworkType.LORAX),
+            new DeviceTypeItem(IxneNor.CBus.Language.Explorer.Explorer_DeviceType_5500AC2, CreateNetworkType.LORAX)
         };
 
         private static readonly NetworkBridgeDevice[] cbusdevicetypeitems = new NetworkBridgeDevice[]
@@ -516,7 +516,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
                 if (InterfaceType == InterfaceType.Serial)
                 {
-                    await networkservice.CreateNetworkAsync(networkaddress, NetworkName, CreateNetworkType.Serial, SerialPort);
+                    await networkservice.CreateNetworkAsync(networkaddress, NetworkName, CreateNetworkType.SERIAL, SerialPort);
                 }
                 else if (InterfaceType == InterfaceType.Ethernet)
                 {
@@ -562,7 +562,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 // Example: transit 254 and new network 200 give "254/p/200". GetParentNetworkCount
                 // reads the parent back from this prefix.
                 string interfaceaddress = $"{trasitnetworkaddress}/p/{networkaddress}";
-                await networkservice.CreateNetworkAsync(networkaddress, NetworkName, CreateNetworkType.Bridge, interfaceaddress);
+                await networkservice.CreateNetworkAsync(networkaddress, NetworkName, CreateNetworkType.BRIDGE, interfaceaddress);
 
                 ICatalogService catalogservice = Locator.Current.GetService<ICatalogService>();
                 await catalogservice.LoadCBusCatalog();
@@ -608,7 +608,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 int bridgenetworkaddress = AvailableNetworkAddresses.ElementAt(selectednetworkaddressesindex);
                 int trasitnetworkaddress = SelectedTransitNetworks.Address;
                 string interfaceaddress = $"{trasitnetworkaddress}/p/{bridgenetworkaddress}";
-                await networkservice.CreateNetworkAsync(bridgenetworkaddress, NetworkName, CreateNetworkType.Bridge, interfaceaddress);
+                await networkservice.CreateNetworkAsync(bridgenetworkaddress, NetworkName, CreateNetworkType.BRIDGE, interfaceaddress);
 
                 Log.Trace("Exited AddNetworkBridgeLive");
                 return true;
@@ -756,7 +756,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                                          // bridge below expects.
                                          if (farNetworkBridge != null)
                                          {
-                                             await this.livenetworkservice.ReaddressNetworkDevice(bridgenetworkaddress, farNetworkBridge.Address, transitnetworkaddress);
+                                             await this.livenetworkservice.ReaddressNetworkDevice(bridgenetworkaddress, farNetworkBridge.Address, transitnetworkaddress, false);
                                          }
                                      }
                                      // Add the Far Bridge to the Network Cache
@@ -776,7 +776,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
                     var networkinfo = this.livenetworkservice.LookupLiveNetwork(bridgenetworkaddress);
                     if (networkinfo != null)
-                        networkinfo.ScanStatus = NetworkScanStatus.Scanning;
+                        networkinfo.ScanStatus = NetworkScanStatus.InProgress;
 
                     // Item1 says whether the bridge was verified and Item2 whether the far bridge
                     // needs re-addressing. On failure this returns false, and the network record

@@ -764,14 +764,14 @@ namespace IxneNor.CBus.Commission.ViewModels
                 // Command failures also log the server code and server message, which the user
                 // does not see. The error dialog gets only ex.Message.
                 Log.Error($"{ex.GetType().Name}: {ex.Message} ({ex.ServerCode}: {ex.ServerMessage})");
-                await this.dialogservice.ShowErrorDialogAsync(Projects.Project_Create, ex.Message, null);
+                await this.dialogservice.ShowErrorDialogAsync(IxneNor.CBus.Language.Projects.Project_Create, ex.Message, null);
             }
             catch (Exception ex)
             {
                 // Any other failure reaches the user the same way, with only the exception type
                 // name and message logged.
                 Log.Error(ex.GetType().Name + ": " + ex.Message);
-                await this.dialogservice.ShowErrorDialogAsync(Projects.Project_Create, ex.Message, null);
+                await this.dialogservice.ShowErrorDialogAsync(IxneNor.CBus.Language.Projects.Project_Create, ex.Message, null);
             }
             finally
             {

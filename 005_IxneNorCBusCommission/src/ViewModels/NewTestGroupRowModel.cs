@@ -171,7 +171,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             {
                 // One state per property name, created on first request and marshalled to the
                 // dispatcher.
-                validationstates[propertyname] = new PropertyValidationState(returnname: propertyname, schedulerService: schedulerservice.Dispatcher);
+                validationstates[propertyname] = new PropertyValidationState(propertyname, schedulerservice.Dispatcher);
             }
             return validationstates[propertyname];
         }

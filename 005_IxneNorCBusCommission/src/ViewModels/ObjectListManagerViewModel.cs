@@ -821,7 +821,7 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 			{
 				DialogButton.No,
 				DialogButton.Yes
-			}, DialogButton.Yes, DialogType.Question);
+			}, DialogButton.Yes, DialogType.Confirmation);
 			if (result.Reason == DialogReason.Yes)
 			{
 				await ExecuteSaveObjectLists();

@@ -1,4 +1,4 @@
-using Splat;
+using static Splat.DependencyResolverMixins;
 using FluentValidation;
 using ReactiveUI;
 using IxneNor.CBus.Models.Validation;

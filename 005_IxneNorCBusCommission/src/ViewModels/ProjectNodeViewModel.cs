@@ -1,4 +1,4 @@
-using Splat;
+using static Splat.DependencyResolverMixins;
 using ReactiveUI;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Services;
@@ -6,6 +6,7 @@ using System;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using DynamicData;
 
 namespace IxneNor.CBus.Commission.ViewModels
 {
@@ -22,7 +23,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         /// <summary>
         /// Read only after activation: the helper is assigned in ViewModelActivated.
         /// </summary>
-        public string Title => string.Format(Projects.CBusProjectTitle, this.titlepropertyhelper.Value);
+        public string Title => string.Format(IxneNor.CBus.Language.Projects.CBusProjectTitle, this.titlepropertyhelper.Value);
 
         public ProjectNodeViewModel(string projectname)
         {

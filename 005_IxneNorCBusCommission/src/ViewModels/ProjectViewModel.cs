@@ -1,4 +1,4 @@
-using Splat;
+using static Splat.DependencyResolverMixins;
 using ReactiveUI;
 using IxneNor.CBus.CGate.CommandApi;
 using IxneNor.CBus.Core;
@@ -26,7 +26,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         private const string PROJECT_LOAD_FAILED = "Project load failed";
         private const string INCOMPATIBLE_PROJECT = "Incompatible project";
         private string name;
-        private ProjectSqlConversionState conversionstate = ProjectSqlConversionState.NotSpecified;
+        private ProjectSqlConversionState conversionstate = ProjectSqlConversionState.Unknown;
         private string description;
         private readonly CompositeDisposable disposables;
         private bool disposed;
@@ -139,21 +139,21 @@ namespace IxneNor.CBus.Commission.ViewModels
                     // The checks below only apply when switching away from an open project. The
                     // first blocker found aborts the switch, returns the current name and shows no
                     // dialog.
-                    bool isAnyNetworkOpening = this.blockingTasks.AreAnyNetworkInOpeningState(BlockedOperations.ProjectSwitch);
+                    bool isAnyNetworkOpening = this.blockingTasks.AreAnyNetworkInOpeningState(BlockedOperations.SwitchProject);
                     if (isAnyNetworkOpening)
                     {
                         Log.Debug($"Network is opening, so switch projects not possible.");
                         return this.Name;
                     }
 
-                    bool isnetworkScanRunning = this.blockingTasks.IsNetworkScanRunning(BlockedOperations.ProjectSwitch);
+                    bool isnetworkScanRunning = this.blockingTasks.IsNetworkScanRunning(BlockedOperations.SwitchProject);
                     if (isnetworkScanRunning)
                     {
                         Log.Debug($"Scan is running, so switch projects not possible.");
                         return this.Name;
                     }
 
-                    bool areAnyActiveNetworkJob = blockingTasks.AreAnyActiveNetworkJobToComplete(BlockedOperations.ProjectSwitch);
+                    bool areAnyActiveNetworkJob = blockingTasks.AreAnyActiveNetworkJobToComplete(BlockedOperations.SwitchProject);
                     if (areAnyActiveNetworkJob)
                     {
                         Log.Debug($"Deployment job are running, so switch projects not possible.");
@@ -161,8 +161,8 @@ namespace IxneNor.CBus.Commission.ViewModels
                     }
 
                     DialogResult? result = await this.dialogservice.ShowConfirmationDialogAsync(
-                        Projects.Confirmation_ProjectSwitchCaption,
-                        string.Format(Projects.Confirmation_ProjectSwitch, projectname),
+                        IxneNor.CBus.Language.Projects.Confirmation_ProjectSwitchCaption,
+                        string.Format(IxneNor.CBus.Language.Projects.Confirmation_ProjectSwitch, projectname),
                         DialogButton.YesNo);
 
                     // A null dialog result does not cancel the switch. Only a non-Yes reason stops
@@ -259,8 +259,8 @@ namespace IxneNor.CBus.Commission.ViewModels
                 // offered a retry.
                 Log.Error($"Export Project Dialog close failed {ex.Message}");
                 DialogResult? result = await this.dialogservice.ShowConfirmationDialogAsync(
-                            Projects.Project_Export,
-                            Projects.Project_ExportRetry,
+                            IxneNor.CBus.Language.Projects.Project_Export,
+                            IxneNor.CBus.Language.Projects.Project_ExportRetry,
                             DialogButton.YesNo);
 
                 if (result != null && result?.Reason is DialogReason.Yes)
@@ -273,11 +273,11 @@ namespace IxneNor.CBus.Commission.ViewModels
 
         private async Task ConfirmAndUpgradeDbSchema()
         {
-            await this.dialogservice.ShowInformationDialogAsync(Projects.ProjectUpgrade, Projects.ProjectUpgradeConfirmation);
+            await this.dialogservice.ShowInformationDialogAsync(IxneNor.CBus.Language.Projects.ProjectUpgrade, IxneNor.CBus.Language.Projects.ProjectUpgradeConfirmation);
             ProjectSqlConversionState previousstate = this.ConversionState;
             // Setting Converting makes all four can-execute predicates false, so the commands stay
             // disabled while the upgrade and reopen run.
-            this.ConversionState = ProjectSqlConversionState.Converting;
+            this.ConversionState = ProjectSqlConversionState.ConversionInProgress;
             if (await this.UpgradeDbSchema())
             {
                 // The reopen runs through the full open flow again, including the blocking-task
@@ -299,8 +299,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             catch (CommandException ex)
             {
                 DialogResult? result = await this.dialogservice.ShowConfirmationDialogAsync(
-                    Projects.ProjectUpgrade,
-                    string.Format(Projects.ProjectUpgradeFailed, ex.ServerCode, ex.ServerMessage),
+                    IxneNor.CBus.Language.Projects.ProjectUpgrade,
+                    string.Format(IxneNor.CBus.Language.Projects.ProjectUpgradeFailed, ex.ServerCode, ex.ServerMessage),
                     DialogButton.YesNo);
 
                 if (result.Reason == DialogReason.Yes)
@@ -318,7 +318,7 @@ namespace IxneNor.CBus.Commission.ViewModels
            
                 try
                 {
-                    var args = new SecondaryWindowArgs(SecondaryWindow.Rename, this.Name);
+                    var args = new SecondaryWindowArgs(SecondaryWindow.RenameProject, this.Name);
                     // A result that is not a string becomes null and is handled as an empty name.
                     string newname = (await Interactions.DisplaySecondaryWindow.Handle(args)) as string;
                     this.Log.Debug("newname = " + newname);
@@ -361,14 +361,14 @@ namespace IxneNor.CBus.Commission.ViewModels
                 if (currentproject != null && currentproject.Name == this.Name)
                 {
                     Log.Warn("Project " + this.Name + " is currently open and cannot be deleted");
-                    await this.dialogservice.ShowErrorDialogAsync(Projects.Error_Project_DeleteNotAllowed + " " + this.Name, Projects.Error_Project_Open);
+                    await this.dialogservice.ShowErrorDialogAsync(IxneNor.CBus.Language.Projects.Error_Project_DeleteNotAllowed + " " + this.Name, IxneNor.CBus.Language.Projects.Error_Project_Open);
                     return this.Name;
                 }
 
                 // ask for confirmation
                 DialogResult? result = await this.dialogservice.ShowConfirmationDialogAsync(
                     Common.Delete + " " + this.Name,
-                    Projects.Confirmation_Delete,
+                    IxneNor.CBus.Language.Projects.Confirmation_Delete,
                     DialogButton.YesNoCancel);
 
                 // Unlike the switch confirmation, a null result here means no deletion. Both No

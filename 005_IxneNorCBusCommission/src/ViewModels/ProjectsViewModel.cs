@@ -239,7 +239,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                                 // non-empty name imports it under that name, and an empty result
                                 // leaves the disk untouched.
                                 this.ImportedProjectName = Path.GetFileNameWithoutExtension(databasefile);
-                                var args = new SecondaryWindowArgs(SecondaryWindow.ProjectImportDialog, ImportedProjectName, this.dialogservice, this.schedulerservice);
+                                var args = new SecondaryWindowArgs(SecondaryWindow.ProjectNameConflict, ImportedProjectName, this.dialogservice, this.schedulerservice);
                                 string? result1 = await Interactions.DisplaySecondaryWindow.Handle(args) as string;
                                 if (!string.IsNullOrEmpty(result1))
                                 {
@@ -421,17 +421,17 @@ namespace IxneNor.CBus.Commission.ViewModels
 
                     // While a network is opening, a scan is running or jobs are pending, the
                     // request is refused with only a log entry and no message to the user.
-                    if (this.blockingTasks.AreAnyNetworkInOpeningState(BlockedOperations.Projects))
+                    if (this.blockingTasks.AreAnyNetworkInOpeningState(BlockedOperations.CreateProject))
                     {
                         Log.Debug("Network is opening, so new project creation not possible.");
                         return;
                     }
-                    else if (this.blockingTasks.IsNetworkScanRunning(BlockedOperations.Projects))
+                    else if (this.blockingTasks.IsNetworkScanRunning(BlockedOperations.CreateProject))
                     {
                         Log.Debug("Scan is running, so new project creation not possible.");
                         return;
                     }
-                    else if (this.blockingTasks.AreAnyActiveNetworkJobToComplete(BlockedOperations.Projects))
+                    else if (this.blockingTasks.AreAnyActiveNetworkJobToComplete(BlockedOperations.CreateProject))
                     {
                         Log.Debug("Deployment job are running, so new project creation not possible.");
                         return;
@@ -459,7 +459,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         }
                     }
                 }
-                var args = new SecondaryWindowArgs(SecondaryWindow.NewProjectDialog);
+                var args = new SecondaryWindowArgs(SecondaryWindow.NewProject);
                 var result1 = await Interactions.DisplaySecondaryWindow.Handle(args);
                 var newproject = result1 as string;
                 Log.Debug("newproject = " + newproject);

@@ -212,7 +212,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
                             // Cancelling stops before anything is moved; the finally block still
                             // reports false.
-                            if (dlgresult.Reason != DialogReason.OK)
+                            if (dlgresult.Reason != DialogReason.Ok)
                             {
                                 result = false; ;
                                 return;
@@ -254,7 +254,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         {
                             var dlgresult = await dialogservice.ShowConfirmationDialogAsync(Networks.Readdress_MatchConflictCaption, string.Format(Networks.Readdress_MatchConflictMessageProject, newaddress, duplicatedevice.DeviceName, duplicatedevice.DeviceName), DialogButton.OKCancel);
 
-                            if (dlgresult.Reason != DialogReason.OK)
+                            if (dlgresult.Reason != DialogReason.Ok)
                             {
                                 result = false; ;
                                 return;

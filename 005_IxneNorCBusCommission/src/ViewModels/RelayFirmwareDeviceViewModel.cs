@@ -120,13 +120,13 @@ namespace IxneNor.CBus.Commission.ViewModels
             // set earlier by ReadIdentificationFromDevice.
             case "4":
               Log.Debug("Attached device identified as a 4 channel relay");
-              return ChannelCount == RelayChannelCount.SmallRelay;
+              return ChannelCount == RelayChannelCount.FourChannel;
             case "8":
               Log.Debug("Attached device identified as an 8 channel relay");
-              return ChannelCount == RelayChannelCount.MediumRelay;
+              return ChannelCount == RelayChannelCount.EightChannel;
             case "16":
               Log.Debug("Attached device identified as a 16 channel relay");
-              return ChannelCount == RelayChannelCount.LargeRelay;
+              return ChannelCount == RelayChannelCount.SixteenChannel;
             default:
               // Unknown DIN controller
               Log.Error("Channel count of the attached device could not be determined");
@@ -196,8 +196,8 @@ namespace IxneNor.CBus.Commission.ViewModels
       return OperatingMode switch
       {
         FirmwareOperatingMode.Normal => string.Format(Firmware.Title_Relay_Normal, SerialPortId),
-        FirmwareOperatingMode.Bootloader => Firmware.Title_Relay_BootLoader,
-        FirmwareOperatingMode.Upgradable => string.Format(Firmware.Title_Relay_Updater, string.IsNullOrWhiteSpace(SerialPortId) ? string.Empty : $"{SerialPortId} - "),
+        FirmwareOperatingMode.BootLoader => Firmware.Title_Relay_BootLoader,
+        FirmwareOperatingMode.Updater => string.Format(Firmware.Title_Relay_Updater, string.IsNullOrWhiteSpace(SerialPortId) ? string.Empty : $"{SerialPortId} - "),
         _ => Firmware.Title_Relay_Unknown,
       };
     }
@@ -275,8 +275,8 @@ namespace IxneNor.CBus.Commission.ViewModels
       return OperatingMode switch
       {
         FirmwareOperatingMode.Normal => "0402",
-        FirmwareOperatingMode.Upgradable => "0402",
-        FirmwareOperatingMode.Bootloader => "0073",
+        FirmwareOperatingMode.Updater => "0402",
+        FirmwareOperatingMode.BootLoader => "0073",
         _ => throw new Exception($"Invalid operating mode ({OperatingMode})"),
       };
     }
@@ -288,9 +288,9 @@ namespace IxneNor.CBus.Commission.ViewModels
       // Get the file name of the product image
       return ChannelCount switch
       {
-        RelayChannelCount.SmallRelay => Path.Combine(CommonData.CBusDeviceGraphicsDirectory, "5504RVF.png"),
-        RelayChannelCount.MediumRelay => Path.Combine(CommonData.CBusDeviceGraphicsDirectory, "5508RVF.png"),
-        RelayChannelCount.LargeRelay => Path.Combine(CommonData.CBusDeviceGraphicsDirectory, "5516RVF.png"),
+        RelayChannelCount.FourChannel => Path.Combine(CommonData.CBusDeviceGraphicsDirectory, "5504RVF.png"),
+        RelayChannelCount.EightChannel => Path.Combine(CommonData.CBusDeviceGraphicsDirectory, "5508RVF.png"),
+        RelayChannelCount.SixteenChannel => Path.Combine(CommonData.CBusDeviceGraphicsDirectory, "5516RVF.png"),
         _ => Path.Combine(CommonData.CBusDeviceGraphicsDirectory, string.Empty),
       };
     }
@@ -331,8 +331,8 @@ namespace IxneNor.CBus.Commission.ViewModels
       return OperatingMode switch
       {
         FirmwareOperatingMode.Normal => "166A",
-        FirmwareOperatingMode.Upgradable => "166A",
-        FirmwareOperatingMode.Bootloader => "15A2",
+        FirmwareOperatingMode.Updater => "166A",
+        FirmwareOperatingMode.BootLoader => "15A2",
         _ => throw new Exception($"Invalid operating mode ({OperatingMode})"),
       };
     }
@@ -362,15 +362,15 @@ namespace IxneNor.CBus.Commission.ViewModels
         // We can determine that the operating mode is normal
         if (deviceidentification["Built for"].Contains("16", StringComparison.OrdinalIgnoreCase))
         {
-          ChannelCount = RelayChannelCount.LargeRelay;
+          ChannelCount = RelayChannelCount.SixteenChannel;
         }
         else if (deviceidentification["Built for"].Contains('8', StringComparison.OrdinalIgnoreCase))
         {
-          ChannelCount = RelayChannelCount.MediumRelay;
+          ChannelCount = RelayChannelCount.EightChannel;
         }
         else if (deviceidentification["Built for"].Contains('4', StringComparison.OrdinalIgnoreCase))
         {
-          ChannelCount = RelayChannelCount.SmallRelay;
+          ChannelCount = RelayChannelCount.FourChannel;
         }
         // The mode is set to Normal even when no channel count matched and ChannelCount stays
         // Unknown. Matching is by substring anywhere in the value.
@@ -381,19 +381,19 @@ namespace IxneNor.CBus.Commission.ViewModels
         // We can determine that the operating mode is upgradable
         if (deviceidentification["Target Detected"].Contains("16", StringComparison.OrdinalIgnoreCase))
         {
-          ChannelCount = RelayChannelCount.LargeRelay;
+          ChannelCount = RelayChannelCount.SixteenChannel;
         }
         else if (deviceidentification["Target Detected"].Contains('8', StringComparison.OrdinalIgnoreCase))
         {
-          ChannelCount = RelayChannelCount.MediumRelay;
+          ChannelCount = RelayChannelCount.EightChannel;
         }
         else if (deviceidentification["Target Detected"].Contains('4', StringComparison.OrdinalIgnoreCase))
         {
-          ChannelCount = RelayChannelCount.SmallRelay;
+          ChannelCount = RelayChannelCount.FourChannel;
         }
         // Likewise Upgradable is set regardless of the count match. With neither key present,
         // ChannelCount ends as Unknown and OperatingMode is left untouched.
-        OperatingMode = FirmwareOperatingMode.Upgradable;
+        OperatingMode = FirmwareOperatingMode.Updater;
       }
       // Output useful data to log
       Log.Debug($"CurrentFirmwareVersion = {CurrentFirmwareVersion}");
@@ -431,7 +431,7 @@ namespace IxneNor.CBus.Commission.ViewModels
       }
       else if (vid.Contains("15A2", StringComparison.OrdinalIgnoreCase) && pid.Contains("0073", StringComparison.OrdinalIgnoreCase))
       {
-        OperatingMode = FirmwareOperatingMode.Bootloader;
+        OperatingMode = FirmwareOperatingMode.BootLoader;
       }
       Log.Debug($"{nameof(OperatingMode)} = {OperatingMode}");
     }

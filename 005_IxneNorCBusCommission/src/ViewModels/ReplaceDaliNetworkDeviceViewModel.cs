@@ -166,14 +166,14 @@ namespace IxneNor.CBus.Commission.ViewModels
                     {
                         await this.cgateservice.SendDaliWinkOffCommandAsync(
                             this.ObjectId,
-                            line: this.LineNumber.ToDaliLineEnum(),
-                            exec: DaliConstants.DaliExecMode.DALI_EXEC_ASAP,
+                            line: DaliConstants.ToDaliLineEnum(this.LineNumber),
+                            exec: DaliConstants.DaliExecMode.EXEC,
                             priority: CommandPriority.Low);
 
                         await this.cgateservice.SendDaliWinkOnCommandAsync(
                             this.ObjectId,
-                            line: this.LineNumber.ToDaliLineEnum(),
-                            exec: DaliConstants.DaliExecMode.DALI_EXEC_ASAP,
+                            line: DaliConstants.ToDaliLineEnum(this.LineNumber),
+                            exec: DaliConstants.DaliExecMode.EXEC,
                             addr: selectedAddressInt.ToString(),
                             onTimeInSecs: 10,
                             priority: CommandPriority.Low);

@@ -1,4 +1,4 @@
-using Splat;
+using static Splat.DependencyResolverMixins;
 using System;
 using System.Linq;
 using System.Reactive.Linq;

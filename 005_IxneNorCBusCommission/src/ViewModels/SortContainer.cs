@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Reactive;
 using ReactiveUI;
 
-namespace IxneNor.CBus.Commission.ViewModels;
+namespace IxneNor.CBus.Commission.Classes;
 
 /// <summary>
 /// One sort choice of a list: its display name and comparer. Select makes it the selected sort of

@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using ReactiveUI;
 
-namespace IxneNor.CBus.Commission.ViewModels;
+namespace IxneNor.CBus.Commission.Classes;
 
 /// <summary>
 /// The sort choices offered for one list and the one currently selected.

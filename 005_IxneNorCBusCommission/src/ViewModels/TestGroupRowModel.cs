@@ -62,7 +62,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             // gives 1440.
             if (networkdttOptional.HasValue==true)
             {
-                var dtt = networkdttOptional.Value.Value.StringToNullableInt();
+                var dtt = DataHelper.StringToNullableInt(networkdttOptional.Value.Value);
                 if((dtt != null) && (dtt >= 90 && dtt <=1440))
                 {
                     this.DTT = (int)dtt;

@@ -51,7 +51,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             // WhereNotNull skips emissions for a network that is not present in the live cache.
             var unravelobservable = livenetworkservice.LiveNetworks.WatchValue(this.networkaddress).WhereNotNull()
                                                       .SelectMany(network => network.UnravelResult.Connect())
-                                                      .Filter(result => result.Outcome == UnravelOutcome.Device); // show only unravelled objects
+                                                      .Filter(result => result.Outcome == UnravelOutcome.MOVED); // show only unravelled objects
 
             // The binding subscription is handed to the activation scope, so it ends on
             // deactivation.

@@ -56,7 +56,7 @@ namespace IxneNor.CBus.PropertyEditor.Classes
             return canLoad;
         }
 
-        public static bool CanLoadLevels(int networkAddress, int applicationAddress, int groupAddress)
+        public static bool CanLoadLevels(this int networkAddress, int applicationAddress, int groupAddress)
         {
             var canLoad = true; // default
             var utcNow = DateTime.UtcNow;
@@ -82,7 +82,7 @@ namespace IxneNor.CBus.PropertyEditor.Classes
         /// </remarks>
         /// <param name="networkAddressObservable">An observable that emits any time the network address changes.</param>
         /// <returns>An observable that represents an existing network, or null if no matching network was found.</returns>
-        public static IObservable<Network?> TryLatestNetworkObservable(IObservable<int> networkAddressObservable, INetworkService networkService)
+        public static IObservable<Network?> TryLatestNetworkObservable(this IObservable<int> networkAddressObservable, INetworkService networkService)
         {
             // We do the select > switch to ensure that this Property Editor always uses the latest version of the Network! (even if it was updated in the meantime)
             // This way we are guaranteed that CurrentNetwork always refers to the latest network object (with respect to changes)
@@ -119,7 +119,7 @@ namespace IxneNor.CBus.PropertyEditor.Classes
         /// </remarks>
         /// <remarks>This will and should trigger a network reload if no applications are found!</remarks>
         /// <returns>An observable that represents an existing application, or null if nothing could be found (and it could not be loaded).</returns>
-        public static IObservable<Application?> TryLatestApplicationObservable(IObservable<Network?> networkObservable, IObservable<int> applicationAddressObservable, INetworkService networkService)
+        public static IObservable<Application?> TryLatestApplicationObservable(this IObservable<Network?> networkObservable, IObservable<int> applicationAddressObservable, INetworkService networkService)
         {
             // We do the selectMany > switch to ensure that this Property Editor always uses the latest version of the Application! (even if it was updated in the meantime)
             // This way we are guaranteed that CurrentApplication always refers to the latest application object (with respect to changes)
@@ -179,7 +179,7 @@ namespace IxneNor.CBus.PropertyEditor.Classes
         /// </remarks>
         /// <remarks>This will and should trigger an application reload if no groups are found!</remarks>
         /// <returns>An observable that represents an existing group, or null if nothing could be found (and it could not be loaded).</returns>
-        public static IObservable<Group?> TryLatestGroupObservable(IObservable<Network?> networkObservable, IObservable<Application?> applicationObservable, IObservable<int> groupAddressObservable, INetworkService networkService)
+        public static IObservable<Group?> TryLatestGroupObservable(this IObservable<Network?> networkObservable, IObservable<Application?> applicationObservable, IObservable<int> groupAddressObservable, INetworkService networkService)
         {
             return networkObservable
                 // We do the selectMany > switch to ensure that this Property Editor always uses the latest version of the Group! (even if it was updated in the meantime)

@@ -1,3 +1,4 @@
+using Splat;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -172,11 +173,11 @@ public class DaliMissingHelper
             {
                 var asyncSubject = Observable.Start(async () =>
                 {
-                    var userChoice = await dialogService.ShowConfirmationDialogAsync(Common.Confirmation, Language.PropertyEditor.AddMissingNetworkElements);
+                    var userChoice = await dialogService.ShowConfirmationDialogAsync(Common.Confirmation, Language.PropertyEditor.AddMissingNetworkElements, DialogButton.Yes);
 
                     // Any reason other than OK, including closing the dialog, counts as a decline
                     // and returns false.
-                    return userChoice.Reason == DialogReason.OK;
+                    return userChoice.Reason == DialogReason.Ok;
                 }, schedulerService.Dispatcher);
 
                 // Observable.Start with an async lambda yields the dialog's Task on the dispatcher

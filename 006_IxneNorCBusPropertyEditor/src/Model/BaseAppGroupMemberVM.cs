@@ -1,3 +1,4 @@
+using Splat;
 using System.Diagnostics.CodeAnalysis;
 using System.Reactive;
 using ReactiveUI;

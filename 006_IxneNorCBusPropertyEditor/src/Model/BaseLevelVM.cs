@@ -1,3 +1,4 @@
+using Splat;
 using System.Collections.ObjectModel;
 using System.Reactive;
 using ReactiveUI;

@@ -1,3 +1,4 @@
+using Splat;
 using System;
 using System.Reactive;
 using System.Reactive.Linq;

@@ -1,3 +1,4 @@
+using ReactiveUI;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
 

@@ -61,9 +61,9 @@ namespace IxneNor.CBus.PropertyEditor.Model
             // The caption is built from the current button text, so it reads as either enabling or
             // disabling.
             string caption = string.Format(Language.PropertyEditor.PowerSupplyToggleCaption, ButtonText);
-            var dialogResult = await dialogService.ShowConfirmationDialogAsync(caption, Language.PropertyEditor.PowerSupplyToggleMesageText);
+            var dialogResult = await dialogService.ShowConfirmationDialogAsync(caption, Language.PropertyEditor.PowerSupplyToggleMesageText, DialogButton.Yes);
 
-            if (dialogResult.Reason.Equals(DialogReason.Primary))
+            if (dialogResult.Reason.Equals(DialogReason.Yes))
             {
 
                 // The edited object must be a CBusDevice here. While its status is updating, the
@@ -101,7 +101,7 @@ namespace IxneNor.CBus.PropertyEditor.Model
 
             if(liveNetwork != null)
             {
-                return liveNetwork.ScanStatus.Equals(NetworkScanStatus.ScanComplete);
+                return liveNetwork.ScanStatus.Equals(NetworkScanStatus.Completed);
             }
 
             return false;

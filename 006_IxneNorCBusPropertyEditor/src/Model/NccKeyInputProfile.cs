@@ -1,3 +1,4 @@
+using ReactiveUI;
 using IxneNor.CBus.Models;
 
 namespace IxneNor.CBus.PropertyEditor.Model;

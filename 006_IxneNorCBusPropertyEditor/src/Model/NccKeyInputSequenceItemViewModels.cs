@@ -1,3 +1,4 @@
+using Splat;
 using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI;
@@ -255,7 +256,7 @@ namespace IxneNor.CBus.PropertyEditor.Model
                 AddButtonIsVisible = false,
                 EditButtonIsVisible = false
             };
-            _enableGroup = new CbusObservableGroup(_networkObservable, latestApplicationObservable, group: null, config: groupConfig, services: groupServices);
+            _enableGroup = new CbusObservableGroup(_networkObservable, latestApplicationObservable, groupOptionsObservable: null, config: groupConfig, services: groupServices);
 
             IObservable<int> groupSelectedGroupAddressOservable = _enableGroup.WhenAnyValue(x => x.SelectedGroupAddress);
             // Follows the selected group, so the level list changes with the group choice.
@@ -272,7 +273,7 @@ namespace IxneNor.CBus.PropertyEditor.Model
             };
 
             BaseLevelVM.LevelServices levelServices = new BaseLevelVM.LevelServices(schedulerService, networkService, dialogService);
-            _value = new CbusObservableLevel(_networkObservable, latestApplicationObservable, latestGroupObservable, level: null, config: levelConfig, services: levelServices);
+            _value = new CbusObservableLevel(_networkObservable, latestApplicationObservable, latestGroupObservable, levelOptionsObservable: null, config: levelConfig, services: levelServices);
 
             _enableGroupModelProvider = new StaticPropertyModelProvider<BaseGroupVM, ValidatableDevice>(_enableGroup, _parentDevice);
             _valueModelProvider = new StaticPropertyModelProvider<BaseLevelVM, ValidatableDevice>(_value, _parentDevice);

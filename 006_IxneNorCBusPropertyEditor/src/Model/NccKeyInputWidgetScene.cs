@@ -41,6 +41,12 @@ namespace IxneNor.CBus.PropertyEditor.Model
 
 		public override NccKeyInputWidgetType ClassWidgetType => NccKeyInputWidgetType.Scene;
 
+		/// <summary>
+		/// The scene functions; anything else falls back to DaliUnit_SceneScan.
+		/// </summary>
+		public override System.Collections.ObjectModel.ReadOnlyCollection<NccKeyInputWidgetCustomFunctionType> ValidKeyFunctions => new System.Collections.ObjectModel.ReadOnlyCollection<NccKeyInputWidgetCustomFunctionType>(
+		    new List<NccKeyInputWidgetCustomFunctionType>() { NccKeyInputWidgetCustomFunctionType.DaliUnit_SceneScan, NccKeyInputWidgetCustomFunctionType.DaliUnit_DimFromCurrent, NccKeyInputWidgetCustomFunctionType.DaliUnit_FadeToNextScene });
+
 		[Browsable(false)]
 		public PEPasteHandler PasteHandler { get; private set; }
 
@@ -109,7 +115,7 @@ namespace IxneNor.CBus.PropertyEditor.Model
 			triggerGroup = new CbusObservableGroup(networkObservable,
 												   lightingApplicationObservable,
 												   config: groupConfig,
-												   serviceBundle: groupServices);
+												   services: groupServices);
 
 			triggerGroup.BindIsModifiedTo(this);
 			var selectedTriggerGroupObservable = this.WhenAnyValue(x => x.TriggerGroup.SelectedGroupAddress);
@@ -161,7 +167,7 @@ namespace IxneNor.CBus.PropertyEditor.Model
 													 lightingApplicationObservable,
 													 triggerGroupObservable,
 													 config: levelConfig,
-													 serviceBundle: levelServices);
+													 services: levelServices);
 			actionSelector.BindIsModifiedTo(this);
 			// Whether RampRate is visible depends on KeyFunction, so each KeyFunction change
 			// re-raises RampRate.

@@ -43,7 +43,7 @@ namespace IxneNor.CBus.PropertyEditor.Model
         {
 
             var keyAssignmentOverviewWindowArgs = new NccKeyInputKeyAssignmentOverviewWindowArgs(_profileCache, _arrayKeySectionCollection);
-            var args = new SecondaryWindowArgs(SecondaryWindow.KeyAssignmentOverview, keyAssignmentOverviewWindowArgs);
+            var args = new SecondaryWindowArgs(SecondaryWindow.NccKeyInputKeyAssignmentOverview, keyAssignmentOverviewWindowArgs);
 
             // The command keeps executing until the registered handler completes. If no handler is
             // registered, Handle fails and the command surfaces the error through its

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Reactive;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using DynamicData.Binding;
 using DynamicData;
 using ReactiveUI;
@@ -97,7 +98,7 @@ namespace IxneNor.CBus.PropertyEditor.Model
             _profileCache.Lookup(3).Value.IsEnabled,
             RestoreProfileIndex);
 
-            var args = new SecondaryWindowArgs(SecondaryWindow.NccKeyInputSetupProfileEnable, dataContext);
+            var args = new SecondaryWindowArgs(SecondaryWindow.EditNccKeyInputUnitProfiles, dataContext);
 
             var result = await Interactions.DisplaySecondaryWindow.Handle(args);
 

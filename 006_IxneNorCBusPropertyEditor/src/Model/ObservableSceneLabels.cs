@@ -1,3 +1,4 @@
+using Splat;
 #nullable enable
 using System;
 using System.Collections.ObjectModel;

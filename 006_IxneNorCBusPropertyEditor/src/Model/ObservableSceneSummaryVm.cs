@@ -1,3 +1,4 @@
+using Splat;
 using System;
 using ReactiveUI;
 using IxneNor.CBus.Services;

@@ -1,3 +1,4 @@
+using Splat;
 #nullable enable
 using ActiproSoftware.Windows.Extensions;
 using DynamicData;
@@ -79,7 +80,7 @@ namespace IxneNor.CBus.PropertyEditor.Model
       // With no sequence selected, the manager opens at index 0.
       var args = new NccKeyInputSequenceManagerWindowArgs(_parentDevice, _sequencesDataSource, _networkObservable, _applicationsChangeSet, _selectedSequenceIndex ?? default);
 
-      var window = new SecondaryWindowArgs(SecondaryWindow.NccKeyInputSequenceManagerWindow, args);
+      var window = new SecondaryWindowArgs(SecondaryWindow.NccKeyInputSequenceManager, args);
 
       var result = await Interactions.DisplaySecondaryWindow.Handle(window).ToAsyncReply();
 

@@ -1,3 +1,4 @@
+using Splat;
 using ReactiveUI;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.PropertyEditor.Model.CBus;
@@ -65,7 +66,7 @@ namespace IxneNor.CBus.PropertyEditor.Model
       // Unlike the label view model, this always opens the manager at the first sequence.
       var args = new NccKeyInputSequenceManagerWindowArgs(_parentDevice, _sequencesDataSource, _networkObservable, _applicationsChangeSet, 0);//0 represents the first index
 
-      var window = new SecondaryWindowArgs(SecondaryWindow.NccKeyInputSequenceManagerWindow, args);
+      var window = new SecondaryWindowArgs(SecondaryWindow.NccKeyInputSequenceManager, args);
 
       var result = await Interactions.DisplaySecondaryWindow.Handle(window).ToAsyncReply();
 

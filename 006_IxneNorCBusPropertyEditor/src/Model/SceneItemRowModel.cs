@@ -18,7 +18,7 @@ namespace IxneNor.CBus.PropertyEditor.Model
         private string groupName;
         private bool sceneEditable;
 
-        public SceneItemRowModel(string appname, string groupname, int appindex, int groupaddress, int level, int ramprate, bool sceneeditable, bool ischecked) 
+        public SceneItemRowModel(string appname, string groupname, int appindex, int groupaddress, int level, int ramprate, bool sceneeditable, bool ischecked = false) 
         {
             appName = appname;
             appIndex = appindex;

@@ -20,17 +20,22 @@ namespace ActiproSoftware.Windows.Controls.Grids
     public class PropertyGrid : TreeListView
     {
         public static readonly DependencyProperty DataObjectsProperty = DependencyProperty.Register(nameof(DataObjects), typeof(IEnumerable), typeof(PropertyGrid), new PropertyMetadata(null, (d, e) => ((PropertyGrid)d).OnDataObjectsChanged(e.OldValue, e.NewValue)));
-        public static readonly DependencyProperty DataFactoryProperty = DependencyProperty.Register(nameof(DataFactory), typeof(DataFactory), typeof(PropertyGrid), new PropertyMetadata(null, (d, e) => ((PropertyGrid)d).Rebuild()));
-        public static readonly DependencyProperty SortComparerProperty = DependencyProperty.Register(nameof(SortComparer), typeof(DataModelSortComparer), typeof(PropertyGrid), new PropertyMetadata(null, (d, e) => ((PropertyGrid)d).Rebuild()));
+        public static readonly DependencyProperty DataFactoryProperty = DependencyProperty.Register(nameof(DataFactory), typeof(DataFactory), typeof(PropertyGrid), new PropertyMetadata(null, (d, e) => ((PropertyGrid)d).QueueRebuild()));
+        public static readonly DependencyProperty SortComparerProperty = DependencyProperty.Register(nameof(SortComparer), typeof(DataModelSortComparer), typeof(PropertyGrid), new PropertyMetadata(null, (d, e) => ((PropertyGrid)d).QueueRebuild()));
         public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register(nameof(IsReadOnly), typeof(bool), typeof(PropertyGrid));
-        public static readonly DependencyProperty AreCategoriesVisibleProperty = DependencyProperty.Register(nameof(AreCategoriesVisible), typeof(bool), typeof(PropertyGrid), new PropertyMetadata(true, (d, e) => ((PropertyGrid)d).Rebuild()));
+        public static readonly DependencyProperty AreCategoriesVisibleProperty = DependencyProperty.Register(nameof(AreCategoriesVisible), typeof(bool), typeof(PropertyGrid), new PropertyMetadata(true, (d, e) => ((PropertyGrid)d).QueueRebuild()));
 
         private DataModelRoot root;
+        private bool rebuildQueued;
 
         public PropertyGrid()
         {
             IsRootItemVisible = false;
-            CategoryEditors.CollectionChanged += (s, e) => Rebuild();
+            CategoryEditors.CollectionChanged += (s, e) => QueueRebuild();
+            var rowStyle = new Style(typeof(ListViewItem));
+            rowStyle.Setters.Add(new Setter(VisibilityProperty, new Binding("IsVisible") { Converter = new BooleanToVisibilityConverter(), FallbackValue = Visibility.Visible }));
+            rowStyle.Setters.Add(new Setter(IsEnabledProperty, new Binding("IsEnabled") { FallbackValue = true }));
+            ItemContainerStyle = rowStyle;
             Columns.Add(new TreeListViewColumn { Header = "Name", DisplayMemberBinding = new Binding(nameof(IDataModel.DisplayName)), Width = 160 });
             Columns.Add(new TreeListViewColumn { Header = "Value", CellTemplateSelector = new ValueTemplateSelector(this), Width = 240 });
         }
@@ -52,9 +57,19 @@ namespace ActiproSoftware.Windows.Controls.Grids
         public event EventHandler<PropertyModelChildChangeEventArgs> ChildPropertyRemoving;
         public event EventHandler<PropertyModelChildChangeEventArgs> ChildPropertyRemoved;
 
+        /// <summary>Rebuilds once after the current batch of changes.</summary>
+        private void QueueRebuild()
+        {
+            if (rebuildQueued)
+                return;
+            rebuildQueued = true;
+            Dispatcher.BeginInvoke(new Action(Rebuild));
+        }
+
         /// <summary>Builds the model tree again from the current data objects.</summary>
         public void Rebuild()
         {
+            rebuildQueued = false;
             if (root != null)
             {
                 foreach (var model in Flatten(root).OfType<IDisposable>())
@@ -101,10 +116,10 @@ namespace ActiproSoftware.Windows.Controls.Grids
                 oldCollection.CollectionChanged -= OnDataObjectsCollectionChanged;
             if (newValue is INotifyCollectionChanged newCollection)
                 newCollection.CollectionChanged += OnDataObjectsCollectionChanged;
-            Rebuild();
+            QueueRebuild();
         }
 
-        private void OnDataObjectsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => Rebuild();
+        private void OnDataObjectsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => QueueRebuild();
 
         /// <summary>Picks the value-cell template of a row.</summary>
         private sealed class ValueTemplateSelector : DataTemplateSelector

@@ -39,9 +39,11 @@ namespace ActiproSoftware.Windows.Controls.Grids
         private readonly List<INotifyCollectionChanged> watched = new();
         private readonly GridView gridView = new();
         private bool refreshQueued;
+        private readonly RowSource rowSource;
 
         public TreeListView()
         {
+            rowSource = new RowSource(this);
             Columns.CollectionChanged += (s, e) => SyncColumns();
             View = gridView;
             AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(OnHeaderClick));
@@ -96,6 +98,18 @@ namespace ActiproSoftware.Windows.Controls.Grids
         public void RefreshRows()
         {
             refreshQueued = false;
+            var selected = SelectedItem;
+            if (ReferenceEquals(ItemsSource, rowSource))
+                Items.Refresh();
+            else
+                ItemsSource = rowSource;
+            if (selected != null && Items.Contains(selected))
+                SelectedItem = selected;
+        }
+
+        /// <summary>The rows, read afresh from <see cref="RootItem"/> each time (so <c>Items.Refresh()</c> rebuilds them).</summary>
+        private List<object> BuildRows()
+        {
             foreach (var collection in watched)
                 collection.CollectionChanged -= OnChildrenChanged;
             watched.Clear();
@@ -106,15 +120,25 @@ namespace ActiproSoftware.Windows.Controls.Grids
                     rows.Add(RootItem);
                 AddDescendants(RootItem, rows, new HashSet<object>(ReferenceEqualityComparer.Instance));
             }
-            var selected = SelectedItem;
-            ItemsSource = rows;
-            if (selected != null && rows.Contains(selected))
-                SelectedItem = selected;
+            return rows;
+        }
+
+        /// <summary>A plain enumerable (not a list), so the items view re-reads it on every refresh.</summary>
+        private sealed class RowSource : IEnumerable
+        {
+            private readonly TreeListView owner;
+
+            public RowSource(TreeListView owner)
+            {
+                this.owner = owner;
+            }
+
+            public IEnumerator GetEnumerator() => owner.BuildRows().GetEnumerator();
         }
 
         private void AddDescendants(object item, List<object> rows, HashSet<object> seen)
         {
-            if (!seen.Add(item))
+            if (!seen.Add(item) || !IsItemExpanded(item))
                 return;
             var children = GetChildren(item);
             if (children is INotifyCollectionChanged notifier)
@@ -122,7 +146,7 @@ namespace ActiproSoftware.Windows.Controls.Grids
                 notifier.CollectionChanged += OnChildrenChanged;
                 watched.Add(notifier);
             }
-            if (children == null || !IsItemExpanded(item))
+            if (children == null)
                 return;
             foreach (var child in children.Cast<object>().ToList())
             {

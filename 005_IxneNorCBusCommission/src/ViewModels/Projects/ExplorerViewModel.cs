@@ -256,7 +256,7 @@ namespace IxneNor.CBus.Commission.ViewModels.Projects
                 {
                     case NetworkExplorerNodeModel:
                     case ProjectExplorerNodeModel:
-                        await Interactions.DisplaySecondaryWindow.Handle(new SecondaryWindowArgs(SecondaryWindow.AddCBusDeviceView));
+                        await Interactions.DisplaySecondaryWindow.Handle(new SecondaryWindowArgs(SecondaryWindow.AddNetwork));
                         await networkservice.LoadApplicationsAsync();
                         break;
                     default:

@@ -117,7 +117,7 @@ namespace IxneNor.CBus.Commission.ViewModels.Projects
                 .Connect()
                 .AutoRefresh(x => x.State)
                 .ObserveOn(schedulerservice.Dispatcher)
-                .Filter(x => (x is ExtractCBusJob && x.IsInNetwork(NetworkAddress) && x.State.Equals(NetworkJobState.Deployed)))
+                .Filter(x => (x is ExtractCBusJob && x.IsInNetwork(NetworkAddress) && x.State.Equals(NetworkJobState.Completed)))
                 .Subscribe(async (x) => await UpdateNetworkStatus(NetworkAddress));
 
             deviceService.ProjectDevicesChanged += OnProjectDeviceChanged;
@@ -160,7 +160,7 @@ namespace IxneNor.CBus.Commission.ViewModels.Projects
         {
             // Only adds and deletes on this network change the device count or the load, so other
             // operations are ignored.
-            if(e.Operation == OperationTypes.Add || e.Operation == OperationTypes.Delete)
+            if(e.Operation == OperationTypes.Added || e.Operation == OperationTypes.Removed)
             {
                 if (e.NetworkAddress == NetworkAddress)
                 {

@@ -185,7 +185,7 @@ public class CbusObservableApplication : BaseApplicationVM, IIndexedDisplayNameS
     /// The explicit constructor makes `new ApplicationConfig()` run the initializers.
     /// `default(ApplicationConfig)` leaves every flag false and Filter and Sort null.
     /// </summary>
-    public readonly record struct ApplicationConfig
+    public record struct ApplicationConfig
     {
         public ApplicationConfig()
         {
@@ -196,7 +196,7 @@ public class CbusObservableApplication : BaseApplicationVM, IIndexedDisplayNameS
             Filter
         {
             get;
-            init;
+            set;
         }
 
         public Func<IObservable<IChangeSet<Application, int>>,
@@ -204,16 +204,16 @@ public class CbusObservableApplication : BaseApplicationVM, IIndexedDisplayNameS
             Sort
         {
             get;
-            init;
+            set;
         }
 
-        public bool LoadApplicationsIfNotLoadedByOwner { get; init; } = true;
+        public bool LoadApplicationsIfNotLoadedByOwner { get; set; } = true;
 
-        public bool EditButtonIsVisible { get; init; } = true;
+        public bool EditButtonIsVisible { get; set; } = true;
 
-        public bool AddButtonIsVisible { get; init; } = true;
+        public bool AddButtonIsVisible { get; set; } = true;
 
-        public bool OnlyLightingRangeApplication { get; init; } = false;
+        public bool OnlyLightingRangeApplication { get; set; } = false;
 
         /// <summary>
         /// Ready-made Sort that orders by Name, ascending.

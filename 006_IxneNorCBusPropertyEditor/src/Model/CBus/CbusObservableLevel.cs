@@ -189,7 +189,7 @@ public class CbusObservableLevel : BaseLevelVM, IIndexedDisplayNameSupported
 
 #endregion
 
-    public readonly struct LevelConfig : IEquatable<LevelConfig>
+    public struct LevelConfig : IEquatable<LevelConfig>
     {
         /// <summary>
         /// These defaults apply only through this constructor. default(LevelConfig) skips it and
@@ -203,13 +203,13 @@ public class CbusObservableLevel : BaseLevelVM, IIndexedDisplayNameSupported
             AddButtonIsVisible = true;
         }
         
-        public Func<IObservable<IChangeSet<Level, int>>, IObservable<IChangeSet<Level, int>>>? Filter { get; init; }
+        public Func<IObservable<IChangeSet<Level, int>>, IObservable<IChangeSet<Level, int>>>? Filter { get; set; }
 
-        public Func<IObservable<IChangeSet<Level, int>>, IObservable<ISortedChangeSet<Level, int>>>? Sort { get; init; }
+        public Func<IObservable<IChangeSet<Level, int>>, IObservable<ISortedChangeSet<Level, int>>>? Sort { get; set; }
 
-        public bool LoadLevelsIfNotLoadedByOwner { get; init; }
-        public bool EditButtonIsVisible { get; init; }
-        public bool AddButtonIsVisible { get; init; }
+        public bool LoadLevelsIfNotLoadedByOwner { get; set; }
+        public bool EditButtonIsVisible { get; set; }
+        public bool AddButtonIsVisible { get; set; }
 
         /// <summary>
         /// Can be assigned to Sort to order levels by name, ascending.

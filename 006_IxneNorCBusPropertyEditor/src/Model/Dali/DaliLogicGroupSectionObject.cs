@@ -72,7 +72,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Dali
                 this.SetPropertyIfChanged(ref _restoreToPreviousLevel, value);
                 // RestoreLevel's visibility depends on this flag, so the grid is told to re-query
                 // it even though its value has not changed.
-                RaisePropertyChanged(nameof(RestoreLevel));
+                this.RaisePropertyChanged(nameof(RestoreLevel));
 			}
 		}
 
@@ -162,8 +162,8 @@ namespace IxneNor.CBus.PropertyEditor.Model.Dali
         /// </summary>
         private void UpdateRestoreToPreviousLevelVisibility(int groupAddress)
         {
-            RaisePropertyChanged(nameof(RestoreToPreviousLevel));
-            RaisePropertyChanged(nameof(RestoreLevel));
+            this.RaisePropertyChanged(nameof(RestoreToPreviousLevel));
+            this.RaisePropertyChanged(nameof(RestoreLevel));
         }
     }
 }

@@ -64,7 +64,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Dali
             _wboTimeItems.Add(new KeyValueSelectionPair { SelectedValue = 0, DisplayValue = PropertyEditor.WBOModeDisabled });
             for (int i = 1; i < 16; i++)
                 _wboTimeItems.Add(new KeyValueSelectionPair { SelectedValue = i, DisplayValue = $"{i} {PropertyEditor.Minutes.ToLower()}" });
-            _wboLevelItems = ComboBoxItemsHelper.MakePercentageOptions(EnumerableUtilities.Range(5, 75, 5), isLogariimicLevels: true);
+            _wboLevelItems = ComboBoxItemsHelper.MakePercentageOptions(EnumerableUtilities.Range(5, 75, 5));
     
             _advanced = new ObjectPropertiesSectionAdvanced(
                 _basePropertyEditor,

@@ -54,7 +54,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices {
         /// properties.
         /// </summary>
         protected async Task<bool> IsUserWillingToCreateGroup(string newApplicationName) {
-            DialogResult result = await dialogService.ShowCustomDialogAsync(Language.Common.Confirmation, Language.PropertyEditor.AddMissingGroupsCaption, string.Format(Language.PropertyEditor.AddMissingGroupsDescription, newApplicationName), new DialogButton[] { DialogButton.Yes, DialogButton.No }, DialogButton.Yes, DialogType.Question).ConfigureAwait(true);
+            DialogResult result = await dialogService.ShowCustomDialogAsync(Language.Common.Confirmation, Language.PropertyEditor.AddMissingGroupsCaption, string.Format(Language.PropertyEditor.AddMissingGroupsDescription, newApplicationName), new DialogButton[] { DialogButton.Yes, DialogButton.No }, DialogButton.Yes, DialogType.Confirmation).ConfigureAwait(true);
             return result.Reason == DialogReason.Yes;
         }
 

@@ -34,7 +34,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 			get { return this.logicga13association; }
 			set
 			{
-				SetPropertyIfChanged(ref this.logicga13association, value);
+				this.SetPropertyIfChanged(ref this.logicga13association, value);
 				// Also notifies LogicFunction and IsLogicFunctionEnabled through
 				// GetConnectedPropertiesNameList, because their state depends on all four
 				// associations.
@@ -47,7 +47,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 			get { return this.logicga14association; }
 			set
 			{
-				SetPropertyIfChanged(ref this.logicga14association, value);
+				this.SetPropertyIfChanged(ref this.logicga14association, value);
 				RaiseConnectedPropertyChangeFor("LogicGA14Association");
 			}
 		}
@@ -57,7 +57,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 			get { return this.logicga15association; }
 			set
 			{
-				SetPropertyIfChanged(ref this.logicga15association, value);
+				this.SetPropertyIfChanged(ref this.logicga15association, value);
 				RaiseConnectedPropertyChangeFor("LogicGA15Association");
 			}
 		}
@@ -67,7 +67,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 			get { return this.logicga16association; }
 			set
 			{
-				SetPropertyIfChanged(ref this.logicga16association, value);
+				this.SetPropertyIfChanged(ref this.logicga16association, value);
 				RaiseConnectedPropertyChangeFor("LogicGA16Association");
 			}
 		}
@@ -76,7 +76,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 			get { return this.logicfunction; }
 			set
 			{
-				SetPropertyIfChanged(ref this.logicfunction, value);
+				this.SetPropertyIfChanged(ref this.logicfunction, value);
 			}
 		}
 

@@ -33,7 +33,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 			get { return this.remoteOn; }
 			set
 			{
-				SetPropertyIfChanged(ref this.remoteOn, value);
+				this.SetPropertyIfChanged(ref this.remoteOn, value);
 				// Raised even when SetPropertyIfChanged found the value unchanged.
 				this.RaisePropertyChanged("RemoteOn");
 			}
@@ -44,7 +44,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 			get { return this.remoteOff; }
 			set
 			{
-				SetPropertyIfChanged(ref this.remoteOff, value);
+				this.SetPropertyIfChanged(ref this.remoteOff, value);
 				this.RaisePropertyChanged("RemoteOff");
 			}
 		}

@@ -1,3 +1,4 @@
+using ReactiveUI;
 namespace IxneNor.CBus.PropertyEditor.Model.Devices
 {
     using System;

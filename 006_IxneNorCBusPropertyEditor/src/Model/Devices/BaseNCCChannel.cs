@@ -1,3 +1,4 @@
+using ReactiveUI;
 namespace IxneNor.CBus.PropertyEditor.Model.Devices
 {
     using System;
@@ -217,7 +218,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     DialogButton.No,
                     },
                     DialogButton.Yes,
-                    DialogType.Question,
+                    DialogType.Confirmation,
                     null).ConfigureAwait(true);
 
             return dialogResult.Reason == DialogReason.Yes;

@@ -928,7 +928,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     siitems.Add(new SceneItemRowModel(appName, groupName, item.ApplicationIndex, item.GroupAddress, item.Level, item.RampRate, item.IsEditable));
                 }
                 //check for   Re : manual conversion to allowed data flow type to string[]                
-                _ = datasource.AddOrUpdate(new SceneLabelRowModel(sceneindex, sceneLabelArray[sceneindex - 1], scene.IsEditable, scene.TriggerGroupAddress, scene.TriggerActionSelector, new ObservableCollectionExtended<SceneItemRowModel>(siitems)));
+                datasource.AddOrUpdate(new SceneLabelRowModel(sceneindex, sceneLabelArray[sceneindex - 1], scene.IsEditable, scene.TriggerGroupAddress, scene.TriggerActionSelector, new ObservableCollectionExtended<SceneItemRowModel>(siitems)));
             }
 
             // Padding rows are blank. They are not editable, use trigger group 255 and action
@@ -936,7 +936,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             while (sceneindex < 8)
             {
                 sceneindex++;
-                _ = datasource.AddOrUpdate(new SceneLabelRowModel(sceneindex, sceneLabelArray[sceneindex - 1], false, 255, 0, new ObservableCollectionExtended<SceneItemRowModel>(new List<SceneItemRowModel>(0))));
+                datasource.AddOrUpdate(new SceneLabelRowModel(sceneindex, sceneLabelArray[sceneindex - 1], false, 255, 0, new ObservableCollectionExtended<SceneItemRowModel>(new List<SceneItemRowModel>(0))));
             }
 
             var cbo_appset = new DynamicData.Binding.ObservableCollectionExtended<Application>();
@@ -1024,14 +1024,14 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     {
                         // TryParseFromInt leaves widgetType as Unused when it fails, because the
                         // variable is passed by ref and was preset.
-                        bool success = NccKeyInputWidgetTypeHelper.TryParseFromInt(intarraywidgettypes[indx], ref widgetType);
+                        bool success = NccKeyInputWidgetTypeHelper.TryParseFromInt(intarraywidgettypes[indx], out widgetType);
                         if (!success) Log.Error($"{nameof(InitialiseWidgetFromAttributes)} unknown widget type: {intarraywidgettypes[indx]} fallback to unused");
                     }
                     else Log.Error($"{nameof(InitialiseWidgetFromAttributes)} WidgetPropertiesWidgetType length: {intarraywidgettypes.Length} <= {indx} fallback to unused");
                     widgets[indx] = CreateNewNccWidgetInstance(indx, widgetType);
                 }
                 // adding
-                _ = widgetSourceCache.AddOrUpdate(widgets);
+                widgetSourceCache.AddOrUpdate(widgets);
             }
             else
             {
@@ -1042,7 +1042,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     widgets[indx] = CreateNewNccWidgetInstance(indx, NccKeyInputWidgetType.Unused);
                 }
                 // adding
-                _ = widgetSourceCache.AddOrUpdate(widgets);
+                widgetSourceCache.AddOrUpdate(widgets);
             }
 
             #endregion
@@ -1751,10 +1751,10 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             bool hasLinkedWidget = newWidgetType is not (NccKeyInputWidgetType.Lighting or NccKeyInputWidgetType.Timer) && widgetSourceCache.Items.Any(x => x is NccKeyInputWidgetLinked linked && linked.WidgetIndexSelected == currentIndex);
             if (hasLinkedWidget)
             {
-                DialogResult userChoiceToPursuePreviousTypeChange = dialogservice.ShowCustomDialog(Common.Confirmation, PropertyEditorResources.UpdateWidgetConfirmation, PropertyEditorResources.LinkedWidgetRemovalWarning, new[] { DialogButton.OK, DialogButton.Cancel }, DialogButton.Cancel, DialogType.Information);
+                DialogResult userChoiceToPursuePreviousTypeChange = dialogservice.ShowCustomDialog(Common.Confirmation, PropertyEditorResources.UpdateWidgetConfirmation, PropertyEditorResources.LinkedWidgetRemovalWarning, new[] { DialogButton.Ok, DialogButton.Cancel }, DialogButton.Cancel, DialogType.Information);
                 // On cancel nothing is replaced. Refreshing the key section re-reads the unchanged
                 // widget so the key view shows the old type again.
-                if (userChoiceToPursuePreviousTypeChange.Reason == DialogReason.Cancelled)
+                if (userChoiceToPursuePreviousTypeChange.Reason == DialogReason.Cancel)
                 {
                     // no action required, since PropertyEditor includes checks to prevent function clusters
                     RaiseKeySectionChange();
@@ -1768,14 +1768,14 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     {
                         // AddOrUpdate with the same WidgetIndex replaces the cache entry in place,
                         // keeping all 16 slots occupied.
-                        _ = widgetSourceCache.AddOrUpdate(CreateNewNccWidgetInstanceAndCopyCommonFromOld(currentLinkedWidget.WidgetIndex, currentLinkedWidget, NccKeyInputWidgetType.Lighting));
+                        widgetSourceCache.AddOrUpdate(CreateNewNccWidgetInstanceAndCopyCommonFromOld(currentLinkedWidget.WidgetIndex, currentLinkedWidget, NccKeyInputWidgetType.Lighting));
                     }
                 }
 
             }
 
             Log.Debug($"{nameof(ChangeWidgetType)} Changing widget at index {currentIndex} from {widgetChangeCallerOptional.Value.ClassWidgetType} to {newWidgetType}");
-            _ = widgetSourceCache.AddOrUpdate(CreateNewNccWidgetInstanceAndCopyCommonFromOld(currentIndex, widgetChangeCallerOptional.Value, newWidgetType));
+            widgetSourceCache.AddOrUpdate(CreateNewNccWidgetInstanceAndCopyCommonFromOld(currentIndex, widgetChangeCallerOptional.Value, newWidgetType));
 
             // Looked up again because AddOrUpdate stored a new instance. The optional taken
             // earlier still holds the old widget.

@@ -1,3 +1,4 @@
+using Splat;
 using ActiproSoftware.Windows.Controls.Grids.PropertyEditors;
 using DynamicData;
 using DynamicData.Binding;
@@ -391,12 +392,12 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             //update WarnBeforeOffLevel UI
             if (isInitializing)
             {
-                RaisePropertyChanged(nameof(WarnBeforeOffTime));
+                this.RaisePropertyChanged(nameof(WarnBeforeOffTime));
             }
 
             if (isCancel)
             {
-                RaisePropertyChanged(nameof(WarnBeforeOffLevel));
+                this.RaisePropertyChanged(nameof(WarnBeforeOffLevel));
             }
         }
 

@@ -164,7 +164,7 @@ public class DIMDN8 : CbusObservableApplicationSupport, IOutputDeviceEssentials
 	private string GetGroupValues(Func<DimmerChannel, string> getgroupvalue)
 	{
 		var targetResults = 16;
-		string UnusedGroupValue = string.Format("0x{0:x}", DataHelper.UnusedAddress);
+		string UnusedGroupValue = string.Format("0x{0:x}", CBusDataFactory.UnusedAddress);
 		string groupvaluesoftwochannels = GetValuesofAttributeInList(getgroupvalue);
 		string unusedvalues = string.Join(" ", Enumerable.Repeat(UnusedGroupValue, targetResults - supportedChannel));
 		string groupvaluestofourchannels = groupvaluesoftwochannels + " " + unusedvalues;
@@ -199,9 +199,9 @@ public class DIMDN8 : CbusObservableApplicationSupport, IOutputDeviceEssentials
 		switch (propertyname)
 		{
 			// These three stay visible whatever the base class decides.
-			case nameof(Application1):
+			case "Application1":
 			case nameof(Area):
-			case nameof(CbusObservableApplicationSupport.Group):
+			case "Group":
 				return true;
 
 			default:
@@ -234,7 +234,7 @@ public class DIMDN8 : CbusObservableApplicationSupport, IOutputDeviceEssentials
 	{
 
 
-		var isApplicationSetToUnused = applicationAddress == UnusedApplicationAddress;
+		var isApplicationSetToUnused = applicationAddress == (int)Addresses.UnusedApplication;
 		if (isApplicationSetToUnused) return;
 
 		var application = networkService.LookupApplication(NetworkAddress, applicationAddress);
@@ -281,14 +281,14 @@ public class DIMDN8 : CbusObservableApplicationSupport, IOutputDeviceEssentials
 						{
 							if (missingGroups.Contains(Area.SelectedGroupAddress))
 							{
-								Area.SelectedGroupAddress = DataHelper.UnusedAddress;
+								Area.SelectedGroupAddress = CBusDataFactory.UnusedAddress;
 								
 							}
 							foreach (DimmerChannel channel in Channels)
 							{
 								if (!missingGroups.Contains(channel.Group.SelectedGroupAddress))
 									continue;
-								channel.Group.SelectedGroupAddress = DataHelper.UnusedAddress;
+								channel.Group.SelectedGroupAddress = CBusDataFactory.UnusedAddress;
 
 								
 							}
@@ -335,7 +335,7 @@ public class DIMDN8 : CbusObservableApplicationSupport, IOutputDeviceEssentials
 							// unused address.
 							if (!application.ObservableGroupsCache.Items.Any(g => g.Address.Equals(Area.SelectedGroupAddress)))
 							{
-								Area.SelectedGroupAddress = DataHelper.UnusedAddress;
+								Area.SelectedGroupAddress = CBusDataFactory.UnusedAddress;
 								
 							}
 
@@ -343,7 +343,7 @@ public class DIMDN8 : CbusObservableApplicationSupport, IOutputDeviceEssentials
 							{
 								// Channels whose group now exists and is set are refreshed, so the
 								// editor shows the new group.
-								if (!missingGroups.Contains(channel.Group.SelectedGroupAddress) && channel.Group.SelectedGroupAddress != DataHelper.UnusedAddress)
+								if (!missingGroups.Contains(channel.Group.SelectedGroupAddress) && channel.Group.SelectedGroupAddress != CBusDataFactory.UnusedAddress)
 								{
 									channel.OnGroupSourceUpdated();
 									
@@ -351,7 +351,7 @@ public class DIMDN8 : CbusObservableApplicationSupport, IOutputDeviceEssentials
 							
 								if (!application.ObservableGroupsCache.Items.Any(g => g.Address.Equals(channel.Group.SelectedGroupAddress)))
 								{
-									channel.Group.SelectedGroupAddress = DataHelper.UnusedAddress;
+									channel.Group.SelectedGroupAddress = CBusDataFactory.UnusedAddress;
 									
 								}
 							}
@@ -397,7 +397,7 @@ public class DIMDN8 : CbusObservableApplicationSupport, IOutputDeviceEssentials
 
 	private string SerailizeApplicationForDIMDN8()
 	{
-		 string serializedapplication = SerializeApplicationValues() + " " + DataHelper.ConvertToHexaDecimal(DataHelper.UnusedApplicationAddress);
+		 string serializedapplication = SerializeApplicationValues() + " " + DataHelper.ConvertToHexaDecimal((int)Addresses.UnusedApplication);
 		 return serializedapplication;
 	}
 }

@@ -1,3 +1,4 @@
+using IxneNor.CBus.PropertyEditor.Model.Devices.CBus;
 using IxneNor.CBus.PropertyEditor.Model.Devices.CBus.Interfaces;
 
 namespace IxneNor.CBus.PropertyEditor.Model.Devices

@@ -57,7 +57,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             // replaced at once.
             this.InterlockSets.WhenAnyValue(x => x.NumberOfChannelsAvailable)
             .Subscribe(m => this.CanAddInterlockSet = m >= MinimumChannelsRequired);
-            this.interlockChannelsPpAttributesName.Add(nameof(this.RelayInterlockSwitchingDelay));
+            this.interlockChannelsPpAttributesName.Add(KnownPP.RelayInterlockSwitchingDelay);
         }
 
         #region Device Section Edit Controls

@@ -6,6 +6,8 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
     using System.ComponentModel.DataAnnotations;
     using System.Linq;
     using System.Threading.Tasks;
+    using System.Reactive.Linq;
+    using DynamicData;
     using DynamicData.Binding;
     using NLog;
     using ReactiveUI;
@@ -85,6 +87,47 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 
         [Browsable(false)]
         public PEPasteHandler PasteHandler { get; private set; }
+
+        /// <summary>
+        /// Logic group <paramref name="logicnumber"/> (1 to 4) of a unit. The group picker offers the
+        /// unit's applications; services passed as null are resolved from the Splat locator.
+        /// </summary>
+        public NCCLogicGroup(
+            ILogicGroupDeviceSupport unit,
+            int logicnumber,
+            string unitpropertyname,
+            int networkAddress,
+            IObservable<IChangeSet<CbusObservableApplication>> applications,
+            INetworkService nsvc,
+            ISchedulerService schsvc)
+        {
+            this.unit = unit;
+            this.parentDevice = unit as BasePropertyEditorObject;
+            this.logicnumber = logicnumber;
+            this.unitpropertyname = unitpropertyname;
+            this.networkService = nsvc ?? Splat.Locator.Current.GetService<INetworkService>();
+            this.dialogService = Splat.Locator.Current.GetService<IDialogService>();
+            this.schedulerService = schsvc ?? Splat.Locator.Current.GetService<ISchedulerService>();
+            this.NetworkAddress = networkAddress;
+
+            this.logicSectionPpAttributesName = new List<string>();
+            this.InitializeLogicAttributes();
+            this.powerRecoveryCollection = this.GetPowerRecoveryCollection();
+            this.PasteHandler = new PEPasteHandler(this.networkService, this.dialogService, this.schedulerService);
+
+            var networkObservable = this.WhenAnyValue(x => x.NetworkAddress)
+                                        .Select(this.networkService.LookupNetwork)
+                                        .WhereNotNull();
+            this.group = new CbusObservableApplicationGroup(networkObservable, applications, this.schedulerService, this.networkService, this.dialogService);
+            this.group.BindIsModifiedTo(this);
+
+            // Buffer(2, 1) pairs each ApplicationIndex with the one before it, so the handler runs
+            // from the first real change on.
+            this.group.WhenAnyValue(x => x.ApplicationIndex)
+                .Buffer(2, 1)
+                .Where(x => x.Count == 2)
+                .Subscribe(x => this.OnApplicationIndexChanged(x[0], x[1]));
+        }
 
         /// <summary>
         /// Implementation of ToString.

@@ -26,6 +26,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
     {
         private const int supportedChannel = 16;
         private const int supportedApplication = 4;
+        private const int applicationOneIndex = 1;
 
         private List<NCCRelayChannel> dimmerChannels = new List<NCCRelayChannel>();
         /// <summary>

@@ -161,17 +161,17 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                 Sort = CbusObservableGroup.GroupConfig.SortNameAsc,
             };
 
-            highHumidityAlarmGroup = new CbusObservableGroup(networkObservable, applicationObservable, groupConfig: config);
+            highHumidityAlarmGroup = new CbusObservableGroup(networkObservable, applicationObservable, config: config);
             // Changes to the selected group mark the parent device as modified.
             highHumidityAlarmGroup.BindIsModifiedTo(parentDevice);
 
-            highHumidityAlarmEnableGroup = new CbusObservableGroup(networkObservable, applicationEnableGroupObservable, groupConfig: config);
+            highHumidityAlarmEnableGroup = new CbusObservableGroup(networkObservable, applicationEnableGroupObservable, config: config);
             highHumidityAlarmEnableGroup.BindIsModifiedTo(parentDevice);
 
-            lowHumidityAlarmGroup = new CbusObservableGroup(networkObservable, applicationObservable, groupConfig: config);
+            lowHumidityAlarmGroup = new CbusObservableGroup(networkObservable, applicationObservable, config: config);
             lowHumidityAlarmGroup.BindIsModifiedTo(parentDevice);
 
-            lowHumidityAlarmEnableGroup = new CbusObservableGroup(networkObservable, applicationEnableGroupObservable, groupConfig: config);
+            lowHumidityAlarmEnableGroup = new CbusObservableGroup(networkObservable, applicationEnableGroupObservable, config: config);
             lowHumidityAlarmEnableGroup.BindIsModifiedTo(parentDevice);
 
 

@@ -84,7 +84,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             NccKeyInputSequenceItemType sequenceItemType = default;
             // On a failed parse only an error is logged. Parsing carries on with the enum's
             // default value, so the switch decides whether this throws.
-            if (!NccKeyInputSequenceItemTypeHelper.TryParseFromInt(sequenceItemTypeInt, ref sequenceItemType))
+            if (!NccKeyInputSequenceItemTypeHelper.TryParseFromInt(sequenceItemTypeInt, out sequenceItemType))
             {
                 Log.Error($"{nameof(InitialiseSequenceItemFromBucket)} Invalid Sequence Item Type {sequenceItemTypeInt}");
             }

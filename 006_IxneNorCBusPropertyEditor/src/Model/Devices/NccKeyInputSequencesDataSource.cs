@@ -1,3 +1,4 @@
+using Splat;
 using DynamicData;
 using ReactiveUI;
 using IxneNor.CBus.Core;

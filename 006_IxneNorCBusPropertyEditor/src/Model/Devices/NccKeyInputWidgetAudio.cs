@@ -98,6 +98,12 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 		public override NccKeyInputWidgetType ClassWidgetType => NccKeyInputWidgetType.Audio;
 
 		/// <summary>
+		/// The audio functions this widget reads and writes; anything else falls back to StandbyRecall.
+		/// </summary>
+		public override System.Collections.ObjectModel.ReadOnlyCollection<NccKeyInputWidgetCustomFunctionType> ValidKeyFunctions => new System.Collections.ObjectModel.ReadOnlyCollection<NccKeyInputWidgetCustomFunctionType>(
+		    new List<NccKeyInputWidgetCustomFunctionType>() { NccKeyInputWidgetCustomFunctionType.StandbyRecall, NccKeyInputWidgetCustomFunctionType.StandbyToggle, NccKeyInputWidgetCustomFunctionType.StandbyIndicator, NccKeyInputWidgetCustomFunctionType.SourceRecall, NccKeyInputWidgetCustomFunctionType.SourceToggle, NccKeyInputWidgetCustomFunctionType.SourceIndicator, NccKeyInputWidgetCustomFunctionType.VolUp, NccKeyInputWidgetCustomFunctionType.VolDown, NccKeyInputWidgetCustomFunctionType.VolRecall, NccKeyInputWidgetCustomFunctionType.VolMute, NccKeyInputWidgetCustomFunctionType.MuteToggle, NccKeyInputWidgetCustomFunctionType.MuteIndicator, NccKeyInputWidgetCustomFunctionType.RestoreLevel });
+
+		/// <summary>
 		/// Stored values are the 4-bit device codes 0-15, and the spacing between fade times is not
 		/// uniform.
 		/// </summary>

@@ -30,7 +30,13 @@ public class NccKeyInputWidgetEnable : BaseNccKeyInputWidget, ILevelSliderOption
 
     private int presetLevel;
 
-    public override NccKeyInputWidgetType ClassWidgetType => NccKeyInputWidgetType.EnableKeypadWidget;
+    public override NccKeyInputWidgetType ClassWidgetType => NccKeyInputWidgetType.Enable;
+
+    /// <summary>
+    /// The enable functions; anything else falls back to UnusedNoFunction.
+    /// </summary>
+    public override System.Collections.ObjectModel.ReadOnlyCollection<NccKeyInputWidgetCustomFunctionType> ValidKeyFunctions => new System.Collections.ObjectModel.ReadOnlyCollection<NccKeyInputWidgetCustomFunctionType>(
+        new List<NccKeyInputWidgetCustomFunctionType>() { NccKeyInputWidgetCustomFunctionType.UnusedNoFunction, NccKeyInputWidgetCustomFunctionType.EnableFunctionEnable, NccKeyInputWidgetCustomFunctionType.EnableFunctionDisable, NccKeyInputWidgetCustomFunctionType.EnableFunctionEnableLongPress, NccKeyInputWidgetCustomFunctionType.EnableFunctionDisableLongPress, NccKeyInputWidgetCustomFunctionType.EnableFunctionExecPreset, NccKeyInputWidgetCustomFunctionType.EnableFunctionSetLevel });
 
     /// <summary>
     /// Group choices come from the application with number 203, taken from the latest network that
@@ -90,7 +96,7 @@ public class NccKeyInputWidgetEnable : BaseNccKeyInputWidget, ILevelSliderOption
         }
         set
         {
-            SetPropertyIfChanged(ref group, value, "Group");
+            this.SetPropertyIfChanged(ref group, value, "Group");
         }
     }
 
@@ -105,7 +111,7 @@ public class NccKeyInputWidgetEnable : BaseNccKeyInputWidget, ILevelSliderOption
         }
         set
         {
-            SetPropertyIfChanged(ref presetLevel, value, "PresetLevel");
+            this.SetPropertyIfChanged(ref presetLevel, value, "PresetLevel");
         }
     }
 
@@ -115,7 +121,7 @@ public class NccKeyInputWidgetEnable : BaseNccKeyInputWidget, ILevelSliderOption
         {
             DialogButton.Yes,
             DialogButton.No
-        }, DialogButton.Yes, DialogType.Question, null).ConfigureAwait(continueOnCapturedContext: true);
+        }, DialogButton.Yes, DialogType.Confirmation, null).ConfigureAwait(continueOnCapturedContext: true);
         return dialogResult.Reason == DialogReason.Yes;
     }
 

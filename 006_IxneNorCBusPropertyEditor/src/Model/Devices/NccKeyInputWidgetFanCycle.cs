@@ -1,3 +1,5 @@
+using ReactiveUI;
+using Splat;
 using ActiproSoftware.Windows.Controls.Grids.PropertyEditors;
 
 using IxneNor.CBus.Core;
@@ -306,7 +308,7 @@ public class NccKeyInputWidgetFanCycle : BaseNccKeyInputWidget, IGroupWidgetProp
         // The bucket's key function is ignored, because MODE_NOT_USED is the only function this
         // widget allows.
         KeyFunction = NccKeyInputWidgetCustomFunctionType.MODE_NOT_USED;
-        RaisePropertyChanged(nameof(KeyFunction));
+        this.RaisePropertyChanged(nameof(KeyFunction));
 
         Group.IsInitialising = true;
 

@@ -301,7 +301,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                 if (widgetToUpdate != null && widgetToUpdate.KeyFunction != compKeyFunc)
                 {
                     var result = await _dialogService.ShowConfirmationDialogAsync("Set Complementary Function?", $"You selected function {srcKeyFunc} for key {srcKeyIndex + 1}. " +
-                        $"Would you like to set the complementary function {compKeyFunc} for key {compKeyIndex + 1}");
+                        $"Would you like to set the complementary function {compKeyFunc} for key {compKeyIndex + 1}", DialogButton.Yes);
 
                     if (result != null && result.Reason == DialogReason.Yes)
                     {

@@ -1,3 +1,4 @@
+using Splat;
 using DynamicData;
 using DynamicData.Binding;
 using DynamicData.Kernel;
@@ -228,11 +229,11 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     Language.Common.Confirmation,
                     Language.PropertyEditor.DeleteWidgetConfirmation,
                     Language.PropertyEditor.DeleteLinkedWidgetMessage,
-                    new[] { DialogButton.OK, DialogButton.Cancel },
+                    new[] { DialogButton.Ok, DialogButton.Cancel },
                     DialogButton.Cancel,
                     DialogType.Warning);
 
-                if (outcome.Reason == DialogReason.Cancelled)
+                if (outcome.Reason == DialogReason.Cancel)
                 {
                     return;
                 }

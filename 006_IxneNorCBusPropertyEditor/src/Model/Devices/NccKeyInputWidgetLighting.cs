@@ -1,3 +1,4 @@
+using Splat;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -54,6 +55,12 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         private readonly ReadOnlyObservableCollection<NccKeyInputCustomFunctionEventsSection> customFunctionEventSectionCollection;
 
         public override NccKeyInputWidgetType ClassWidgetType => NccKeyInputWidgetType.Lighting;
+
+        /// <summary>
+        /// The lighting key functions; anything else falls back to KEY_FUNC_STRUCT_ADDRESS.
+        /// </summary>
+        public override System.Collections.ObjectModel.ReadOnlyCollection<NccKeyInputWidgetCustomFunctionType> ValidKeyFunctions => new System.Collections.ObjectModel.ReadOnlyCollection<NccKeyInputWidgetCustomFunctionType>(
+            new List<NccKeyInputWidgetCustomFunctionType>() { NccKeyInputWidgetCustomFunctionType.KEY_FUNC_STRUCT_ADDRESS, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_ON, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_FORCED_ON, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_PANIC_ON, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_WARN_ON, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_ZERO_CROSS_SWITCH_ON, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_STEP_ON, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_RAMPING_ON, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_RAMPING_OFF, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_PRESET, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_PRESET_LEVEL, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_RETURN_TO_PREVIOUS_LEVEL, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_SHORT_ON_LONG_OFF_RTP, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_ON_OFF_RTP, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_USER_LEVEL_OFF_ON_RAMP, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_USER_LEVEL_ON_RAMP_OFF_RTL, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_USER_LEVEL_UP, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_USER_LEVEL_DOWN, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_CUSTOM, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_CUSTOM_PTP, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_CUSTOM_OFF_ON_PTP, NccKeyInputWidgetCustomFunctionType.KEY_FUNC_CUSTOM_ON_LONG_OFF_SHORT_PTP });
 
         public NccKeyInputWidgetLighting(
             int widgetIndex,

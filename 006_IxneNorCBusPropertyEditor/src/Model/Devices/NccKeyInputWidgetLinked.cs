@@ -182,22 +182,22 @@ public class NccKeyInputWidgetLinked
         var actionlightngapp = Observable.Return(203);
         var actionApplicationObservable = CbusObservableHelper.TryLatestApplicationObservable(networkObservable, actionlightngapp, networkService);
 
-        triggergroup = new CbusObservableGroup(networkObservable, triggerApplicationObservable, groupOptions: groupconfig, serviceOptions: groupserviceoptions);
+        triggergroup = new CbusObservableGroup(networkObservable, triggerApplicationObservable, config: groupconfig, services: groupserviceoptions);
         triggergroup.BindIsModifiedTo(this);
         var triggerGroupAddressObservable = this.WhenAnyValue(x => x.TriggerGroup.SelectedGroupAddress);
         // The action selector's level list follows whichever trigger group is currently selected.
         var actiongroupobservable = CbusObservableHelper.TryLatestGroupObservable(networkObservable, triggerApplicationObservable, triggerGroupAddressObservable, networkService);
 
-        actionselector = new CbusObservableLevel(networkObservable, triggerApplicationObservable, actiongroupobservable, levelOptions: levelconfig, serviceOptions: levelserviceoptions);
+        actionselector = new CbusObservableLevel(networkObservable, triggerApplicationObservable, actiongroupobservable, config: levelconfig, services: levelserviceoptions);
         actionselector.BindIsModifiedTo(this);
 
-        enablegroup = new CbusObservableGroup(networkObservable, actionApplicationObservable, groupOptions: groupconfig, serviceOptions: groupserviceoptions);
+        enablegroup = new CbusObservableGroup(networkObservable, actionApplicationObservable, config: groupconfig, services: groupserviceoptions);
         enablegroup.BindIsModifiedTo(this);
         var enableGroupAddressObservable = this.WhenAnyValue(x => x.EnableGroup.SelectedGroupAddress);
         // The enable value's level list follows whichever enable group is currently selected.
         var enablegroupobservable = CbusObservableHelper.TryLatestGroupObservable(networkObservable, actionApplicationObservable, enableGroupAddressObservable, networkService);
 
-        enablevalue = new CbusObservableLevel(networkObservable, actionApplicationObservable, enablegroupobservable, levelOptions: levelconfig, serviceOptions: levelserviceoptions);
+        enablevalue = new CbusObservableLevel(networkObservable, actionApplicationObservable, enablegroupobservable, config: levelconfig, services: levelserviceoptions);
         enablevalue.BindIsModifiedTo(this);
 
         // When LinkedAction selection changes, we need to clear out the virtuals.
@@ -429,7 +429,7 @@ public class NccKeyInputWidgetLinked
             var missingGroups = new[] { Group.SelectedGroupAddress };
 
             var pastedata = new CommissionPaste(
-                    dataobject: CBusDataFactory.CreateGroupsDataObject(
+                    copysource: CBusDataFactory.CreateGroupsDataObject(
                         CurrentProjectName,
                         NetworkAddress,
                         previousApplication.Address,
@@ -461,7 +461,7 @@ public class NccKeyInputWidgetLinked
 
     private async Task<bool> IsUserWillingToCreateGroup(string newApplicationName)
     {
-        var dialogResult = await dialogService.ShowCustomDialogAsync(Language.Common.Confirmation, Language.PropertyEditor.AddMissingGroupsCaption, string.Format(Language.PropertyEditor.AddMissingGroupsDescription, newApplicationName), new[] { DialogButton.No, DialogButton.Yes }, DialogButton.No, DialogType.Question, null).ConfigureAwait(true);
+        var dialogResult = await dialogService.ShowCustomDialogAsync(Language.Common.Confirmation, Language.PropertyEditor.AddMissingGroupsCaption, string.Format(Language.PropertyEditor.AddMissingGroupsDescription, newApplicationName), new[] { DialogButton.No, DialogButton.Yes }, DialogButton.No, DialogType.Confirmation, null).ConfigureAwait(true);
 
         return dialogResult.Reason == DialogReason.Yes;
     }

@@ -43,7 +43,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         protected IObservable<IChangeSet<CbusObservableGroup>> groupsPropertyChangeSet;
         private int selectedapplicationindex;
         private bool enableApplication;
-        public override NccKeyInputWidgetType ClassWidgetType => NccKeyInputWidgetType.NccMultiToggle;
+        public override NccKeyInputWidgetType ClassWidgetType => NccKeyInputWidgetType.MultiToggle;
 
         public override ReadOnlyCollection<NccKeyInputWidgetCustomFunctionType> ValidKeyFunctions => 
             new ReadOnlyCollection<NccKeyInputWidgetCustomFunctionType>(new[] { NccKeyInputWidgetCustomFunctionType.None });
@@ -389,9 +389,9 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 
         private async Task<bool> IsUserWillingToCreateGroup(string newApplicationName)
         {
-            var dialogResult = await this.dialogService.ShowCustomDialogAsync(Language.Common.Confirmation, Language.PropertyEditor.AddMissingGroupsCaption, string.Format(Language.PropertyEditor.AddMissingGroupsDescription, newApplicationName), new[] { DialogButton.OK, DialogButton.Cancel }, DialogButton.OK, DialogType.Question).ConfigureAwait(true);
+            var dialogResult = await this.dialogService.ShowCustomDialogAsync(Language.Common.Confirmation, Language.PropertyEditor.AddMissingGroupsCaption, string.Format(Language.PropertyEditor.AddMissingGroupsDescription, newApplicationName), new[] { DialogButton.Ok, DialogButton.Cancel }, DialogButton.Ok, DialogType.Confirmation).ConfigureAwait(true);
 
-            return dialogResult.Reason == DialogReason.OK;
+            return dialogResult.Reason == DialogReason.Ok;
         }
 
         /// <summary>

@@ -41,7 +41,13 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         #endregion
 
         #region Properties
-        public override NccKeyInputWidgetType ClassWidgetType => NccKeyInputWidgetType.SEQUENCE;
+        public override NccKeyInputWidgetType ClassWidgetType => NccKeyInputWidgetType.Sequence;
+
+        /// <summary>
+        /// A sequence key has the one function.
+        /// </summary>
+        public override System.Collections.ObjectModel.ReadOnlyCollection<NccKeyInputWidgetCustomFunctionType> ValidKeyFunctions => new System.Collections.ObjectModel.ReadOnlyCollection<NccKeyInputWidgetCustomFunctionType>(
+            new List<NccKeyInputWidgetCustomFunctionType>() { NccKeyInputWidgetCustomFunctionType.LIGHTING_SEQUENCE });
 
         [Browsable(true)]
         [Display(Name = nameof(LanguagePropertyEditor.WidgetType_SequenceLabel), Description = nameof(LanguagePropertyEditor.WidgetType_SequenceLabel), ResourceType = typeof(LanguagePropertyEditor), Order = 1)]
@@ -117,7 +123,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                 {
                     Sort = CbusObservableGroup.GroupConfig.SortNameAsc
                 },
-                groupServices: new CbusObservableGroup.GroupServices(schedulerService, networkService, dialogService));
+                services: new CbusObservableGroup.GroupServices(schedulerService, networkService, dialogService));
             triggerGroup.BindIsModifiedTo(this);
 
             IObservable<int> groupChange = this.WhenAnyValue(x => x.TriggerGroup.SelectedGroupAddress);
@@ -157,7 +163,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                             suppressEmptyChangeSets: true
                             )
                     }, 
-                levelServices: new CbusObservableLevel.LevelServices(schedulerService, networkService, dialogService));
+                services: new CbusObservableLevel.LevelServices(schedulerService, networkService, dialogService));
 
             // Re-raising ActionSelector on a group change lets its enabled state be re-evaluated,
             // because that state depends on the group.
@@ -253,7 +259,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                 Log.Warn($"{nameof(InitialiseFromBucket)} failed init bucket {nameof(KeyFunction)} parse {bucket[1]}");
             }
 
-            RaisePropertyChanged(nameof(KeyFunction));
+            this.RaisePropertyChanged(nameof(KeyFunction));
         }
         
         public override void InitializeFromWidget(BaseNccKeyInputWidget oldWidget)
@@ -264,7 +270,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             InitialiseFromBucket(InitialWidgetPropertyStructBucket);
             base.InitializeFromWidget(oldWidget);
             KeyFunction = ValidKeyFunctions.Contains(oldWidget.KeyFunction) ? oldWidget.KeyFunction : NccKeyInputWidgetCustomFunctionType.LIGHTING_SEQUENCE;
-            RaisePropertyChanged(nameof(KeyFunction));
+            this.RaisePropertyChanged(nameof(KeyFunction));
             SerialiseToBucket();
         }
 

@@ -31,6 +31,12 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 
         public override NccKeyInputWidgetType ClassWidgetType => NccKeyInputWidgetType.ShutterRelay;
 
+        /// <summary>
+        /// The shutter functions; anything else falls back to None.
+        /// </summary>
+        public override System.Collections.ObjectModel.ReadOnlyCollection<NccKeyInputWidgetCustomFunctionType> ValidKeyFunctions => new System.Collections.ObjectModel.ReadOnlyCollection<NccKeyInputWidgetCustomFunctionType>(
+            new List<NccKeyInputWidgetCustomFunctionType>() { NccKeyInputWidgetCustomFunctionType.ShutterToggle, NccKeyInputWidgetCustomFunctionType.ShutterOpenStop, NccKeyInputWidgetCustomFunctionType.ShutterCloseStop, NccKeyInputWidgetCustomFunctionType.ShutterOpen, NccKeyInputWidgetCustomFunctionType.ShutterClose, NccKeyInputWidgetCustomFunctionType.ShutterStop });
+
         private readonly ObservableCollectionExtended<KeyValueSelectionPair> rampRates = new();
         private int rampRate;
         private int timerValue;
@@ -187,10 +193,10 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                         string.Format(PropertyEditorLang.AddMissingGroupsDescription, newApplicationName),
                         new[] { DialogButton.Yes, DialogButton.No },
                         DialogButton.Yes,
-                        DialogType.Question)
+                        DialogType.Confirmation)
                     .ConfigureAwait(true);
 
-            return dialogResult.Reason == DialogReason.CloseButton;
+            return dialogResult.Reason == DialogReason.Yes;
         }
 
         protected override void PopulateBucketWithDefault()

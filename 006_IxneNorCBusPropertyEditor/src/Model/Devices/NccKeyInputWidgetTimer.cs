@@ -26,6 +26,12 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
     {
         public override NccKeyInputWidgetType ClassWidgetType => NccKeyInputWidgetType.Timer;
 
+        /// <summary>
+        /// The timer functions; anything else falls back to SendLevel.
+        /// </summary>
+        public override System.Collections.ObjectModel.ReadOnlyCollection<NccKeyInputWidgetCustomFunctionType> ValidKeyFunctions => new System.Collections.ObjectModel.ReadOnlyCollection<NccKeyInputWidgetCustomFunctionType>(
+            new List<NccKeyInputWidgetCustomFunctionType>() { NccKeyInputWidgetCustomFunctionType.SendLevel, NccKeyInputWidgetCustomFunctionType.OnOffAndLevelSend, NccKeyInputWidgetCustomFunctionType.FadeStopAndLevelSend });
+
         private readonly INetworkService networkService;
         private readonly IDialogService dialogService;
         private readonly ISchedulerService schedulerService;
@@ -321,13 +327,13 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                 Language.PropertyEditor.AddMissingGroupsCaption, // Add Missing Groups
                 // This group does not exist in {0}. Would you like to add this group?
                 string.Format(Language.PropertyEditor.AddMissingGroupsDescription, newApplicationName),
-                new[] { DialogButton.Confirm, DialogButton.Cancel },
-                DialogButton.Confirm,
-                DialogType.Info
+                new[] { DialogButton.Ok, DialogButton.Cancel },
+                DialogButton.Ok,
+                DialogType.Information
             ).ConfigureAwait(true);
 
             // Any result other than accepting, including closing the dialog, counts as declining.
-            return dialogResult.Reason == DialogReason.AcceptOption;
+            return dialogResult.Reason == DialogReason.Ok;
         }
 
         private void InitialiseExpiryLevels()

@@ -377,7 +377,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 
             // bridgeCount is passed by ref and may be updated by this call. It has to run before
             // BridgeCount is written.
-            ppattributes["BridgeAddress"] = networkService.GetRemoteNetworkPath(NetworkAddress, SendtootherRemotenetwork, ref this.bridgeCount);
+            ppattributes["BridgeAddress"] = networkService.GetRemoteNetworkPath(NetworkAddress, SendtootherRemotenetwork, out this.bridgeCount);
             ppattributes["BridgeCount"] = this.bridgeCount;
 
             ppattributes["ClockGenEnable"] = PPValue.ConvertToPPValue(IsClockGenerationEnabled);

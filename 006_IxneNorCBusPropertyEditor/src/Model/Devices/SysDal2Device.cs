@@ -1267,7 +1267,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             switch (propertyname)
             {
                 // Config: General
-                case nameof(StatusUpdateInterval):
+                case "StatusUpdateInterval":
                 case nameof(DeviceId):
 
                 // Config: CDG Configuration

@@ -82,7 +82,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices {
 
             // Dali - Enable Group WBO
             CbusObservableGroup.GroupConfig default_wboEnableGroupConfiguration = new() { LoadGroupsIfNotLoadedByOwner = true };    // override LoadGroupsIfNotLoadedByOwner since observable doesn't push updated collection while cache disposed
-            wboEnableGroup = new(networkObservable, applicationEnableControlObservable, groupServices: groupServices, config: default_wboEnableGroupConfiguration);
+            wboEnableGroup = new(networkObservable, applicationEnableControlObservable, services: groupServices, config: default_wboEnableGroupConfiguration);
             // Changes to the enable group mark this tab as modified.
             wboEnableGroup.BindIsModifiedTo(this);
 

@@ -513,7 +513,7 @@ public class SysDal2DeviceLineBTab
             if (attributes != null && attributes.ContainsKey(AttribueDetail.BaseDbAttribute))
             {
                 if (attributes[AttribueDetail.BaseDbAttribute] != null)
-                    FirmwareVersion = attributes[AttribueDetail.BaseDbAttribute].GetFirmwareVersion();
+                    FirmwareVersion = CBusDevice.GetFirmwareVersion(attributes[AttribueDetail.BaseDbAttribute]);
             }
 
             if (ppattributes != null)

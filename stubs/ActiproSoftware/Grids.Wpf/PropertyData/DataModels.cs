@@ -12,10 +12,17 @@ namespace ActiproSoftware.Windows.Controls.Grids.PropertyData
         string Description { get; }
         IDataModel Parent { get; }
         bool IsRoot { get; }
-        IList<IDataModel> Children { get; }
+        DataModelCollection Children { get; }
         bool IsExpanded { get; set; }
         int SortOrder { get; }
         int SortImportance { get; }
+    }
+
+    /// <summary>Child nodes, also reachable by name.</summary>
+    public class DataModelCollection : System.Collections.ObjectModel.ObservableCollection<IDataModel>
+    {
+        /// <summary>The first child whose <see cref="IDataModel.Name"/> is <paramref name="name"/>, or null.</summary>
+        public IDataModel this[string name] => this.FirstOrDefault(m => m.Name == name);
     }
 
     /// <summary>A category node.</summary>
@@ -83,7 +90,7 @@ namespace ActiproSoftware.Windows.Controls.Grids.PropertyData
 
         public virtual bool IsRoot => false;
 
-        public virtual IList<IDataModel> Children { get; protected set; } = new List<IDataModel>();
+        public virtual DataModelCollection Children { get; protected set; } = new DataModelCollection();
 
         public bool IsExpanded
         {

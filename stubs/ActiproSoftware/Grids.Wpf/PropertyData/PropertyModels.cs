@@ -11,7 +11,7 @@ namespace ActiproSoftware.Windows.Controls.Grids.PropertyData
     /// </summary>
     public abstract class PropertyModelBase : DataModelBase, IPropertyModel
     {
-        private IList<IDataModel> children;
+        private DataModelCollection children;
         private bool disposed;
 
         internal DataFactory Factory { get; set; }
@@ -62,6 +62,9 @@ namespace ActiproSoftware.Windows.Controls.Grids.PropertyData
         }
 
         protected abstract object ValueCore { get; set; }
+
+        /// <summary>The value of each object the row stands for (one for a single object).</summary>
+        public virtual IList<object> Values => new List<object> { Value };
 
         /// <summary>The value converted to text by <see cref="Converter"/>; setting it parses the text back.</summary>
         public string ValueAsString
@@ -128,13 +131,13 @@ namespace ActiproSoftware.Windows.Controls.Grids.PropertyData
         }
 
         /// <summary>Child properties: built on first read when the converter exposes sub-properties of a non-null value.</summary>
-        public override IList<IDataModel> Children
+        public override DataModelCollection Children
         {
             get
             {
                 if (children == null)
                 {
-                    children = new List<IDataModel>();
+                    children = new DataModelCollection();
                     if (Factory != null && Value != null && Converter?.GetPropertiesSupported(CreateContext()) == true)
                     {
                         var root = FindRoot();
@@ -318,7 +321,7 @@ namespace ActiproSoftware.Windows.Controls.Grids.PropertyData
     /// One row for the same property of several data objects: shows the common value (null when they
     /// differ) and writes a new value to all of them.
     /// </summary>
-    public class MergedPropertyModel : PropertyModelBase
+    public class MergedPropertyModel : CachedPropertyModelBase
     {
         public MergedPropertyModel(IEnumerable<IPropertyModel> propertyModels)
         {
@@ -334,12 +337,13 @@ namespace ActiproSoftware.Windows.Controls.Grids.PropertyData
 
         private IPropertyModel First => PropertyModels[0];
 
-        public override string Name => First.Name;
+        protected override string NameCore => First.Name;
+        public override IList<object> Values => PropertyModels.Select(m => m.Value).ToList();
         protected override string DisplayNameCore => First.DisplayName;
         protected override string CategoryCore => First.Category;
         protected override string DescriptionCore => First.Description;
         protected override int SortOrderCore => First.SortOrder;
-        public override object Target => PropertyModels.Select(m => m.Target).ToList();
+        public override object Target => First.Target;
         public override Type ValueType => First.ValueType;
         protected override TypeConverter ConverterCore => First.Converter;
         public override Type ValueEditorType => First.ValueEditorType;
@@ -350,7 +354,8 @@ namespace ActiproSoftware.Windows.Controls.Grids.PropertyData
         protected override IEnumerable StandardValuesCore => First.StandardValues;
 
         /// <summary>Merged rows have no child rows.</summary>
-        public override IList<IDataModel> Children => Array.Empty<IDataModel>();
+        public override DataModelCollection Children => empty;
+        private readonly DataModelCollection empty = new DataModelCollection();
 
         protected override object ValueCore
         {

@@ -45,7 +45,7 @@ namespace IxneNor.CBus.Core
         public async Task PasteGroupsForPEApplicationChange(int networkaddress, int destinationApplicationAddress, Range range, CommissionPaste data)
         {
             // Only group pastes are handled; any other node type returns without doing anything.
-            if (CommissionPasteNodeType.GROUP == data.PasteNodeType)
+            if (CommissionPasteNodeType.Group == data.PasteNodeType)
             {
                 IEnumerable<int> groupsToBeCopied = data.GetCopyAddressList();
                 var availableaddresses = networkservice.GetAvailableGroupAddresses(

@@ -75,7 +75,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices.CBus.Interfaces
             };
 
             nightlightColourControlGroup = new(
-                networkObservable, applicationObservable, groupConfig: nightlightColourControlGroupConfig
+                networkObservable, applicationObservable, config: nightlightColourControlGroupConfig
             );
             nightlightColourControlGroup.BindIsModifiedTo(parentDevice);
 

@@ -1,0 +1,117 @@
+using System.Net;
+using System.Net.Sockets;
+using CGateStandIn;
+using IxneNor.CBus.CGate;
+using IxneNor.CBus.CGate.CommandApi;
+using Xunit;
+
+namespace CBus.Tests;
+
+/// <summary>003's command classes and connections against the C-Gate stand-in on a free loopback port.</summary>
+public sealed class CGateTests : IDisposable
+{
+    private readonly CGateStandInServer server;
+    private readonly CGateServer settings;
+    private readonly CommandConnection connection;
+
+    public CGateTests()
+    {
+        for (var attempt = 0; ; attempt++)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            try
+            {
+                server = new CGateStandInServer(port);
+                server.Start();
+                break;
+            }
+            catch (SocketException) when (attempt < 20)
+            {
+                server.Dispose();
+            }
+        }
+
+        settings = new CGateServer("127.0.0.1", server.CommandPort, server.CommandPort, false)
+        {
+            EventPort = server.CommandPort + 1,
+            StatusChangePort = server.CommandPort + 2,
+            TimeOut = 10,
+        };
+        connection = new CommandConnection(settings);
+        connection.ConnectAsync(settings).GetAwaiter().GetResult();
+    }
+
+    public void Dispose()
+    {
+        connection.Disconnect();
+        server.Dispose();
+    }
+
+    private async Task<T> SendAsync<T>(T command) where T : CGateCommand
+    {
+        await connection.SendCommandAsync(command);
+        return command;
+    }
+
+    [Fact]
+    public async Task ProjectNewThenProjectListShowsIt()
+    {
+        // No project yet: 124 is NoRecordsFound, not a failure.
+        Assert.Equal(CommandResult.NoRecordsFound, (await SendAsync(new ProjectListCommand())).Result);
+
+        Assert.Equal(CommandResult.Success, (await SendAsync(new ProjectNewCommand("Alpha"))).Result);
+
+        var list = await SendAsync(new ProjectListCommand());
+        Assert.Equal(CommandResult.Success, list.Result);
+        Assert.Contains(list.Data, d => d.StartsWith("project=Alpha,"));
+    }
+
+    [Fact]
+    public async Task ErrorAnswerGivesFailureWithServerCodeAndText()
+    {
+        await SendAsync(new ProjectNewCommand("Alpha"));
+
+        var again = await SendAsync(new ProjectNewCommand("Alpha"));
+        Assert.Equal(CommandResult.Failure, again.Result);
+        Assert.True(again.ErrorCode >= 400);
+        Assert.False(string.IsNullOrEmpty(again.ErrorMessage));
+
+        // A network the project lacks is 401, the code callers test for "not found".
+        var missing = await SendAsync(new NetCloseCommand(254));
+        Assert.Equal(CommandResult.Failure, missing.Result);
+        Assert.Equal(401, missing.ErrorCode);
+    }
+
+    [Fact]
+    public async Task GroupRampArrivesOnEventConnectionAndReadsBack()
+    {
+        await SendAsync(new ProjectNewCommand("Home"));
+        await SendAsync(new DBCreateNetCommand(254, "Main", "cni", "127.0.0.1:10001"));
+        Assert.Equal(CommandResult.Success, (await SendAsync(new NetOpenCommand("Home", 254))).Result);
+
+        using var events = new EventInterfaceConnection(settings);
+        var received = new TaskCompletionSource<EventInterfaceMessage>(TaskCreationOptions.RunContinuationsAsynchronously);
+        events.MessageReceived += (_, message) => received.TrySetResult(message);
+        events.Connect();
+
+        // The event client may still be registering; ramp again until the event arrives.
+        for (var i = 0; i < 20 && !received.Task.IsCompleted; i++)
+        {
+            Assert.Equal(CommandResult.Success, (await SendAsync(new RampCommand("//Home/254/56/7", 128, 4, false))).Result);
+            await Task.WhenAny(received.Task, Task.Delay(250));
+        }
+
+        var message = await received.Task.WaitAsync(TimeSpan.FromSeconds(5));
+        Assert.Equal("730", message.EventCode);
+        Assert.Equal("//Home/254/56/7", message.Source);
+        Assert.Contains("level=128", message.EventInfo);
+
+        var get = await SendAsync(new GetCommand("//Home/254/56/7", "Level"));
+        Assert.Equal(CommandResult.Success, get.Result);
+        Assert.Contains(get.Response, r => r.EndsWith("Level=128"));
+        events.Disconnect();
+    }
+}
