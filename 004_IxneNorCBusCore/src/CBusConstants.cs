@@ -13,6 +13,8 @@ namespace IxneNor.CBus.Core
     public static class CBusConstants
     {
         public const int MAX_NAME_FIELD_CHARACTER_LENGTH = 32;
+        public const int NoSelectedGroupOrApplicationAddress = 0xFF;
+        public const int Hexa = 16;
         public const int MULTIPLEADD_BUFFER_NAME_FIELD_CHARACTER_LENGTH = 10;
         /// <summary>
         /// 32 − 10 = 22 characters, which leaves 10 of the 32-character name field free during

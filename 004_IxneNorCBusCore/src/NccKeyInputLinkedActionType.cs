@@ -12,6 +12,14 @@ namespace IxneNor.CBus.Core
         TurnOffAndStartTimer = 0x04,
         StartTimer = 0x05,
         TriggerEvent = 0x06,
-        EnableEvent = 0x07
+        EnableEvent = 0x07,
+        DimmerOff = 0x8,
+        DimmerSetLevel = 0x9,
+        DimmerToggle = 0xA,
+        TimerOff = 0xB,
+        TimerSetLevel = 0xC,
+        TimerStart = 0xD,
+        TriggerAction = 0xE,
+        TriggerToggle = 0xF
     }
 }

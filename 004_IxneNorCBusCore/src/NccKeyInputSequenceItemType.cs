@@ -15,6 +15,11 @@ namespace IxneNor.CBus.Core
         SceneTriggerLabel,
         MediaTransport,
         ShortInformationMessage,
-        ClimateControl
+        ClimateControl,
+        ConditionalInputFalse,
+        ConditionalInputTrue,
+        GotoSequenceStart,
+        SetGroupActive,
+        SetGroupInActive
     }
 }

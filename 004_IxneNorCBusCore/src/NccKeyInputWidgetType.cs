@@ -15,6 +15,19 @@ namespace IxneNor.CBus.Core
         Sequence = 0x06,
         Audio = 0x07,
         Linked = 0x08,
-        MultiToggle = 0x09
+        MultiToggle = 0x09,
+        App = 0xA,
+        HVAC = 0xB,
+        RGB = 0xC,
+        Shutter = 0xD,
+        Ramping = 0xE,
+        MultipleFunctions = 0xF,
+        Complementary = 0x10,
+        AnalogButton = 0x11,
+        PresetLevel = 0x12,
+        KeysOnly = 0x13,
+        Empty = 0x14,
+        Unknown = 0x15,
+        NccLocalNamedVar = 0x16
     }
 }

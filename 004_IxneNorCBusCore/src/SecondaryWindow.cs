@@ -29,6 +29,9 @@ namespace IxneNor.CBus.Core
         NccKeyInputSequenceManager,
         NccKeyInputKeyAssignmentOverview,
         ConfirmChannelDimmingMode,
-        GenericModal
+        GenericModal,
+        ControlTester,
+        PasteForPEDialog,
+        TurnOnDeviceStatus
     }
 }

@@ -1,5 +1,3 @@
-using ActiproSoftware.Windows.Extensions;
-
 namespace IxneNor.CBus.Services
 {
     /// <summary>
@@ -175,7 +173,7 @@ namespace IxneNor.CBus.Services
                     break;
 
                 case CommissionPasteNodeType.Network:
-                    CBusCopyData.Project.Networks.RemoveAll(x => addresses.Contains(x.Address));
+                    CBusCopyData.Project.Networks = CBusCopyData.Project.Networks.Where(x => !addresses.Contains(x.Address)).ToArray();
                     break;
 
                 case CommissionPasteNodeType.Application:

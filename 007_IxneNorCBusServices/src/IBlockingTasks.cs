@@ -18,6 +18,7 @@ namespace IxneNor.CBus.Services
         SwitchProject,
         CloseProject,
         ExitApplication,
-        CreateProject
+        CreateProject,
+        Scan
     }
 }

@@ -58,6 +58,11 @@ namespace IxneNor.CBus.Services
 
         void ClearDaliNetwork(int networkaddress, int deviceaddress, int linenumber);
 
+        /// <summary>
+        /// The gateway's live DALI network on any line (the lowest line number first).
+        /// </summary>
+        LiveDaliNetwork LookupLiveDaliNetwork(int networkaddress, int deviceaddress);
+
         LiveDaliNetwork LookupLiveDaliNetwork(int networkaddress, int deviceaddress, int linenumber);
 
         Task TryClearDaliLinesAndSession(int networkaddress, int deviceaddress);

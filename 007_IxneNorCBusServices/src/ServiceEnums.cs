@@ -19,7 +19,8 @@ namespace IxneNor.CBus.Services
         CNI,
         LORAX,
         WISER,
-        BRIDGE
+        BRIDGE,
+        SecureLocal
     }
 
     public enum DialogButton
@@ -35,7 +36,16 @@ namespace IxneNor.CBus.Services
         Save,
         Discard,
         Continue,
-        Exit
+        Exit,
+        YesNo,
+        YesNoCancel,
+        OKCancel,
+        DeleteCancel,
+        Apply,
+        // Other names callers use for the members above.
+        OkCancel = OKCancel,
+        NoAndFocus = No,
+        Center = Ok
     }
 
     /// <summary>
@@ -56,7 +66,16 @@ namespace IxneNor.CBus.Services
         Replace,
         Save,
         Discard,
-        Continue
+        Continue,
+        Apply,
+        Import,
+        // Other names callers use for the members above.
+        Primary = Yes,
+        SecondaryButton = Yes,
+        Right = Yes,
+        BottomButton3 = Yes,
+        Dialog_Result3 = Yes,
+        Tertiary = No
     }
 
     public enum DialogType
@@ -67,7 +86,9 @@ namespace IxneNor.CBus.Services
         Warning,
         Error,
         Success,
-        Safety
+        Safety,
+        // Another name callers use for Error.
+        ErrorWarningDialog = Error
     }
 
     /// <summary>

@@ -86,6 +86,26 @@ public sealed class CGateTests : IDisposable
     }
 
     [Fact]
+    public async Task DbSetThenDbGetReturnsEveryLineAndMissingPathIs401()
+    {
+        await SendAsync(new ProjectNewCommand("Db"));
+        await SendAsync(new DBCreateNetCommand(254, "Main", "cni", "127.0.0.1:10001"));
+        Assert.Equal(CommandResult.Success, (await SendAsync(new DBSetCommand("//Db/Project/Network[Address=254]/TagName", "Upstairs"))).Result);
+
+        // A multi-line 342 answer completes only on its last line, with every line kept.
+        var get = await SendAsync(new DBGetCommand("//Db/Project/Network[Address=254]"));
+        Assert.Equal(CommandResult.Success, get.Result);
+        Assert.Contains("Project/Network[1]/TagName=Upstairs", get.Data);
+        Assert.Equal(get.Response.Count, get.Data.Count);
+        Assert.True(get.Data.Count > 3);
+
+        // Callers read Failure with 401 as "nothing there".
+        var missing = await SendAsync(new DBGetCommand("//Db/Project/Network[Address=9]/TagName"));
+        Assert.Equal(CommandResult.Failure, missing.Result);
+        Assert.Equal(401, missing.ErrorCode);
+    }
+
+    [Fact]
     public async Task GroupRampArrivesOnEventConnectionAndReadsBack()
     {
         await SendAsync(new ProjectNewCommand("Home"));

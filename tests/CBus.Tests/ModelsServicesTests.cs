@@ -47,12 +47,15 @@ public class ModelsServicesTests
     }
 
     [Fact]
-    public void CopiedGroupsPasteAsGroupsWithTheirSourcePaths()
+    public void CopiedGroupsAndNetworksPasteWithSourcePathsAndRemoval()
     {
-        var paste = new CommissionPaste(CBusDataFactory.CreateGroupsDataObject("P", 254, 56, new[] { 10, 11 }));
-        Assert.Equal(CommissionPasteNodeType.Group, paste.PasteNodeType);
-        Assert.Equal("//P/254/56/10", paste.GetSourceWithFormattedText()[10]);
-        paste.RemoveAddress(new[] { 10 });
-        Assert.Equal(new[] { 11 }, paste.GetCopyAddressList());
+        var groups = new CommissionPaste(CBusDataFactory.CreateGroupsDataObject("P", 254, 56, new[] { 10, 11 }));
+        Assert.Equal(CommissionPasteNodeType.Group, groups.PasteNodeType);
+        Assert.Equal("//P/254/56/10", groups.GetSourceWithFormattedText()[10]);
+
+        var networks = new CommissionPaste(new CBusDataObject { Project = new DOProject { Name = "P", Networks = new[] { new DONetwork { Address = 254 }, new DONetwork { Address = 253 } } } });
+        Assert.Equal(CommissionPasteNodeType.Network, networks.PasteNodeType);
+        networks.RemoveAddress(new[] { 254 });
+        Assert.Equal(new[] { 253 }, networks.GetCopyAddressList());
     }
 }

@@ -10,6 +10,8 @@ namespace IxneNor.CBus.Core.Classes
     /// </summary>
     public static class BitmaskUtilities
     {
+        public const int BITMASK16_BITCOUNT = 16;
+
         /// <summary>
         /// Convert.ToByte throws OverflowException outside 0 to 255; index 0 is the least
         /// significant bit.

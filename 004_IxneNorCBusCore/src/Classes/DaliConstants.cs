@@ -390,6 +390,14 @@ namespace IxneNor.CBus.Core.Classes
         public const int DaliVirtualGroupObjectPropertiesCount = 16;
         public const int DaliVirtualGroupObjectPropertiesEnd = DaliVirtualGroupObjectPropertiesStart + DaliVirtualGroupObjectPropertiesCount; // 97;
 
+        // Group, broadcast and virtual-group indexes of a line's group table and scene trigger maps.
+        public const int MaxGroupIndex = 16;
+        public const int BroadcastIndex = 16;
+        public const int DaliGroupOffsetIndexA = 0;
+        public const int DaliVirtualGroupOffsetIndexA = 17;
+        public const int VirtGroupsToShow = 16;
+        public const int MaxSceneTriggerMapIndex = 16;
+
 
         /// <summary>
         /// These bounds are inclusive: 79 and 96 are DaliGroupObjectPropertiesEnd - 1 and

@@ -24,6 +24,10 @@ namespace IxneNor.CBus.Core.Classes
         A,
         B,
         C,
-        D
+        D,
+        Blended,
+        EmergencyOnly,
+        LogicOnly,
+        Maintained
     }
 }

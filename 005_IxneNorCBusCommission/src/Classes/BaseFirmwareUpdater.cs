@@ -5,6 +5,7 @@ namespace IxneNor.CBus.Commission.Classes
     using System.Diagnostics;
     using System.IO;
     using System.Linq;
+    using System.Security.Cryptography.X509Certificates;
     using ReactiveUI;
     using IxneNor.CBus.Core;
     using IxneNor.CBus.Models;

@@ -113,7 +113,7 @@ internal class ObservableGroupPropertyEditorControlHandler : PropertyErrorHandle
             var applicationWhereGroupIsTobeAdded = this.networkService.LookupApplication(networkAddress, applicationAddress);
             if (applicationAddress == 255 || applicationWhereGroupIsTobeAdded == null)
             {
-                _ = this.dialogService.ShowCustomDialog(CBus.Language.Common.Error, Language.Error_NoAvailableGroupAddressesCaption, Language.Error_NoApplicationAtGivenIndex, buttons: new DialogButton[] { DialogButton.Ok }, defaultButton: DialogButton.Ok, type: DialogType.Error);
+                _ = this.dialogService.ShowCustomDialog(CBus.Language.Common.Error, Language.Error_NoAvailableGroupAddressesCaption, Language.Error_NoApplicationAtGivenIndex, buttons: new DialogButton[] { DialogButton.Ok }, defaultbutton: DialogButton.Ok, icon: DialogType.Error);
                 return null;
             }
 
@@ -130,7 +130,7 @@ internal class ObservableGroupPropertyEditorControlHandler : PropertyErrorHandle
             }
             else
             {
-                _ = this.dialogService.ShowCustomDialog(CBus.Language.Common.Error, Language.Error_NoAvailableGroupAddressesCaption, Language.Error_NoAvailableGroupAddresses, buttons: new DialogButton[] { DialogButton.Ok }, defaultButton: DialogButton.Ok, type: DialogType.Error);
+                _ = this.dialogService.ShowCustomDialog(CBus.Language.Common.Error, Language.Error_NoAvailableGroupAddressesCaption, Language.Error_NoAvailableGroupAddresses, buttons: new DialogButton[] { DialogButton.Ok }, defaultbutton: DialogButton.Ok, icon: DialogType.Error);
                 return null;
             }
         }

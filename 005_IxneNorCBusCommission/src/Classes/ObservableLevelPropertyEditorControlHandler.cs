@@ -107,7 +107,7 @@ namespace IxneNor.CBus.Commission.Classes
             var level = group?.ObservableLevelsCache.Items.FirstOrDefault(x => x.Address == levelAddressToEdit);
             if (level != null)
             {
-                var editLevelWindow = new AddEditLevelWindow(isEditMode: true, level: level)
+                var editLevelWindow = new AddEditLevelWindow(iseidt: true, level: level)
                 {
                     ViewModel = new AddEditLevelViewModel(null, null, networkAddress, applicationAddress, groupaddress, level.Name),
                     Owner = parentWindow

@@ -1414,7 +1414,7 @@ namespace IxneNor.CBus.Commission.Services
                     await CGate.SendPPSetCommandAsync(session.SessionName, ppName, ppValue);
                 }
 
-                await CGate.SendPPSaveCommandAsync(session.SessionName, sourcePath);
+                await CGate.SendPPSaveCommandAsync(session.SessionName, sourcePath, string.Empty);
             }
             finally
             {

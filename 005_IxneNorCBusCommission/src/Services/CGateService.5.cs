@@ -70,7 +70,7 @@ namespace IxneNor.CBus.Commission.Services
         }
 
         /// <inheritdoc cref="ICGateService.SendDaliGetPathAndValueCommandAsync"/>
-        public async Task<(string? pathResponse, string? valueResponse)> SendDaliGetPathAndValueCommandAsync(string objectidentifier, string parameteraddress, CommandPriority priority = CommandPriority.EngineeringBackground, ulong? commandid = null)
+        public async Task<(string parameteraddress, string attributevalue)> SendDaliGetPathAndValueCommandAsync(string objectidentifier, string parameteraddress, CommandPriority priority = CommandPriority.EngineeringBackground, ulong? commandid = null)
         {
             var megaResponse = await SendResponseListDaliGetCommandAsync(objectidentifier, parameteraddress, priority, commandid);
             // Path and value lines are parsed the same way, and either can be null if it lacks

@@ -282,7 +282,7 @@ namespace IxneNor.CBus.Commission.Services
 
             // The save comes after all the sets, so the database is written once with every
             // channel's flag.
-            await cgateService.SendPPSaveCommandAsync(session.SessionName, sourceAddress);
+            await cgateService.SendPPSaveCommandAsync(session.SessionName, sourceAddress, string.Empty);
         }
 
         private void UpdateModeOverridenFlagInitialAttributesForDimmenr(BaseDIMDDX dimmer,

@@ -451,7 +451,7 @@ namespace IxneNor.CBus.Commission.Services
         /// <param name="copyEcgParams">copy specific ecg parameters</param>
         /// <returns>DelopyDaliLineJob to use</returns>
         public IxneNor.CBus.Services.Interfaces.Queue.INetworkJob CreateDeployDaliLineJob(string prjname, int networkaddr, int deviceaddr, int linenbr, int channelcount, string linename
-            , IEnumerable<(int ea, int pp, int ppval)>? copyEcgParams)
+            , IEnumerable<(int ShortAddress, int LogicalIndex, int ObjectId)>? copyEcgParams)
         {
             Log.Trace("Entered (CreateDeployDaliLineJob)");
 
@@ -467,7 +467,7 @@ namespace IxneNor.CBus.Commission.Services
                 // given, and copyProjectToNetwork is always true. The line enum is derived from
                 // linenbr, so the two always agree.
                 var job = new DeployDaliLineJob(CGate, networkservice, PropertyEditorService
-                    , prjname, networkaddr, deviceaddr, linenbr, DeployDevice, ToDaliLineEnum(linenbr), linename
+                    , prjname, networkaddr, deviceaddr, linenbr, DALI_ONLY, ToDaliLineEnum(linenbr), linename
                     , null, channelcount
                     , null, true // copyProjectToNetwork
                     , copyEcgParams
@@ -491,7 +491,7 @@ namespace IxneNor.CBus.Commission.Services
         /// <param name="copyEcgParams">copy specific ecg parameters</param>
         /// <returns>DelopyDaliLineJob to use</returns>
         public IxneNor.CBus.Services.Interfaces.Queue.INetworkJob CreateDeployDaliDevicesJob(string prjname, int networkaddr, int deviceaddr, int linenbr, IEnumerable<int>? shortAddresses, string linename, bool? copyProjectToNetwork
-            , IEnumerable<(int ea, int pp, int ppval)>? copyEcgParams)
+            , IEnumerable<(int ShortAddress, int LogicalIndex, int ObjectId)>? copyEcgParams)
         {
             Log.Trace("Entered (CreateDeployDaliDevicesJob)");
 
@@ -507,7 +507,7 @@ namespace IxneNor.CBus.Commission.Services
                 // the caller's short addresses, which may be null. copyProjectToNetwork is passed
                 // through as given.
                 var job = new DeployDaliLineJob(CGate, networkservice, PropertyEditorService
-                    , prjname, networkaddr, deviceaddr, linenbr, DeployDevice, ToDaliLineEnum(linenbr), linename
+                    , prjname, networkaddr, deviceaddr, linenbr, DALI_ONLY, ToDaliLineEnum(linenbr), linename
                     , null, null
                     , shortAddresses, copyProjectToNetwork
                     , copyEcgParams
@@ -543,7 +543,7 @@ namespace IxneNor.CBus.Commission.Services
                 // A gateway deploy carries no channel count, short addresses or ECG parameters.
                 // Only DeployGateway distinguishes it from the line and device deploys.
                 var job = new DeployDaliLineJob(CGate, networkservice, PropertyEditorService
-                    , prjname, networkaddr, deviceaddr, linenbr, DeployGateway, ToDaliLineEnum(linenbr), linename
+                    , prjname, networkaddr, deviceaddr, linenbr, EXT_ONLY, ToDaliLineEnum(linenbr), linename
                     , null, null
                     , null, copyProjectToNetwork
                     , null

@@ -14,7 +14,7 @@ namespace IxneNor.CBus.Commission.Services
         /// stored tag is "NEWUNIT". The name is based on the catalogue number, part name or tag
         /// name, depending on which fields still hold "NEWUNIT".
         /// </summary>
-        public async Task AddAndUpdateDeviceDetailsForMigration(string catalogueNumber, int networkaddress, int unitaddress)
+        public async Task MigrateDeviceNameForExistingDevice(string catalogueNumber, int networkaddress, int unitaddress)
         {            
             CheckCGateConnection();
 

@@ -632,6 +632,33 @@ namespace IxneNor.CBus.Commission.Services
             }
             finally { Log.Trace("Exited UpdatePowerSupplyForDevice"); }
         }
+
+        /// <inheritdoc />
+        public async Task<bool?> FetchCbusPowerSupplyFromDevice(int networkAddress, int unitAddress)
+        {
+            Log.Trace("Entered FetchCbusPowerSupplyFromDevice");
+            try
+            {
+                CheckCGateConnection();
+
+                // The live unit is synced, its parameters loaded into a session and the
+                // CBusPowerSupplyControl value read from it (base 16; 1 or more means on).
+                string projectName = projectservice.CurrentProject.Name;
+                await this.CGate.SendPSyncCommandAsync($"{networkAddress}/p/{unitAddress}");
+                await using var session = await this.CGate.StartDatabasePPSession(projectName, networkAddress, unitAddress);
+                await this.CGate.SendPPLoadCommand(session.SessionName, $"//{projectName}/p/{networkAddress}/{unitAddress}", false);
+                var result = await this.CGate.SendPPGetCommandAsync(session.SessionName, "CBusPowerSupplyControl");
+
+                var value = result.Count == 1 ? result.First().Value : null;
+                if (string.IsNullOrEmpty(value))
+                {
+                    return null;
+                }
+
+                return DataHelper.ConvertToInteger(value, 16) >= 1;
+            }
+            finally { Log.Trace("Exited FetchCbusPowerSupplyFromDevice"); }
+        }
     }
 
 }

@@ -58,7 +58,7 @@ namespace IxneNor.CBus.Commission.Services
             {
                 CheckCGateConnection();
                 var projectname = this.projectservice.CurrentProject.Name;
-                var sessionid = CGate.GenerateDaliSessionName(projectname, networkaddress, deviceaddress, forceNewId: true);
+                var sessionid = CGate.GenerateDaliSessionName(projectname, networkaddress, deviceaddress, isDb: true);
                 var response = await CGate.SendDaliSessionCatalogDeviceAdd(sessionid, linenumber, devicetype);
                 var deviceNames = await TryGetAllDeviceNames(networkaddress, deviceaddress);
                 var channelNames = await TryGetAllChannelNames(networkaddress, deviceaddress);
@@ -319,7 +319,7 @@ namespace IxneNor.CBus.Commission.Services
                     DALILedParams207Response ledParams = new()
                     {
                         StatusByte = 0,
-                        DimmCurve = DaliConstants.DaliDimmingCurveType.DALI_DIMM_CURVE_LOGRITHMIC.ToString()
+                        DimmCurve = DaliConstants.DaliDimmingCurveType.LOGARITHMIC.ToString()
                     };
                     string ledParamsJson = DaliJsonConvert.SerializeObject(ledParams);
                     await CGate.SendDaliSetCommandAsync(sessionid, $"{channelOid}/daliEcg/ledParams207", ledParamsJson);
@@ -388,7 +388,7 @@ namespace IxneNor.CBus.Commission.Services
                 CheckCGateConnection();
                 var projectname = this.projectservice.CurrentProject.Name;
 
-                var sessionid = CGate.GenerateDaliSessionName(projectname, networkaddress, deviceaddress, forceNewId: true);
+                var sessionid = CGate.GenerateDaliSessionName(projectname, networkaddress, deviceaddress, isDb: true);
                 // An empty oids sequence removes nothing but still saves the session and raises
                 // the change event.
                 foreach (var oid in oids)

@@ -34,7 +34,7 @@ namespace IxneNor.CBus.Commission.Services
 				CheckCGateConnection();
 
 				var selectedNode = projectservice.CurrentProject.Name;
-				var sessionId = CGate.GenerateDaliSessionName(selectedNode, networkaddress, deviceaddress, forConfiguration: true);
+				var sessionId = CGate.GenerateDaliSessionName(selectedNode, networkaddress, deviceaddress, isDb: true);
 
 				Dictionary<string, string> shortAddressToOidMap = new Dictionary<string, string>();
 

@@ -265,7 +265,7 @@ namespace IxneNor.CBus.Commission.Services
                         // Only the dimming curve comes from the project, falling back to P when
                         // the project has none; every other LED field keeps the network value.
                         dALINewLedParamsResponse207.DimmCurve =
-                            projParams.DimmCurve ?? DaliConstants.DaliDimmingCurveType.P.ToString();
+                            projParams.DimmCurve ?? DaliConstants.DaliDimmingCurveType.LOGARITHMIC.ToString();
                         var setledParams207ReponseSerialized =
                             DaliJsonConvert.SerializeObject(dALINewLedParamsResponse207);
 

@@ -12,7 +12,7 @@ namespace IxneNor.CBus.Commission.Services;
 public partial class DeviceService : BaseDataService, IDeviceService
 {
     /// <inheritdoc/>
-    public async Task MigrateDevice(string catalogueNumber, int networkaddress, int unitaddress, string partname)
+    public async Task MigrateDeviceNameDuringExtraction(string catalogueNumber, int networkaddress, int unitaddress, string partname)
     {
         CheckCGateConnection();
 

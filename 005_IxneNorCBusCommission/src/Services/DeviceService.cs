@@ -440,7 +440,7 @@ namespace IxneNor.CBus.Commission.Services
         /// A null list does nothing: no save and no event. The list is copied first so it is walked
         /// once over a fixed set.
         /// </summary>
-        public async Task DeleteDevices(int networkaddress, IEnumerable<(int unitaddress, bool isdali)> unitaddresses)
+        public async Task DeleteDevices(int networkaddress, IEnumerable<(int UnitAddress, bool IsGroup)> unitaddresses)
         {
             if (unitaddresses == null)
                 return;

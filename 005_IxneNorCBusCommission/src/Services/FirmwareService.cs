@@ -15,6 +15,7 @@ namespace IxneNor.CBus.Commission.Services
     using IxneNor.CBus.Commission.ViewModels;
     using IxneNor.CBus.Models;
     using IxneNor.CBus.Services;
+    using static IxneNor.CBus.Core.Interactions;
     /// <summary>
     /// Keeps the observable cache of upgradable devices, detects them through WMI queries on HID
     /// entities and serial ports, and refuses project close while any device is upgrading.
@@ -379,7 +380,7 @@ namespace IxneNor.CBus.Commission.Services
             }
             throw new ArgumentException($"VID {vid} and PID {pid} is not a recognised key input mode");
         }
-        private void HandleProjectIsClosing(InteractionContext<Unit, ProjectClosingNotification> interaction)
+        private void HandleProjectIsClosing(IInteractionContext<Unit, ProjectClosingNotification> interaction)
         {
             this.Log.Info("Checking for active firmware updates in response to application close request");
             // Output is set only while an upgrade runs, and it refuses the close. Otherwise the
@@ -496,7 +497,7 @@ namespace IxneNor.CBus.Commission.Services
         {
             var edlt = this.GetSerialDeviceInfoFromWMI(vid, pid) ?? throw new Exception("Could not locate eDLT device");
             this.Log.Debug(edlt.ToString());
-            return new EdltFirmwareDeviceViewModel(null, null)
+            return new EdltFirmwareDeviceViewModel(dialog: null, scheduler: null)
             {
                 DeviceInstanceId = deviceid,
                 Description = edlt.Description,

@@ -106,7 +106,7 @@ namespace IxneNor.CBus.Commission.Services
             livenetwork.DeviceCount = 0;
 
             // A new channel for each scan, because the previous one may already be completed.
-            livenetwork.ScanActionChannel = Channel.CreateUnbounded<Func<Task>>();
+            livenetwork.ScanActionChannel = System.Threading.Channels.Channel.CreateUnbounded<Func<Task>>();
             // The runner starts before the command is sent, so progress lines that arrive while
             // the command runs are handled one at a time, in arrival order, on the thread pool.
             livenetwork.ScanTaskDisposable = Scheduler.Schedule(schedulerservice.ThreadPool, async () => await ScanRunnerAsync(livenetwork));
@@ -1311,7 +1311,7 @@ namespace IxneNor.CBus.Commission.Services
             livedalinetwork.DeviceCount = 0;
 
             // A new channel for each scan, because the previous one may already be completed.
-            livedalinetwork.ScanActionChannel = Channel.CreateUnbounded<Func<Task>>();
+            livedalinetwork.ScanActionChannel = System.Threading.Channels.Channel.CreateUnbounded<Func<Task>>();
 
             livedalinetwork.ScanTaskDisposable = Scheduler.Schedule(this.schedulerservice.ThreadPool, async () => await this.ScanRunnerDaliAsync(livedalinetwork));
 
@@ -1842,6 +1842,18 @@ namespace IxneNor.CBus.Commission.Services
             }
 
             Log.Trace("Exited (CheckDaliScanComplete)");
+        }
+
+        /// <summary>
+        /// The gateway's live DALI network, whichever line it was made for (the lowest line
+        /// first); null when the gateway has none.
+        /// </summary>
+        public LiveDaliNetwork LookupLiveDaliNetwork(int networkaddress, int deviceaddress)
+        {
+            return livedalinetworks.Items
+                .Where(x => x.NetworkAddress == networkaddress && x.Address == deviceaddress)
+                .OrderBy(x => x.LineNumber)
+                .FirstOrDefault();
         }
 
         public LiveDaliNetwork LookupLiveDaliNetwork(int networkaddress, int deviceaddress, int linenumber)

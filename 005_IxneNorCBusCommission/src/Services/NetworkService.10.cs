@@ -14,6 +14,7 @@ using DynamicData.Binding;
 using Flurl.Http;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;
+using Group = IxneNor.CBus.Models.Group;
 
 namespace IxneNor.CBus.Commission.Services
 {
@@ -361,6 +362,8 @@ namespace IxneNor.CBus.Commission.Services
             }
         }
 
+        // Called nowhere; from another version of NetworkService (needs members that no part holds).
+#if OTHER_VERSION
         /// <summary>
         /// Loads the devices of one application and hands them to the application model in one
         /// update.
@@ -449,7 +452,10 @@ namespace IxneNor.CBus.Commission.Services
                 Log.Trace($"Exited LoadDevicesAsync {networkindex}, {app.Address}");
             }
         }
+#endif
 
+        // Called nowhere; from another version of NetworkService (needs members that no part holds).
+#if OTHER_VERSION
         /// <summary>
         /// Loads the channels of one device, applies them on the dispatcher, and only then loads
         /// each channel's sub-channels and custom properties. Those children therefore attach to
@@ -545,7 +551,10 @@ namespace IxneNor.CBus.Commission.Services
                 Log.Trace($"Exited LoadChannels {networkindex}, {app.Address}, {lookupdevice.Address}");
             }
         }
+#endif
 
+        // Called nowhere; from another version of NetworkService (needs members that no part holds).
+#if OTHER_VERSION
         /// <summary>
         /// Loads the sub-channels of one channel and then reads the switch state of each one.
         /// </summary>
@@ -675,8 +684,11 @@ namespace IxneNor.CBus.Commission.Services
                 Log.Trace($"Exited LoadSubchannels {networkindex}, {app.Address}, {lookupdevice.Address}, {channel.Address}");
             }
         }
+#endif
 
 
+        // Called nowhere; from another version of NetworkService (needs members that no part holds).
+#if OTHER_VERSION
         /// <summary>
         /// Reads the key/value custom properties of one channel, collapsing entries that share a
         /// key.
@@ -810,7 +822,10 @@ namespace IxneNor.CBus.Commission.Services
                 Log.Trace($"Exited LoadCustomPropertiesForChannelAsync {networkindex}, {app.Address}, {lookupdevice.Address}, {lookupchannel.Address}");
             }
         }
+#endif
 
+        // Called nowhere; from another version of NetworkService (needs members that no part holds).
+#if OTHER_VERSION
         /// <summary>
         /// Reads only the II1 value of one sub-channel and writes its State directly on the passed
         /// object, without going through the dispatcher.
@@ -888,7 +903,10 @@ namespace IxneNor.CBus.Commission.Services
                 Log.Trace($"Exited LoadPropertiesForSubchannelAsync {networkindex}, {app.Address}, {lookupdevice.Address}, {lookupchannel.Address}, {lookupsubchannel.Address}");
             }
         }
+#endif
 
+        // Called nowhere; from another version of NetworkService (needs members that no part holds).
+#if OTHER_VERSION
         /// <summary>
         /// Reads the clock-data device address and channel unit address, with isDownloadingData set
         /// around the two reads.
@@ -904,7 +922,10 @@ namespace IxneNor.CBus.Commission.Services
 
             await Task.Run(() => isDownloadingData = false);
         }
+#endif
 
+        // Called nowhere; from another version of NetworkService (needs members that no part holds).
+#if OTHER_VERSION
         /// <summary>
         /// Joins every device of the application on unit addresses 0 to 31. Failures are logged,
         /// not rethrown, so callers always see the task complete.
@@ -947,7 +968,10 @@ namespace IxneNor.CBus.Commission.Services
                 return;
             }
         }
+#endif
 
+        // Called nowhere; from another version of NetworkService (needs members that no part holds).
+#if OTHER_VERSION
         /// <summary>
         /// Reads only the UnitAddress of one channel and writes it directly onto the passed
         /// channel.
@@ -1003,6 +1027,7 @@ namespace IxneNor.CBus.Commission.Services
                 Log.Trace($"Exited LoadPropertiesForChannelAsync");
             }
         }
+#endif
 
         #region Set AppData
 
@@ -1013,6 +1038,8 @@ namespace IxneNor.CBus.Commission.Services
         #endregion
 
         #region CGate Commands
+        // Called nowhere; from another version of NetworkService (needs members that no part holds).
+#if OTHER_VERSION
         /// <summary>
         /// The type text is passed through unchanged, after the connection check.
         /// </summary>
@@ -1022,6 +1049,7 @@ namespace IxneNor.CBus.Commission.Services
 
             await CGate.SendAppPtopCommandAsync(networkaddress, applicationaddress, type);
         }
+#endif
         #endregion
     }
 }

@@ -53,9 +53,9 @@ namespace IxneNor.CBus.Commission.Services
                     // The custom properties node is created first if needed. The path it returns
                     // is then the target of the set call below, so these two calls must stay in
                     // this order.
-                    var custompropertiespath = await this._TryCreateCustomPropertiesAsync(query: $"//{ProjectName}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]/Device[Address={deviceaddress}]/Channel[Address={channeladdress}]");
+                    var custompropertiespath = await this._TryCreateCustomPropertiesAsync(parentpath: $"//{ProjectName}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]/Device[Address={deviceaddress}]/Channel[Address={channeladdress}]");
                     var timeoutcustomprop = new IxneNor.CBus.Models.CustomProperty("TimeoutPeriod", timeout);
-                    custompropertiespath = await this._TrySetCustomPropertyNameValueAsync(timeoutcustomprop, customproperties: custompropertiespath);
+                    custompropertiespath = await this._TrySetCustomPropertyNameValueAsync(timeoutcustomprop, custompropertiespath: custompropertiespath);
                     // The project is saved before the cached channels are reloaded.
                     await this.CGate.SendProjectSaveAsync(ProjectName);
                     // Channels are reloaded only when the application is already known to the
@@ -112,9 +112,9 @@ namespace IxneNor.CBus.Commission.Services
                 var channelExists = lookupchannel is object;
                 if (channelExists)
                 {
-                    var custompropertiespath = await this._TryCreateCustomPropertiesAsync(query: $"//{ProjectName}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]/Device[Address={deviceaddress}]/Channel[Address={channeladdress}]");
+                    var custompropertiespath = await this._TryCreateCustomPropertiesAsync(parentpath: $"//{ProjectName}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]/Device[Address={deviceaddress}]/Channel[Address={channeladdress}]");
                     var unitcodecustomprop = new IxneNor.CBus.Models.CustomProperty("UnitCode", unitcode);
-                    custompropertiespath = await this._TrySetCustomPropertyNameValueAsync(unitcodecustomprop, customproperties: custompropertiespath);
+                    custompropertiespath = await this._TrySetCustomPropertyNameValueAsync(unitcodecustomprop, custompropertiespath: custompropertiespath);
                     await this.CGate.SendProjectSaveAsync(ProjectName);
                     if (this.LookupApplication(networkaddress, applicationaddress) is not null)
                     {
@@ -152,7 +152,7 @@ namespace IxneNor.CBus.Commission.Services
                 throw new System.ArgumentNullException(nameof(groupaddresses));
             }
 
-            var maxgroupaddress = IxneNor.CBus.Core.CBusConstants.GetMaxGroupAddressPerApplication(application: applicationaddress);
+            var maxgroupaddress = IxneNor.CBus.Core.CBusConstants.GetMaxGroupAddressPerApplication(applicationAddress: applicationaddress);
             foreach (var groupaddress in groupaddresses)
             {
                 if (groupaddress < 0 || groupaddress > maxgroupaddress)
@@ -227,9 +227,9 @@ namespace IxneNor.CBus.Commission.Services
             try
             {
                 this.CheckCGateConnection();
-                var response = await this.CGate.SendDBGetArrayCommandAsync(query: $"//{projectname}/Project/Network[Address={networkaddress}]/Application");
+                var response = await this.CGate.SendDBGetArrayCommandAsync(parameteraddress: $"//{projectname}/Project/Network[Address={networkaddress}]/Application");
                 var applications = new System.Collections.Generic.Dictionary<string, IxneNor.CBus.Models.Application>();
-                this.MapResponseToApplications(response, applications);
+                MapResponseToApplications(response, applications);
                 if (sourceapplicationaddresses.Any())
                 {
                     // The filter is deferred, so it runs each time the caller enumerates the
@@ -265,7 +265,7 @@ namespace IxneNor.CBus.Commission.Services
             }
 
             sourcegroupsaddresses ??= System.Array.Empty<int>();
-            var maxgroupaddress = IxneNor.CBus.Core.CBusConstants.GetMaxGroupAddressPerApplication(application: applicationaddress);
+            var maxgroupaddress = IxneNor.CBus.Core.CBusConstants.GetMaxGroupAddressPerApplication(applicationAddress: applicationaddress);
 
             foreach (var groupaddress in sourcegroupsaddresses)
             {
@@ -278,9 +278,9 @@ namespace IxneNor.CBus.Commission.Services
             try
             {
                 this.CheckCGateConnection();
-                var response = await this.CGate.SendDBGetArrayCommandAsync(query: $"//{projectname}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]/Group");
+                var response = await this.CGate.SendDBGetArrayCommandAsync(parameteraddress: $"//{projectname}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]/Group");
                 var groups = new System.Collections.Generic.Dictionary<string, IxneNor.CBus.Models.Group>();
-                this.MapResponseToGroups(response, groups);
+                MapResponseToGroups(response, groups);
                 if (sourcegroupsaddresses.Any())
                 {
                     return groups.Values.Where(x => sourcegroupsaddresses.Contains(x.Address));
@@ -347,7 +347,7 @@ namespace IxneNor.CBus.Commission.Services
 
             // Source addresses and remapped addresses are all checked against the destination
             // application's maximum, not the source application's.
-            var maxgroupaddress = IxneNor.CBus.Core.CBusConstants.GetMaxGroupAddressPerApplication(application: applicationaddress);
+            var maxgroupaddress = IxneNor.CBus.Core.CBusConstants.GetMaxGroupAddressPerApplication(applicationAddress: applicationaddress);
             foreach (var sourceaddress in sourcegroupsaddresses)
             {
                 if (sourceaddress < 0 || sourceaddress > maxgroupaddress)
@@ -611,7 +611,7 @@ namespace IxneNor.CBus.Commission.Services
                 throw new System.ArgumentOutOfRangeException(nameof(applicationaddress), applicationaddress, $"{nameof(applicationaddress)} should be within {0} and {254}");
             }
 
-            var maxgroupaddress = IxneNor.CBus.Core.CBusConstants.GetMaxGroupAddressPerApplication(application: applicationaddress);
+            var maxgroupaddress = IxneNor.CBus.Core.CBusConstants.GetMaxGroupAddressPerApplication(applicationAddress: applicationaddress);
             if (groupaddress < 0 || groupaddress > maxgroupaddress)
             {
                 throw new System.ArgumentOutOfRangeException(nameof(groupaddress), groupaddress, $"{nameof(groupaddress)} should be within {0} and {maxgroupaddress}");
@@ -620,7 +620,7 @@ namespace IxneNor.CBus.Commission.Services
             try
             {
                 this.CheckCGateConnection();
-                var response = await this.CGate.SendDBGetCommandAsync(query: $"//{ProjectName}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]/Group[Address={groupaddress}]");
+                var response = await this.CGate.SendDBGetCommandAsync(parameteraddress: $"//{ProjectName}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]/Group[Address={groupaddress}]");
                 // Only the key whose property name is "OID" is used from the response.
                 var groupPathKey = response.Keys.FirstOrDefault(key => RegexApplicationGroupPath.Match(key).Groups["propertyname"].Value == "OID");
                 var groupOid = response[groupPathKey];
@@ -632,7 +632,7 @@ namespace IxneNor.CBus.Commission.Services
                 }
 
                 var grouppath = "//" + ProjectName + "/!" + groupOid;
-                await this.CGate.SendDBSetCommandAsync(path: grouppath + "/TagName", value: updatedName);
+                await this.CGate.SendDBSetCommandAsync(parameteraddress: grouppath + "/TagName", value: updatedName);
                 await this.CGate.SendProjectSaveAsync(ProjectName);
                 // Groups are reloaded only when both the network and the application are already
                 // in the cache.
@@ -679,17 +679,17 @@ namespace IxneNor.CBus.Commission.Services
             try
             {
                 this.CheckCGateConnection();
-                var response = await this.CGate.SendDBGetCommandAsync(query: $"//{ProjectName}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]/Group[Address={groupaddress}]");
+                var response = await this.CGate.SendDBGetCommandAsync(parameteraddress: $"//{ProjectName}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]/Group[Address={groupaddress}]");
                 var lookupgroup = this.LookupGroup(networkaddress, applicationaddress, groupaddress);
                 var groupExists = lookupgroup is object;
                 // When the group is not in the lookup, nothing is written or saved. The cached
                 // groups are still reloaded below.
                 if (groupExists)
                 {
-                    var custompropertiespath = await this._TryCreateCustomPropertiesAsync(query: $"//{ProjectName}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]/Group[Address={groupaddress}]");
+                    var custompropertiespath = await this._TryCreateCustomPropertiesAsync(parentpath: $"//{ProjectName}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]/Group[Address={groupaddress}]");
                     // The timing is stored as its decimal string, for example 120 becomes "120".
                     var dttcustomprop = new IxneNor.CBus.Models.CustomProperty("DTT", dtt.ToString());
-                    custompropertiespath = await this._TrySetCustomPropertyNameValueAsync(dttcustomprop, customproperties: custompropertiespath);
+                    custompropertiespath = await this._TrySetCustomPropertyNameValueAsync(dttcustomprop, custompropertiespath: custompropertiespath);
                     await this.CGate.SendProjectSaveAsync(ProjectName);
                 }
 

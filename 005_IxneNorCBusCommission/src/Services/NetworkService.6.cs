@@ -82,8 +82,8 @@ public partial class NetworkService : BaseDataService, INetworkService
                 // This is null when the group has no CustomProperties, and that null is passed on
                 // to _CreateGroupAsync.
                 var customs = group.CustomProperties?.ObservableCustomPropertiesCache.Items;
-                string grouppath = await this._CreateGroupAsync(network: networkaddress,
-                                                                appladdr: applicationaddress,
+                string grouppath = await this._CreateGroupAsync(networkaddress: networkaddress,
+                                                                applicationaddress: applicationaddress,
                                                                 group.Address,
                                                                 group.Name,
                                                                 customs);
@@ -1007,11 +1007,11 @@ public partial class NetworkService : BaseDataService, INetworkService
                     continue;
                 }
 
-                await this._CreateLevelAsync(network: networkaddress,
-                                             appladdr: applicationaddress,
-                                             groupaddr: groupaddress,
-                                             laddr: level.Address,
-                                             tagname: level.Name);
+                await this._CreateLevelAsync(networkaddress: networkaddress,
+                                             applicationaddress: applicationaddress,
+                                             groupaddress: groupaddress,
+                                             leveladdress: level.Address,
+                                             name: level.Name);
                 saverequired = true;
             }
 

@@ -63,9 +63,9 @@ namespace IxneNor.CBus.Commission.Services
                     // For an existing device the path is built from the addresses, and its TagName
                     // is overwritten with device.Name.
                     devicepath = $"//{ProjectName}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]/Device[Address={device.Address}]";
-                    _ = await CGate.SendDBSetCommandAsync($"{devicepath}/TagName", device.Name);
+                    await CGate.SendDBSetCommandAsync($"{devicepath}/TagName", device.Name);
                     var customs = device.CustomProperties.ObservableCustomPropertiesCache.Items;
-                    _ = await _TryCreateMultipleCustomProperties(customs, devicepath);
+                    await _TryCreateMultipleCustomProperties(customs, devicepath);
                 }
                 foreach (var channel in channels)
                 {
@@ -111,13 +111,13 @@ namespace IxneNor.CBus.Commission.Services
                         foreach (int channeladdress in channeladdresses)
                         {
                             string channelpath = $"//{ProjectName}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]/Device[Address={deviceaddress}]/Channel[Address={channeladdress}]";
-                            _ = await CGate.SendDBDeleteCommandAsync(channelpath);
+                            await CGate.SendDBDeleteCommandAsync(channelpath);
                         }
                     }
                     else
                     {
                         string devicepath = $"//{ProjectName}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]/Device[Address={deviceaddress}]";
-                        _ = await CGate.SendDBDeleteCommandAsync(devicepath);
+                        await CGate.SendDBDeleteCommandAsync(devicepath);
                     }
                 }
 
@@ -400,7 +400,7 @@ namespace IxneNor.CBus.Commission.Services
                 foreach (var item in itemstoupdate)
                 {
                     var path = "//" + ProjectName + "/!" + item.Oid;
-                    _ = await CGate.SendDBSetCommandAsync($"{path}/TagName", item.Name);
+                    await CGate.SendDBSetCommandAsync($"{path}/TagName", item.Name);
                 }
                 await CGate.SendProjectSaveAsync(ProjectName);
                 // The application is reloaded only if the sub-channel is still found after the
@@ -444,7 +444,7 @@ namespace IxneNor.CBus.Commission.Services
                         foreach (int subchanneladdress in subchanneladdresses)
                         {
                             string subchannelpath = $"{channelpath}/SubChannel[Address={subchanneladdress}]";
-                            _ = await CGate.SendDBDeleteCommandAsync(subchannelpath);
+                            await CGate.SendDBDeleteCommandAsync(subchannelpath);
                         }
                     }
                     else
@@ -455,11 +455,11 @@ namespace IxneNor.CBus.Commission.Services
                             var excesschannels = device.ObservableChannelsCache.Items.Select((x) => x.Address).Except(new[] { channeladdress });
                             if (excesschannels != null && excesschannels.Any())
                             {
-                                _ = await CGate.SendDBDeleteCommandAsync(channelpath);
+                                await CGate.SendDBDeleteCommandAsync(channelpath);
                             }
                             else
                             {
-                                _ = await CGate.SendDBDeleteCommandAsync(devicepath);
+                                await CGate.SendDBDeleteCommandAsync(devicepath);
                             }
                         }
                     }

@@ -370,7 +370,7 @@ namespace IxneNor.CBus.Commission.Services
             try
             {
                 customs ??= new List<CustomProperty>();
-                string groupoid = await CGate.SendDBAddCommandAsync(objectpath: $"{networkaddress}/{applicationaddress}", type: "Group");
+                string groupoid = await CGate.SendDBAddCommandAsync(dbaddress: $"{networkaddress}/{applicationaddress}", elementname: "Group");
                 string grouppath = "//" + ProjectName + "/!" + groupoid;
                 await CGate.SendDBSetCommandAsync(grouppath + "/Address", groupaddress.ToString());
                 await CGate.SendDBSetCommandAsync(grouppath + "/TagName", name);
@@ -395,7 +395,7 @@ namespace IxneNor.CBus.Commission.Services
 
             try
             {
-                string leveloid = await CGate.SendDBAddSafeCommandAsync(objectpath: $"{networkaddress}/{applicationaddress}/{groupaddress}", type: "Level", address: leveladdress.ToString(), tagname: name);
+                string leveloid = await CGate.SendDBAddSafeCommandAsync(dbaddress: $"{networkaddress}/{applicationaddress}/{groupaddress}", elementname: "Level", elementaddress: leveladdress.ToString(), tagname: name);
 
                 if (leveloid != null)
                 {
@@ -421,7 +421,7 @@ namespace IxneNor.CBus.Commission.Services
             try
             {
                 customs ??= new List<CustomProperty>();
-                string deviceoid = await CGate.SendDBAddCommandAsync(objectpath: $"{networkaddress}/{applicationaddress}", type: "Device");
+                string deviceoid = await CGate.SendDBAddCommandAsync(dbaddress: $"{networkaddress}/{applicationaddress}", elementname: "Device");
                 string devicepath = "//" + ProjectName + "/!" + deviceoid;
                 await CGate.SendDBSetCommandAsync(devicepath + "/Address", deviceaddress.ToString());
                 await CGate.SendDBSetCommandAsync(devicepath + "/TagName", name);
@@ -454,7 +454,7 @@ namespace IxneNor.CBus.Commission.Services
                              $"/Device[Address={deviceaddress}]";
 
                 customs ??= new List<CustomProperty>();
-                string channeloid = await CGate.SendDBAddCommandAsync(objectpath: devicePath, type: "Channel");
+                string channeloid = await CGate.SendDBAddCommandAsync(dbaddress: devicePath, elementname: "Channel");
                 string channelpath = "//" + ProjectName + "/!" + channeloid;
                 await CGate.SendDBSetCommandAsync(channelpath + "/Address", channeladdress.ToString());
                 await CGate.SendDBSetCommandAsync(channelpath + "/TagName", name);
@@ -485,7 +485,7 @@ namespace IxneNor.CBus.Commission.Services
                     channelPath = $"//{ProjectName}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]" +
                              $"/Device[Address={deviceaddress}]/Channel[Address={channeladdress}]";
                 customs ??= new List<CustomProperty>();
-                string subchanneloid = await CGate.SendDBAddCommandAsync(objectpath: channelPath, type: "SubChannel");
+                string subchanneloid = await CGate.SendDBAddCommandAsync(dbaddress: channelPath, elementname: "SubChannel");
                 string subchannelpath = "//" + ProjectName + "/!" + subchanneloid;
                 await CGate.SendDBSetCommandAsync(subchannelpath + "/Address", subchanneladdress.ToString());
                 await CGate.SendDBSetCommandAsync(subchannelpath + "/TagName", name);

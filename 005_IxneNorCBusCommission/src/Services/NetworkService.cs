@@ -214,7 +214,7 @@ namespace IxneNor.CBus.Commission.Services
 
                     if (networkdata != null)
                     {
-                        interfacestate = networkdata.InterfaceState.ParseNetworkInterfaceState();
+                        interfacestate = CGateUtilities.ParseNetworkInterfaceState(networkdata.InterfaceState);
                     }
 
                     var displaynetworkpath = string.Empty;

@@ -14,6 +14,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using Splat;
+using static IxneNor.CBus.Core.Interactions;
 
 namespace IxneNor.CBus.Commission.Services
 {

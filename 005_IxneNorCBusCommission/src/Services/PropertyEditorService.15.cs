@@ -199,6 +199,8 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
         Log.Trace("Exited SaveDaliChannelNetworkObjectAsync");
     }
 
+    // Another version of SaveDaliChannelNetworkObjectAsync_DeployNetworkDaliDevice; the one built is in PropertyEditorService.4.cs.
+#if OTHER_VERSION
     async Task
         SaveDaliChannelNetworkObjectAsync_DeployNetworkDaliDevice(string projectname, int networkaddress,
             int deviceaddress,
@@ -337,7 +339,10 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
 
         Log.Trace("Exited (SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync)");
     }
+#endif
 
+    // Another version of SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync; the one built is in PropertyEditorService.4.cs.
+#if OTHER_VERSION
     async Task SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync(string projectname,
         int networkaddress,
         int deviceaddress, DaliDevice daliDevice)
@@ -411,7 +416,10 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
             }
         }, schedulerService.Dispatcher);
     }
+#endif
 
+    // Called only by the other-version SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync below; needs NetworkDiscoveryService and NetworkEditorHelper, which no part holds.
+#if OTHER_VERSION
     /// <summary>
     /// Backs up the extract file for this line and short address, then reloads the project
     /// networks. Returns whether the extract file exists afterwards.
@@ -446,7 +454,10 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
             succeeded = false;
         return succeeded;
     }
+#endif
 
+    // Called nowhere; from another version (needs IPropertyEditorObject.GetModifiedProperties, which no part holds).
+#if OTHER_VERSION
     public async Task<bool> SaveDALIRangeAsync(IPropertyEditorObject device, PropertyEditorSaveArgs args)
     {
         Log.Trace("Entered");
@@ -493,4 +504,5 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
         // Reached only after the outer catch has logged an error.
         return false;
     }
+#endif
 }

@@ -18,6 +18,7 @@ using System.Windows;
 using System.Windows.Controls;
 using PropertyEditor_Language = IxneNor.CBus.Language.PropertyEditor;
 using Common_Language = IxneNor.CBus.Language.Common;
+using Application = System.Windows.Application;
 
 namespace IxneNor.CBus.Commission.Services;
 
@@ -442,6 +443,31 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
         finally
         {
             IsBusy = false;
+        }
+    }
+
+    /// <summary>
+    /// Reloads a device's live status: the unit is synced, then its attributes and parameter
+    /// attributes are read and handed to the device, as CancelChangesAsync does.
+    /// </summary>
+    private async Task UpdateCBusDeviceStatus(CBusDevice cbusDevice, int networkAddress, int unitAddress, bool isNetworkDevice)
+    {
+        cbusDevice.IsStatusUpdating = true;
+        try
+        {
+            var unitPath = $"{networkAddress}/p/{unitAddress}";
+            await CGate.SendPSyncCommandAsync(unitPath);
+            var attributes = await CGate.SendGetCommandAsync(unitPath, "*");
+            var appvars = await deploymentQueueService.ReadPPAttributesAsync(cbusDevice.CurrentProjectName, networkAddress, unitAddress, null);
+            cbusDevice.UpdateStatus(attributes, appvars, !isNetworkDevice);
+        }
+        catch (IxneNor.CBus.CGate.CommandApi.CommandException ex)
+        {
+            Log.Error(ex);
+        }
+        finally
+        {
+            cbusDevice.IsStatusUpdating = false;
         }
     }
 

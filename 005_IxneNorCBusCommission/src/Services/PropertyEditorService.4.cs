@@ -114,6 +114,8 @@ namespace IxneNor.CBus.Commission.Services
             return true;
         }
 
+        // Another version of SaveCBusDeviceObjectAsync; the one built is in PropertyEditorService.14.cs.
+#if OTHER_VERSION
         /// <summary>
         /// Saves one C-Bus device. The unsaved parameter-page warning comes first, and answering No
         /// writes nothing and returns false. With no local modifications the device is skipped and
@@ -261,6 +263,7 @@ namespace IxneNor.CBus.Commission.Services
 
             return isAllSaveSuccess;
         }
+#endif
 
         private async Task<bool> SaveCBusDeviceGroupObjectAsync(IPropertyEditorObject deviceGroup, PropertyEditorSaveArgs args)
         {
@@ -584,6 +587,8 @@ namespace IxneNor.CBus.Commission.Services
             return namesetserialised;
         }
 
+        // Another version of SaveDaliChannelObjectAsync; the one built is in PropertyEditorService.16.cs.
+#if OTHER_VERSION
         /// <summary>
         /// Only integer keys in LocallyModifiedProps are DALI channel edits; keys of other types
         /// are ignored. Local changes are applied after either path returns, and false is returned
@@ -615,7 +620,10 @@ namespace IxneNor.CBus.Commission.Services
 
             return isAllSaveSuccess;
         }
+#endif
 
+        // Another version of SaveDaliChannelNetworkObjectAsync; the one built is in PropertyEditorService.15.cs.
+#if OTHER_VERSION
         /// <summary>
         /// Expects Parent to be the DALI network, Parent.Parent the device and Parent.Parent.Parent
         /// the Project. With no named project, nothing is written or queued, although the caller
@@ -712,6 +720,7 @@ namespace IxneNor.CBus.Commission.Services
                 }
             }
         }
+#endif
 
         private async Task SaveDaliChannelNetworkObjectAsync_DeployNetworkDaliDevice(
             string projectname,

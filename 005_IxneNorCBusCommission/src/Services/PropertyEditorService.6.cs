@@ -180,7 +180,7 @@ namespace IxneNor.CBus.Commission.Services
         /// Edits are cleared only when something is modified. The first object's network address
         /// and project name are used for the whole clear.
         /// </summary>
-        private async Task HandleProjectIsClosing(InteractionContext<System.Reactive.Unit, ProjectClosingNotification> interaction)
+        private async Task HandleProjectIsClosing(IInteractionContext<System.Reactive.Unit, ProjectClosingNotification> interaction)
         {
             try
             {
@@ -191,7 +191,7 @@ namespace IxneNor.CBus.Commission.Services
                         if (dataobjects.Items.Any())
                         {
                             var firstDataObject = dataobjects.Items.First();
-                            await ClearObjectsAsync(new PropertyEditorSaveArgs(networkaddress: firstDataObject.NetworkAddress, projectname: firstDataObject.CurrentProjectName));
+                            await ClearObjectsAsync(new PropertyEditorSaveArgs(network: firstDataObject.NetworkAddress, projectName: firstDataObject.CurrentProjectName));
                         }
                     }
                 }
@@ -243,6 +243,6 @@ namespace IxneNor.CBus.Commission.Services
         /// </summary>
         private void UpdateIsModified(IReadOnlyCollection<BasePropertyEditorObject> modified) => IsModified = modified.Any(x => x.IsModified);
 
-        private async Task OnProjectIsClosingAsync(InteractionContext<System.Reactive.Unit, ProjectClosingNotification> interaction) { await HandleProjectIsClosing(interaction);}
+        private async Task OnProjectIsClosingAsync(IInteractionContext<System.Reactive.Unit, ProjectClosingNotification> interaction) { await HandleProjectIsClosing(interaction);}
     }
 }

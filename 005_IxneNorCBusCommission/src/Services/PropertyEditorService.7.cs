@@ -25,6 +25,8 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
 {
     #region Save
 
+    // Called nowhere; from another version (needs DeployObjectAsync, ILiveNetworkService.LookupLiveDevice and CBusDevice.Project, which no part holds).
+#if OTHER_VERSION
     public Task SaveNetworkObjectAsync(IPropertyEditorObject device)
     {
         var cbusdevice = device as CBusDevice;
@@ -68,7 +70,10 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
                 RaisePropertyEditorSaved(device);
         });
     }
+#endif
 
+    // Called nowhere (callers use the PropertyEditorService.4.cs overload); from another version (needs ILiveNetworkService.LookupLiveDevice, which no part holds).
+#if OTHER_VERSION
     public Task SaveDaliChannelNetworkObjectAsync(IPropertyEditorObject device,
         IDictionary<string, object> attributes)
     {
@@ -173,6 +178,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
 
         return Task.CompletedTask;
     }
+#endif
 
     #endregion
 
@@ -188,7 +194,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
 
         var networkAddress = cbusDevice.NetworkAddress;
         var unitAddress = cbusDevice.UnitAddress;
-        var existOnNetwork = cgate.TryGetActiveDevice(networkAddress, unitAddress, out _);
+        var existOnNetwork = liveNetworkService.LookupLiveNetwork(networkAddress)?.LiveDevices.Items.Any(x => x.Address == unitAddress) == true;
         // Devices known to the network reload their live status; project-only devices are only
         // reset again on the dispatcher.
         return Task.WhenAll(
@@ -208,7 +214,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
                 // The PSync must finish before the get, so the attributes read reflect a freshly
                 // cleared status.
                 await CGate.SendPSyncCommandAsync(unitPath);
-                var attributes = await CGate.SendGetCommandAsync(unitPath);
+                var attributes = await CGate.SendGetCommandAsync(unitPath, "*");
 
                 // checkExist on network
                 if (cbusDevice.IsNetworkDevice || existOnNetwork ||
@@ -216,7 +222,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
                 {
                     var appvars =
                         await deploymentQueueService.ReadPPAttributesAsync(cbusDevice.CurrentProjectName, networkAddress,
-                            unitAddress);
+                            unitAddress, null);
 
                     // Since the status is cleared from loading, we don't need to smart clear it
                     cbusDevice.UpdateStatus(attributes, appvars, false);

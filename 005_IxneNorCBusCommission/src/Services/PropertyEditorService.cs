@@ -83,6 +83,9 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
                 SaveIsEnabled = IsModified;
             });
 
+        // Another version of the closing handler (a save check with another CheckIfModifiedAndSaveChanges);
+        // the handler registered is HandleProjectIsClosing (PropertyEditorService.6.cs).
+#if OTHER_VERSION
         // SetOutput is called only after the save check has finished, so the project close waits
         // for the installer's answer and any save.
         Interactions.ProjectIsClosing.RegisterHandler(async interaction =>
@@ -91,6 +94,9 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
             await CheckIfModifiedAndSaveChanges(new(), true);
             interaction.SetOutput();
         });
+#else
+        Interactions.ProjectIsClosing.RegisterHandler(HandleProjectIsClosing);
+#endif
     }
 
     public async Task ClearObjectsAsync(PropertyEditorSaveArgs args)
@@ -150,7 +156,9 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
                     Common.Error,
                     PropertyEditor.OperationFailed,
                     PropertyEditor.Error_ClearingPropertyEditor,
-                    new DialogButton[] { DialogButton.Ok });
+                    new DialogButton[] { DialogButton.Ok },
+                    DialogButton.Ok,
+                    DialogType.Error);
             }
         }
     }
@@ -481,6 +489,17 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
     {
         get => this.secondarysaveisenabled;
         private set => this.RaiseAndSetIfChanged(ref this.secondarysaveisenabled, value);
+    }
+
+    private bool saveisenabled;
+
+    /// <summary>
+    /// Whether the shown objects can be saved; follows IsModified.
+    /// </summary>
+    public bool SaveIsEnabled
+    {
+        get => this.saveisenabled;
+        private set => this.RaiseAndSetIfChanged(ref this.saveisenabled, value);
     }
 
     private bool secondarysaveisselected;

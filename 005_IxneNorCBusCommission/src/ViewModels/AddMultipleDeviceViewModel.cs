@@ -574,7 +574,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 // than OK adds nothing. The finally block still discards the rows and names.
                 if (AddMultipleCatalogDeviceModels.Count > 100)
                 {
-                    DialogResult result = await dialogservice.ShowConfirmationDialogAsync(Library.AddMultiple_Information_Caption_Max_devices_exceeded, String.Format(Library.AddMultiple_Information_Message_Max_devices_exceeded, networkAddress));
+                    DialogResult result = await dialogservice.ShowConfirmationDialogAsync(Library.AddMultiple_Information_Caption_Max_devices_exceeded, String.Format(Library.AddMultiple_Information_Message_Max_devices_exceeded, networkAddress), DialogButton.OKCancel);
                     if (result != null)
                     {
                         if (result.Reason == DialogReason.Ok)

@@ -340,7 +340,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         /// Maps each file's path relative to the firmware directory to its lower-case SHA-512 hex
         /// string. Returns null on any error.
         /// </summary>
-        protected IDictionary<string, string> ReadFirmwareFiles(string firmwarepath, string[] extensionfilter)
+        protected IDictionary<string, string> ReadFirmwareFiles(string firmwarepath, params string[] extensionfilter)
         {
             try
             {

@@ -232,6 +232,18 @@ namespace IxneNor.CBus.Commission.ViewModels
 			set => this.RaiseAndSetIfChanged(ref serial, value);
 		}
 
+		/// <summary>
+		/// Depth of the row in the device tree; rows loaded straight from the project are at 0.
+		/// </summary>
+		public int Topologylevel { get; set; }
+
+		/// <summary>
+		/// Builds the row for a device the device service reports; the network and catalogue services
+		/// come from the Splat locator. The name and device service arguments are not needed for that.
+		/// </summary>
+		public static CBusDeviceRowModel FromDeviceModel(DeviceSummary device, string name, int networkaddress, IDeviceService deviceservice)
+			=> new CBusDeviceRowModel(device, networkaddress, Splat.Locator.Current.GetService<INetworkService>(), Splat.Locator.Current.GetService<ICatalogService>(), null, null);
+
 		public string Firmware
 		{
 			get => firmware;

@@ -155,7 +155,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                             // address updated. A device whose name appears on no row is added as a
                             // new row, so a renamed device adds a row and the old row is not
                             // removed here.
-                            var results = lst.Where(x => x.SerialNumber == ad.SerialNumber);
+                            var results = lst.Where(x => x.Serial == ad.SerialNumber);
                             if (results.Any() && ad.Address != null)
                                 results.First().Address = (int)ad.Address;
                             //For checking APP or PUN is changed
@@ -409,7 +409,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                                 // address supplies the name. Devices with a null address sort
                                 // last.
                                 var existingDeviceNameTuple =
-                                    nonUnknownDevices.Where(x => x.Catalogue == catalogue.CatalogNumber)
+                                    nonUnknownDevices.Where(x => x.CatalogNumber == catalogue.CatalogNumber)
                                         .Select(y => new
                                         {
                                             y.PartName,

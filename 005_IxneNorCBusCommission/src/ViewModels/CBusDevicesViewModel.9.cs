@@ -3,7 +3,6 @@ using DynamicData.Binding;
 using Flurl.Http;
 using Newtonsoft.Json;
 using IxneNor.CBus.Commission.Classes;
-using IxneNor.CBus.Commission.Properties;
 using IxneNor.CBus.Commission.Services;
 using IxneNor.CBus.Commission.Views;
 using IxneNor.CBus.Models;
@@ -164,7 +163,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             => x => x.Name.ToLower().Contains(searchterm)
                                             || (x.Catalogue?.ToLower().Contains(searchterm) == true)
                                             || (x.Description?.ToLower().Contains(searchterm) == true)
-                                            || string.Format("{0},{1}", x.Address.HasValue ? x.Address.Value.Network : 0, x.Address.HasValue ? x.Address.Value.Device : 0).Contains(searchterm)
+                                            || string.Format("{0},{1}", x.Address.HasValue ? networkaddress : 0, x.Address.HasValue ? x.Address.Value : 0).Contains(searchterm)
                                             || (x.Application1 == "255" && "".Contains(searchterm))
                                             || (x.Application2 == "255" && "".Contains(searchterm))
                                             || (x.Application3 == "255" && "".Contains(searchterm))

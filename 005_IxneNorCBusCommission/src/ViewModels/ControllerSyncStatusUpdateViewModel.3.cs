@@ -272,7 +272,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 if (duplicatetags.Any(x => x.Address.Equals(obj.Address)))
                     continue;
 
-                await AddOrUpdateObjectInDb(networkaddress, groupnumber, obj, includeapplicationproperties);
+                await ExportToNacObjectListAsync(networkaddress, groupnumber, obj, includeapplicationproperties);
             }
         }
 
@@ -426,7 +426,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                            .WithHeader("Content-Type", "application/json")
                            .WithHeader("Accept", "application/json")
                            .WithTimeout(TIMEOUT_SECONDS)
-                           .GetStringAsync(HttpCompletionOption.ResponseContentRead, ControllerCancellationToken.Token);
+                           .GetStringAsync(completionOption: HttpCompletionOption.ResponseContentRead, cancellationToken: ControllerCancellationToken.Token);
 
                 // Property names are matched case-insensitively because of serializeropt.
                 controllercbustagmaps = JsonSerializer.Deserialize<CacCBusTagmapExt[]>
@@ -442,7 +442,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                            .WithHeader("Content-Type", "application/json")
                            .WithHeader("Accept", "application/json")
                            .WithTimeout(TIMEOUT_SECONDS)
-                           .GetStringAsync(HttpCompletionOption.ResponseContentRead, ControllerCancellationToken.Token);
+                           .GetStringAsync(completionOption: HttpCompletionOption.ResponseContentRead, cancellationToken: ControllerCancellationToken.Token);
 
             controllercbusobjs = JsonSerializer.Deserialize<CacObjTag[]>
                                         (objectsjsondata, serializeropt);

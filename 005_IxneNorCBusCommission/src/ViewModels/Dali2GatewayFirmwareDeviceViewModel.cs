@@ -124,7 +124,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 			Log.Info("Verifying firmware upgrade");
 			if (!VerifyUpgradeUtilities())
 			{
-				return new FirmwareUpgradeResult(UpgradeResult.UtilityVersionMismatch,
+				return new FirmwareUpgradeResult(UpgradeResult.ExternalProcessFailed,
 				                                 Firmware.Error_Common_SecurityVerificationFailure);
 			}
 
@@ -155,7 +155,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 				Log.Info("Looking for device in bootloader mode");
 				if (!firmwareservice.IsDali2GatewayBootLoaderDeviceConnected())
 				{
-					return new FirmwareUpgradeResult(UpgradeResult.FailedToEnterBootLoaderMode,
+					return new FirmwareUpgradeResult(UpgradeResult.SwitchModeFailed,
 					                                 Firmware.Error_Common_EnterBootloaderMode);
 				}
 
@@ -182,7 +182,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
 				if (!processsuccess)
 				{
-					return new FirmwareUpgradeResult(UpgradeResult.FailedToPerformUpgrade,
+					return new FirmwareUpgradeResult(UpgradeResult.Failed,
 					                                 Firmware.Error_DaliGateway_LoadFlashloader,
 					                                 sdphost.ExitCode);
 				}
@@ -194,7 +194,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
 				if (!processsuccess)
 				{
-					return new FirmwareUpgradeResult(UpgradeResult.FailedToPerformUpgrade,
+					return new FirmwareUpgradeResult(UpgradeResult.Failed,
 					                                 Firmware.Error_DaliGateway_RunFlashloader,
 					                                 sdphost.ExitCode);
 				}
@@ -205,7 +205,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 				Log.Info("Looking for device in flashloader mode");
 				if (!firmwareservice.IsDali2GatewayFlashLoaderDeviceConnected())
 				{
-					return new FirmwareUpgradeResult(UpgradeResult.FailedToEnterBootLoaderMode,
+					return new FirmwareUpgradeResult(UpgradeResult.SwitchModeFailed,
 					                                 Firmware.Error_DaliGateway_EnterFlashloaderMode);
 				}
 
@@ -219,7 +219,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 			// flashloader running.
 			if (OperatingMode != FirmwareOperatingMode.FlashLoader)
 			{
-				return new FirmwareUpgradeResult(UpgradeResult.FailedToEnterBootLoaderMode,
+				return new FirmwareUpgradeResult(UpgradeResult.SwitchModeFailed,
 				                                 Firmware.Error_DaliGateway_EnterFlashloaderMode);
 			}
 
@@ -233,7 +233,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
 			if (!processsuccess)
 			{
-				return new FirmwareUpgradeResult(UpgradeResult.FailedToConfigure,
+				return new FirmwareUpgradeResult(UpgradeResult.NccUpdateFailed,
 				                                 Firmware.Error_DaliGateway_MemoryFill,
 				                                 blhost.ExitCode);
 			}
@@ -244,7 +244,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
 			if (!processsuccess)
 			{
-				return new FirmwareUpgradeResult(UpgradeResult.FailedToConfigure,
+				return new FirmwareUpgradeResult(UpgradeResult.NccUpdateFailed,
 				                                 Firmware.Error_DaliGateway_MemoryConfiguration,
 				                                 blhost.ExitCode);
 			}
@@ -274,7 +274,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
 				if (!processsuccess)
 				{
-					return new FirmwareUpgradeResult(UpgradeResult.FailedToConfigure,
+					return new FirmwareUpgradeResult(UpgradeResult.NccUpdateFailed,
 					                                 string.Format(Firmware.Error_DaliGateway_ReconfigureLookupTables,
 					                                               1),
 					                                 blhost.ExitCode);
@@ -286,7 +286,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
 				if (!processsuccess)
 				{
-					return new FirmwareUpgradeResult(UpgradeResult.FailedToConfigure,
+					return new FirmwareUpgradeResult(UpgradeResult.NccUpdateFailed,
 					                                 string.Format(Firmware.Error_DaliGateway_ReconfigureLookupTables,
 					                                               2),
 					                                 blhost.ExitCode);
@@ -298,7 +298,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
 				if (!processsuccess)
 				{
-					return new FirmwareUpgradeResult(UpgradeResult.FailedToConfigure,
+					return new FirmwareUpgradeResult(UpgradeResult.NccUpdateFailed,
 					                                 string.Format(Firmware.Error_DaliGateway_ReconfigureLookupTables,
 					                                               3),
 					                                 blhost.ExitCode);
@@ -310,7 +310,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
 				if (!processsuccess)
 				{
-					return new FirmwareUpgradeResult(UpgradeResult.FailedToConfigure,
+					return new FirmwareUpgradeResult(UpgradeResult.NccUpdateFailed,
 					                                 string.Format(Firmware.Error_DaliGateway_ReconfigureLookupTables,
 					                                               4),
 					                                 blhost.ExitCode);
@@ -322,7 +322,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
 				if (!processsuccess)
 				{
-					return new FirmwareUpgradeResult(UpgradeResult.FailedToConfigure,
+					return new FirmwareUpgradeResult(UpgradeResult.NccUpdateFailed,
 					                                 string.Format(Firmware.Error_DaliGateway_ReconfigureLookupTables,
 					                                               5),
 					                                 blhost.ExitCode);
@@ -338,7 +338,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
 			if (!processsuccess)
 			{
-				return new FirmwareUpgradeResult(UpgradeResult.FailedToConfigure,
+				return new FirmwareUpgradeResult(UpgradeResult.NccUpdateFailed,
 				                                 Firmware.Error_DaliGateway_MemoryErase,
 				                                 blhost.ExitCode);
 			}
@@ -353,7 +353,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
 			if (!processsuccess)
 			{
-				return new FirmwareUpgradeResult(UpgradeResult.FailedToWriteFirmware,
+				return new FirmwareUpgradeResult(UpgradeResult.WriteFileFailed,
 				                                 Firmware.Error_Common_WriteFirmware,
 				                                 blhost.ExitCode);
 			}
@@ -368,7 +368,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
 				if (!processsuccess)
 				{
-					return new FirmwareUpgradeResult(UpgradeResult.FailedToRestartDevice,
+					return new FirmwareUpgradeResult(UpgradeResult.RestartFailed,
 					                                 Firmware.Error_Common_RestartDevice,
 					                                 blhost.ExitCode);
 				}
@@ -415,7 +415,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 			if (!founddevice)
 			{
 				Log.Error("Unable to find device in serial mode");
-				return new FirmwareUpgradeResult(UpgradeResult.FailedToEnterBootLoaderMode,
+				return new FirmwareUpgradeResult(UpgradeResult.SwitchModeFailed,
 				                                 Firmware.Error_Common_EnterNormalMode);
 			}
 
@@ -428,7 +428,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 				string port = firmwareservice.GetDali2GatewaySerialPortId();
 				if (string.IsNullOrWhiteSpace(port))
 				{
-					return new FirmwareUpgradeResult(UpgradeResult.FailedToIdentifyDevice,
+					return new FirmwareUpgradeResult(UpgradeResult.IdentifyDeviceFailed,
 					                                 Firmware.Error_Common_DetermineSerialPort);
 				}
 
@@ -439,7 +439,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 			IDictionary<string, string> results = SerialInterface.SendIdentifyCommand(SerialPortId);
 			if (results == null)
 			{
-				return new FirmwareUpgradeResult(UpgradeResult.FailedToIdentifyDevice,
+				return new FirmwareUpgradeResult(UpgradeResult.IdentifyDeviceFailed,
 				                                 Firmware.Error_Common_IdentifyDevice);
 			}
 
@@ -455,7 +455,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 			// built from the package file name, for example "1.4.0".
 			if (version != args.UpgradeFirmwareVersion)
 			{
-				return new FirmwareUpgradeResult(UpgradeResult.FailedToVerifyUpdate,
+				return new FirmwareUpgradeResult(UpgradeResult.ExpectedVersionMismatch,
 				                                 string.Format(Firmware.Error_Common_VerifyVersionMismatch,
 				                                               version,
 				                                               args.UpgradeFirmwareVersion));
@@ -473,7 +473,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 			sdphost?.Dispose();
 			blhost?.Dispose();
 
-			return new FirmwareUpgradeResult(UpgradeResult.UpgradeSuccessful,
+			return new FirmwareUpgradeResult(UpgradeResult.Successful,
 			                                 Firmware.Result_Successful);
 		}
 
@@ -847,21 +847,21 @@ namespace IxneNor.CBus.Commission.ViewModels
 					                             }
 					                             catch (Exception ex)
 					                             {
-						                             Result = new FirmwareUpgradeResult(UpgradeResult.GeneralError, ex.Message);
+						                             Result = new FirmwareUpgradeResult(UpgradeResult.Failed, ex.Message);
 					                             }
 				                             },
 				                             schedulerservice.ThreadPool);
 
 				// This covers the case where the upgrade task set no result at all.
 				if (Result == null)
-					Result = new FirmwareUpgradeResult(UpgradeResult.GeneralError, Firmware.Result_Failed_Unexpected);
+					Result = new FirmwareUpgradeResult(UpgradeResult.Failed, Firmware.Result_Failed_Unexpected);
 
 				// Success, forced success and "unnecessary" are logged at Info. Every other
 				// outcome is logged at Error.
 				NLog.LogLevel loglevel =
-					Result.Result == UpgradeResult.UpgradeSuccessful
-					|| Result.Result == UpgradeResult.ForceUpgradeSuccessful
-					|| Result.Result == UpgradeResult.Unnecessary
+					Result.Result == UpgradeResult.Successful
+					|| Result.Result == UpgradeResult.Successful
+					|| Result.Result == UpgradeResult.ExpectedVersionMismatch
 						? NLog.LogLevel.Info
 						: NLog.LogLevel.Error;
 

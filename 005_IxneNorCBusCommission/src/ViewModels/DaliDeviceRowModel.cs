@@ -257,6 +257,13 @@ namespace IxneNor.CBus.Commission.ViewModels {
 
         public DaliProjectDeviceType DeviceType => deviceType;
 
+        /// <summary>
+        /// Set for a row that stands for a hardware unit rather than a DALI device; such rows are
+        /// left out of the line's device counts.
+        /// </summary>
+        public bool IsHardware { get; set; }
+
+
         public DaliProjectParentInfo ParentInfo => parentInfo;
 
         /// <summary>

@@ -64,7 +64,7 @@ public class DaliLibraryFilterViewModel : BaseViewModel
                                               .Select(x => x.c.Name + " - " + x.m.Item).ToList();
               // Every category cache change recomputes the preview lists, which re-filters the
               // count and re-evaluates the Apply and Clear guards.
-              _ = Refresh.Execute().Subscribe();
+              Refresh.Execute().Subscribe();
           }).DisposeWith(disposables);
 
         // use only one observable due to dynamic change with results observable for filters

@@ -10,7 +10,6 @@ using DynamicData.Binding;
 using ReactiveUI;
 using Splat;
 
-using IxneNor.CBus.Commission.Properties;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;

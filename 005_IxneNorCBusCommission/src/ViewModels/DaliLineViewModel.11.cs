@@ -172,8 +172,9 @@ namespace IxneNor.CBus.Commission.ViewModels
             var projectChannels = ProjectChannelsList.Where(x => x.ExistsOnNetwork != "Reconciled" && AllowedFiftyFiftyProjectDeviceTypes(x.UnitType));
             var projectChannelArray = projectChannels.Select(x => new DaliFiftyReconcileProjectDeviceRowModel(x)).ToArray();
 
-            // A match needs the unit type, pin, line and channel all to be equal.
-            var rotateIndex = Array.FindIndex(projectChannelArray, x => x.UnitType == deviceType && x.Pin == checkedChannel.Pin && x.Line == checkedChannel.Line && x.Channel == checkedChannel.Channel);
+            // A match needs the unit type, device index and channel index all to be equal (every row
+            // here is on this line).
+            var rotateIndex = Array.FindIndex(projectChannelArray, x => x.DeviceType == deviceType && x.DeviceIndex == checkedChannel.DeviceIndex && x.ChannelIndex == checkedChannel.ChannelIndex);
             if (rotateIndex < 0)
             {
                 Log.Error($"rotateIndex < 0 in ExecuteFiftyFiftyTransactionAsync");
@@ -238,7 +239,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 Log.Error(ce, "Error (ExecuteIdentifyAsync)");
                 await Observable.Start(async () =>
                 {
-                    await dialogservice.ShowErrorExceptionAsync(ce);
+                    await dialogservice.ShowErrorDialogAsync(IxneNor.CBus.Language.Common.Error, ce.Message);
                     return;
                 }, schedulerservice.Dispatcher);
             }

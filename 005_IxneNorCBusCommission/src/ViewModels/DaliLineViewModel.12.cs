@@ -55,14 +55,14 @@ namespace IxneNor.CBus.Commission.ViewModels
         {
             this.Log.Trace("Entered (ExecuteRefreshDaliLiveNetworkOnlyAsync)");
 
-            await Observable.Start(this.RefreshDaliLiveNetworkAsync, this.schedulerservice.Dispatcher);
+            await Observable.Start(this.ReplaceAllLiveNetworkDevicesAsync, this.schedulerservice.Dispatcher);
 
             this.Log.Trace("Exited (ExecuteRefreshDaliLiveNetworkOnlyAsync)");
         }
 
         private async Task ExecuteDeleteAsync()
         {
-            DialogResult? result = await this.dialogservice.ShowConfirmationDialogAsync(this.deletedevicecaption, this.deletedevicemessage);
+            DialogResult? result = await this.dialogservice.ShowConfirmationDialogAsync(this.deletedevicecaption, this.deletedevicemessage, DialogButton.YesNo);
             // Only an explicit Yes proceeds. A null result, such as a dismissed dialog, cancels.
             if(result is { Reason:DialogReason.Yes })
             {

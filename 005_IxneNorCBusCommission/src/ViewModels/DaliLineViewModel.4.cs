@@ -234,7 +234,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             {
                 var containsinfo =
                     device.ShortAddress.ToString().Contains(searchterm, StringComparison.OrdinalIgnoreCase) ||
-                    device.DeviceName.Contains(searchterm, StringComparison.OrdinalIgnoreCase);
+                    device.Name.Contains(searchterm, StringComparison.OrdinalIgnoreCase);
 
                 return containsinfo;
             }

@@ -173,10 +173,10 @@ namespace IxneNor.CBus.Commission.ViewModels
                 //Deploy all the defined ecgs
                 var job = deploymentqueueservice.CreateDeployDaliDevicesJob(
                     projectname, networkaddress, deviceaddress, linenumber,
-                    shortaddress: copyEcgParams.Select(d => d.ShortAddress),
+                    shortAddresses: copyEcgParams.Select(d => d.ShortAddress),
                     linename: linename,
-                    deletebeforeadd: true,
-                    copyecgparams: copyEcgParams
+                    copyProjectToNetwork: true,
+                    copyEcgParams: copyEcgParams
                 );
                 await deploymentqueueservice.AddJobAsync(job);
                 // Awaiting Completion, not just AddJobAsync, means the save-to-NVM job is created
@@ -291,10 +291,10 @@ namespace IxneNor.CBus.Commission.ViewModels
                 {
                     var job = deploymentqueueservice.CreateDeployDaliDevicesJob(
                         projectname, networkaddress, deviceaddress, linenumber,
-                        shortaddress: new int[] { shortAddress },
+                        shortAddresses: new int[] { shortAddress },
                         linename: linename,
-                        deletebeforeadd: true,
-                        copyecgparams: new (int DeviceIndex, int ChannelIndex, int ShortAddress)[] { (deviceIndex, channelIndex, shortAddress) }
+                        copyProjectToNetwork: true,
+                        copyEcgParams: new (int DeviceIndex, int ChannelIndex, int ShortAddress)[] { (deviceIndex, channelIndex, shortAddress) }
                     );
                     await deploymentqueueservice.AddJobAsync(job);
                 }
@@ -455,10 +455,10 @@ namespace IxneNor.CBus.Commission.ViewModels
                 Log.Trace("Entered ExecuteOpenCloseNetwork.Run");
                 try
                 {
-                    // This relies on the enum order: every status ranked above Disconnected counts
+                    // This relies on the enum order: every status ranked above Closed counts
                     // as open, and the network is closed and its live content cleared. Otherwise
                     // it is opened.
-                    if (NetworkStatus > NetworkStatusEnum.Disconnected)
+                    if (NetworkStatus > NetworkStatusEnum.Closed)
                     {
                         await networkservice.CloseNetworkAsync(networkaddress);
 
@@ -543,7 +543,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             {
                 // query for specific short addresses that are missing or conflicting FIRST.
                 await livenetworkservice.StartDaliNetworkSpecificAddressScan(networkaddress, deviceaddress, linenumber, LiveDaliNetwork.Name,
-                LiveDaliNetwork.NetworkDevices.Where(n => n.IsConflicting == true || n.IsMissing == true).Select(p => p.ShortAddress).ToArray());
+                LiveDaliNetwork.LiveDaliDevices.Items.Where(n => n.IsConflicting == true || n.IsMissing == true).Select(p => p.ShortAddress).ToArray());
 
                 // Force complete rescan after Starting with selected addresses
                 LiveDaliNetwork.DeviceCount = 0;

@@ -272,10 +272,10 @@ namespace IxneNor.CBus.Commission.ViewModels
                     {
                         // If even one selected project device is reconciled, the whole selection
                         // goes to the unreconcile path instead of removal.
-                        if (CheckableProjectDevices.SelectedItems.Any(x => x.ExistsOnNetwork.EqualsOrdinal("Reconciled")))
+                        if (CheckableProjectDevices.SelectedItems.Any(x => x.ExistsOnNetwork.Equals("Reconciled", StringComparison.Ordinal)))
                         {
                             Log.Trace("Device(s) to be removed are reconciled - go to UnReconcile");
-                            await ExecuteUnReconcileAsync(CancellationToken.None);
+                            await ExecuteUnReconcileAsync();
                         }
                         else
                         {

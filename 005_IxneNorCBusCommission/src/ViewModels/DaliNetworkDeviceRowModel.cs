@@ -422,7 +422,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             }
             catch (Exception e)
             {
-                e.Trace();
+                Log.Trace(e);
                 return string.Empty;
             }
         }

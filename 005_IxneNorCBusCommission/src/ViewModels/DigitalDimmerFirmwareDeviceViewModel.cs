@@ -210,7 +210,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
         }
         else
         {
-            return new FirmwareUpgradeResult(UpgradeResult.DeviceError, Firmware.Error_Common_DeviceConnection);
+            return new FirmwareUpgradeResult(UpgradeResult.Failed, Firmware.Error_Common_DeviceConnection);
         }
 
         Log.Info($"Found a dimmer device attached in {OperatingMode.ToString().ToUpper()} mode");
@@ -264,7 +264,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
 
         if (!VerifyUpgradeUtilities())
         {
-            return new FirmwareUpgradeResult(UpgradeResult.SecurityFailure, Firmware.Error_Common_SecurityVerificationFailure);
+            return new FirmwareUpgradeResult(UpgradeResult.ExternalProcessSecurityFailure, Firmware.Error_Common_SecurityVerificationFailure);
         }
 
         Log.Info("Firmware utilities successfully verified");
@@ -289,7 +289,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
 
         if (!packageok)
         {
-            return new FirmwareUpgradeResult(UpgradeResult.BadPackage, Firmware.Error_Common_CorruptPackage);
+            return new FirmwareUpgradeResult(UpgradeResult.IncompatibleFirmwarePackage, Firmware.Error_Common_CorruptPackage);
         }
 
         Log.Info("Firmware package successfully unpacked");
@@ -344,7 +344,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
         {
             Log.Error("No firmware package was selected");
 
-            return new FirmwareUpgradeResult(UpgradeResult.BadPackage, Firmware.Error_Common_CorruptPackage);
+            return new FirmwareUpgradeResult(UpgradeResult.IncompatibleFirmwarePackage, Firmware.Error_Common_CorruptPackage);
         }
 
         Log.Debug("Firmware image details:");
@@ -361,7 +361,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
 
         if (blhost == null)
         {
-            return new FirmwareUpgradeResult(UpgradeResult.Error, Firmware.Error_Common_ExternalProcess);
+            return new FirmwareUpgradeResult(UpgradeResult.Failed, Firmware.Error_Common_ExternalProcess);
         }
 
         Log.Info("blhost process ready to communicate with device");
@@ -374,7 +374,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
 
         if (!VerifyFirmwareSignature(firmware))
         {
-            return new FirmwareUpgradeResult(UpgradeResult.VerificationFailure, Firmware.Error_Common_SignatureVerificationFailure);
+            return new FirmwareUpgradeResult(UpgradeResult.ExpectedVersionMismatch, Firmware.Error_Common_SignatureVerificationFailure);
         }
 
         Log.Info("Firmware signature successfully verified");
@@ -401,7 +401,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
 
         if (!firmwareservice.IsDinOutputControlDeviceConnected())
         {
-            return new FirmwareUpgradeResult(UpgradeResult.ConnectionFailure, Firmware.Error_Common_EnterNormalMode);
+            return new FirmwareUpgradeResult(UpgradeResult.DeviceConnection, Firmware.Error_Common_EnterNormalMode);
         }
 
         Log.Info("Found serial device connected to the system");
@@ -424,7 +424,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
             {
                 Log.Error("Failed to determine the number of channels on the device");
 
-                return new FirmwareUpgradeResult(UpgradeResult.Unknown, Firmware.Result_Failed_NoCommandResponse);
+                return new FirmwareUpgradeResult(UpgradeResult.Failed, Firmware.Result_Failed_NoCommandResponse);
             }
 
             if (identifyresults.ContainsKey("Target Detected"))
@@ -470,7 +470,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
         {
             Log.Error("An appropriate firmware image for upload to the device was not selected");
 
-            return new FirmwareUpgradeResult(UpgradeResult.Unknown, Firmware.Result_Failed_NoCommandResponse);
+            return new FirmwareUpgradeResult(UpgradeResult.Failed, Firmware.Result_Failed_NoCommandResponse);
         }
 
         progress.Report(Firmware.Progress_NCC_Check);
@@ -482,7 +482,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
         {
             Log.Error("Failed to read channel status information from device");
 
-            return new FirmwareUpgradeResult(UpgradeResult.Unknown, Firmware.Result_Failed_NoCommandResponse);
+            return new FirmwareUpgradeResult(UpgradeResult.Failed, Firmware.Result_Failed_NoCommandResponse);
         }
 
         Log.Info("NCC version successfully read from device");
@@ -618,7 +618,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
 
         if (!firmwareservice.IsDinOutputControlDeviceConnected())
         {
-            return new FirmwareUpgradeResult(UpgradeResult.ConnectionFailure, Firmware.Error_Common_EnterNormalMode);
+            return new FirmwareUpgradeResult(UpgradeResult.DeviceConnection, Firmware.Error_Common_EnterNormalMode);
         }
 
         Log.Info("Found serial device connected to the system");
@@ -678,14 +678,14 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
 
         if (configmismatch)
         {
-            Log.Debug($"Returning success result {UpgradeResult.Success_with_Merge}");
+            Log.Debug($"Returning success result {UpgradeResult.Successful}");
 
-            return new FirmwareUpgradeResult(UpgradeResult.Success_with_Merge, Firmware.Progress_Common_ConfigUpdate);
+            return new FirmwareUpgradeResult(UpgradeResult.Successful, Firmware.Progress_Common_ConfigUpdate);
         }
 
-        Log.Debug($"Returning success result {UpgradeResult.Success}");
+        Log.Debug($"Returning success result {UpgradeResult.Successful}");
 
-        return new FirmwareUpgradeResult(UpgradeResult.Success, Firmware.Progress_Common_SuccessfullyCompleted);
+        return new FirmwareUpgradeResult(UpgradeResult.Successful, Firmware.Progress_Common_SuccessfullyCompleted);
     }
 
     protected override async Task ExecuteSelectFirmwarePackageAsync()
@@ -1264,7 +1264,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
 
             var loglevel = Result.Result switch
             {
-                UpgradeResult.Success or UpgradeResult.Success_with_Merge or UpgradeResult.Success_with_Warnings => LogLevel.Info,
+                UpgradeResult.Successful or UpgradeResult.Successful or UpgradeResult.Successful => LogLevel.Info,
                 _ => NLog.LogLevel.Error,
             };
 

@@ -169,7 +169,7 @@ public class EditNccKeyInputUnitProfilesViewModel : ValidatableViewModel
         // always be the recovery profile.
         var profilesChangeSet = profileCache
                                 .Connect()
-                                .AutoRefresh(refreshThrottle: TimeSpan.FromMilliseconds(150))
+                                .AutoRefresh(changeSetBuffer: TimeSpan.FromMilliseconds(150))
                                 .Filter(x => x.Index == 0 || x.IsEnabled);
 
         // transformOnRefresh is true, so renaming a profile rebuilds its entry and updates
@@ -216,7 +216,7 @@ public class EditNccKeyInputUnitProfilesViewModel : ValidatableViewModel
         // raising a change when it is already 0.
         _profileEnableGroupObservable.WhenAnyValue(x => x.SelectedGroupAddress)
                                      .Skip(1)
-                                     .Where(x => x == CBusConstants.EMPTY_GROUP_CBUS_ADDRESS)
+                                     .Where(x => x == CBusConstants.UNUSED_GROUP_ADDRESS)
                                      .Subscribe(_ =>
                                      {
                                          if (PowerRecoveryValue != 0)
@@ -249,7 +249,7 @@ public class EditNccKeyInputUnitProfilesViewModel : ValidatableViewModel
         try
         {
             // With no group selected nothing is written, but the dialog is still confirmed.
-            if (_profileEnableGroupObservable.SelectedGroupAddress != CBusConstants.EMPTY_GROUP_CBUS_ADDRESS)
+            if (_profileEnableGroupObservable.SelectedGroupAddress != CBusConstants.UNUSED_GROUP_ADDRESS)
             {
                 var group = networkService.LookupGroup(_profileEnableGroupObservable.NetworkAddress,
                                                        _profileEnableGroupObservable.ApplicationAddress,
@@ -407,7 +407,7 @@ public class EditNccKeyInputUnitProfilesViewModel : ValidatableViewModel
         Log.Trace("Entered");
         try
         {
-            if (_profileEnableGroupObservable.SelectedGroupAddress != CBusConstants.EMPTY_GROUP_CBUS_ADDRESS)
+            if (_profileEnableGroupObservable.SelectedGroupAddress != CBusConstants.UNUSED_GROUP_ADDRESS)
             {
                 var group = networkService.LookupGroup(_profileEnableGroupObservable.NetworkAddress,
                                                        _profileEnableGroupObservable.ApplicationAddress,

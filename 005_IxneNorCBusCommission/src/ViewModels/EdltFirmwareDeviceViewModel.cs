@@ -133,7 +133,7 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
     {
         // Checked first so nothing is unpacked or run against the wrong device.
         if (!AttachedDeviceMatchesExpected())
-            return new FirmwareUpgradeResult(UpgradeResult.UpgradeFailedIncompatibleDevice,
+            return new FirmwareUpgradeResult(UpgradeResult.IncompatibleDevice,
                 Firmware.Error_Common_IncompatibleDevice);
         progress.Report(Firmware.Progress_Common_GatheringInfo);
         Log.Info(Firmware.Progress_Common_GatheringInfo);
@@ -160,7 +160,7 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
         Log.Info("Verifying firmware utility integrity...");
         // The utilities are verified before dfuprog is ever started.
         if (!VerifyUpgradeUtilities())
-            return new FirmwareUpgradeResult(UpgradeResult.UpgradeFailedSecurityVerificationFailure,
+            return new FirmwareUpgradeResult(UpgradeResult.SignatureVerificationFailed,
                 Firmware.Error_Common_SecurityVerificationFailure);
         Log.Info("Firmware utilities successfully verified");
         progress.Report(Firmware.Progress_Common_PreparingUpdate);
@@ -168,7 +168,7 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
         Log.Info("Preparing dfuprog process for communication with device...");
         var dfuprog = GetDfuProcess(args);
         if (dfuprog == null)
-            return new FirmwareUpgradeResult(UpgradeResult.UpgradeFailedExternalProcess,
+            return new FirmwareUpgradeResult(UpgradeResult.ExternalProcessFailed,
                 Firmware.Error_Common_ExternalProcess);
         Log.Info("dfuprog process ready to communicate with device");
         var processsuccess = true;
@@ -183,7 +183,7 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
             args.Variant == EdltVariant.TivaNCC &&
             !EdltFirmwareSerialInterface.TivaNccSupportedPackageVersions.Contains(args.UpgradeFirmwareVersion);
         if (packagenotsupported)
-            return new FirmwareUpgradeResult(UpgradeResult.UpgradeFailedIncompatiblePackage,
+            return new FirmwareUpgradeResult(UpgradeResult.IncompatibleFirmwarePackage,
                 Firmware.Error_Common_IncompatiblePackage);
         Log.Info("Firmware package is compatible");
         Log.Info("Unpacking firmware package...");
@@ -193,7 +193,7 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
         // UnzipPackage, which is the only place these paths are set.
         var badArchive = args.Variant == EdltVariant.StellarisPCI && string.IsNullOrWhiteSpace(args.StellarisPCIFirmwareImage) || args.Variant == EdltVariant.TivaPCI && string.IsNullOrWhiteSpace(args.TivaPCIFirmwareImage) || args.Variant == EdltVariant.TivaNCC && string.IsNullOrWhiteSpace(args.TivaNCCFirmwareImage) || string.IsNullOrWhiteSpace(args.FontData);
         if (badArchive)
-            return new FirmwareUpgradeResult(UpgradeResult.UpgradeFailedCorruptPackage,
+            return new FirmwareUpgradeResult(UpgradeResult.CorruptFirmwarePackage,
                 Firmware.Error_Common_CorruptPackage);
         Log.Info("Firmware package successfully unpacked");
         progress.Report(Firmware.Progress_Common_PreparingDevice);
@@ -201,7 +201,7 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
         Log.Info("Putting device into dfu mode...");
         processsuccess = RunProcess(dfuprog, "-m", string.Empty);
         if (!processsuccess)
-            return new FirmwareUpgradeResult(UpgradeResult.UpgradeFailedDeviceNotReady,
+            return new FirmwareUpgradeResult(UpgradeResult.DeviceConnection,
                 Firmware.Error_Edlt_EnterDfuMode, dfuprog.ExitCode);
         Log.Info("Device successfully switched to dfu mode");
         Log.Info("Waiting for device");
@@ -218,7 +218,7 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
             // gives (100000 / 65537 + 1) * 65536 = 131072 and a 65536-byte file gives 65536.
             processsuccess = RunProcess(dfuprog, $"-z -c -l {(fontdatainfo.Length / 65537L + 1L) * 65536L}", string.Empty);
             if (!processsuccess)
-                return new FirmwareUpgradeResult(UpgradeResult.UpgradeFailedFontClearMemoryError,
+                return new FirmwareUpgradeResult(UpgradeResult.MemoryEraseFailed,
                     Firmware.Error_Edlt_FontClearMemory, dfuprog.ExitCode);
             Log.Info("Successfully cleared flash memory for font data");
             Log.Info("Writing font data to the device...");
@@ -227,7 +227,7 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
             var rparameter = args.FirmwareImage.Length > 0 ? "" : " -r";
             processsuccess = RunProcess(dfuprog, $"-z -b {rparameter} -a 0 -f \"{args.FontData}\"", string.Empty);
             if (!processsuccess)
-                return new FirmwareUpgradeResult(UpgradeResult.UpgradeFailedWriteError,
+                return new FirmwareUpgradeResult(UpgradeResult.WriteFileFailed,
                     Firmware.Error_Edlt_WriteFontData, dfuprog.ExitCode);
             Log.Info("Font data successfully written to device");
             Log.Info("Putting device into dfu mode...");
@@ -235,7 +235,7 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
             // 10000 wait has passed.
             processsuccess = RunProcess(dfuprog, "-m", string.Empty);
             if (!processsuccess)
-                return new FirmwareUpgradeResult(UpgradeResult.UpgradeFailedDeviceNotReady,
+                return new FirmwareUpgradeResult(UpgradeResult.DeviceConnection,
                     Firmware.Error_Edlt_EnterDfuMode, dfuprog.ExitCode);
             Log.Info("Device successfully switched to dfu mode");
             Log.Info("Waiting for device");
@@ -250,7 +250,7 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
         Log.Info(Firmware.Progress_Common_WritingFirmware);
         processsuccess = RunProcess(dfuprog, $"-b -a {args.FirmwareAddress} -r -f \"{args.FirmwareImage}\"", string.Empty);
         if (!processsuccess)
-            return new FirmwareUpgradeResult(UpgradeResult.UpgradeFailedWriteError,
+            return new FirmwareUpgradeResult(UpgradeResult.WriteFileFailed,
                 Firmware.Error_Common_WriteFirmware, dfuprog.ExitCode);
         Log.Info("New firmware successfully written to device");
         progress.Report(Firmware.Progress_Common_VerifyingUpdate);
@@ -260,14 +260,14 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
         Log.Info("Querying device to confirm firmware version...");
         var results = SerialInterface.SendIdentifyCommand(args.SerialPortId);
         if (results is null)
-            return new FirmwareUpgradeResult(UpgradeResult.UpgradeFailedIdentificationError,
+            return new FirmwareUpgradeResult(UpgradeResult.IdentifyDeviceFailed,
                 Firmware.Error_Common_IdentifyDevice);
         var firmwareversion = GetFirmwareVersionFromIdentificationData(results);
         Log.Info("Expected firmware version = " + args.UpgradeFirmwareVersion + ". Actual firmware version = " + firmwareversion);
         // The comparison is an exact string match against the version taken from the package file
         // name.
         if (firmwareversion != args.UpgradeFirmwareVersion)
-            return new FirmwareUpgradeResult(UpgradeResult.VerificationVersionMismatch,
+            return new FirmwareUpgradeResult(UpgradeResult.ExpectedVersionMismatch,
                 string.Format(Firmware.Error_Common_VerifyVersionMismatch, firmwareversion,
                     args.UpgradeFirmwareVersion));
         Log.Info("Firmware version confirmed");
@@ -279,7 +279,7 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
             Log.Info("Checking NCC version from device...");
             results = SerialInterface.SendNccIdentifyCommand(args.SerialPortId);
             if (results is null)
-                return new FirmwareUpgradeResult(UpgradeResult.UpgradeFailedNccIdentificationError,
+                return new FirmwareUpgradeResult(UpgradeResult.IdentifyNccFailed,
                     Firmware.Error_Common_IdentifyNccDevice);
             // new Version throws on a malformed string; that exception ends the upgrade and
             // UpgradeDeviceAsync reports it as UpgradeFailedUnknown.
@@ -294,7 +294,7 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
             {
                 Log.Info("Sending NCC update command...");
                 if (!SerialInterface.SendNccUpdateCommand(args.SerialPortId))
-                    return new FirmwareUpgradeResult(UpgradeResult.UpgradeFailedNccUpdateError,
+                    return new FirmwareUpgradeResult(UpgradeResult.NccUpdateFailed,
                         Firmware.Error_Common_UpdateNccDevice);
                 Log.Info("NCC update succeeded");
                 Log.Info("Waiting for device");
@@ -302,7 +302,7 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
                 Log.Info("Checking NCC version on device after update...");
                 results = SerialInterface.SendNccIdentifyCommand(args.SerialPortId);
                 if (results is null)
-                    return new FirmwareUpgradeResult(UpgradeResult.UpgradeFailedNccIdentificationError,
+                    return new FirmwareUpgradeResult(UpgradeResult.IdentifyNccFailed,
                         Firmware.Error_Common_IdentifyNccDevice);
                 currentversion = results.ContainsKey("NCC current version") ? new Version(results["NCC current version"]) : null;
                 embeddedversion = results.ContainsKey("NCC embedded version") ? new Version(results["NCC embedded version"]) : null;
@@ -325,7 +325,7 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
                     if (results is null)
                     {
                         Log.Info("Device did not come back online");
-                        result = new FirmwareUpgradeResult(UpgradeResult.UpgradeSucceededPowerCycled,
+                        result = new FirmwareUpgradeResult(UpgradeResult.SuccessfulManualRebootRequired,
                             Firmware.Progress_Common_PowerCycle);
                     }
                     else
@@ -349,7 +349,7 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
         Log.Info("Deleting temporary files...");
         DeleteTemporaryFiles(args);
         Log.Info("Temporary files deleted");
-        return result ?? new FirmwareUpgradeResult(UpgradeResult.UpgradeSucceeded,
+        return result ?? new FirmwareUpgradeResult(UpgradeResult.Successful,
             Firmware.Progress_Common_SuccessfullyCompleted);
     }
 
@@ -678,15 +678,15 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
                     // Exceptions thrown inside the upgrade, including FirmwareUpgradeException
                     // from the helpers, become UpgradeFailedUnknown carrying the exception
                     // message.
-                    Result = new FirmwareUpgradeResult(UpgradeResult.UpgradeFailedUnknown, ex.Message);
+                    Result = new FirmwareUpgradeResult(UpgradeResult.Failed, ex.Message);
                 }
             }, schedulerservice.ThreadPool);
             // Any path that leaves Result unset is reported as an unexpected failure.
             if (Result is null)
-                Result = new FirmwareUpgradeResult(UpgradeResult.UpgradeFailedUnknown, Firmware.Result_Failed_Unexpected);
+                Result = new FirmwareUpgradeResult(UpgradeResult.Failed, Firmware.Result_Failed_Unexpected);
             // Only the three success kinds are logged at Info; every other outcome is logged as
             // Error.
-            var resultloglevel = Result.Result is UpgradeResult.UpgradeSucceeded or UpgradeResult.UpgradeSucceededButStartupFailed or UpgradeResult.UpgradeSucceededPowerCycled ? LogLevel.Info : LogLevel.Error;
+            var resultloglevel = Result.Result is UpgradeResult.Successful or UpgradeResult.RestartFailed or UpgradeResult.SuccessfulManualRebootRequired ? NLog.LogLevel.Info : NLog.LogLevel.Error;
             // The exit code is appended only when the result carries one, i.e. when a dfuprog step
             // failed.
             var resulttext = !Result.ExitCode.HasValue ? Result.ResultText : $"{Result.ResultText} (Exit code: {Result.ExitCode.Value})";

@@ -799,7 +799,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             this.Log.Trace("Entered ExecuteDeleteGroupsAsync");
             try
             {
-                var confirm = await this.dialogservice.ShowConfirmationDialogAsync(this.deletegroupcaption, this.deletegroupmessage);
+                var confirm = await this.dialogservice.ShowConfirmationDialogAsync(this.deletegroupcaption, this.deletegroupmessage, DialogButton.YesNo);
                 // A null result is treated the same as declining.
                 if (confirm?.Reason == DialogReason.Yes)
                 {
@@ -1214,7 +1214,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             this.Log.Trace("Entered ExecuteDeleteDevicesAsync");
             try
             {
-                var confirm = await this.dialogservice.ShowConfirmationDialogAsync(this.deletedevicecaption, this.deletedevicemessage);
+                var confirm = await this.dialogservice.ShowConfirmationDialogAsync(this.deletedevicecaption, this.deletedevicemessage, DialogButton.YesNo);
                 if (confirm?.Reason == DialogReason.Yes)
                 {
                     // Groups the checked rows into device, then channel, then subchannel
@@ -1597,7 +1597,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             catch (Exception e)
             {
                 this.Log.Error(e);
-                dialogservice.ShowCustomDialog(Common.Error, Common.Error, Networks.Error_RefreshingAddMultipleData, new DialogButton[1]);
+                dialogservice.ShowCustomDialog(Common.Error, Common.Error, Networks.Error_RefreshingAddMultipleData, new DialogButton[1], DialogButton.Ok, DialogType.Error);
             }
             finally
             {

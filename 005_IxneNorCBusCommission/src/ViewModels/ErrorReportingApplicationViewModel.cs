@@ -554,7 +554,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             try
             {
-                var result = await dialogservice.ShowConfirmationDialogAsync(deletedevicechannelcaption, deletedevicechannelmessage);
+                var result = await dialogservice.ShowConfirmationDialogAsync(deletedevicechannelcaption, deletedevicechannelmessage, DialogButton.YesNo);
 
                 if (result?.Reason == DialogReason.Right)
                 {

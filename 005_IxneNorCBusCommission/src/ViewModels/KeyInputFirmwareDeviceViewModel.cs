@@ -125,7 +125,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 if (identifyresults == null)
                 {
                     Log.Error("The device did not respond to the identify command");
-                    return new FirmwareUpgradeResult(UpgradeResult.CommunicationIssue,
+                    return new FirmwareUpgradeResult(UpgradeResult.DeviceConnection,
                         Language.Firmware.Error_Common_DeviceConnection);
                 }
 
@@ -137,14 +137,14 @@ namespace IxneNor.CBus.Commission.ViewModels
             }
             else
             {
-                return new FirmwareUpgradeResult(UpgradeResult.NoDeviceFound,
+                return new FirmwareUpgradeResult(UpgradeResult.DeviceConnection,
                     Language.Firmware.Error_Common_DeviceConnection);
             }
 
             Log.Info("Found a key input device attached in " + OperatingMode.ToString().ToUpper() + " mode");
             if (!AttachedDeviceMatchesExpected())
             {
-                return new FirmwareUpgradeResult(UpgradeResult.IncorrectDevice,
+                return new FirmwareUpgradeResult(UpgradeResult.IncompatibleDevice,
                     Language.Firmware.Error_Common_IncompatibleDevice);
             }
 
@@ -166,7 +166,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Info("Verifying firmware utility integrity...");
             if (!VerifyUpgradeUtilities())
             {
-                return new FirmwareUpgradeResult(UpgradeResult.SecurityVerificationFailure,
+                return new FirmwareUpgradeResult(UpgradeResult.SignatureVerificationFailed,
                     Language.Firmware.Error_Common_SecurityVerificationFailure);
             }
 
@@ -203,7 +203,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             var blhost = GetBlProcess(args);
             if (blhost == null)
             {
-                return new FirmwareUpgradeResult(UpgradeResult.ExternalProcessIssue,
+                return new FirmwareUpgradeResult(UpgradeResult.ExternalProcessFailed,
                     Language.Firmware.Error_Common_ExternalProcess);
             }
 
@@ -214,7 +214,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Info("Verifying firmware signature...");
             if (!VerifyFirmwareSignature(args.Firmware))
             {
-                return new FirmwareUpgradeResult(UpgradeResult.InvalidFirmwareUpgrade,
+                return new FirmwareUpgradeResult(UpgradeResult.IncompatibleFirmwarePackage,
                     Language.Firmware.Error_Common_SignatureVerificationFailure);
             }
 
@@ -249,7 +249,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Info("Checking for re-connected serial device");
             if (!firmwareservice.IsKeyInputSerialDeviceConnected())
             {
-                return new FirmwareUpgradeResult(UpgradeResult.DeviceModeIssue,
+                return new FirmwareUpgradeResult(UpgradeResult.SwitchModeFailed,
                     Language.Firmware.Error_Common_EnterNormalMode);
             }
 
@@ -299,7 +299,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             if (configmismatch)
             {
-                return new FirmwareUpgradeResult(UpgradeResult.CompatibleDeviceUpgrade,
+                return new FirmwareUpgradeResult(UpgradeResult.Successful,
                     Language.Firmware.Progress_Common_ConfigUpdate);
             }
 
@@ -691,14 +691,14 @@ namespace IxneNor.CBus.Commission.ViewModels
                     }
                     catch (Exception ex)
                     {
-                        Result = new FirmwareUpgradeResult(UpgradeResult.CommunicationIssue, ex.Message);
+                        Result = new FirmwareUpgradeResult(UpgradeResult.DeviceConnection, ex.Message);
                     }
                 }, schedulerservice.ThreadPool);
-                Result ??= new FirmwareUpgradeResult(UpgradeResult.CommunicationIssue,
+                Result ??= new FirmwareUpgradeResult(UpgradeResult.DeviceConnection,
                     Language.Firmware.Result_Failed_Unexpected);
                 Log.Log(Result.Result == UpgradeResult.Successful ||
-                        Result.Result == UpgradeResult.SuccessfulWithReboot ||
-                        Result.Result == UpgradeResult.CompatibleDeviceUpgrade
+                        Result.Result == UpgradeResult.SuccessfulManualRebootRequired ||
+                        Result.Result == UpgradeResult.Successful
                         ? LogLevel.Info
                         : LogLevel.Error, Result.ExitCode.HasValue ? $"{Result.ResultText} (Exit code: {Result.ExitCode.Value})" : Result.ResultText);
                 Log.Info("Finished upgrade process for " + Title);
@@ -831,7 +831,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             {
                 Log.Error("File \"" + filename + "\" is zero bytes in size");
                 throw new FirmwareUpgradeException(string.Format(Language.Common.File_ZeroSize_Specific, filename),
-                    (int)UpgradeResult.FileZeroSize);
+                    (int)UpgradeResult.FileZeroBytes);
             }
 
             if (firmwareservice.IsKeyInputSerialDeviceConnected())
@@ -862,7 +862,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             {
                 Log.Error("Could not find device in bootloader mode");
                 throw new FirmwareUpgradeException(Language.Firmware.Error_Common_EnterBootloaderMode,
-                    (int)UpgradeResult.DeviceModeIssue);
+                    (int)UpgradeResult.SwitchModeFailed);
             }
 
             Log.Info("Found device in bootloader mode");
@@ -874,7 +874,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             {
                 Log.Error("Flash memory erasure failed");
                 throw new FirmwareUpgradeException(Language.Firmware.Error_Common_MemoryErase,
-                    (int)UpgradeResult.MemoryEraseIssue, blhost.ExitCode);
+                    (int)UpgradeResult.MemoryEraseFailed, blhost.ExitCode);
             }
 
             Log.Info("Writing file \"" + filename + "\" to device");
@@ -885,7 +885,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             {
                 Log.Error("Write to device of file failed");
                 throw new FirmwareUpgradeException(Language.Firmware.Error_Common_WriteFirmware,
-                    (int)UpgradeResult.MemoryWriteIssue, blhost.ExitCode);
+                    (int)UpgradeResult.WriteFileFailed, blhost.ExitCode);
             }
 
             Log.Info("Restarting device with new image");
@@ -895,7 +895,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             {
                 Log.Error("Execute of image on device failed");
                 throw new FirmwareUpgradeException(Language.Firmware.Error_Common_RestartDevice,
-                    (int)UpgradeResult.ImageExecutionIssue, blhost.ExitCode);
+                    (int)UpgradeResult.ExternalProcessFailed, blhost.ExitCode);
             }
 
             Log.Info("Looking for device in normal mode");
@@ -912,7 +912,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             {
                 Log.Error("Could not find device in serial mode");
                 throw new FirmwareUpgradeException(Language.Firmware.Error_Common_EnterNormalMode,
-                    (int)UpgradeResult.DeviceModeIssue);
+                    (int)UpgradeResult.SwitchModeFailed);
             }
 
             Log.Info("Found device in normal mode");

@@ -406,7 +406,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Trace("Entered ExecuteDeleteDeviceChannelsAsync");
             try
             {
-                var res = await dialogservice.ShowConfirmationDialogAsync(deletedevicechannelcaption, deletedevicechannelmessage);
+                var res = await dialogservice.ShowConfirmationDialogAsync(deletedevicechannelcaption, deletedevicechannelmessage, DialogButton.OKCancel);
                 if (res?.Reason == DialogReason.Ok)
                 {
                     // Checked rows are grouped by device so each device gets one delete call. For
@@ -688,7 +688,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             catch (Exception ex)
             {
                 Log.Error(ex);
-                dialogservice.ShowCustomDialog(Common.Error, Common.Error, Networks.Error_RefreshingAddMultipleData, new DialogButton[1]);
+                dialogservice.ShowCustomDialog(Common.Error, Common.Error, Networks.Error_RefreshingAddMultipleData, new DialogButton[1], DialogButton.Ok, DialogType.Error);
             }
             finally
             {

@@ -49,7 +49,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             IEnumerable<EntryRowModel> pastedentries,
             ISchedulerService scvc,
             CommissionPasteNodeType nodeType = CommissionPasteNodeType.UnSpecified,
-            SecondaryWindow window = SecondaryWindow.None)
+            SecondaryWindow? window = null)
         {
             Log.Trace("Entered constructor MultipleEntryConflictViewModel");
 
@@ -57,7 +57,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             schedulerservice = scvc ?? Locator.Current.GetService<ISchedulerService>();
             // Addresses are editable only when no secondary window is given. CreateConflictRow can
             // narrow this further per row, but never widen it.
-            this.CanEnableAddressColumn = window == SecondaryWindow.None;
+            this.CanEnableAddressColumn = window == null;
 
             // Only a secondary window uses node-type specific wording. The main window always uses
             // the All texts.

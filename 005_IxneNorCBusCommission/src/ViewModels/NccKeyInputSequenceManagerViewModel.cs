@@ -90,7 +90,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             _triggerGroup = new CbusObservableGroup(
                 networkObservable: networkObservable,
                 applicationObservable: applicationObservable,
-                groupObservable: null,
+                groupOptionsObservable: null,
                 config: triggerGroupConfig,
                 services: triggerGroupServices);
 
@@ -143,7 +143,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 networkObservable: networkObservable,
                 applicationObservable: applicationObservable,
                 groupObservable: groupObservable,
-                levelObservable: null,
+                levelOptionsObservable: null,
                 config: actionSelectorLevelConfig,
                 services: actionSelectorLevelServices);
 

@@ -16,7 +16,6 @@ using DynamicData;
 using DynamicData.PLinq;
 using IxneNor.CBus.Commission.Classes;
 using IxneNor.CBus.Commission.Services;
-using IxneNor.CBus.Commission.Properties;
 using DynamicData.Binding;
 using IxneNor.CBus.CGate;
 using Microsoft.Win32;
@@ -84,8 +83,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             cgateservice = cgatesvc ?? Locator.Current.GetService<ICGateService>();
 
 
-            this.cancreate = this.WhenAnyValue(x => x.cgateservice.IsConnected, (connected) => connected);
-            this.canrefresh = this.WhenAnyValue(x => x.cgateservice.IsConnected, (connected) => connected);
+            this.cancreate = this.WhenAnyValue(x => x.cgateservice.IsConnected, (bool connected) => connected);
+            this.canrefresh = this.WhenAnyValue(x => x.cgateservice.IsConnected, (bool connected) => connected);
 
         }
 
@@ -159,7 +158,7 @@ namespace IxneNor.CBus.Commission.ViewModels
          
             this.Refresh = ReactiveCommand.CreateFromTask(this.ExecuteRefresh, this.canrefresh);
 
-            var canopen = this.WhenAnyValue(x => x.SelectedProject, (selected) => selected != null);
+            var canopen = this.WhenAnyValue(x => x.SelectedProject, (ProjectViewModel selected) => selected != null);
             this.Open = ReactiveCommand.CreateFromTask(this.ExecuteOpen, canopen);
 
             Log.Trace("Exited constructor");

@@ -112,7 +112,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     // DialogResult is left unchanged on failure, and the technician sees the error
                     // instead.
                     Log.Error(e, nameof(ReaddressDaliNetworkDeviceShortAddressViewModel) + "." + nameof(ExecuteReaddress));
-                    await dialogservice.ShowErrorDialogAsync(CGate.Error_Dali_NetworkDeviceReassignOne, e.Message);
+                    await dialogservice.ShowErrorDialogAsync(IxneNor.CBus.Language.CGate.Error_Dali_NetworkDeviceReassignOne, e.Message);
                 }
             }
             else

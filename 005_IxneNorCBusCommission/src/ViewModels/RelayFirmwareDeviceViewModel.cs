@@ -89,7 +89,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         // change.
         _ = this.RaiseAndSetIfChanged(ref _channelCount, value);
         // Force a refresh of the title
-        _ = this.RaisePropertyChanged(nameof(Title));
+        this.RaisePropertyChanged(nameof(Title));
       }
     }
     #endregion
@@ -521,7 +521,7 @@ namespace IxneNor.CBus.Commission.ViewModels
           CurrentNccVersion = Result.DeviceNccVersion;
         }
         // Output additional information of a non-trivial result
-        var level = Result.Result == UpgradeResult.Success || Result.Result == UpgradeResult.UpdateCompleted || Result.Result == UpgradeResult.NotRequired ?
+        var level = Result.Result == UpgradeResult.Successful || Result.Result == UpgradeResult.Successful || Result.Result == UpgradeResult.ExpectedVersionMismatch ?
           NLog.LogLevel.Info : NLog.LogLevel.Error;
         // ExitCode is nullable, and null means no exit code was reported. Otherwise the text
         // becomes, for example, "Done (Exit code: 3)".

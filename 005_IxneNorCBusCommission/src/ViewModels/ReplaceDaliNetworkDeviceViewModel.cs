@@ -126,11 +126,11 @@ namespace IxneNor.CBus.Commission.ViewModels
                 try
                 {
                     await this.deviceservice.ReplaceBadDaliNetworkDeviceAsync(
-                        networkAddress: this.NetworkAddress,
-                        deviceAddress: this.DeviceAddress,
+                        networkaddress: this.NetworkAddress,
+                        deviceaddress: this.DeviceAddress,
                         lineNumber: this.LineNumber,
-                        oldShortAddress: this.CurrentShortAddress,
-                        newShortAddress: selectedAddressInt,
+                        existingBadShortAddress: this.CurrentShortAddress,
+                        replacementGoodShortAddress: selectedAddressInt,
                         true);
 
                     this.DialogResult = true;
@@ -167,15 +167,15 @@ namespace IxneNor.CBus.Commission.ViewModels
                         await this.cgateservice.SendDaliWinkOffCommandAsync(
                             this.ObjectId,
                             line: DaliConstants.ToDaliLineEnum(this.LineNumber),
-                            exec: DaliConstants.DaliExecMode.EXEC,
+                            mode: DaliConstants.DaliExecMode.EXEC,
                             priority: CommandPriority.Low);
 
                         await this.cgateservice.SendDaliWinkOnCommandAsync(
                             this.ObjectId,
                             line: DaliConstants.ToDaliLineEnum(this.LineNumber),
-                            exec: DaliConstants.DaliExecMode.EXEC,
-                            addr: selectedAddressInt.ToString(),
-                            onTimeInSecs: 10,
+                            mode: DaliConstants.DaliExecMode.EXEC,
+                            optionaladdress: selectedAddressInt.ToString(),
+                            optionaltimeout: 10,
                             priority: CommandPriority.Low);
                     }
                     catch (CommandException ce)

@@ -112,7 +112,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             {
                 // Each result becomes one line through its ToString, joined with "\n".
                 var str = string.Join("\n", this.unravelresults);
-                System.Windows.Forms.Clipboard.SetText(str);
+                System.Windows.Clipboard.SetText(str);
             }
             finally
             {

@@ -20,7 +20,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         /// <returns>
         ///   <c>true</c> if valid; <c>false</c> otherwise.
         /// </returns>
-        public bool ValidateDeviceName(string value, out string errorMessage, IDictionary<string, string> DeviceNameList, List<string> existinguniquedevice)
+        public bool ValidateDeviceName(string value, out string errorMessage, IDictionary<string, string> DeviceNameList, List<string> existinguniquedevice = null)
         {
             // Rules run in this order: empty, length, characters, duplicate. Only the first
             // failure's message is reported.
@@ -63,7 +63,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         /// <returns>
         ///   <c>true</c> if valid; <c>false</c> otherwise.
         /// </returns>
-        public bool ValidateGroupDeviceName(string value, out string errorMessage, IDictionary<string, string> DeviceNameList, List<string> existinguniquedevice)
+        public bool ValidateGroupDeviceName(string value, out string errorMessage, IDictionary<string, string> DeviceNameList, List<string> existinguniquedevice = null)
         {
             errorMessage = string.Empty;
 

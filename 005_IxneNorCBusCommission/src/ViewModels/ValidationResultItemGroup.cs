@@ -29,7 +29,7 @@ namespace IxneNor.CBus.Commission.ViewModels
       items = itemobservablecollection;
       // Subscribe to all item changes
       itemobservablecollection
-          .ToObservableChangeSet()
+          .ToObservableChangeSet<IObservableCollection<T>, T>()
           .MergeMany(row => row.WhenAnyValue(r => r.HasValidationError))
           .Subscribe(_ => OnValidationChanged())
           .DisposeWith(disposables);

@@ -1,3 +1,5 @@
+using Splat;
+using System.Reactive.Linq;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -122,6 +124,60 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         private DaliMissingHelper missingHelper;
         private ObservableLampProfileAndDimmingCurvesDataSource lampProfileAndDimmingCurvesDataSource;
         private int supportedChannelsCount;
+
+        public BaseDIMDDX(int supportedChannels, int supportedApplicationCount, INetworkService? nsvc, IDialogService? dgsvc, ISchedulerService? schsvc = null, ILiveNetworkService? lvnsvc = null)
+            : base(supportedApplicationCount, nsvc, dgsvc, schsvc)
+        {
+            supportedChannelsCount = supportedChannels;
+            // Services passed in take precedence. Otherwise they are resolved from Splat.
+            schedulerService = schsvc ?? Locator.Current.GetService<ISchedulerService>();
+            deviceservice = Locator.Current.GetService<IDeviceService>();
+            livenetworkservice = lvnsvc ?? Locator.Current.GetService<ILiveNetworkService>();
+
+            PasteHandler = new PEPasteHandler(networkService, dialogService, schedulerService);
+            DeviceStatus = new NccDimmerDeviceStatus();
+
+            // The channel lists are filled together by InitialiseChannels, called by the derived
+            // unit once this constructor has run.
+            dimmerChannels = new List<NCCDimmerChannel>();
+            channelLogicData = new List<DimmerChannelLogic>();
+            channelRemoteLogicData = new List<DimmerChannelRemote>();
+            channelStatusVal = new List<ChannelStatus>();
+            lampProfileAndDimmingCurvesDataSource = new ObservableLampProfileAndDimmingCurvesDataSource(this);
+
+            GlobalSection = new NccDimmerGlobalSection(this, networkService, livenetworkservice, deviceservice, dialogService, schedulerService);
+            WBO = new WBOSection(this, NetworkAddress, networkService, schedulerService, dialogService, deviceservice);
+            ErrorReporting = new ErrorReportingSection(this, NetworkAddress, networkService, schedulerService, dialogService, deviceservice);
+            Measurement = new MeasurementSection(this, NetworkAddress, networkService, schedulerService, dialogService, deviceservice);
+
+            // Error reporting and measurement share the device id and destination network, and
+            // each shows the other's trigger groups. The initial values are skipped for the shared
+            // settings.
+            ErrorReporting.WhenAnyValue(x => x.DeviceId).Skip(1).ObserveOn(schedulerService.Dispatcher).Subscribe(OnMeasurementDeviceIdChange);
+            Measurement.WhenAnyValue(x => x.DeviceId).Skip(1).ObserveOn(schedulerService.Dispatcher).Subscribe(OnErrorReportOutgoingDeviceIdChange);
+            ErrorReporting.WhenAnyValue(x => x.DestinationNetwork).Skip(1).ObserveOn(schedulerService.Dispatcher).Subscribe(OnMeasurementDestinationNetworkChange);
+            Measurement.WhenAnyValue(x => x.DestinationNetwork).Skip(1).ObserveOn(schedulerService.Dispatcher).Subscribe(OnErrorReportDestinationNetworkChange);
+            ErrorReporting.WhenAnyValue(x => x.TriggerGroup.SelectedGroupAddress).ObserveOn(schedulerService.Dispatcher).Subscribe(OnMeasurementErrorReportTriggerGroupAddressChange);
+            Measurement.WhenAnyValue(x => x.SendTriggerGroup.SelectedGroupAddress, y => y.ClearTriggerGroup.SelectedGroupAddress)
+                       .ObserveOn(schedulerService.Dispatcher)
+                       .Subscribe(changes => OnErrorReportingTriggerGroupAddressChangeSet(changes));
+
+            // Logic groups are numbered 1 to 4 and named after their properties.
+            logicgroup1 = new NCCLogicGroup(this, 1, nameof(LogicGroup1), NetworkAddress, applicationsPropertyChangeSet, networkService, schedulerService);
+            logicgroup2 = new NCCLogicGroup(this, 2, nameof(LogicGroup2), NetworkAddress, applicationsPropertyChangeSet, networkService, schedulerService);
+            logicgroup3 = new NCCLogicGroup(this, 3, nameof(LogicGroup3), NetworkAddress, applicationsPropertyChangeSet, networkService, schedulerService);
+            logicgroup4 = new NCCLogicGroup(this, 4, nameof(LogicGroup4), NetworkAddress, applicationsPropertyChangeSet, networkService, schedulerService);
+
+            this.WhenAnyValue(x => x.NetworkAddress).Subscribe(OnNetworkAddressChange);
+
+            // Used to create missing groups when no previous application exists to copy from.
+            missingHelper = new DaliMissingHelper(this.WhenAnyValue(x => x.NetworkAddress),
+                                                  this.WhenAnyValue(x => x.UnitAddress));
+
+            this.WhenAnyValue(x => x.CurrentProjectName).Subscribe(OnProjectNameChange);
+
+            ForEachApplicationAddressChanged(OnApplicationViewModelChange);
+        }
 
         public override void InitialiseFromAttributes(IDictionary<AttribueDetail, IDictionary<string, string>> attributes, IDictionary<string, string> ppattributes, IDictionary<string, string> customattributes, IDictionary<int, IDictionary<string, string>> daliattributes, bool isInitializing = true, bool isCancel = false)
         {

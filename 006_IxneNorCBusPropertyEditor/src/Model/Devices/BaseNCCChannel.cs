@@ -6,6 +6,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
     using System.ComponentModel;
     using System.ComponentModel.DataAnnotations;
     using System.Linq;
+    using System.Reactive.Linq;
     using System.Threading.Tasks;
     using IxneNor.CBus.Core;
     using IxneNor.CBus.Language;
@@ -75,6 +76,40 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         /// </value>
         [Browsable(false)]
         public PEPasteHandler PasteHandler { get; private set; }
+
+        /// <summary>
+        /// The channel's group picker offers the unit's applications. Services passed as null are
+        /// resolved from the Splat locator.
+        /// </summary>
+        public BaseNCCChannel(
+            IPropertyEditorObject parentPEObject,
+            int channelNumber,
+            int networkAddress,
+            IObservable<DynamicData.IChangeSet<CbusObservableApplication>> applications,
+            INetworkService nsvc,
+            ISchedulerService schsvc,
+            IDialogService dgsvc = null)
+        {
+            this.parentDevice = parentPEObject as BasePropertyEditorObject;
+            this.networkService = nsvc ?? Splat.Locator.Current.GetService(typeof(INetworkService)) as INetworkService;
+            this.dialogService = dgsvc ?? Splat.Locator.Current.GetService(typeof(IDialogService)) as IDialogService;
+            this.schedulerService = schsvc ?? Splat.Locator.Current.GetService(typeof(ISchedulerService)) as ISchedulerService;
+            this.ChannelNumber = channelNumber;
+            this.NetworkAddress = networkAddress;
+            this.PasteHandler = new PEPasteHandler(this.networkService, this.dialogService, this.schedulerService);
+
+            var networkObservable = this.WhenAnyValue(x => x.NetworkAddress)
+                                        .Select(this.networkService.LookupNetwork)
+                                        .WhereNotNull();
+            this.group = new CbusObservableApplicationGroup(networkObservable, applications, this.schedulerService, this.networkService, this.dialogService);
+            this.group.BindIsModifiedTo(this);
+
+            // Buffer(2, 1) pairs each application index with the previous one.
+            this.group.WhenAnyValue(x => x.ApplicationIndex)
+                .Buffer(2, 1)
+                .Where(x => x.Count == 2)
+                .Subscribe(this.OnApplicationIndexesChanged, this.OnApplicationIndexesError);
+        }
 
         /// <summary>
         /// Called when [applicationvalue changed in applications category].

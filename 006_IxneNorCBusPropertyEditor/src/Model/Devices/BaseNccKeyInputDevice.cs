@@ -50,6 +50,147 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 
         public event INccKeyInputWidgetParent.KeySectionRefreshTriggeredDelegate? KeySectionRefreshTriggered;
 
+        /// <summary>
+        /// A key input unit with <paramref name="buttonCount"/> keys in each of its
+        /// <paramref name="rockerCount"/> profiles and backlight levels 0 to
+        /// <paramref name="backlightBrightnessLevelMax"/>. Groups picked by application index
+        /// (indicator, corridor linking, alarms) follow the unit's application slot with that
+        /// index; enable and profile groups come from the enable control application (203), trigger
+        /// groups from the trigger control application (202). Services passed as null are
+        /// resolved from the Splat locator.
+        /// </summary>
+        public BaseNccKeyInputDevice(int buttonCount, int rockerCount, int backlightBrightnessLevelMax, int rockerFunctionsPairCount, INetworkService nsvc = null, IDialogService dgsvc = null, ISchedulerService schsvc = null)
+            : base(rockerCount, nsvc, dgsvc, schsvc)
+        {
+            schedulerService = schsvc ?? Splat.Locator.Current.GetService(typeof(ISchedulerService)) as ISchedulerService;
+            dialogservice = dgsvc ?? Splat.Locator.Current.GetService(typeof(IDialogService)) as IDialogService;
+            deviceservice = Splat.Locator.Current.GetService(typeof(IDeviceService)) as IDeviceService;
+            PasteHandler = new PEPasteHandler(networkService, dialogservice, schedulerService);
+
+            _supportedKeyCount = buttonCount;
+            _supportedProfileCount = rockerCount;
+            _supportedSceneCount = rockerFunctionsPairCount;
+
+            networkObservable = this.WhenAnyValue(x => x.NetworkAddress)
+                                    .Select(networkService.LookupNetwork)
+                                    .WhereNotNull();
+            var enableControlApplication = networkObservable.TryLatestApplicationObservable(Observable.Return(203), networkService);
+            var triggerApplication = networkObservable.TryLatestApplicationObservable(Observable.Return(202), networkService);
+            var indicatorApplication = ApplicationAtIndex(this.WhenAnyValue(x => x.IndicatorAppIndex));
+            var corridorApplication = ApplicationAtIndex(this.WhenAnyValue(x => x.CorridorLinkingAppIndex));
+            var alarmApplication = ApplicationAtIndex(this.WhenAnyValue(x => x.AlarmAppIndex));
+            var displayProfileObservable = this.WhenAnyValue(x => x.DisplayedProfile);
+            var groupServices = new BaseGroupVM.GroupServices(schedulerService, networkService, dialogservice);
+            var levelServices = new BaseLevelVM.LevelServices(schedulerService, networkService, dialogservice);
+            CbusObservableGroup NewGroup(IObservable<Application> application)
+            {
+                var group = new CbusObservableGroup(networkObservable, application, null,
+                    new CbusObservableGroup.GroupConfig { Sort = CbusObservableGroup.GroupConfig.SortNameAsc }, groupServices);
+                group.BindIsModifiedTo(this);
+                return group;
+            }
+
+            // Option lists.
+            availabledeviceids = new();
+            appNames = new();
+            connectednetworksbindable = new();
+            modes = new();
+            regularreportingintervals = new();
+            temperatureOffsets = new();
+            activebrightnesslist = new();
+            standbybrightnesslist = new();
+            for (var level = 0; level <= backlightBrightnessLevelMax; level++)
+            {
+                activebrightnesslist.Add(new KeyValueSelectionPair { SelectedValue = level, DisplayValue = $"{level}" });
+                standbybrightnesslist.Add(new KeyValueSelectionPair { SelectedValue = level, DisplayValue = $"{level}" });
+            }
+            standbyTimeoutLimitLower = new TimeSpan(0, 1, 0);
+
+            missingHelper = new DaliMissingHelper(this.WhenAnyValue(x => x.NetworkAddress), this.WhenAnyValue(x => x.UnitAddress));
+            sequenceDataSource = new NccKeyInputSequencesDataSource();
+            nightlightColoursDataSource = new ObservableNightlightColoursDataSource(this, networkObservable, indicatorApplication);
+
+            // Widgets and custom functions.
+            ReadonlyWidgetSourceCache = widgetSourceCache.AsObservableCache();
+            customFunctionEventCache = new SourceCache<NccKeyInputCustomFunctionEventsSection, int>(x => x.FunctionEventIndex);
+            customFunctionEventCache.Connect().Bind(out customFunctionEventSectionCollection).Subscribe();
+            for (var index = 0; index < 4; index++)
+            {
+                customFunctionEventCache.AddOrUpdate(new NccKeyInputCustomFunctionEventsSection(index));
+            }
+
+            // Profiles and their keys.
+            profileCache.Connect().Sort(SortExpressionComparer<NccKeyInputProfile>.Ascending(x => x.Index)).Bind(out profileCollection).Subscribe();
+            for (var profile = 0; profile < _supportedProfileCount; profile++)
+            {
+                profileCache.AddOrUpdate(new NccKeyInputProfile { Index = profile, IsEnabled = profile == 0 });
+            }
+            profileEnableGroupSection = new ObservableNccKeyInputUnitProfileEnableGroupVM(this, NewGroup(enableControlApplication), profileCache);
+
+            arrayEnableLinkedWidgets = new bool[_supportedProfileCount];
+            arrayKeySourceCache = new SourceCache<NccKeyInputWidgetKeySection, int>[_supportedProfileCount];
+            arrayKeySectionCollection = new ReadOnlyObservableCollection<NccKeyInputWidgetKeySection>[_supportedProfileCount];
+            for (var profile = 0; profile < _supportedProfileCount; profile++)
+            {
+                arrayKeySourceCache[profile] = new SourceCache<NccKeyInputWidgetKeySection, int>(x => x.KeyIndex);
+                arrayKeySourceCache[profile].Connect()
+                    .Sort(SortExpressionComparer<NccKeyInputWidgetKeySection>.Ascending(x => x.KeyIndex))
+                    .Bind(out arrayKeySectionCollection[profile])
+                    .Subscribe();
+                for (var key = 0; key < _supportedKeyCount; key++)
+                {
+                    arrayKeySourceCache[profile].AddOrUpdate(new NccKeyInputWidgetKeySection(key, this, ReadonlyWidgetSourceCache, nightlightColoursDataSource));
+                }
+            }
+
+            GlobalSection = new NccKeyInputGlobalSection(this, this.WhenAnyValue(x => x.Scenes), sequenceDataSource, networkObservable, applicationsPropertyChangeSet, profileCache, arrayKeySectionCollection);
+
+            // Indicator, corridor linking and nightlight.
+            indicatorActiveBrightnessControlGroup = NewGroup(indicatorApplication);
+            standbyBrightnessControlGroup = NewGroup(indicatorApplication);
+            linkGroup = NewGroup(corridorApplication);
+            corridorGroup = NewGroup(corridorApplication);
+            officeGroup = NewGroup(corridorApplication);
+            nightlightOptions = new NccKeyInputIndicatorNightlightOptions(networkObservable, indicatorApplication, displayProfileObservable, profileCache, _supportedProfileCount, nightlightColoursDataSource, this);
+
+            // Error reporting and measurement.
+            modecontrolgroup = NewGroup(enableControlApplication);
+            triggergroup = NewGroup(triggerApplication);
+            requesttriggergroup = NewGroup(triggerApplication);
+            var triggerGroupObservable = networkObservable.TryLatestGroupObservable(triggerApplication, triggergroup.WhenAnyValue(x => x.SelectedGroupAddress), networkService);
+            var levelConfig = new CbusObservableLevel.LevelConfig { Sort = CbusObservableLevel.LevelConfig.SortNameAsc };
+            resendactionselector = new CbusObservableLevel(networkObservable, triggerApplication, triggerGroupObservable, null, levelConfig, levelServices);
+            acknowledgeallactionselector = new CbusObservableLevel(networkObservable, triggerApplication, triggerGroupObservable, null, levelConfig, levelServices);
+            resendactionselector.BindIsModifiedTo(this);
+            acknowledgeallactionselector.BindIsModifiedTo(this);
+            ErrorReportingAdvancedSection = new NccKeyInputErrorReportingAdvanced(this);
+
+            sensorStabilizationDelay = new StepperControlVM();
+            sensorStabilizationDelay.BindIsModifiedTo(this);
+            measurementTemperature = new NccKeyInputMeasurementTemperature(this);
+            measurementHumidity = new NccKeyInputMeasurementHumidity(this);
+            measurementTemperatureAlarms = new NccKeyInputMeasurementTemperatureAlarms(networkObservable, alarmApplication, enableControlApplication, displayProfileObservable, _supportedProfileCount, this);
+            measurementHumidityAlarms = new NccKeyInputMeasurementHumidityAlarms(networkObservable, alarmApplication, enableControlApplication, displayProfileObservable, _supportedProfileCount, this);
+
+            InitializeStandardValues();
+
+            // Lists that follow the unit's network and applications.
+            this.WhenAnyValue(x => x.NetworkAddress).Skip(1).Subscribe(_ => NetworkPathSupport.UpdateGetReachableNetworks(NetworkAddress));
+            applicationsPropertyChangeSet.AutoRefresh(x => x.SelectedApplicationAddress).Subscribe(_ => UpdateAppNames());
+            profileEnableGroupSection.ProfileEnableGroup.WhenAnyValue(x => x.SelectedGroupAddress).Subscribe(_ => UpdateSelectedDisplayProfile());
+            ForEachApplicationAddressChanged((previousAddress, newAddress, appIndex) => OnApplicationChange(previousAddress, newAddress, appIndex + 1));
+        }
+
+        /// <summary>
+        /// The application chosen in the unit's application slot with the given 1-based index.
+        /// </summary>
+        private IObservable<Application> ApplicationAtIndex(IObservable<int> applicationIndexObservable) =>
+            applicationsPropertyChangeSet.AutoRefresh(x => x.SelectedApplicationAddress)
+                .ToCollection()
+                .CombineLatest(applicationIndexObservable, (apps, index) => apps.ElementAtOrDefault(index - 1)?.SelectedApplicationAddress ?? 255)
+                .CombineLatest(this.WhenAnyValue(x => x.NetworkAddress), (applicationAddress, networkAddress) => networkService.LookupApplication(networkAddress, applicationAddress))
+                .WhereNotNull();
+
         #region common
         [Browsable(false)]
         public DynamicData.IObservableCache<BaseNccKeyInputWidget, int> ReadonlyWidgetSourceCache { get; }

@@ -774,7 +774,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         /// </summary>
         private string ProcessInbuiltCbusPowerSupplyValue(string value)
         {
-            int pperr = DataHelper.ConvertToInteger(value);
+            int pperr = DataHelper.ConvertToInteger(value, 10);
             return pperr == (int)SelectedPowerState.Off ? Language.PropertyEditor.Off : Language.PropertyEditor.On;
         }
 

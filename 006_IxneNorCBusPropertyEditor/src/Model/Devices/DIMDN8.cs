@@ -5,6 +5,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Reactive.Linq;
 using DynamicData;
+using DynamicData.Binding;
 using ReactiveUI;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Language;
@@ -33,6 +34,44 @@ public class DIMDN8 : CbusObservableApplicationSupport, IOutputDeviceEssentials
 	private ISchedulerService schedulerService;
 	private DaliMissingHelper missingHelper;
 	#endregion
+
+	/// <summary>
+	/// The area and the eight channel groups all come from the unit's one application. Services
+	/// passed as null are resolved from the Splat locator.
+	/// </summary>
+	public DIMDN8(INetworkService nsvc = null, IDialogService dgsvc = null, ISchedulerService schsvc = null)
+		: base(supportedApplications, nsvc, dgsvc, schsvc)
+	{
+		schedulerService = schsvc ?? Splat.Locator.Current.GetService(typeof(ISchedulerService)) as ISchedulerService;
+		PasteHandler = new PEPasteHandler(networkService, dialogService, schedulerService);
+
+		var networkObservable = this.WhenAnyValue(x => x.NetworkAddress)
+			.Select(networkService.LookupNetwork)
+			.WhereNotNull();
+		// The one application slot decides where the groups come from.
+		var applicationObservable = Applications.ToObservableChangeSet()
+			.AutoRefresh(x => x.SelectedApplicationAddress)
+			.ToCollection()
+			.Select(apps => apps.FirstOrDefault()?.SelectedApplicationAddress ?? (int)Addresses.UnusedApplication)
+			.CombineLatest(this.WhenAnyValue(x => x.NetworkAddress), (applicationAddress, networkAddress) => networkService.LookupApplication(networkAddress, applicationAddress))
+			.WhereNotNull();
+		var groupServices = new BaseGroupVM.GroupServices(schedulerService, networkService, dialogService);
+
+		area = new CbusObservableGroup(networkObservable, applicationObservable, null,
+			new CbusObservableGroup.GroupConfig { Sort = CbusObservableGroup.GroupConfig.SortNameAsc }, groupServices);
+		area.BindIsModifiedTo(this);
+
+		dimmerChannels = new List<DimmerChannel>();
+		for (int i = 0; i < supportedChannel; i++)
+		{
+			dimmerChannels.Add(new DimmerChannel(this, i, networkObservable, applicationObservable, networkService, dialogService, schedulerService));
+		}
+
+		missingHelper = new DaliMissingHelper(this.WhenAnyValue(x => x.NetworkAddress), this.WhenAnyValue(x => x.UnitAddress));
+
+		applicationObservable.DistinctUntilChanged(x => x.Address).Subscribe(UpdateAvailableAddresses);
+		ForEachApplicationAddressChanged((previousAddress, newAddress, appIndex) => OnApplicationChange(previousAddress, newAddress, appIndex + 1));
+	}
 
 	#region Properties
 

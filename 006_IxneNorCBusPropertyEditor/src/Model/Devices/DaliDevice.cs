@@ -1754,12 +1754,12 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                                 new StringKeyValueSelectionPair()
                                 {
                                     DisplayValue = PropertyEditor.StandardDimmingCurve,
-                                    SelectedValue = DaliConstants.DaliDimmingCurveType.StandardLog.ToString()
+                                    SelectedValue = DaliConstants.DaliDimmingCurveType.LOGARITHMIC.ToString()
                                 },
                                 new StringKeyValueSelectionPair()
                                 {
                                     DisplayValue = PropertyEditor.LinearDimmingCurve,
-                                    SelectedValue = DaliConstants.DaliDimmingCurveType.Linear.ToString()
+                                    SelectedValue = DaliConstants.DaliDimmingCurveType.LINEAR.ToString()
                                 }
                             };
                 case nameof(MinimumLevel):
@@ -2192,10 +2192,10 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     string devicetypestring = lineData.GetValueOrDefault("deviceTypes", null);
                     var devicetypes = DaliJsonConvert.DeserializeObject<DALISupportedDeviceTypeResponse>(devicetypestring);
 
-                    this.DeviceType0 = devicetypes?.DeviceTypes.Contains(DaliDeviceType.Fluorescent) ?? false;
-                    this.DeviceType1 = devicetypes?.DeviceTypes.Contains(DaliDeviceType.Emergency) ?? false;
-                    this.DeviceType6 = devicetypes?.DeviceTypes.Contains(DaliDeviceType.HidDischarge) ?? false;
-                    this.DeviceType8 = devicetypes?.DeviceTypes.Contains(DaliDeviceType.DimmingCurveSelection) ?? false;
+                    this.DeviceType0 = devicetypes?.DeviceTypes.Contains(DaliDeviceType.LAMP) ?? false;
+                    this.DeviceType1 = devicetypes?.DeviceTypes.Contains(DaliDeviceType.EMERGENCY) ?? false;
+                    this.DeviceType6 = devicetypes?.DeviceTypes.Contains(DaliDeviceType.LED) ?? false;
+                    this.DeviceType8 = devicetypes?.DeviceTypes.Contains(DaliDeviceType.COLOUR_CONTROL) ?? false;
 
                     // The catalogue list is used only when no deviceTypes were stored and this is
                     // not a network device.
@@ -2206,12 +2206,12 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 
                         if (catalogueTypes != null)
                         {
-                            this.DeviceType0 = catalogueTypes.Contains(DaliCatalogChannelType.Fluorescent);
+                            this.DeviceType0 = catalogueTypes.Contains(DaliCatalogChannelType.P201_DT0);
                             // DeviceType1 is set when any catalogue type is one of
                             // ValidEmergencyCatalogChannelTypes.
                             this.DeviceType1 = DaliConstants.ValidEmergencyCatalogChannelTypes.Intersect(catalogueTypes).Any();
-                            this.DeviceType6 = catalogueTypes.Contains(DaliCatalogChannelType.Hid);
-                            this.DeviceType8 = catalogueTypes.Contains(DaliCatalogChannelType.Led);
+                            this.DeviceType6 = catalogueTypes.Contains(DaliCatalogChannelType.P207_DT6);
+                            this.DeviceType8 = catalogueTypes.Contains(DaliCatalogChannelType.P209_DT8);
                         }
                     }
                 }

@@ -40,6 +40,59 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         IDialogService dialogService;
         IDeviceService deviceService;
 
+        /// <summary>
+        /// The mode control group comes from the enable control application (203); the trigger
+        /// group and both action selectors from the trigger control application (202). The trigger
+        /// group list leaves out the groups the measurement section uses as its triggers.
+        /// </summary>
+        public ErrorReportingSection(BasePropertyEditorObject parentPEObject, int networkAddress, INetworkService nsvc, ISchedulerService schsvc, IDialogService dgsvc, IDeviceService dvsvc)
+        {
+            parentDevice = parentPEObject;
+            networkService = nsvc;
+            schedulerService = schsvc;
+            dialogService = dgsvc;
+            deviceService = dvsvc;
+            NetworkAddress = networkAddress;
+
+            InitializeRegularReportingModes();
+            InitializeRegularReportingIntervals();
+
+            var networkObservable = this.WhenAnyValue(x => x.NetworkAddress)
+                                        .Select(networkService.LookupNetwork)
+                                        .WhereNotNull();
+            var enableControlApplication = networkObservable.TryLatestApplicationObservable(Observable.Return(203), networkService);
+            var triggerApplication = networkObservable.TryLatestApplicationObservable(Observable.Return(202), networkService);
+            var groupServices = new BaseGroupVM.GroupServices(schedulerService, networkService, dialogService);
+            var levelServices = new BaseLevelVM.LevelServices(schedulerService, networkService, dialogService);
+
+            modecontrolgroup = new CbusObservableGroup(networkObservable, enableControlApplication, null,
+                new CbusObservableGroup.GroupConfig { Sort = CbusObservableGroup.GroupConfig.SortNameAsc }, groupServices);
+            triggergroup = new CbusObservableGroup(networkObservable, triggerApplication, null,
+                new CbusObservableGroup.GroupConfig { Filter = GenerateObservableExcludingCloneGroup, Sort = CbusObservableGroup.GroupConfig.SortNameAsc }, groupServices);
+
+            var triggerGroupObservable = networkObservable.TryLatestGroupObservable(triggerApplication, triggergroup.WhenAnyValue(x => x.SelectedGroupAddress), networkService);
+            resendactionselector = new CbusObservableLevel(networkObservable, triggerApplication, triggerGroupObservable, null,
+                new CbusObservableLevel.LevelConfig { Sort = CbusObservableLevel.LevelConfig.SortNameAsc }, levelServices);
+            acknowledgeallactionselector = new CbusObservableLevel(networkObservable, triggerApplication, triggerGroupObservable, null,
+                new CbusObservableLevel.LevelConfig { Sort = CbusObservableLevel.LevelConfig.SortNameAsc }, levelServices);
+
+            errorReportingAdvanced = new ErrorReportingAdvanced(this);
+
+            modecontrolgroup.BindIsModifiedTo(this);
+            triggergroup.BindIsModifiedTo(this);
+            resendactionselector.BindIsModifiedTo(this);
+            acknowledgeallactionselector.BindIsModifiedTo(this);
+
+            modecontrolgroup.WhenAnyValue(x => x.SelectedGroupAddress).Subscribe(ModeSelectionChanged);
+            triggergroup.WhenAnyValue(x => x.SelectedGroupAddress).Subscribe(TriggerGroupSelectionChanged);
+            this.WhenAnyValue(x => x.NetworkAddress).Subscribe(UpdateConnectedNetworksCollection);
+
+            // The interval can be chosen only in a mode that sends regular reports.
+            regularReportingIntervalEnabledStateHelper = this.WhenAnyValue(x => x.RegularReporting)
+                                                             .Select(mode => mode != 0)
+                                                             .ToProperty(this, nameof(RegularReprtingIntervalEnabledState));
+        }
+
         [Browsable(true)]
         [Display(
          Name = "Measurement_DeviceID",

@@ -50,6 +50,53 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         private INetworkPathSupport NetworkPathSupport => this;
         private BasePropertyEditorObject parentDevice;
 
+        /// <summary>
+        /// Both trigger groups come from the trigger control application (202); each list leaves
+        /// out the group chosen in the other one and the error reporting trigger group.
+        /// </summary>
+        public MeasurementSection(BasePropertyEditorObject parentPEObject, int networkAddress, INetworkService nsvc, ISchedulerService schsvc, IDialogService dgsvc, IDeviceService dvsvc)
+        {
+            parentDevice = parentPEObject;
+            networkService = nsvc;
+            schedulerService = schsvc;
+            dialogService = dgsvc;
+            deviceService = dvsvc;
+            NetworkAddress = networkAddress;
+
+            measurementPpAttributeName = new List<string>
+            {
+                "DeviceID",
+                "MeasurementRequestTriggerGroup",
+                "MeasurementClearTriggerGroup",
+                "MeasurementRegularBroadcastInterval",
+                "MeasurementRegularBroadcastOptCBusVolt",
+                "MeasurementRegularBroadcastOptChTemp",
+                "MeasurementRegularBroadcastOptLampHrs",
+                "MeasurementRegularBroadcastOptPowerSupplyCurrent",
+                "MeasurementRegularBroadcastOptUnitTemp",
+                "NetworkPathForErrorReportsAndMeasurements"
+            };
+            availabledeviceids = new ObservableCollectionExtended<KeyValueSelectionPair>();
+            measurmentRegularBroadCastIntervalList = new ObservableCollectionExtended<KeyValueSelectionPair>();
+            connectednetworksbindable = new ObservableCollectionExtended<KeyValueSelectionPair>();
+            InitializeRegularBroadcastIntervalForMeasurement();
+            regularbroadcastoption = new MeasurmentRegularBroadcastOptionsFactory().GetRegularBroadcastOptions(parentPEObject);
+
+            var networkObservable = this.WhenAnyValue(x => x.NetworkAddress)
+                                        .Select(networkService.LookupNetwork)
+                                        .WhereNotNull();
+            var triggerApplication = networkObservable.TryLatestApplicationObservable(Observable.Return(202), networkService);
+            var groupServices = new BaseGroupVM.GroupServices(schedulerService, networkService, dialogService);
+            sendtriggergroup = new CbusObservableGroup(networkObservable, triggerApplication, null,
+                new CbusObservableGroup.GroupConfig { Filter = FilterSendTriggerGroups, Sort = CbusObservableGroup.GroupConfig.SortNameAsc }, groupServices);
+            cleartriggergroup = new CbusObservableGroup(networkObservable, triggerApplication, null,
+                new CbusObservableGroup.GroupConfig { Filter = FilterClearTriggerGroups, Sort = CbusObservableGroup.GroupConfig.SortNameAsc }, groupServices);
+            sendtriggergroup.BindIsModifiedTo(this);
+            cleartriggergroup.BindIsModifiedTo(this);
+
+            this.WhenAnyValue(x => x.NetworkAddress).Subscribe(UpdateReachableNetworks);
+        }
+
         [Browsable(true),
         Display(Name = "Measurement_DeviceID", Description = "Measurement_DeviceID", GroupName = "CategoryMeasurement", ResourceType = typeof(PropertyEditorResources), Order = 1),
         Info(typeof(PropertyEditorResources), "Measurement_DeviceIDDesc"),

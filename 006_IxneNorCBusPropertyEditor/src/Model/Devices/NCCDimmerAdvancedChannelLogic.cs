@@ -76,6 +76,70 @@ public class NCCDimmerAdvancedChannelLogic : BasePropertyEditorObject
     /// </summary>
     private List<string> logicSectionPpAttributesName;
 
+    /// <summary>
+    /// Shows the unit's four logic groups for one channel: membership follows the channel's
+    /// GA13 to GA16 associations, and application index and group address follow the unit's own
+    /// logic groups, in both directions. Services passed as null are resolved from the Splat
+    /// locator.
+    /// </summary>
+    public NCCDimmerAdvancedChannelLogic(
+        ILogicGroupDeviceSupport logicGroupDeviceSupport,
+        DimmerChannelLogic chLogic,
+        IObservable<DynamicData.IChangeSet<CbusObservableApplication>> applications,
+        BaseDimmerServices svc)
+    {
+        (schedulerService, networkService, dialogService) = svc ?? new BaseDimmerServices(
+            Splat.Locator.Current.GetService(typeof(ISchedulerService)) as ISchedulerService,
+            Splat.Locator.Current.GetService(typeof(INetworkService)) as INetworkService,
+            Splat.Locator.Current.GetService(typeof(IDialogService)) as IDialogService);
+        logicGroupDevice = logicGroupDeviceSupport;
+        dimmerChannelLogic = chLogic;
+        logicSectionPpAttributesName = new List<string>();
+        InitializeAdvancedLogicSectionAttribute();
+
+        // The logic groups live on the unit's network.
+        var unit = logicGroupDeviceSupport as BasePropertyEditorObject ?? this;
+        var networkObservable = unit.WhenAnyValue(x => x.NetworkAddress)
+                                    .Select(networkService.LookupNetwork)
+                                    .WhereNotNull();
+        var config = new CbusObservableApplicationGroup.ApplicationGroupConfig { IsMemberVisible = true };
+        logicgroup1 = new CbusObservableApplicationGroup(networkObservable, applications, schedulerService, networkService, dialogService, config);
+        logicgroup2 = new CbusObservableApplicationGroup(networkObservable, applications, schedulerService, networkService, dialogService, config);
+        logicgroup3 = new CbusObservableApplicationGroup(networkObservable, applications, schedulerService, networkService, dialogService, config);
+        logicgroup4 = new CbusObservableApplicationGroup(networkObservable, applications, schedulerService, networkService, dialogService, config);
+
+        var groups = new[] { logicgroup1, logicgroup2, logicgroup3, logicgroup4 };
+        var numbers = new[] { LogicGroupNumber.One, LogicGroupNumber.Two, LogicGroupNumber.Three, LogicGroupNumber.Four };
+        for (var i = 0; i < groups.Length; i++)
+        {
+            SubscribeToIsMemberChange(groups[i], numbers[i]);
+            SubscribeToApplicationIndexChange(groups[i], numbers[i]);
+            SubscribeToGroupAddressChange(groups[i], numbers[i]);
+        }
+
+        SubscribeToAssociationChange(chLogic.WhenAnyValue(x => x.LogicGA13Association), logicgroup1);
+        SubscribeToAssociationChange(chLogic.WhenAnyValue(x => x.LogicGA14Association), logicgroup2);
+        SubscribeToAssociationChange(chLogic.WhenAnyValue(x => x.LogicGA15Association), logicgroup3);
+        SubscribeToAssociationChange(chLogic.WhenAnyValue(x => x.LogicGA16Association), logicgroup4);
+
+        if (logicGroupDeviceSupport != null)
+        {
+            var unitGroups = new[] { logicGroupDeviceSupport.LogicGroup1, logicGroupDeviceSupport.LogicGroup2, logicGroupDeviceSupport.LogicGroup3, logicGroupDeviceSupport.LogicGroup4 };
+            for (var i = 0; i < groups.Length; i++)
+            {
+                if (unitGroups[i] == null)
+                {
+                    continue;
+                }
+
+                SubscribeToApplicationIndexChange(unitGroups[i].Group.WhenAnyValue(x => x.ApplicationIndex), groups[i]);
+                SubscribeToGroupAddressChange(unitGroups[i].Group.WhenAnyValue(x => x.SelectedGroupAddress), groups[i]);
+            }
+        }
+
+        this.WhenAnyValue(x => x.LogicFunction).Subscribe(OnLogicFunctionChanged);
+    }
+
     #region Properties
 
     [Browsable(true)]

@@ -1,3 +1,6 @@
+using IxneNor.CBus.Services;
+using IxneNor.CBus.PropertyEditor.Model.CBus;
+using System.Reactive.Linq;
 using ActiproSoftware.Windows.Controls.Grids.PropertyEditors;
 using DynamicData.Binding;
 using ReactiveUI;
@@ -47,6 +50,49 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 
         private bool DimmingModeEnableState => dimmingModeEnableStateHelper.Value;
         #endregion
+
+        /// <summary>
+        /// Dimmer channel <paramref name="channelIndex"/> of a dimmer unit. The dimming mode can be
+        /// changed unless the unit's global section disables it, and the channel name must be
+        /// unique among the unit's channels on the network.
+        /// </summary>
+        public NCCDimmerChannel(
+            IPropertyEditorObject parentPEObject,
+            ObservableLampProfileAndDimmingCurvesDataSource lampProfileAndDimmingCurvesDataSource,
+            int channelIndex,
+            int networkAddress,
+            IObservable<DynamicData.IChangeSet<CbusObservableApplication>> applications,
+            INetworkService nsvc,
+            ISchedulerService schsvc,
+            IDialogService dgsvc)
+            : base(parentPEObject, channelIndex, networkAddress, applications, nsvc, schsvc, dgsvc)
+        {
+            this.channelIndex = channelIndex;
+            this.channelSectionPpAttributesName = new List<string>();
+            this.channelDbAttributeName = new List<string>();
+            this.InitializeChannelAttributes();
+
+            this.DimminModesCollection = new ObservableCollectionExtended<object>
+            {
+                new KeyValueSelectionPair { SelectedValue = 0, DisplayValue = LangPE.TrailingEdge },
+                new KeyValueSelectionPair { SelectedValue = 1, DisplayValue = LangPE.LeadingEdge },
+            };
+
+            this.validator = new NccDeviceChannelValidator
+            {
+                IsUniqueChannelNameFunc = name => name == this.ChannelName
+                    || !this.networkService.ChannelNameExists(this.NetworkAddress, this.Group.ApplicationAddress, this.parentDevice?.DeviceAddress ?? 0, name)
+            };
+
+            this.dimmerChannelLogic = new DimmerChannelLogic(parentPEObject, channelIndex, this.WhenAnyValue(x => x.ChannelName), this.schedulerService);
+            this.advanced = new NCCDimmerChannelAdvanced(parentPEObject, lampProfileAndDimmingCurvesDataSource, this.dimmerChannelLogic, channelIndex, applications,
+                new BaseDimmerChannelAdvancedSection.BaseDimmerServices(this.schedulerService, this.networkService, this.dialogService));
+
+            var dimmingModeChangeAllowed = parentPEObject is BaseDIMDDX { GlobalSection: not null } dimmer
+                ? dimmer.GlobalSection.WhenAnyValue(x => x.DisableDimmerModeChange).Select(disabled => !disabled)
+                : System.Reactive.Linq.Observable.Return(true);
+            this.dimmingModeEnableStateHelper = dimmingModeChangeAllowed.ToProperty(this, nameof(this.DimmingModeEnableState));
+        }
 
         #region public properties
 

@@ -7,6 +7,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
     using System.Linq;
     using System.Threading.Tasks;
     using System.Reactive.Linq;
+    using Splat;
     using DynamicData;
     using DynamicData.Binding;
     using NLog;

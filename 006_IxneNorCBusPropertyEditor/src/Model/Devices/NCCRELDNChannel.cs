@@ -1,3 +1,5 @@
+using IxneNor.CBus.Services;
+using ReactiveUI;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -45,6 +47,29 @@ public class NCCRELDNChannel : BaseNCCChannel
 	#endregion FIELDS
 
 	#region CTOR
+
+	/// <summary>
+	/// Relay channel <paramref name="channelNumber"/> of a relay unit. The channel name must be
+	/// unique among the unit's channels on the network.
+	/// </summary>
+	public NCCRELDNChannel(IPropertyEditorObject parentPEObject, int channelNumber, int networkAddress, IObservable<DynamicData.IChangeSet<CbusObservableApplication>> applications, INetworkService nsvc, ISchedulerService schsvc)
+		: base(parentPEObject, channelNumber, networkAddress, applications, nsvc, schsvc)
+	{
+		groups = Group;
+		channelSectionPpAttributesName = new List<string>();
+		channelDbAttributeName = new List<string>();
+		InitializeRelayAttributes();
+
+		validator = new NccDeviceChannelValidator
+		{
+			IsUniqueChannelNameFunc = name => name == ChannelName
+				|| !networkService.ChannelNameExists(NetworkAddress, Group.ApplicationAddress, parentDevice?.DeviceAddress ?? 0, name)
+		};
+
+		relayChannelLogic = new DimmerChannelLogic(parentPEObject, channelNumber, this.WhenAnyValue(x => x.ChannelName), schedulerService);
+		advanced = new NCCRelayChannelAdvanced(parentPEObject, relayChannelLogic, channelNumber, applications,
+			new BaseRelayChannelAdvancedSection.BaseRelayServices(schedulerService, networkService, dialogService));
+	}
 	#endregion CTOR
 
 	#region PROPERTIES

@@ -1,3 +1,4 @@
+using IxneNor.CBus.Services;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.PropertyEditor.Classes;
@@ -37,6 +38,19 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 
         private CbusObservableApplicationGroup groups;
         #endregion
+
+        /// <summary>
+        /// Relay channel <paramref name="channelNumber"/> of a relay unit.
+        /// </summary>
+        public NCCRelayChannel(IPropertyEditorObject parentPEObject, int channelNumber, int networkAddress, IObservable<DynamicData.IChangeSet<CbusObservableApplication>> applications, INetworkService nsvc, ISchedulerService schsvc)
+            : base(parentPEObject, channelNumber, networkAddress, applications, nsvc, schsvc)
+        {
+            this.channelNumber = channelNumber;
+            this.groups = this.Group;
+            this.channelSectionPpAttributesName = new List<string>();
+            this.advanced = new NCCAdvance();
+            this.InitializeDimmerAttributes();
+        }
 
         [Browsable(true)]
         

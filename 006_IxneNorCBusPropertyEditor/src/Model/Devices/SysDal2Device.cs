@@ -58,6 +58,161 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         private IDeviceService deviceService = null;
         #endregion
 
+        /// <summary>
+        /// Builds the gateway's four application slots, its error reporting and measurement groups,
+        /// the sixteen logic groups and the two line tabs. Trigger groups hide groups that another
+        /// trigger already uses: global triggers hide every used trigger group, scene triggers hide
+        /// the global ones and those of their own line. Services passed as null are resolved from
+        /// the Splat locator.
+        /// </summary>
+        public SysDal2Device(INetworkService nsvc = null, IDialogService dgsvc = null, ISchedulerService schsvc = null)
+        {
+            networkService = nsvc ?? Splat.Locator.Current.GetService(typeof(INetworkService)) as INetworkService;
+            dialogService = dgsvc ?? Splat.Locator.Current.GetService(typeof(IDialogService)) as IDialogService;
+            schedulerService = schsvc ?? Splat.Locator.Current.GetService(typeof(ISchedulerService)) as ISchedulerService;
+            deviceService = Splat.Locator.Current.GetService(typeof(IDeviceService)) as IDeviceService;
+
+            var networkObservable = this.WhenAnyValue(x => x.NetworkAddress)
+                                        .Select(networkService.LookupNetwork)
+                                        .WhereNotNull();
+            var applicationEnableControlObservable = networkObservable.TryLatestApplicationObservable(Observable.Return(203), networkService);
+            var applicationTriggerObservable = networkObservable.TryLatestApplicationObservable(Observable.Return(202), networkService);
+            var groupServices = new BaseGroupVM.GroupServices(schedulerService, networkService, dialogService);
+            var levelServices = new BaseLevelVM.LevelServices(schedulerService, networkService, dialogService);
+
+            // Applications: four slots.
+            applications.Connect().Bind(out applicationCollection).Subscribe();
+            var applicationConfig = new CbusObservableApplication.ApplicationConfig { Sort = CbusObservableApplication.ApplicationConfig.SortNameAsc };
+            for (var i = 0; i < 4; i++)
+            {
+                var application = new CbusObservableApplication(networkObservable, null, applicationConfig, new BaseApplicationVM.ApplicationServices(schedulerService, networkService, dialogService));
+                application.BindIsModifiedTo(this);
+                applications.Add(application);
+            }
+
+            missingHelper = new DaliMissingHelper(this.WhenAnyValue(x => x.NetworkAddress), this.WhenAnyValue(x => x.UnitAddress));
+            availabledeviceids = new ObservableCollectionExtended<KeyValueSelectionPair>();
+
+            // Error reporting and measurement.
+            var groupConfig = new CbusObservableGroup.GroupConfig { Sort = CbusObservableGroup.GroupConfig.SortNameAsc };
+            _modeControlGroup = new CbusObservableGroup(networkObservable, applicationEnableControlObservable, null, groupConfig, groupServices);
+            _errorReportTriggerGroup = CreateGlobalTriggerGroup(networkObservable, applicationTriggerObservable, groupServices);
+            _sendTriggerGroup = CreateGlobalTriggerGroup(networkObservable, applicationTriggerObservable, groupServices);
+            _clearTriggerGroup = CreateGlobalTriggerGroup(networkObservable, applicationTriggerObservable, groupServices);
+
+            var errorReportTriggerGroupObservable = networkObservable.TryLatestGroupObservable(applicationTriggerObservable, _errorReportTriggerGroup.WhenAnyValue(x => x.SelectedGroupAddress), networkService);
+            var levelConfig = new CbusObservableLevel.LevelConfig { Sort = CbusObservableLevel.LevelConfig.SortNameAsc };
+            _resendActionSelector = new CbusObservableLevel(networkObservable, applicationTriggerObservable, errorReportTriggerGroupObservable, null, levelConfig, levelServices);
+            _acknowledgeAllActionSelector = new CbusObservableLevel(networkObservable, applicationTriggerObservable, errorReportTriggerGroupObservable, null, levelConfig, levelServices);
+
+            foreach (var group in new[] { _modeControlGroup, _errorReportTriggerGroup, _sendTriggerGroup, _clearTriggerGroup })
+            {
+                group.BindIsModifiedTo(this);
+            }
+            _resendActionSelector.BindIsModifiedTo(this);
+            _acknowledgeAllActionSelector.BindIsModifiedTo(this);
+
+            _errorReportTriggerGroup.WhenAnyValue(x => x.SelectedGroupAddress).Subscribe(RaiseActionSelectorsChanged);
+            _errorReportTriggerGroup.WhenAnyValue(x => x.SelectedGroupAddress)
+                .Buffer(2, 1)
+                .Where(x => x.Count == 2)
+                .Subscribe(async x => await OnErrorReportingTriggerGroupChange(x[0], x[1], new[] { _resendActionSelector, _acknowledgeAllActionSelector }));
+
+            // Logic groups: sixteen.
+            _logicGroupMembership = Enumerable.Range(0, 16)
+                .Select(i => new DaliLogicGroupSectionObject(i, this, networkObservable, applications.Connect(), schedulerService, networkService, dialogService))
+                .ToList();
+            foreach (var logicGroup in _logicGroupMembership)
+            {
+                var appGroup = logicGroup.LogicObservableGroup;
+                appGroup.WhenAnyValue(x => x.ApplicationIndex)
+                    .Buffer(2, 1)
+                    .Where(x => x.Count == 2)
+                    .Subscribe(async x => await OnApplicationGroupIndexChange(x[0], x[1], appGroup));
+            }
+
+            // Lines.
+            var displayNameObservable = this.WhenAnyValue(x => x.DisplayName);
+            var imageSourceObservable = this.WhenAnyValue(x => x.ImageSource);
+            var isNetworkDeviceObservable = this.WhenAnyValue(x => x.IsNetworkDevice);
+            LineA = new SysDal2DeviceLineATab(applicationCollection, schedulerService, networkService, dialogService, networkObservable,
+                applicationEnableControlObservable, applicationTriggerObservable, SetupSceneTriggerGroupFiltersForLine(0),
+                () => LineB?.DisplayName, displayNameObservable, imageSourceObservable, isNetworkDeviceObservable);
+            LineB = new SysDal2DeviceLineBTab(applicationCollection, schedulerService, networkService, dialogService, networkObservable,
+                applicationEnableControlObservable, applicationTriggerObservable, SetupSceneTriggerGroupFiltersForLine(1),
+                () => LineA?.DisplayName, displayNameObservable, imageSourceObservable, isNetworkDeviceObservable);
+            HasTabs = true;
+            tabs.AddOrUpdate(LineA);
+            tabs.AddOrUpdate(LineB);
+
+            foreach (var member in new[] { LineA.BroadcastGroup, LineB.BroadcastGroup }
+                         .Concat(LineA.DaliGroups).Concat(LineB.DaliGroups)
+                         .Concat(LineA.VirtualGroups).Concat(LineB.VirtualGroups)
+                         .Select(x => x.ObservableApplicationGroup))
+            {
+                member.WhenAnyValue(x => x.ApplicationIndex)
+                    .Buffer(2, 1)
+                    .Where(x => x.Count == 2)
+                    .Subscribe(async x => await OnApplicationGroupMemberIndexChange(x[0], x[1], member));
+            }
+
+            foreach (var sceneTriggerMap in LineA.SceneTriggerMap.Concat(LineB.SceneTriggerMap))
+            {
+                var map = sceneTriggerMap;
+                map.TriggerGroup.WhenAnyValue(x => x.SelectedGroupAddress)
+                    .Buffer(2, 1)
+                    .Where(x => x.Count == 2)
+                    .Subscribe(async x => await OnSceneTriggerGroupChange(x[0], x[1], map.ActionSelectors));
+            }
+
+            // Publish the trigger group sets the filters wait for; 255 (no group) is never taken.
+            static ISet<int> ToSet(IList<int> addresses) => new HashSet<int>(addresses.Where(x => x != 255));
+            static IObservable<ISet<int>> SelectedSet(List<IObservable<int>> groups) =>
+                groups.Count == 0 ? Observable.Return<ISet<int>>(new HashSet<int>()) : groups.CombineLatest().Select(ToSet);
+            var globalSet = SelectedSet(AllSelectedGlobalTriggerGroups);
+            var lineASet = SelectedSet(AllSelectedLinesSceneTriggerGroups[0]);
+            var lineBSet = SelectedSet(AllSelectedLinesSceneTriggerGroups[1]);
+            globalSet.Subscribe(SelectedGlobalTriggerGroupAddressSetSubject);
+            lineASet.Subscribe(SelectedLinesSceneTriggerGroupAddressSetSubject[0]);
+            lineBSet.Subscribe(SelectedLinesSceneTriggerGroupAddressSetSubject[1]);
+            globalSet.CombineLatest(lineASet, lineBSet, (global, lineA, lineB) => (ISet<int>)new HashSet<int>(global.Concat(lineA).Concat(lineB)))
+                .Subscribe(SelectedInclusiveGlobalTriggerGroupAddressSetSubject);
+
+            ForEachApplicationChanged();
+        }
+
+        /// <summary>
+        /// A trigger group of the gateway itself: its list hides trigger groups used elsewhere.
+        /// </summary>
+        private CbusObservableGroup CreateGlobalTriggerGroup(IObservable<Network> networkObservable, IObservable<Application> applicationTriggerObservable, BaseGroupVM.GroupServices groupServices)
+        {
+            Subject<IObservable<Func<Group, bool>>> filter = new();
+            var group = new CbusObservableGroup(networkObservable, applicationTriggerObservable, null,
+                new CbusObservableGroup.GroupConfig
+                {
+                    Sort = CbusObservableGroup.GroupConfig.SortNameAsc,
+                    Filter = o => o.Filter(filter.Switch(), suppressEmptyChangeSets: true)
+                }, groupServices);
+            SetupTriggerGroupFilters(group, filter);
+            return group;
+        }
+
+        /// <summary>
+        /// Runs OnApplicationChange for every slot whose selected application changes, with the
+        /// slot's one-based index.
+        /// </summary>
+        private void ForEachApplicationChanged()
+        {
+            for (var i = 0; i < applicationCollection.Count; i++)
+            {
+                var index = i + 1;
+                applicationCollection[i].WhenAnyValue(x => x.SelectedApplicationAddress)
+                    .Buffer(2, 1)
+                    .Where(x => x.Count == 2)
+                    .Subscribe(x => OnApplicationChange(x[0], x[1], index));
+            }
+        }
+
         #region Tabs
 
         /// <summary>
@@ -425,7 +580,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         /// <summary>
         /// Saved as errorReportingEnableGroup.
         /// </summary>
-        private readonly CbusObservableGroup _modeControlGroup = new CbusObservableGroup();
+        private readonly CbusObservableGroup _modeControlGroup;
         [Browsable(true),
         Display(Name = nameof(PropertyEditor.CDG_ErrorReporting_ModeControlGroup),
             Description = nameof(PropertyEditor.CDG_ErrorReporting_ModeControlGroupDescription),
@@ -500,7 +655,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         /// While this group is 255, ResendActionSelector and AcknowledgeAllActionSelector are
         /// hidden and keep their values.
         /// </summary>
-        private readonly CbusObservableGroup _errorReportTriggerGroup = new CbusObservableGroup();
+        private readonly CbusObservableGroup _errorReportTriggerGroup;
         [Browsable(true),
        Display(Name = nameof(PropertyEditor.CDG_ErrorReporting_TriggerGroup),
             Description = nameof(PropertyEditor.CDG_ErrorReporting_TriggerGroupDescription),
@@ -577,7 +732,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 
         #region Actions
 
-        private readonly CbusObservableLevel _resendActionSelector = new CbusObservableLevel();
+        private readonly CbusObservableLevel _resendActionSelector;
         [Browsable(true),
         Display(Name = nameof(PropertyEditor.ErrorReporting_ResendActionSelector),
             Description = nameof(PropertyEditor.ErrorReporting_ResendActionSelector),
@@ -590,7 +745,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             get => _resendActionSelector;
         }
 
-        private readonly CbusObservableLevel _acknowledgeAllActionSelector = new CbusObservableLevel();
+        private readonly CbusObservableLevel _acknowledgeAllActionSelector;
         [Browsable(true),
         Display(Name = nameof(PropertyEditor.ErrorReporting_AcknowledgeAllActionSelector),
             Description = nameof(PropertyEditor.ErrorReporting_AcknowledgeAllActionSelector),
@@ -658,7 +813,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             }
         }
 
-        private readonly CbusObservableGroup _sendTriggerGroup = new CbusObservableGroup();
+        private readonly CbusObservableGroup _sendTriggerGroup;
         [Browsable(true),
        Display(Name = nameof(PropertyEditor.Measurement_SendTriggerGroup),
             Description = nameof(PropertyEditor.Measurement_SendTriggerGroup),
@@ -672,7 +827,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             get => _sendTriggerGroup;
         }
 
-        private readonly CbusObservableGroup _clearTriggerGroup = new CbusObservableGroup();
+        private readonly CbusObservableGroup _clearTriggerGroup;
         [Browsable(true),
        Display(Name = nameof(PropertyEditor.Measurement_ClearTriggerGroup),
             Description = nameof(PropertyEditor.Measurement_ClearTriggerGroup),

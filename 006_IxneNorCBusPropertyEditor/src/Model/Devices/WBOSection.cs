@@ -5,6 +5,7 @@ using FluentValidation;
 using ReactiveUI;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.PropertyEditor.CGate;
+using IxneNor.CBus.PropertyEditor.Classes;
 using IxneNor.CBus.PropertyEditor.Editors;
 using IxneNor.CBus.PropertyEditor.Model.CBus;
 using DisplayAttribute = System.ComponentModel.DataAnnotations.DisplayAttribute;
@@ -17,6 +18,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Security.Cryptography;
 
 using IxneNor.CBus.Language; // to access PropertyEditor.Language
@@ -46,6 +48,37 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         private ObservableCollectionExtended<KeyValueSelectionPair> wbpowerRecoveryCollection;
 
         public CbusObservableGroup wbo_enablegroup;
+
+        /// <summary>
+        /// The enable group is chosen from the enable control application (203) of the device's
+        /// network.
+        /// </summary>
+        public WBOSection(BasePropertyEditorObject parentPEObject, int networkAddress, INetworkService nsvc, ISchedulerService schsvc, IDialogService dgsvc, IDeviceService dvsvc)
+        {
+            this.parentDevice = parentPEObject;
+            this.networkService = nsvc;
+            this.schedulerService = schsvc;
+            this.dialogService = dgsvc;
+            this.deviceService = dvsvc;
+            this.NetworkAddress = networkAddress;
+
+            this.WBOPpAttributeName = new List<string> { "WBOEnableGroup", "WBOEnable", "WBOEnableGroupRestoreLevel" };
+            this.recoverylevelsCollection = this.GetRecoverylevelsCollections();
+            this.wbomodes = new ObservableCollectionExtended<KeyValueSelectionPair>();
+            this.wbpowerRecoveryCollection = new ObservableCollectionExtended<KeyValueSelectionPair>();
+            this.InitializeStandardValues();
+
+            var networkObservable = this.WhenAnyValue(x => x.NetworkAddress)
+                                        .Select(this.networkService.LookupNetwork)
+                                        .WhereNotNull();
+            var applicationObservable = networkObservable.TryLatestApplicationObservable(Observable.Return(203), this.networkService);
+            this.wbo_enablegroup = new CbusObservableGroup(networkObservable, applicationObservable, null,
+                new CbusObservableGroup.GroupConfig { Sort = CbusObservableGroup.GroupConfig.SortNameAsc },
+                new BaseGroupVM.GroupServices(this.schedulerService, this.networkService, this.dialogService));
+            this.wbo_enablegroup.BindIsModifiedTo(this);
+            this.wbo_enablegroup.WhenAnyValue(x => x.SelectedGroupAddress).Subscribe(this.OnEnableGroupChanged);
+        }
+
         private int recovaryLevel;
 
         /// <summary>
