@@ -15,6 +15,13 @@ namespace IxneNor.CBus.Core
         public const int MAX_NAME_FIELD_CHARACTER_LENGTH = 32;
         public const int NoSelectedGroupOrApplicationAddress = 0xFF;
         public const int Hexa = 16;
+        public const char PATH_SEPARATOR = '/';
+        public const int GROUP_ADDRESS_UPPER_LIMIT = 0xff;
+        public const int KEY_UNIT_PROFILE1_LEVEL = 0;
+        public const int KEY_UNIT_PROFILE2_LEVEL = 1;
+        public const int KEY_UNIT_PROFILE3_LEVEL = 2;
+        public const int KEY_UNIT_PROFILE4_LEVEL = 3;
+        public const int KEY_UNIT_DIM_DISABLE_TOGGLE_LEVEL = 254;
         public const int MULTIPLEADD_BUFFER_NAME_FIELD_CHARACTER_LENGTH = 10;
         /// <summary>
         /// 32 − 10 = 22 characters, which leaves 10 of the 32-character name field free during

@@ -20,6 +20,13 @@ namespace IxneNor.CBus.Core
         ConditionalInputTrue,
         GotoSequenceStart,
         SetGroupActive,
-        SetGroupInActive
+        SetGroupInActive,
+        WaitForRelease,
+        WaitTime,
+        RampLight,
+        RampLightTime,
+        ControlHVAC,
+        ControlMedia,
+        ControlShutter
     }
 }

@@ -28,6 +28,8 @@ namespace IxneNor.CBus.Core
         KeysOnly = 0x13,
         Empty = 0x14,
         Unknown = 0x15,
-        NccLocalNamedVar = 0x16
+        NccLocalNamedVar = 0x16,
+        NotSupported = 0x17,
+        SequenceTrigger = 0x18
     }
 }

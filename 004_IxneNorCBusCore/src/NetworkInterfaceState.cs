@@ -16,6 +16,11 @@ namespace IxneNor.CBus.Core
 
         // BNI states
         Accessible,
-        NotAccessible
+        NotAccessible,
+        Error,
+        Available,
+        Initialised,
+        Failed,
+        Unconfigured
     }
 }

@@ -32,6 +32,7 @@ namespace IxneNor.CBus.Core
         GenericModal,
         ControlTester,
         PasteForPEDialog,
-        TurnOnDeviceStatus
+        TurnOnDeviceStatus,
+        AddMultipleDaliDevices
     }
 }

@@ -49,12 +49,12 @@ namespace IxneNor.CBus.PropertyEditor
         public Task DisplayAdditionalObjectAsync(PropertyEditorDisplayArgs args);
 
         /// <summary>
-        /// Objects can be chosen by OID, by network and unit address pair, by unit address alone,
+        /// Objects can be chosen by OID, by device and channel index pair, by unit address alone,
         /// or by full display arguments.
         /// </summary>
         public Task DisplayMultipleObjectsAsync(IEnumerable<string> oids, PropertyEditorDisplayArgs args);
 
-        public Task DisplayMultipleObjectsAsync(IEnumerable<(int network, int unitaddress)> indexes, PropertyEditorDisplayArgs args);
+        public Task DisplayMultipleObjectsAsync(IEnumerable<(int DeviceIndex, int ChannelIndex)> indexes, PropertyEditorDisplayArgs args);
 
         public Task DisplayMultipleObjectsAsync(IEnumerable<int> unitaddresses, PropertyEditorDisplayArgs args);
 

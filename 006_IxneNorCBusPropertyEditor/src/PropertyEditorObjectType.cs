@@ -44,6 +44,18 @@ namespace IxneNor.CBus.PropertyEditor
         /// not by label.
         /// </summary>
         [Display(Name = "C-Bus Device")]
-        CBusDeviceGroup
+        CBusDeviceGroup,
+
+        [Display(Name = "C-Bus Unit")]
+        CBusUnit,
+
+        [Display(Name = "C-Bus Network Group")]
+        CBusNetworkGroup,
+
+        [Display(Name = "Master Application")]
+        OldMasterApplication,
+
+        [Display(Name = "C-Bus Trigger")]
+        CBusTrigger
     }
 }

@@ -20,6 +20,11 @@ namespace IxneNor.CBus.Core.Exceptions
         /// <summary>
         /// Only this constructor sets Result and ExitCode; otherwise Result is 0 and ExitCode null.
         /// </summary>
+        public FirmwareUpgradeException(string message, int result) : base(message)
+        {
+            Result = result;
+        }
+
         public FirmwareUpgradeException(string message, int result, int exitcode) : base(message)
         {
             ExitCode = exitcode;

@@ -54,7 +54,7 @@ namespace IxneNor.CBus.Commission.Services
 						bool? deploysecondary = SecondarySaveIsSelected ? false : null;
 						var deploymentjob = this.deploymentQueueService.CreateDeployDaliGatewayJob(args.ProjectName, network, application, -1, objbase.TagName ?? objbase.Name, deploysecondary);
 
-						deploymentjob.WhenAnyValue(x => x.State).Subscribe(x => Log.Trace("[Commisson -> {0}] Network Deployment Job State: {1}", device.Name, x));
+						deploymentjob.WhenAnyValue(x => x.State).Subscribe(x => Log.Trace("[Commisson -> {0}] Network Deployment Job State: {1}", device.DisplayName, x));
 						// The deployment job is queued before the save-to-memory job, so memory is
 						// saved after the new settings are deployed.
 						await deploymentQueueService.AddJobAsync(deploymentjob);

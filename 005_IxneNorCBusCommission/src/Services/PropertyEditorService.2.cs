@@ -498,7 +498,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
             PropertyEditorObjectType.Application => await GetApplicationObjectAsync(args.OID),
             // Group
             PropertyEditorObjectType.Group => await GetGroupObjectAsync(args.OID),
-            PropertyEditorObjectType.CBusDevice => null,
+            PropertyEditorObjectType.CBusUnit => null,
             // Device
             PropertyEditorObjectType.CBusDevice => await GetCBusDeviceObjectAsync(args),
             PropertyEditorObjectType.DaliLine => null,

@@ -97,12 +97,13 @@ namespace IxneNor.CBus.Commission.Services
             var pp = new Dictionary<string, string>();
             var dbAttr = new Dictionary<AttribueDetail, IDictionary<string, string>>
             {
-                { AttribueDetail.DB, db }
+                { AttribueDetail.BaseDbAttribute, db }
             };
 
             cbusDeviceGroup.InitialiseFromAttributes(dbAttr,
                 pp,
-                customAttr);
+                customAttr,
+                new Dictionary<int, IDictionary<string, string>>());
 
             return cbusDeviceGroup;
         }
@@ -234,7 +235,7 @@ namespace IxneNor.CBus.Commission.Services
             // The live network values are passed under the DB key.
             var dbAttr = new Dictionary<AttribueDetail, IDictionary<string, string>>
             {
-                { AttribueDetail.DB, net }
+                { AttribueDetail.BaseDbAttribute, net }
             };
 
             device.InitialiseFromAttributes(dbAttr, pp, customAttr, daliData, true, false);
@@ -309,8 +310,8 @@ namespace IxneNor.CBus.Commission.Services
 
             var dbAttr = new Dictionary<AttribueDetail, IDictionary<string, string>>
             {
-                { AttribueDetail.DB, db },
-                { AttribueDetail.OTP, otptChAttr }
+                { AttribueDetail.BaseDbAttribute, db },
+                { AttribueDetail.DbOutputChannel, otptChAttr }
             };
 
             device.InitialiseFromAttributes(dbAttr, pp, customAttr, daliData, true, false);

@@ -53,7 +53,7 @@ namespace IxneNor.CBus.Commission.Services
                 case PropertyEditorObjectType.CBusNetwork:
                     isSaveSuccess = await SaveCBusNetworkObjectAsync(obj as Network, args);
                     break;
-                case PropertyEditorObjectType.DblMasterApplication:
+                case PropertyEditorObjectType.Application:
                     isSaveSuccess = await SaveApplicationObjectAsync(obj as Application, args);
                     break;
 

@@ -56,7 +56,7 @@ namespace IxneNor.CBus.Commission.Services
                 if (daliNetwork == null) { throw new ArgumentException($"{nameof(linenumber)} is invalid {networkaddress}/p/{deviceaddress} {linenumber}"); }
 
                 // If the line has no name, a label built from the line number is used instead.
-                var linename = daliNetwork.Name ?? $"Line {linenumber.ToLineChar()}";
+                var linename = daliNetwork.Name ?? $"Line {DaliConstants.ToLineChar(linenumber)}";
                 var liveDeviceList = daliNetwork.LiveDaliDevices.Items.ToList();
                 // When this check fails the method only logs and returns, so nothing is queued and
                 // the caller sees no error. The checks below throw instead.
@@ -307,7 +307,7 @@ namespace IxneNor.CBus.Commission.Services
                 // type and major firmware version. It does not require every selected device to
                 // match.
                 SecondarySaveIsSelectedInitialValue = DataObjects.Items.All(x => x is CBusDevice) &&
-                                                      projectdevices.Any(x => DataObjects.Items.Cast<CBusDevice>().Any(c => c.UnitAddress == x.Address && IsUnitTypeMatching(c.UnitType, x.UnitType) && c.FirmwareVersion.MajorVersionComparison(x.FirmwareVersion) == 0));
+                                                      projectdevices.Any(x => DataObjects.Items.Cast<CBusDevice>().Any(c => c.UnitAddress == x.Address && IsUnitTypeMatching(c.UnitType, x.UnitType) && DataHelper.MajorVersionComparison(c.FirmwareVersion, x.FirmwareVersion) == 0));
                 var IsUnMatchedBridgeDevice = await IsUnMatachedBridgeDevice(networkaddress);
                 SecondarySaveIsSelected = SecondarySaveIsSelectedInitialValue && !IsUnMatchedBridgeDevice;
                 // Enabled when a selected device matches a project device, or when no project
@@ -342,7 +342,7 @@ namespace IxneNor.CBus.Commission.Services
                     // Only the first selected device is compared, even when a different selected
                     // device is the bridge. Unit types must be exactly equal here, without the
                     // dynamic device map.
-                    return !projectdevices.Any(x => x.Address == livedevice.FirstOrDefault().UnitAddress && x.UnitType == livedevice.FirstOrDefault().UnitType && x.FirmwareVersion.MajorVersionComparison(livedevice.FirstOrDefault().FirmwareVersion) == 0);
+                    return !projectdevices.Any(x => x.Address == livedevice.FirstOrDefault().UnitAddress && x.UnitType == livedevice.FirstOrDefault().UnitType && DataHelper.MajorVersionComparison(x.FirmwareVersion, livedevice.FirstOrDefault().FirmwareVersion) == 0);
                 }
                 return false;
             }
@@ -402,7 +402,7 @@ namespace IxneNor.CBus.Commission.Services
         {
             // Minor firmware differences are ignored. Address, unit type (direct or mapped) and
             // major version must all agree.
-            return cbusdevice.UnitAddress == livedevice.Address && IsUnitTypeMatching(livedevice.UnitType, cbusdevice.UnitType) && cbusdevice.FirmwareVersion.MajorVersionComparison(livedevice.FirmwareVersion) == 0;
+            return cbusdevice.UnitAddress == livedevice.Address && IsUnitTypeMatching(livedevice.UnitType, cbusdevice.UnitType) && DataHelper.MajorVersionComparison(cbusdevice.FirmwareVersion, livedevice.FirmwareVersion) == 0;
         }
 
         private bool AnyPartialMatches(IEnumerable<LiveDevice> livedevices, IEnumerable<CBusDevice> cbusdevices)

@@ -61,9 +61,9 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
         schedulerService = Splat.Locator.Current.GetService<ISchedulerService>();
         deviceservice = Splat.Locator.Current.GetService<CBus.Services.IDeviceService>();
 
-        // Objects are keyed by PropertiesId, so adding an object whose PropertiesId is already
+        // Objects are keyed by OID, so adding an object whose OID is already
         // present replaces the existing entry instead of adding a second one.
-        this.dataobjects = new SourceCache<IPropertyEditorObject, string>(x => x.PropertiesId);
+        this.dataobjects = new SourceCache<IPropertyEditorObject, string>(x => x.OID);
         DataObjects = dataobjects.AsObservableCache();
 
         // IsModified is recomputed whenever the set of objects changes or any object's IsModified
@@ -191,7 +191,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
             IsBusy = true;
 
             // Added next to the shown objects rather than replacing them. An object with the same
-            // PropertiesId replaces its entry.
+            // OID replaces its entry.
             dataobjects.AddOrUpdate(obj);
         }
         catch (PSyncFailedException psync)
@@ -324,9 +324,9 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
                 // At most two objects are loaded. Later index pairs are ignored.
                 if (devicecount >= 2) break;
 
-                // Index pairs are used only for GenericInLvl55. For any other type every entry is
+                // Index pairs are used only for DaliDevice (DALI channels). For any other type every entry is
                 // skipped, and the shown set is replaced with an empty one.
-                if (args.ObjectType == PropertyEditorObjectType.GenericInLvl55)
+                if (args.ObjectType == PropertyEditorObjectType.DaliDevice)
                 {
                     args.DeviceIndex = index.DeviceIndex;
                     args.ChannelIndex = index.ChannelIndex;
@@ -401,9 +401,9 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
             var objs = new List<IPropertyEditorObject>();
             foreach (var unitaddress in unitaddresses.ToList())
             {
-                // For GenericInLvl55 each value is a device index. For other types it is a unit
+                // For DaliDevice (DALI channels) each value is a device index. For other types it is a unit
                 // address written into args.Address.
-                if (args.ObjectType == PropertyEditorObjectType.GenericInLvl55)
+                if (args.ObjectType == PropertyEditorObjectType.DaliDevice)
                 {
                     args.DeviceIndex = unitaddress;
                 }
@@ -416,7 +416,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
                 objs.Add(obj);
             }
 
-            // For types other than GenericInLvl55, DeviceAddress is the last unit address in the
+            // For types other than DaliDevice, DeviceAddress is the last unit address in the
             // loop, for example 12 for the addresses 5, 9, 12.
             var save = new PropertyEditorSaveArgs
             {

@@ -1,7 +1,7 @@
 namespace IxneNor.CBus.Commission.ViewModels;
 
 /// <summary>
-/// The C-Bus network bridges a bridged network can be created through.
+/// The leading underscores exist because C# identifiers cannot start with a digit.
 /// </summary>
 public enum BridgeDevice
 {

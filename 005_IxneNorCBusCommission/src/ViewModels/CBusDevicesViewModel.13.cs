@@ -34,6 +34,25 @@ namespace IxneNor.CBus.Commission.ViewModels
 
 
 
+        /// <summary>
+        /// Run Scan on background Thread
+        /// </summary>
+        private async Task ExecuteScanAsync(CancellationToken ct)
+        {
+            this.Log.Trace("Entered (ExecuteScanAsync)");
+
+            foreach (var projectDevice in this.ProjectDevices)
+            {
+                // Resets every project device before the scan starts, so no match result from an
+                // earlier scan carries over.
+                projectDevice.MatchStatus = CBusDeviceMatchStatus.UNKNOWN;
+            }
+
+            await Observable.Start(() => this.OpenAndScanNetworkAsync(), this.schedulerservice.ThreadPool);
+
+            this.Log.Trace("Exited (ExecuteScanAsync)");
+        }
+
         internal async Task ProcessNewunit(int networkaddress)
         {
             try

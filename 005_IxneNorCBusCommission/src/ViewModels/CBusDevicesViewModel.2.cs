@@ -376,7 +376,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             // The channel-name step runs after migration finishes, whether it succeeded or failed.
             // Neither is awaited, so activation returns before they complete.
-            MigrateExistingDeviceNameIfRequired(networkaddress)
+            ProcessNewunit(networkaddress)
                 .ContinueWith(a => deviceservice.TryAddDefaultChannelNameForNccDevice(networkaddress));
 
             Log.Trace("Exited (ViewModelActivated)");

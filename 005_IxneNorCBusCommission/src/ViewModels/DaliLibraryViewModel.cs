@@ -165,7 +165,7 @@ public class DaliLibraryViewModel : BaseViewModel
         {
             if(this.SelectedCatalogDevice == null)
                 throw new Exception(Language.Library.Error_SelectDeviceEmpty);
-            var args = new SecondaryWindowArgs(SecondaryWindow.BatchDaliAdd,
+            var args = new SecondaryWindowArgs(SecondaryWindow.AddMultipleDaliDevices,
                 this.selectedCatalogDevice,
                 this.catalogservice.ObservableDALIDeviceCatalogCache,
                 this.dialogservice,

@@ -111,7 +111,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             FullScanNetwork =
                 ReactiveCommand.CreateFromObservable(() =>
-                    Observable.StartAsync(ct => ExecuteFullScanAsync(ct)).TakeUntil(CancelScanNetwork)
+                    Observable.StartAsync(ct => ExecuteFullScanAsync()).TakeUntil(CancelScanNetwork)
                         .ObserveOn(schedulerservice.ThreadPool), isScannedNetworkObservable);
 
             RefreshNetwork =

@@ -534,27 +534,6 @@ namespace IxneNor.CBus.Commission.ViewModels
         }
 
         /// <summary>
-        /// Requests full scan network in C-Bus Toolkit.
-        /// </summary>
-        private async Task ExecuteFullScanAsync(CancellationToken ct)
-        {
-            Log.Trace("Entered (ExecuteFullScanAsync)");
-            await ExecuteOpenNetworkAndScanType(async () =>
-            {
-                // query for specific short addresses that are missing or conflicting FIRST.
-                await livenetworkservice.StartDaliNetworkSpecificAddressScan(networkaddress, deviceaddress, linenumber, LiveDaliNetwork.Name,
-                LiveDaliNetwork.LiveDaliDevices.Items.Where(n => n.IsConflicting == true || n.IsMissing == true).Select(p => p.ShortAddress).ToArray());
-
-                // Force complete rescan after Starting with selected addresses
-                LiveDaliNetwork.DeviceCount = 0;
-
-                // regular full scan
-                await livenetworkservice.StartDaliNetworkFullScan(networkaddress, deviceaddress, linenumber);
-            }, ct);
-            Log.Trace("Exited (ExecuteFullScanAsync)");
-        }
-
-        /// <summary>
         /// Requests quick refresh network in C-Bus Toolkit.
         /// </summary>
         private async Task ExecuteQuickRefreshAsync(CancellationToken ct)

@@ -280,16 +280,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         else
                         {
                             Log.Trace("Device(s) to be removed are unreconciled - remove in place");
-                            // Captured before the service call, which changes the devices on the
-                            // line.
-                            var removingProjectDevices = CheckableProjectDevices.SelectedItems;
-                            // This removes every unreconciled DALI device on the line, not only
-                            // the selected ones. Only the rows captured above are logged and
-                            // dropped from the project list.
-                            await deviceservice.RemoveAllUnReconciledDaliDevicesAsync(networkaddress, deviceaddress, linenumber);
-                            removingProjectDevices.ForEach(x => LogDeviceRemovalDetails("Project Device Removed", x.ObjectId, x.DaliType, x.ShortAddress, x.Name, x.GroupMembership));
-
-                            DaliWorkspaceService.RemoveCheckableProjectDevices(removingProjectDevices);
+                            await ExecuteDeleteAsync();
                         }
                     }
                 }

@@ -1119,7 +1119,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
             return args.FirmwareImages[count];
         }
 
-        ProtectedZipFile zipfile = new(args.FirmwarePackage)
+        ZipFile zipfile = new(args.FirmwarePackage)
         {
             Password = args.PFunc(bytedata)
         };

@@ -618,10 +618,10 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
         if (!Path.EndsInDirectorySeparator(temppath))
             temppath += Path.DirectorySeparatorChar;
         
-        // P is assigned from PFunc before any entry is enumerated.
-        using var z = new Z(args.FirmwareArchive)
+        // The password is assigned from PFunc before any entry is enumerated.
+        using var z = new ZipFile(args.FirmwareArchive)
         {
-            P = args.PFunc(bytedata)
+            Password = args.PFunc(bytedata)
         };
         foreach (var entry in z)
         {

@@ -628,9 +628,9 @@ namespace IxneNor.CBus.Commission.ViewModels
             var temppath = Path.GetTempPath();
             temppath = Path.GetFullPath(temppath);
             var n = 0;
-            using var package = new Z(args.FirmwarePackage)
+            using var package = new ZipFile(args.FirmwarePackage)
             {
-                P = args.PFunc(bytedata)
+                Password = args.PFunc(bytedata)
             };
             foreach (var entry in package)
             {

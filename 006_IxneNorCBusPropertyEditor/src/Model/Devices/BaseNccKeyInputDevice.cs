@@ -112,7 +112,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 
             // Widgets and custom functions.
             ReadonlyWidgetSourceCache = widgetSourceCache.AsObservableCache();
-            customFunctionEventCache = new SourceCache<NccKeyInputCustomFunctionEventsSection, int>(x => x.FunctionEventIndex);
+            customFunctionEventCache = new SourceCache<NccKeyInputCustomFunctionEventsSection, int>(x => x.CustomFunctionIndex);
             customFunctionEventCache.Connect().Bind(out customFunctionEventSectionCollection).Subscribe();
             for (var index = 0; index < 4; index++)
             {

@@ -57,13 +57,13 @@ namespace IxneNor.CBus.Commission.Classes
 
 			// SingleOrDefault throws if the copy holds more than one network, and yields null (so
 			// .Address throws) if it holds none.
-			int copynetworkaddress = data.ZalroLorCopyData.Project.Networks.SingleOrDefault().Address;
+			int copynetworkaddress = data.CBusCopyData.Project.Networks.SingleOrDefault().Address;
 			// A copy from another project must be loaded before its applications can be read. It
 			// is closed again after the paste call completes.
-			if (data.ZalroLorCopyData.Project.Name != projectservice.CurrentProject.Name)
+			if (data.CBusCopyData.Project.Name != projectservice.CurrentProject.Name)
 			{
-				await projectservice.LoadProjectAsync(data.ZalroLorCopyData.Project.Name);
-				pastedapplications = await networkservice.GetApplicationsAsync(data.ZalroLorCopyData.Project.Name, copynetworkaddress, pastedaddress);
+				await projectservice.LoadProjectAsync(data.CBusCopyData.Project.Name);
+				pastedapplications = await networkservice.GetApplicationsAsync(data.CBusCopyData.Project.Name, copynetworkaddress, pastedaddress);
 			}
 			else if (copynetworkaddress == networkaddress)
 			{
@@ -112,10 +112,10 @@ namespace IxneNor.CBus.Commission.Classes
 
 			// AlteredData carries the dialog's new addresses and names when a row list was
 			// returned.
-			await networkservice.PasteApplicationsAsync(networkaddress, data.ZalroLorCopyData.Project.Name, copynetworkaddress, pastedaddress, data.AlteredData);
+			await networkservice.PasteApplicationsAsync(networkaddress, data.CBusCopyData.Project.Name, copynetworkaddress, pastedaddress, data.AlteredData);
 
-			if (data.ZalroLorCopyData.Project.Name != projectservice.CurrentProject.Name)
-				await projectservice.CloseProjectAsync(data.ZalroLorCopyData.Project.Name);
+			if (data.CBusCopyData.Project.Name != projectservice.CurrentProject.Name)
+				await projectservice.CloseProjectAsync(data.CBusCopyData.Project.Name);
 		}
 
 		/// <summary>
@@ -131,13 +131,13 @@ namespace IxneNor.CBus.Commission.Classes
 			var application = networkservice.LookupApplication(networkaddress, applicationaddress);
 			var existinggroups = new HashSet<Group>(from x in application.ObservableGroupsCache.Items select x);
 
-			int copynetworkaddress = data.ZalroLorCopyData.Project.Networks.SingleOrDefault().Address;
-			int copyapplicationaddress = data.ZalroLorCopyData.Project.Networks.SingleOrDefault().Applications.SingleOrDefault().Address;
+			int copynetworkaddress = data.CBusCopyData.Project.Networks.SingleOrDefault().Address;
+			int copyapplicationaddress = data.CBusCopyData.Project.Networks.SingleOrDefault().Applications.SingleOrDefault().Address;
 			IEnumerable<Group> pastedgroups = Enumerable.Empty<Group>();
-			if (data.ZalroLorCopyData.Project.Name != projectservice.CurrentProject.Name)
+			if (data.CBusCopyData.Project.Name != projectservice.CurrentProject.Name)
 			{
-				await projectservice.LoadProjectAsync(data.ZalroLorCopyData.Project.Name);
-				pastedgroups = await networkservice.GetGroupsAsync(data.ZalroLorCopyData.Project.Name, copynetworkaddress, copyapplicationaddress, pastedaddress);
+				await projectservice.LoadProjectAsync(data.CBusCopyData.Project.Name);
+				pastedgroups = await networkservice.GetGroupsAsync(data.CBusCopyData.Project.Name, copynetworkaddress, copyapplicationaddress, pastedaddress);
 			}
 			else if (copynetworkaddress == networkaddress && copyapplicationaddress == applicationaddress)
 			{
@@ -172,10 +172,10 @@ namespace IxneNor.CBus.Commission.Classes
 				}
 			}
 
-			await networkservice.PasteGroupsAsync(networkaddress, applicationaddress, data.ZalroLorCopyData.Project.Name, copynetworkaddress, copyapplicationaddress, pastedaddress, data.AlteredData);
+			await networkservice.PasteGroupsAsync(networkaddress, applicationaddress, data.CBusCopyData.Project.Name, copynetworkaddress, copyapplicationaddress, pastedaddress, data.AlteredData);
 
-			if (data.ZalroLorCopyData.Project.Name != projectservice.CurrentProject.Name)
-				await projectservice.CloseProjectAsync(data.ZalroLorCopyData.Project.Name);
+			if (data.CBusCopyData.Project.Name != projectservice.CurrentProject.Name)
+				await projectservice.CloseProjectAsync(data.CBusCopyData.Project.Name);
 		}
 
 		public async Task ExecutePasteExcelGroupsAsync(int networkaddress, int applicationaddress, Range range, IEnumerable<Group> groups)
@@ -227,16 +227,16 @@ namespace IxneNor.CBus.Commission.Classes
 
 			var existinglevels = new HashSet<Level>(from x in networkservice.LookupGroup(networkaddress, applicationaddress, @group.Address).ObservableLevelsCache.Items select x);
 
-			int copynetworkaddress = data.ZalroLorCopyData.Project.Networks.SingleOrDefault().Address;
-			int copyapplicationaddress = data.ZalroLorCopyData.Project.Networks.SingleOrDefault().Applications.SingleOrDefault().Address;
-			int copygroupaddress = data.ZalroLorCopyData.Project.Networks.SingleOrDefault().Applications.SingleOrDefault().Groups.SingleOrDefault().Address;
+			int copynetworkaddress = data.CBusCopyData.Project.Networks.SingleOrDefault().Address;
+			int copyapplicationaddress = data.CBusCopyData.Project.Networks.SingleOrDefault().Applications.SingleOrDefault().Address;
+			int copygroupaddress = data.CBusCopyData.Project.Networks.SingleOrDefault().Applications.SingleOrDefault().Groups.SingleOrDefault().Address;
 			IEnumerable<Level> pastedlevels = Enumerable.Empty<Level>();
-			if (data.ZalroLorCopyData.Project.Name != projectservice.CurrentProject.Name)
+			if (data.CBusCopyData.Project.Name != projectservice.CurrentProject.Name)
 			{
-				await projectservice.LoadProjectAsync(data.ZalroLorCopyData.Project.Name);
+				await projectservice.LoadProjectAsync(data.CBusCopyData.Project.Name);
 				// The result is materialised so the repeated Any and Count checks below enumerate
 				// one fixed set.
-				pastedlevels = new HashSet<Level>(await networkservice.GetLevelsAsync(data.ZalroLorCopyData.Project.Name, copynetworkaddress, copyapplicationaddress, copygroupaddress, pastedaddress));
+				pastedlevels = new HashSet<Level>(await networkservice.GetLevelsAsync(data.CBusCopyData.Project.Name, copynetworkaddress, copyapplicationaddress, copygroupaddress, pastedaddress));
 			}
 			else if (copynetworkaddress == networkaddress && copyapplicationaddress == applicationaddress && copygroupaddress == group.Address)
 			{
@@ -248,7 +248,7 @@ namespace IxneNor.CBus.Commission.Classes
 				return;
 			}
 			else
-				pastedlevels = new HashSet<Level>(await networkservice.GetLevelsAsync(data.ZalroLorCopyData.Project.Name, copynetworkaddress, copyapplicationaddress, copygroupaddress, pastedaddress));
+				pastedlevels = new HashSet<Level>(await networkservice.GetLevelsAsync(data.CBusCopyData.Project.Name, copynetworkaddress, copyapplicationaddress, copygroupaddress, pastedaddress));
 
 			var missingaddresses = from x in pastedaddress where pastedlevels.Any(i => i.Address == x) == false select x;
 			if (missingaddresses.Any())
@@ -275,10 +275,10 @@ namespace IxneNor.CBus.Commission.Classes
 				}
 			}
 
-			await networkservice.PasteLevelsAsync(networkaddress, applicationaddress, group.Address, data.ZalroLorCopyData.Project.Name, copynetworkaddress, copyapplicationaddress, copygroupaddress, pastedaddress, data.AlteredData);
+			await networkservice.PasteLevelsAsync(networkaddress, applicationaddress, group.Address, data.CBusCopyData.Project.Name, copynetworkaddress, copyapplicationaddress, copygroupaddress, pastedaddress, data.AlteredData);
 
-			if (data.ZalroLorCopyData.Project.Name != projectservice.CurrentProject.Name)
-				await projectservice.CloseProjectAsync(data.ZalroLorCopyData.Project.Name);
+			if (data.CBusCopyData.Project.Name != projectservice.CurrentProject.Name)
+				await projectservice.CloseProjectAsync(data.CBusCopyData.Project.Name);
 		}
 
 		/// <summary>

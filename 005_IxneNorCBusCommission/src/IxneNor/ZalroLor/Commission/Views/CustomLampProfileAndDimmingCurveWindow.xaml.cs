@@ -9,11 +9,11 @@ using OxyPlot.Axes;
 using OxyPlot.Wpf;
 using ReactiveMarbles.ObservableEvents;
 using ReactiveUI;
-using IxneNor.ZalroLor.Core;
-using IxneNor.ZalroLor.Commission.ViewModels;
+using IxneNor.CBus.Core;
+using IxneNor.CBus.Commission.ViewModels;
 using System.Text.RegularExpressions;
 
-namespace IxneNor.ZalroLor.Commission.Views;
+namespace IxneNor.CBus.Commission.Views;
 
 /// <summary>
 /// Interaction logic for CustomLampProfileAndDimmingCurveWindow.xaml

@@ -1,11 +1,11 @@
 using ReactiveUI;
 
-using IxneNor.ZalroLor.Commission.ViewModels;
+using IxneNor.CBus.Commission.ViewModels;
 
 using System;
 using System.Windows;
 
-namespace IxneNor.ZalroLor.Commission.Views;
+namespace IxneNor.CBus.Commission.Views;
 
 /// <summary>
 /// Interaction logic for NightlightColourPickerWindow.

@@ -4,17 +4,17 @@ using ReactiveMarbles.ObservableEvents;
 
 using ReactiveUI;
 
-using IxneNor.ZalroLor.Commission.ViewModels;
-using IxneNor.ZalroLor.Core;
-using IxneNor.ZalroLor.PropertyEditor.Model;
-using IxneNor.ZalroLor.PropertyEditor.Model.Devices;
+using IxneNor.CBus.Commission.ViewModels;
+using IxneNor.CBus.Core;
+using IxneNor.CBus.PropertyEditor.Model;
+using IxneNor.CBus.PropertyEditor.Model.Devices;
 
 using System;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Windows;
 
-namespace IxneNor.ZalroLor.Commission.Views;
+namespace IxneNor.CBus.Commission.Views;
 
 /// <summary>
 /// Interaction logic for NightlightColourPropertyEditorCustomControl.

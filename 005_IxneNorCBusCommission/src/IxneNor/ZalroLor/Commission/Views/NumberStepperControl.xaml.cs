@@ -1,13 +1,13 @@
 using ReactiveUI;
 
-using IxneNor.ZalroLor.Core;
-using IxneNor.ZalroLor.PropertyEditor.Model;
-using IxneNor.ZalroLor.PropertyEditor.Model.Devices;
+using IxneNor.CBus.Core;
+using IxneNor.CBus.PropertyEditor.Model;
+using IxneNor.CBus.PropertyEditor.Model.Devices;
 
 using System.Reactive.Disposables;
 using System.Windows.Input;
 
-namespace IxneNor.ZalroLor.Commission.Views;
+namespace IxneNor.CBus.Commission.Views;
 
 /// <summary>
 /// Interaction logic for NumberStepperControl.
