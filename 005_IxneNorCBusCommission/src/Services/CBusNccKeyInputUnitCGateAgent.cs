@@ -302,7 +302,7 @@ namespace IxneNor.CBus.Commission.Services
                     // Placeholder only; the value is used only after TryParseFromInt succeeds.
                     NccKeyInputWidgetType widgetType = (NccKeyInputWidgetType)255;
 
-                    if (NccKeyInputWidgetTypeHelper.TryParseFromInt(widgetTypes[widgetIndex], ref widgetType))
+                    if (NccKeyInputWidgetTypeHelper.TryParseFromInt(widgetTypes[widgetIndex], out widgetType))
                     {
                         // 255 means "no application" and -1 means "no byte position" until a
                         // widget type sets them.

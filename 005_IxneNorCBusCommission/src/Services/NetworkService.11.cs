@@ -358,7 +358,7 @@ namespace IxneNor.CBus.Commission.Services
                     // before any query, and the device's existing channels are left as they are.
                     if(this.projectservice.CurrentProject is null)
                     {
-                        this.Log.Trace($"It is not necessary to load sub-items for the {nameof(Device)} as user decided to close the project");
+                        this.Log.Trace($"It is not necessary to load sub-items for the {nameof(DeviceChannel)} as user decided to close the project");
                         return;
                     }
 

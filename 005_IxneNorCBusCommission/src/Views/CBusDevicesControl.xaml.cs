@@ -15,7 +15,6 @@ using JaldeMex.BrandIdentity.Controls.Extensions;
 using IxneNor.CBus.Commission.Classes;
 using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Core;
-using IxneNor.CBus.Core.Extensions;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Services;
 using JaldeMex.BrandIdentity.Controls;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Media;
-using Microsoft.Xaml.Behaviors.Core;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
 using Resources = IxneNor.CBus.Language;
 

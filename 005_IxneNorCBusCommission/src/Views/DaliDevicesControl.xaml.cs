@@ -10,7 +10,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using ActiproSoftware.Windows.Controls.Grids;
-using ActiproSoftware.Windows.Data;
 using DynamicData.Binding;
 using ReactiveMarbles.ObservableEvents;
 using ReactiveUI;

@@ -6,7 +6,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using ReactiveUI;
 using ReactiveMarbles.ObservableEvents;
-using IxneNor.CBus.CGate.DataModel;
 using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Commission.Controls;
 using IxneNor.CBus.Core;

@@ -5,7 +5,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using ReactiveUI;
 using IxneNor.CBus.Commission.ViewModels;
-using IxneNor.CBus.PropertyEditor.Components;
 using IxneNor.CBus.PropertyEditor.Model;
 
 

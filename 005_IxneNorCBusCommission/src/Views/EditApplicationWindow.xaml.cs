@@ -5,7 +5,6 @@ using System.Windows.Input;
 using ReactiveUI;
 using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Core;
-using CMC = IxneNor.CBus.Commission.Properties.Resources;
 
 namespace IxneNor.CBus.Commission.Views
 {

@@ -12,7 +12,6 @@ using ReactiveUI;
 using IxneNor.CBus.Commission.ViewModels;
 using Brush = System.Windows.Media.Brush;
 using Button = System.Windows.Controls.Button;
-using MouseEventHandler = System.Windows.Forms.MouseEventHandler;
 
 namespace IxneNor.CBus.Commission.Views
 {

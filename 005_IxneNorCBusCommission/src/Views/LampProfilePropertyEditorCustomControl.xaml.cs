@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ReactiveUI;
 using IxneNor.CBus.Commission.ViewModels;
-using IxneNor.CBus.Commission.Views.PropertyEditor;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
 using IxneNor.CBus.PropertyEditor.Model;
 using ActiproSoftware.Windows.Controls.Grids.PropertyData;

@@ -2,7 +2,6 @@ using System;
 
 using ActiproSoftware.Windows.Controls.Grids.PropertyData;
 
-using IxneNor.CBus.Commission.Views.PropertyEditor;
 using IxneNor.CBus.PropertyEditor.Model;
 
 namespace IxneNor.CBus.Commission.Views

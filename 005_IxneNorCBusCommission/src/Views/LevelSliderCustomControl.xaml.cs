@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using System.Windows.Controls;
 using System.Windows.Media;
 using ReactiveUI;
-using IxneNor.CBus.Commission.Views.PropertyEditor;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.PropertyEditor.Controls;
 using IxneNor.CBus.PropertyEditor.Model.Devices;

@@ -16,7 +16,6 @@ using IxneNor.CBus.Commission.Classes;
 using IxneNor.CBus.Commission.ViewModels;
 using System.Diagnostics;
 using System.Windows;
-using Log = IxneNor.CBus.Core.Log;
 using DataHelper = IxneNor.CBus.Core.DataHelper;
 using System.Diagnostics.CodeAnalysis;
 namespace IxneNor.CBus.Commission.Views

@@ -14,10 +14,8 @@ using IxneNor.CBus.Commission.ViewModels;
 using ReactiveMarbles.ObservableEvents;
 using IxneNor.CBus.Language;
 using JaldeMex.BrandIdentity.Controls.Extensions;
-using IxneNor.CBus.Commission.ViewModels.Networks;
 using System.Windows.Media;
 using IxneNor.CBus.Core;
-using CBus.CGateUtility;
 using GongSolutions.Wpf.DragDrop.Utilities;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
 

@@ -2,7 +2,6 @@ using ReactiveUI.Wpf;
 
 using ReactiveUI;
 using IxneNor.CBus.Core;
-using IxneNor.CBus.PropertyEditor.ViewModels;
 using System;
 using System.Reactive.Disposables;
 using IxneNor.CBus.PropertyEditor.Model.Devices;

@@ -2,13 +2,11 @@ using ReactiveUI.Wpf;
 
 using ReactiveUI;
 using IxneNor.CBus.Core;
-using IxneNor.CBus.PropertyEditor.ViewModels;
 using System.Reactive.Disposables;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
 using IxneNor.CBus.PropertyEditor.Model;
 using System.Windows;
 using IxneNor.CBus.Commission.ViewModels;
-using IxneNor.CBus.PropertyEditor.Model.Validation;
 
 namespace IxneNor.CBus.Commission.Views
 {

@@ -14,7 +14,6 @@ using ReactiveMarbles.ObservableEvents;
 using ReactiveUI;
 using Splat;
 using IxneNor.CBus.Commission.Classes;
-using IxneNor.CBus.Interfaces;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.PropertyEditor.Controls;

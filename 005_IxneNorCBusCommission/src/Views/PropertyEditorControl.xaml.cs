@@ -1,5 +1,4 @@
 using ActiproSoftware.Windows.Extensions;
-using CBus.CGate.Core.Models.Responses;
 using FluentValidation;
 using FluentValidation.Internal;
 using GongSolutions.Wpf.DragDrop.Utilities;

@@ -8,7 +8,6 @@ using ReactiveUI;
 using JaldeMex.BrandIdentity.Common;
 using JaldeMex.BrandIdentity.Common.Helpers;
 using JaldeMex.BrandIdentity.Controls;
-using IxneNor.CBus.Commission.Common;
 using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Services;
 using Splat;

@@ -4,7 +4,6 @@ using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using ReactiveMarbles.ObservableEvents;
-using IxneNor.CBus.Commission.Common;
 using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Services;
 using Splat;

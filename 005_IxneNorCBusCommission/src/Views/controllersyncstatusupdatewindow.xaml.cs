@@ -4,7 +4,6 @@ using System.Reactive.Linq;
 using System.Windows;
 using ReactiveMarbles.ObservableEvents;
 using ReactiveUI;
-using IxneNor.CBus.Commission.Common;
 using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Services;
 using Splat;
