@@ -26,6 +26,7 @@ namespace IxneNor.CBus.Models
 
         private string name = string.Empty;
         private string description = string.Empty;
+        private Network network;
 
         public Application()
         {
@@ -50,6 +51,15 @@ namespace IxneNor.CBus.Models
         {
             get => description;
             set => this.RaiseAndSetIfChanged(ref description, value);
+        }
+
+        /// <summary>
+        /// The network holding this application.
+        /// </summary>
+        public Network Network
+        {
+            get => network;
+            set => this.RaiseAndSetIfChanged(ref network, value);
         }
 
         public int GroupCount

@@ -14,6 +14,7 @@ namespace IxneNor.CBus.Models
         private int address;
         private string name = string.Empty;
         private CustomProperties customProperties;
+        private DeviceChannel device;
         private readonly SourceCache<SubChannel, int> subchannelscache = new(s => s.Address);
 
         public Channel(int deviceaddress)
@@ -24,6 +25,15 @@ namespace IxneNor.CBus.Models
         }
 
         public int ParentAddress { get; }
+
+        /// <summary>
+        /// The device holding this channel.
+        /// </summary>
+        public DeviceChannel Device
+        {
+            get => device;
+            set => this.RaiseAndSetIfChanged(ref device, value);
+        }
 
         public int Address
         {

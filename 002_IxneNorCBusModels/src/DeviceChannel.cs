@@ -18,6 +18,7 @@ namespace IxneNor.CBus.Models
         public DeviceChannel()
         {
             ObservableChannelsCache = channelscache.AsObservableCache();
+            Channels = new SourceCacheCollection<Channel, int>(channelscache);
             customProperties = new CustomProperties();
         }
 
@@ -46,6 +47,11 @@ namespace IxneNor.CBus.Models
         }
 
         public IObservableCache<Channel, int> ObservableChannelsCache { get; }
+
+        /// <summary>
+        /// The same channels as a plain collection; adding or clearing edits the cache.
+        /// </summary>
+        public ICollection<Channel> Channels { get; }
 
         /// <summary>
         /// Emits only differences: addresses missing from channels are removed, and items the

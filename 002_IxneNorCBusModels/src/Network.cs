@@ -40,6 +40,7 @@ namespace IxneNor.CBus.Models
             // this class.
             this.ObservableApplicationsCache = this.applicationsourcecache.AsObservableCache();
             this.ObservableNacSummariesCache = this.nacSummaries.AsObservableCache();
+            this.Applications = new SourceCacheCollection<Application, int>(this.applicationsourcecache);
         }
 
         #region PUBLIC PROPERTIES
@@ -135,6 +136,11 @@ namespace IxneNor.CBus.Models
         }
 
         public IObservableCache<Application, int> ObservableApplicationsCache { get; }
+
+        /// <summary>
+        /// The same applications as a plain collection; adding or clearing edits the cache.
+        /// </summary>
+        public ICollection<Application> Applications { get; }
         public IObservableCache<DaliNacSummaryResponse, string> ObservableNacSummariesCache { get; }
         #endregion
 

@@ -18,7 +18,7 @@ namespace IxneNor.CBus.Commission
 
         private void Application_DispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs args)
         {
-            logger.Fatal(args.Exception.FlattenExceptionMessage(true));
+            logger.Fatal(ExceptionHelper.FlattenExceptionMessage(args.Exception, true));
             // Left unhandled, so after logging the exception still ends the application.
             args.Handled = false;
         }
@@ -26,7 +26,7 @@ namespace IxneNor.CBus.Commission
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs args)
         {
             Exception ex = (Exception)args.ExceptionObject;
-            logger.Fatal(ex.FlattenExceptionMessage(true));
+            logger.Fatal(ExceptionHelper.FlattenExceptionMessage(ex, true));
             logger.Fatal($"Runtime terminating = {args.IsTerminating}");
         }
 
@@ -65,7 +65,7 @@ namespace IxneNor.CBus.Commission
 
         private void TaskScheduler_UnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
         {
-            logger.Fatal(e.Exception.FlattenExceptionMessage(true));
+            logger.Fatal(ExceptionHelper.FlattenExceptionMessage(e.Exception, true));
             // Marks the exception observed, so it is treated as handled once logged.
             e.SetObserved();
         }

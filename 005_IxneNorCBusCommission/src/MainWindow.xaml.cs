@@ -323,7 +323,7 @@ namespace IxneNor.CBus.Commission
 
                 var result = await this.dialogservice!.ShowConfirmationDialogAsync(Common.Exit, Common.Exit_Confirmation, DialogButton.YesNo).ConfigureAwait(true);
                 // A null result, such as a dismissed dialog, is treated the same as No.
-                if (result is not null and { Reason: DialogReason.Positive })
+                if (result is not null and { Reason: DialogReason.Yes })
                 {
                     // The project is closed and the event interface disconnected before CGate is
                     // shut down. The application exits only after both steps finish.
@@ -348,7 +348,7 @@ namespace IxneNor.CBus.Commission
 
         void CloseSoftware()
         {
-            Application.Current.Shutdown();
+            System.Windows.Application.Current.Shutdown();
         }
 
         void LogSessionStart()

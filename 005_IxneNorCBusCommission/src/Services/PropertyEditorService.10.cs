@@ -19,7 +19,7 @@ namespace IxneNor.CBus.Commission.Services
     /// </summary>
     public partial class PropertyEditorService : BaseDataService, IPropertyEditorService
     {
-        public async Task<IPropertyEditorObject> GetDaliChannelProjectObjectAsync(PropertyEditorComponentConstructionArgs args)
+        public async Task<IPropertyEditorObject> GetDaliChannelProjectObjectAsync(PropertyEditorDisplayArgs args)
         {
             Log.Trace($"Entered GetDaliChannelProjectObjectAsync");
 
@@ -120,7 +120,7 @@ namespace IxneNor.CBus.Commission.Services
             channelData["commonParams102/sceneMembershipBitmask16"] = catalogChannelResp?.DaliEcg?.CommonParams102?.sceneMembershipBitmask16.ToString() ?? 0.ToString();
             channelData["commonParams102/groupMembershipBitmask16"] = catalogChannelResp?.DaliEcg?.CommonParams102?.groupMembershipBitmask16.ToString() ?? 0.ToString();
 
-            channelData["ledParams207/dimmingCurveType"] = catalogChannelResp?.DaliEcg?.LedParams207?.DimmCurve ?? DaliConstants.DaliDimmingCurveType.LogarithmicOrFlat.ToString();
+            channelData["ledParams207/dimmingCurveType"] = catalogChannelResp?.DaliEcg?.LedParams207?.DimmCurve ?? DaliConstants.DaliDimmingCurveType.LOGARITHMIC.ToString();
             // A missing LED status falls back to 0xFF, stored as "255", rather than 0.
             channelData["ledParams207/ledStatusByte"] = catalogChannelResp?.DaliEcg?.LedParams207?.StatusByte.ToString() ?? 0xFF.ToString();
 
@@ -320,7 +320,7 @@ namespace IxneNor.CBus.Commission.Services
 
             var dictionaryAttrSetCollection = new Dictionary<AttribueDetail, IDictionary<string, string>>
             {
-                [AttribueDetail.MainAttributes] = attributes
+                [AttribueDetail.BaseDbAttribute] = attributes
             };
 
             // This must run last, because it reads channelData through lineData and every key has
@@ -329,8 +329,7 @@ namespace IxneNor.CBus.Commission.Services
                 dictionaryAttrSetCollection!, 
                 projectAttributes!,
                 null,
-                lineData,
-                useWaitAsync: false);
+                lineData);
 
             return daliDevice;
         }

@@ -17,7 +17,7 @@ namespace IxneNor.CBus.Commission.Services
         /// for the gateway and 0 and 1 for the lines. Any unit type other than SYS_DAL2 gets an
         /// empty map, with no request sent.
         /// </summary>
-        async Task<IDictionary<int, IDictionary<string, string>>> PropertyEditor.IPropertyEditorService.ReadDaliGatewayNetworkAttributesAsync(string projectname, int networkaddress, int deviceaddress, string unittype)
+        private async Task<IDictionary<int, IDictionary<string, string>>> ReadDaliGatewayNetworkAttributesAsync(string projectname, int networkaddress, int deviceaddress, string unittype)
         {
             Log.Trace("Entered ReadDaliGatewayNetworkAttributesAsync");
             var devicesProperties = new Dictionary<int, IDictionary<string, string>>();

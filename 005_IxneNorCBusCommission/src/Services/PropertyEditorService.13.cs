@@ -10,7 +10,7 @@ namespace IxneNor.CBus.Commission.Services {
 
     #region DaliGateway
 
-    public async Task<Dictionary<int, IDictionary<string, string>>> ReadDaliGatewayProjectAttributesAsync(string unittype, string projectname, string networkaddress, string deviceaddress) {
+    public async Task<Dictionary<int, IDictionary<string, string>>> ReadDaliGatewayProjectAttributesAsync(string projectname, int networkaddress, int deviceaddress, string unittype) {
 
       Log.Trace("Entered ReadDaliGatewayProjectAttributesAsync");
 

@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using NLog;
 using IxneNor.CBus.CGate.CommandApi;
 using IxneNor.CBus.Core;
+using IxneNor.CBus.Core.Classes;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Models.Dali.ExtParams;
 using IxneNor.CBus.PropertyEditor;
@@ -22,7 +23,7 @@ namespace IxneNor.CBus.Commission.Services
         /// </summary>
         /// <param name="device">The device to write the attributes to</param>
         /// <param name="modifieddali">The attributes to write in the format Dictionary(DaliConstants.LineANpa, Dictionary("statusUpdatingInterval", "15"), ...))</param>
-        protected async Task WriteDaliGatewayNetworkAttributesAsync(ICBusDevice device, Dictionary<int, Dictionary<string, string>> modifieddali)
+        protected async Task WriteDaliGatewayNetworkAttributesAsync(CBusDevice device, IDictionary<int, IDictionary<string, string>> modifieddali)
         {
             Log.Trace("Entered WriteDaliGatewayNetworkAttributesAsync");
             // Only a SysDal2Device is handled. Any other device returns without writing anything,

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using IxneNor.CBus.CGate.CommandApi;
 using IxneNor.CBus.Core;
+using IxneNor.CBus.Core.Classes;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Models.Dali;
 using IxneNor.CBus.Models.Dali.ExtParams;
@@ -30,7 +31,7 @@ namespace IxneNor.CBus.Commission.Services
         /// writes after it.
         /// </summary>
         private async Task WriteDaliGatewayProjectAttributesAsync(IPropertyEditorObject device,
-             Dictionary<int, Dictionary<string, string>> modifieddali, SendDeviceChangedNotification? args)
+             PropertyEditorSaveArgs args, IDictionary<int, IDictionary<string, string>> modifieddali)
         {
             Log.Trace("Entered WriteDaliGatewayProjectAttributesAsync");
 
@@ -43,7 +44,7 @@ namespace IxneNor.CBus.Commission.Services
                 // Write Device-related attributes to the DALI gateway
                 if (modifieddali.ContainsKey(-1))
                 {
-                    Dictionary<string, string> dictionary = modifieddali[-1];
+                    IDictionary<string, string> dictionary = modifieddali[-1];
                     // A null or empty gateway dictionary is skipped, but the line options below
                     // are still checked.
                     if (dictionary != null && dictionary.Any())
@@ -248,7 +249,7 @@ namespace IxneNor.CBus.Commission.Services
                         {
                             // The item number is parsed from the full proxy path, and the same
                             // full path is the target of the write.
-                            String key = $"{ExtParamsConstants.PROXY_XML_PATH}/{keyValuePair.Key}";
+                            String key = $"{DaliConstants.ExtParamsProxyXpath}/{keyValuePair.Key}";
                             // Keys with no item number are skipped without a log entry.
                             if (DataHelper.TryParseDynamicItemNum(key, out var num))
                             {
@@ -300,7 +301,7 @@ namespace IxneNor.CBus.Commission.Services
                             dictionary.Where(x => x.Key.StartsWith("logicGroupRestoreLevel"));
                         foreach (var keyValuePair in logicGroupRestoreLevels)
                         {
-                            String key = $"{ExtParamsConstants.PROXY_XML_PATH}/{keyValuePair.Key}";
+                            String key = $"{DaliConstants.ExtParamsProxyXpath}/{keyValuePair.Key}";
                             if (DataHelper.TryParseDynamicItemNum(key, out var num))
                             {
                                 // Uses the same 1-based mapping as above: item 1 reads
@@ -383,7 +384,7 @@ namespace IxneNor.CBus.Commission.Services
                     {
                         // Dictionary lookup uses KeyLineIndex, while the device paths below use
                         // DaliGetSetLineIndex. These two indexes are kept separate on purpose.
-                        Dictionary<string, string> dictionary = modifieddali[line.KeyLineIndex];
+                        IDictionary<string, string> dictionary = modifieddali[line.KeyLineIndex];
                         if (dictionary != null && dictionary.Any())
                         {
                             // Per-line options are matched by exact key with ContainsKey, not by
@@ -411,7 +412,7 @@ namespace IxneNor.CBus.Commission.Services
                                 };
                                 await CGate.SendDaliSetCommandAsync(
                                     daliSessionName,
-                                    $"{ExtParamsConstants.PROXY_XML_PATH}/line[{line.DaliGetSetLineIndex}]/{"statusUpdatingInterval"}",
+                                    $"{DaliConstants.ExtParamsProxyXpath}/line[{line.DaliGetSetLineIndex}]/{"statusUpdatingInterval"}",
                                     DaliJsonConvert.SerializeObject(interval),
                                     CommandPriority.Priority0);
                             }
@@ -424,7 +425,7 @@ namespace IxneNor.CBus.Commission.Services
                                 };
                                 await CGate.SendDaliSetCommandAsync(
                                     daliSessionName,
-                                    $"{ExtParamsConstants.PROXY_XML_PATH}/line[{line.DaliGetSetLineIndex}]/{"missingDeviceThreshold"}",
+                                    $"{DaliConstants.ExtParamsProxyXpath}/line[{line.DaliGetSetLineIndex}]/{"missingDeviceThreshold"}",
                                     DaliJsonConvert.SerializeObject(threshold),
                                     CommandPriority.Priority0);
                             }
@@ -437,7 +438,7 @@ namespace IxneNor.CBus.Commission.Services
                                 };
                                 await CGate.SendDaliSetCommandAsync(
                                     daliSessionName,
-                                    $"{ExtParamsConstants.PROXY_XML_PATH}/line[{line.DaliGetSetLineIndex}]/{"wboEnableGroup"}",
+                                    $"{DaliConstants.ExtParamsProxyXpath}/line[{line.DaliGetSetLineIndex}]/{"wboEnableGroup"}",
                                     DaliJsonConvert.SerializeObject(response),
                                     CommandPriority.Priority0);
                             }
@@ -450,7 +451,7 @@ namespace IxneNor.CBus.Commission.Services
                                 };
                                 await CGate.SendDaliSetCommandAsync(
                                      daliSessionName,
-                                    $"{ExtParamsConstants.PROXY_XML_PATH}/line[{line.DaliGetSetLineIndex}]/{"wboEnableGroupRestoreLevel"}",
+                                    $"{DaliConstants.ExtParamsProxyXpath}/line[{line.DaliGetSetLineIndex}]/{"wboEnableGroupRestoreLevel"}",
                                     DaliJsonConvert.SerializeObject(response),
                                     CommandPriority.Priority0);
                             }
@@ -470,7 +471,7 @@ namespace IxneNor.CBus.Commission.Services
                                     // For example, item 2 on a line goes to
                                     // ".../line[n]/objectProperties[2]".
                                     String key =
-                                        $"{ExtParamsConstants.PROXY_XML_PATH}/line[{line.DaliGetSetLineIndex}]/objectProperties[{num}]";
+                                        $"{DaliConstants.ExtParamsProxyXpath}/line[{line.DaliGetSetLineIndex}]/objectProperties[{num}]";
                                     // Object property values are sent as stored in the dictionary,
                                     // without serialization.
                                     var value = keyValuePair.Value;
@@ -490,7 +491,7 @@ namespace IxneNor.CBus.Commission.Services
                                 {
                                     // The dictionary key uses the plural "sceneTriggerMaps", but
                                     // the device path uses the singular "sceneTriggerMap[num]".
-                                    String key = $"{ExtParamsConstants.PROXY_XML_PATH}/line[{line.DaliGetSetLineIndex}]/sceneTriggerMap[{num}]";
+                                    String key = $"{DaliConstants.ExtParamsProxyXpath}/line[{line.DaliGetSetLineIndex}]/sceneTriggerMap[{num}]";
                                     var value = keyValuePair.Value;
                                     await CGate.SendDaliSetCommandAsync(
                                         daliSessionName,

@@ -560,6 +560,8 @@ namespace IxneNor.CBus.Commission.Services
             return await this.GetDaliChannelProjectObjectAsync(args);
         }
 
+        // Another version of GetDaliChannelNetworkObjectAsync; the one built is in PropertyEditorService.9.cs.
+#if OTHER_VERSION
         private async Task<IPropertyEditorObject> GetDaliChannelNetworkObjectAsync(PropertyEditorDisplayArgs args)
         {
             var dalidevice = new DaliDevice() { OID = args.DeviceFullPath };
@@ -568,7 +570,10 @@ namespace IxneNor.CBus.Commission.Services
 
             return dalidevice;
         }
+#endif
 
+        // Another version of GetDaliChannelProjectObjectAsync; the one built is in PropertyEditorService.10.cs.
+#if OTHER_VERSION
         private async Task<IPropertyEditorObject> GetDaliChannelProjectObjectAsync(PropertyEditorDisplayArgs args)
         {
             var dalidevice = new DaliDevice() { OID = args.DeviceFullPath };
@@ -577,6 +582,7 @@ namespace IxneNor.CBus.Commission.Services
 
             return dalidevice;
         }
+#endif
 
         private async Task<string> TryMultiGetJsonStringSetSerialised(string sessionid, string path)
         {

@@ -134,6 +134,8 @@ namespace IxneNor.CBus.Commission.Services
             }
         }
 
+        // Another version of ReadDaliGatewayNetworkAttributesAsync (through a data-modifier builder that exists in no part); the one built is in PropertyEditorService.12.cs.
+#if OTHER_VERSION
         private async Task<Dictionary<int, IDictionary<string, string>>> ReadDaliGatewayNetworkAttributesAsync(string projectname, int networkaddress, int deviceaddress, string unittype)
         {
             // reads live properties from an existing live or project network
@@ -155,7 +157,10 @@ namespace IxneNor.CBus.Commission.Services
                 Log.Debug("Exited ({FullName})", nameof(ReadDaliGatewayNetworkAttributesAsync));
             }
         }
+#endif
 
+        // Another version of ReadDaliGatewayProjectAttributesAsync (through a data-modifier builder that exists in no part); the one built is in PropertyEditorService.13.cs.
+#if OTHER_VERSION
         private async Task<Dictionary<int, IDictionary<string, string>>> ReadDaliGatewayProjectAttributesAsync(string projectname, int networkaddress, int deviceaddress, string unittype)
         {
             // reads project properties from an existing live or project network
@@ -178,7 +183,10 @@ namespace IxneNor.CBus.Commission.Services
                 Log.Debug("Exited ({FullName})", nameof(ReadDaliGatewayProjectAttributesAsync));
             }
         }
+#endif
 
+        // Another version of WriteDaliGatewayNetworkAttributesAsync (through job builders that exist in no part); the one built is in PropertyEditorService.19.cs.
+#if OTHER_VERSION
         private async Task WriteDaliGatewayNetworkAttributesAsync(CBusDevice device, IDictionary<int, IDictionary<string, string>> modifieddali)
         {
             Log.Debug("Entered ({FullName})", nameof(WriteDaliGatewayNetworkAttributesAsync));
@@ -217,7 +225,10 @@ namespace IxneNor.CBus.Commission.Services
                 Log.Debug("Exited ({FullName})", nameof(WriteDaliGatewayNetworkAttributesAsync));
             }
         }
+#endif
 
+        // Another version of WriteDaliGatewayProjectAttributesAsync (through a data-modifier builder that exists in no part); the one built is in PropertyEditorService.20.cs.
+#if OTHER_VERSION
         private async Task WriteDaliGatewayProjectAttributesAsync(CBusDevice device, PropertyEditorSaveArgs args, IDictionary<int, IDictionary<string, string>> modifieddali)
         {
             // updates project properties on an existing project and transfers them to the network
@@ -244,6 +255,7 @@ namespace IxneNor.CBus.Commission.Services
                 Log.Debug("Exited ({FullName})", nameof(WriteDaliGatewayProjectAttributesAsync));
             }
         }
+#endif
 
         private async Task UpdateSecondarySaveAsync()
         {

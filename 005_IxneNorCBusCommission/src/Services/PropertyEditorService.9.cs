@@ -22,7 +22,7 @@ namespace IxneNor.CBus.Commission.Services
         /// network DaliDevice for the property editor. Every argument field is required. Each
         /// gateway read is awaited in sequence.
         /// </summary>
-        public async Task<IPropertyEditorObject> GetDaliChannelNetworkObjectAsync(IPropertyEditorObjectArgs args)
+        public async Task<IPropertyEditorObject> GetDaliChannelNetworkObjectAsync(PropertyEditorDisplayArgs args)
         {
             Log.Trace($"Entered GetDaliChannelNetworkObjectAsync");
 
@@ -152,7 +152,7 @@ namespace IxneNor.CBus.Commission.Services
 
             // A missing LED block defaults to the name of the Log dimming curve, not to a number.
             ecgAttributes["ledParams207/dimmingCurveType"] = 
-                ecgResponse?.LedParams207?.DimmCurve ?? DaliConstants.DaliDimmingCurveType.Log.ToString();
+                ecgResponse?.LedParams207?.DimmCurve ?? DaliConstants.DaliDimmingCurveType.LOGARITHMIC.ToString();
             ecgAttributes["ledParams207/ledStatusByte"] = ecgResponse?.LedParams207?.StatusByte.ToString() ?? 0.ToString();
 
             ecgAttributes["deviceTypes"] = 
@@ -193,8 +193,7 @@ namespace IxneNor.CBus.Commission.Services
             var lightingApplications = new int[4];
             var extParamProxyResponseJson = await CGate.SendDaliGetCommandAsync(
                                                 session,
-                                                DaliConstants.EcgExtParamBasePath,
-                                                logicalAddress: null).ConfigureAwait(false);
+                                                DaliConstants.EcgExtParamBasePath).ConfigureAwait(false);
 
             var extParamProxyResponse =
                 DaliJsonConvert.DeserializeObject<DaliExtParamProxyResponse>(extParamProxyResponseJson);
@@ -229,8 +228,7 @@ namespace IxneNor.CBus.Commission.Services
 
             var lampRunningTimeJson = await CGate.SendDaliGetCommandAsync(
                                           session,
-                                          lineRunningTimeSuffix,
-                                          logicalAddress: null).ConfigureAwait(false);
+                                          lineRunningTimeSuffix).ConfigureAwait(false);
 
             ecgAttributes["lampRunningTime"] = lampRunningTimeJson;
 
@@ -240,8 +238,7 @@ namespace IxneNor.CBus.Commission.Services
             var remoteOnMaskSuffix = $"{DaliConstants.EcgExtParamBasePath}/line[{args.LineNumber+1}]/remoteOnMask/members";
             var remoteOnMaskJson = await CGate.SendDaliGetCommandAsync(
                                        session,
-                                       remoteOnMaskSuffix,
-                                       logicalAddress: null).ConfigureAwait(false);
+                                       remoteOnMaskSuffix).ConfigureAwait(false);
 
             ecgAttributes["remoteOn"] = remoteOnMaskJson;
 
@@ -251,8 +248,7 @@ namespace IxneNor.CBus.Commission.Services
             var remoteOffMaskSuffix = $"{DaliConstants.EcgExtParamBasePath}/line[{args.LineNumber+1}]/remoteOffMask/members";
             var remoteOffMaskJson = await CGate.SendDaliGetCommandAsync(
                                         session,
-                                        remoteOffMaskSuffix,
-                                        logicalAddress: null).ConfigureAwait(false);
+                                        remoteOffMaskSuffix).ConfigureAwait(false);
 
             ecgAttributes["remoteOff"] = remoteOffMaskJson;
 
@@ -262,8 +258,7 @@ namespace IxneNor.CBus.Commission.Services
             var usedDevicesSuffix = $"{DaliConstants.EcgExtParamBasePath}/line[{args.LineNumber+1}]/usedDevices/members";
             var usedDevicesJson = await CGate.SendDaliGetCommandAsync(
                                       session,
-                                      usedDevicesSuffix,
-                                      logicalAddress: null).ConfigureAwait(false);
+                                      usedDevicesSuffix).ConfigureAwait(false);
 
             ecgAttributes["usedDevices"] = usedDevicesJson;
 
@@ -273,8 +268,7 @@ namespace IxneNor.CBus.Commission.Services
             var virtualGroupsSuffix = $"{DaliConstants.EcgExtParamBasePath}/line[{args.LineNumber+1}]/virtualGroups";
             var virtualGroupsJson = await CGate.SendDaliGetCommandAsync(
                                         session,
-                                        virtualGroupsSuffix,
-                                        logicalAddress: null).ConfigureAwait(false);
+                                        virtualGroupsSuffix).ConfigureAwait(false);
 
             var daliExtParamProxyLineMemberResponse = DaliJsonConvert
                                                      .DeserializeObject<DaliExtParamProxyLineMemberResponse[]>(
@@ -296,8 +290,7 @@ namespace IxneNor.CBus.Commission.Services
             var objectPropertyResponseSuffix = $"{DaliConstants.EcgExtParamBasePath}/line[{args.LineNumber+1}]/objectProperties";
             var daliObjectPropertyResponseJson = await CGate.SendDaliGetCommandAsync(
                                                      session,
-                                                     objectPropertyResponseSuffix,
-                                                     logicalAddress: null).ConfigureAwait(false);
+                                                     objectPropertyResponseSuffix).ConfigureAwait(false);
 
             var daliObjectPropertyResponse =
                 DaliJsonConvert
@@ -358,7 +351,7 @@ namespace IxneNor.CBus.Commission.Services
             // ballast values travel in extrainfos instead.
             var attributeDictionary = new Dictionary<AttribueDetail, IDictionary<string, string>>();
 
-            attributeDictionary.Add(AttribueDetail.AttributesOnly, attributes);
+            attributeDictionary.Add(AttribueDetail.BaseDbAttribute, attributes);
 
             propertyEditorObject.InitialiseFromAttributes(
                 attributeDictionary,

@@ -27,7 +27,7 @@ namespace IxneNor.CBus.Commission.Views
             Log.Trace("Exited constructor");
         }
 
-        private void HandleDisplaySecondaryWindow(InteractionContext<SecondaryWindowArgs, object> interaction)
+        private void HandleDisplaySecondaryWindow(IInteractionContext<SecondaryWindowArgs, object> interaction)
         {
             Log.Trace("Entered HandleDisplaySecondaryWindow()");
             if (interaction is null)
@@ -38,7 +38,7 @@ namespace IxneNor.CBus.Commission.Views
 
             // Only the support-information window is handled here. For any other window type, this
             // handler sets no output on the interaction.
-            if (interaction.Input.WindowType == SecondaryWindow.SupportInformationWindow)
+            if (interaction.Input.WindowType == SecondaryWindow.SupportInformation)
             {
                 var viewModel = new SupportInformationViewModel(null, null);
                 // Owning the dialog to the main window keeps it above that window, and it closes

@@ -161,7 +161,7 @@ namespace IxneNor.CBus.Commission.Views
         /// or false for conflicts. A window type not listed here, or a conflict request with no
         /// first parameter, leaves the output unset.
         /// </summary>
-        private void HandleDisplaySecondaryWindow(InteractionContext<SecondaryWindowArgs, object> interaction)
+        private void HandleDisplaySecondaryWindow(IInteractionContext<SecondaryWindowArgs, object> interaction)
         {
             Log.Trace("Entered HandleDisplaySecondaryWindow()");
             if (interaction == null) {
@@ -169,7 +169,7 @@ namespace IxneNor.CBus.Commission.Views
                 return;
             }
 
-            if (interaction.Input.WindowType == SecondaryWindow.AddApplicationWindow) {
+            if (interaction.Input.WindowType == SecondaryWindow.AddApplication) {
                 var winApplication = new NewApplicationWindow {
                     ViewModel = new NewApplicationViewModel(null, null, null, ViewModel.NetworkAddress, false),
                     Owner     = Window.GetWindow(this)
@@ -190,7 +190,7 @@ namespace IxneNor.CBus.Commission.Views
                 }
             }
 
-            if (interaction.Input.WindowType == SecondaryWindow.EditApplicationWindow) {
+            if (interaction.Input.WindowType == SecondaryWindow.EditApplication) {
 
                 var tile = ViewModel.SelectedApplicationTile;
                 // The dialog gets a new Application built from the tile, not the tile itself.
@@ -213,7 +213,7 @@ namespace IxneNor.CBus.Commission.Views
 
             }
 
-            if (interaction.Input.WindowType == SecondaryWindow.MultipleEntryConflictWindow) {
+            if (interaction.Input.WindowType == SecondaryWindow.PasteConflict) {
                 // Only the first window parameter is used.
                 if (interaction.Input.WindowParameters.FirstOrDefault() != null) {
                     var multipleEntryConflict  = interaction.Input.WindowParameters.FirstOrDefault() as MultipleEntryConflictViewModel;

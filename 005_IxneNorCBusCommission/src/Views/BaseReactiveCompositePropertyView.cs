@@ -80,7 +80,7 @@ public class BaseReactiveCompositePropertyView<TViewModel, TTargetType> : BaseRe
     /// Rebinds on activation so that a DataContext or provider assigned after construction reaches
     /// the ViewModel.
     /// </summary>
-    protected void ViewActivated(CompositeDisposable d)
+    protected virtual void ViewActivated(CompositeDisposable d)
     {
         Log.Trace($"Entered {nameof(ViewActivated)}");
         BindProviderToViewModel();

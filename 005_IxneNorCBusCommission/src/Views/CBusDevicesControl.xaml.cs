@@ -11,6 +11,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using ReactiveUI;
+using Splat;
 using JaldeMex.BrandIdentity.Controls.Extensions;
 using IxneNor.CBus.Commission.Classes;
 using IxneNor.CBus.Commission.ViewModels;
@@ -570,7 +571,7 @@ public partial class CBusDevicesControl : BaseReactiveView < CBusDevicesViewMode
             return null;
         }
 
-        private void HandleDisplaySecondaryWindow(InteractionContext<SecondaryWindowArgs, object> interaction)
+        private void HandleDisplaySecondaryWindow(IInteractionContext<SecondaryWindowArgs, object> interaction)
         {
             Log.Trace("Entered HandleDisplaySecondaryWindow()");
 
@@ -579,7 +580,7 @@ public partial class CBusDevicesControl : BaseReactiveView < CBusDevicesViewMode
 
                 // Unravel results open modeless, and the output is null whether or not the
                 // parameter matched.
-                if (interaction.Input.WindowType is SecondaryWindow.UnravelResults)
+                if (interaction.Input.WindowType is SecondaryWindow.UnravelResult)
                 {
                     if (interaction.Input.WindowParameters.Length == 1)
                     {
@@ -600,7 +601,7 @@ public partial class CBusDevicesControl : BaseReactiveView < CBusDevicesViewMode
                 // The dimming-mode conflict window is modal, and its dialog result becomes the
                 // output. If the single parameter is not a DimmingModeConflictViewModel, this
                 // branch sets no output.
-                if (interaction.Input.WindowType is SecondaryWindow.ConflictChannelDimmingMode)
+                if (interaction.Input.WindowType is SecondaryWindow.DimmerModeConflict)
                 {
                     if (interaction.Input.WindowParameters.Length == 1)
                     {

@@ -60,11 +60,11 @@ public partial class CheckBoxWithButton : BaseReactiveCompositePropertyView<Chec
 			Interactions.DisplaySecondaryWindow.RegisterHandler(DisplayModalWindowAsSecondaryWindow);
 		}
 
-		private void DisplayModalWindowAsSecondaryWindow(InteractionContext<SecondaryWindowArgs, object> context)
+		private void DisplayModalWindowAsSecondaryWindow(IInteractionContext<SecondaryWindowArgs, object> context)
 		{
 			// This returns without setting output so that another registered handler can answer
 			// other window types.
-			if (context.Input.WindowType != SecondaryWindow.UpdateOfStatusInitialization) return;
+			if (context.Input.WindowType is not (SecondaryWindow.ControlTester or SecondaryWindow.TurnOnDeviceStatus)) return;
 			else
 			{
 				// The first window parameter picks the dialog. A CBusDevice means a status read,
@@ -82,8 +82,8 @@ public partial class CheckBoxWithButton : BaseReactiveCompositePropertyView<Chec
 		{
 			var cbusDeviceStatusProgressVM = new CBusDeviceStatusProgressVM(cbusDevice)
 			{
-				ButtonText = Resources.Cancel,
-				Message = Language.PropertyEditor.StatusPropertiesLoadingPleaseWait
+				ButtonText = CBus.Language.Networks.Cancel,
+				Message = CBus.Language.PropertyEditor.StatusPropertiesLoadingPleaseWait
 			};
 			var window = new GenericModalWindow()
 			{

@@ -86,7 +86,7 @@ namespace IxneNor.CBus.Commission.Views
                 if (RemoteNetworksComboBox.SelectedValue == null)
                 {
                     RemoteNetworksComboBox.BorderBrush = Brushes.Red;
-                    RemoteNetworksComboBox.ToolTip = Resources.PropertyEditor.SelectRemoteNetworkValidation;
+                    RemoteNetworksComboBox.ToolTip = CBus.Language.PropertyEditor.SelectRemoteNetworkValidation;
                 }
                 else
                 {

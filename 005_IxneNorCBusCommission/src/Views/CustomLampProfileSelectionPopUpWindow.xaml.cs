@@ -43,7 +43,7 @@ namespace IxneNor.CBus.Commission.Views
 		private bool CanCloseWindow()
 		{
 			// Button2 matches OK, the second entry of the array. Only OK confirms leaving.
-			return dialogService.ShowCustomDialog(Language.Common.Confirmation, Language.Common.Cancel, Language.PropertyEditor.CancelMessage, new[] { DialogButton.Cancel, DialogButton.OK }, DialogButton.Cancel, DialogType.Question, null).Reason.Equals(DialogReason.Button2);
+			return dialogService.ShowCustomDialog(CBus.Language.Common.Confirmation, CBus.Language.Common.Cancel, CBus.Language.PropertyEditor.CancelMessage, new[] { DialogButton.Cancel, DialogButton.OK }, DialogButton.Cancel, DialogType.Question, null).Reason.Equals(DialogReason.Button2);
 		}
 
 	}

@@ -610,11 +610,11 @@ namespace IxneNor.CBus.Commission.Views
 		/// it logs and sets the output to null. A WindowType matching no branch leaves the output
 		/// unset.
 		/// </summary>
-		private void HandleDisplaySecondaryWindow(InteractionContext<SecondaryWindowArgs, object> interaction)
+		private void HandleDisplaySecondaryWindow(IInteractionContext<SecondaryWindowArgs, object> interaction)
 		{
 			Log.Trace("Entered HandleDisplaySecondaryWindow()");
 
-			if (interaction.Input.WindowType == SecondaryWindow.UnravelResults)
+			if (interaction.Input.WindowType == SecondaryWindow.UnravelResult)
 			{
 				if (interaction.Input.WindowParameters.Length == 1 && interaction.Input.WindowParameters[0] is int)
 				{
@@ -664,7 +664,7 @@ namespace IxneNor.CBus.Commission.Views
 					interaction.SetOutput(null);
 				}
 			}
-			if (interaction.Input.WindowType == SecondaryWindow.ReaddressDaliProjectDeviceShortAddress)
+			if (interaction.Input.WindowType == SecondaryWindow.DaliProjectDeviceReaddress)
 			{
 				if (interaction.Input.WindowParameters.Length == 9
 						&& interaction.Input.WindowParameters[0] is string friendlyName
@@ -705,7 +705,7 @@ namespace IxneNor.CBus.Commission.Views
 					interaction.SetOutput(null);
 				}
 			}
-			if (interaction.Input.WindowType == SecondaryWindow.ReaddressDaliNetworkDeviceShortAddress)
+			if (interaction.Input.WindowType == SecondaryWindow.DaliNetworkDeviceReaddress)
 			{
 				if (interaction.Input.WindowParameters.Length == 5
 						&& interaction.Input.WindowParameters[0] is int networkVendor
@@ -739,7 +739,7 @@ namespace IxneNor.CBus.Commission.Views
 					interaction.SetOutput(null);
 				}
 			}
-			if (interaction.Input.WindowType == SecondaryWindow.ReplaceDaliNetworkDevice)
+			if (interaction.Input.WindowType == SecondaryWindow.DaliNetworkDeviceReplace)
 			{
 				if (interaction.Input.WindowParameters.Length == 5
 						&& interaction.Input.WindowParameters[0] is int replaceVendor

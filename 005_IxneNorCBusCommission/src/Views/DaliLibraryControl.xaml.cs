@@ -117,7 +117,7 @@ namespace IxneNor.CBus.Commission.Views
             disposable(Interactions.DisplaySecondaryWindow.RegisterHandler(interaction => this.HandleDisplaySecondaryWindow(interaction)));
         }
 
-        private void HandleDisplaySecondaryWindow(InteractionContext<SecondaryWindowArgs, object?> interaction)
+        private void HandleDisplaySecondaryWindow(IInteractionContext<SecondaryWindowArgs, object?> interaction)
         {
             Log.Trace($"Entered {nameof(HandleDisplaySecondaryWindow)}()");
 

@@ -142,7 +142,7 @@ namespace IxneNor.CBus.Commission.Views
 			var customLampProfileDetailsToEdit = base.ViewModel.LampProfileViewModel.CustomProfileDetails.FirstOrDefault(x => x.LoadProfileIndex.Equals(lampProfileIndexToEdit));
 			var loadProfileViewModel = editWindowViewModelHelper.GetCustomLampProfileViewModel(customLampProfileDetailsToEdit, base.ViewModel.ChannelDimmingMode, base.ViewModel.LampProfileViewModel.ProfileSelection, base.ViewModel.IsNetworkDevice);
 			var dimmingCurveViewModel = editWindowViewModelHelper.GetCustomDimmingCurveViewModel(customDimmingCurveDetails, loadProfileViewModel, base.ViewModel.DimmingCurveViewModel.CurveSelection);
-			var customLoadProfileAndDimmingCurveViewModel= new CustomLoadProfileAndDimmingCurveViewModel(base.ViewModel.IsNetworkDevice, Language.PropertyEditor.DimmingCurve, null)
+			var customLoadProfileAndDimmingCurveViewModel= new CustomLoadProfileAndDimmingCurveViewModel(base.ViewModel.IsNetworkDevice, CBus.Language.PropertyEditor.DimmingCurve, null)
 			{
 				DimmingCurveViewModel= dimmingCurveViewModel,
 				LoadProfileViewModel= loadProfileViewModel
@@ -182,7 +182,7 @@ namespace IxneNor.CBus.Commission.Views
 		{
 			var popUp = new CustomLampProfileSelectionPopUpWindow
 			{
-				ViewModel = new CustomLoadProfileAndDimmingCurvePopUpViewModel(Language.PropertyEditor.DimmingCurve),
+				ViewModel = new CustomLoadProfileAndDimmingCurvePopUpViewModel(CBus.Language.PropertyEditor.DimmingCurve),
 				Owner = Window.GetWindow(this)
 			};
 			// OK leaves the dialog result unset, so DialogOutput decides.

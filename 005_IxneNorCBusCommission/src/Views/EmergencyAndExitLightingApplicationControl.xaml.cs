@@ -431,7 +431,7 @@ namespace IxneNor.CBus.Commission.Views
             }
         }
 
-        private void HandleDisplaySecondaryWindow(InteractionContext<SecondaryWindowArgs, object> interaction)
+        private void HandleDisplaySecondaryWindow(IInteractionContext<SecondaryWindowArgs, object> interaction)
         {
             Log.Trace("Entered HandleDisplaySecondaryWindow()");
 
@@ -447,7 +447,7 @@ namespace IxneNor.CBus.Commission.Views
             {
                 switch (interaction.Input.WindowType)
                 {
-                    case SecondaryWindow.MultipleEntryConflict:
+                    case SecondaryWindow.PasteConflict:
                         // Output is either the FinalEntries collection or false, so callers must
                         // accept both types.
                         var entryconflictvm = interaction.Input.WindowParameters.FirstOrDefault() as MultipleEntryConflictViewModel;
@@ -473,7 +473,7 @@ namespace IxneNor.CBus.Commission.Views
                         }
                         else { interaction.SetOutput(false); }
                         break;
-					case SecondaryWindow.AddEditGroup:
+					case SecondaryWindow.EditGroup:
                         // Expects the parameters as Group first and AddEditGroupViewModel last.
                         // The dialog's bool? result is returned as is.
                         var groupitem = interaction.Input.WindowParameters.FirstOrDefault() as Group;

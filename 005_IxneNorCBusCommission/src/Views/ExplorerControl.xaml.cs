@@ -99,11 +99,11 @@ public partial class ExplorerControl : BaseReactiveView<ViewModels.Projects.Expl
         return null;
     }
 
-    private void HandleDisplaySecondaryWindow(InteractionContext<SecondaryWindowArgs, object?> interaction)
+    private void HandleDisplaySecondaryWindow(IInteractionContext<SecondaryWindowArgs, object?> interaction)
     {
         Log.Trace("Entered HandleDisplaySecondaryWindow()");
         // Other window types set no output, which leaves the interaction to other handlers.
-        if (interaction.Input.WindowType == SecondaryWindow.NewNetwork)
+        if (interaction.Input.WindowType == SecondaryWindow.AddNetwork)
         {
             var popup = new NewNetworkWindow
             {

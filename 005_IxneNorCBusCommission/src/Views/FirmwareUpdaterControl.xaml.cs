@@ -8,6 +8,7 @@ namespace IxneNor.CBus.Commission.Views {
     using System.Windows.Controls;
 
     using ReactiveUI;
+    using Splat;
     using DynamicData;
 
     using ReactiveMarbles.ObservableEvents;

@@ -124,13 +124,13 @@ public partial class LibraryControl
     }
 
     private void HandleDisplaySecondaryWindow(
-        InteractionContext<SecondaryWindowArgs, object> interaction)
+        IInteractionContext<SecondaryWindowArgs, object> interaction)
     {
         Log.Trace("Entered HandleDisplaySecondaryWindow()");
 
         // Other window types return without setting output, leaving them to other registered
         // handlers.
-        if (interaction.Input.WindowType == SecondaryWindow.AddMultipleDevices)
+        if (interaction.Input.WindowType == SecondaryWindow.AddMultipleDevice)
         {
             // Parameters must be an object array of at least six entries whose sixth is a boxed
             // int, or these casts throw.

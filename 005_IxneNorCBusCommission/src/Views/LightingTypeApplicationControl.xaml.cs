@@ -821,7 +821,7 @@ namespace IxneNor.CBus.Commission.Views
             e.Handled = IxneNor.CBus.Core.DataHelper.HasNonNumericCharacters.IsMatch(e.Text);
         }
 
-        private void HandleDisplaySecondaryWindow(ReactiveUI.InteractionContext<SecondaryWindowArgs, object?> interaction)
+        private void HandleDisplaySecondaryWindow(ReactiveUI.IInteractionContext<SecondaryWindowArgs, object?> interaction)
         {
             Log.Trace("Entered HandleDisplaySecondaryWindow()");
             if (interaction is null)
@@ -836,7 +836,7 @@ namespace IxneNor.CBus.Commission.Views
             if (interaction.Input.WindowParameters.FirstOrDefault() is not null)
                 switch (interaction.Input.WindowType)
                 {
-                    case SecondaryWindow.MultipleEntryConflictWindow:
+                    case SecondaryWindow.PasteConflict:
                         var multipleEntryConflictWindowVM = interaction.Input.WindowParameters.FirstOrDefault() as MultipleEntryConflictViewModel;
                         // Owner ties the modal dialog to the window that holds this control.
                         var multipleEntryConflictWindow = new MultipleEntryConflictWindow()
@@ -865,7 +865,7 @@ namespace IxneNor.CBus.Commission.Views
                             break;
                         }
 
-                    case SecondaryWindow.AddEditGroupWindow:
+                    case SecondaryWindow.EditGroup:
                         // The first parameter is the model and the last is its view model. With a
                         // single parameter, both casts read the same object.
                         var group = interaction.Input.WindowParameters.FirstOrDefault() as Models.Group;
@@ -881,7 +881,7 @@ namespace IxneNor.CBus.Commission.Views
                         interaction.SetOutput(addEditGroupWindowResult);
                         break;
 
-                    case SecondaryWindow.AddEditLevelWindow:
+                    case SecondaryWindow.EditLevel:
                         var level = interaction.Input.WindowParameters.FirstOrDefault() as Models.Level;
                         var levelVM = interaction.Input.WindowParameters.LastOrDefault() as AddEditLevelViewModel;
                         var addEditLevelWindow = new AddEditLevelWindow(true, level)

@@ -39,10 +39,10 @@ namespace IxneNor.CBus.Commission.Views
         /// parameter of the overview args type. Any other request leaves the output unset, so
         /// ReactiveUI offers it to the next registered handler.
         /// </summary>
-        private void HandleDisplaySecondaryWindow(InteractionContext<SecondaryWindowArgs, object?> interaction)
+        private void HandleDisplaySecondaryWindow(IInteractionContext<SecondaryWindowArgs, object?> interaction)
         {
             Log.Trace("Entered HandleDisplaySecondaryWindow");
-            if (interaction.Input.WindowType == SecondaryWindow.NccKeyInputKeyAssignmentOverviewWindow &&
+            if (interaction.Input.WindowType == SecondaryWindow.NccKeyInputKeyAssignmentOverview &&
                 interaction.Input.WindowParameters.Length == 1 &&
                 interaction.Input.WindowParameters[0] is NccKeyInputKeyAssignmentOverviewWindowArgs nccKeyInputKeyAssignmentOverviewViewArgs)
             {

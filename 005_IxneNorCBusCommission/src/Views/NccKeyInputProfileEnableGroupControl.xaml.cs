@@ -45,12 +45,12 @@ namespace IxneNor.CBus.Commission.Views
             Log.Trace("Exited ViewActivated");
         }
 
-        private void HandleDisplaySecondaryWindow(ReactiveUI.InteractionContext<SecondaryWindowArgs, object> interaction)
+        private void HandleDisplaySecondaryWindow(ReactiveUI.IInteractionContext<SecondaryWindowArgs, object> interaction)
         {
             Log.Trace("Entered HandleDisplaySecondaryWindow");
             // Only the edit-profiles request with exactly one argument of the expected type is
             // answered.
-            if (interaction.Input.WindowType == Core.SecondaryWindow.NccKeyInputEditProfilesDialog
+            if (interaction.Input.WindowType == Core.SecondaryWindow.EditNccKeyInputUnitProfiles
                 && interaction.Input.WindowParameters.Length == 1
                 && interaction.Input.WindowParameters[0] is NccKeyInputEditProfilesDialogArgs editProfileArgs)
             {

@@ -53,13 +53,13 @@ namespace IxneNor.CBus.Commission.Views
             Log.Trace("Exited ViewActivated");
         }
 
-        void HandleDisplaySecondaryWindow(InteractionContext<SecondaryWindowArgs, object> interaction)
+        void HandleDisplaySecondaryWindow(IInteractionContext<SecondaryWindowArgs, object> interaction)
         {
             Log.Trace("Entered HandleDisplaySecondaryWindow");
 
             // Only this window type with exactly one args parameter is handled; any other request
             // is left for other handlers.
-            if (interaction.Input.WindowType == SecondaryWindow.NccKeyInputSequenceManagerWindow && interaction.Input.WindowParameters.Length == 1
+            if (interaction.Input.WindowType == SecondaryWindow.NccKeyInputSequenceManager && interaction.Input.WindowParameters.Length == 1
             && interaction.Input.WindowParameters[0] is NccKeyInputSequenceManagerWindowArgs args)
             {
                 var currentWindow = Window.GetWindow(this);

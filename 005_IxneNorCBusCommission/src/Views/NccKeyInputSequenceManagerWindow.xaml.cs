@@ -1,6 +1,7 @@
 using GongSolutions.Wpf.DragDrop;
 using ReactiveMarbles.ObservableEvents;
 using ReactiveUI;
+using Splat;
 using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.PropertyEditor.Model;

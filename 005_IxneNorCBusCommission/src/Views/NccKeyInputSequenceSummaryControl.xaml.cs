@@ -38,7 +38,7 @@ namespace IxneNor.CBus.Commission.Views
             Log.Trace("Exited ViewActivated");
         }
 
-        private void HandleDisplaySecondaryWindow(InteractionContext<SecondaryWindowArgs, object?> interaction)
+        private void HandleDisplaySecondaryWindow(IInteractionContext<SecondaryWindowArgs, object?> interaction)
         {
             Log.Trace("Entered HandleDisplaySecondaryWindow");
 

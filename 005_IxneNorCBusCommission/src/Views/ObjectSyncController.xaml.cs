@@ -9,6 +9,7 @@ using IxneNor.CBus.PropertyEditor;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
 using IxneNor.CBus.Commission.Classes;
 using IxneNor.CBus.PropertyEditor.Controls;
+using PropertyEditorDynamicPropertyModel = IxneNor.CBus.PropertyEditor.Controls.PropertyEditorDynamicPropertyModel;
 using IxneNor.CBus.Services.Interfaces.Queue;
 using IxneNor.CBus.Language;
 using System.Linq;

@@ -416,7 +416,7 @@ namespace IxneNor.CBus.Commission.Views
         {
             ToolTip toolTip = new ()
             {
-                Content = Language.PropertyEditor.ApplicationIndexEmptyError
+                Content = CBus.Language.PropertyEditor.ApplicationIndexEmptyError
             };
             toolTip.SetResourceReference(BackgroundProperty, "SEErrorBrush");
 

@@ -41,7 +41,7 @@ public partial class ProjectsControl : BaseReactiveView<ProjectsViewModel>
     /// Shows the modal dialog named by WindowType and returns a name. New and rename return an
     /// empty string unless ShowDialog returns true; null and false are handled alike.
     /// </summary>
-    private void HandleDisplaySecondaryWindow(InteractionContext<SecondaryWindowArgs, object> interaction)
+    private void HandleDisplaySecondaryWindow(IInteractionContext<SecondaryWindowArgs, object> interaction)
     {            
         Log.Trace("Entered HandleDisplaySecondaryWindow()");
 
@@ -51,7 +51,7 @@ public partial class ProjectsControl : BaseReactiveView<ProjectsViewModel>
         }
         else
         {
-            if (interaction.Input.WindowType == SecondaryWindow.NewProjectWindow)
+            if (interaction.Input.WindowType == SecondaryWindow.NewProject)
             {
                 NewProjectViewModel viewmodel = new();
 
@@ -73,7 +73,7 @@ public partial class ProjectsControl : BaseReactiveView<ProjectsViewModel>
                     interaction.SetOutput(string.Empty);
                 }
             }
-            else if (interaction.Input.WindowType == SecondaryWindow.RenameProjectWindow)
+            else if (interaction.Input.WindowType == SecondaryWindow.RenameProject)
             {
                 // WindowParameters[0] should be a string; any other type gives a null CurrentName.
                 RenameProjectViewModel viewmodel = new()
@@ -99,7 +99,7 @@ public partial class ProjectsControl : BaseReactiveView<ProjectsViewModel>
                     interaction.SetOutput(string.Empty);
                 }
             }
-            else if (interaction.Input.WindowType == SecondaryWindow.ProjectNameConflictWindow)
+            else if (interaction.Input.WindowType == SecondaryWindow.ProjectNameConflict)
             {
                 // The output is whatever Name holds when the dialog closes, however it was closed.
                 ProjectNameConflictViewModel viewmodel = new("")
@@ -228,7 +228,7 @@ public partial class ProjectsControl : BaseReactiveView<ProjectsViewModel>
 
         // Shows the total across all pages, not the count on the current page.
         disposable(this.WhenAnyValue(x => x.ViewModel.PageParameters.TotalCount)
-                       .Subscribe(count => ProjectsTextBlock.Text = $"{Language.Common.Projects} ({count})"));
+                       .Subscribe(count => ProjectsTextBlock.Text = $"{CBus.Language.Common.Projects} ({count})"));
 
         // Page numbers are strings, e.g. a count of 3 gives "1", "2", "3". A count of 0 gives an
         // empty list; a negative count makes Enumerable.Range throw.

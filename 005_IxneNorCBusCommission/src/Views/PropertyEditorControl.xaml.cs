@@ -46,7 +46,7 @@ namespace IxneNor.CBus.Commission.Views
             }
             // Sets the data context so that XAML bindings resolve against the view model.
             DataContext = ViewModel;
-            Save.ToolTip = new ToolTip { Content = Language.PropertyEditor.PESaveToolTipMessage };
+            Save.ToolTip = new ToolTip { Content = CBus.Language.PropertyEditor.PESaveToolTipMessage };
             CreateBindings();
             disposable(this.WhenAnyValue(v => v.ViewModel.IsBusy)
                 .ObserveOn(RxApp.MainThreadScheduler).Subscribe(isBusy =>
@@ -114,8 +114,8 @@ namespace IxneNor.CBus.Commission.Views
             // grid and show the instruction text.
             Func<int, Visibility> singleSelectedOrNoneTransform = count => count <= 1 ? Visibility.Visible : Visibility.Hidden;
             Func<int, Visibility> multiSelectionTransform = count => count <= 1 ? Visibility.Hidden : Visibility.Visible;
-            string cbusDeviceBulkEditMessage = $"{Language.PropertyEditor.MultipleDeviceSelectionPEViewInfo1}" + Environment.NewLine + Environment.NewLine + $"{Language.PropertyEditor.MultipleDeviceSelectionPEViewInfo2}";
-            string daliDeviceBulkEditMessage = $"{Language.PropertyEditor.MultipleDeviceSelectionPEViewInfo1}";
+            string cbusDeviceBulkEditMessage = $"{CBus.Language.PropertyEditor.MultipleDeviceSelectionPEViewInfo1}" + Environment.NewLine + Environment.NewLine + $"{CBus.Language.PropertyEditor.MultipleDeviceSelectionPEViewInfo2}";
+            string daliDeviceBulkEditMessage = $"{CBus.Language.PropertyEditor.MultipleDeviceSelectionPEViewInfo1}";
             // The first selected object decides the message. A DaliDevice gets only the first
             // paragraph, while any other device gets both paragraphs separated by a blank line. An
             // empty selection gives an empty string.
@@ -263,9 +263,9 @@ namespace IxneNor.CBus.Commission.Views
             var ctxMenu = new ContextMenu();
             // Only the status category gets the refresh item. Every other category gets an empty
             // menu.
-            if (!string.IsNullOrEmpty(categoryName) && categoryName.Equals(Language.PropertyEditor.CategoryStatus))
+            if (!string.IsNullOrEmpty(categoryName) && categoryName.Equals(CBus.Language.PropertyEditor.CategoryStatus))
             {
-                var refreshStatus = new MenuItem { Header = Language.PropertyEditor.RefreshStatus };
+                var refreshStatus = new MenuItem { Header = CBus.Language.PropertyEditor.RefreshStatus };
                 refreshStatus.Events().Click
                     .Subscribe(args =>
                     {
@@ -283,7 +283,7 @@ namespace IxneNor.CBus.Commission.Views
             MainTabControl.Visibility = ViewModel.HasTabs && ViewModel.Tabs.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
         }
 
-        private void HandleDisplaySecondaryWindow(InteractionContext<SecondaryWindowArgs, object> interaction)
+        private void HandleDisplaySecondaryWindow(IInteractionContext<SecondaryWindowArgs, object> interaction)
         {
             Log.Trace("Entered HandleDisplaySecondaryWindow()");
             if (interaction == null)
@@ -293,7 +293,7 @@ namespace IxneNor.CBus.Commission.Views
             }
             // Only the multi-entry conflict window is handled here, and only when the first
             // parameter is present. Other window types return without setting an output.
-            if (interaction.Input.WindowType == SecondaryWindow.ConflictResolutionMulti && interaction.Input.WindowParameters.FirstOrDefault() != null)
+            if (interaction.Input.WindowType == SecondaryWindow.PasteForPEDialog && interaction.Input.WindowParameters.FirstOrDefault() != null)
             {
                 var parameters = interaction.Input.WindowParameters;
                 // Parameters are found by type, not by position.
@@ -315,7 +315,7 @@ namespace IxneNor.CBus.Commission.Views
                 // dialog.
                 var newEntryVm = newEntries.Select(x => new EntryRowModel(x)).ToList();
                 var oldEntryVm = existingEntries.Select(x => new EntryRowModel(x)).ToList();
-                var conflictResolutionVM = new MultipleEntryConflictViewModel(pasteLocation, pastedEntryIndexes, newEntryVm, oldEntryVm, null, pasteNodeType, SecondaryWindow.ConflictResolutionMulti);
+                var conflictResolutionVM = new MultipleEntryConflictViewModel(pasteLocation, pastedEntryIndexes, newEntryVm, oldEntryVm, null, pasteNodeType, SecondaryWindow.PasteForPEDialog);
 
                 var window = new MultipleEntryConflictWindow
                 {

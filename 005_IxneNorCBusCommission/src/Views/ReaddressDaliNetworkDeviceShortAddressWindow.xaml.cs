@@ -43,7 +43,7 @@ namespace IxneNor.CBus.Commission.Views
             // allows only when it was opened with ShowDialog.
             disposables(this.WhenAnyValue(x => x.ViewModel.DialogResult).WhereNotNull().Subscribe(result => this.DialogResult = result));
 
-            this.Title = Language.Networks.ReaddressNetworkDevice;
+            this.Title = CBus.Language.Networks.ReaddressNetworkDevice;
 
             Log.Trace("Exited ViewActivated");
         }

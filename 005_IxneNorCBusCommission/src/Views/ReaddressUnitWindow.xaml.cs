@@ -50,13 +50,13 @@ namespace IxneNor.CBus.Commission.Views
             // matching project device, and a project device the matching network device.
             if (this.ViewModel.IsNetworkDevice)
             {
-                this.MatchSelectionCheckbox.Content = Language.Networks.ReaddressMatchingDeviceProject;
-                this.Title = Language.Networks.ReaddressNetworkDevice;
+                this.MatchSelectionCheckbox.Content = CBus.Language.Networks.ReaddressMatchingDeviceProject;
+                this.Title = CBus.Language.Networks.ReaddressNetworkDevice;
             }
             else
             {
-                this.MatchSelectionCheckbox.Content = Language.Networks.ReaddressMatchingDeviceNetwork;
-                this.Title = Language.Projects.ReaddressProjectDevice;
+                this.MatchSelectionCheckbox.Content = CBus.Language.Networks.ReaddressMatchingDeviceNetwork;
+                this.Title = CBus.Language.Projects.ReaddressProjectDevice;
             }
 
             Log.Trace("Exited ViewActivated");

@@ -42,7 +42,7 @@ namespace IxneNor.CBus.Commission.Views
             // The dialog closes only once the view model sets a non-null result.
             disposables(this.WhenAnyValue(x => x.ViewModel.DialogResult).WhereNotNull().Subscribe(result => this.DialogResult = result));
 
-            this.Title = Language.Networks.DaliDeviceWorkspace_TitleReplaceDaliNetworkDevice;
+            this.Title = CBus.Language.Networks.DaliDeviceWorkspace_TitleReplaceDaliNetworkDevice;
 
             Log.Trace("Exited ViewActivated");
         }
