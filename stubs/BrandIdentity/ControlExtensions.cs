@@ -1,4 +1,4 @@
-// Stand-in for BrandIdentity: the FontIcon attached property; with no icon font here it shows a Unicode symbol for the icon.
+// Stand-in for BrandIdentity: the FontIcon attached property (with no icon font here it shows a Unicode symbol) and the busy state of an element.
 using System.Windows;
 using System.Windows.Controls;
 
@@ -22,6 +22,15 @@ namespace JaldeMex.BrandIdentity.Controls.Extensions
     {
         public static readonly DependencyProperty FontIconProperty = DependencyProperty.RegisterAttached(
             "FontIcon", typeof(string), typeof(ControlExtensions), new PropertyMetadata(OnFontIconChanged));
+
+        public static readonly DependencyProperty BusyOverlayIsBusyProperty = DependencyProperty.RegisterAttached(
+            "BusyOverlayIsBusy", typeof(bool), typeof(ControlExtensions),
+            new PropertyMetadata(false, (d, e) => ((FrameworkElement)d).Cursor = (bool)e.NewValue ? System.Windows.Input.Cursors.Wait : null));
+
+        /// <summary>Whether the element shows itself busy (a wait cursor over it).</summary>
+        public static bool GetBusyOverlayIsBusy(this FrameworkElement element) => (bool)element.GetValue(BusyOverlayIsBusyProperty);
+
+        public static void SetBusyOverlayIsBusy(this FrameworkElement element, bool isBusy) => element.SetValue(BusyOverlayIsBusyProperty, isBusy);
 
         /// <summary>The icon's name, one of <see cref="FontIcons"/>.</summary>
         public static string GetFontIcon(this DependencyObject element) => (string)element.GetValue(FontIconProperty);

@@ -15,6 +15,12 @@ namespace IxneNor.CBus.Core.Classes
         P202_DT1_C, //Partial Brightness
         P202_DT1_D, //Partial Brightness with RF filter
         P207_DT6, //Extended DT 6
-        P209_DT8 // TC Ramper (Protocol Converter)
+        P209_DT8, // TC Ramper (Protocol Converter)
+        DALI_LINE_DIMMING_CHANNEL,
+        DALI_LINE_RELAY_CHANNEL,
+        DALI_LINE_ACTUATOR_CHANNEL,
+        DALI_EMERGENCY_AUTO_CHANNEL,
+        DALI_EMERGENCY_MANT_CHANNEL,
+        DALI_EMERGENCY_MIN_1_CHANNEL
     }
 }

@@ -393,8 +393,8 @@ namespace IxneNor.CBus.Core.Classes
         // Group, broadcast and virtual-group indexes of a line's group table and scene trigger maps.
         public const int MaxGroupIndex = 16;
         public const int BroadcastIndex = 16;
-        public const int DaliGroupOffsetIndexA = 0;
-        public const int DaliVirtualGroupOffsetIndexA = 17;
+        public const int DaliGroupOffsetIndexA = DaliGroupObjectPropertiesStart;             // 64
+        public const int DaliVirtualGroupOffsetIndexA = DaliVirtualGroupObjectPropertiesStart; // 81
         public const int VirtGroupsToShow = 16;
         public const int MaxSceneTriggerMapIndex = 16;
 

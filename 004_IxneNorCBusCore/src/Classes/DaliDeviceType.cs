@@ -12,7 +12,9 @@ namespace IxneNor.CBus.Core.Classes
         LAMP,
         EMERGENCY,
         LED,
-        COLOUR_CONTROL
+        COLOUR_CONTROL,
+        DALI_DEVICE_TYPE_RELAY,
+        DALI_DEVICE_TYPE_ACTUATOR
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 using NLog;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.PropertyEditor;
+using IxneNor.CBus.PropertyEditor.Model.Devices;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -25,7 +26,7 @@ namespace IxneNor.CBus.Commission.Services
         /// failed send ends the save, and earlier sends stay applied. An empty change set sends
         /// nothing, though the secondary save still runs when it is selected.
         /// </summary>
-        public async Task SaveDaliChannelProjectObjectAsync(SaveProjectDaliChannelObjectArgs args, DaliDevice dalidevice, IDictionary<int, IDictionary<string, string>> modifieddali)
+        public async Task SaveDaliChannelProjectObjectAsync(DaliDevice dalidevice, PropertyEditorSaveArgs args, IDictionary<int, IDictionary<string, string>> modifieddali)
         {
             Log.Trace("Entered SaveDaliChannelProjectObjectAsync");
 
@@ -188,7 +189,7 @@ namespace IxneNor.CBus.Commission.Services
             {
                 // Keys whose item number cannot be parsed are skipped and nothing is sent for
                 // them.
-                if (DataHelper.TryParseDynamicItemNum(item.Key, out uint groupnumber))
+                if (DataHelper.TryParseDynamicItemNum(item.Key, out int groupnumber))
                 {
                     var path = string.Format($"catalog/extParams/proxy/line[{dalidevice.LineNumber + 1}]/virtualGroups[{groupnumber}]/members");
                     // The stored value is sent as it is, so it must already be serialised.
@@ -199,7 +200,7 @@ namespace IxneNor.CBus.Commission.Services
             var objectproperty = modifieddali[dalidevice.LineNumber].Where(x => x.Key.StartsWith("objectProperties"));
             foreach (var item in objectproperty)
             {
-                if (DataHelper.TryParseDynamicItemNum(item.Key, out uint propertynumber))
+                if (DataHelper.TryParseDynamicItemNum(item.Key, out int propertynumber))
                 {
                     var path = string.Format($"catalog/extParams/proxy/line[{dalidevice.LineNumber + 1}]/objectProperties[{propertynumber}]");
                     var value = item.Value;

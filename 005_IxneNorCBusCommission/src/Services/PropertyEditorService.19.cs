@@ -58,7 +58,7 @@ namespace IxneNor.CBus.Commission.Services
                             // order of this method. An exception from any send ends the method and
                             // leaves the later settings unwritten. After ConfigureAwait(false),
                             // the model reads that follow may run off the UI thread.
-                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.ExtParamsProxyXpath}/deviceID", DaliJsonConvert.SerializeObject(Id), CommandPriority.Low).ConfigureAwait(false);
+                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.DaliNetProxy}/deviceID", DaliJsonConvert.SerializeObject(Id), CommandPriority.Low).ConfigureAwait(false);
                         }
                         if (dictionary.Any(x => x.Key.StartsWith("errorReportingEnableGroup")))
                         {
@@ -67,7 +67,7 @@ namespace IxneNor.CBus.Commission.Services
                                 Group = dali2Device.ModeControlGroup.SelectedGroupAddress
                             };
 
-                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.ExtParamsProxyXpath}/errorReportingEnableGroup", DaliJsonConvert.SerializeObject(errorReportingEnableGroup), CommandPriority.Low).ConfigureAwait(false);
+                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.DaliNetProxy}/errorReportingEnableGroup", DaliJsonConvert.SerializeObject(errorReportingEnableGroup), CommandPriority.Low).ConfigureAwait(false);
                         }
                         if (dictionary.Any(x => x.Key.StartsWith("errorReportingMode")))
                         {
@@ -76,7 +76,7 @@ namespace IxneNor.CBus.Commission.Services
                                 Mode = dali2Device.ErrorReportingMode
                             };
                               
-                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.ExtParamsProxyXpath}/errorReportingMode", DaliJsonConvert.SerializeObject(errorReportingMode), CommandPriority.Low).ConfigureAwait(false);
+                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.DaliNetProxy}/errorReportingMode", DaliJsonConvert.SerializeObject(errorReportingMode), CommandPriority.Low).ConfigureAwait(false);
                         }
                         if (dictionary.Any(x => x.Key.StartsWith("errorReportingRegularReportInterval")))
                         {
@@ -85,7 +85,7 @@ namespace IxneNor.CBus.Commission.Services
                                 Interval = dali2Device.RegularReportInterval
                             };
                     
-                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.ExtParamsProxyXpath}/errorReportingRegularReportInterval", DaliJsonConvert.SerializeObject(errorReportingInterval), CommandPriority.Low).ConfigureAwait(false);
+                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.DaliNetProxy}/errorReportingRegularReportInterval", DaliJsonConvert.SerializeObject(errorReportingInterval), CommandPriority.Low).ConfigureAwait(false);
                         }
                         if (dictionary.Any(x => x.Key.StartsWith("errorReportingTriggerGroup")))
                         {
@@ -94,7 +94,7 @@ namespace IxneNor.CBus.Commission.Services
                                 Group = dali2Device.ErrorReportTriggerGroup.SelectedGroupAddress
                             };
 
-                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.ExtParamsProxyXpath}/errorReportingTriggerGroup", DaliJsonConvert.SerializeObject(errorReportingRegularReportGroup), CommandPriority.Low).ConfigureAwait(false);
+                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.DaliNetProxy}/errorReportingTriggerGroup", DaliJsonConvert.SerializeObject(errorReportingRegularReportGroup), CommandPriority.Low).ConfigureAwait(false);
                         }
                         if (dictionary.Any(x => x.Key.StartsWith("frontPanelUiControl")))
                         {
@@ -112,7 +112,7 @@ namespace IxneNor.CBus.Commission.Services
                                 LocalToggleDisabledB = !dali2Device.LineB.EnableLocalToggle
                             };
 
-                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.ExtParamsProxyXpath}/frontPanelUiControl", DaliJsonConvert.SerializeObject(frontPanelUiControl), CommandPriority.Low).ConfigureAwait(false);
+                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.DaliNetProxy}/frontPanelUiControl", DaliJsonConvert.SerializeObject(frontPanelUiControl), CommandPriority.Low).ConfigureAwait(false);
                         }
 
                         if (dictionary.Any(x => x.Key.StartsWith("brokenDeviceDefinitionMask")))
@@ -139,7 +139,7 @@ namespace IxneNor.CBus.Commission.Services
                                 ReferenceMeasurementFailed = dali2Device.ReferenceMeasurementFailed
                             };
 
-                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.ExtParamsProxyXpath}/brokenDeviceDefinitionMask", DaliJsonConvert.SerializeObject(brokenDeviceDefinitionMask), CommandPriority.Low).ConfigureAwait(false);
+                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.DaliNetProxy}/brokenDeviceDefinitionMask", DaliJsonConvert.SerializeObject(brokenDeviceDefinitionMask), CommandPriority.Low).ConfigureAwait(false);
                         }
 
                         //Lighting Application
@@ -155,7 +155,7 @@ namespace IxneNor.CBus.Commission.Services
                                 App4 = dali2Device.Applications[3].SelectedApplicationAddress
                             };
 
-                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.ExtParamsProxyXpath}/lightingApplications", DaliJsonConvert.SerializeObject(lightingApplication), CommandPriority.Low).ConfigureAwait(false);
+                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.DaliNetProxy}/lightingApplications", DaliJsonConvert.SerializeObject(lightingApplication), CommandPriority.Low).ConfigureAwait(false);
                         }
                         if (dictionary.Any(x => x.Key.StartsWith("enableGroupLevelStoreOptions")))
                         {
@@ -169,7 +169,7 @@ namespace IxneNor.CBus.Commission.Services
                                 ColourModeB = false,
                             };
 
-                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.ExtParamsProxyXpath}/enableGroupLevelStoreOptions", DaliJsonConvert.SerializeObject(lightingApplication), CommandPriority.Low).ConfigureAwait(false);
+                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.DaliNetProxy}/enableGroupLevelStoreOptions", DaliJsonConvert.SerializeObject(lightingApplication), CommandPriority.Low).ConfigureAwait(false);
                         }
                         //Network path error reporting and measurements
                         if (dictionary.Any(x => x.Key.StartsWith("networkPathErrorReportAndMeasurements")))
@@ -179,7 +179,7 @@ namespace IxneNor.CBus.Commission.Services
                             // without serialising, so it must already be in the form the gateway
                             // accepts.
                             var networkPathErrorReportAndMeasurements = dictionary["networkPathErrorReportAndMeasurements"];
-                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.ExtParamsProxyXpath}/networkPathErrorReportAndMeasurements", networkPathErrorReportAndMeasurements, CommandPriority.Low).ConfigureAwait(false);
+                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.DaliNetProxy}/networkPathErrorReportAndMeasurements", networkPathErrorReportAndMeasurements, CommandPriority.Low).ConfigureAwait(false);
                         }
                         //logic groups
                         var keys = dictionary.Where(x => x.Key.StartsWith("logicGroups"));
@@ -188,7 +188,7 @@ namespace IxneNor.CBus.Commission.Services
                         // and only applicationIndex sends the stored string.
                         foreach (var line in keys)
                         {
-                            var valueXPath = $"{DaliConstants.ExtParamsProxyXpath}/{line.Key}";
+                            var valueXPath = $"{DaliConstants.DaliNetProxy}/{line.Key}";
 
                             //if valueXPath is array item then
                             if (DataHelper.TryParseDynamicItemNum(valueXPath, out int num))
@@ -230,7 +230,7 @@ namespace IxneNor.CBus.Commission.Services
                         // above never handles these keys. Each one is written only here.
                         foreach(var line in keys1)
                         {
-                            var valueXPath = $"{DaliConstants.ExtParamsProxyXpath}/{line.Key}";
+                            var valueXPath = $"{DaliConstants.DaliNetProxy}/{line.Key}";
 
                             //if valueXPath is array item then
                             if (DataHelper.TryParseDynamicItemNum(valueXPath, out int num))
@@ -249,7 +249,7 @@ namespace IxneNor.CBus.Commission.Services
                                 Group = dali2Device.SendTriggerGroup.SelectedGroupAddress
                             };
 
-                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.ExtParamsProxyXpath}/measurementRequestTriggerGroup", DaliJsonConvert.SerializeObject(measurementRequestGroup), CommandPriority.Low).ConfigureAwait(false);
+                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.DaliNetProxy}/measurementRequestTriggerGroup", DaliJsonConvert.SerializeObject(measurementRequestGroup), CommandPriority.Low).ConfigureAwait(false);
                         }
 
                         //Measurement Clear trigger group
@@ -260,7 +260,7 @@ namespace IxneNor.CBus.Commission.Services
                                 Group = dali2Device.ClearTriggerGroup.SelectedGroupAddress
                             };
 
-                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.ExtParamsProxyXpath}/measurementClearTriggerGroup", DaliJsonConvert.SerializeObject(measurementClearGroup), CommandPriority.Low).ConfigureAwait(false);
+                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.DaliNetProxy}/measurementClearTriggerGroup", DaliJsonConvert.SerializeObject(measurementClearGroup), CommandPriority.Low).ConfigureAwait(false);
                         }
                         //Acknowledge Level selector
                         if (dictionary.Any(x => x.Key.StartsWith("errorReportingAcknowledgeAllActionSelector")))
@@ -272,7 +272,7 @@ namespace IxneNor.CBus.Commission.Services
                                 Selector = dali2Device.AcknowledgeAllActionSelector.SelectedLevelAddress
                             };
 
-                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.ExtParamsProxyXpath}/errorReportingAcknowledgeAllActionSelector", DaliJsonConvert.SerializeObject(errorReportingAcknowledgeAllActionSelector), CommandPriority.Low).ConfigureAwait(false);
+                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.DaliNetProxy}/errorReportingAcknowledgeAllActionSelector", DaliJsonConvert.SerializeObject(errorReportingAcknowledgeAllActionSelector), CommandPriority.Low).ConfigureAwait(false);
                         }
                         //Resend Action Selector
                         if(dictionary.Any(x => x.Key.StartsWith("errorReportingResendActionSelector")))
@@ -282,7 +282,7 @@ namespace IxneNor.CBus.Commission.Services
                                 Selector = dali2Device.ResendActionSelector.SelectedLevelAddress
                             };
 
-                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.ExtParamsProxyXpath}/errorReportingResendActionSelector", DaliJsonConvert.SerializeObject(errorReportingResendActionSelector), CommandPriority.Low).ConfigureAwait(false);
+                            await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.DaliNetProxy}/errorReportingResendActionSelector", DaliJsonConvert.SerializeObject(errorReportingResendActionSelector), CommandPriority.Low).ConfigureAwait(false);
                         }
                     }
                 }
@@ -306,18 +306,18 @@ namespace IxneNor.CBus.Commission.Services
                         
                             // Per-line attributes need the exact key name, unlike the prefix
                             // matching used for the device-wide keys.
-                            if (dictionary.ContainsKey(DaliConstants.StatusUpdateIntervalAttribName))
+                            if (dictionary.ContainsKey(DaliConstants.DaliStatusUpdatingInterval))
                             {
                                 var StatusUpdatingIntervalObj = new DaliStatusUpdatingIntervalResponse
                                 {
                                     Interval = daliLine.StatusUpdateInterval
                                 };
                                 await CGate.SendDaliSetCommandAsync(sessionName,
-                                    $"{DaliConstants.ExtParamsProxyXpath}/line[{daliLine.DaliGetSetLineIndex}]/{DaliConstants.StatusUpdateIntervalAttribName}",
+                                    $"{DaliConstants.DaliNetProxy}/line[{daliLine.DaliGetSetLineIndex}]/{DaliConstants.DaliStatusUpdatingInterval}",
                                     DaliJsonConvert.SerializeObject(StatusUpdatingIntervalObj), CommandPriority.Low).ConfigureAwait(false);
                             }
 
-                            if (dictionary.ContainsKey(DaliConstants.MissingDeviceThresholdAttribName))
+                            if (dictionary.ContainsKey(DaliConstants.DaliMissingDeviceThreshold))
                             {
 
                                 var MissingDeviceThresholdObj = new DaliMissingDeviceThresholdResponse
@@ -325,29 +325,29 @@ namespace IxneNor.CBus.Commission.Services
                                     Threshold = daliLine.MissingDeviceThreshold
                                 };
                                 await CGate.SendDaliSetCommandAsync(sessionName,
-                                    $"{DaliConstants.ExtParamsProxyXpath}/line[{daliLine.DaliGetSetLineIndex}]/{DaliConstants.MissingDeviceThresholdAttribName}",
+                                    $"{DaliConstants.DaliNetProxy}/line[{daliLine.DaliGetSetLineIndex}]/{DaliConstants.DaliMissingDeviceThreshold}",
                                     DaliJsonConvert.SerializeObject(MissingDeviceThresholdObj), CommandPriority.Low).ConfigureAwait(false);
                             }
                         
-                            if (dictionary.ContainsKey(DaliConstants.WboEnableGroupAttribName))
+                            if (dictionary.ContainsKey(DaliConstants.DaliWboEnableGroup))
                             {
                                 var wboEnableGroupObj = new DaliExtParamProxyLineGroupResponse
                                 {
                                     Group = daliLine.WboEnableGroup.SelectedGroupAddress
                                 };
                                 await CGate.SendDaliSetCommandAsync(sessionName,
-                                    $"{DaliConstants.ExtParamsProxyXpath}/line[{daliLine.DaliGetSetLineIndex}]/{DaliConstants.WboEnableGroupAttribName}",
+                                    $"{DaliConstants.DaliNetProxy}/line[{daliLine.DaliGetSetLineIndex}]/{DaliConstants.DaliWboEnableGroup}",
                                     DaliJsonConvert.SerializeObject(wboEnableGroupObj), CommandPriority.Low).ConfigureAwait(false);
                             }
 
-                            if (dictionary.ContainsKey(DaliConstants.WboEnableRestoreLevelAttribName))
+                            if (dictionary.ContainsKey(DaliConstants.DaliWboEnableGroupRestoreLevel))
                             {
                                 var wboEnableGroupRestoreLevelObj = new DaliExtParamProxyLineLevelResponse
                                 {
                                     Level = daliLine.WboRecoveryLevel
                                 };
                                 await CGate.SendDaliSetCommandAsync(sessionName,
-                                    $"{DaliConstants.ExtParamsProxyXpath}/line[{daliLine.DaliGetSetLineIndex}]/{DaliConstants.WboEnableRestoreLevelAttribName}",
+                                    $"{DaliConstants.DaliNetProxy}/line[{daliLine.DaliGetSetLineIndex}]/{DaliConstants.DaliWboEnableGroupRestoreLevel}",
                                     DaliJsonConvert.SerializeObject(wboEnableGroupRestoreLevelObj), CommandPriority.Low).ConfigureAwait(false);
                             }
 
@@ -360,7 +360,7 @@ namespace IxneNor.CBus.Commission.Services
                                 {
                                         // The path is rebuilt from the parsed index alone, so no
                                         // other text in the key reaches the gateway.
-                                        var value = $"{DaliConstants.ExtParamsProxyXpath}/line[{daliLine.DaliGetSetLineIndex}]/objectProperties[{index}]";
+                                        var value = $"{DaliConstants.DaliNetProxy}/line[{daliLine.DaliGetSetLineIndex}]/objectProperties[{index}]";
                                         await CGate.SendDaliSetCommandAsync(sessionName,
                                             value,
                                             objectProperty.Value, CommandPriority.Low).ConfigureAwait(false);
@@ -375,7 +375,7 @@ namespace IxneNor.CBus.Commission.Services
                                     // The key prefix is "sceneTriggerMaps" but the path element is
                                     // "sceneTriggerMap". Only the parsed index carries over from
                                     // the key.
-                                    var value = $"{DaliConstants.ExtParamsProxyXpath}/line[{daliLine.DaliGetSetLineIndex}]/sceneTriggerMap[{index}]";
+                                    var value = $"{DaliConstants.DaliNetProxy}/line[{daliLine.DaliGetSetLineIndex}]/sceneTriggerMap[{index}]";
                                     await CGate.SendDaliSetCommandAsync(sessionName,
                                         value,
                                         sceneTriggerMap.Value, CommandPriority.Low).ConfigureAwait(false);

@@ -249,7 +249,7 @@ namespace IxneNor.CBus.Commission.Services
                         {
                             // The item number is parsed from the full proxy path, and the same
                             // full path is the target of the write.
-                            String key = $"{DaliConstants.ExtParamsProxyXpath}/{keyValuePair.Key}";
+                            String key = $"{DaliConstants.DaliCatProxy}/{keyValuePair.Key}";
                             // Keys with no item number are skipped without a log entry.
                             if (DataHelper.TryParseDynamicItemNum(key, out var num))
                             {
@@ -301,7 +301,7 @@ namespace IxneNor.CBus.Commission.Services
                             dictionary.Where(x => x.Key.StartsWith("logicGroupRestoreLevel"));
                         foreach (var keyValuePair in logicGroupRestoreLevels)
                         {
-                            String key = $"{DaliConstants.ExtParamsProxyXpath}/{keyValuePair.Key}";
+                            String key = $"{DaliConstants.DaliCatProxy}/{keyValuePair.Key}";
                             if (DataHelper.TryParseDynamicItemNum(key, out var num))
                             {
                                 // Uses the same 1-based mapping as above: item 1 reads
@@ -412,7 +412,7 @@ namespace IxneNor.CBus.Commission.Services
                                 };
                                 await CGate.SendDaliSetCommandAsync(
                                     daliSessionName,
-                                    $"{DaliConstants.ExtParamsProxyXpath}/line[{line.DaliGetSetLineIndex}]/{"statusUpdatingInterval"}",
+                                    $"{DaliConstants.DaliCatProxy}/line[{line.DaliGetSetLineIndex}]/{"statusUpdatingInterval"}",
                                     DaliJsonConvert.SerializeObject(interval),
                                     CommandPriority.Priority0);
                             }
@@ -425,7 +425,7 @@ namespace IxneNor.CBus.Commission.Services
                                 };
                                 await CGate.SendDaliSetCommandAsync(
                                     daliSessionName,
-                                    $"{DaliConstants.ExtParamsProxyXpath}/line[{line.DaliGetSetLineIndex}]/{"missingDeviceThreshold"}",
+                                    $"{DaliConstants.DaliCatProxy}/line[{line.DaliGetSetLineIndex}]/{"missingDeviceThreshold"}",
                                     DaliJsonConvert.SerializeObject(threshold),
                                     CommandPriority.Priority0);
                             }
@@ -438,7 +438,7 @@ namespace IxneNor.CBus.Commission.Services
                                 };
                                 await CGate.SendDaliSetCommandAsync(
                                     daliSessionName,
-                                    $"{DaliConstants.ExtParamsProxyXpath}/line[{line.DaliGetSetLineIndex}]/{"wboEnableGroup"}",
+                                    $"{DaliConstants.DaliCatProxy}/line[{line.DaliGetSetLineIndex}]/{"wboEnableGroup"}",
                                     DaliJsonConvert.SerializeObject(response),
                                     CommandPriority.Priority0);
                             }
@@ -451,7 +451,7 @@ namespace IxneNor.CBus.Commission.Services
                                 };
                                 await CGate.SendDaliSetCommandAsync(
                                      daliSessionName,
-                                    $"{DaliConstants.ExtParamsProxyXpath}/line[{line.DaliGetSetLineIndex}]/{"wboEnableGroupRestoreLevel"}",
+                                    $"{DaliConstants.DaliCatProxy}/line[{line.DaliGetSetLineIndex}]/{"wboEnableGroupRestoreLevel"}",
                                     DaliJsonConvert.SerializeObject(response),
                                     CommandPriority.Priority0);
                             }
@@ -471,7 +471,7 @@ namespace IxneNor.CBus.Commission.Services
                                     // For example, item 2 on a line goes to
                                     // ".../line[n]/objectProperties[2]".
                                     String key =
-                                        $"{DaliConstants.ExtParamsProxyXpath}/line[{line.DaliGetSetLineIndex}]/objectProperties[{num}]";
+                                        $"{DaliConstants.DaliCatProxy}/line[{line.DaliGetSetLineIndex}]/objectProperties[{num}]";
                                     // Object property values are sent as stored in the dictionary,
                                     // without serialization.
                                     var value = keyValuePair.Value;
@@ -491,7 +491,7 @@ namespace IxneNor.CBus.Commission.Services
                                 {
                                     // The dictionary key uses the plural "sceneTriggerMaps", but
                                     // the device path uses the singular "sceneTriggerMap[num]".
-                                    String key = $"{DaliConstants.ExtParamsProxyXpath}/line[{line.DaliGetSetLineIndex}]/sceneTriggerMap[{num}]";
+                                    String key = $"{DaliConstants.DaliCatProxy}/line[{line.DaliGetSetLineIndex}]/sceneTriggerMap[{num}]";
                                     var value = keyValuePair.Value;
                                     await CGate.SendDaliSetCommandAsync(
                                         daliSessionName,

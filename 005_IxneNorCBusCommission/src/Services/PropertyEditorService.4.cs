@@ -823,6 +823,8 @@ namespace IxneNor.CBus.Commission.Services
             await context.InitializeAllObjectsMarkingLocallyModifiedPropertiesAsync();
         }
 
+        // Another version of SaveDaliChannelProjectObjectAsync (needs DaliDevice keys and a ProjectObjectService that exist in no part); the one built is in PropertyEditorService.17.cs.
+#if OTHER_VERSION
         /// <summary>
         /// Later pairs overwrite values set by earlier ones, and the channel is stored once after
         /// the loop. With no edits nothing is stored.
@@ -854,5 +856,6 @@ namespace IxneNor.CBus.Commission.Services
                 await this.ProjectObjectService.PutDaliChannelAsync(dalidevice);
             }
         }
+#endif
     }
 }

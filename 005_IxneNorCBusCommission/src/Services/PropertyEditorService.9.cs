@@ -193,7 +193,7 @@ namespace IxneNor.CBus.Commission.Services
             var lightingApplications = new int[4];
             var extParamProxyResponseJson = await CGate.SendDaliGetCommandAsync(
                                                 session,
-                                                DaliConstants.EcgExtParamBasePath).ConfigureAwait(false);
+                                                DaliConstants.DaliNetProxy).ConfigureAwait(false);
 
             var extParamProxyResponse =
                 DaliJsonConvert.DeserializeObject<DaliExtParamProxyResponse>(extParamProxyResponseJson);
@@ -224,7 +224,7 @@ namespace IxneNor.CBus.Commission.Services
             // This and the following reads go through the ext-param proxy with no logical address.
             // Their results are line-wide data, not specific to this ballast. They are stored
             // unparsed as JSON text.
-            var lineRunningTimeSuffix = $"{DaliConstants.EcgExtParamBasePath}/line[{args.LineNumber+1}]/lampRunningTime";
+            var lineRunningTimeSuffix = $"{DaliConstants.DaliNetProxy}/line[{args.LineNumber+1}]/lampRunningTime";
 
             var lampRunningTimeJson = await CGate.SendDaliGetCommandAsync(
                                           session,
@@ -235,7 +235,7 @@ namespace IxneNor.CBus.Commission.Services
             lineRunningTimeSuffix = null;
             lampRunningTimeJson = null;
 
-            var remoteOnMaskSuffix = $"{DaliConstants.EcgExtParamBasePath}/line[{args.LineNumber+1}]/remoteOnMask/members";
+            var remoteOnMaskSuffix = $"{DaliConstants.DaliNetProxy}/line[{args.LineNumber+1}]/remoteOnMask/members";
             var remoteOnMaskJson = await CGate.SendDaliGetCommandAsync(
                                        session,
                                        remoteOnMaskSuffix).ConfigureAwait(false);
@@ -245,7 +245,7 @@ namespace IxneNor.CBus.Commission.Services
             remoteOnMaskSuffix = null;
             remoteOnMaskJson = null;
 
-            var remoteOffMaskSuffix = $"{DaliConstants.EcgExtParamBasePath}/line[{args.LineNumber+1}]/remoteOffMask/members";
+            var remoteOffMaskSuffix = $"{DaliConstants.DaliNetProxy}/line[{args.LineNumber+1}]/remoteOffMask/members";
             var remoteOffMaskJson = await CGate.SendDaliGetCommandAsync(
                                         session,
                                         remoteOffMaskSuffix).ConfigureAwait(false);
@@ -255,7 +255,7 @@ namespace IxneNor.CBus.Commission.Services
             remoteOffMaskSuffix = null;
             remoteOffMaskJson = null;
 
-            var usedDevicesSuffix = $"{DaliConstants.EcgExtParamBasePath}/line[{args.LineNumber+1}]/usedDevices/members";
+            var usedDevicesSuffix = $"{DaliConstants.DaliNetProxy}/line[{args.LineNumber+1}]/usedDevices/members";
             var usedDevicesJson = await CGate.SendDaliGetCommandAsync(
                                       session,
                                       usedDevicesSuffix).ConfigureAwait(false);
@@ -265,7 +265,7 @@ namespace IxneNor.CBus.Commission.Services
             usedDevicesSuffix = null;
             usedDevicesJson = null;
 
-            var virtualGroupsSuffix = $"{DaliConstants.EcgExtParamBasePath}/line[{args.LineNumber+1}]/virtualGroups";
+            var virtualGroupsSuffix = $"{DaliConstants.DaliNetProxy}/line[{args.LineNumber+1}]/virtualGroups";
             var virtualGroupsJson = await CGate.SendDaliGetCommandAsync(
                                         session,
                                         virtualGroupsSuffix).ConfigureAwait(false);
@@ -287,7 +287,7 @@ namespace IxneNor.CBus.Commission.Services
             virtualGroupsJson = null;
             daliExtParamProxyLineMemberResponse = null;
 
-            var objectPropertyResponseSuffix = $"{DaliConstants.EcgExtParamBasePath}/line[{args.LineNumber+1}]/objectProperties";
+            var objectPropertyResponseSuffix = $"{DaliConstants.DaliNetProxy}/line[{args.LineNumber+1}]/objectProperties";
             var daliObjectPropertyResponseJson = await CGate.SendDaliGetCommandAsync(
                                                      session,
                                                      objectPropertyResponseSuffix).ConfigureAwait(false);

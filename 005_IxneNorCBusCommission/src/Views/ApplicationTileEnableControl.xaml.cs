@@ -32,19 +32,19 @@ namespace IxneNor.CBus.Commission.Views
                                 v => v.ApplicationAddressTextBlock.Text));
 
                 d(this.OneWayBind(this.ViewModel,
-                                vm => vm.GroupCount,
+                                vm => vm.TopLayerCount,
                                 v => v.GroupsUsedTextBlock.Text));
 
-                // Address is read from the current view model only when GroupCount changes, so a
+                // Address is read from the current view model only when TopLayerCount changes, so a
                 // change to Address alone does not redraw the bar. The bar's range is 0 to 100.
                 d(this.OneWayBind(this.ViewModel,
-                                 vm => vm.GroupCount,
+                                 vm => vm.TopLayerCount,
                                 v => v.GroupsUsedProgressBar.Value,
-                                value => ApplicationTileControl.GetProgressBarValue(this.ViewModel.Address, value)));
+                                value => IxneNor.CBus.Core.CBusUtilities.GetProgressBarValue(this.ViewModel.Address, value)));
 
-                // LevelCount is shown under the Values label.
+                // BottomLayerCount is shown under the Values label.
                 d(this.OneWayBind(this.ViewModel,
-                                vm => vm.LevelCount,
+                                vm => vm.BottomLayerCount,
                                 v => v.LevelCountTextBlock.Text));
             });
         }

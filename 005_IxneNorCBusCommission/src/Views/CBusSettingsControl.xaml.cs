@@ -56,7 +56,7 @@ namespace IxneNor.CBus.Commission.Views
             // The selected index and the enum are converted through the enum's integer value, so
             // the ComboBoxItem order in the XAML must follow TagDisplayFormat's values: index 0 is
             // "Tag" and index 1 is "Tag and address".
-            this.Bind(ViewModel, viewmodel => viewmodel.TagDisplayFormat.Current, view => view.TagDisplayComboBox.SelectedIndex, x => x.ToInt(), x => x.ParseEnum<Services.TagDisplayFormat>());
+            this.Bind(ViewModel, viewmodel => viewmodel.TagDisplayFormat.Current, view => view.TagDisplayComboBox.SelectedIndex, x => x.ToInt(), x => x.ParseEnum<CBus.Services.TagDisplayFormat>());
             this.OneWayBind(ViewModel, vm => vm.TagDisplayFormat.IsModified, view => view.TagDisplayChangedTextBlock.Visibility, x => x ? Visibility.Visible : Visibility.Hidden);
             this.OneWayBind(ViewModel, vm => vm.TagDisplayFormat.IsModified, view => view.TagDisplayTextBlock.FontWeight, x => x ? FontWeights.DemiBold : FontWeights.Normal);
         }

@@ -42,8 +42,8 @@ namespace IxneNor.CBus.Commission.Views
 		public bool DialogOutput { get; private set; }
 		private bool CanCloseWindow()
 		{
-			// Button2 matches OK, the second entry of the array. Only OK confirms leaving.
-			return dialogService.ShowCustomDialog(CBus.Language.Common.Confirmation, CBus.Language.Common.Cancel, CBus.Language.PropertyEditor.CancelMessage, new[] { DialogButton.Cancel, DialogButton.OK }, DialogButton.Cancel, DialogType.Question, null).Reason.Equals(DialogReason.Button2);
+			// Only OK, the second entry of the array, confirms leaving.
+			return dialogService.ShowCustomDialog(CBus.Language.Common.Confirmation, CBus.Language.Common.Cancel, CBus.Language.PropertyEditor.CancelMessage, new[] { DialogButton.Cancel, DialogButton.Ok }, DialogButton.Cancel, DialogType.Confirmation, null).Reason.Equals(DialogReason.Ok);
 		}
 
 	}

@@ -621,7 +621,7 @@ namespace IxneNor.CBus.Commission.Views
 					int result = (int)interaction.Input.WindowParameters[0];
 					UnravelResultWindow unravelwindow = new()
 					{
-						ViewModel = new UnravelResultsViewModel(DaliNetwork: null, networkDeviceCount: result),
+						ViewModel = new UnravelResultsViewModel(null, result),
 						Owner = System.Windows.Window.GetWindow(this)
 					};
 					unravelwindow.Show(); //Non-Modal Window - User can interact with Main Window without closing this window
@@ -635,21 +635,17 @@ namespace IxneNor.CBus.Commission.Views
 			if (interaction.Input.WindowType == SecondaryWindow.FiftyFiftyTransaction)
 			{
 				if (	interaction.Input.WindowParameters.Length == 5 
-						&& interaction.Input.WindowParameters[0] is DaliFiftyReconcileProjectDeviceRowModel[] Items
-						&& interaction.Input.WindowParameters[1] is int DaliObject
-						&& interaction.Input.WindowParameters[2] is int KnownShortAddress
-						&& interaction.Input.WindowParameters[3] is int CBusApplication
-						&& interaction.Input.WindowParameters[4] is string FriendlyName)
+						&& interaction.Input.WindowParameters[0] is DaliFiftyReconcileProjectDeviceRowModel[] devices
+						&& interaction.Input.WindowParameters[1] is int networkaddress
+						&& interaction.Input.WindowParameters[2] is int linenumber
+						&& interaction.Input.WindowParameters[3] is int deviceaddress
+						&& interaction.Input.WindowParameters[4] is string projectname)
 				{
 					Log.Trace("Begin FiftyFiftyTransactionWindow interaction");
 
 					FiftyFiftyTransactionWindow fiftyfiftywindow = new()
 					{
-						ViewModel = new FiftyFiftyTransactionViewModel(daliObject: DaliObject,
-																		cbusApplication: CBusApplication,
-																		knownShortAddress: KnownShortAddress,
-																		friendlyName: FriendlyName,
-																		items: Items),
+						ViewModel = new FiftyFiftyTransactionViewModel(networkaddress, deviceaddress, linenumber, projectname, devices),
 						Owner = System.Windows.Window.GetWindow(this)
 					};
 

@@ -476,7 +476,7 @@ namespace IxneNor.CBus.Commission.Views
 					case SecondaryWindow.EditGroup:
                         // Expects the parameters as Group first and AddEditGroupViewModel last.
                         // The dialog's bool? result is returned as is.
-                        var groupitem = interaction.Input.WindowParameters.FirstOrDefault() as Group;
+                        var groupitem = interaction.Input.WindowParameters.FirstOrDefault() as CBus.Models.Group;
                         var vm = interaction.Input.WindowParameters.LastOrDefault() as AddEditGroupViewModel;
                         var addeditgroupwin = new AddEditGroupWindow(true, groupitem)
                         {

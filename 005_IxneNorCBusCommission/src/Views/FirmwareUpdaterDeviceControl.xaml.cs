@@ -98,19 +98,19 @@ namespace IxneNor.CBus.Commission.Views
               result.Result == UpgradeResult.None ? Visibility.Collapsed : Visibility.Visible;
             UpgradeResultTextBlock.Visibility =
               result.Result == UpgradeResult.None ? Visibility.Collapsed : Visibility.Visible;
-            // Success, Power_Cycle_Required and Success_ConfigUpgradeRequired count as success for
+            // Successful, SuccessfulManualRebootRequired and SuccessfulConfigUpdateRequired count as success for
             // both brush and icon, so keep this set identical in the next statement. Every other
-            // value, including Skipped_NoChangesRequired, gets the error look. FindResource throws
+            // value, including ExpectedVersionMismatch, gets the error look. FindResource throws
             // if either brush key is missing.
             UpgradeResultIconTextBlock.Foreground = result.Result
-                                                     is UpgradeResult.Success
-                                                     or UpgradeResult.Power_Cycle_Required
-                                                     or UpgradeResult.Success_ConfigUpgradeRequired
+                                                     is UpgradeResult.Successful
+                                                     or UpgradeResult.SuccessfulManualRebootRequired
+                                                     or UpgradeResult.SuccessfulConfigUpdateRequired
                                                   ? (SolidColorBrush)FindResource("SESuccessBrush")
                                                   : (SolidColorBrush)FindResource("SEErrorBrush");
-            UpgradeResultIconTextBlock.Text = result.Result is UpgradeResult.Success
-                                           or UpgradeResult.Power_Cycle_Required
-                                           or UpgradeResult.Success_ConfigUpgradeRequired
+            UpgradeResultIconTextBlock.Text = result.Result is UpgradeResult.Successful
+                                           or UpgradeResult.SuccessfulManualRebootRequired
+                                           or UpgradeResult.SuccessfulConfigUpdateRequired
                                             ? "notification_ok_stroke"
                                             : "notification_error_plain";
             UpgradeResultTextBlock.Text = GetResultText(result.Result);
@@ -144,34 +144,32 @@ namespace IxneNor.CBus.Commission.Views
 
     /// <summary>
     /// Maps an outcome to localized text. Several outcomes share one message, and None or any
-    /// unlisted value yields an empty string. Skipped_NoChangesRequired is shown through the failed
+    /// unlisted value yields an empty string. ExpectedVersionMismatch is shown through the failed
     /// format with the version mismatch message.
     /// </summary>
     private static string GetResultText(UpgradeResult result)
     {
       return result switch
       {
-        UpgradeResult.Success                             => Language.Firmware.Result_Successful,
-        UpgradeResult.Power_Cycle_Required                => Language.Firmware.Result_Successful_PowerCycleRequired,
-        UpgradeResult.Success_ConfigUpgradeRequired       => Language.Firmware.Result_Successful_ConfigUpdateRequired,
-        UpgradeResult.Failed_Unexpected                   => Language.Firmware.Result_Failed_Unexpected,
-        UpgradeResult.Failed_Device_Connection            => Language.Firmware.Result_Failed_DeviceConnection,
-        UpgradeResult.Failed_Locate_Upgrade_Package       => Language.Common.File_NotFound_Generic,
-        UpgradeResult.Failed_Locate_Image                 => Language.Common.File_ZeroSize_Generic,
-        UpgradeResult.Failed_Read_Upgrade_Package
-                                                            or UpgradeResult.Failed_Unpack_Upgrade_Package => string.Format(Language.Firmware.Result_Failed, Language.Firmware.Result_Failed_FirmwarePackage),
-        UpgradeResult.Failed_Switch_Mode                  => string.Format(Language.Firmware.Result_Failed, Language.Firmware.Result_Failed_SwitchMode),
-        UpgradeResult.Failed_FailedProcessReturnedError   => string.Format(Language.Firmware.Result_Failed, Language.Firmware.Result_Failed_ExternalProcess),
-        UpgradeResult.Failed_Erase_Memory                 => string.Format(Language.Firmware.Result_Failed, Language.Firmware.Result_Failed_MemoryErase),
-        UpgradeResult.Failed_Write_File_To_Device         => string.Format(Language.Firmware.Result_Failed, Language.Firmware.Result_Failed_WriteFileToDevice),
-        UpgradeResult.Failed_Response_Not_Received       
-                                                            or UpgradeResult.Failed_Response_Invalid
-                                                            or UpgradeResult.Failed_Response_Error
-                                                            or UpgradeResult.Failed_Execute_Firmware        => string.Format(Language.Firmware.Result_Failed, Language.Firmware.Result_Failed_NoCommandResponse),
-        UpgradeResult.Skipped_NoChangesRequired           => string.Format(Language.Firmware.Result_Failed, Language.Firmware.Result_Failed_VersionMismatch),
-        UpgradeResult.Failed_ProcessSecurityValidation    => string.Format(Language.Firmware.Result_Failed, Language.Firmware.Result_Failed_ProcessSecurityValidation),
-        UpgradeResult.Failed_FirmwareSignatureValidation  => Language.Firmware.Result_Failed_FirmwareSignatureValidation,
-        UpgradeResult.Failed_DeviceNotSupported           => Language.Firmware.Result_Failed_IncompatibleDevice,
+        UpgradeResult.Successful                             => CBus.Language.Firmware.Result_Successful,
+        UpgradeResult.SuccessfulManualRebootRequired                => CBus.Language.Firmware.Result_Successful_PowerCycleRequired,
+        UpgradeResult.SuccessfulConfigUpdateRequired       => CBus.Language.Firmware.Result_Successful_ConfigUpdateRequired,
+        UpgradeResult.Failed                   => CBus.Language.Firmware.Result_Failed_Unexpected,
+        UpgradeResult.DeviceConnection            => CBus.Language.Firmware.Result_Failed_DeviceConnection,
+        UpgradeResult.FileNotFound       => CBus.Language.Common.File_NotFound_Generic,
+        UpgradeResult.FileZeroBytes                 => CBus.Language.Common.File_ZeroSize_Generic,
+        UpgradeResult.IncompatibleFirmwarePackage
+                                                            or UpgradeResult.CorruptFirmwarePackage => string.Format(CBus.Language.Firmware.Result_Failed, CBus.Language.Firmware.Result_Failed_FirmwarePackage),
+        UpgradeResult.SwitchModeFailed                  => string.Format(CBus.Language.Firmware.Result_Failed, CBus.Language.Firmware.Result_Failed_SwitchMode),
+        UpgradeResult.ExternalProcessFailed   => string.Format(CBus.Language.Firmware.Result_Failed, CBus.Language.Firmware.Result_Failed_ExternalProcess),
+        UpgradeResult.MemoryEraseFailed                 => string.Format(CBus.Language.Firmware.Result_Failed, CBus.Language.Firmware.Result_Failed_MemoryErase),
+        UpgradeResult.WriteFileFailed         => string.Format(CBus.Language.Firmware.Result_Failed, CBus.Language.Firmware.Result_Failed_WriteFileToDevice),
+        UpgradeResult.IdentifyDeviceFailed
+                                                            or UpgradeResult.RestartFailed        => string.Format(CBus.Language.Firmware.Result_Failed, CBus.Language.Firmware.Result_Failed_NoCommandResponse),
+        UpgradeResult.ExpectedVersionMismatch           => string.Format(CBus.Language.Firmware.Result_Failed, CBus.Language.Firmware.Result_Failed_VersionMismatch),
+        UpgradeResult.ExternalProcessSecurityFailure    => string.Format(CBus.Language.Firmware.Result_Failed, CBus.Language.Firmware.Result_Failed_ProcessSecurityValidation),
+        UpgradeResult.SignatureVerificationFailed  => CBus.Language.Firmware.Result_Failed_FirmwareSignatureValidation,
+        UpgradeResult.IncompatibleDevice           => CBus.Language.Firmware.Result_Failed_IncompatibleDevice,
         _ => string.Empty
       };
     }

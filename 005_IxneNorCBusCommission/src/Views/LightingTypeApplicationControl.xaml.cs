@@ -112,7 +112,7 @@ namespace IxneNor.CBus.Commission.Views
                 .WhenAnyValue(x => x.AddMultipleLevelsPopup.IsOpen, x => x.AddMultipleGroupsPopup.IsOpen).Select(x => x.Item1 || x.Item2)
                 .Select(x => !x)
                 .Throttle(TimeSpan.FromSeconds(0.4), ViewModel.SchedulerService.Dispatcher)
-                .ToProperty(ViewModel, x => x.IsAddMultiplePopupClosed, false);
+                .ToProperty(ViewModel, x => x.IsAddMultiplePopupClosed, initialValue: false);
 
             // Each new Refresh command set on the view model is run once.
             d(this.WhenAnyValue(x => x.ViewModel.Refresh).SelectMany(command => command.Execute()).Subscribe());

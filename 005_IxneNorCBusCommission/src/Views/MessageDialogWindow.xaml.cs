@@ -40,7 +40,7 @@ namespace IxneNor.CBus.Commission.Views
                     IconTextBlock.Text = "information_circle";
                     IconTextBlock.Foreground = Application.Current.Resources["SEInformationBrush"] as System.Windows.Media.SolidColorBrush;
                     break;
-                case DialogType.Question:
+                case DialogType.Confirmation:
                     IconTextBlock.Text = "help";
                     IconTextBlock.Foreground = Application.Current.Resources["SESunflowerYellowBrush"] as System.Windows.Media.SolidColorBrush;
                     break;
@@ -52,11 +52,11 @@ namespace IxneNor.CBus.Commission.Views
                     IconTextBlock.Text = "notification_error_plain";
                     IconTextBlock.Foreground = Application.Current.Resources["SEErrorBrush"] as System.Windows.Media.SolidColorBrush;
                     break;
-                case DialogType.Confirmation:
+                case DialogType.Success:
                     IconTextBlock.Text = "notification_ok_wired";
                     IconTextBlock.Foreground = Application.Current.Resources["SESuccessBrush"] as System.Windows.Media.SolidColorBrush;
                     break;
-                case DialogType.Hazard:
+                case DialogType.Safety:
                     IconTextBlock.Text = "electric_danger";
                     IconTextBlock.Foreground = Application.Current.Resources["SEWarningBrush"] as System.Windows.Media.SolidColorBrush;
                     break;
@@ -107,6 +107,7 @@ namespace IxneNor.CBus.Commission.Views
                         DialogButton.Discard => Common.Discard,
                         DialogButton.Continue => Common.Continue,
                         DialogButton.Exit => Common.Exit,
+                        DialogButton.Apply => Common.Apply,
                         _ => string.Empty
                     };
 
@@ -152,18 +153,19 @@ namespace IxneNor.CBus.Commission.Views
                     // Relies on Tag holding the DialogButton set in CreateButtons.
                     var reason = (DialogButton)button.Tag switch
                     {
-                        DialogButton.Ok => DialogReason.OkButtonClicked,
-                        DialogButton.Cancel => DialogReason.CancelButtonClicked,
-                        DialogButton.Yes => DialogReason.YesButtonClicked,
-                        DialogButton.No => DialogReason.NoButtonClicked,
-                        DialogButton.Abort => DialogReason.AbortButtonClicked,
-                        DialogButton.Retry => DialogReason.RetryButtonClicked,
-                        DialogButton.Ignore => DialogReason.IgnoreButtonClicked,
-                        DialogButton.Replace => DialogReason.ReplaceButtonClicked,
-                        DialogButton.Save => DialogReason.SaveButtonClicked,
-                        DialogButton.Discard => DialogReason.DiscardButtonClicked,
-                        DialogButton.Continue => DialogReason.ContinueButtonClicked,
-                        DialogButton.Exit => DialogReason.AbortButtonClicked,
+                        DialogButton.Ok => DialogReason.Ok,
+                        DialogButton.Cancel => DialogReason.Cancel,
+                        DialogButton.Yes => DialogReason.Yes,
+                        DialogButton.No => DialogReason.No,
+                        DialogButton.Abort => DialogReason.Abort,
+                        DialogButton.Retry => DialogReason.Retry,
+                        DialogButton.Ignore => DialogReason.Ignore,
+                        DialogButton.Replace => DialogReason.Replace,
+                        DialogButton.Save => DialogReason.Save,
+                        DialogButton.Discard => DialogReason.Discard,
+                        DialogButton.Continue => DialogReason.Continue,
+                        DialogButton.Exit => DialogReason.Abort,
+                        DialogButton.Apply => DialogReason.Apply,
                         _ => DialogReason.None
                     };
                     // An indeterminate checkbox counts as unchecked.

@@ -49,8 +49,8 @@ namespace IxneNor.CBus.Commission.Views
             ViewModel.WhenAnyValue(x => x.WidgetTypeSelected)                
                 .Subscribe(w => 
                 { 
-                    WidgetIndexComboBox.IsEnabled = w != Core.NccKeyInputWidgetType.NoWidget;
-                    WidgetTypeComboBox.IsEnabled = w != Core.NccKeyInputWidgetType.NoWidget;
+                    WidgetIndexComboBox.IsEnabled = w != Core.NccKeyInputWidgetType.Unused;
+                    WidgetTypeComboBox.IsEnabled = w != Core.NccKeyInputWidgetType.Unused;
                 });
 
             Log.Trace("Exited ViewActivated");

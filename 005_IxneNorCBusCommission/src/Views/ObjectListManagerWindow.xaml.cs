@@ -182,7 +182,7 @@ namespace IxneNor.CBus.Commission.Views
             // moves when it toggles.
             d(this.OneWayBind(ViewModel, vm => vm.ErrorDeviceTooltipVisible,
                   view => view.InfoTextBlock.Visibility,
-                  (infovisible) => { return (infovisible) ? Windows.Visibility.Visible : Windows.Visibility.Hidden; }));
+                  (infovisible) => { return (infovisible) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Hidden; }));
 
             // These read ViewModel members directly rather than through a binding, so ViewModel
             // must already be set by activation.

@@ -82,13 +82,13 @@ namespace IxneNor.CBus.Commission.Views
                             isextractjobinprogress = deploymentqueueservice.Jobs.Items.Any((a) =>
                             {
                                 var extractcbusjob = a as ExtractCBusJob;
-                                if (extractcbusjob != null && (extractcbusjob.State == NetworkJobState.Waiting || extractcbusjob.State == NetworkJobState.Processing))
+                                if (extractcbusjob != null && (extractcbusjob.State == NetworkJobState.Pending || extractcbusjob.State == NetworkJobState.Running))
                                 {
                                     return true;
                                 }
                                 var extractdalijob = a as ExtractDaliLineJob;
-                                return extractdalijob != null && (extractdalijob.State == NetworkJobState.Waiting ||
-                                                                  extractdalijob.State == NetworkJobState.Processing);
+                                return extractdalijob != null && (extractdalijob.State == NetworkJobState.Pending ||
+                                                                  extractdalijob.State == NetworkJobState.Running);
                             });
                             UpdateButtons();
                         });

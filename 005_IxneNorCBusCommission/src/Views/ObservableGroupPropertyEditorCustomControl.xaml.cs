@@ -337,7 +337,7 @@ public partial class ObservableGroupPropertyEditorCustomControl
 
                      tt.SetResourceReference(
                          BackgroundProperty,
-                         nameof(BrandIdentity.Theme.SEErrorBrush));
+                         nameof(JaldeMex.BrandIdentity.Theme.SEErrorBrush));
 
                      // With no error description, the tooltip is removed rather than left empty.
                      // This also replaces any tooltip set by the ToolTip binding above.

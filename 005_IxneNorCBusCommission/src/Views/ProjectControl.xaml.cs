@@ -38,11 +38,11 @@ namespace IxneNor.CBus.Commission.Views
                 {
                     // Both brush keys must resolve from the resources in scope; FindResource
                     // throws when a key is missing.
-                    ConversionTextBlock.Foreground = state is ProjectSqlConversionState.Error
+                    ConversionTextBlock.Foreground = state is ProjectSqlConversionState.ConversionFailed
                     ? (SolidColorBrush)FindResource("SEErrorBrush")
                     : (SolidColorBrush)FindResource("SEDarkGrey2Brush");
 
-                    ConversionTextBlock.Text = state.ToDisplayString();
+                    ConversionTextBlock.Text = ProjectSqlConversionStateHelper.ToDisplayString(state);
                     // Hidden rather than Collapsed keeps the status row's height, so converted and
                     // unconverted tiles stay the same size.
                     ConversionTextBlock.Visibility = state is ProjectSqlConversionState.Converted

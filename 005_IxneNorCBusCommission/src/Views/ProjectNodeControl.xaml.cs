@@ -36,8 +36,8 @@ public partial class ProjectNodeControl : BaseReactiveView<ProjectNodeViewModel>
         disposable(
             this.OneWayBind(
                 viewModel: this.ViewModel!,
-                property: viewModel => viewModel.Title,
-                control: view => view.WorkspaceTitle.Text));
+                vmProperty: viewModel => viewModel.Title,
+                viewProperty: view => view.WorkspaceTitle.Text));
 
         Log.Trace("Exited ViewActivated");
     }

@@ -137,94 +137,94 @@ public partial class ProjectsControl : BaseReactiveView<ProjectsViewModel>
 
         disposable(this.Bind(
             viewModel: ViewModel,
-            property: viewmodel => viewmodel.SearchText,
-            control: view => view.SearchTextBox.Text));
+            vmProperty: viewmodel => viewmodel.SearchText,
+            viewProperty: view => view.SearchTextBox.Text));
 
         disposable(this.OneWayBind(
             viewModel: ViewModel,
-            property: viewmodel => viewmodel.Projects,
-            control: view => view.ProjectsListView.ItemsSource));
+            vmProperty: viewmodel => viewmodel.Projects,
+            viewProperty: view => view.ProjectsListView.ItemsSource));
 
         disposable(this.Bind(
             viewModel: ViewModel,
-            property: viewmodel => viewmodel.SelectedProject,
-            control: view => view.ProjectsListView.SelectedItem));
+            vmProperty: viewmodel => viewmodel.SelectedProject,
+            viewProperty: view => view.ProjectsListView.SelectedItem));
 
         // A bool bound to Visibility relies on ReactiveUI's built-in boolean-to-visibility
         // conversion.
         disposable(this.OneWayBind(
             viewModel: ViewModel,
-            property: viewmodel => viewmodel.NoMatches,
-            control: view => view.NoResultsTextBlock.Visibility));
+            vmProperty: viewmodel => viewmodel.NoMatches,
+            viewProperty: view => view.NoResultsTextBlock.Visibility));
 
         // The list shares grid row 2 with NoResultsTextBlock. Hidden rather than Collapsed keeps
         // the list's layout space while the message shows.
         disposable(this.OneWayBind(
             viewModel: ViewModel,
-            property: viewmodel => viewmodel.NoMatches,
-            control: view => view.ProjectsListView.Visibility,
-            vmToViewConverterOverride: (value) => value == false ? Visibility.Visible : Visibility.Hidden));
+            vmProperty: viewmodel => viewmodel.NoMatches,
+            viewProperty: view => view.ProjectsListView.Visibility,
+            selector: (value) => value == false ? Visibility.Visible : Visibility.Hidden));
 
         disposable(
             this.BindCommand(
                 viewModel: ViewModel,
-                property: viewmodel => viewmodel.Create,
-                control: view => view.CreateProjectButton));
+                propertyName: viewmodel => viewmodel.Create,
+                controlName: view => view.CreateProjectButton));
 
         disposable(
             this.BindCommand(
                 viewModel: ViewModel,
-                property: viewmodel => viewmodel.Import,
-                control: view => view.ImportProjectButton));
+                propertyName: viewmodel => viewmodel.Import,
+                controlName: view => view.ImportProjectButton));
 
         disposable(this.OneWayBind(
             viewModel: ViewModel,
-            property: viewmodel => viewmodel.SortParameters.SortItems,
-            control: view => view.SortMenuItem.ItemsSource));
+            vmProperty: viewmodel => viewmodel.SortParameters.SortItems,
+            viewProperty: view => view.SortMenuItem.ItemsSource));
 
         // The progress bar and its text are shown and collapsed together.
         disposable(this.OneWayBind(
             viewModel: ViewModel,
-            property: viewmodel => viewmodel.ProjectConversionInProgress,
-            control: view => view.ConversionInProgressBar.Visibility,
-            vmToViewConverterOverride: (value) => value == true ? Visibility.Visible : Visibility.Collapsed));
+            vmProperty: viewmodel => viewmodel.ProjectConversionInProgress,
+            viewProperty: view => view.ConversionInProgressBar.Visibility,
+            selector: (value) => value == true ? Visibility.Visible : Visibility.Collapsed));
 
         disposable(this.OneWayBind(
             viewModel: ViewModel,
-            property: viewmodel => viewmodel.ProjectConversionInProgress,
-            control: view => view.ConversionInProgressTextBlock.Visibility,
-            vmToViewConverterOverride: (value) => value == true ? Visibility.Visible : Visibility.Collapsed));
+            vmProperty: viewmodel => viewmodel.ProjectConversionInProgress,
+            viewProperty: view => view.ConversionInProgressTextBlock.Visibility,
+            selector: (value) => value == true ? Visibility.Visible : Visibility.Collapsed));
 
         disposable(
             this.BindCommand(
                 viewModel: ViewModel,
-                property: viewmodel => viewmodel.PageParameters.FirstPage,
-                control: view => view.FirstPageButton));
+                propertyName: viewmodel => viewmodel.PageParameters.FirstPage,
+                controlName: view => view.FirstPageButton));
 
         disposable(
             this.BindCommand(
                 viewModel: ViewModel,
-                property: viewmodel => viewmodel.PageParameters.PreviousPage,
-                control: view => view.PreviousPageButton));
+                propertyName: viewmodel => viewmodel.PageParameters.PreviousPage,
+                controlName: view => view.PreviousPageButton));
 
         disposable(
             this.BindCommand(
                 viewModel: ViewModel,
-                property: viewmodel => viewmodel.PageParameters.NextPage,
-                control: view => view.NextPageButton));
+                propertyName: viewmodel => viewmodel.PageParameters.NextPage,
+                controlName: view => view.NextPageButton));
 
         disposable(
             this.BindCommand(
                 viewModel: ViewModel,
-                property: viewmodel => viewmodel.PageParameters.LastPage,
-                control: view => view.LastPageButton));
+                propertyName: viewmodel => viewmodel.PageParameters.LastPage,
+                controlName: view => view.LastPageButton));
 
         // Shows the page count after the page selector, e.g. 5 gives "/ 5".
         disposable(this.OneWayBind(
             viewModel: ViewModel,
-            property: viewmodel => viewmodel.PageParameters.PageCount,
-            control: view => view.TotalPagesTextBlock.Text,
-            vmToViewConverterOverride: (value) => $"/ {value}"));
+            vmProperty: viewmodel => viewmodel.PageParameters.PageCount,
+            viewProperty: view => view.TotalPagesTextBlock.Text,
+            selector: (value) => $"/ {value}"));
 
         // Shows the total across all pages, not the count on the current page.
         disposable(this.WhenAnyValue(x => x.ViewModel.PageParameters.TotalCount)
@@ -238,8 +238,8 @@ public partial class ProjectsControl : BaseReactiveView<ProjectsViewModel>
         // turns a cleared selection (null) into 0.
         disposable(this.Bind(
             viewModel: ViewModel,
-            property: viewmodel => viewmodel.PageParameters.CurrentPage,
-            control: view => view.PageComboBox.SelectedValue,
+            vmProperty: viewmodel => viewmodel.PageParameters.CurrentPage,
+            viewProperty: view => view.PageComboBox.SelectedValue,
             vmToViewConverter: vmvalue => vmvalue.ToString(),
             viewToVmConverter: viewvalue => Convert.ToInt32(viewvalue)));
 

@@ -9,6 +9,7 @@ using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.PropertyEditor;
 using IxneNor.CBus.PropertyEditor.Controls;
+using PropertyEditorDynamicPropertyModel = IxneNor.CBus.PropertyEditor.Controls.PropertyEditorDynamicPropertyModel;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
 using IxneNor.CBus.Services;
 using System;

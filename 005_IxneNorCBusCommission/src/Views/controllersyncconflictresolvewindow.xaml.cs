@@ -84,9 +84,9 @@ namespace IxneNor.CBus.Commission.Views
                CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_CancelControllerSyncMsg,
                new DialogButton[]
                {
-                                DialogButton.OK,
-                                DialogButton.CANCEL
-               }, DialogButton.CANCEL, DialogType.Warning);
+                                DialogButton.Ok,
+                                DialogButton.Cancel
+               }, DialogButton.Cancel, DialogType.Warning);
 
         // Only Cancel keeps the window open. Any other reason lets it close.
         if (result.Reason == DialogReason.Cancel)

@@ -48,9 +48,9 @@ namespace IxneNor.CBus.Commission.Views
                CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_CancelControllerSyncMsg,
                new DialogButton[]
                {
-                                DialogButton.OK,
-                                DialogButton.CANCEL
-               }, DialogButton.CANCEL, DialogType.Warning);
+                                DialogButton.Ok,
+                                DialogButton.Cancel
+               }, DialogButton.Cancel, DialogType.Warning);
 
         if (result.Reason == DialogReason.Cancel)
         {

@@ -66,6 +66,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             dialogservice = dgsvc ?? Splat.Locator.Current.GetService(typeof(IDialogService)) as IDialogService;
             deviceservice = Splat.Locator.Current.GetService(typeof(IDeviceService)) as IDeviceService;
             PasteHandler = new PEPasteHandler(networkService, dialogservice, schedulerService);
+            DeviceStatus = new NccKeyInputDeviceStatus();
 
             _supportedKeyCount = buttonCount;
             _supportedProfileCount = rockerCount;

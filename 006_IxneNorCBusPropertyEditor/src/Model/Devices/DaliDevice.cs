@@ -50,6 +50,79 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         [Browsable(false)]
         private readonly Subject<bool> ShouldTrackChangesSubject = new Subject<bool>();
 
+        /// <summary>
+        /// Builds the channel's four application slots (read-only names), its own object
+        /// properties, the sixteen DALI group and sixteen virtual group memberships, and the
+        /// sixteen scene levels, which are limited by the channel's minimum and maximum level.
+        /// Services come from the Splat locator.
+        /// </summary>
+        public DaliDevice()
+        {
+            _networkService = Splat.Locator.Current.GetService(typeof(INetworkService)) as INetworkService;
+            _schedulerService = Splat.Locator.Current.GetService(typeof(ISchedulerService)) as ISchedulerService;
+            _dialogService = Splat.Locator.Current.GetService(typeof(IDialogService)) as IDialogService;
+
+            var networkObservable = this.WhenAnyValue(x => x.NetworkAddress)
+                                        .Select(_networkService.LookupNetwork)
+                                        .WhereNotNull();
+
+            _applications = new SourceList<CbusObservableApplication>();
+            _applications.Connect().Bind(out _applicationCollection).Subscribe();
+            var applicationConfig = new CbusObservableApplication.ApplicationConfig { Sort = CbusObservableApplication.ApplicationConfig.SortNameAsc };
+            for (var i = 0; i < 4; i++)
+            {
+                _applications.Add(new CbusObservableApplication(networkObservable, null, applicationConfig, new BaseApplicationVM.ApplicationServices(_schedulerService, _networkService, _dialogService)));
+            }
+            _applicationName1 = _applicationCollection[0].WhenAnyValue(x => x.SelectedApplicationName).ToProperty(this, nameof(Application1));
+            _applicationName2 = _applicationCollection[1].WhenAnyValue(x => x.SelectedApplicationName).ToProperty(this, nameof(Application2));
+            _applicationName3 = _applicationCollection[2].WhenAnyValue(x => x.SelectedApplicationName).ToProperty(this, nameof(Application3));
+            _applicationName4 = _applicationCollection[3].WhenAnyValue(x => x.SelectedApplicationName).ToProperty(this, nameof(Application4));
+
+            missingHelper = new DaliMissingHelper(this.WhenAnyValue(x => x.NetworkAddress), this.WhenAnyValue(x => x.UnitAddress));
+
+            var services = new ObjectPropertiesSection.ObjectPropertiesServices(_schedulerService, _networkService, _dialogService);
+            _channelObjectProperties = new ObjectPropertiesSection(this, networkObservable, _applicationCollection, services);
+
+            var memberConfig = new DaliObservableApplicationGroupMember.ApplicationGroupConfig();
+            DaliObservableApplicationGroupMember NewMember()
+            {
+                var member = new DaliObservableApplicationGroupMember(networkObservable, _applications.Connect(), _schedulerService, _networkService, _dialogService, memberConfig);
+                member.BindIsModifiedTo(this);
+                return member;
+            }
+            _daliGroupMembership = Enumerable.Range(0, 16).Select(_ => NewMember()).ToArray();
+            _virtualGroups = Enumerable.Range(0, 16).Select(_ => NewMember()).ToArray();
+            _virtualGroupSetArray = Enumerable.Range(0, 16).Select(_ => new HashSet<int>()).ToArray();
+
+            var minimumLevel = this.WhenAnyValue(x => x.MinimumLevel);
+            var maximumLevel = this.WhenAnyValue(x => x.MaximumLevel);
+            sceneMembershipLevels = Enumerable.Range(0, 16).Select(_ => new DaliSceneMembershipLevel(minimumLevel, maximumLevel)).ToArray();
+            foreach (var sceneLevel in sceneMembershipLevels)
+            {
+                sceneLevel.BindIsModifiedTo(this);
+            }
+
+            // A changed application index may leave a member's group missing in the new
+            // application.
+            foreach (var member in GetAllDaliAppGroupMembers())
+            {
+                var appGroupMember = member;
+                appGroupMember.WhenAnyValue(x => x.ApplicationIndex)
+                    .Buffer(2, 1)
+                    .Where(x => x.Count == 2)
+                    .Subscribe(async x => await OnApplicationGroupMemberIndexChange(x[0], x[1], appGroupMember));
+            }
+
+            for (var i = 0; i < _applicationCollection.Count; i++)
+            {
+                var index = i + 1;
+                _applicationCollection[i].WhenAnyValue(x => x.SelectedApplicationAddress)
+                    .Buffer(2, 1)
+                    .Where(x => x.Count == 2)
+                    .Subscribe(x => OnApplicationChange(x[0], x[1], index));
+            }
+        }
+
         [Browsable(false)]
         public ReadOnlyObservableCollection<CbusObservableApplication> Applications
         {

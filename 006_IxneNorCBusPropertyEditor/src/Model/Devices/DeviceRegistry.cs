@@ -22,12 +22,12 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
       /// A second registration for the same device type replaces the earlier one. A null agent can
       /// be stored.
       /// </summary>
-      public static void RegisterGroupAgents(string devicetype, IDinRailOutputGroupAgent groupagent)
+      public static void RegisterGroupAgents(string transtype, IDinRailOutputGroupAgent agent)
       {
-         if (devicetype == null)
+         if (transtype == null)
             throw new ArgumentNullException("Device Type must not be empty for registering a group agent");
          
-         groupsagents[devicetype] = groupagent;
+         groupsagents[transtype] = agent;
       }
 
       #endregion

@@ -142,6 +142,10 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                 applicationEnableControlObservable, applicationTriggerObservable, SetupSceneTriggerGroupFiltersForLine(1),
                 () => LineA?.DisplayName, displayNameObservable, imageSourceObservable, isNetworkDeviceObservable);
             HasTabs = true;
+            // Main (0) shows the whole gateway; the line tabs show their own objects.
+            TabHeaders.Add(PropertyEditorTabHeader.SysDal2MainTabHeader);
+            TabHeaders.Add(PropertyEditorTabHeader.SysDal2LineATabHeader);
+            TabHeaders.Add(PropertyEditorTabHeader.SysDal2LineBTabHeader);
             tabs.AddOrUpdate(LineA);
             tabs.AddOrUpdate(LineB);
 
