@@ -293,7 +293,7 @@ namespace IxneNor.CBus.Core.Classes
         public const int DaliLightSourceLife_Min = 400;
         public const int DaliLightSourceLife_Max = 7300;
 
-        public enum DaliExtractType { READ_ONLY, QUICK, EXT_ONLY, DALI_ONLY, COND_QUICK, FULL, COND_EXTENDED, RESCAN_FAULT, REFRESH_STATUS_INFO, RETRIEVE_RECONCILE };
+        public enum DaliExtractType { READ_ONLY, QUICK, EXT_ONLY, DALI_ONLY, COND_QUICK, FULL, COND_EXTENDED, RESCAN_FAULT, REFRESH_STATUS_INFO, RETRIEVE_RECONCILE, SmartSidecarObjectsOnly, SmartSidecarObjectsOnly_Linear };
         public enum DaliExecMode { AUTO, EXEC, POLL, STATUS, CANCEL };
 
         public enum DaliDimmingCurveType { LINEAR = 0, LOGARITHMIC = 1 };
