@@ -2001,5 +2001,131 @@ namespace IxneNor.CBus.Language {
                 return ResourceManager.GetString("secs", resourceCulture);
             }
         }
+        
+        public static string KeyInputUnit_MicrofunctionType_Disabled {
+            get {
+                return ResourceManager.GetString("KeyInputUnit.MicrofunctionType.Disabled", resourceCulture);
+            }
+        }
+        
+        public static string KeyInputUnit_MicrofunctionType_Microfunction_Enable_Disable_Output {
+            get {
+                return ResourceManager.GetString("KeyInputUnit.MicrofunctionType.Microfunction_Enable_Disable_Output", resourceCulture);
+            }
+        }
+        
+        public static string KeyInputUnit_MicrofunctionType_Microfunction_Off {
+            get {
+                return ResourceManager.GetString("KeyInputUnit.MicrofunctionType.Microfunction_Off", resourceCulture);
+            }
+        }
+        
+        public static string KeyInputUnit_MicrofunctionType_Microfunction_On {
+            get {
+                return ResourceManager.GetString("KeyInputUnit.MicrofunctionType.Microfunction_On", resourceCulture);
+            }
+        }
+        
+        public static string KeyInputUnit_MicrofunctionType_Microfunction_Ramp_Down_Restore {
+            get {
+                return ResourceManager.GetString("KeyInputUnit.MicrofunctionType.Microfunction_Ramp_Down_Restore", resourceCulture);
+            }
+        }
+        
+        public static string KeyInputUnit_MicrofunctionType_Microfunction_Ramp_Down_Stop {
+            get {
+                return ResourceManager.GetString("KeyInputUnit.MicrofunctionType.Microfunction_Ramp_Down_Stop", resourceCulture);
+            }
+        }
+        
+        public static string KeyInputUnit_MicrofunctionType_Microfunction_Ramp_Up_Restore {
+            get {
+                return ResourceManager.GetString("KeyInputUnit.MicrofunctionType.Microfunction_Ramp_Up_Restore", resourceCulture);
+            }
+        }
+        
+        public static string KeyInputUnit_MicrofunctionType_Microfunction_Ramp_Up_Stop {
+            get {
+                return ResourceManager.GetString("KeyInputUnit.MicrofunctionType.Microfunction_Ramp_Up_Stop", resourceCulture);
+            }
+        }
+        
+        public static string KeyInputUnit_MicrofunctionType_Microfunction_Restore {
+            get {
+                return ResourceManager.GetString("KeyInputUnit.MicrofunctionType.Microfunction_Restore", resourceCulture);
+            }
+        }
+        
+        public static string KeyInputUnit_MicrofunctionType_Microfunction_Select_Preset_1 {
+            get {
+                return ResourceManager.GetString("KeyInputUnit.MicrofunctionType.Microfunction_Select_Preset_1", resourceCulture);
+            }
+        }
+        
+        public static string KeyInputUnit_MicrofunctionType_Microfunction_Select_Preset_2 {
+            get {
+                return ResourceManager.GetString("KeyInputUnit.MicrofunctionType.Microfunction_Select_Preset_2", resourceCulture);
+            }
+        }
+        
+        public static string KeyInputUnit_MicrofunctionType_Microfunction_Select_Preset_3 {
+            get {
+                return ResourceManager.GetString("KeyInputUnit.MicrofunctionType.Microfunction_Select_Preset_3", resourceCulture);
+            }
+        }
+        
+        public static string KeyInputUnit_MicrofunctionType_Microfunction_Select_Preset_4 {
+            get {
+                return ResourceManager.GetString("KeyInputUnit.MicrofunctionType.Microfunction_Select_Preset_4", resourceCulture);
+            }
+        }
+        
+        public static string KeyInputUnit_MicrofunctionType_Microfunction_Toggle_On_Off {
+            get {
+                return ResourceManager.GetString("KeyInputUnit.MicrofunctionType.Microfunction_Toggle_On_Off", resourceCulture);
+            }
+        }
+        
+        public static string KeyInputUnit_MicrofunctionType_Microfunction_Toggle_Preset_1_2 {
+            get {
+                return ResourceManager.GetString("KeyInputUnit.MicrofunctionType.Microfunction_Toggle_Preset_1_2", resourceCulture);
+            }
+        }
+        
+        public static string KeyInputUnit_MicrofunctionType_Microfunction_Toggle_Preset_3_4 {
+            get {
+                return ResourceManager.GetString("KeyInputUnit.MicrofunctionType.Microfunction_Toggle_Preset_3_4", resourceCulture);
+            }
+        }
+        
+        public static string PolicyRule1 {
+            get {
+                return ResourceManager.GetString("PolicyRule1", resourceCulture);
+            }
+        }
+        
+        public static string PolicyRule2 {
+            get {
+                return ResourceManager.GetString("PolicyRule2", resourceCulture);
+            }
+        }
+        
+        public static string PowerSupplyCurrent {
+            get {
+                return ResourceManager.GetString("PowerSupplyCurrent", resourceCulture);
+            }
+        }
+        
+        public static string SendtoAdjacentnetwork {
+            get {
+                return ResourceManager.GetString("SendtoAdjacentnetwork", resourceCulture);
+            }
+        }
+        
+        public static string SendtootherRemotenetwork {
+            get {
+                return ResourceManager.GetString("SendtootherRemotenetwork", resourceCulture);
+            }
+        }
     }
 }

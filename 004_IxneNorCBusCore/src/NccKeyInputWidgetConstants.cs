@@ -353,6 +353,38 @@ namespace IxneNor.CBus.Core
                     return PropertyEditor.KeyInputUnit_MicrofunctionType_EndRamp;
                 case NccKeyInputWidgetMicroFunctionType.OffKey:
                     return PropertyEditor.KeyInputUnit_MicrofunctionType_OffKey;
+                case NccKeyInputWidgetMicroFunctionType.Disabled:
+                    return PropertyEditor.KeyInputUnit_MicrofunctionType_Disabled;
+                case NccKeyInputWidgetMicroFunctionType.Microfunction_Enable_Disable_Output:
+                    return PropertyEditor.KeyInputUnit_MicrofunctionType_Microfunction_Enable_Disable_Output;
+                case NccKeyInputWidgetMicroFunctionType.Microfunction_Off:
+                    return PropertyEditor.KeyInputUnit_MicrofunctionType_Microfunction_Off;
+                case NccKeyInputWidgetMicroFunctionType.Microfunction_On:
+                    return PropertyEditor.KeyInputUnit_MicrofunctionType_Microfunction_On;
+                case NccKeyInputWidgetMicroFunctionType.Microfunction_Ramp_Down_Restore:
+                    return PropertyEditor.KeyInputUnit_MicrofunctionType_Microfunction_Ramp_Down_Restore;
+                case NccKeyInputWidgetMicroFunctionType.Microfunction_Ramp_Down_Stop:
+                    return PropertyEditor.KeyInputUnit_MicrofunctionType_Microfunction_Ramp_Down_Stop;
+                case NccKeyInputWidgetMicroFunctionType.Microfunction_Ramp_Up_Restore:
+                    return PropertyEditor.KeyInputUnit_MicrofunctionType_Microfunction_Ramp_Up_Restore;
+                case NccKeyInputWidgetMicroFunctionType.Microfunction_Ramp_Up_Stop:
+                    return PropertyEditor.KeyInputUnit_MicrofunctionType_Microfunction_Ramp_Up_Stop;
+                case NccKeyInputWidgetMicroFunctionType.Microfunction_Restore:
+                    return PropertyEditor.KeyInputUnit_MicrofunctionType_Microfunction_Restore;
+                case NccKeyInputWidgetMicroFunctionType.Microfunction_Select_Preset_1:
+                    return PropertyEditor.KeyInputUnit_MicrofunctionType_Microfunction_Select_Preset_1;
+                case NccKeyInputWidgetMicroFunctionType.Microfunction_Select_Preset_2:
+                    return PropertyEditor.KeyInputUnit_MicrofunctionType_Microfunction_Select_Preset_2;
+                case NccKeyInputWidgetMicroFunctionType.Microfunction_Select_Preset_3:
+                    return PropertyEditor.KeyInputUnit_MicrofunctionType_Microfunction_Select_Preset_3;
+                case NccKeyInputWidgetMicroFunctionType.Microfunction_Select_Preset_4:
+                    return PropertyEditor.KeyInputUnit_MicrofunctionType_Microfunction_Select_Preset_4;
+                case NccKeyInputWidgetMicroFunctionType.Microfunction_Toggle_On_Off:
+                    return PropertyEditor.KeyInputUnit_MicrofunctionType_Microfunction_Toggle_On_Off;
+                case NccKeyInputWidgetMicroFunctionType.Microfunction_Toggle_Preset_1_2:
+                    return PropertyEditor.KeyInputUnit_MicrofunctionType_Microfunction_Toggle_Preset_1_2;
+                case NccKeyInputWidgetMicroFunctionType.Microfunction_Toggle_Preset_3_4:
+                    return PropertyEditor.KeyInputUnit_MicrofunctionType_Microfunction_Toggle_Preset_3_4;
                 default:
                     throw new ArgumentOutOfRangeException($"Unknown {nameof(NccKeyInputWidgetMicroFunctionType)}: {widgetType}");
             }

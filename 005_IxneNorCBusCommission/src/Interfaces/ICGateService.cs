@@ -69,6 +69,10 @@ namespace IxneNor.CBus.Commission.Interfaces
         Task<IDictionary<string, string>> SendApiVerCommandAsync();
         Task<IDictionary<string, string>> SendDBGetCommandAsync(string parameteraddress);
         Task<IDictionary<string, string>> SendDBGetArrayCommandAsync(string parameteraddress);
+        /// <summary>
+        /// The applications of every network of the project ("//name"), as a database array.
+        /// </summary>
+        Task<IDictionary<string, string>> SendApplicationListCommandAsync(string projectpath);
         Task<string> SendDBGetJsonCommandAsync(string parameterattribute, string parameteraddress, bool includetagmap = false);
         Task SendDBSetCommandAsync(string parameteraddress, string value);
         Task SendDBSetSAFECommandAsync(string parameteraddress, string value);

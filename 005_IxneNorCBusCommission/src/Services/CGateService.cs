@@ -949,6 +949,10 @@ namespace IxneNor.CBus.Commission.Services
             return result;
         }
 
+        /// <inheritdoc />
+        public Task<IDictionary<string, string>> SendApplicationListCommandAsync(string projectpath)
+            => SendDBGetArrayCommandAsync($"{projectpath}/Project/Network/Application");
+
         /// <summary>
         ///     Asynchronously sends an DBGET command to CGate and awaits a response.
         /// </summary>

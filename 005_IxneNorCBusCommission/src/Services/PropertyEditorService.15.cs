@@ -190,11 +190,16 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
             dalidevice.LineNumber, dalidevice.ShortAddress);
 
         // Extraction runs only after the gateway push has finished.
+        // Left out: both versions of SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync
+        // (PropertyEditorService.4.cs, .15.cs) are from other versions (property-editor contexts, network
+        // discovery) that no part holds.
+#if OTHER_VERSION
         if (SecondarySaveIsSelected)
             await SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync(
                 args.ProjectName, args.Network ?? -1,
                 args.DeviceAddress ?? -1,
                 dalidevice);
+#endif
 
         Log.Trace("Exited SaveDaliChannelNetworkObjectAsync");
     }

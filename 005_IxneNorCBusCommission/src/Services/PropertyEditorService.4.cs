@@ -499,6 +499,8 @@ namespace IxneNor.CBus.Commission.Services
             }
         }
 
+        // From another version: needs ICGateService.SaveProjectAsync/ServerAddress and a ProjectFile that no part holds; its call in PropertyEditorService.14.cs is left out too.
+#if OTHER_VERSION
         private async Task DbSecondarysave(IPropertyEditorObject device, PropertyEditorSaveArgs args)
         {
             var databasepath = $"//{args.ProjectName}/$db";
@@ -522,6 +524,7 @@ namespace IxneNor.CBus.Commission.Services
 
             return;
         }
+#endif
 
         /// <summary>
         /// Strips the unit address and leading slashes from each key, e.g. "22/UnitName" with unit
@@ -785,6 +788,8 @@ namespace IxneNor.CBus.Commission.Services
             }
         }
 
+        // From another version: needs property-editor contexts (PrimaryPropertyEditorContext, SecondaryPropertyEditorContext) that no part holds; its call in PropertyEditorService.15.cs is left out too.
+#if OTHER_VERSION
         private async Task SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync(
             string projectname,
             int networkaddress,
@@ -822,6 +827,7 @@ namespace IxneNor.CBus.Commission.Services
             // marked again.
             await context.InitializeAllObjectsMarkingLocallyModifiedPropertiesAsync();
         }
+#endif
 
         // Another version of SaveDaliChannelProjectObjectAsync (needs DaliDevice keys and a ProjectObjectService that exist in no part); the one built is in PropertyEditorService.17.cs.
 #if OTHER_VERSION
