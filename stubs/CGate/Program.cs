@@ -342,7 +342,8 @@ public sealed class CGateStandInServer : IDisposable
                     if (string.IsNullOrWhiteSpace(name) || t.Length < 3) throw new CGateError(400, "Syntax error: project name expected.");
                     if (projects.ContainsKey(name)) throw new CGateError(405, $"Project {name} already exists.");
                     var project = new Project(name, new Node("Project", NewOid()));
-                    project.Root.Set("TagName", name);
+                    Name(project.Root, name);
+                    project.Root.Set("Description", string.Empty);
                     projects[name] = project;
                     project.Loaded = true;
                     current = name;
@@ -392,13 +393,13 @@ public sealed class CGateStandInServer : IDisposable
                         projects.Remove(project.Name);
                         if (project.Name.Equals(current, StringComparison.OrdinalIgnoreCase)) current = newname;
                         project.Name = newname;
-                        project.Root.Set("TagName", newname);
+                        Name(project.Root, newname);
                         projects[newname] = project;
                     }
                     else
                     {
                         var copy = new Project(newname, project.Root.Copy(NewOid));
-                        copy.Root.Set("TagName", newname);
+                        Name(copy.Root, newname);
                         projects[newname] = copy;
                     }
 
@@ -418,7 +419,7 @@ public sealed class CGateStandInServer : IDisposable
                 {
                     if (!archives.TryGetValue(Arg(t, 3), out var archived)) throw NotFound(t[3]);
                     var project = new Project(name, archived.Copy(NewOid));
-                    project.Root.Set("TagName", name);
+                    Name(project.Root, name);
                     projects[name] = project;
                     return One(200, $"OK: //{name}");
                 }
@@ -485,6 +486,13 @@ public sealed class CGateStandInServer : IDisposable
         }
 
         throw new CGateError(400, $"Syntax error: unknown NET command {sub}.");
+    }
+
+    /// <summary>The project element carries its name as Address and TagName.</summary>
+    private static void Name(Node root, string name)
+    {
+        root.Set("Address", name);
+        root.Set("TagName", name);
     }
 
     private Project Find(string name)
@@ -636,7 +644,7 @@ public sealed class CGateStandInServer : IDisposable
     }
 
     /// <summary>
-    /// "//P/Project/Network[Address=254]/Unit[*]/TagName", "//P/!oid/TagName" or "!oid/TagName" (current project).
+    /// "//P/Project/Network[Address=254]/Unit[*]/TagName", "//P/!oid/TagName", "!oid/TagName" or "254/56/1/TagName" (current project).
     /// The last step names an attribute when no child element has that name.
     /// </summary>
     private (Project, List<Node>, string) Resolve(string text)
@@ -655,6 +663,20 @@ public sealed class CGateStandInServer : IDisposable
         }
 
         var steps = Regex.Matches(path, @"[^/\[]+(?:\[[^\]]*\])?").Select(m => m.Value).ToList();
+        if (steps.Count > 0 && int.TryParse(steps[0], out _))
+        {
+            // C-Bus address form: network[/application[/group]] or network/p/unit.
+            string[] levels = steps.Count > 2 && steps[1].Equals("p", StringComparison.OrdinalIgnoreCase) ? ["Network", null, "Unit"] : ["Network", "Application", "Group"];
+            var mapped = new List<string> { "Project" };
+            var level = 0;
+            for (; level < steps.Count && level < 3 && (levels[level] == null || int.TryParse(steps[level], out _)); level++)
+            {
+                if (levels[level] != null) mapped.Add($"{levels[level]}[Address={steps[level]}]");
+            }
+
+            steps = mapped.Concat(steps.Skip(level)).ToList();
+        }
+
         if (steps.Count == 0) throw NotFound(text);
         List<Node> nodes;
         if (steps[0].StartsWith('!'))
