@@ -98,7 +98,6 @@ public sealed class CommissionTests : IDisposable
         var projects = Get<IProjectService>();
         await projects.CreateProjectAsync("Home");
         await projects.SetProjectDescriptionAsync("Home", "Test house");
-        await cgate.SendDBSetCommandAsync("//Home/Project/Address", "Home"); // TEMP until stand-in seeds it
         await projects.OpenProjectAsync("Home");
         var networks = Get<INetworkService>();
         await networks.CreateNetworkAsync(254, "Main", CreateNetworkType.CNI, "127.0.0.1:10001");
@@ -144,9 +143,10 @@ public sealed class CommissionTests : IDisposable
 
         var application = Assert.Single(await networks.GetApplicationsAsync("Home", 254, new[] { 48 }));
         Assert.Equal("Heating", application.Name);
-        var group = Assert.Single(await networks.GetGroupsAsync("Home", 254, 48));
-        Assert.Equal(7, group.Address);
-        Assert.Equal("Kitchen", group.Name);
+        // Every new application also gets an "<Unused>" group at 255.
+        var groups = (await networks.GetGroupsAsync("Home", 254, 48)).ToDictionary(g => g.Address, g => g.Name);
+        Assert.Equal("Kitchen", groups[7]);
+        Assert.Equal("<Unused>", groups[255]);
     }
 
     [Fact]
