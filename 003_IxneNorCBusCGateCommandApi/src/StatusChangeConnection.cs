@@ -63,7 +63,8 @@ namespace IxneNor.CBus.CGate.CommandApi
 		public async Task ConnectAsync()
 		{
 			Log.Trace("Entered ConnectAsync()");
-			var status = new CGateServer("localhost", 20025, 20125, true)
+			var cgate = settingservice?.Settings?.CGate ?? new CGateSettings();
+			var status = new CGateServer(cgate.Host, cgate.StatusChangePort, cgate.StatusChangeSslPort, cgate.UseSsl)
 			{
 				TimeOut = 30
 			};

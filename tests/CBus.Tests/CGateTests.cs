@@ -3,6 +3,9 @@ using System.Net.Sockets;
 using CGateStandIn;
 using IxneNor.CBus.CGate;
 using IxneNor.CBus.CGate.CommandApi;
+using IxneNor.CBus.Commission.Services;
+using IxneNor.CBus.Services;
+using Splat;
 using Xunit;
 
 namespace CBus.Tests;
@@ -16,24 +19,7 @@ public sealed class CGateTests : IDisposable
 
     public CGateTests()
     {
-        for (var attempt = 0; ; attempt++)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            try
-            {
-                server = new CGateStandInServer(port);
-                server.Start();
-                break;
-            }
-            catch (SocketException) when (attempt < 20)
-            {
-                server.Dispose();
-            }
-        }
-
+        server = StartStandIn();
         settings = new CGateServer("127.0.0.1", server.CommandPort, server.CommandPort, false)
         {
             EventPort = server.CommandPort + 1,
@@ -48,6 +34,28 @@ public sealed class CGateTests : IDisposable
     {
         connection.Disconnect();
         server.Dispose();
+    }
+
+    /// <summary>Starts the stand-in on a free loopback port (it needs that port and the next two).</summary>
+    internal static CGateStandInServer StartStandIn()
+    {
+        for (var attempt = 0; ; attempt++)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var server = new CGateStandInServer(port);
+            try
+            {
+                server.Start();
+                return server;
+            }
+            catch (SocketException) when (attempt < 20)
+            {
+                server.Dispose();
+            }
+        }
     }
 
     private async Task<T> SendAsync<T>(T command) where T : CGateCommand
@@ -133,5 +141,59 @@ public sealed class CGateTests : IDisposable
         Assert.Equal(CommandResult.Success, get.Result);
         Assert.Contains(get.Response, r => r.EndsWith("Level=128"));
         events.Disconnect();
+    }
+}
+
+[CollectionDefinition(nameof(CGateStatusChangeTests), DisableParallelization = true)]
+public sealed class CGateStatusChangeCollection
+{
+}
+
+/// <summary>StatusChangeConnection takes its server from the registered settings service, so this runs alone.</summary>
+[Collection(nameof(CGateStatusChangeTests))]
+public sealed class CGateStatusChangeTests
+{
+    [Fact]
+    public async Task GroupLevelSetArrivesOnStatusChangeConnection()
+    {
+        using var server = CGateTests.StartStandIn();
+        var folder = Path.Combine(Path.GetTempPath(), "CBus.CGateTests." + Guid.NewGuid().ToString("N"));
+        try
+        {
+            var settingsservice = new SettingsService(folder);
+            var cgatesettings = new CGateSettings { Host = "127.0.0.1", CommandPort = server.CommandPort, StatusChangePort = server.CommandPort + 2, UseSsl = false };
+            await settingsservice.Save(new ApplicationSettings { CGate = cgatesettings });
+            await settingsservice.Load();
+            Locator.CurrentMutable.RegisterConstant<ISettingsService>(settingsservice);
+
+            using var status = new StatusChangeConnection();
+            var received = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+            status.StatusChanged += (_, line) => received.TrySetResult(line);
+            await status.ConnectAsync();
+
+            var cgateserver = new CGateServer("127.0.0.1", server.CommandPort, server.CommandPort, false);
+            using var connection = new CommandConnection(cgateserver);
+            await connection.ConnectAsync(cgateserver);
+            await connection.SendCommandAsync(new ProjectNewCommand("Home"));
+            await connection.SendCommandAsync(new DBCreateNetCommand(254, "Main", "cni", "127.0.0.1:10001"));
+            await connection.SendCommandAsync(new NetOpenCommand("Home", 254));
+
+            // The status client may still be registering; set again until the change arrives.
+            for (var i = 0; i < 20 && !received.Task.IsCompleted; i++)
+            {
+                var set = new SetCommand("//Home/254/56/3", "255");
+                await connection.SendCommandAsync(set);
+                Assert.Equal(CommandResult.Success, set.Result);
+                await Task.WhenAny(received.Task, Task.Delay(250));
+            }
+
+            Assert.StartsWith("lighting on //Home/254/56/3", await received.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+            connection.Disconnect();
+            status.Disconnect();
+        }
+        finally
+        {
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+        }
     }
 }
