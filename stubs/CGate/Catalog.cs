@@ -1,0 +1,152 @@
+// Stand-in for the C-Gate server (see Program.cs): its small unit catalog (PP GET_UNIT_CATALOG), the PP values each
+// unit type starts with, and CONVERTUNIT. The entries are this stand-in's own: the unit types the program handles,
+// with made-up catalog figures.
+using System.Globalization;
+using System.Xml.Linq;
+
+namespace CGateStandIn;
+
+public sealed partial class CGateStandInServer
+{
+    /// <summary>What a catalog entry is, for its PP values: channels with group addresses, dimmer modes, keys.</summary>
+    private enum UnitKind { Relay, Dimmer, Key, Interface, Bridge, Controller, Gateway }
+
+    private sealed record CatalogUnit(
+        string UnitType, string CatalogNumber, string Description, string Category, UnitKind Kind, int Channels,
+        int Impedance, int CurrentDrawn, int CurrentSupplied, bool HasClock, bool HasBurden, string Firmware, string Maker = "C-Bus");
+
+    private static readonly CatalogUnit[] Catalog =
+    [
+        new("RELDN4A", "5504RDN", "DIN Rail Relay, 4 Channel, switchable C-Bus power supply", "Output - Relay", UnitKind.Relay, 4, 8000, 18, 200, true, true, "2.1.0"),
+        new("RELDN8A", "5508RDN", "DIN Rail Relay, 8 Channel, switchable C-Bus power supply", "Output - Relay", UnitKind.Relay, 8, 8000, 20, 200, true, true, "2.1.0"),
+        new("RELDN16A", "5516RDN", "DIN Rail Relay, 16 Channel, switchable C-Bus power supply", "Output - Relay", UnitKind.Relay, 16, 8000, 24, 200, true, true, "2.1.0"),
+        new("DIMDD4", "5504D2D", "DIN Rail Digital Dimmer, 4 Channel, switchable C-Bus power supply", "Output - Dimmer", UnitKind.Dimmer, 4, 8000, 22, 200, true, true, "3.2.0"),
+        new("DIMDD8", "5508D1D", "DIN Rail Digital Dimmer, 8 Channel, switchable C-Bus power supply", "Output - Dimmer", UnitKind.Dimmer, 8, 8000, 25, 200, true, true, "3.2.0"),
+        new("DIMDN8", "5508D1A", "DIN Rail Dimmer, 8 Channel (earlier model)", "Output - Dimmer", UnitKind.Dimmer, 8, 8000, 30, 0, false, false, "1.4.0"),
+        new("KEYB2A", "5082GF", "Key Input Unit, 2 Key", "Input - Key Unit", UnitKind.Key, 2, 25000, 18, 0, false, false, "1.2.0"),
+        new("KEYB4A", "5084GF", "Key Input Unit, 4 Key", "Input - Key Unit", UnitKind.Key, 4, 25000, 18, 0, false, false, "1.2.0"),
+        new("KEYB6A", "5086GF", "Key Input Unit, 6 Key", "Input - Key Unit", UnitKind.Key, 6, 25000, 18, 0, false, false, "1.2.0"),
+        new("PCINTU", "5500PCU", "DIN Rail USB PC Interface", "System - Interface", UnitKind.Interface, 0, 30000, 15, 0, true, true, "4.3.0"),
+        new("PC_CNICD", "5500CN2", "DIN Rail Network Interface", "System - Interface", UnitKind.Interface, 0, 30000, 20, 0, true, true, "1.3.0"),
+        new("BRIDGE2N", "5500NB", "Network Bridge, DIN rail", "System - Bridge", UnitKind.Bridge, 0, 30000, 20, 0, false, false, "4.1.0"),
+        new("SYS_NAC", "5500NAC", "Network Automation Controller", "System - Controller", UnitKind.Controller, 0, 30000, 18, 0, false, false, "1.10.0"),
+        new("SYS_DAL2", "5502DAL", "DALI-2 Gateway, 2 lines", "Output - DALI Gateway", UnitKind.Gateway, 2, 30000, 20, 0, false, false, "5.0.4"),
+    ];
+
+    private static CatalogUnit CatalogEntry(string unittype, string catalognumber) =>
+        Catalog.FirstOrDefault(c => c.CatalogNumber.Equals(catalognumber ?? string.Empty, StringComparison.OrdinalIgnoreCase))
+        ?? Catalog.FirstOrDefault(c => c.UnitType.Equals(unittype ?? string.Empty, StringComparison.OrdinalIgnoreCase));
+
+    /// <summary>PP GET_UNIT_CATALOG: the catalog as XML, one 347 line each, between 343 and 344.</summary>
+    private static List<(int, string)> CatalogLines()
+    {
+        static string Flag(bool b) => b ? "true" : "false";
+        var document = new XElement("CBusUnits",
+            new XElement("Units", Catalog.Select(c => new XElement("Unit",
+                new XElement("UnitTitle", $"Category={c.Category}"),
+                new XElement("Description", c.Description),
+                new XElement("CatalogNumber", c.CatalogNumber),
+                new XElement("AlternativeCatalogNumbers", string.Empty),
+                new XElement("FirmwareRevisions", new XElement("Revision",
+                    new XElement("UnitType", c.UnitType),
+                    new XElement("MinVersion", c.Firmware),
+                    new XElement("MaxVersion", c.Firmware),
+                    new XElement("UnitSpecName", c.UnitType),
+                    new XElement("ClassName", c.Kind.ToString()),
+                    new XElement("IsInternal", "false"),
+                    new XElement("IsDefault", "true"))),
+                new XElement("InputCount", c.Kind == UnitKind.Key ? c.Channels : 0),
+                new XElement("OutputCount", c.Kind is UnitKind.Relay or UnitKind.Dimmer ? c.Channels : 0),
+                new XElement("GroupCount", c.Channels),
+                new XElement("Impedance", c.Impedance),
+                new XElement("HasClock", Flag(c.HasClock)),
+                new XElement("HasBurden", Flag(c.HasBurden)),
+                new XElement("CurrentDrawn", c.CurrentDrawn),
+                new XElement("CurrentSupplied", c.CurrentSupplied),
+                new XElement("IsAddressable", "true"),
+                new XElement("HasJumpers", "false")))),
+            new XElement("Calculator",
+                new XElement("MaxSupplyCurrent", 2000),
+                new XElement("MinImpedance", 400),
+                new XElement("MaxImpedance", 10000)),
+            new XElement("FileVersion", "1.0"),
+            new XElement("Author", "C-Gate stand-in"),
+            new XElement("Status", "Released"),
+            new XElement("ApprovalDate", StartTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)));
+
+        var lines = new List<(int, string)> { (343, "Begin XML Snippet") };
+        lines.AddRange(document.ToString().Split('\n').Select(l => (347, l.TrimEnd('\r'))));
+        lines.Add((344, "End XML Snippet"));
+        return lines;
+    }
+
+    /// <summary>
+    /// The PP values a unit type starts with, in the forms the property models read: Application (four application
+    /// bytes), per channel i (from 0) Ch{i}GroupAddress and Ch{i}AppIndexForGroupAddress, Ch{i}DimmerMode for
+    /// dimmers, CBusPowerSupplyControl, ClockGenEnable and Burden where the unit has them; a live unit also holds
+    /// its UnitName and SerialNumber.
+    /// </summary>
+    private static PpValues PpDefaults(string unittype, string serial, bool live)
+    {
+        var values = new PpValues();
+        var entry = Catalog.FirstOrDefault(c => c.UnitType.Equals(unittype, StringComparison.OrdinalIgnoreCase));
+        if (live)
+        {
+            values.Set("UnitName", "NEWUNIT");
+            var split = (serial ?? string.Empty).Split('.', 2);
+            var number = split.Length == 2 && long.TryParse(split[0], out var shop) && long.TryParse(split[1], out var part) ? (shop << 12) | part : 0;
+            values.Set("SerialNumber", string.Join(' ', Enumerable.Range(0, 4).Select(i => $"0x{(number >> (24 - 8 * i)) & 0xff:x}")));
+        }
+
+        if (entry == null) return values;
+        if (entry.Kind is UnitKind.Relay or UnitKind.Dimmer or UnitKind.Key) values.Set("Application", "0x38 0xff 0xff 0xff");
+        if (entry.Kind is UnitKind.Relay or UnitKind.Dimmer)
+        {
+            for (var i = 0; i < entry.Channels; i++)
+            {
+                values.Set($"Ch{i}GroupAddress", "0xff");
+                values.Set($"Ch{i}AppIndexForGroupAddress", "0 0");
+                if (entry.Kind == UnitKind.Dimmer) values.Set($"Ch{i}DimmerMode", "0");
+            }
+        }
+
+        if (entry.CurrentSupplied > 0) values.Set("CBusPowerSupplyControl", "0x1");
+        if (entry.HasClock) values.Set("ClockGenEnable", "0x0");
+        if (entry.HasBurden) values.Set("Burden", "0x0");
+        return values;
+    }
+
+    /// <summary>A database unit given its UnitType gets that type's PP values, if it has none yet.</summary>
+    private void SetUnitPp(Node unit, string unittype)
+    {
+        if (unit.Children.Any(c => c.Name == "PP")) return;
+        foreach (var (name, value) in PpDefaults(unittype, null, live: false).Items)
+        {
+            var pp = unit.Add(new Node("PP", NewOid()));
+            pp.Set("Name", name);
+            pp.Set("Value", value);
+        }
+    }
+
+    /// <summary>
+    /// CONVERTUNIT CONVERT 1 N/p/U UnitType CatalogNumber: the database unit becomes the other type; PP values both
+    /// types have are kept, the new type's others start at its defaults, and the old type's others go.
+    /// </summary>
+    private List<(int, string)> ConvertUnit(string[] t)
+    {
+        var unit = Unit(Arg(t, 3));
+        var entry = Catalog.FirstOrDefault(c => c.UnitType.Equals(Arg(t, 4), StringComparison.OrdinalIgnoreCase)) ?? throw NotFound("unit type " + t[4]);
+        var old = unit.Children.Where(c => c.Name == "PP").ToDictionary(c => c.Get("Name"), c => c.Get("Value"));
+        unit.Children.RemoveAll(c => c.Name == "PP");
+        unit.Set("UnitType", entry.UnitType);
+        unit.Set("CatalogNumber", t.Length > 5 ? Rest(t, 5) : entry.CatalogNumber);
+        unit.Set("FirmwareVersion", entry.Firmware);
+        SetUnitPp(unit, entry.UnitType);
+        foreach (var pp in unit.Children.Where(c => c.Name == "PP"))
+        {
+            if (old.TryGetValue(pp.Get("Name"), out var value)) pp.Set("Value", value);
+        }
+
+        return One(200, "OK: " + t[3]);
+    }
+}
