@@ -19,7 +19,7 @@ public sealed partial class CGateStandInServer
             "NAC_ROUTING_TABLE" => RoutingTable(project),
             _ => JsonNode.Parse(node.Get(attribute) ?? throw NotFound($"{target} {attribute}")),
         };
-        return One(346, value.ToJsonString());
+        return One(346, value.ToJsonString(new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping }));
     }
 
     /// <summary>Every group of the project, "N/A/G", with its network, application, group and level tags.</summary>

@@ -8,7 +8,7 @@ public sealed partial class CGateStandInServer
     private readonly Dictionary<string, PpLock> pplocks = new(StringComparer.OrdinalIgnoreCase);
     private readonly Dictionary<string, PpSession> ppsessions = new(StringComparer.OrdinalIgnoreCase);
 
-    private List<(int, string)> PpCommand(string sub, string[] t)
+    private List<(int, string)> PpCommand(string sub, string[] t, Connection connection)
     {
         switch (sub)
         {
@@ -26,7 +26,7 @@ public sealed partial class CGateStandInServer
                     if (pplocks.ContainsKey(name)) throw new CGateError(409, $"Lock {name} is already held.");
                     var holder = pplocks.FirstOrDefault(l => l.Value.Project == project && l.Value.Network == network && l.Value.Database == database).Key;
                     if (holder != null) throw new CGateError(409, $"{address} is locked by {holder}.");
-                    pplocks[name] = new PpLock(project, network, database);
+                    pplocks[name] = new PpLock(project, network, database, connection);
                     return One(200, $"OK: lock {name} {address}");
                 }
             case "UNLOCK":
@@ -133,7 +133,20 @@ public sealed partial class CGateStandInServer
         return values;
     }
 
-    private sealed record PpLock(Project Project, int Network, bool Database);
+    private sealed record PpLock(Project Project, int Network, bool Database, Connection Owner);
+
+    /// <summary>A client that goes away leaves no locks or sessions behind.</summary>
+    private void ReleasePp(Connection connection)
+    {
+        foreach (var name in pplocks.Where(l => l.Value.Owner == connection).Select(l => l.Key).ToList())
+        {
+            pplocks.Remove(name);
+            foreach (var session in ppsessions.Where(s => s.Value.Lock.Equals(name, StringComparison.OrdinalIgnoreCase)).Select(s => s.Key).ToList())
+            {
+                ppsessions.Remove(session);
+            }
+        }
+    }
 
     private sealed class PpSession(string lockname)
     {

@@ -17,8 +17,8 @@ namespace CGateStandIn;
 public static class Program
 {
     /// <summary>
-    /// --port N (default 20023) opens N, N+1, N+2; --live FILE loads live units (see AddLiveUnits). Each line typed
-    /// on standard input is a unit report (see UnitReports).
+    /// --port N (default 20023) opens N, N+1, N+2; --live FILE loads live units (see AddLiveUnits); --trace prints
+    /// every line received and sent. Each line typed on standard input is a unit report (see UnitReports).
     /// </summary>
     public static void Main(string[] args)
     {
@@ -31,6 +31,7 @@ public static class Program
         }
 
         using var server = new CGateStandInServer(port);
+        if (args.Contains("--trace")) server.Trace = Console.WriteLine;
         if (live != null) server.AddLiveUnits(File.ReadAllText(live));
         server.Start();
         Console.WriteLine($"C-Gate stand-in on 127.0.0.1: command {port}, event {port + 1}, status change {port + 2}. Ctrl+C stops it.");
@@ -71,6 +72,9 @@ public sealed partial class CGateStandInServer : IDisposable
     }
 
     public int CommandPort { get; }
+
+    /// <summary>When set, gets every command line received ("&gt; …") and every line sent back ("&lt; …").</summary>
+    public Action<string> Trace { get; set; }
 
     /// <summary>Raised once a client has confirmed SHUTDOWN; the listeners are stopped by then.</summary>
     public event EventHandler ShutDown;
@@ -186,6 +190,7 @@ public sealed partial class CGateStandInServer : IDisposable
                     var match = Regex.Match(line, @"^\s*(?:&\d+)?\s*(?:\[(\d+)\])?\s*(.*)$");
                     var text = match.Groups[2].Value.Trim();
                     if (text.Length == 0) continue;
+                    Trace?.Invoke("> " + line);
                     var commandid = match.Groups[1].Success ? match.Groups[1].Value : null;
                     var prefix = commandid != null ? $"[{commandid}] " : string.Empty;
 
@@ -243,11 +248,13 @@ public sealed partial class CGateStandInServer : IDisposable
         {
             connections.Remove(id);
             foreach (var running in connection.Running.Values) running.Cancel();
+            ReleasePp(connection);
         }
     }
 
-    private static void Write(Connection connection, string line)
+    private void Write(Connection connection, string line)
     {
+        Trace?.Invoke("< " + line);
         lock (connection.Writer) connection.Writer.WriteLine(line);
     }
 
@@ -357,7 +364,7 @@ public sealed partial class CGateStandInServer : IDisposable
         {
             case "APIVER":
                 // The command sets this stand-in answers, with their versions.
-                return new[] { ("1.0", "CommandApi"), ("1.0", "ProgrammingApi"), ("1.0", "DaliApi") }
+                return new[] { ("CommandApi", "1.0"), ("ProgrammingApi", "1.0"), ("DaliApi", "1.0") }
                     .Select(api => (138, sub == "DETAILS" ? $"{api.Item1}={api.Item2} LastChange=\"{StartTime:yyyy-MM-dd}\"" : $"{api.Item1}={api.Item2}")).ToList();
             case "NOOP":
                 return One(200, "OK.");
@@ -432,7 +439,7 @@ public sealed partial class CGateStandInServer : IDisposable
                     return One(200, "OK.");
                 }
             case "PP":
-                return PpCommand(sub, t);
+                return PpCommand(sub, t, context.Connection);
             case "DALI":
                 return DaliCommand(sub, t);
             case "STOP":

@@ -97,7 +97,7 @@ public sealed partial class CGateStandInServer
         int network = int.Parse(parts[1]), application = int.Parse(parts[2]);
         if (FindNetwork(project, network) == null) throw NotFound(t[2]);
         var type = Arg(t, 3).ToUpperInvariant();
-        int device = int.Parse(Arg(t, 10)), channel = int.Parse(Arg(t, 11));
+        int device = int.Parse(Arg(t, 9)), channel = int.Parse(Arg(t, 10));
         var report = errorreports.FirstOrDefault(r => r.Network == network && r.Application == application && r.Device == device && r.Channel == channel);
         switch (type)
         {
@@ -116,7 +116,7 @@ public sealed partial class CGateStandInServer
                     Category = int.Parse(Arg(t, 4)),
                     Acknowledged = Arg(t, 6) is "y" or "1",
                     Severity = int.Parse(Arg(t, 8)),
-                    DataByte2 = int.Parse(Arg(t, 12)),
+                    DataByte2 = int.Parse(Arg(t, 11)),
                 };
                 errorreports.Add(report);
                 break;
@@ -375,7 +375,6 @@ public sealed partial class CGateStandInServer
         var finals = units.ToDictionary(u => u, u => u.Address);
         foreach (var group in byaddress)
         {
-            steps.Add(new(120, $"Unravel: Unit at address {group.Key} left in place."));
             foreach (var unit in group.Skip(1))
             {
                 var serial = Display(unit.Serial);
@@ -393,6 +392,9 @@ public sealed partial class CGateStandInServer
                     unit.Pp.Set("UnitAddress", $"0x{target:x}");
                 }));
             }
+
+            // Reported after the moves: the program pairs each move with the result whose address it moves from.
+            steps.Add(new(120, $"Unravel: Unit at address {group.Key} left in place."));
         }
 
         steps.Add(new(120, "Unravel: Complete"));

@@ -142,6 +142,59 @@ public sealed class CGateTests : IDisposable
         Assert.Contains(get.Response, r => r.EndsWith("Level=128"));
         events.Disconnect();
     }
+
+    [Fact]
+    public async Task NetSyncReportsProgressUntilItsLastLineAndStopEndsItWith207()
+    {
+        server.AddLiveUnits(string.Join('\n', Enumerable.Range(1, 200).Select(a => $"254 {a} RELDN8A 5508RDN 100.{a} 2.1.0")));
+        await SendAsync(new ProjectNewCommand("Home"));
+        await SendAsync(new DBCreateNetCommand(254, "Main", "cni", "127.0.0.1:10001"));
+        await SendAsync(new NetOpenCommand("Home", 254));
+
+        // 120 progress lines leave the command running; only its last line (200) completes it.
+        var progress = new List<string>();
+        var sync = new NetSyncCommand("//Home/254", true, 2);
+        sync.CommandProgress += (_, e) => progress.Add(e.Response);
+        await SendAsync(sync);
+        Assert.Equal(CommandResult.Success, sync.Result);
+        Assert.Contains(progress, p => p.Contains("120-Net Sync: Unit count: 200"));
+        Assert.Contains(progress, p => p.Contains("120-Net Sync: address=17 type=RELDN8A version=2.1.0 serial=100.17 catalog=5508RDN"));
+
+        // STOP answers 207, and the command it stopped ends with 207 as a failure.
+        var stopped = new NetSyncCommand("//Home/254", true, 2) { CommandId = connection.NextCommandId };
+        var running = connection.SendCommandAsync(stopped);
+        await Task.Delay(200);
+        var stop = await SendAsync(new StopCommand(stopped.CommandId));
+        await running;
+        Assert.Equal(CommandResult.Success, stop.Result);
+        Assert.Equal(CommandResult.Failure, stopped.Result);
+        Assert.Equal(207, stopped.ErrorCode);
+    }
+
+    [Fact]
+    public async Task PpGetAnswersEachValueOnItsOwnLine()
+    {
+        server.AddLiveUnits("254 12 DIMDD4 5504D2D 1234.56 3.2.0");
+        await SendAsync(new ProjectNewCommand("Home"));
+        await SendAsync(new DBCreateNetCommand(254, "Main", "cni", "127.0.0.1:10001"));
+        await SendAsync(new NetOpenCommand("Home", 254));
+        Assert.Equal(CommandResult.Success, (await SendAsync(new PPLockCommand("L", "254"))).Result);
+        Assert.Equal(CommandResult.Success, (await SendAsync(new PPStartCommand("S", "L"))).Result);
+        Assert.Equal(CommandResult.Success, (await SendAsync(new PPLoadCommand("S", "//Home/p/254/12", true))).Result);
+        Assert.Equal(CommandResult.Success, (await SendAsync(new PPSetCommand("S", "Ch1GroupAddress", "0x7"))).Result);
+        Assert.Equal(CommandResult.Success, (await SendAsync(new PPSaveCommand("S", "//Home/254/p/12"))).Result);
+
+        var all = await SendAsync(new PPGetCommand("S", "*"));
+        Assert.Equal(CommandResult.Success, all.Result);
+        Assert.Contains("Ch1GroupAddress=0x7", all.Data);
+        Assert.True(all.Data.Count > 10);
+        Assert.Equal(all.Data.Count, all.Response.Count);
+
+        // A name the unit lacks is a failure with the server's code.
+        var missing = await SendAsync(new PPGetCommand("S", "NoSuchParameter"));
+        Assert.Equal(CommandResult.Failure, missing.Result);
+        Assert.Equal(401, missing.ErrorCode);
+    }
 }
 
 [CollectionDefinition(nameof(CGateStatusChangeTests), DisableParallelization = true)]
