@@ -13,7 +13,7 @@ public sealed partial class CGateStandInServer
 
     private sealed record CatalogUnit(
         string UnitType, string CatalogNumber, string Description, string Category, UnitKind Kind, int Channels,
-        int Impedance, int CurrentDrawn, int CurrentSupplied, bool HasClock, bool HasBurden, string Firmware, string Maker = "C-Bus");
+        int Impedance, int CurrentDrawn, int CurrentSupplied, bool HasClock, bool HasBurden, string Firmware, string Maker = "C-Bus", bool Hidden = false);
 
     private static readonly CatalogUnit[] Catalog =
     [
@@ -29,6 +29,7 @@ public sealed partial class CGateStandInServer
         new("PCINTU", "5500PCU", "DIN Rail USB PC Interface", "System - Interface", UnitKind.Interface, 0, 30000, 15, 0, true, true, "4.3.0"),
         new("PC_CNICD", "5500CN2", "DIN Rail Network Interface", "System - Interface", UnitKind.Interface, 0, 30000, 20, 0, true, true, "1.3.0"),
         new("BRIDGE2N", "5500NB", "Network Bridge, DIN rail", "System - Bridge", UnitKind.Bridge, 0, 30000, 20, 0, false, false, "4.1.0"),
+        new("BRIDGE2F", "5500NBF", "Network Bridge, far side (on the bridged network)", "System - Bridge", UnitKind.Bridge, 0, 30000, 20, 0, false, false, "4.1.0", Hidden: true),
         new("SYS_NAC", "5500NAC", "Network Automation Controller", "System - Controller", UnitKind.Controller, 0, 30000, 18, 0, false, false, "1.10.0"),
         new("SYS_DAL2", "5502DAL", "DALI-2 Gateway, 2 lines", "Output - DALI Gateway", UnitKind.Gateway, 2, 30000, 20, 0, false, false, "5.0.4"),
     ];
@@ -43,7 +44,7 @@ public sealed partial class CGateStandInServer
         static string Flag(bool b) => b ? "true" : "false";
         var document = new XElement("CBusUnits",
             new XElement("Units", Catalog.Select(c => new XElement("Unit",
-                new XElement("UnitTitle", $"Category={c.Category}"),
+                new XElement("UnitTitle", (c.Hidden ? "HideInCatalog=true;" : string.Empty) + $"Category={c.Category}"),
                 new XElement("Description", c.Description),
                 new XElement("CatalogNumber", c.CatalogNumber),
                 new XElement("AlternativeCatalogNumbers", string.Empty),

@@ -5,8 +5,9 @@
 // the project database), Units.cs (live units, scan, unravel, reports), Pp.cs (PP sessions), Catalog.cs (the unit
 // catalog), Controller.cs (controller tag lists), Dali.cs (DALI).
 // The unit catalog (Catalog.cs) holds these UnitTypes: RELDN4A, RELDN8A, RELDN16A (relays), DIMDD4, DIMDD8, DIMDN8
-// (dimmers), KEYB2A, KEYB4A, KEYB6A (key units), PCINTU (PC interface), PC_CNICD (network interface), BRIDGE2N
-// (network bridge), SYS_NAC (controller), SYS_DAL2 (DALI gateway).
+// (dimmers), KEYB2A, KEYB4A, KEYB6A (key units), PCINTU (PC interface), PC_CNICD (network interface), BRIDGE2N and
+// BRIDGE2F (network bridge: near side, and far side on the bridged network), SYS_NAC (controller), SYS_DAL2 (DALI
+// gateway).
 using System.Net;
 using System.Net.Sockets;
 using System.Text;

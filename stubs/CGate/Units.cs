@@ -202,9 +202,10 @@ public sealed partial class CGateStandInServer
     {
         var unit = LiveUnitAt(target);
         var values = UnitValues(unit);
+        // One value is answered under the name asked for ("type" or "Type"), all of them under their own names.
         var selected = parameter == "*"
             ? values
-            : values.Where(v => v.Key.Equals(parameter, StringComparison.OrdinalIgnoreCase)).Take(1).ToList();
+            : values.Where(v => v.Key.Equals(parameter, StringComparison.OrdinalIgnoreCase)).Take(1).Select(v => new KeyValuePair<string, string>(parameter, v.Value)).ToList();
         if (selected.Count == 0 && unit.Pp.Get(parameter) is { } pp) selected = [new(parameter, pp)];
         if (selected.Count == 0) throw NotFound($"{target} {parameter}");
         return selected.Select(v => (300, $"{target}: {v.Key}={v.Value}")).ToList();
@@ -341,10 +342,13 @@ public sealed partial class CGateStandInServer
         return null;
     }
 
-    /// <summary>NET SYNCNEW //P/p/N U: reads the one unit at U.</summary>
+    /// <summary>NET SYNCNEW //P/p/N U: reads the one unit at U into the network's model, unless it is there already.</summary>
     private List<(int, string)> NetSyncNew(string networktext, string address)
     {
+        var (_, network, unitaddress) = LiveAddress($"{networktext}/{address}");
+        if (!live.Any(u => u.Network == network && u.Address == unitaddress)) throw new CGateError(408, $"Unit at given address not found: {unitaddress}");
         var unit = LiveUnitAt($"{networktext}/{address}");
+        if (unit.Synced != null) throw new CGateError(408, $"Unit already in model: {unitaddress}");
         unit.Synced = DateTime.Now;
         return One(303, $"OK: address={unit.Address} type={unit.UnitType} version={unit.Firmware} serial={unit.Serial} catalog={unit.CatalogNumber}");
     }
