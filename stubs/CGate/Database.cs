@@ -340,20 +340,27 @@ public sealed partial class CGateStandInServer
 
     /// <summary>
     /// A path as C-Gate prints it: from the top element ("Project/Network[1]/Unit[2]"), or from the element a query
-    /// named by OID ("!1234/NACObject[1]"). Elements that stand once print without an index.
+    /// named by OID or by C-Bus address, as it was named ("!1234/NACObject[1]", "254/p/5/UnitType"). Elements that
+    /// stand once print without an index.
     /// </summary>
-    private static string Path(Node node, Node anchor = null)
+    private static string Path(Node node, Node anchor = null, string anchortext = null)
     {
-        if (node == anchor) return "!" + node.Oid;
+        if (node == anchor) return anchortext;
         if (node.Parent == null) return node.Name;
         var step = SingleElements.Contains(node.Name)
             ? node.Name
             : $"{node.Name}[{node.Parent.Children.Where(c => c.Name == node.Name).ToList().IndexOf(node) + 1}]";
-        return $"{Path(node.Parent, anchor)}/{step}";
+        return $"{Path(node.Parent, anchor, anchortext)}/{step}";
     }
 
-    /// <summary>What a database path names: nodes, and the attribute when the last step names one.</summary>
-    private sealed record Target(Project Project, List<Node> Nodes, string Attribute, Node Anchor);
+    /// <summary>
+    /// What a database path names: nodes, the attribute when the last step names one, and the element the path
+    /// started from when it named one by OID or C-Bus address (answers print from there).
+    /// </summary>
+    private sealed record Target(Project Project, List<Node> Nodes, string Attribute, Node Anchor, string AnchorText)
+    {
+        public string PathOf(Node node) => Path(node, Anchor, AnchorText);
+    }
 
     /// <summary>
     /// "//P/Project/Network[Address=254]/Unit[*]/TagName", "//P/Installation/InstallationDetail/Owner",
@@ -377,6 +384,8 @@ public sealed partial class CGateStandInServer
         }
 
         var steps = Regex.Matches(path, @"[^/\[]+(?:\[[^\]]*\])?").Select(m => m.Value).ToList();
+        string anchortext = null;
+        var anchorstep = -1;
         if (steps.Count > 0 && int.TryParse(steps[0], out _))
         {
             string[] names = steps.Count > 2 && steps[1].Equals("p", StringComparison.OrdinalIgnoreCase)
@@ -389,6 +398,8 @@ public sealed partial class CGateStandInServer
                 if (names[level] != null) mapped.Add($"{names[level]}[Address={steps[level]}]");
             }
 
+            anchortext = string.Join('/', steps.Take(level));
+            anchorstep = mapped.Count - 1;
             steps = mapped.Concat(steps.Skip(level)).ToList();
         }
 
@@ -399,6 +410,7 @@ public sealed partial class CGateStandInServer
         {
             var oid = steps[0][1..];
             anchor = project.Root.Descendants().Concat(project.Installation.Descendants()).FirstOrDefault(n => n.Oid == oid) ?? throw NotFound(text);
+            anchortext = steps[0];
             nodes = [anchor];
         }
         else if (Step(steps[0]).name.Equals("Project", StringComparison.OrdinalIgnoreCase))
@@ -422,13 +434,18 @@ public sealed partial class CGateStandInServer
                 .Where((c, index) => Matches(c, index, predicate))).ToList();
             if (children.Count == 0 && i == steps.Count - 1 && predicate == null)
             {
-                return new Target(project, nodes, name, anchor);
+                return new Target(project, nodes, name, anchor, anchortext);
             }
 
             nodes = children;
+            if (i == anchorstep)
+            {
+                if (nodes.Count != 1) throw NotFound(text);
+                anchor = nodes[0];
+            }
         }
 
-        return new Target(project, nodes, null, anchor);
+        return new Target(project, nodes, null, anchor, anchortext);
     }
 
     private static (string name, string predicate) Step(string step)
@@ -457,13 +474,13 @@ public sealed partial class CGateStandInServer
             if (target.Attribute != null)
             {
                 var attribute = node.Attributes.FirstOrDefault(a => a.Key.Equals(target.Attribute, StringComparison.OrdinalIgnoreCase));
-                if (attribute.Key != null) lines.Add((342, $"{Path(node, target.Anchor)}/{attribute.Key}={attribute.Value}"));
+                if (attribute.Key != null) lines.Add((342, $"{target.PathOf(node)}/{attribute.Key}={attribute.Value}"));
             }
             else
             {
                 foreach (var descendant in node.Descendants())
                 {
-                    var path = Path(descendant, target.Anchor);
+                    var path = target.PathOf(descendant);
                     lines.AddRange(descendant.OrderedAttributes().Select(a => (342, $"{path}/{a.Key}={a.Value}")));
                 }
             }
