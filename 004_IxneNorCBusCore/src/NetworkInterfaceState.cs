@@ -19,7 +19,6 @@ namespace IxneNor.CBus.Core
         NotAccessible,
         Error,
         Available,
-        Initialised,
         Failed,
         Unconfigured
     }

@@ -93,7 +93,7 @@ namespace IxneNor.CBus.Commission.Services
                     {
                         var channelMapping = channelMappings[i];
                         var (ObjectId, ShortAddress) = channelMapping;
-                        await CGate.SendDaliSetCommandAsync(sessionid, $"{oidsPath}/daliOid ", $"{channelMapping.Item1}");
+                        await CGate.SendDaliSetCommandAsync(sessionid, $"{oidsPath}/daliOid", $"{channelMapping.Item1}");
                         await CGate.SendDaliSetCommandAsync(sessionid, $"{oidsPath}/shortAddress", $"{channelMapping.Item2}");
                     }
 

@@ -177,6 +177,21 @@ namespace IxneNor.CBus.Commission.ViewModels
 
         #region UnIdentify
 
+        // Another version of ExecuteStopIdentifyAsync; the one built is in DaliLineViewModel.8.cs.
+#if OTHER_VERSION
+        public async Task ExecuteStopIdentifyAsync()
+        {
+            this.Log.Trace("Entered (ExecuteStopIdentifyAsync)");
+
+            await Observable.Start(async () =>
+            {
+                var a = await this.cgateservice.SendDaliIdentifyCommand(networkaddress, deviceaddress, linenumber, 255, 255, 5);
+                return;
+            });
+
+            this.Log.Trace("Exited (ExecuteStopIdentifyAsync)");
+        }
+#endif
 
         #endregion
 

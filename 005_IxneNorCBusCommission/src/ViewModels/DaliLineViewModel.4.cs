@@ -190,8 +190,8 @@ namespace IxneNor.CBus.Commission.ViewModels
 
         /// <summary>
         /// Maps interface state and scan state to one status. Scan state only counts once the
-        /// interface is Initialised. A missing network reads as Closed. A missing live line reads
-        /// as Start, giving Open. Failed and unknown states give Closed.
+        /// interface is OPEN; a completed scan reads as Scanned. A missing network reads as Closed.
+        /// A missing live line reads as None, giving Open. Failed and unknown states give Closed.
         /// </summary>
         private NetworkStatusEnum GetNetworkSyncStatus()
         {
@@ -207,11 +207,11 @@ namespace IxneNor.CBus.Commission.ViewModels
                     NetworkInterfaceState.OPENING => NetworkStatusEnum.Opening,
                     NetworkInterfaceState.Accessible => NetworkStatusEnum.Access,
                     NetworkInterfaceState.NotAccessible => NetworkStatusEnum.NotAccess,
-                    NetworkInterfaceState.Initialised => scanstatus switch
+                    NetworkInterfaceState.OPEN => scanstatus switch
                     {
                         NetworkScanStatus.None => NetworkStatusEnum.Open,
                         NetworkScanStatus.InProgress => NetworkStatusEnum.Scanning,
-                        NetworkScanStatus.Cancelling => NetworkStatusEnum.Scanned,
+                        NetworkScanStatus.Completed => NetworkStatusEnum.Scanned,
                         _ => NetworkStatusEnum.Open
                     },
                     NetworkInterfaceState.Failed => NetworkStatusEnum.Closed,

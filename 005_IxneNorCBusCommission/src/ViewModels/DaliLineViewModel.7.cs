@@ -129,7 +129,69 @@ namespace IxneNor.CBus.Commission.ViewModels
         /// </summary>
         public ReactiveCommand<Unit, Unit> NetworkProperties { get; private set; }
 
+        // Other versions of ExecuteRefreshAsync and ExecuteRefreshDaliLiveNetworkOnlyAsync; the ones built are in DaliLineViewModel.12.cs.
+#if OTHER_VERSION
+        /// <summary>
+        /// Execute refresh data from <see cref="LiveDaliNetwork"/>.
+        /// </summary>
+        private async Task ExecuteRefreshAsync()
+        {
+            Log.Trace("Entered (DaliLineViewModel.ExecuteRefreshAsync)");
+            try
+            {
+                Log.Trace($"Refreshing (DaliLineViewModel) network device objects for address=[{networkaddress}]");
+                // Errors inside the network-only refresh are already caught there. This catch
+                // covers anything thrown by its final dialog step.
+                await ExecuteRefreshDaliLiveNetworkOnlyAsync();
+            }
+            catch (Exception ex) when (IsHandleableException(ex))
+            {
+                Log.Error("Exception in (DaliLineViewModel.ExecuteRefreshAsync)", ex);
+            }
+            finally
+            {
+                Log.Trace("Exited (DaliLineViewModel.ExecuteRefreshAsync)");
+            }
+        }
 
+        /// <summary>
+        /// Refresh only the Dali network part of the view.
+        /// </summary>
+        private async Task ExecuteRefreshDaliLiveNetworkOnlyAsync()
+        {
+            Log.Trace($"Entered (DaliNetworkViewModel) network device objects for address=[{networkaddress}]");
+
+            try
+            {
+                // ConfigureAwait(false) means the profile refresh and the error dialog below may
+                // run on a thread-pool thread, not the UI thread.
+                await Task.Run(() => livenetworkservice.GetDaliNetworkContent(networkaddress)).ConfigureAwait(false);
+
+                // Gets the network end point ViewModel targeting the current network
+                NetworkViewModel network_viewmodel = App.ViewModels.Where((m) => m.GetType() == typeof(NetworkViewModel) && ((NetworkViewModel)m).NetworkAddress == networkaddress)?.FirstOrDefault() as NetworkViewModel;
+                // Only the first NetworkViewModel with the same network address is re-initialised.
+                // If there is none, this step is skipped.
+                network_viewmodel?.InitializeProfile(liveNetwork: LiveDaliNetwork);
+            }
+            catch (Exception ex) when (IsHandleableException(ex))
+            {
+                Log.Error("Exception in (DaliNetworkViewModel.ExecuteRefreshNetworkAsync)", ex);
+            }
+            finally
+            {
+                Log.Trace("Exited (DaliNetworkViewModel.ExecuteRefreshNetworkAsync)");
+            }
+
+            // Still throwing 'Refresh Dali Network Failed' message if the LDN has Errors at HEAD_END level
+            if (LiveDaliNetwork.Errors != null && LiveDaliNetwork.Errors.Any(e => e.ErrorLayer == ErrorLayer.HEAD_END))
+            {
+                Log.Error("network error refreshing dali");
+                // If no "DialogMessageBoxStyle" entry exists, FirstOrDefault yields a default
+                // pair, and Style is left as its Value.
+                await dialogservice.ShowErrorDialogAsync(Common.Error, Networks.Error_RefreshDaliNetwork, new DialogOptions() { Style = this.dialogstyles.Where(x => x.Key == "DialogMessageBoxStyle").FirstOrDefault().Value });
+            }
+        }
+#endif
 
         private async Task ExecuteDeployAllAsync()
         {
@@ -326,7 +388,81 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Trace("Exited (ExecuteDeploySelectedDevicesAsync)");
         }
 
+        // Other versions of ExecuteIdentifyAsync and ExecuteStopIdentifyAsync; the ones built are in DaliLineViewModel.11.cs and
+        // DaliLineViewModel.8.cs.
+#if OTHER_VERSION
+        /// <summary>
+        /// Requests blinking device symbols in C-Bus Toolkit.
+        /// </summary>
+        private async Task ExecuteIdentifyAsync()
+        {
+            Log.Trace("Entered (DaliLineViewModel.ExecuteIdentifyAsync)");
+            try
+            {
+                // Every project channel needs a distinct, non-null DeviceIndex. A null key or a
+                // repeated index throws inside the try, and the user then sees the generic
+                // identify error.
+                Dictionary<int, DaliDeviceRowModel> deviceIndexDict = ProjectChannelsList.ToDictionary(k => k.DeviceIndex).ToDictionary(k => k.Key.Value, v => v.Value);
 
+                //Do not call RunTaskRequestIdentifyIdentifyAsync if this deviceindex is not on the network otherwise you will get a refresh from the backend.
+                foreach (DaliNetworkDeviceRowModel item in CheckableNetworkDevices.Items)
+                {
+                    // The channel index sent comes from the network row, not the project row.
+                    // Project channels with no network row are never identified.
+                    if (deviceIndexDict.TryGetValue(item.DaliDeviceIndex, out DaliDeviceRowModel row))
+                    {
+                        if (row.IsChecked)
+                            await deviceservice.RunTaskRequestIdentifyIdentifyAsync(networkaddress, deviceaddress, linenumber, item.DaliDeviceIndex, item.DaliChannelIndex, true);
+                    }
+                }
+
+                // With nothing checked, the loop above sends nothing, and this dialog tells the
+                // user why.
+                if (CheckedProjectChannelsCount == 0)
+                {
+                    await dialogservice.ShowErrorDialogAsync(Language.CGate.Error_Dali_Identify, Language.CGate.Error_Dali_Identify_NoDevicesSelected, new DialogOptions() { Style = this.dialogstyles.Where(x => x.Key == "DialogMessageBoxStyle").FirstOrDefault().Value });
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Failed to identify");
+                await dialogservice.ShowErrorDialogAsync(Language.CGate.Error_Dali_Identify, Language.CGate.Error_Dali_Identify, new DialogOptions() { Style = this.dialogstyles.Where(x => x.Key == "DialogMessageBoxStyle").FirstOrDefault().Value });
+            }
+            finally
+            {
+                Log.Trace("Exited (DaliLineViewModel.ExecuteIdentifyAsync)");
+            }
+        }
+
+        /// <summary>
+        /// Request to stop all DALI device identification in GQ0610
+        /// </summary>
+        private async Task ExecuteStopIdentifyAsync()
+        {
+            Log.Trace("Entered (DaliLineViewModel.ExecuteStopIdentifyAsync)");
+            try
+            {
+                //Do not call StopRunTaskRequestIdentifyIdentifyAsync if this deviceindex is not on the network otherwise you will get a refresh from the backend.
+                foreach (DaliDeviceRowModel device in ProjectChannelsList.Where(d => d.IsChecked))
+                {
+                    // Only checked channels whose device index appears on the network are stopped.
+                    // A null DeviceIndex or ChannelIndex throws on the cast and shows the identify
+                    // error.
+                    if (NetworkDevices.Any(n => n.DaliDeviceIndex == device.DeviceIndex))
+                        await deviceservice.StopRunTaskRequestIdentifyIdentifyAsync(networkaddress, deviceaddress, linenumber, (int)device.DeviceIndex, (int)device.ChannelIndex, true);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Failed to stop identifying");
+                await dialogservice.ShowErrorDialogAsync(Language.CGate.Error_Dali_Identify, Language.CGate.Error_Dali_Identify, new DialogOptions() { Style = this.dialogstyles.Where(x => x.Key == "DialogMessageBoxStyle").FirstOrDefault().Value });
+            }
+            finally
+            {
+                Log.Trace("Exited (DaliLineViewModel.ExecuteStopIdentifyAsync)");
+            }
+        }
+#endif
 
         /// <summary>
         /// Is called when the Auto Identify button is clicked.
@@ -346,7 +482,81 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Trace("Exited (ExecuteToggleAutoIdentifyAsync)");
         }
 
+        // Other versions of ExecuteReconcileAsync and ExecuteUnReconcileAsync; the ones built are in
+        // DaliLineViewModel.CommandBindings.cs and DaliLineViewModel.12.cs.
+#if OTHER_VERSION
+        /// <summary>
+        /// Requests reconcile project device with network device in C-Bus Toolkit.
+        /// </summary>
+        private async Task ExecuteReconcileAsync()
+        {
+            Log.Trace("Entered (DaliLineViewModel.ExecuteReconcileAsync)");
+            try
+            {
+                int checkedObjectId;
 
+                string projectName = this.projectservice.CurrentProject.Name;
+                int checkedShortAddress = CheckableNetworkDevices.SingleItem.ShortAddress;
+
+                // A non-numeric ObjectId becomes -1 so the lookup below can still run.
+                if (!int.TryParse(CheckableNetworkDevices.SingleItem.ObjectId, out checkedObjectId))
+                {
+                    checkedObjectId = -1;
+                }
+
+                // SingleOrDefault throws if more than one checked channel matches. That lands in
+                // the catch and shows the generic reconcile error, not the no-mapping message. A
+                // non-numeric network ObjectId was turned into -1 above, so it only matches
+                // project rows whose ObjectId is -1.
+                DaliDeviceRowModel checkedChannel = ProjectChannelsList.SingleOrDefault(x => x.IsChecked && x.ShortAddress == checkedShortAddress && x.ObjectId == checkedObjectId);
+
+                if (checkedChannel == null)
+                {
+                    Log.Error("network reconcile failed since checked device or matching project mapped device not found.");
+                    await dialogservice.ShowErrorDialogAsync(Language.CGate.Error_Dali_Reconcile, Language.CGate.Error_Dali_Reconcile_NoMappingAvailable, new DialogOptions() { Style = this.dialogstyles.Where(x => x.Key == "DialogMessageBoxStyle").FirstOrDefault().Value });
+                    return;
+                }
+
+                int deviceIndex = (int)checkedChannel.DeviceIndex;
+                int channelIndex = (int)checkedChannel.ChannelIndex;
+
+                await deviceservice.ReconcileDaliDevice(networkaddress, deviceaddress, linenumber, deviceIndex, channelIndex, checkedShortAddress, true);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Failed to reconcile");
+                await dialogservice.ShowErrorDialogAsync(Language.CGate.Error_Dali_Reconcile, Language.CGate.Error_Dali_Reconcile, new DialogOptions() { Style = this.dialogstyles.Where(x => x.Key == "DialogMessageBoxStyle").FirstOrDefault().Value });
+            }
+            finally
+            {
+                Log.Trace("Exited (DaliLineViewModel.ExecuteReconcileAsync)");
+            }
+        }
+
+        /// <summary>
+        /// Requests unreconcile project device with network device in C-Bus Toolkit.
+        /// </summary>
+        private async Task ExecuteUnReconcileAsync()
+        {
+            Log.Trace("Entered ExecuteUnReconcileAsync");
+            try
+            {
+                // Only the first checked project channel is unreconciled, even when several are
+                // checked. With none checked, First throws and the unreconcile error dialog is
+                // shown.
+                await deviceservice.UnReconcileDaliDevice(networkaddress, deviceaddress, linenumber, this.ProjectChannelsList.Where(x => x.IsChecked).Select(x => x.DeviceIndex).First(), this.ProjectChannelsList.Where(x => x.IsChecked).Select(x => x.ChannelIndex).First(), true);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Failed to unreconcile");
+                await dialogservice.ShowErrorDialogAsync(Language.CGate.Error_Dali_UnReconcile, Language.CGate.Error_Dali_UnReconcile, new DialogOptions() { Style = this.dialogstyles.Where(x => x.Key == "DialogMessageBoxStyle").FirstOrDefault().Value });
+            }
+            finally
+            {
+                Log.Trace("Exited ExecuteUnReconcileAsync");
+            }
+        }
+#endif
 
         /// <summary>
         /// Requests unreconcile project device with network device in C-Bus Toolkit.
@@ -405,6 +615,56 @@ namespace IxneNor.CBus.Commission.ViewModels
             }
         }
 
+        // Another version of ExecuteFiftyFiftyTransactionAsync; the one built is in DaliLineViewModel.11.cs.
+#if OTHER_VERSION
+        /// <summary>
+        /// Requests trigger fifty fifty transaction in C-Bus Toolkit.
+        /// </summary>
+        private async Task ExecuteFiftyFiftyTransactionAsync()
+        {
+            Log.Trace("Entered (DaliLineViewModel.ExecuteFiftyFiftyTransactionAsync)");
+            try
+            {
+                // exclude initial selections of devices with channel/display combinations but no gear attached, and vice-versa.
+                var projectDevice = ProjectChannelsList.Where(x => x.IsChecked).ToList().Where(d => AllowedFiftyFiftyProjectDeviceTypes(d.DeviceTypes));
+
+                // Note, you don't want to select more devices than the light streaming or Status Collection mechanism can have for a reliable transaction
+
+                if (projectDevice != null && NetworkDevices.Count > 0)
+                {
+                    Log.Trace("ExecuteFiftyFiftyOnAddress");
+
+                    foreach (var item in projectDevice)
+                    {
+                        // Fifty-fifty used to check against each short address, but via a ccl token.
+                        await deviceservice.RunTaskRequestFiftyFiftyOnShortAddressAsync(networkaddress, deviceaddress, linenumber, (int)item.ShortAddress, true);
+
+                        // Each device gets a 100 ms gap between on and off, then 200 ms before the
+                        // next one. Ten devices therefore take at least 3 s on top of the call
+                        // times.
+                        await Task.Delay(100);
+
+                        await deviceservice.RunTaskRequestFiftyFiftyOffShortAddressAsync(networkaddress, deviceaddress, linenumber, (int)item.ShortAddress, true);
+
+                        await Task.Delay(200);
+                    }
+                }
+                else
+                {
+                    await dialogservice.ShowErrorDialogAsync(Language.CGate.Error_Dali_FiftyFifty, Language.CGate.Error_Dali_FiftyFifty, new DialogOptions() { Style = this.dialogstyles.Where(x => x.Key == "DialogMessageBoxStyle").FirstOrDefault().Value });
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Failed to trigger Fifty Fifty transaction");
+                await dialogservice.ShowErrorDialogAsync(Language.CGate.Error_Dali_FiftyFifty, Language.CGate.Error_Dali_FiftyFifty, new DialogOptions() { Style = this.dialogstyles.Where(x => x.Key == "DialogMessageBoxStyle").FirstOrDefault().Value });
+            }
+            finally
+            {
+                Log.Trace("Exited (DaliLineViewModel.ExecuteFiftyFiftyTransactionAsync)");
+            }
+        }
+#endif
 
         private static bool AllowedFiftyFiftyProjectDeviceTypes(string projectDeviceTypes)
         {
@@ -479,6 +739,116 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Trace("Exited ExecuteOpenCloseNetwork");
         }
 
+        // Another version of ExecuteOpenNetworkAndScanType; the one built is in DaliLineViewModel.CommandBindings.cs.
+#if OTHER_VERSION
+        private async Task ExecuteOpenNetworkAndScanType(Func<Task> scanTypeFunc, CancellationToken ct)
+        {
+            Log.Trace("Entered ExecuteOpenNetworkAndScanType");
+            // Clearing the old error first keeps it from being shown against the new scan.
+            LiveDaliNetwork? daliNetwork = livenetworkservice.LookupLiveDaliNetwork(networkaddress, deviceaddress, linenumber);
+            if (daliNetwork != null)
+            {
+                daliNetwork.ErrorMessage = string.Empty;
+                daliNetwork.ErrorCode = 0;
+            }
+
+            try
+            {
+                NetworkViewModel? network_viewmodel = App.ViewModels.Where((m) => m.GetType() == typeof(NetworkViewModel) && ((NetworkViewModel)m).NetworkAddress == networkaddress)?.FirstOrDefault() as NetworkViewModel;
+                // A scan already flagged as running on the matching NetworkViewModel blocks a
+                // second one. The network is not touched in that case.
+                if (network_viewmodel?.LiveNetwork != null && network_viewmodel.LiveNetwork.IsScanRunning)
+                {
+                    await dialogservice.ShowErrorDialogAsync(Common.Error, Networks.Error_Dali_NetworkScan, new DialogOptions() { Style = dialogstyles.Where(x => x.Key == "DialogMessageBoxStyle").FirstOrDefault().Value });
+
+                    Log.Trace("ExecuteOpenNetworkAndScanType - scan is already running");
+
+                    return;
+                }
+
+                if (NetworkStatus > NetworkStatusEnum.Disconnected)
+                {
+                    Log.Trace("ExecuteOpenNetworkAndScanType network not disconnected");
+                    // A connection that is only Scanning is closed, cleared and reopened, so the
+                    // new scan starts without the old one. Any other connected state is reused as
+                    // it is.
+                    if (NetworkStatus == NetworkStatusEnum.Scanning)
+                    {
+                        await networkservice.CloseNetworkAsync(networkaddress);
+                        livenetworkservice.ClearNetwork(networkaddress);
+                        await networkservice.OpenNetworkAsync(networkaddress);
+                    }
+                }
+                else
+                {
+                    await networkservice.OpenNetworkAsync(networkaddress);
+                }
+
+                if (network_viewmodel?.LiveNetwork != null)
+                {
+                    network_viewmodel.LiveNetwork.IsScanRunning = true;
+                }
+
+                Log.Trace("ExecuteOpenNetworkAndScanType scanSchedulerQ.Start");
+
+                StartDaliNetworkScanProgressArgs progressArgs = new();
+                progressArgs.network = networkaddress;
+                progressArgs.timeout = 800;
+                progressArgs.maxshortaddressbroadcastcount = 2;
+
+                bool ignoreIdentifyResult = false;
+                if (this.dialogservice != null)
+                {
+                    // ask if we should eliminate identify commands
+                    MessageBoxModel settings = new()
+                    {
+                        Text = DaliAddressScan.IdentifyIgnore,
+                        Button = MessageBoxButton.YesNoCancel,
+                        Icon = MessageBoxImage.Warning,
+                        DefaultResult = System.Windows.MessageBoxResult.Yes
+                    };
+
+                    System.Windows.MessageBoxResult defaultResult = await this.dialogservice.ShowMessageBoxAsync("", settings, new DialogOptions() { Style = this.dialogstyles.Where(x => x.Key == "DialogMessageBoxStyle").FirstOrDefault().Value });
+                    switch (defaultResult)
+                    {
+                        case System.Windows.MessageBoxResult.Yes:
+                            ignoreIdentifyResult = true;
+                            break;
+                        case System.Windows.MessageBoxResult.No:
+                            ignoreIdentifyResult = false;
+                            break;
+                        // Cancel, or closing the box, is treated the same as Yes; the scan still
+                        // goes ahead.
+                        default:
+                            ignoreIdentifyResult = true;
+                            break;
+                    }
+                }
+
+                progressArgs.ignoreidentifyresult = ignoreIdentifyResult;
+
+                progressArgs.progressLabel = "1";
+                progressArgs.LiveDaliNetwork = ((LiveDaliNetwork)LiveDaliNetwork);
+
+                // Cancellation is checked only once, after the prompt. The scan function itself
+                // does not receive the token.
+                if (ct.IsCancellationRequested)
+                {
+                    Log.Trace("Packetdump - Cancellation of network devices scan");
+                    return;
+                }
+
+                // ConfigureAwait(false) lets the rest of this method continue on a thread-pool
+                // thread.
+                await scanTypeFunc().ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Exception in ExecuteOpenNetworkAndScanType", ex);
+            }
+            Log.Trace("Exited ExecuteOpenNetworkAndScanType");
+        }
+#endif
 
         /// <summary>
         /// Requests quick scan network in C-Bus Toolkit.
@@ -533,6 +903,30 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Trace("Exited (ExecuteRefreshStatusInfoScanAsync)");
         }
 
+        // Another version of ExecuteFullScanAsync; the one built is in DaliLineViewModel.8.cs.
+#if OTHER_VERSION
+        /// <summary>
+        /// Requests full scan network in C-Bus Toolkit.
+        /// </summary>
+        private async Task ExecuteFullScanAsync(CancellationToken ct)
+        {
+            Log.Trace("Entered (ExecuteFullScanAsync)");
+            await ExecuteOpenNetworkAndScanType(async () =>
+            {
+                // query for specific short addresses that are missing or conflicting FIRST.
+                await livenetworkservice.StartDaliNetworkSpecificAddressScan(networkaddress, deviceaddress, linenumber, LiveDaliNetwork.Name,
+                LiveDaliNetwork.NetworkDevices.Where(n => n.IsConflicting == true || n.IsMissing == true).Select(p => p.ShortAddress).ToArray());
+
+                // Force complete rescan after Starting with selected addresses
+                LiveDaliNetwork.DeviceCount = 0;
+
+                // regular full scan
+                await livenetworkservice.StartDaliNetworkFullScan(networkaddress, deviceaddress, linenumber);
+            }, ct);
+            Log.Trace("Exited (ExecuteFullScanAsync)");
+        }
+
+#endif
         /// <summary>
         /// Requests quick refresh network in C-Bus Toolkit.
         /// </summary>
@@ -547,5 +941,30 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Trace("Exited (ExecuteQuickRefreshAsync)");
         }
 
+        // Another version of ExecuteResetAllAsync; the one built is in DaliLineViewModel.12.cs.
+#if OTHER_VERSION
+        /// <summary>
+        /// Reset all devices available on the DALI Line
+        /// </summary>
+        private async Task ExecuteResetAllAsync(CancellationToken ct)
+        {
+            Log.Trace("Entered (DaliLineViewModel.ExecuteResetAllAsync)");
+            try
+            {
+                // If the reset throws, the quick refresh is skipped. Otherwise the refresh follows
+                // with the same token and repeats the ignore-identify prompt.
+                await deviceservice.ResetAllDaliDevicesOnNetwork(networkaddress, deviceaddress, linenumber);
+                await ExecuteQuickRefreshAsync(ct);
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Exception in ExecuteResetAllAsync", ex);
+            }
+            finally
+            {
+                Log.Trace("Exit (DaliLineViewModel.ExecuteResetAllAsync)");
+            }
+        }
+#endif
     }
 }

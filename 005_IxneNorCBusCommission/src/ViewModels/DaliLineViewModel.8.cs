@@ -101,7 +101,95 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Trace("Exited (ExecuteDiscoverFaultsAsync)");
         }
 
+        // Other versions of ExecuteProjectDeviceReaddressOneAsync and ExecuteNetworkDeviceReaddressOneAsync; the ones built are in
+        // DaliLineViewModel.CommandBindings.cs.
+#if OTHER_VERSION
+        /// <summary>
+        /// Readdress one project device with an address
+        /// </summary>
+        /// <param name="ct">Cancellation token</param>
+        /// <returns>Nothing</returns>
+        private async Task ExecuteProjectDeviceReaddressOneAsync(CancellationToken ct)
+        {
+            Log.Trace("Entered (ExecuteProjectDeviceReaddressOneAsync)");
 
+            // see if we have a short address set up
+            if (!Address.ShortAddress.HasValue || Address.ShortAddress.Value < 0 || Address.ShortAddress.Value  >= 64)
+            {
+                Log.Error("ExecuteProjectDeviceReaddressOneAsync has no short address to set");
+                return;
+            }
+
+            var shortAddress = Address.ShortAddress.Value;
+
+            // setting the project short address can change the network device in the list, so grab it now
+            var selectedProjectDevice = CheckableProjectDevices.SingleItem;
+            // Captured before the project selection moves, because that move can change which item
+            // SingleItem returns.
+            var oldShortAddress = selectedProjectDevice.ShortAddress;
+
+            // setting the project short address may change the selected item index, and the panel won't render the indexed item if we do this before the capture
+            await DaliWorkspaceService.TrySetSingleReconciledProjectChannelByShortAddress(shortAddress);
+            
+
+            // check to see if we can readdress one of our project devices
+            var projectDevice = ProjectChannelsList
+                .FirstOrDefault(x => x.ShortAddress.HasValue 
+                                     && x.ShortAddress.Value.Equals(oldShortAddress)
+                                     && x.ExistsOnNetwork.EqualsOrdinal("Reconciled"));
+            // Only a reconciled project channel at the old address is readdressed. Otherwise
+            // nothing is sent to the line, but the network selection below still moves to the new
+            // address.
+            if (projectDevice != null)
+            {
+                await ExecuteNetworkDeviceReaddressOneAsync_ReconciledProjectDevice(oldShortAddress.Value, shortAddress);
+            }
+            else
+            {
+                Log.Error("ExecuteProjectDeviceReaddressOneAsync can't locate the selected project device on the network");
+            }
+
+            // The selection follows the device to its new address, so the panel shows the
+            // readdressed item.
+            DaliWorkspaceService.TrySetSingleNetworkDeviceByShortAddress(shortAddress);
+
+            Log.Trace("Exited (ExecuteProjectDeviceReaddressOneAsync)");
+        }
+
+        /// <summary>
+        /// Readdress one network device on the scanned line with an address. If the network device is reconciled the project assets will be updated
+        /// </summary>
+        /// <param name="ct">Cancellation token</param>
+        /// <returns>Nothing</returns>
+        private async Task ExecuteNetworkDeviceReaddressOneAsync(CancellationToken ct)
+        {
+            Log.Trace("Entered (ExecuteNetworkDeviceReaddressOneAsync)");
+
+            // see if we have a short address set up
+            if (!Address.ShortAddress.HasValue || Address.ShortAddress.Value < 0 || Address.ShortAddress.Value >= 64)
+            {
+                Log.Error("ExecuteNetworkDeviceReaddressOneAsync has no short address to set");
+                return;
+            }
+
+            var shortAddress = Address.ShortAddress.Value;
+
+            // setting the network short address can change the project assets in the list, so grab it now
+            var selectedNetworkDevice = CheckableNetworkDevices.SelectedItems.Count == 1 ? CheckableNetworkDevices.SelectedItems[0] : null;
+            // This is null unless exactly one network device is selected.
+            var oldShortAddress = selectedNetworkDevice?.ShortAddress;
+
+            // setting the network short address may change the selected item index, and the panel won't render the indexed item if we do this before the capture
+            DaliWorkspaceService.TrySetSingleReconciledProjectChannelByShortAddress(shortAddress);
+
+            // readdress the device
+            await ExecuteNetworkDeviceReaddressOneAsync_ReconciledProjectDevice(oldShortAddress.Value, shortAddress);
+
+            DaliWorkspaceService.TrySetSingleNetworkDeviceByShortAddress(shortAddress);
+
+            Log.Trace("Exited (ExecuteNetworkDeviceReaddressOneAsync))");
+        }
+#endif
 
         /// <summary>
         /// Readdress one network device on the scanned line with an address. The network device must be reconciled in the project
@@ -195,6 +283,75 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Trace("Exited (ExecuteNetworkDeviceResetAddressAsync)");
         }
 
+        // Another version of ExecuteNetworkDeviceReplaceAsync; the one built is in DaliLineViewModel.CommandBindings.cs.
+#if OTHER_VERSION
+        /// <summary>
+        /// Replace one project device with the selected network device
+        /// </summary>
+        /// <param name="ct">Cancellation token</param>
+        /// <returns>Nothing</returns>
+        private async Task ExecuteNetworkDeviceReplaceAsync(CancellationToken ct)
+        {
+            Log.Trace("Entered (ExecuteNetworkDeviceReplaceOneAsync)");
+
+            int networkShortAddress;
+            bool networkExistsInProject;
+
+            try
+            {
+                // Zero selected devices also fails this test and aborts.
+                if (CheckableNetworkDevices.SelectedItems.Count != 1)
+                {
+                    Log.Error("ExecuteNetworkDeviceReplaceOneAsync - there is more than one network device selected, aborting");
+                    return;
+                }
+
+                networkShortAddress = CheckableNetworkDevices.SelectedItems[0].ShortAddress;
+                networkExistsInProject = CheckableNetworkDevices.SelectedItems[0].ExistsInProject == "Reconciled";
+
+                // Only unreconciled network devices can replace a project device.
+                if (networkExistsInProject)
+                {
+                    Log.Error("ExecuteNetworkDeviceReplaceOneAsync - this method is not supposed to work on reconciled network devices, aborting");
+                    return;
+                }
+
+                if (CheckableProjectDevices.SelectedItems.Count != 1)
+                {
+                    Log.Error("ExecuteNetworkDeviceReplaceOneAsync - there is more than one project device selected, aborting");
+                    return;
+                }
+
+                // see if we can readdress one of our project devices
+                if (CheckableProjectDevices.SelectedItems[0].DeviceType == DaliProjectDeviceType.Channel)
+                {
+                    // Fluorescent ballasts and devices of undefined gear type take their own
+                    // replace path. The match compares the row's short type string with the one
+                    // built from the gear type.
+                    if (CheckableNetworkDevices.SelectedItems[0].DaliType == DaliConstants.ToShortString(DaliDeviceGearType._0x01_FluorescentLampBallast)
+                        || CheckableNetworkDevices.SelectedItems[0].DaliType == DaliConstants.ToShortString(DaliDeviceGearType._0x0C_GearTypeUndefined))
+                    {
+                        await ExecuteFuorescentDaliDeviceReplace(CheckableNetworkDevices.SelectedItems[0], CheckableProjectDevices.SelectedItems[0], networkShortAddress);
+                    }
+                    else
+                    {
+                        await ExecuteDaliDeviceReplaceAsync(CheckableNetworkDevices.SelectedItems[0], CheckableProjectDevices.SelectedItems[0], networkShortAddress);
+                    }
+                }
+                else
+                {
+                    Log.Error("ExecuteNetworkDeviceReplaceOneAsync - Tried to use this method on a multichannel device, aborting");
+                }
+            }
+            catch (CommandException e)
+            {
+                Log.Error(e);
+                await dialogservice.ShowErrorDialogAsync(Networks.Error_Dali_FailedToReplaceProjectDevice, e.Message);
+            }
+
+            Log.Trace("Exited (ExecuteNetworkDeviceReplaceOneAsync)");
+        }
+#endif
 
         /// <summary>
         /// Swap two network devices.  At least one of the devices must not be reconciled in the project
@@ -280,7 +437,22 @@ namespace IxneNor.CBus.Commission.ViewModels
                         else
                         {
                             Log.Trace("Device(s) to be removed are unreconciled - remove in place");
+                            // Another version removed every unreconciled device on the line here; the build removes the
+                            // selected devices through ExecuteDeleteAsync (DaliLineViewModel.12.cs).
+#if OTHER_VERSION
+                            // Captured before the service call, which changes the devices on the
+                            // line.
+                            var removingProjectDevices = CheckableProjectDevices.SelectedItems;
+                            // This removes every unreconciled DALI device on the line, not only
+                            // the selected ones. Only the rows captured above are logged and
+                            // dropped from the project list.
+                            await deviceservice.RemoveAllUnReconciledDaliDevicesAsync(networkaddress, deviceaddress, linenumber);
+                            removingProjectDevices.ForEach(x => LogDeviceRemovalDetails("Project Device Removed", x.ObjectId, x.DaliType, x.ShortAddress, x.Name, x.GroupMembership));
+
+                            DaliWorkspaceService.RemoveCheckableProjectDevices(removingProjectDevices);
+#else
                             await ExecuteDeleteAsync();
+#endif
                         }
                     }
                 }
@@ -359,6 +531,57 @@ namespace IxneNor.CBus.Commission.ViewModels
             await ExecuteExtractSpecifiedDevicesAsync(CheckableNetworkDevices.SelectedItems, true);
         }
 
+        // Another version of ExecuteExtractSpecifiedDevicesAsync; the one built is in DaliLineViewModel.11.cs.
+#if OTHER_VERSION
+        /// <summary>
+        /// Extracts the given devices to the project in list order. For single-channel devices
+        /// already reconciled, it first asks about layout changes. When extractSingle is true, it
+        /// also asks about empty channels between devices.
+        /// </summary>
+        private async Task ExecuteExtractSpecifiedDevicesAsync(IList<DaliNetworkDeviceRowModel> devices, bool extractSingle)
+        {
+            Log.Trace("Entered (ExecuteExtractSpecifiedDevicesAsync)");
+            bool undoRequested = false;
+
+            try
+            {
+                foreach (var device in devices)
+                {
+                    Log.Trace($"Entered processing single device with shortaddress:{device.ShortAddress} device index:{device.DeviceIndex} in ExecuteExtractSpecifiedDevicesAsync");
+                    if (device.IsMultiChannelDevice == false && device.ExistsInProject == "Reconciled")
+                    {
+                        Log.Trace($"Single unreconciled Dali Network Device has been detected");
+                        // An Undo returns from the whole method. Devices extracted in earlier
+                        // iterations stay extracted.
+                        undoRequested = await LayoutHasChangedBetweenDevicesAndAlreadyAskedUser(device.ShortAddress, deviceManager.StartShortAddress) == ExtractDaliDeviceConfirmation.Undo;
+                        if (undoRequested)
+                        {
+                            return;
+                        }
+
+                        if (extractSingle && !undoRequested)
+                        {
+                            undoRequested = await NetworkEmptyChannelsBetweenDevicesExists(device.ShortAddress, device.NumberOfBaseAddresses, deviceManager.StartShortAddress) == ExtractDaliDeviceConfirmation.Undo;
+                            if (undoRequested)
+                            {
+                                return;
+                            }
+                        }
+                    }
+                    // This runs for every device that reaches it. Multi-channel and unreconciled
+                    // devices are extracted without either confirmation.
+                    await deviceservice.ExtractSingleDaliDeviceAsync(networkaddress, deviceaddress, linenumber, device.ShortAddress, device.HsSystemName, device.Name, device.GroupMembership);
+                }
+            }
+            catch (CommandException e)
+            {
+                Log.Error(e);
+                await dialogservice.ShowErrorDialogAsync(Networks.Error_Dali_ExtractSelected, e.Message);
+            }
+
+            Log.Trace("Exited (ExecuteExtractSpecifiedDevicesAsync)");
+        }
+#endif
 
         /// <summary>
         /// Whether a project device is a single channel or multi device

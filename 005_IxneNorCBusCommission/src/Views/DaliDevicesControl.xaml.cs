@@ -94,6 +94,7 @@ namespace IxneNor.CBus.Commission.Views
 			d(this.BindCommand(ViewModel, vm => vm.QuickScanNetwork, v => v.DaliQuickScanMenuItem));
 			d(this.BindCommand(ViewModel, vm => vm.RefreshNetwork, v => v.DaliRefreshMenuItem));
 			d(this.BindCommand(ViewModel, vm => vm.FullScanNetwork, v => v.DaliFullScanMenuItem));
+			d(this.BindCommand(ViewModel, vm => vm.CancelScanNetwork, v => v.CancelScanMenuItem));
 			d(this.BindCommand(ViewModel, vm => vm.ExtractAll, v => v.ExtractAllNetworkDeviceMenuItem));
 			d(this.BindCommand(ViewModel, vm => vm.ExtractSelected, v => v.ExtractSelectedNetworkDevicesMenuItem));
 			d(this.BindCommand(ViewModel, vm => vm.RefreshFaultInfoNetwork, v => v.DaliRefreshFaultInfoNetworkMenuItem));
