@@ -13,32 +13,30 @@ public sealed class ApplicationLogTests : JobTestBase
         var networks = await OpenProjectWithNetworkAsync();
         await networks.CreateGroupAsync(254, 56, 7, "Kitchen");
         await networks.OpenNetworkAsync(254);
+        // The view model starts this load without waiting; the group's name comes from it.
+        await networks.PreLoadCacheForNetworkAsync(254);
         await cgate.ConnectStatusChangePortAsync();
         var log = new ApplicationLogViewModel(254);
-        try
-        {
-            // The status client may still be registering with the server; ramp again until the row arrives.
-            for (var i = 0; i < 20 && log.GridDataSource.Count == 0; i++)
-            {
-                await cgate.RampNetworkGroupLevel("Home", 254, 56, 7, 128, 4, false);
-                await Task.Delay(250);
-            }
 
-            var row = Assert.Single(log.GridDataSource);
-            Assert.Equal("56 Lighting", row.Application);
-            Assert.Equal("007 Kitchen", row.Group);
-            Assert.Contains("128 (50%)", row.Event);
-            Assert.True(DateTime.TryParse(row.DateAndTime, out _));
-
-            // Pause adds its own row; the ramp after it adds none.
-            await log.PauseCommand.Execute();
-            await cgate.RampNetworkGroupLevel("Home", 254, 56, 7, 0, 0, false);
-            await Task.Delay(1000);
-            Assert.Collection(log.GridDataSource, _ => { }, paused => Assert.EndsWith("paused", paused.Event));
-        }
-        finally
+        // The status client may still be registering with the server; ramp again until the row arrives.
+        for (var i = 0; i < 20 && log.GridDataSource.Count == 0; i++)
         {
-            cgate.DisconnectStatusChangePort();
+            await cgate.RampNetworkGroupLevel("Home", 254, 56, 7, 128, 4, false);
+            await Task.Delay(250);
         }
+
+        var row = Assert.Single(log.GridDataSource);
+        Assert.Equal("56 Lighting", row.Application);
+        Assert.Equal("007 Kitchen", row.Group);
+        Assert.Contains("128 (50%)", row.Event);
+        Assert.True(DateTime.TryParse(row.DateAndTime, out _));
+
+        // Pause adds its own row; the ramp after it adds none.
+        await log.PauseCommand.Execute();
+        var rows = log.GridDataSource.Count;
+        await cgate.RampNetworkGroupLevel("Home", 254, 56, 7, 0, 0, false);
+        await Task.Delay(1000);
+        Assert.Equal(rows, log.GridDataSource.Count);
+        Assert.EndsWith("paused", log.GridDataSource[^1].Event);
     }
 }
