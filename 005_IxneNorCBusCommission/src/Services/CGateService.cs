@@ -234,8 +234,8 @@ namespace IxneNor.CBus.Commission.Services
                 throw new ConnectionException(Language.CGate.Error_Connection_NotAvailable);
             }
 
-            statusconnectiondisposable ??= Connection.Events()
-                    .CGateConnectionDisrupted
+            statusconnectiondisposable ??= System.Reactive.Linq.Observable.FromEvent<EventHandler, EventArgs>(
+                        h => (sender, e) => h(e), h => StatusConnection.CGateConnectionDisrupted += h, h => StatusConnection.CGateConnectionDisrupted -= h)
                     .Subscribe((msg) =>
                     {
                         CGateConnectionDisrupted?.Invoke(this, msg);

@@ -147,6 +147,12 @@ namespace IxneNor.CBus.Commission.Services
                 userstopped = true;
             }
 
+            // Completion waits for the progress lines still queued; a stopped scan's channel is
+            // already completed.
+            var queued = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            if (livenetwork.ScanActionChannel.Writer.TryWrite(() => { queued.SetResult(); return Task.CompletedTask; }))
+                await queued.Task;
+
             livenetwork.NetSyncStatus = NetSyncCommandStatus.Completed;
 
             // A stopped scan skips the completion check, so it is never reported as CompletedOk.
@@ -245,6 +251,9 @@ namespace IxneNor.CBus.Commission.Services
                     stopped = true;
                 Trace.WriteLine($"{uex}");
             }
+
+            // Completion runs after the progress lines already scheduled on the dispatcher.
+            await Observable.Start(() => { }, schedulerservice.Dispatcher);
 
             // The progress is forced to 100 because the per-stage increments may not add up to
             // exactly 100.

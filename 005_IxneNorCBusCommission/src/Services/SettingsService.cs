@@ -99,7 +99,7 @@ namespace IxneNor.CBus.Commission.Services
         }
 
         /// <inheritdoc />
-        public Task ResetAndSave() => this.Save(this.CreateDefaultSettings());
+        public Task ResetAndSave() => this.Save(this.CreateDefaultSettings() with { CGate = this.Settings.CGate });
 
         /// <inheritdoc />
         public void ReconfigureLogging()

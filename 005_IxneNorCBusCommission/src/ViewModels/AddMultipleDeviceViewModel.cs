@@ -571,13 +571,13 @@ namespace IxneNor.CBus.Commission.ViewModels
                     throw new Exception(Library.Error_SelectDeviceEmpty);                 
                 }
                 // More than 100 pending rows need confirmation. A null result or any reason other
-                // than OK adds nothing. The finally block still discards the rows and names.
+                // than Yes adds nothing. The finally block still discards the rows and names.
                 if (AddMultipleCatalogDeviceModels.Count > 100)
                 {
                     DialogResult result = await dialogservice.ShowConfirmationDialogAsync(Library.AddMultiple_Information_Caption_Max_devices_exceeded, String.Format(Library.AddMultiple_Information_Message_Max_devices_exceeded, networkAddress), DialogButton.OKCancel);
                     if (result != null)
                     {
-                        if (result.Reason == DialogReason.Ok)
+                        if (result.Reason == DialogReason.Yes)
                         {
                             deviceservice.AddMultipleDevice(networkAddress, AddMultipleCatalogDeviceModels.ToList());
                         }

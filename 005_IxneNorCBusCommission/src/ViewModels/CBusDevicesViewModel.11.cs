@@ -295,9 +295,9 @@ namespace IxneNor.CBus.Commission.ViewModels
                 return;
             }
 
-            // When the interface reports Open, the network is opened again and the scan waits
+            // When the interface reports Closed, the network is opened and the scan waits
             // OPEN_SCAN_DELAY first. A failure in any of these steps is logged, and no scan runs.
-            if (network.InterfaceState == NetworkInterfaceState.OPEN)
+            if (network.InterfaceState == NetworkInterfaceState.CLOSED)
             {
                 try
                 {

@@ -119,9 +119,9 @@ namespace IxneNor.CBus.Commission.ViewModels
                 Networks.Confirmation_DuplicateAddressesFoundMessage,
                 DialogButton.OKCancel);
 
-            // A null result or Cancel leaves the network untouched.
+            // A null result or No leaves the network untouched.
             if (result != null
-                && result.Reason == DialogReason.Ok)
+                && result.Reason == DialogReason.Yes)
             {
                 await this.UnravelNetwork.Execute();
             }

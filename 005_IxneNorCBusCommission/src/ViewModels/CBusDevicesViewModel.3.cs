@@ -58,9 +58,9 @@ namespace IxneNor.CBus.Commission.ViewModels
         {
             DialogResult result = await dialogservice.ShowConfirmationDialogAsync(Language.Networks.Network_MakeNetworkConfirmation, Language.Networks.Network_MakeNetworkWarningMessage, DialogButton.YesNo, null);
 
-            // Only the secondary button continues; any other dialog result leaves things
+            // Only Yes continues; any other dialog result leaves things
             // unchanged.
-            if (result.Reason != DialogReason.SecondaryButton)
+            if (result.Reason != DialogReason.Yes)
             {
                 return;
             }
@@ -86,7 +86,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 DialogResult result =
                     await dialogservice.ShowConfirmationDialogAsync(Language.Projects.Confirmation_DeleteProjectDeviceCaption, Language.Projects.Confirmation_DeleteProjectDeviceMessage, DialogButton.DeleteCancel, null);
 
-                if (result.Reason == DialogReason.SecondaryButton)
+                if (result.Reason == DialogReason.Yes)
                 {
                     // Checked rows with a DeviceGroupId are deleted as whole groups first, then
                     // every checked row that has an address goes to DeleteDevices in a single

@@ -350,8 +350,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Trace("Entered (ExecuteUnravelAsync)");
             {
                 var result = await dialogservice.ShowConfirmationDialogAsync(Networks.Confirmation_UnravelCaption, Networks.Confirmation_UnravelMessage, DialogButton.OKCancel);
-                // A dismissed dialog (null result) is handled the same as Cancel.
-                if (result == null || result.Reason != DialogReason.Ok)
+                // A dismissed dialog (null result) is handled the same as No.
+                if (result == null || result.Reason != DialogReason.Yes)
                 {
                     Log.Trace("Exited (ExecuteUnravelAsync)");
                     return;

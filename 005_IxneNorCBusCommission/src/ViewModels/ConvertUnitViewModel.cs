@@ -164,9 +164,9 @@ namespace IxneNor.CBus.Commission.ViewModels
             {
                 var dlgresult = await dialogservice.ShowConfirmationDialogAsync(IxneNor.CBus.Language.Projects.ConvertUnit, IxneNor.CBus.Language.Projects.ConvertUnit_Confirmation_ConvertUnitMessage, DialogButton.OKCancel);
 
-                // BottomButton3 runs the whole conversion again. Any other choice, or a null
+                // Yes runs the whole conversion again. Any other choice, or a null
                 // dialog result, reports completion and stops.
-                if ((dlgresult?.Reason == DialogReason.BottomButton3))
+                if ((dlgresult?.Reason == DialogReason.Yes))
                 {
                     await ExecuteConvertUnit();
                 }

@@ -289,7 +289,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 DialogButton.Cancel);
 
             // Came back with a YES?
-            if (result.Reason == DialogReason.Primary)
+            if (result.Reason == DialogReason.Yes)
             {
                 await deploymentqueueservice.RemovePendingJobsAsync();
             }
@@ -301,24 +301,24 @@ namespace IxneNor.CBus.Commission.ViewModels
         {
             Log.Trace("Entered (ExecuteRemoveFailedAsync)");
 
-            // Primary removes the failed jobs and Tertiary retries them. Any other reason,
+            // Yes removes the failed jobs and No retries them. Any other reason,
             // including Cancel, leaves them untouched.
             var result = await dialogservice.ShowCustomDialogAsync(
                     Common.Confirmation,
                      DeploymentQueue.Confirmation_RemoveFailedCaption,
                      DeploymentQueue.Confirmation_RemoveFailedMessage,
-                     new DialogButton[] { DialogButton.No, DialogButton.Cancel },
+                     new DialogButton[] { DialogButton.Yes, DialogButton.No, DialogButton.Cancel },
                      DialogButton.Cancel,
                      DialogType.Confirmation);
 
             // Came back with a YES?
-            if (result.Reason == DialogReason.Primary)
+            if (result.Reason == DialogReason.Yes)
             {
                 await deploymentqueueservice.RemoveFailedJobsAsync();
             }
 
             // Came back with a No, try to retry
-            else if (result.Reason == DialogReason.Tertiary)
+            else if (result.Reason == DialogReason.No)
             {
                 await deploymentqueueservice.RetryFailedJobsAsync();
             }
@@ -346,7 +346,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     DialogButton.Cancel);
 
             // Came back with a YES?
-            if (result.Reason == DialogReason.Primary)
+            if (result.Reason == DialogReason.Yes)
             {
                 await deploymentqueueservice.RemoveAllJobsAsync();
             }
@@ -370,7 +370,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         DialogButton.Cancel);
 
                     // Came back with a YES?
-                    if (result.Reason == DialogReason.Primary)
+                    if (result.Reason == DialogReason.Yes)
                     {
                         // Passes each row's Job, not the row model.
                         await deploymentqueueservice.RemoveJobsAsync(SelectedDevicesFromActiveGrid.Select(d => d.Job));

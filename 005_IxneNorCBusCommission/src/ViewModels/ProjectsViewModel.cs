@@ -311,7 +311,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 // Any failure offers a retry, which starts the whole import again with a fresh
                 // file dialog. This call's finally runs only after the retry returns.
                 var retryresult = await dialogservice.ShowConfirmationDialogAsync(global::IxneNor.CBus.Language.Projects.Project_Import, global::IxneNor.CBus.Language.Projects.Project_ImportRetry, DialogButton.OkCancel);
-                if (retryresult != null && retryresult.Reason == DialogReason.Ok)
+                if (retryresult != null && retryresult.Reason == DialogReason.Yes)
                 {
                     await ExecuteImport();
                 }
@@ -439,9 +439,9 @@ namespace IxneNor.CBus.Commission.ViewModels
                     {
                         var result =
                             await dialogservice.ShowConfirmationDialogAsync(global::IxneNor.CBus.Language.Projects.Confirmation_ProjectSwitchCaption, string.Format(global::IxneNor.CBus.Language.Projects.Confirmation_ProjectSwitch, name), DialogButton.OkCancel);
-                        // Only an explicit non-Ok answer cancels. A null result lets the switch go
+                        // Only an explicit non-Yes answer cancels. A null result lets the switch go
                         // ahead.
-                        if ((result != null) && (result.Reason != DialogReason.Ok))
+                        if ((result != null) && (result.Reason != DialogReason.Yes))
                         {
 
                             return;

@@ -210,9 +210,9 @@ namespace IxneNor.CBus.Commission.ViewModels
                         {
                             var dlgresult = await dialogservice.ShowConfirmationDialogAsync(Networks.Readdress_MatchConflictCaption, string.Format(Networks.Readdress_MatchConflictMessageNetwork, newaddress, duplicatedevice.UnitType, duplicatedevice.UnitType), DialogButton.OKCancel);
 
-                            // Cancelling stops before anything is moved; the finally block still
+                            // Answering No stops before anything is moved; the finally block still
                             // reports false.
-                            if (dlgresult.Reason != DialogReason.Ok)
+                            if (dlgresult.Reason != DialogReason.Yes)
                             {
                                 result = false; ;
                                 return;
@@ -254,7 +254,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         {
                             var dlgresult = await dialogservice.ShowConfirmationDialogAsync(Networks.Readdress_MatchConflictCaption, string.Format(Networks.Readdress_MatchConflictMessageProject, newaddress, duplicatedevice.DeviceName, duplicatedevice.DeviceName), DialogButton.OKCancel);
 
-                            if (dlgresult.Reason != DialogReason.Ok)
+                            if (dlgresult.Reason != DialogReason.Yes)
                             {
                                 result = false; ;
                                 return;

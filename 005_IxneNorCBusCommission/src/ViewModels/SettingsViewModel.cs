@@ -118,7 +118,8 @@ public class SettingsViewModel : BaseViewModel
             {
                 General = this.generalSettingsViewModel.GetApplicationSettings(),
                 CBusSettings = this.cbusSettingsViewModel.GetCBusSettings(),
-                DaliSettings = this.daliSettingsViewModel.GetDaliSettings()
+                DaliSettings = this.daliSettingsViewModel.GetDaliSettings(),
+                CGate = this.settingsservice.Settings.CGate
             };
 
             await settingsservice.Save(newsettings);

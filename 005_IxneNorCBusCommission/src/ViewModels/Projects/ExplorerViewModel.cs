@@ -305,10 +305,10 @@ namespace IxneNor.CBus.Commission.ViewModels.Projects
                             Language.Explorer.Confirmation_DeleteBridgeNetwork,
                             DialogButton.OkCancel);
 
-                        // Check if the result is not null and the reason is Ok
-                        if (result != null && result.Reason == DialogReason.Ok)
+                        // Check if the result is not null and the reason is Yes
+                        if (result != null && result.Reason == DialogReason.Yes)
                         {
-                            // Runs only on an explicit Ok; a null dialog result counts as cancel.
+                            // Runs only on an explicit Yes; a null dialog result counts as cancel.
                             // The order matters: DeleteBridgeNetwork produces the connected
                             // addresses, bridge devices are then deleted using that list, and only
                             // after that is the network removed.
@@ -325,8 +325,8 @@ namespace IxneNor.CBus.Commission.ViewModels.Projects
                             Language.Explorer.Confirmation_Delete,
                             DialogButton.OkCancel);
 
-                        // Check if the result is not null and the reason is Ok
-                        if (result != null && result.Reason == DialogReason.Ok)
+                        // Check if the result is not null and the reason is Yes
+                        if (result != null && result.Reason == DialogReason.Yes)
                         {
                             // Delete the network asynchronously
                             await networkservice.DeleteNetworkAsync(networknode.NetworkAddress);
