@@ -27,6 +27,69 @@ namespace IxneNor.CBus.Commission.ViewModels
 {
     public partial class CBusDevicesViewModel : BaseViewModel
     {
+#if OTHER_VERSION
+        // Another version's dialogs, shown through window services this version does not have.
+        // The copies that build are in CBusDevicesViewModel.13.cs.
+        private async Task ShowDuplicateDeviceDialogAsync()
+        {
+            // The main window is enabled before the dialog opens. Nothing in this method disables
+            // it again.
+            System.Windows.Application.Current.MainWindow.IsEnabled = true;
+            await ThreadingService.ExecuteOnUIThread(() =>
+            {
+                var duplicateDeviceDialog = WindowServices.dialogServiceInstance.ConstructExportDialog(ActiproSoftware.Windows.Controls.Docking.InterfaceObjectFactory.CreateDockSite(System.Windows.Application.Current.MainWindow));
+                duplicateDeviceDialog.Content = new DuplicateDeviceDialog(networkaddress, networkservice, deviceservice);
+                duplicateDeviceDialog.Width = 700;
+                duplicateDeviceDialog.Height = 450;
+                duplicateDeviceDialog.Title = Networks.DuplicateDevices;
+                duplicateDeviceDialog.CloseReject = false;
+                duplicateDeviceDialog.ShowInTaskbar = false;
+                duplicateDeviceDialog.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
+                duplicateDeviceDialog.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+                duplicateDeviceDialog.ShowDialog(WindowServices.dialogServiceInstance.dockSite);
+            });
+            // This line and the reload steps after it run only once the dialog has closed. With no
+            // catch here, an exception from the dialog leaves the confirmation flag set and skips
+            // the reload.
+            liveNetwork.ShowDuplicateDeviceConfirmation = false;
+            // The cache is preloaded and updated before the scanned state toggles and the lists
+            // refresh, so those later steps see the network as it stands after the dialog.
+            await networkservice.PreLoadCacheForNetworkAsync(networkaddress);
+            await networkservice.UpdateNetworkCacheAsync(networkaddress);
+            ToggleScannedState();
+            await ExecuteRefreshAsync();
+        }
+        private async Task ShowUnravelResult()
+        {
+            try
+            {
+                // The main window stays disabled when this method returns. Nothing here enables it
+                // again.
+                System.Windows.Application.Current.MainWindow.IsEnabled = false;
+                var UnravelDialogModel = new UnravelResultViewModel(liveNetwork, networkaddress, networkservice);
+                await ThreadingService.ExecuteOnUIThread(() =>
+                {
+                    var UnravelResultDialog = WindowServices.dialogServiceInstance.ConstructExportDialog(ActiproSoftware.Windows.Controls.Docking.InterfaceObjectFactory.CreateDockSite(System.Windows.Application.Current.MainWindow));
+                    UnravelResultDialog.Content = new UnravelResultDialog(UnravelDialogModel);
+                    UnravelResultDialog.Width = 700;
+                    UnravelResultDialog.Height = 450;
+                    UnravelResultDialog.Title = Networks.UnravelResult;
+                    UnravelResultDialog.CloseReject = false;
+                    UnravelResultDialog.ShowInTaskbar = false;
+                    UnravelResultDialog.Center();
+                    UnravelResultDialog.SizeToContent = System.Windows.SizeToContent.WidthAndHeight;
+                    UnravelResultDialog.ShowDialog(WindowServices.dialogServiceInstance.dockSite);
+                });
+                // The flag is cleared only when the dialog returns normally. If anything throws,
+                // the exception is logged and swallowed, and the flag stays set.
+                liveNetwork.ShowUnravelResult = false;
+            }
+            catch(Exception e)
+            {
+                Log.Error(e);
+            }
+        }
+#endif
         private void OnDeploymentQueueJobCompleted(IPropertyEditorObject obj)
         {
             OnDeviceAttributeChangedInPE(obj, true);

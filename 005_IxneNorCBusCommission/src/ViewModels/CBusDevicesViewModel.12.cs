@@ -526,7 +526,92 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Debug("Comparing all devices COMPLETE");
         }
 
+#if OTHER_VERSION
+        // Repeats of the copies that build, in CBusDevicesViewModel.FromPiece12.cs.
+        private async Task ExecuteReaddressAsync()
+        {
+            try
+            {
+                // Set before any dialog so Readdress and extraction stay disabled while
+                // readdressing.
+                ReaddressingInProgress = true;
+                ReaddressUnitViewModel viewModel = new(networkaddress, this.SelectedProjectDevice, ReaddressCompleted);
+                MatchedUnitsWindow window = new()
+                {
+                    ViewModel = viewModel,
+                    Owner = Window.GetWindow(Application.Current.MainWindow)
+                };
 
+                // Devices already at the selected address are excluded from the candidates.
+                IEnumerable<CBusNetworkDeviceRowModel> partiallyMatchedNetworkDevices = GetPartiallyMatchedNetworkDevice(SelectedProjectDevice).Where(x => x.Address != SelectedProjectDevice.Address);
+
+                if (partiallyMatchedNetworkDevices.Any())
+                {
+                    // A single candidate is readdressed straight away without showing the window;
+                    // several are offered in the modal window.
+                    if (partiallyMatchedNetworkDevices.Count() == 1)
+                    {
+                        viewModel.SelectedAddress = partiallyMatchedNetworkDevices.ElementAt(0).Address;
+                        await viewModel.Readdress.Execute();
+                    }
+                    else
+                    {
+                        viewModel.UpdateMatchedNetworkDevices(partiallyMatchedNetworkDevices);
+                        bool? windowresult = window.ShowDialog();
+
+                        // Cancel reports failure only if ReaddressCompleted has not already ended
+                        // the readdress.
+                        if (ReaddressingInProgress && HasUserCancelled(windowresult))
+                        {
+                            ReaddressCompleted(false);
+                        }
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Log.Error(e.Message);
+                await dialogservice.ShowErrorDialogAsync(Language.Common.Error, Language.Projects.Error_UnableToReaddressToMatchNetwork);
+            }
+        }
+
+        /// <summary>
+        /// Mirrors ExecuteReaddressAsync, starting from the selected network device and offering
+        /// project devices as candidates.
+        /// </summary>
+        private async Task ExecuteViewMatchedUnitsAsync()
+        {
+            ReaddressingInProgress = true;
+            ReaddressUnitViewModel viewModel = new(networkaddress, this.SelectedNetworkDevice, ReaddressCompleted);
+            MatchedUnitsWindow window = new()
+            {
+                ViewModel = viewModel,
+                Owner = Window.GetWindow(Application.Current.MainWindow)
+            };
+
+            // Project devices already at the network device's address are excluded.
+            IEnumerable<CBusDeviceRowModel> partiallyMatchedProjectDevices = GetPartiallyMatchedProjectDevices(this.SelectedNetworkDevice).Where(x => x.Address != this.SelectedNetworkDevice.Address);
+
+            if (partiallyMatchedProjectDevices.Any())
+            {
+                if (partiallyMatchedProjectDevices.Count() == 1)
+                {
+                    viewModel.SelectedAddress = partiallyMatchedProjectDevices.ElementAt(0).Address;
+                    await viewModel.Readdress.Execute();
+                }
+                else
+                {
+                    viewModel.UpdateMatchedProjectDevices(partiallyMatchedProjectDevices);
+                    bool? windowresult = window.ShowDialog();
+
+                    if (ReaddressingInProgress && HasUserCancelled(windowresult))
+                    {
+                        ReaddressCompleted(false);
+                    }
+                }
+            }
+        }
+#endif
 
         private bool SearchHandler(string searchterm)
         {

@@ -32,7 +32,15 @@ namespace IxneNor.CBus.Commission.ViewModels
             NotAccess
         }
 
-
+#if OTHER_VERSION
+        // A repeat of the copy that builds, in CBusDevicesViewModel.cs.
+        private enum PropertyEditorSource
+        {
+            None,
+            Project,
+            Network
+        }
+#endif
 
         /// <summary>
         /// Run Scan on background Thread
