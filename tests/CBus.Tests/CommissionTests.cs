@@ -6,9 +6,11 @@ using IxneNor.CBus.CGate.CommandApi;
 using IxneNor.CBus.Commission.Classes;
 using IxneNor.CBus.Commission.Interfaces;
 using IxneNor.CBus.Commission.Services;
+using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.PropertyEditor;
 using IxneNor.CBus.Services;
+using System.Reactive.Linq;
 using Splat;
 using Xunit;
 
@@ -95,6 +97,27 @@ public sealed class CommissionTests : JobTestBase
         {
             cgate.DisconnectEventInterface();
         }
+    }
+
+    [Fact]
+    public async Task SettingsApplyAndResetKeepTheCGateSection()
+    {
+        var settingsservice = Get<ISettingsService>();
+        var settings = new SettingsViewModel();
+        var remember = settings.GeneralSettingsViewModel.RememberWindowLayout.Current;
+        settings.GeneralSettingsViewModel.RememberWindowLayout.Current = !remember;
+
+        await settings.Apply.Execute();
+        await settingsservice.Load();
+        Assert.Equal(!remember, settingsservice.Settings.General.Layout.RememberWindowLayout);
+        Assert.Equal(server.CommandPort, settingsservice.Settings.CGate.CommandPort);
+        Assert.False(settingsservice.Settings.CGate.UseSsl);
+
+        // Reset (once its confirmation is answered) returns the other sections to their defaults.
+        await settingsservice.ResetAndSave();
+        await settingsservice.Load();
+        Assert.Equal(remember, settingsservice.Settings.General.Layout.RememberWindowLayout);
+        Assert.Equal(server.CommandPort, settingsservice.Settings.CGate.CommandPort);
     }
 
     [Fact]

@@ -1,0 +1,125 @@
+using System.Reactive.Linq;
+using IxneNor.CBus.Commission.Interfaces;
+using IxneNor.CBus.Commission.ViewModels;
+using IxneNor.CBus.Models;
+using IxneNor.CBus.Services;
+using ReactiveUI;
+using Xunit;
+
+namespace CBus.Tests;
+
+/// <summary>
+/// The scan and reconcile and devices jobs through 005's own view models and services (see <see cref="JobTestBase"/>),
+/// against live units put on the stand-in's network 254.
+/// </summary>
+public sealed class DevicesAndScanTests : JobTestBase
+{
+    private const string LiveUnits = """
+        254 1 RELDN8A 5508RDN 1001.01 2.1.0
+        254 2 KEYB4A 5084GF 1002.02 1.2.0
+        """;
+
+    /// <summary>The devices view of network 254 of an open project, activated as its view activates it.</summary>
+    private async Task<CBusDevicesViewModel> OpenDevicesViewAsync()
+    {
+        await OpenProjectWithNetworkAsync();
+        var devices = new CBusDevicesViewModel(254);
+        devices.Activator.Activate();
+        return devices;
+    }
+
+    private static async Task WaitUntil(Func<bool> condition)
+    {
+        for (var i = 0; i < 200 && !condition(); i++)
+        {
+            await Task.Delay(50);
+        }
+
+        Assert.True(condition());
+    }
+
+    private static LiveNetwork Live() => Get<ILiveNetworkService>().LookupLiveNetwork(254);
+
+    [Fact]
+    public async Task ScanOpensTheClosedNetworkAndListsTheLiveUnits()
+    {
+        server.AddLiveUnits(LiveUnits);
+        var devices = await OpenDevicesViewAsync();
+
+        await devices.ScanNetwork.Execute();
+
+        await WaitUntil(() => Live()?.ScanStatus == NetworkScanStatus.Completed && devices.NetworkDevices.Count == 2);
+        Assert.Equal(new[] { "5508RDN", "5084GF" }, devices.NetworkDevices.OrderBy(d => d.Address).Select(d => d.Catalogue));
+    }
+
+    [Fact]
+    public async Task ReconcileMarksFullAndPartialMatches()
+    {
+        server.AddLiveUnits(LiveUnits);
+        var devices = await OpenDevicesViewAsync();
+        var deviceservice = Get<IDeviceService>();
+        // Unit 1 as extracted from the network (its serial), unit 2 as added from the library (no serial yet).
+        await deviceservice.AddDevice(254, "RELDN8A", "2.1.0", "5508RDN", "1001.01", 1);
+        await deviceservice.AddDevice(254, "KEYB4A", "1.2.0", "5084GF", unitaddress: 2);
+
+        await devices.ScanNetwork.Execute();
+
+        await WaitUntil(() => devices.ProjectDevices.Count == 2 && devices.ProjectDevices.All(d => d.MatchStatus is CBusDeviceMatchStatus.FULL or CBusDeviceMatchStatus.PARTIAL));
+        var status = devices.ProjectDevices.ToDictionary(d => d.Address!.Value, d => d.MatchStatus);
+        Assert.Equal(CBusDeviceMatchStatus.FULL, status[1]);
+        Assert.Equal(CBusDeviceMatchStatus.PARTIAL, status[2]);
+    }
+
+    [Fact]
+    public async Task UnravelMovesTheDuplicateToAFreeAddress()
+    {
+        server.AddLiveUnits("""
+            254 1 RELDN8A 5508RDN 1001.01 2.1.0
+            254 1 DIMDD4 5504D2D 1003.03 3.2.0
+            """);
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.OpenNetworkAsync(254);
+
+        await Get<ILiveNetworkService>().StartNetworkUnravel(254);
+
+        var moved = Assert.Single(Live().UnravelResult.Items, r => r.Outcome == UnravelOutcome.MOVED);
+        Assert.Equal("1", moved.OldAddress);
+        Assert.NotEqual("1", moved.NewAddress);
+        Assert.Equal(new[] { 1, int.Parse(moved.NewAddress) }, Live().LiveDevices.Items.Select(d => d.Address).OrderBy(a => a));
+        Assert.Equal("5504D2D", Live().LiveDevices.Items.Single(d => d.Address != 1).CatalogNumber);
+    }
+
+    [Fact]
+    public async Task AddFromTheLibraryPutsTheUnitInTheProject()
+    {
+        await OpenProjectWithNetworkAsync();
+        var library = new LibraryViewModel(254);
+
+        await library.Load.Execute();
+        await WaitUntil(() => library.LibraryUnits.Any(u => u.CatalogNumber == "5508RDN"));
+        library.SelectedCatalogDevice = library.LibraryUnits.First(u => u.CatalogNumber == "5508RDN");
+        await library.Add.Execute();
+
+        var unit = Assert.Single(await Get<IDeviceService>().GetDevicesAsync(254));
+        Assert.Equal("5508RDN", unit.CatalogNumber);
+    }
+
+    [Fact]
+    public async Task ReaddressMovesTheLiveUnit()
+    {
+        server.AddLiveUnits(LiveUnits);
+        var devices = await OpenDevicesViewAsync();
+        await devices.ScanNetwork.Execute();
+        await WaitUntil(() => Live()?.ScanStatus == NetworkScanStatus.Completed && devices.NetworkDevices.Count == 2);
+
+        bool? completed = null;
+        var readdress = new ReaddressUnitViewModel(254, devices.NetworkDevices.Single(d => d.Address == 2), ok => completed = ok);
+        await WaitUntil(() => readdress.AvailableAddress?.Contains(9) == true);
+        readdress.SelectedAddress = 9;
+        await readdress.Readdress.Execute();
+
+        Assert.True(completed);
+        Assert.Equal(new[] { 1, 9 }, Live().LiveDevices.Items.Select(d => d.Address).OrderBy(a => a));
+        Assert.Equal("5084GF", Live().LiveDevices.Items.Single(d => d.Address == 9).CatalogNumber);
+    }
+}
