@@ -97,7 +97,7 @@ public sealed partial class CGateStandInServer
         int network = int.Parse(parts[1]), application = int.Parse(parts[2]);
         if (FindNetwork(project, network) == null) throw NotFound(t[2]);
         var type = Arg(t, 3).ToUpperInvariant();
-        int device = int.Parse(Arg(t, 10)), channel = int.Parse(Arg(t, 11));
+        int device = int.Parse(Arg(t, 9)), channel = int.Parse(Arg(t, 10));
         var report = errorreports.FirstOrDefault(r => r.Network == network && r.Application == application && r.Device == device && r.Channel == channel);
         switch (type)
         {
@@ -116,7 +116,7 @@ public sealed partial class CGateStandInServer
                     Category = int.Parse(Arg(t, 4)),
                     Acknowledged = Arg(t, 6) is "y" or "1",
                     Severity = int.Parse(Arg(t, 8)),
-                    DataByte2 = int.Parse(Arg(t, 12)),
+                    DataByte2 = int.Parse(Arg(t, 11)),
                 };
                 errorreports.Add(report);
                 break;
@@ -202,9 +202,10 @@ public sealed partial class CGateStandInServer
     {
         var unit = LiveUnitAt(target);
         var values = UnitValues(unit);
+        // One value is answered under the name asked for ("type" or "Type"), all of them under their own names.
         var selected = parameter == "*"
             ? values
-            : values.Where(v => v.Key.Equals(parameter, StringComparison.OrdinalIgnoreCase)).Take(1).ToList();
+            : values.Where(v => v.Key.Equals(parameter, StringComparison.OrdinalIgnoreCase)).Take(1).Select(v => new KeyValuePair<string, string>(parameter, v.Value)).ToList();
         if (selected.Count == 0 && unit.Pp.Get(parameter) is { } pp) selected = [new(parameter, pp)];
         if (selected.Count == 0) throw NotFound($"{target} {parameter}");
         return selected.Select(v => (300, $"{target}: {v.Key}={v.Value}")).ToList();
@@ -341,10 +342,13 @@ public sealed partial class CGateStandInServer
         return null;
     }
 
-    /// <summary>NET SYNCNEW //P/p/N U: reads the one unit at U.</summary>
+    /// <summary>NET SYNCNEW //P/p/N U: reads the one unit at U into the network's model, unless it is there already.</summary>
     private List<(int, string)> NetSyncNew(string networktext, string address)
     {
+        var (_, network, unitaddress) = LiveAddress($"{networktext}/{address}");
+        if (!live.Any(u => u.Network == network && u.Address == unitaddress)) throw new CGateError(408, $"Unit at given address not found: {unitaddress}");
         var unit = LiveUnitAt($"{networktext}/{address}");
+        if (unit.Synced != null) throw new CGateError(408, $"Unit already in model: {unitaddress}");
         unit.Synced = DateTime.Now;
         return One(303, $"OK: address={unit.Address} type={unit.UnitType} version={unit.Firmware} serial={unit.Serial} catalog={unit.CatalogNumber}");
     }
@@ -375,7 +379,6 @@ public sealed partial class CGateStandInServer
         var finals = units.ToDictionary(u => u, u => u.Address);
         foreach (var group in byaddress)
         {
-            steps.Add(new(120, $"Unravel: Unit at address {group.Key} left in place."));
             foreach (var unit in group.Skip(1))
             {
                 var serial = Display(unit.Serial);
@@ -393,6 +396,9 @@ public sealed partial class CGateStandInServer
                     unit.Pp.Set("UnitAddress", $"0x{target:x}");
                 }));
             }
+
+            // Reported after the moves: the program pairs each move with the result whose address it moves from.
+            steps.Add(new(120, $"Unravel: Unit at address {group.Key} left in place."));
         }
 
         steps.Add(new(120, "Unravel: Complete"));
