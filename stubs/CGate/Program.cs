@@ -3,7 +3,8 @@
 // locks, error reports and DALI sessions in memory, and computes every answer from that state. It commands no
 // hardware. The class is split by area: Program.cs (server, connections, dispatch), Database.cs (projects, networks,
 // the project database), Units.cs (live units, scan, unravel, reports), Pp.cs (PP sessions), Catalog.cs (the unit
-// catalog), Controller.cs (controller tag lists), Dali.cs (DALI).
+// catalog), Controller.cs (controller tag lists), Dali.cs (DALI gateways, devices and sessions), DaliPath.cs (the paths
+// DALI sessions are read and written by).
 // The unit catalog (Catalog.cs) holds these UnitTypes: RELDN4A, RELDN8A, RELDN16A (relays), DIMDD4, DIMDD8, DIMDN8
 // (dimmers), KEYB2A, KEYB4A, KEYB6A (key units), PCINTU (PC interface), PC_CNICD (network interface), BRIDGE2N and
 // BRIDGE2F (network bridge: near side, and far side on the bridged network), SYS_NAC (controller), SYS_DAL2 (DALI
@@ -18,22 +19,25 @@ namespace CGateStandIn;
 public static class Program
 {
     /// <summary>
-    /// --port N (default 20023) opens N, N+1, N+2; --live FILE loads live units (see AddLiveUnits); --trace prints
+    /// --port N (default 20023) opens N, N+1, N+2; --live FILE loads live units (see AddLiveUnits); --dali FILE puts
+    /// DALI devices on gateway lines (see AddLiveDaliDevices); --trace prints
     /// every line received and sent. Each line typed on standard input is a unit report (see UnitReports).
     /// </summary>
     public static void Main(string[] args)
     {
         var port = 20023; // CGateServer.DefaultCommandPort
-        string live = null;
+        string live = null, dali = null;
         for (var i = 0; i < args.Length - 1; i++)
         {
             if (args[i] == "--port") port = int.Parse(args[i + 1]);
             if (args[i] == "--live") live = args[i + 1];
+            if (args[i] == "--dali") dali = args[i + 1];
         }
 
         using var server = new CGateStandInServer(port);
         if (args.Contains("--trace")) server.Trace = Console.WriteLine;
         if (live != null) server.AddLiveUnits(File.ReadAllText(live));
+        if (dali != null) server.AddLiveDaliDevices(File.ReadAllText(dali));
         server.Start();
         Console.WriteLine($"C-Gate stand-in on 127.0.0.1: command {port}, event {port + 1}, status change {port + 2}. Ctrl+C stops it.");
         using var stop = new ManualResetEventSlim();
@@ -442,7 +446,7 @@ public sealed partial class CGateStandInServer : IDisposable
             case "PP":
                 return PpCommand(sub, t, context.Connection);
             case "DALI":
-                return DaliCommand(sub, t);
+                return DaliCommand(sub, t, context);
             case "STOP":
                 {
                     // Only a long command that is still sending its lines can be stopped.

@@ -10,14 +10,11 @@ namespace CBus.Tests;
 /// <summary>
 /// The DALI jobs through DaliLineViewModel, its readdress dialog's view model and the deployment queue (see
 /// <see cref="JobTestBase"/>), on a DALI-2 gateway (unit type SYS_DAL2) at unit 10 of network 254 whose line A holds
-/// an LED driver at short address 3 and a lamp ballast at 5. The scan and readdress tests need the stand-in's DALI
-/// devices, sessions and line commands (issue 13) and its AddLiveDaliDevices; they are skipped until it has them.
+/// an LED driver at short address 3 and a lamp ballast at 5.
 /// </summary>
 public sealed class DaliTests : JobTestBase
 {
-    private const string NeedsStandIn = "Needs the stand-in's live DALI devices, session data and AddLiveDaliDevices (issue 13).";
-
-    [Fact(Skip = NeedsStandIn)]
+    [Fact]
     public async Task ScanExtractsTheLineListsItsDevicesAndReadsScanned()
     {
         var line = await ScanLineAAsync();
@@ -26,7 +23,7 @@ public sealed class DaliTests : JobTestBase
         Assert.Equal(new[] { 3, 5 }, ShortAddresses(line));
     }
 
-    [Fact(Skip = NeedsStandIn)]
+    [Fact]
     public async Task ReaddressMovesOneDeviceAndSwapExchangesTwo()
     {
         var line = await ScanLineAAsync();
@@ -66,6 +63,8 @@ public sealed class DaliTests : JobTestBase
     /// <summary>Project Home, network 254 open, a DALI-2 gateway added at unit 10 as the library adds it.</summary>
     private async Task AddGatewayAsync()
     {
+        // One live DALI device a line: network, gateway unit, line (A or B), short address, device type.
+        server.AddLiveDaliDevices("254 10 A 3 LED\n254 10 A 5 LAMP");
         var networks = await OpenProjectWithNetworkAsync();
         await networks.OpenNetworkAsync(254);
         await Get<IDeviceService>().AddDevice(254, "SYS_DAL2", "5.0.4", "DALI2GW", unitaddress: 10);
@@ -75,8 +74,6 @@ public sealed class DaliTests : JobTestBase
     private async Task<DaliLineViewModel> ScanLineAAsync()
     {
         await AddGatewayAsync();
-        // One live DALI device a line: network, gateway unit, line (A or B), short address, device type.
-        ((dynamic)server).AddLiveDaliDevices("254 10 A 3 LED\n254 10 A 5 LAMP");
 
         var line = new DaliLineViewModel(254, 10, 0);
         line.Activator.Activate();
