@@ -582,10 +582,13 @@ public sealed partial class CGateStandInServer
 
     private static bool DaliKnown(JsonNode ecg) => ecg?["isKnown"] is JsonValue known && known.TryGetValue<bool>(out var k) && k;
 
-    /// <summary>A gateway's own settings, made when it is first used.</summary>
+    /// <summary>A gateway's own settings, made when it is first used; its config version is that of its firmware.</summary>
     private JsonObject DaliGatewayProxy((int network, int unit) gateway)
     {
-        if (!daligateways.TryGetValue(gateway, out var proxy)) daligateways[gateway] = proxy = DaliProxy();
+        if (daligateways.TryGetValue(gateway, out var proxy)) return proxy;
+        daligateways[gateway] = proxy = DaliProxy();
+        var firmware = live.First(u => u.Network == gateway.network && u.Address == gateway.unit).Firmware.Split('.');
+        proxy["configVersion"] = new JsonObject { ["major"] = int.Parse(firmware[0]), ["minor"] = firmware.Length > 1 ? int.Parse(firmware[1]) : 0 };
         return proxy;
     }
 

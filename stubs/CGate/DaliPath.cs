@@ -366,9 +366,10 @@ public sealed partial class CGateStandInServer
 
         var steps = DaliSteps(path);
         var last = steps[^1];
-        var way = steps.Take(steps.Count - 1).ToList();
-        var holders = way.Count == 0 ? new List<DaliHit> { new(root, null, null, -1, string.Empty) } : DaliSelect(root, way, true);
-        if (holders.Count == 0) holders.Add(new DaliHit(DaliMake(root, way, path), null, null, -1, path));
+
+        // The value of a dbParams entry is kept as text, whatever JSON it is set as.
+        if (last.Name == "value" && steps.Any(s => s.Name == "dbParams") && value is JsonValue plain && !plain.TryGetValue<string>(out _)) value = JsonValue.Create(plain.ToJsonString());
+        var holders = DaliHolders(root, steps.Take(steps.Count - 1).ToList(), path);
         foreach (var holder in holders)
         {
             if (holder.Value is not JsonObject target) throw NotFound(path);
@@ -389,29 +390,29 @@ public sealed partial class CGateStandInServer
         }
     }
 
-    /// <summary>Makes the objects a path names where they are missing; a step with a condition must already exist.</summary>
-    private static JsonObject DaliMake(JsonObject root, List<DaliStep> steps, string path)
+    /// <summary>The nodes a path names, made where missing: from the longest part of it that is there, each further step must be a plain name.</summary>
+    private static List<DaliHit> DaliHolders(JsonObject root, List<DaliStep> steps, string path)
     {
-        JsonNode node = root;
-        foreach (var step in steps)
+        for (var reached = steps.Count; reached >= 0; reached--)
         {
-            if (node is not JsonObject holder) throw NotFound(path);
-            var key = DaliKey(holder, step.Name);
-            if (step.Conditions.Count == 0)
+            var found = reached == 0 ? new List<DaliHit> { new(root, null, null, -1, string.Empty) } : DaliSelect(root, steps.Take(reached).ToList(), true);
+            if (found.Count == 0) continue;
+            if (reached == steps.Count) return found;
+            return found.Select(hit =>
             {
-                node = key != null ? holder[key] : holder[step.Name] = new JsonObject();
-            }
-            else if (key != null && step.Conditions.Count == 1 && int.TryParse(step.Conditions[0], out var position) && holder[key] is JsonArray array && position >= 1 && position <= array.Count)
-            {
-                node = array[position - 1];
-            }
-            else
-            {
-                throw NotFound(path);
-            }
+                var node = hit.Value;
+                foreach (var step in steps.Skip(reached))
+                {
+                    if (node is not JsonObject holder || step.Conditions.Count > 0) throw NotFound(path);
+                    var key = DaliKey(holder, step.Name) ?? step.Name;
+                    node = holder[key] as JsonObject ?? (holder[key] = new JsonObject());
+                }
+
+                return hit with { Value = node };
+            }).ToList();
         }
 
-        return node as JsonObject ?? throw NotFound(path);
+        throw NotFound(path);
     }
 
     /// <summary>A number set where a true/false is kept stays true/false (0 is false), as the session's schema has it.</summary>

@@ -1,6 +1,8 @@
 using System.Reactive.Linq;
 using IxneNor.CBus.CGate.CommandApi;
 using IxneNor.CBus.Commission.ViewModels;
+using IxneNor.CBus.Core.Classes;
+using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;
 using IxneNor.CBus.Services.Interfaces.Queue;
 using Xunit;
@@ -8,12 +10,26 @@ using Xunit;
 namespace CBus.Tests;
 
 /// <summary>
-/// The DALI jobs through DaliLineViewModel, its readdress dialog's view model and the deployment queue (see
-/// <see cref="JobTestBase"/>), on a DALI-2 gateway (unit type SYS_DAL2) at unit 10 of network 254 whose line A holds
-/// an LED driver at short address 3 and a lamp ballast at 5.
+/// The DALI jobs through DaliLineViewModel, the DALI library, the DALI dialogs' view models and the deployment queue
+/// (see <see cref="JobTestBase"/>), on a DALI-2 gateway (unit type SYS_DAL2) at unit 10 of network 254 whose line A
+/// holds an LED driver at short address 3 and a lamp ballast at 5.
 /// </summary>
 public sealed class DaliTests : JobTestBase
 {
+    private const string Session = "SSLCv2_DaliQueue_Home_N254_U10";
+
+    [Fact]
+    public async Task GatewayLinesShowWhenTheNetworksLoad()
+    {
+        await AddGatewayAsync();
+        var live = Get<ILiveNetworkService>();
+        live.ClearAllDaliLines(254);
+
+        await Get<INetworkService>().LoadNetworksAsync();
+
+        Assert.Equal(new[] { 0, 1 }, live.LiveDaliNetworks.Items.Where(l => l.NetworkAddress == 254 && l.Address == 10).Select(l => l.LineNumber).Order());
+    }
+
     [Fact]
     public async Task ScanExtractsTheLineListsItsDevicesAndReadsScanned()
     {
@@ -43,6 +59,123 @@ public sealed class DaliTests : JobTestBase
     }
 
     [Fact]
+    public async Task LibraryAddPutsADeviceOnTheLineAndProjectReaddressGivesItAShortAddress()
+    {
+        await AddGatewayAsync();
+        var library = new DaliLibraryViewModel(254, 10, 0);
+        await library.Load.Execute();
+        await WaitUntilAsync(() => library.LibraryUnits.Count > 0);
+        library.SelectedCatalogDevice = library.LibraryUnits.First(u => u.NameKey == "DALI_ECG_DT6");
+        await library.Add.Execute();
+        var channel = (await ProjectChannelsAsync()).Single();
+        Assert.Equal(-1, channel.ShortAddress);
+
+        var line = new DaliLineViewModel(254, 10, 0);
+        line.Activator.Activate();
+        await line.Refresh.Execute();
+        await WaitUntilAsync(() => line.ProjectChannelsList.Count == 1);
+        var row = line.ProjectChannelsList.Single();
+        var readdress = new ReaddressDaliProjectDeviceShortAddressViewModel("Home", 254, 10, line.ProjectDevices, 0, -1, row.ObjectId.Value, row.DeviceIndex.Value, row.ChannelIndex.Value) { SelectedAddress = 7 };
+        await readdress.Readdress.Execute();
+
+        Assert.Equal(7, (await ProjectChannelsAsync()).Single().ShortAddress);
+    }
+
+    [Fact]
+    public async Task FullScanAndExtractAllPutTheLineIntoTheProjectReconciled()
+    {
+        await AddGatewayAsync();
+        await Get<ICatalogService>().LoadDALICatalog();
+        // A gateway still at its factory settings has nothing to extract: program it first, as a deploy does.
+        var queue = Get<IDeploymentQueueService>();
+        var nvm = queue.CreateSaveToNvmDaliJob("Home", 254, 10, 0, "Line A");
+        await queue.AddJobAsync(nvm);
+        await nvm.Completion;
+        var line = new DaliLineViewModel(254, 10, 0);
+        line.Activator.Activate();
+        await line.FullScanNetwork.Execute();
+        await WaitUntilAsync(() => line.FullScanSuccess && line.NetworkStatus == DaliLineViewModel.NetworkStatusEnum.Scanned);
+
+        await line.ExtractAll.Execute();
+
+        var channels = await ProjectChannelsAsync();
+        Assert.Equal(new[] { 3, 5 }, channels.Select(c => c.ShortAddress).Order());
+        Assert.All(channels, c => Assert.True(c.Reconciled));
+    }
+
+    [Fact]
+    public async Task ReconcileMovesTheDeviceToTheProjectAddress()
+    {
+        var line = await ScanLineAAsync();
+        var channel = await AddProjectLedAsync(7);
+
+        await Get<IDeviceService>().ReconcileDaliDevice(254, 10, "Home", 1, 1, 0, 3, channel.DaliOid);
+
+        Assert.True((await ProjectChannelsAsync()).Single().Reconciled);
+        await line.Refresh.Execute();
+        await WaitUntilAsync(() => line.NetworkDevices.Any(d => d.ShortAddress == 7 && d.ExistsInProject == "Reconciled"));
+        Assert.Equal(new[] { 5, 7 }, ShortAddresses(line));
+    }
+
+    [Fact(Skip = "DeployDaliLineJob compares config versions, and ConfigVersion.Equals (002 DaliExtParamProxyResponse.cs:102) throws on every comparison (reported).")]
+    public async Task DeployWritesTheProjectSettingsToTheDevice()
+    {
+        var line = await ScanLineAAsync();
+        var channel = await AddProjectLedAsync(3);
+        await Get<IDeviceService>().ReconcileDaliDevice(254, 10, "Home", 1, 1, 0, 3, channel.DaliOid);
+        // A project setting changed and saved, as the property editor saves it.
+        await cgate.SendDaliSetCommandAsync(Session, "/catalog/line[1]/device[1]/channels[1]/daliEcg/commonParams102/maximumLevel", "200");
+        await cgate.TrySendSaveDaliSession("Home", 254, 10);
+        await line.Refresh.Execute();
+        await WaitUntilAsync(() => line.ProjectChannelsList.Any(r => r.ShortAddress == 3) && line.NetworkDevices.Any(d => d.ShortAddress == 3 && d.ExistsInProject == "Reconciled"));
+
+        await line.Deploy.Execute();
+
+        // A new scan (the Scan button's) reads the device back from the line.
+        await Get<ILiveNetworkService>().StartDaliNetworkCondQuickScan(254, 10, 0);
+        Assert.Equal("200", await cgate.SendDaliGetCommandAsync(Session, "cdg/line[1]/ecg[4]/commonParams102/maximumLevel"));
+    }
+
+    [Fact]
+    public async Task ReplaceGivesTheMissingDevicesAddressToAnotherAfterWinkingIt()
+    {
+        var line = await ScanLineAAsync("254 10 A 4 LED missing");
+        var replace = new ReplaceDaliNetworkDeviceViewModel(254, 10, 0, line.NetworkDevices, 4);
+        replace.Activator.Activate();
+        Assert.Equal(3, replace.SelectedAddress);
+
+        await replace.Identify.Execute();
+        await replace.Replace.Execute();
+
+        Assert.True(replace.DialogResult);
+        await WaitUntilAsync(() => ShortAddresses(line).SequenceEqual(new[] { 4, 5 }));
+        Assert.False(line.NetworkDevices.Single(d => d.ShortAddress == 4).IsMissing);
+    }
+
+    [Fact]
+    public async Task FiftyFiftyFindsTheLitDeviceAndReconcilesIt()
+    {
+        var line = await ScanLineAAsync("254 10 A 6 LED\n254 10 A 9 LED\n254 10 A 12 LED");
+        await AddProjectLedAsync(20);
+        await line.Refresh.Execute();
+        await WaitUntilAsync(() => line.ProjectChannelsList.Any(r => r.ShortAddress == 20));
+        var fifty = new FiftyFiftyTransactionViewModel(254, 10, 0, "Home", line.ProjectChannelsList.Select(r => new DaliFiftyReconcileProjectDeviceRowModel(r)).ToArray());
+
+        // The line flashes, then the LEDs light in halves; the user answers whether the one at 9 is lit.
+        await fifty.YesCommand.Execute();
+        await fifty.YesCommand.Execute();
+        for (var i = 0; i < 5 && !fifty.Reconciled; i++)
+        {
+            await (fifty.NetworkDevices.Any(d => d.ShortAddress == 9 && d.IsTurnedOn) ? fifty.YesCommand : fifty.NoCommand).Execute();
+        }
+
+        Assert.True(fifty.Reconciled);
+        await line.Refresh.Execute();
+        await WaitUntilAsync(() => line.NetworkDevices.Any(d => d.ShortAddress == 20 && d.ExistsInProject == "Reconciled"));
+        Assert.DoesNotContain(9, ShortAddresses(line));
+    }
+
+    [Fact]
     public async Task SaveToNvmRunsOnTheGatewayAndFailsOnAnotherUnit()
     {
         await AddGatewayAsync();
@@ -61,20 +194,19 @@ public sealed class DaliTests : JobTestBase
     }
 
     /// <summary>Project Home, network 254 open, a DALI-2 gateway added at unit 10 as the library adds it.</summary>
-    private async Task AddGatewayAsync()
+    private async Task AddGatewayAsync(string more = "")
     {
-        // One live DALI device a line: network, gateway unit, line (A or B), short address, device type.
-        server.AddLiveDaliDevices("254 10 A 3 LED\n254 10 A 5 LAMP");
+        // One live DALI device a line: network, gateway unit, line (A or B), short address, device type [missing].
+        server.AddLiveDaliDevices("254 10 A 3 LED\n254 10 A 5 LAMP\n" + more);
         var networks = await OpenProjectWithNetworkAsync();
         await networks.OpenNetworkAsync(254);
         await Get<IDeviceService>().AddDevice(254, "SYS_DAL2", "5.0.4", "DALI2GW", unitaddress: 10);
     }
 
-    /// <summary>The gateway with two devices on its line A, scanned from the line's view model as the Scan button does.</summary>
-    private async Task<DaliLineViewModel> ScanLineAAsync()
+    /// <summary>The gateway's line A scanned from the line's view model as the Scan button does.</summary>
+    private async Task<DaliLineViewModel> ScanLineAAsync(string more = "")
     {
-        await AddGatewayAsync();
-
+        await AddGatewayAsync(more);
         var line = new DaliLineViewModel(254, 10, 0);
         line.Activator.Activate();
         await line.QuickScanNetwork.Execute();
@@ -82,6 +214,19 @@ public sealed class DaliTests : JobTestBase
         await WaitUntilAsync(() => line.NetworkStatus == DaliLineViewModel.NetworkStatusEnum.Scanned);
         return line;
     }
+
+    /// <summary>An LED driver from the DALI library on the project's line A, at a short address.</summary>
+    private async Task<DaliDeviceChannelSummary> AddProjectLedAsync(int shortaddress)
+    {
+        var devices = Get<IDeviceService>();
+        await devices.AddDaliDevice(254, 10, 0, "DALI_ECG_DT6", [[DaliCatalogChannelType.P207_DT6]]);
+        var channel = (await ProjectChannelsAsync()).Single();
+        await devices.ReassignProjectDeviceShortAddressToOidAsync(254, 10, "Home", 1, 1, 0, channel.ShortAddress, channel.DaliOid, shortaddress);
+        return channel;
+    }
+
+    private static async Task<DaliDeviceChannelSummary[]> ProjectChannelsAsync() =>
+        (await Get<IDeviceService>().GetDaliDevicesAsync(254, 10, 0)).SelectMany(d => d.Channels).ToArray();
 
     private static int[] ShortAddresses(DaliLineViewModel line) => line.NetworkDevices.Select(d => d.ShortAddress).Order().ToArray();
 
