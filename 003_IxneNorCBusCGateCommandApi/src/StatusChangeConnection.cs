@@ -186,10 +186,13 @@ namespace IxneNor.CBus.CGate.CommandApi
 			}
 			else
 			{
-				reader.Close();
-				backGrounWorker.CancelAsync();
-				backGrounWorker.Dispose();
+				// The worker is detached before the reader closes, so the reader's failure is not
+				// reported as a disrupted connection racing this method.
+				var worker = backGrounWorker;
 				backGrounWorker = null;
+				worker.CancelAsync();
+				reader.Close();
+				worker.Dispose();
 
 				if (issecureconnection && sslstream != null)
 				{
