@@ -15,18 +15,6 @@ namespace IxneNor.CBus.Core
         SceneTriggerLabel,
         MediaTransport,
         ShortInformationMessage,
-        ClimateControl,
-        ConditionalInputFalse,
-        ConditionalInputTrue,
-        GotoSequenceStart,
-        SetGroupActive,
-        SetGroupInActive,
-        WaitForRelease,
-        WaitTime,
-        RampLight,
-        RampLightTime,
-        ControlHVAC,
-        ControlMedia,
-        ControlShutter
+        ClimateControl
     }
 }

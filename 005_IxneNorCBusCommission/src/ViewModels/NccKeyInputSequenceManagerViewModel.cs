@@ -1,4 +1,5 @@
 using DynamicData;
+using DynamicData.Aggregation;
 using DynamicData.Binding;
 using DynamicData.Kernel;
 
@@ -279,13 +280,13 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             NccKeyInputSequenceItemType[] incrementalTypes = new NccKeyInputSequenceItemType[]
             {
-                NccKeyInputSequenceItemType.WaitForRelease,
-                NccKeyInputSequenceItemType.WaitTime,
-                NccKeyInputSequenceItemType.RampLight,
-                NccKeyInputSequenceItemType.RampLightTime,
-                NccKeyInputSequenceItemType.ControlHVAC,
-                NccKeyInputSequenceItemType.ControlMedia,
-                NccKeyInputSequenceItemType.ControlShutter,
+                NccKeyInputSequenceItemType.Delay,
+                NccKeyInputSequenceItemType.Lighting,
+                NccKeyInputSequenceItemType.Trigger,
+                NccKeyInputSequenceItemType.Enable,
+                NccKeyInputSequenceItemType.Security,
+                NccKeyInputSequenceItemType.LightingLabel,
+                NccKeyInputSequenceItemType.SceneTriggerLabel,
             };
             foreach (NccKeyInputSequenceItemType t in incrementalTypes)
             {

@@ -42,12 +42,12 @@ namespace IxneNor.CBus.PropertyEditor.Model
             // builds its own read-only copy.
             var types = new NccKeyInputSequenceItemType[] {
                 NccKeyInputSequenceItemType.Delay,
-                NccKeyInputSequenceItemType.SetGroupActive,
-                NccKeyInputSequenceItemType.SetGroupInActive,
+                NccKeyInputSequenceItemType.Lighting,
+                NccKeyInputSequenceItemType.Trigger,
                 NccKeyInputSequenceItemType.Enable,
-                NccKeyInputSequenceItemType.ConditionalInputTrue,
-                NccKeyInputSequenceItemType.ConditionalInputFalse,
-                NccKeyInputSequenceItemType.GotoSequenceStart
+                NccKeyInputSequenceItemType.Security,
+                NccKeyInputSequenceItemType.LightingLabel,
+                NccKeyInputSequenceItemType.SceneTriggerLabel
             };
             foreach (var type in types)
             {
