@@ -167,6 +167,25 @@ namespace IxneNor.CBus.Core
                     return PropertyEditor.MultiToggle;
                 case NccKeyInputWidgetType.Linked:
                     return PropertyEditor.Linked;
+                case NccKeyInputWidgetType.App:
+                case NccKeyInputWidgetType.HVAC:
+                case NccKeyInputWidgetType.RGB:
+                case NccKeyInputWidgetType.Shutter:
+                case NccKeyInputWidgetType.Ramping:
+                case NccKeyInputWidgetType.MultipleFunctions:
+                case NccKeyInputWidgetType.Complementary:
+                case NccKeyInputWidgetType.AnalogButton:
+                case NccKeyInputWidgetType.PresetLevel:
+                case NccKeyInputWidgetType.KeysOnly:
+                case NccKeyInputWidgetType.Empty:
+                case NccKeyInputWidgetType.Unknown:
+                case NccKeyInputWidgetType.NccLocalNamedVar:
+                case NccKeyInputWidgetType.NotSupported:
+                case NccKeyInputWidgetType.Dimmer:
+                case NccKeyInputWidgetType.OnOff:
+                case NccKeyInputWidgetType.Colour:
+                    // Members the other parts use that have no text resource: they show their name.
+                    return widgetType.ToString();
                 default:
                     throw new ArgumentOutOfRangeException($"Unknown {nameof(NccKeyInputWidgetType)}: {widgetType}");
             }
@@ -309,6 +328,98 @@ namespace IxneNor.CBus.Core
                     return PropertyEditor.KeyInputUnit_CustomFunction_PresetonShortPress;
                 case NccKeyInputWidgetCustomFunctionType.PresetonLongPress:
                     return PropertyEditor.KeyInputUnit_CustomFunction_PresetonLongPress;
+                case NccKeyInputWidgetCustomFunctionType.CloseSetValuePreset1:
+                case NccKeyInputWidgetCustomFunctionType.CloseSetValuePreset2:
+                case NccKeyInputWidgetCustomFunctionType.DaliUnit_DimFromCurrent:
+                case NccKeyInputWidgetCustomFunctionType.DaliUnit_FadeToNextScene:
+                case NccKeyInputWidgetCustomFunctionType.DaliUnit_SceneScan:
+                case NccKeyInputWidgetCustomFunctionType.DecreaseCoolingOperatingMode:
+                case NccKeyInputWidgetCustomFunctionType.DecreaseCoolingVacationMode:
+                case NccKeyInputWidgetCustomFunctionType.DecreaseHeatingOperatingMode:
+                case NccKeyInputWidgetCustomFunctionType.DecreaseHeatingVacationMode:
+                case NccKeyInputWidgetCustomFunctionType.DisengagePreset1:
+                case NccKeyInputWidgetCustomFunctionType.DisengagePreset2:
+                case NccKeyInputWidgetCustomFunctionType.EnableFunctionDisable:
+                case NccKeyInputWidgetCustomFunctionType.EnableFunctionDisableLongPress:
+                case NccKeyInputWidgetCustomFunctionType.EnableFunctionEnable:
+                case NccKeyInputWidgetCustomFunctionType.EnableFunctionEnableLongPress:
+                case NccKeyInputWidgetCustomFunctionType.EnableFunctionExecPreset:
+                case NccKeyInputWidgetCustomFunctionType.EnableFunctionSetLevel:
+                case NccKeyInputWidgetCustomFunctionType.EngagePreset1:
+                case NccKeyInputWidgetCustomFunctionType.EngagePreset2:
+                case NccKeyInputWidgetCustomFunctionType.FadeStopAndLevelSend:
+                case NccKeyInputWidgetCustomFunctionType.IncreaseCoolingOperatingMode:
+                case NccKeyInputWidgetCustomFunctionType.IncreaseCoolingVacationMode:
+                case NccKeyInputWidgetCustomFunctionType.IncreaseHeatingOperatingMode:
+                case NccKeyInputWidgetCustomFunctionType.IncreaseHeatingVacationMode:
+                case NccKeyInputWidgetCustomFunctionType.Invalid:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_CUSTOM:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_CUSTOM_OFF_ON_PTP:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_CUSTOM_ON_LONG_OFF_SHORT_PTP:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_CUSTOM_PTP:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_FORCED_ON:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_ON:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_ON_OFF_RTP:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_PANIC_ON:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_PRESET:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_PRESET_LEVEL:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_RAMPING_OFF:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_RAMPING_ON:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_RETURN_TO_PREVIOUS_LEVEL:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_SHORT_ON_LONG_OFF_RTP:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_STEP_ON:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_STRUCT_ADDRESS:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_USER_LEVEL_DOWN:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_USER_LEVEL_OFF_ON_RAMP:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_USER_LEVEL_ON_RAMP_OFF_RTL:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_USER_LEVEL_UP:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_WARN_ON:
+                case NccKeyInputWidgetCustomFunctionType.KEY_FUNC_ZERO_CROSS_SWITCH_ON:
+                case NccKeyInputWidgetCustomFunctionType.LIGHTING_SEQUENCE:
+                case NccKeyInputWidgetCustomFunctionType.MODE_NOT_USED:
+                case NccKeyInputWidgetCustomFunctionType.MoveStop:
+                case NccKeyInputWidgetCustomFunctionType.MoveUpDown:
+                case NccKeyInputWidgetCustomFunctionType.MuteIndicator:
+                case NccKeyInputWidgetCustomFunctionType.MuteToggle:
+                case NccKeyInputWidgetCustomFunctionType.None:
+                case NccKeyInputWidgetCustomFunctionType.NotAssigned:
+                case NccKeyInputWidgetCustomFunctionType.NotSupported:
+                case NccKeyInputWidgetCustomFunctionType.OffStateLevelSetValuePreset1:
+                case NccKeyInputWidgetCustomFunctionType.OffStateLevelSetValuePreset2:
+                case NccKeyInputWidgetCustomFunctionType.OffStateLevelSetValuePreset3:
+                case NccKeyInputWidgetCustomFunctionType.OffStateLevelSetValuePreset4:
+                case NccKeyInputWidgetCustomFunctionType.OffStateLevelSetValueSpecificLevel:
+                case NccKeyInputWidgetCustomFunctionType.OnOffAndLevelSend:
+                case NccKeyInputWidgetCustomFunctionType.OnStateLevelAdjustRelative:
+                case NccKeyInputWidgetCustomFunctionType.OnStateLevelSetValuePreset1:
+                case NccKeyInputWidgetCustomFunctionType.OnStateLevelSetValuePreset2:
+                case NccKeyInputWidgetCustomFunctionType.OnStateLevelSetValuePreset3:
+                case NccKeyInputWidgetCustomFunctionType.OnStateLevelSetValuePreset4:
+                case NccKeyInputWidgetCustomFunctionType.OnStateLevelSetValueSpecificLevel:
+                case NccKeyInputWidgetCustomFunctionType.OpenSetValuePreset1:
+                case NccKeyInputWidgetCustomFunctionType.OpenSetValuePreset2:
+                case NccKeyInputWidgetCustomFunctionType.RampOnOff:
+                case NccKeyInputWidgetCustomFunctionType.RestoreLevel:
+                case NccKeyInputWidgetCustomFunctionType.SendLevel:
+                case NccKeyInputWidgetCustomFunctionType.SetDownSetPoint:
+                case NccKeyInputWidgetCustomFunctionType.SetUpSetPoint:
+                case NccKeyInputWidgetCustomFunctionType.SourceIndicator:
+                case NccKeyInputWidgetCustomFunctionType.SourceRecall:
+                case NccKeyInputWidgetCustomFunctionType.SourceToggle:
+                case NccKeyInputWidgetCustomFunctionType.StandbyIndicator:
+                case NccKeyInputWidgetCustomFunctionType.StandbyRecall:
+                case NccKeyInputWidgetCustomFunctionType.StandbyToggle:
+                case NccKeyInputWidgetCustomFunctionType.StopMoveUpDown:
+                case NccKeyInputWidgetCustomFunctionType.TurnOff:
+                case NccKeyInputWidgetCustomFunctionType.TurnOn:
+                case NccKeyInputWidgetCustomFunctionType.TurnOnOff:
+                case NccKeyInputWidgetCustomFunctionType.UnusedNoFunction:
+                case NccKeyInputWidgetCustomFunctionType.VolDown:
+                case NccKeyInputWidgetCustomFunctionType.VolMute:
+                case NccKeyInputWidgetCustomFunctionType.VolRecall:
+                case NccKeyInputWidgetCustomFunctionType.VolUp:
+                    // Members the other parts use that have no text resource: they show their name.
+                    return functionType.ToString();
                 default:
                     throw new ArgumentOutOfRangeException($"Unknown {nameof(NccKeyInputWidgetCustomFunctionType)}: {functionType}");
             }
@@ -469,6 +580,16 @@ namespace IxneNor.CBus.Core
                     return PropertyEditor.TriggerEvent;
                 case NccKeyInputLinkedActionType.EnableEvent:
                     return PropertyEditor.EnableEvent;
+                case NccKeyInputLinkedActionType.DimmerOff:
+                case NccKeyInputLinkedActionType.DimmerSetLevel:
+                case NccKeyInputLinkedActionType.DimmerToggle:
+                case NccKeyInputLinkedActionType.TimerOff:
+                case NccKeyInputLinkedActionType.TimerSetLevel:
+                case NccKeyInputLinkedActionType.TimerStart:
+                case NccKeyInputLinkedActionType.TriggerAction:
+                case NccKeyInputLinkedActionType.TriggerToggle:
+                    // Members the other parts use that have no text resource: they show their name.
+                    return actionType.ToString();
                 default:
                     throw new ArgumentOutOfRangeException($"Unknown {nameof(NccKeyInputLinkedActionType)}: {actionType}");
             }

@@ -30,7 +30,6 @@ namespace IxneNor.CBus.Core
         Unknown = 0x15,
         NccLocalNamedVar = 0x16,
         NotSupported = 0x17,
-        SequenceTrigger = 0x18,
         Dimmer = 0x19,
         OnOff = 0x1A,
         Colour = 0x1B

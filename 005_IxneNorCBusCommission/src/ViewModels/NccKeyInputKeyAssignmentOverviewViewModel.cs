@@ -185,7 +185,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     return new DefaultKeyAssignmentOverviewTileViewModel(keyIndex, keyName, widgetIndex, widgetType, functionType, wgName, widgetsCollection);
                 }
                 case NccKeyInputWidgetType.Scene:
-                case NccKeyInputWidgetType.SequenceTrigger:
+                case NccKeyInputWidgetType.Sequence:
                 {
                     var wgName = GetWidgetGroupName(widget, widgetType);
                     var asName = GetActionSelectorName(widget, widgetType);
@@ -249,7 +249,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     var address = castedWidget.TriggerGroup?.SelectedGroupAddress ?? 255;
                     return castedWidget.TriggerGroup?.GroupItemsSource.FirstOrDefault(x => x.Address == address)?.Name ?? "<Unused>";
                 }
-                case NccKeyInputWidgetType.SequenceTrigger:
+                case NccKeyInputWidgetType.Sequence:
                 {
                     var castedWidget = widget as NccKeyInputWidgetSequence;
                     var address = castedWidget.TriggerGroup?.SelectedGroupAddress ?? 255;
@@ -279,7 +279,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     var address = castedWidget.ActionSelector?.SelectedLevelAddress ?? 256;
                     return castedWidget.ActionSelector?.LevelItemsSource.FirstOrDefault(x => x.Address == address)?.Name ?? "<Unused>";
                 }
-                case NccKeyInputWidgetType.SequenceTrigger:
+                case NccKeyInputWidgetType.Sequence:
                 {
                     var castedWidget = widget as NccKeyInputWidgetSequence;
                     var address = castedWidget.ActionSelector?.SelectedLevelAddress ?? 256;
