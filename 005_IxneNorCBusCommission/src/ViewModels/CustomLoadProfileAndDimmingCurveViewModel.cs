@@ -508,9 +508,9 @@ namespace IxneNor.CBus.Commission.ViewModels
                     DialogButton.Yes,
                     DialogType.Confirmation);
 
-                // Closing is allowed only when the dialog reason is Dialog_Result3. Any other
-                // reason keeps the window open.
-                return result.Reason.Equals(DialogReason.Dialog_Result3);
+                // Closing is allowed only when Yes is pressed. Any other reason keeps the window
+                // open.
+                return result.Reason.Equals(DialogReason.Yes);
             }
 
             return true;

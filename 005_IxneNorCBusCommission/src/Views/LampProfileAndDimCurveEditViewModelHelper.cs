@@ -1,16 +1,21 @@
 using System.Collections.ObjectModel;
 using OxyPlot;
+using IxneNor.CBus.Commission.Classes;
 using IxneNor.CBus.Commission.ViewModels;
+using IxneNor.CBus.Core;
 using IxneNor.CBus.PropertyEditor.Model;
 
 namespace IxneNor.CBus.Commission.Views
 {
     /// <summary>
     /// Converts between the stored custom lamp profile / dimming curve details and the view models
-    /// of the edit window (CustomLampProfileAndDimmingCurveWindow).
+    /// of the edit window (CustomLampProfileAndDimmingCurveWindow). The details hold what the unit
+    /// stores (step sizes and half cycles, as BaseDIMDDX writes them); the view model holds seconds.
     /// </summary>
     public class LampProfileAndDimCurveEditViewModelHelper
     {
+        private readonly LoadProfileDataCalculator calculator = new();
+
         /// <summary>
         /// Edit view model of a lamp profile. With no details only the selection is set.
         /// </summary>
@@ -29,17 +34,20 @@ namespace IxneNor.CBus.Commission.Views
                 }
 
                 vm.SelectedDimmingMode = details.DimmingModeName;
-                // Set before the kick start values, which depend on the mains frequency.
-                vm.FiftyHzFrequency = details.MainsFrequency == 50;
+                // Set before the kick start values, which depend on the mains frequency. A slot
+                // stored without one has the stored default (50 Hz).
+                vm.FiftyHzFrequency = details.MainsFrequency != CBusConstants.MainsFrequencyOneRelevantHertz;
                 vm.MinBrightness = details.MinConduction;
                 vm.MaxBrightness = details.MaxConduction;
-                vm.SoftTurnOn = details.FadeWhenOnStepSize;
-                vm.SoftTurnOff = details.FadeToOffStepSize;
+                vm.SoftTurnOn = calculator.CalculateSoftTurnFromRespectivePpAttribute(details.MinConduction, details.MaxConduction, details.FadeWhenOnStepSize, vm.MainsFrequency);
+                vm.SoftTurnOff = calculator.CalculateSoftTurnFromRespectivePpAttribute(details.MinConduction, details.MaxConduction, details.FadeToOffStepSize, vm.MainsFrequency);
                 vm.KickStartDurationEnabled = details.StartupDuration != 0;
-                vm.KickstartDuration = details.StartupDuration;
+                vm.KickstartDuration = details.StartupDuration == 0 ? 0 : calculator.CalculateKickStartDuration(details.StartupDuration, vm.MainsFrequency);
                 vm.KickstartBrightness = details.StartupConduction;
-                vm.KickstartTurnOn = details.StartupFadeStepSize;
-                vm.KickstartRecovery = details.StartupFadeToTargetStepSize;
+                // Turn on and recovery both fade over minimum to kick start brightness, as the
+                // window's recalculation of both takes them.
+                vm.KickstartTurnOn = calculator.CalculateKickStartFromRespectivePpAttribute(details.MinConduction, details.StartupConduction, details.StartupFadeStepSize, vm.MainsFrequency);
+                vm.KickstartRecovery = calculator.CalculateKickStartFromRespectivePpAttribute(details.MinConduction, details.StartupConduction, details.StartupFadeToTargetStepSize, vm.MainsFrequency);
             }
 
             vm.UpdateInitalValues();
@@ -73,12 +81,12 @@ namespace IxneNor.CBus.Commission.Views
             MainsFrequency = vm.MainsFrequency,
             MinConduction = vm.MinBrightness,
             MaxConduction = vm.MaxBrightness,
-            FadeWhenOnStepSize = vm.SoftTurnOn,
-            FadeToOffStepSize = vm.SoftTurnOff,
-            StartupDuration = vm.KickstartDuration,
+            FadeWhenOnStepSize = Convert.ToInt32(calculator.CalculateFadeStepSizePpAttribute(vm.MinBrightness, vm.MaxBrightness, vm.SoftTurnOn, vm.MainsFrequency)),
+            FadeToOffStepSize = Convert.ToInt32(calculator.CalculateFadeStepSizePpAttribute(vm.MinBrightness, vm.MaxBrightness, vm.SoftTurnOff, vm.MainsFrequency)),
+            StartupDuration = Convert.ToInt32(calculator.CalculateStartUpDuration(vm.KickstartDuration, vm.MainsFrequency)),
             StartupConduction = vm.KickstartBrightness,
-            StartupFadeStepSize = vm.KickstartTurnOn,
-            StartupFadeToTargetStepSize = vm.KickstartRecovery
+            StartupFadeStepSize = Convert.ToInt32(calculator.CalculateStartUpFadeStepSizePpAttribute(vm.MinBrightness, vm.KickstartBrightness, vm.KickstartTurnOn, vm.MainsFrequency)),
+            StartupFadeToTargetStepSize = Convert.ToInt32(calculator.CalculateStartUpFadeStepSizePpAttribute(vm.MinBrightness, vm.KickstartBrightness, vm.KickstartRecovery, vm.MainsFrequency))
         };
 
         public CustomDimmingCurveDetails GetCustomDimmingCurveDetails(CustomDimmingCurveViewModel vm)
@@ -97,15 +105,15 @@ namespace IxneNor.CBus.Commission.Views
         /// </summary>
         public CustomLoadProfileDetails GetDefaultLampProfileDetails() => new()
         {
-            LoadProfileIndex = 0,
-            MinConduction = 1800,
-            MaxConduction = 8000,
-            StartupFadeStepSize = 100m,
-            FadeToOffStepSize = 124m,
-            StartupFadeToTargetStepSize = 200m,
-            FadeWhenOnStepSize = 124m,
-            StartupConduction = 3000,
-            StartupDuration = 0m
+            LoadProfileIndex = CBusConstants.InbuiltSelection,
+            MinConduction = CBusConstants.MinConductionDefaultValueTE,
+            MaxConduction = CBusConstants.MaxConductionDefaultValueTE,
+            StartupFadeStepSize = CBusConstants.StartupFadeStepSizeDefaultValue,
+            FadeToOffStepSize = CBusConstants.FadeToOffStepSizeDefaultValue,
+            StartupFadeToTargetStepSize = CBusConstants.StartupFadeToTargetStepSizeDefaultValue,
+            FadeWhenOnStepSize = CBusConstants.FadeWhenOnStepSizeDefaultValue,
+            StartupConduction = CBusConstants.StartupConductionDefaultValue,
+            StartupDuration = CBusConstants.StartupDurationDefaultValue
         };
     }
 }

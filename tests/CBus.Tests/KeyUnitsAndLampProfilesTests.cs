@@ -1,0 +1,150 @@
+using System.Collections;
+using System.Reactive.Linq;
+using IxneNor.CBus.Commission.ViewModels;
+using IxneNor.CBus.Commission.Views;
+using IxneNor.CBus.Core;
+using IxneNor.CBus.PropertyEditor;
+using IxneNor.CBus.PropertyEditor.Model;
+using IxneNor.CBus.PropertyEditor.Model.Devices;
+using ReactiveUI;
+using Xunit;
+
+namespace CBus.Tests;
+
+/// <summary>
+/// The key-unit dialogs (sequence manager, key overview) and the custom lamp profile editor, through the view
+/// models their views create, on units built by DeviceFactory as the Properties window builds them.
+/// </summary>
+public sealed class KeyUnitsAndLampProfilesTests : JobTestBase
+{
+    /// <summary>A six-key unit as read from a new unit: no scenes, no sequences, widgets as given.</summary>
+    private static BaseNccKeyInputDevice KeyUnit(params (string Key, string Value)[] pp)
+    {
+        var device = (BaseNccKeyInputDevice)DeviceFactory.GetDeviceByUnitType("KEYB6A", "KEYB6A");
+        var ppattributes = new Dictionary<string, string>
+        {
+            ["CBusVoltWarningSetThreshold"] = "FF",
+            ["CBusVoltWarningClearThreshold"] = "FF",
+            ["CBusVoltCriticalSetThreshold"] = "FF",
+            ["CBusVoltCriticalClearThreshold"] = "FF",
+            ["UnitOverTemperatureSetThreshold"] = "FF",
+            ["UnitOverTemperatureClearThreshold"] = "FF",
+            ["UserColourSaturation"] = "00 00",
+            ["UserColourAngle"] = "00 00",
+            ["UserColourSextant"] = "00 00",
+            ["SceneCount"] = "0",
+            ["SceneOffsets"] = string.Join(" ", Enumerable.Repeat("00", 8)),
+            ["SceneBucket"] = string.Join(" ", Enumerable.Repeat("FF", 216)),
+        };
+        foreach (var (key, value) in pp)
+        {
+            ppattributes[key] = value;
+        }
+        var unit = new Dictionary<string, string> { ["OID"] = "9", ["Address"] = "20", ["UnitName"] = "KEY6", ["TagName"] = "KEY6" };
+        device.InitialiseFromAttributes(
+            new Dictionary<AttribueDetail, IDictionary<string, string>> { [AttribueDetail.BaseDbAttribute] = unit },
+            ppattributes,
+            new Dictionary<string, string>(),
+            new Dictionary<int, IDictionary<string, string>>());
+        return device;
+    }
+
+    /// <summary>Opens the overview as NccKeyInputDeviceKeyAssignmentSummaryControl does.</summary>
+    private static async Task<NccKeyInputKeyAssignmentOverviewViewModel> OpenOverviewAsync(BaseNccKeyInputDevice device)
+    {
+        NccKeyInputKeyAssignmentOverviewViewModel overview = null;
+        using var handler = Interactions.DisplaySecondaryWindow.RegisterHandler(interaction =>
+        {
+            overview = new NccKeyInputKeyAssignmentOverviewViewModel((NccKeyInputKeyAssignmentOverviewWindowArgs)interaction.Input.WindowParameters[0]);
+            interaction.SetOutput(null);
+        });
+        await device.GlobalSection.KeyAssignments.ManageKeyAssignmentOverviewWindow.Execute();
+        return overview;
+    }
+
+    [Fact]
+    public async Task SequenceManagerOpensOnKeyUnitAndLightingActionAddedThereReachesTheUnit()
+    {
+        var device = KeyUnit();
+
+        // As NccKeyInputSequenceSummaryControl: the manager is built from the window arguments and its OK pressed.
+        using var handler = Interactions.DisplaySecondaryWindow.RegisterHandler(async interaction =>
+        {
+            var manager = new NccKeyInputSequenceManagerViewModel((NccKeyInputSequenceManagerWindowArgs)interaction.Input.WindowParameters[0]);
+            manager.SelectedActionTypes = new ArrayList { manager.ActionTypesCollection.Single(x => x.SelectedValue == NccKeyInputSequenceItemType.Lighting) };
+            await manager.AddSelectedSequenceItemCommand.Execute();
+            ((NccKeyInputSequenceItemLightingVM)Assert.Single(manager.SelectedSequence.SequenceItemsCollection)).Level = 200;
+            Assert.True(await manager.OkCommand.CanExecute.FirstAsync());
+            await manager.OkCommand.Execute();
+            interaction.SetOutput(manager.GetOutput());
+        });
+        await device.GlobalSection.UsedSequences.ManageSequencesWindow.Execute();
+
+        device.SerialiseAllAttributes(out _, out var pp, out _, out _);
+        var stored = NccKeyInputSequenceMemoryMapper.InitialiseFromBucket(
+            pp["SequenceCount"].ConvertToInteger(16), pp["SequenceOffsets"].ConvertHexaIntArrayToIntArray(), pp["SequenceBucket"].ConvertHexaIntArrayToIntArray());
+        var lighting = Assert.IsType<NccKeyInputSequenceItemLighting>(Assert.Single(stored.Sequences[0].SequenceItems));
+        Assert.Equal(200, lighting.Level);
+        Assert.Equal(1, device.GlobalSection.UsedSequences.UsedSequences);
+    }
+
+    [Fact]
+    public async Task KeyOverviewOpensOnNewKeyUnit()
+    {
+        var overview = await OpenOverviewAsync(KeyUnit());
+
+        // Every key gets a tile, keys without a widget included.
+        Assert.Equal(6, overview.KeyAssignmentTiles.Count);
+        Assert.All(overview.KeyAssignmentTiles, tile => Assert.False(string.IsNullOrEmpty(tile.WidgetType)));
+    }
+
+    [Fact]
+    public async Task KeyOverviewShowsLightingAndSequenceWidgets()
+    {
+        // Widget 0 lighting on key 1, widget 1 sequence on key 2.
+        var device = KeyUnit(("WidgetPropertiesWidgetType", "00 06 FF FF FF FF FF FF FF FF FF FF FF FF FF FF"),
+            ("KeyToWidgetAssignmentBitmaskArrayProfile0", "0001 0002 0000 0000 0000 0000"));
+
+        var tiles = (await OpenOverviewAsync(device)).KeyAssignmentTiles;
+
+        Assert.Equal(NccKeyInputWidgetType.Lighting.ToDisplayNccKeyInputWidgetType(), tiles[0].WidgetType);
+        Assert.IsType<SceneAndSequenceAssignmentOverviewTileViewModel>(tiles[1]);
+        Assert.Equal(NccKeyInputWidgetType.Sequence.ToDisplayNccKeyInputWidgetType(), tiles[1].WidgetType);
+    }
+
+    [Fact]
+    public async Task NewCustomLampProfileOpensWithValuesInRangeAndSaves()
+    {
+        var lamp = ((BaseDIMDDX)DeviceFactory.GetDeviceByUnitType("DIMDD8", "DIMDD8")).Channels[0].Advanced.LampProfile;
+        lamp.LampProfileViewModel.ProfileSelection = CBusConstants.Custom1Selection;
+
+        // As LampProfilePropertyEditorCustomControl opens the edit window on the selected slot and saves it.
+        var helper = new LampProfileAndDimCurveEditViewModelHelper();
+        var slot = lamp.LampProfileViewModel.CustomProfileDetails.Single(x => x.LoadProfileIndex == CBusConstants.Custom1Selection);
+        var profile = helper.GetCustomLampProfileViewModel(slot, lamp.ChannelDimmingMode, lamp.LampProfileViewModel.ProfileSelection, lamp.IsNetworkDevice);
+        var curve = lamp.DimmingCurveViewModel.CustomCurveDetails.FirstOrDefault(x => x.CurveIndex == lamp.DimmingCurveViewModel.CurveSelection);
+        var edit = new CustomLoadProfileAndDimmingCurveViewModel(lamp.IsNetworkDevice, IxneNor.CBus.Language.PropertyEditor.LoadProfile)
+        {
+            LoadProfileViewModel = profile,
+            DimmingCurveViewModel = helper.GetCustomDimmingCurveViewModel(curve, profile, lamp.DimmingCurveViewModel.CurveSelection),
+        };
+
+        Assert.Equal(50, profile.MainsFrequency);
+        Assert.InRange(profile.SoftTurnOn, profile.SoftTurnMinRange, profile.SoftTurnMaxRange);
+        Assert.True(profile.SoftTurnOnValidator.IsValid && profile.SoftTurnOffValidator.IsValid && profile.MinBrightnessValidator.IsValid);
+
+        profile.LoadBrand = "Acme";
+        profile.LoadModel = "A60";
+        profile.LoadQuantity = 4;
+        Assert.True(await edit.SaveToDevice.CanExecute.FirstAsync());
+        await edit.SaveToDevice.Execute();
+        Assert.True(edit.DialogResult);
+        lamp.LampProfileViewModel.UpdateDataSource(lamp.LampProfileViewModel.SelectedLampProfile.Index, helper.GetCustomLampProfileDetails(edit.LoadProfileViewModel));
+
+        // Stored again in the unit's units: the step size the slot started with, and its frequency.
+        Assert.Equal("Acme", slot.LoadBrand);
+        Assert.Equal(CBusConstants.FadeWhenOnStepSizeDefaultValue, slot.FadeWhenOnStepSize);
+        Assert.Equal(CBusConstants.StartupFadeToTargetStepSizeDefaultValue, slot.StartupFadeToTargetStepSize);
+        Assert.Equal(50, slot.MainsFrequency);
+    }
+}
