@@ -44,8 +44,8 @@ namespace IxneNor.CBus.Commission.Views
                 vm.KickStartDurationEnabled = details.StartupDuration != 0;
                 vm.KickstartDuration = details.StartupDuration == 0 ? 0 : calculator.CalculateKickStartDuration(details.StartupDuration, vm.MainsFrequency);
                 vm.KickstartBrightness = details.StartupConduction;
-                // Turn on and recovery both fade over minimum to kick start brightness, as the
-                // window's recalculation of both takes them.
+                // Turn on and recovery both span minimum to kick start brightness: the window
+                // snaps both with GetRecalculatedUiValueForKickStart.
                 vm.KickstartTurnOn = calculator.CalculateKickStartFromRespectivePpAttribute(details.MinConduction, details.StartupConduction, details.StartupFadeStepSize, vm.MainsFrequency);
                 vm.KickstartRecovery = calculator.CalculateKickStartFromRespectivePpAttribute(details.MinConduction, details.StartupConduction, details.StartupFadeToTargetStepSize, vm.MainsFrequency);
             }
