@@ -113,6 +113,7 @@ namespace IxneNor.CBus.Commission.Services
 
                     if (resultapplications is not null)
                     {
+                        var levels = new HashSet<string>();
                         foreach (var response in resultapplications)
                         {
                             var matches = RegexApplicationGroupPath.Matches(response.Key);
@@ -127,10 +128,9 @@ namespace IxneNor.CBus.Commission.Services
                                 {
                                     if (propertyname.StartsWith("Level["))
                                     {
-                                        // Adds up the count that DataHelper derives from every
-                                        // Level[ property name across all of this application's
-                                        // groups.
-                                        application.LevelCount += DataHelper.GetCountFromPropertyName(propertyname, this.Log);
+                                        // The answer holds one line per property of each level:
+                                        // each level is counted once, by its group and level index.
+                                        if (levels.Add($"{applicationindex}/{match.Groups["groupindex"].Value}/{propertyname[..(propertyname.IndexOf(']') + 1)]}")) application.LevelCount += 1;
                                     }
                                     else if (propertyname == "Address")
                                     {
@@ -296,6 +296,7 @@ namespace IxneNor.CBus.Commission.Services
                         {
                             var application = network.Applications.First(a0 => a0.Address.Equals(a.Value.Address));
                             application.Address = a.Value.Address;
+                            application.Name = a.Value.Name;
                             application.Description = a.Value.Description;
                             application.GroupCount = a.Value.GroupCount;
                             application.DeviceCount = a.Value.DeviceCount;
@@ -306,6 +307,9 @@ namespace IxneNor.CBus.Commission.Services
                             application.BottomLayerCount = a.Value.BottomLayerCount;
                         }
                     }
+
+                    // Applications the answer no longer holds are gone from the database.
+                    foreach (var gone in network.Applications.Where(app => !applications.Values.Any(a => a.Address == app.Address)).ToList()) network.Applications.Remove(gone);
                 }, this.schedulerservice.Dispatcher);
             }
             finally

@@ -320,8 +320,9 @@ namespace IxneNor.CBus.Commission.ViewModels
             {
                 var result = await dialogservice.ShowConfirmationDialogAsync(Networks.Confirmation_DeleteApplicationCaption, Networks.Confirmation_DeleteApplicationMessage, DialogButton.OKCancel);
 
-                // Any result other than OK leaves the application in place.
-                if (result.Reason == DialogReason.Ok)
+                // The confirmation shows Yes and No; any result other than Yes leaves the
+                // application in place.
+                if (result.Reason == DialogReason.Yes)
                 {
                     try
                     {

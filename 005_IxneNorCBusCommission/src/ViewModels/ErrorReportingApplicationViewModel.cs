@@ -123,13 +123,13 @@ namespace IxneNor.CBus.Commission.ViewModels
 
         private string addmultiplechannelnameprefix;
 
-        protected string defaultdevicename;
+        protected string defaultdevicename = Networks.Group_DefaultDeviceName;
 
-        protected string defaultchannelname;
+        protected string defaultchannelname = Networks.Group_DefaultChannelName;
 
-        protected string deletedevicechannelcaption; 
+        protected string deletedevicechannelcaption = Networks.Confirmation_DeleteChannelCaption; 
 
-        protected string deletedevicechannelmessage;
+        protected string deletedevicechannelmessage = Networks.Confirmation_DeleteChannelMessage;
 
         internal ObservableAsPropertyHelper<bool> isaddmultiplepopupclosedhelper;
 
@@ -331,6 +331,9 @@ namespace IxneNor.CBus.Commission.ViewModels
             // Keeps the latest CanExecute value so the save command can check it without
             // subscribing.
             this.WhenAnyObservable(x => x.EnterDeviceChannelAddMode.CanExecute).Subscribe(x => canenterdevicechanneladdmode = x).DisposeWith(disposables);
+
+            // A null change set sets the add-multiple count and name prefixes to their defaults.
+            RefreshAddMultipleDeviceChannelsData(null);
         }
 
         protected override void ViewActivated(CompositeDisposable viewDisposable)
@@ -556,7 +559,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             {
                 var result = await dialogservice.ShowConfirmationDialogAsync(deletedevicechannelcaption, deletedevicechannelmessage, DialogButton.YesNo);
 
-                if (result?.Reason == DialogReason.Right)
+                if (result?.Reason == DialogReason.Yes)
                 {
                     // Groups the checked rows by device, so each device gets one delete call. For
                     // example, (4,1), (4,2) and (7,0) become {4: [1,2], 7: [0]}.

@@ -407,7 +407,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             try
             {
                 var res = await dialogservice.ShowConfirmationDialogAsync(deletedevicechannelcaption, deletedevicechannelmessage, DialogButton.OKCancel);
-                if (res?.Reason == DialogReason.Ok)
+                if (res?.Reason == DialogReason.Yes)
                 {
                     // Checked rows are grouped by device so each device gets one delete call. For
                     // example, rows (3,1), (3,2) and (5,0) become {3: [1,2], 5: [0]}.

@@ -179,7 +179,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     }
                 }
 
-                await this.networkservice.CreateApplicationAsync(this.networkaddress, appaddress, this.ApplicationName, this.ApplicationDescription);
+                await this.networkservice.CreateApplicationAsync(this.networkaddress, appaddress, this.ApplicationName, this.ApplicationDescription ?? string.Empty);
 
                 this.DialogResult = true;
             }
