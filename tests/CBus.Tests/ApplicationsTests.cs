@@ -1,0 +1,115 @@
+using System.Reactive.Linq;
+using IxneNor.CBus.Commission.Classes;
+using IxneNor.CBus.Commission.ViewModels;
+using IxneNor.CBus.Models;
+using IxneNor.CBus.Services;
+using Xunit;
+
+namespace CBus.Tests;
+
+/// <summary>
+/// The applications, groups and levels, error-reporting, emergency-lighting and measurement jobs through their view
+/// models (see <see cref="JobTestBase"/>). Confirmations need the dialog service, which can't load here: where a
+/// command asks one first, the test calls what the command runs after a Yes.
+/// </summary>
+public sealed class ApplicationsTests : JobTestBase
+{
+    [Fact]
+    public async Task AddRestrictedApplicationEditAndDeleteLeavesTheList()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        var network = networks.LookupNetwork(254);
+
+        // 206 has a fixed name and no description box, so Create goes without a description.
+        var add = new NewApplicationViewModel(null, null, null, 254) { ApplicationAddress = "206" };
+        Assert.Equal("Error", add.ApplicationName);
+        Assert.True(await add.Create.CanExecute.FirstAsync());
+        await add.Create.Execute();
+        Assert.True(add.DialogResult);
+
+        // Restricted applications can't be edited; an ordinary one is.
+        await networks.CreateApplicationAsync(254, 48, "Heating", string.Empty);
+        var edit = new EditApplicationViewModel(null, null, 254, networks.LookupApplication(254, 48)) { ApplicationName = "Hall", ApplicationDescription = "Ground floor" };
+        Assert.True(await edit.Edit.CanExecute.FirstAsync());
+        await edit.Edit.Execute();
+        Assert.Equal("Hall", (await networks.GetApplicationsAsync("Home", 254, new[] { 48 })).Single().Name);
+
+        // ApplicationsViewModel's Delete runs this after its confirmation's Yes (the view model's type can't load
+        // here); the reload drops the application, and takes the names the database holds.
+        Assert.True(network.ObservableApplicationsCache.Lookup(206).HasValue);
+        await networks.DeleteApplicationAsync(254, 206);
+        Assert.False(network.ObservableApplicationsCache.Lookup(206).HasValue);
+        await cgate.SendDBSetCommandAsync("//Home/Project/Network[Address=254]/Application[Address=48]/TagName", "Hall lights");
+        await networks.LoadApplicationsForNetworkAsync(network);
+        Assert.Equal("Hall lights", networks.LookupApplication(254, 48).Name);
+    }
+
+    [Fact]
+    public async Task AddEditDeleteAndPasteGroupsAndLevels()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.CreateApplicationAsync(254, 48, "Heating", string.Empty);
+        await networks.LoadApplicationsForNetworkAsync(networks.LookupNetwork(254));
+        var lighting = new LightingTypeApplicationViewModel(254, 56);
+        await lighting.Refresh.Execute();
+
+        await lighting.EnterGroupAddMode.Execute();
+        var newgroup = lighting.Groups.OfType<NewGroupRowModel>().Single();
+        newgroup.Address = 7;
+        newgroup.Name = "Kitchen";
+        await lighting.SaveNewGroup.Execute(false);
+        await Until(() => lighting.Groups.Count == 1 && lighting.Groups[0] is GroupRowModel);
+
+        var editgroup = new AddEditGroupViewModel(null, null, 254, 56, "Kitchen") { IsEditMode = true, CurrentGroupAddress = 7, Name = "Dining" };
+        await editgroup.Accept.Execute(true);
+        Assert.Equal("Dining", (await networks.GetGroupsAsync("Home", 254, 56)).Single(g => g.Address == 7).Name);
+
+        // Four levels at once into the checked group, one renamed, one deleted (what Delete runs after a Yes).
+        lighting.Groups[0].IsChecked = true;
+        await Until(() => lighting.AddMultipleLevelsCount > 0);
+        lighting.AddMultipleLevelsCount = 4;
+        await lighting.SaveMultipleLevels.Execute();
+        await Until(() => lighting.Levels.Count == 4);
+        var level = lighting.Levels[1].Address;
+        var editlevel = new AddEditLevelViewModel(null, null, 254, 56, 7, lighting.Levels[1].Name) { IsEditMode = true, CurrentLevelAddress = level, Name = "Dinner" };
+        await editlevel.Accept.Execute(true);
+        await networks.DeleteLevelsAsync(254, 56, 7, new[] { lighting.Levels[0].Address });
+        var levels = (await networks.GetLevelsAsync("Home", 254, 56, 7)).OrderBy(l => l.Address).ToList();
+        Assert.Equal(3, levels.Count);
+        Assert.Equal("Dinner", levels.Single(l => l.Address == level).Name);
+
+        // The tiles count the levels the database holds (ApplicationsViewModel.Refresh, whose type can't load here).
+        await networks.LoadApplicationsForNetworkAsync(networks.LookupNetwork(254));
+        Assert.Equal(3, networks.LookupApplication(254, 56).LevelCount);
+        Assert.Equal(1, networks.LookupApplication(254, 56).GroupCount);
+
+        // Groups copied from Lighting paste into Heating, with their levels.
+        var paste = new PasteHandler();
+        await paste.PasteGroups(254, 48, 0..254, new CommissionPaste(CBusDataFactory.CreateGroupsDataObject("Home", 254, 56, new[] { 7 })));
+        Assert.Equal("Dining", (await networks.GetGroupsAsync("Home", 254, 48)).Single(g => g.Address == 7).Name);
+        Assert.Equal(3, (await networks.GetLevelsAsync("Home", 254, 48, 7)).Count());
+
+        // Levels copied from Dining paste into a group added from its window.
+        var addgroup = new AddEditGroupViewModel(null, null, 254, 56, null) { Address = 9, Name = "Lounge" };
+        await addgroup.Accept.Execute(false);
+        var copied = new DOGroup { Address = 7, Levels = levels.Select(l => new DOLevel { Address = l.Address }).ToArray() };
+        var application = new DOApplication { Address = 56, Groups = new[] { copied } };
+        var project = new DOProject { Name = "Home", Networks = new[] { new DONetwork { Address = 254, Applications = new[] { application } } } };
+        await paste.PasteLevels(254, 56, 0..255, new GroupRowModel(254, 56, 9, null, null), new CommissionPaste(new CBusDataObject { Project = project, NodeType = CBusNodeType.Level }));
+        Assert.Equal(levels.Select(l => l.Name), (await networks.GetLevelsAsync("Home", 254, 56, 9)).OrderBy(l => l.Address).Select(l => l.Name));
+
+        // Delete runs this after a Yes.
+        await networks.DeleteGroupsAsync(254, 56, new[] { 7 });
+        await Until(() => lighting.Groups.Count == 1 && lighting.Groups[0].Address == 9);
+    }
+
+    private static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 100 && !condition(); i++)
+        {
+            await Task.Delay(50);
+        }
+
+        Assert.True(condition());
+    }
+}
