@@ -103,6 +103,34 @@ public sealed class ApplicationsTests : JobTestBase
         await Until(() => lighting.Groups.Count == 1 && lighting.Groups[0].Address == 9);
     }
 
+    [Fact]
+    public async Task AddErrorReportingChannelThenAcknowledgeAndClearItsReport()
+    {
+        server.AddLiveUnits("254 12 RELDN8A 5508RDN 1234.56 2.1.0");
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.OpenNetworkAsync(254);
+        await cgate.ConnectStatusChangePortAsync();
+        await networks.CreateApplicationAsync(254, 206, "Error", string.Empty);
+        var errors = new ErrorReportingApplicationViewModel(254, 206);
+        errors.Activator.Activate();
+
+        await errors.EnterDeviceChannelAddMode.Execute();
+        Assert.Equal("Device 0", errors.DeviceChannels.OfType<NewDeviceChannelErrorRowModel>().Single().DeviceName);
+        await errors.SaveNewDeviceChannel.Execute(false);
+        await Until(() => errors.DeviceChannels.Count == 1 && errors.DeviceChannels[0] is DeviceChannelErrorRowModel);
+        var row = (DeviceChannelErrorRowModel)errors.DeviceChannels[0];
+
+        // The unit reports a general failure on that channel; the user acknowledges it, then clears it.
+        server.UnitReports($"254 12 error 206 {row.DeviceID} {row.ChannelID} 3");
+        await Until(() => row.Severity == 3);
+        Assert.True(await row.ACKCommand.CanExecute.FirstAsync());
+        await row.ACKCommand.Execute();
+        var log = Get<IProjectService>().ApplicationLogList;
+        await Until(() => log.Items.Any(l => l.Key.Contains(" ACK ") && new ErrorLogData(l.Key).IsAcknowledged));
+        await row.ClearCommand.Execute();
+        await Until(() => row.Error == null);
+    }
+
     private static async Task Until(Func<bool> condition)
     {
         for (var i = 0; i < 100 && !condition(); i++)

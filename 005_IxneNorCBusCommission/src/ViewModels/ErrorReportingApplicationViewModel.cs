@@ -284,6 +284,10 @@ namespace IxneNor.CBus.Commission.ViewModels
                                                     return deviceexists ? deviceexists && typemismatch : false;
                                                 }).ToProperty(this, x => x.HasAddMultipleValidationError);
 
+            // A null change set sets the add-multiple count and name prefixes to their defaults,
+            // before the check below first reads them.
+            RefreshAddMultipleDeviceChannelsData(null);
+
             // The fourth value is AddMultipleChannelCount. The prefixes must pass the CGate
             // parameter check, and then be at most 22 characters long.
             var addmultiplecanexecute = this.WhenAnyValue(x => x.HasAddMultipleValidationError, x => x.AddMultipleDeviceNamePrefix, x => x.AddMultipleChannelNamePrefix, x => x.AddMultipleChannelCount, (hasaddmultipleerror, multipledevicename, multiplechannelname, availablechannelscount) =>
@@ -331,9 +335,6 @@ namespace IxneNor.CBus.Commission.ViewModels
             // Keeps the latest CanExecute value so the save command can check it without
             // subscribing.
             this.WhenAnyObservable(x => x.EnterDeviceChannelAddMode.CanExecute).Subscribe(x => canenterdevicechanneladdmode = x).DisposeWith(disposables);
-
-            // A null change set sets the add-multiple count and name prefixes to their defaults.
-            RefreshAddMultipleDeviceChannelsData(null);
         }
 
         protected override void ViewActivated(CompositeDisposable viewDisposable)
