@@ -1,6 +1,7 @@
 using System.Reactive.Linq;
 using IxneNor.CBus.Commission.Classes;
 using IxneNor.CBus.Commission.ViewModels;
+using IxneNor.CBus.Core;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;
 using Xunit;
@@ -129,6 +130,31 @@ public sealed class ApplicationsTests : JobTestBase
         await Until(() => log.Items.Any(l => l.Key.Contains(" ACK ") && new ErrorLogData(l.Key).IsAcknowledged));
         await row.ClearCommand.Execute();
         await Until(() => row.Error == null);
+    }
+
+    [Fact]
+    public async Task AddEmergencyTestGroupAndDevice()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.CreateApplicationAsync(254, 238, CBusConstants.APPLICATION_NAME_EMERGENCY_EXIT, string.Empty);
+        var emergency = new EmergencyAndExitLightingApplicationViewModel(254, 238);
+        emergency.Activator.Activate();
+        await emergency.Refresh.Execute();
+
+        await emergency.EnterGroupAddMode.Execute();
+        var newgroup = emergency.Groups.OfType<NewTestGroupRowModel>().Single();
+        newgroup.Address = 5;
+        newgroup.Name = "Stairs";
+        await emergency.SaveNewGroup.Execute(false);
+        await Until(() => emergency.Groups.Count == 1 && emergency.Groups[0] is TestGroupRowModel);
+        Assert.Equal("Stairs", networks.LookupGroup(254, 238, 5).Name);
+
+        // One emergency light on the new test group, from the add-multiple form.
+        emergency.AddMultipleTestGroupAddress = 5;
+        emergency.AddMultipleSubChannelCount = 1;
+        await emergency.SaveMultipleSubChannels.Execute();
+        await Until(() => emergency.DeviceCount == 1);
+        Assert.Equal(5, emergency.Devices[0].TestGroup);
     }
 
     private static async Task Until(Func<bool> condition)
