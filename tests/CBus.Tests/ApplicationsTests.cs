@@ -157,6 +157,27 @@ public sealed class ApplicationsTests : JobTestBase
         Assert.Equal(5, emergency.Devices[0].TestGroup);
     }
 
+    [Fact]
+    public async Task AddMeasurementChannelThenSeeItsLoggedValue()
+    {
+        server.AddLiveUnits("254 12 RELDN8A 5508RDN 1234.56 2.1.0");
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.OpenNetworkAsync(254);
+        await cgate.ConnectStatusChangePortAsync();
+        await networks.CreateApplicationAsync(254, 228, CBusConstants.APPLICATION_NAME_MEASUREMENT, string.Empty);
+        var measurement = new MeasurementApplicationViewModel(254, 228);
+        measurement.Activator.Activate();
+
+        await measurement.EnterDeviceChannelAddMode.Execute();
+        await measurement.SaveNewDeviceChannel.Execute(false);
+        await Until(() => measurement.DeviceChannels.Count == 1 && measurement.DeviceChannels[0] is DeviceChannelMeasurementRowModel);
+        var row = measurement.DeviceChannels[0];
+
+        // The unit logs 2150 × 10^-2 in °C (unit code 0) on that channel.
+        server.UnitReports($"254 12 measurement 228 {row.DeviceID} {row.ChannelID} 2150 -2 0");
+        await Until(() => row.CurrentValue != null && row.CurrentValue.Contains("21.5"));
+    }
+
     private static async Task Until(Func<bool> condition)
     {
         for (var i = 0; i < 100 && !condition(); i++)
