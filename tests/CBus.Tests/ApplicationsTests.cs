@@ -111,7 +111,7 @@ public sealed class ApplicationsTests : JobTestBase
         var networks = await OpenProjectWithNetworkAsync();
         await networks.OpenNetworkAsync(254);
         await cgate.ConnectStatusChangePortAsync();
-        await networks.CreateApplicationAsync(254, 206, "Error", string.Empty);
+        await networks.CreateApplicationAsync(254, 206, CBusConstants.APPLICATION_NAME_ERROR_REPORTING, string.Empty);
         var errors = new ErrorReportingApplicationViewModel(254, 206);
         errors.Activator.Activate();
 
