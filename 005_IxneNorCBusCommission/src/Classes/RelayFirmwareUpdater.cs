@@ -18,6 +18,7 @@ namespace IxneNor.CBus.Commission.Classes
     public class RelayFirmwareUpdater : BaseFirmwareUpdater
     {
         private static readonly byte[] bytedata = Encoding.UTF8.GetBytes("REPLACE_WITH_BASE64_PACKAGE_PASSWORD");
+        private readonly IFirmwareSerialInterface _serialInterface = new DinOutputControlSerialInterface();
         private RelayChannelCount _channelCount;
         private string _blHostApplication;
 
@@ -129,6 +130,32 @@ namespace IxneNor.CBus.Commission.Classes
 
         protected override void WriteFirmwareImageToDevice(Process utility, string filename, IFirmwareUpgradeArgs upgradeArgs)
         {
+            // blhost reaches the relay only in bootloader mode: a relay in normal mode is told to switch,
+            // then the bootloader device is awaited, as the dimmer, key and DALI-2 updates do.
+            if (this._firmwareService.IsDinOutputControlDeviceConnected())
+            {
+                try
+                {
+                    this._serialInterface.SendBootLoaderCommand(((RelayUpgradeArgs)upgradeArgs).SerialPortId);
+                    this.WaitFor(2000);
+                }
+                catch (IOException ex)
+                {
+                    this.Log.Error($"{ex.GetType().Name} - {ex.Message}");
+                }
+            }
+
+            var bootloader = this._firmwareService.IsNccBootloaderDeviceConnected();
+            for (var n = 0; !bootloader && n <= 10; n++)
+            {
+                this.WaitFor(2000);
+                bootloader = this._firmwareService.IsNccBootloaderDeviceConnected();
+            }
+
+            if (!bootloader)
+                throw new FirmwareUpgradeException(Firmware.Error_Common_EnterBootloaderMode, (int)UpgradeResult.SwitchModeFailed, 0);
+            this.Mode = FirmwareOperatingMode.BootLoader;
+
             if (!this.RunProcess(utility, "-t 30000 -u 0x15a2,0x0073 -- flash-erase-all-unsecure", "success"))
                 throw new FirmwareUpgradeException(Firmware.Error_Common_MemoryErase, (int)UpgradeResult.MemoryEraseFailed, utility.ExitCode);
             if (!this.RunProcess(utility, $"-t 15000 -u 0x15a2,0x0073 -- write-memory 0x00000000 \"{filename}\"", "success"))

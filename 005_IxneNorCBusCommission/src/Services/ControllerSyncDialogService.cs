@@ -29,13 +29,13 @@ namespace IxneNor.CBus.Commission.Services
 				};
 
 				var result = dialogWindow.ShowDialog();
-				// The nullable ShowDialog result maps null to None, false to Cancel and true to
-				// OK.
+				// The nullable ShowDialog result maps null to None, false to Cancel and true (the
+				// window's Continue button) to Continue.
 				var reason = result switch
 				{
 					null => DialogReason.None,
 					false => DialogReason.Cancel,
-					true => DialogReason.Ok,
+					true => DialogReason.Continue,
 				};
 
 				return new DialogResult
@@ -75,7 +75,7 @@ namespace IxneNor.CBus.Commission.Services
 				{
 					null => DialogReason.None,
 					false => DialogReason.Cancel,
-					true => DialogReason.Ok,
+					true => DialogReason.Continue,
 				};
 
 				return new DialogResult

@@ -79,11 +79,7 @@ namespace IxneNor.CBus.Commission.Services
 				}
 
 				// The secondary save runs only after the database save succeeded.
-				// Left out: DbSecondarysave (PropertyEditorService.4.cs) is from another version (a project
-				// "save as" to "//project/$db" through ICGateService.SaveProjectAsync, which no part holds).
-#if OTHER_VERSION
 				if (shouldsaveindb) await DbSecondarysave(device, args);
-#endif
 				return shouldsaveindb;
 			}
 		}

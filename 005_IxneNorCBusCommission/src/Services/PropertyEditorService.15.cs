@@ -189,16 +189,17 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
             args.DeviceAddress ?? -1,
             dalidevice.LineNumber, dalidevice.ShortAddress);
 
-        // Extraction runs only after the gateway push has finished.
-        // Left out: both versions of SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync
-        // (PropertyEditorService.4.cs, .15.cs) are from other versions (property-editor contexts, network
-        // discovery) that no part holds.
-#if OTHER_VERSION
+        // Extraction runs only after the gateway push has finished. The extract built is the one
+        // SaveDaliChannelNetworkObjectAsync(IPropertyEditorObject, ...) in PropertyEditorService.7.cs starts;
+        // the copies below and in PropertyEditorService.4.cs need types no part holds.
         if (SecondarySaveIsSelected)
+#if OTHER_VERSION
             await SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync(
                 args.ProjectName, args.Network ?? -1,
                 args.DeviceAddress ?? -1,
                 dalidevice);
+#else
+            await SaveDaliChannelNetworkObjectAsync(dalidevice, null);
 #endif
 
         Log.Trace("Exited SaveDaliChannelNetworkObjectAsync");
@@ -346,7 +347,9 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
     }
 #endif
 
-    // Another version of SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync; the one built is in PropertyEditorService.4.cs.
+    // Another version of SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync (needs NetworkDiscoveryService,
+    // NetworkEditorHelper and MainWindowViewModel.IsEmbeddedNetwork, which no part holds); the one built is the local function
+    // of SaveDaliChannelNetworkObjectAsync(IPropertyEditorObject, ...) in PropertyEditorService.7.cs.
 #if OTHER_VERSION
     async Task SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync(string projectname,
         int networkaddress,

@@ -14,7 +14,9 @@ namespace IxneNor.CBus.Commission.Services
 {
     public partial class PropertyEditorService : BaseDataService, IPropertyEditorService
     {
-        public async Task<KeyValuePair<bool, bool>> SaveTemplateAsync(IPropertyEditorObject device, PropertyEditorSaveArgs args, IDictionary<AttribueDetail, IDictionary<string, string>> alldb, IDictionary<string, string> allpp, IDictionary<string, string> allcustom)
+        // Named SaveTemplateAsync in its version; joined as SaveNetworkDevice, which
+        // SaveCBusDeviceObjectAsync (PropertyEditorService.14.cs) calls for a unit read from the network.
+        public async Task<KeyValuePair<bool, bool>> SaveNetworkDevice(IPropertyEditorObject device, PropertyEditorSaveArgs args, IDictionary<AttribueDetail, IDictionary<string, string>> alldb, IDictionary<string, string> allpp, IDictionary<string, string> allcustom)
         {
             var d = (CBusDevice)device;
 
@@ -78,7 +80,7 @@ namespace IxneNor.CBus.Commission.Services
                     {
                         // When several units answer at one address, the save stops after
                         // deployment. No database writes, custom attributes or extract job follow.
-                        await dialogService.ShowErrorDialogAsync(Language.PropertyEditor.MultipleResponseRecievedForSameAddressCaption, Language.PropertyEditor.MultipleResponseRecievedForSameAddressErrorMessage).ConfigureAwait(false);
+                        await dialogService.ShowErrorDialogAsync(Language.Common.Error, Language.DeploymentQueue.Job_Error_MultipleUnitsFound).ConfigureAwait(false);
                         return new KeyValuePair<bool, bool>(true, false);
                     }
                 }
@@ -94,7 +96,7 @@ namespace IxneNor.CBus.Commission.Services
                     }
                     catch (Core.MultipleResponseRecievedException ex)
                     {
-                        await dialogService.ShowErrorDialogAsync(Language.PropertyEditor.MultipleResponseRecievedForSameAddressCaption, Language.PropertyEditor.MultipleResponseRecievedForSameAddressErrorMessage).ConfigureAwait(false);
+                        await dialogService.ShowErrorDialogAsync(Language.Common.Error, Language.DeploymentQueue.Job_Error_MultipleUnitsFound).ConfigureAwait(false);
                         return new KeyValuePair<bool, bool>(true, false);
                     }
                 }
@@ -106,17 +108,17 @@ namespace IxneNor.CBus.Commission.Services
 
                 // The Core entry must exist and be non-null before it is passed on and reassigned
                 // below. It is created here even when no Core attribute changed.
-                if (!dbchangedattributes.ContainsKey(AttribueDetail.Core))
+                if (!dbchangedattributes.ContainsKey(AttribueDetail.BaseDbAttribute))
                 {
-                    dbchangedattributes.Add(AttribueDetail.Core, new Dictionary<string, string>());
+                    dbchangedattributes.Add(AttribueDetail.BaseDbAttribute, new Dictionary<string, string>());
                 }
 
-                if (dbchangedattributes[AttribueDetail.Core] is null)
+                if (dbchangedattributes[AttribueDetail.BaseDbAttribute] is null)
                 {
-                    dbchangedattributes[AttribueDetail.Core] = new Dictionary<string, string>();
+                    dbchangedattributes[AttribueDetail.BaseDbAttribute] = new Dictionary<string, string>();
                 }
 
-                var ragDb = dbchangedattributes[AttribueDetail.Core];
+                var ragDb = dbchangedattributes[AttribueDetail.BaseDbAttribute];
 
                 // When both "UnitName" and PartName changed, "UnitName" wins and PartName is
                 // ignored.
@@ -129,7 +131,7 @@ namespace IxneNor.CBus.Commission.Services
                     ragDb = await UpdateDbAttributeForPartNameifRequired(ragDb, args.ProjectName, network, address, ppchangedattributes[nameof(CBusDevice.PartName)]).ConfigureAwait(false);
                 }
 
-                dbchangedattributes[AttribueDetail.Core] = ragDb;
+                dbchangedattributes[AttribueDetail.BaseDbAttribute] = ragDb;
 
                 if (dbchangedattributes.Any())
                 {
@@ -160,7 +162,7 @@ namespace IxneNor.CBus.Commission.Services
                 // The subscription is attached before the job is queued, so the handler observes
                 // the job's state from the start. WhenAnyValue also emits the current state at
                 // once.
-                job.WhenAnyValue(x => x.State).Subscribe(deploymentQueueService.CBusExtractJobStateChanged);
+                job.WhenAnyValue(x => x.State).Subscribe(_ => RaisePropertyEditorSaved(device));
                 await deploymentQueueService.AddJobAsync(job).ConfigureAwait(false);
                 return new KeyValuePair<bool, bool>(true, true);
             }
@@ -169,6 +171,9 @@ namespace IxneNor.CBus.Commission.Services
             return new KeyValuePair<bool, bool>(true, true);
         }
 
+        // Called nowhere; from another version (needs MenuAction, HardwareType, CBusDevice.MenuActions and
+        // DebugAllowControlOptions, which no part holds).
+#if OTHER_VERSION
         /// <summary>
         /// Ensure the task is run on the UI thread.
         /// </summary>
@@ -307,5 +312,6 @@ namespace IxneNor.CBus.Commission.Services
             }, schedulerService.Dispatcher);
             await awaiter;
         }
+#endif
     }
 }

@@ -270,6 +270,9 @@ namespace IxneNor.CBus.Commission.Services
             return true;
         }
 
+        // Another version of SaveNetworkDevice (it writes "!OID/…" database attributes, and a unit read
+        // from the network has no OID in the project); the one built is in PropertyEditorService.18.cs.
+#if OTHER_VERSION
         /// <summary>
         /// Writes happen in a fixed order: database attributes first, then one parameter-page
         /// session, then custom attributes. The Key of the result is always true, and the caller
@@ -366,6 +369,7 @@ namespace IxneNor.CBus.Commission.Services
 
             return new KeyValuePair<bool, bool>(true, false);
         }
+#endif
 
 
         /// <summary>
@@ -499,7 +503,8 @@ namespace IxneNor.CBus.Commission.Services
             }
         }
 
-        // From another version: needs ICGateService.SaveProjectAsync/ServerAddress and a ProjectFile that no part holds; its call in PropertyEditorService.14.cs is left out too.
+        // Another version of DbSecondarysave (needs ICGateService.SaveProjectAsync/ServerAddress and a
+        // ProjectFile that no part holds); the one built is in PropertyEditorService.8.cs.
 #if OTHER_VERSION
         private async Task DbSecondarysave(IPropertyEditorObject device, PropertyEditorSaveArgs args)
         {
@@ -788,7 +793,9 @@ namespace IxneNor.CBus.Commission.Services
             }
         }
 
-        // From another version: needs property-editor contexts (PrimaryPropertyEditorContext, SecondaryPropertyEditorContext) that no part holds; its call in PropertyEditorService.15.cs is left out too.
+        // Another version of SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync (needs property-editor contexts,
+        // PrimaryPropertyEditorContext and SecondaryPropertyEditorContext, that no part holds); the one built is the local function
+        // of SaveDaliChannelNetworkObjectAsync(IPropertyEditorObject, ...) in PropertyEditorService.7.cs.
 #if OTHER_VERSION
         private async Task SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync(
             string projectname,

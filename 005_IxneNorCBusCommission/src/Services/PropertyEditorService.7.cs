@@ -72,8 +72,8 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
     }
 #endif
 
-    // Called nowhere (callers use the PropertyEditorService.4.cs overload); from another version (needs ILiveNetworkService.LookupLiveDevice, which no part holds).
-#if OTHER_VERSION
+    // The extract that follows a DALI channel's network save when "Also save to the project" is ticked
+    // (PropertyEditorService.15.cs); the device carries the project, network and unit addresses.
     public Task SaveDaliChannelNetworkObjectAsync(IPropertyEditorObject device,
         IDictionary<string, object> attributes)
     {
@@ -81,7 +81,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
         if (device is null) throw new ArgumentNullException(nameof(device));
         var daliDevice = device as PropertyEditor.Model.Devices.DaliDevice;
         if (daliDevice is null) return Task.CompletedTask;
-        LiveDevice? liveDevice = liveNetworkService.LookupLiveDevice(daliDevice.NetworkAddress, daliDevice.UnitAddress);
+        LiveDevice? liveDevice = liveNetworkService.LookupLiveNetwork(daliDevice.NetworkAddress)?.LiveDevices.Items.FirstOrDefault(x => x.Address == daliDevice.UnitAddress);
         var networkaddress = daliDevice.NetworkAddress;
         var deviceaddress = daliDevice.UnitAddress;
         var projectname = daliDevice.CurrentProjectName;
@@ -178,7 +178,6 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
 
         return Task.CompletedTask;
     }
-#endif
 
     #endregion
 

@@ -17,7 +17,10 @@ namespace IxneNor.CBus.Commission.Services
 {
     public partial class PropertyEditorService : BaseDataService, IPropertyEditorService
     {
-        public async Task SaveCBusDeviceObjectAsync(IPropertyEditorObject device,PropertyEditorSaveArgs args)
+        // Named SaveCBusDeviceObjectAsync in its version; joined as DbSecondarysave, the secondary save
+        // ("also save to the network") that SaveCBusDeviceObjectAsync (PropertyEditorService.14.cs) runs
+        // for a project unit.
+        public async Task DbSecondarysave(IPropertyEditorObject device,PropertyEditorSaveArgs args)
         {
             if (SecondarySaveIsSelected)
             {
@@ -117,7 +120,7 @@ namespace IxneNor.CBus.Commission.Services
                         // fires once per job here.
                         networkJob.WhenAnyValue(x => x.State).Subscribe(_ =>
                             {
-                                NetworkJobStateChanged?.Invoke();
+                                RaisePropertyEditorSaved(device);
                             });
                         await deploymentQueueService.AddJobAsync(networkJob);
                     }

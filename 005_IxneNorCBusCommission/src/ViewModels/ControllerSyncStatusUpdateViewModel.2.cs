@@ -35,6 +35,8 @@ namespace IxneNor.CBus.Commission.ViewModels
                 // later steps.
                 sysdeviceaddress = await deviceservice.GetSysDeviceAddressUnderGroup(networkaddress, groupnumber);
                 ipaddress = authenticationViewModel.IPAddress;
+                // Tags on network 0 belong to the controller's local network, written below as Localnetwork.
+                localnetworkaddress = networkaddress;
                 iscontrollershacdevice = authenticationViewModel.IsShacAcDevice;
                 // -1 means no system device address was found. In that case nothing is sent, and
                 // the finally block still reports the transfer as complete.

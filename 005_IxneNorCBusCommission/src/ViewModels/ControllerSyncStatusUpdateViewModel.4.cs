@@ -178,7 +178,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         }
 
                         var result = controllersyncservice.ShowResolveConflictWindow(WindowHandler, resolveViewModel);
-                        if (result.Reason == DialogReason.Ok)
+                        if (result.Reason == DialogReason.Continue)
                         {
                             objsneedstoskip = resolveViewModel.GetObjectsNeedsToSkip();
                             // Conflicted error objects are always skipped, whatever the user
@@ -193,7 +193,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                             CloseStatusUpdateDialog();
                         }
 
-                        return result.Reason == DialogReason.Ok;
+                        return result.Reason == DialogReason.Continue;
                     }
 
                     // Nothing left for the user to resolve, so the transfer proceeds.
@@ -217,12 +217,12 @@ namespace IxneNor.CBus.Commission.ViewModels
                     }
 
                     var dlgresult = controllersyncservice.ShowDuplicateWindow(WindowHandler, this);
-                    if (dlgresult.Reason != DialogReason.Ok)
+                    if (dlgresult.Reason != DialogReason.Continue)
                     {
                         CloseStatusUpdateDialog();
                     }
 
-                    return dlgresult.Reason == DialogReason.Ok;
+                    return dlgresult.Reason == DialogReason.Continue;
                 }
 
                 return true;

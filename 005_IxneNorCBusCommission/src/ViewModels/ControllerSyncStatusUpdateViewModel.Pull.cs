@@ -24,6 +24,8 @@ namespace IxneNor.CBus.Commission.ViewModels
                 StatusMessage = IxneNor.CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_Status_CheckingController;
                 sysdeviceaddress = await deviceservice.GetSysDeviceAddressUnderGroup(networkaddress, groupnumber);
                 ipaddress = authenticationViewModel.IPAddress;
+                // Tags on network 0 belong to the controller's local network, the one synced.
+                localnetworkaddress = networkaddress;
                 iscontrollershacdevice = authenticationViewModel.IsShacAcDevice;
                 if (sysdeviceaddress != -1)
                 {

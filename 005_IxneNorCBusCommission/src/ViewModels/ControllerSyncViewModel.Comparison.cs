@@ -38,7 +38,7 @@ namespace IxneNor.CBus.Commission.ViewModels{
         /// <summary>
         /// Compares the controller's tagmaps and objects with the database and fills the update,
         /// create, conflict and duplicate collections. Returns true when import may go ahead, and
-        /// false when the user does not choose Import or cancellation is requested. Exceptions are
+        /// false when the user does not choose Continue or cancellation is requested. Exceptions are
         /// logged and rethrown.
         /// </summary>
         private async Task<bool> ValidateTagsForRetrieveOperation()
@@ -210,13 +210,13 @@ namespace IxneNor.CBus.Commission.ViewModels{
                             }
                         }
                         DialogResult result = controllersyncservice.ShowResolveConflictWindow(WindowHandler, resolveViewModel);
-                        // Any result other than Import closes the status dialog and makes the
+                        // Any result other than Continue closes the status dialog and makes the
                         // method return false.
-                        if (result.Reason != DialogReason.Import)
+                        if (result.Reason != DialogReason.Continue)
                         {
                             CloseStatusUpdateDialog();
                         }
-                        return result.Reason == DialogReason.Import;
+                        return result.Reason == DialogReason.Continue;
                     }
                     
                 }
@@ -235,11 +235,11 @@ namespace IxneNor.CBus.Commission.ViewModels{
                         }
                     }
                     DialogResult dlgresult = controllersyncservice.ShowDuplicateWindow(WindowHandler, this);
-                    if (dlgresult.Reason != DialogReason.Import)
+                    if (dlgresult.Reason != DialogReason.Continue)
                     {
                         CloseStatusUpdateDialog();
                     }
-                    return dlgresult.Reason == DialogReason.Import;
+                    return dlgresult.Reason == DialogReason.Continue;
                 }
 
                     return true;

@@ -173,6 +173,11 @@ namespace IxneNor.CBus.Commission.ViewModels
             this.Save = ReactiveCommand.CreateFromTask(SaveAsync, fCanExecute);
             this.Cancel = ReactiveCommand.CreateFromTask(CancelAsync, fCanExecute);
             this.ResetDevice = ReactiveCommand.CreateFromTask<ValidatableDevice>(ResetDeviceValue, fCanExecuteReset);
+            // The unit Reset returns goes back to its loaded values and reads its status again.
+            this.ResetDevice.Where(x => x is not null)
+                .SelectMany(x => Observable.FromAsync(() => propertyeditorservice.CancelChangesAsync(x)))
+                .Subscribe()
+                .DisposeWith(disposables);
 
             this.SearchText = "";
             LoadedDeviceName = propertyeditorservice.DeviceName;

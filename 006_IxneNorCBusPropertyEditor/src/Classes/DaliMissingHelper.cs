@@ -175,9 +175,9 @@ public class DaliMissingHelper
                 {
                     var userChoice = await dialogService.ShowConfirmationDialogAsync(Common.Confirmation, Language.PropertyEditor.AddMissingNetworkElements, DialogButton.Yes);
 
-                    // Any reason other than OK, including closing the dialog, counts as a decline
+                    // Any reason other than Yes, including closing the dialog, counts as a decline
                     // and returns false.
-                    return userChoice.Reason == DialogReason.Ok;
+                    return userChoice.Reason == DialogReason.Yes;
                 }, schedulerService.Dispatcher);
 
                 // Observable.Start with an async lambda yields the dialog's Task on the dispatcher

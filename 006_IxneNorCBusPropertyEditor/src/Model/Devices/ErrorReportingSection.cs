@@ -359,9 +359,9 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                         this.RaisePropertyChanged(nameof(DestinationNetwork));
                     }
 
-                    // Receives the same section-filtered dictionaries. It runs only when
-                    // ppattributes is not null.
-                    ErrorReportAdvanced.InitialiseFromAttributes(errorSectionDbAttributeNames, errorsectionppattributes, customattributes, daliattributes, isInitializing, isCancel);
+                    // Receives the section-filtered db attributes and the full ppattributes (it
+                    // filters its own). It runs only when ppattributes is not null.
+                    ErrorReportAdvanced.InitialiseFromAttributes(errorSectionDbAttributeNames, ppattributes, customattributes, daliattributes, isInitializing, isCancel);
                 }
             }
             finally
