@@ -1,0 +1,84 @@
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using DynamicData;
+using Ionic.Zip;
+using IxneNor.CBus.Commission.Classes;
+using IxneNor.CBus.Models;
+using IxneNor.CBus.Services;
+using Xunit;
+
+namespace CBus.Tests;
+
+/// <summary>
+/// The firmware update job through the updater RelayFirmwareDeviceViewModel runs. The controller-sync jobs are not here:
+/// a pull or push talks to the controller's web service, which no stand-in serves, and a conflict is resolved in a WPF
+/// window.
+/// </summary>
+public sealed class ControllerSyncAndFirmwareTests
+{
+    /// <summary>
+    /// No device attached: every check for a connected device answers false. (FirmwareService asks Windows' device
+    /// management, which this machine lacks.) Counts the checks for the relay in bootloader mode.
+    /// </summary>
+    private sealed class NoDeviceAttached : IFirmwareService
+    {
+        public int BootloaderChecks;
+        public IObservableCache<IUpgradableFirmwareDevice, string> Devices { get; } = new SourceCache<IUpgradableFirmwareDevice, string>(d => d.DeviceInstanceId).AsObservableCache();
+        public bool IsUpgrading => false;
+        public void AddDevice(string deviceid, string vid, string pid) { }
+        public void ExtractVidAndPid(string deviceid, out string vid, out string pid) => (vid, pid) = (string.Empty, string.Empty);
+        public string GetDali2GatewaySerialPortId() => string.Empty;
+        public string GetDali2GatewayLineASerialPortId() => string.Empty;
+        public string GetDali2GatewayLineBSerialPortId() => string.Empty;
+        public string GetDinOutputControlSerialPortId() => string.Empty;
+        public string GetEdltSerialPortId() => string.Empty;
+        public string GetEdltNxpSerialPortId() => string.Empty;
+        public string GetKeyInputSerialPortId() => string.Empty;
+        public string GetOccupancySensorSerialPortId() => string.Empty;
+        public bool IsDali2GatewayBootLoaderDeviceConnected() => false;
+        public bool IsDali2GatewayFlashLoaderDeviceConnected() => false;
+        public bool IsDali2GatewayLineASerialDeviceConnected() => false;
+        public bool IsDali2GatewayLineBSerialDeviceConnected() => false;
+        public bool IsDali2GatewaySerialDeviceConnected() => false;
+        public bool IsDinOutputControlDeviceConnected() => false;
+        public bool IsEdltDeviceConnnected() => false;
+        public bool IsEdltNxpDeviceConnected() => false;
+        public bool IsKeyInputSerialDeviceConnected() => false;
+        public bool IsNccBootloaderDeviceConnected() { BootloaderChecks++; return false; }
+        public bool IsSerialDeviceADigitalDimmer(string serialPortId) => false;
+        public bool IsSerialDeviceARelay(string serialPortId) => false;
+        public void RefreshAttachedDevices() { }
+        public void RemoveDevice(string deviceid) { }
+        public Task UpgradeSelectedDevicesAsync() => Task.CompletedTask;
+    }
+
+    [Fact]
+    public void RelayUpdateWithNoDeviceAsksForBootloaderModeThenEndsInItsError()
+    {
+        // A relay package as the updater reads it: the four-channel image, its signature and the signing certificate.
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        var blhost = Path.Combine(folder, "blhost.exe");
+        File.WriteAllText(blhost, string.Empty);
+        var package = Path.Combine(folder, "RELDNxA-Firmware-1.3.0.zip");
+        using var key = ECDsa.Create();
+        var certificate = new CertificateRequest("CN=Relay firmware", key, HashAlgorithmName.SHA256).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+        var image = new byte[] { 1, 2, 3, 4 };
+        using (var zip = new ZipFile { Password = "package" })
+        {
+            zip.AddEntry("RELDN4A-1.3.0.bin", image);
+            zip.AddEntry("RELDN4A-1.3.0.sig", key.SignData(image, HashAlgorithmName.SHA256, DSASignatureFormat.Rfc3279DerSequence));
+            zip.AddEntry("Relay.cer", certificate.Export(X509ContentType.Cert));
+            zip.Save(package);
+        }
+
+        var service = new NoDeviceAttached();
+        var updater = new RelayFirmwareUpdater(service) { Mode = FirmwareOperatingMode.Normal, ChannelCount = RelayChannelCount.FourChannel };
+        var result = updater.UpgradeFirmware(new RelayUpgradeArgs { BlHostApplication = blhost, FirmwarePackage = package, PFunc = _ => "package", SerialPortId = "COM9" }, null);
+
+        Assert.Equal(UpgradeResult.Failed, result.Result);
+        Assert.Equal(IxneNor.CBus.Language.Firmware.Error_Common_EnterBootloaderMode, result.ResultText);
+        Assert.True(service.BootloaderChecks > 1);
+        Assert.Equal(FirmwareOperatingMode.Normal, updater.Mode);
+        Directory.Delete(folder, true);
+    }
+}

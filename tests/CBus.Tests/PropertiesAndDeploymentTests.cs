@@ -1,0 +1,180 @@
+using System.Reflection;
+using DynamicData;
+using IxneNor.CBus.Commission.Services;
+using IxneNor.CBus.Commission.ViewModels;
+using IxneNor.CBus.Models;
+using IxneNor.CBus.PropertyEditor;
+using IxneNor.CBus.PropertyEditor.Model.Devices;
+using IxneNor.CBus.Services;
+using IxneNor.CBus.Services.Interfaces.Queue;
+using System.Reactive.Linq;
+using Xunit;
+
+namespace CBus.Tests;
+
+/// <summary>
+/// The properties and deploy/extract jobs through 005's PropertyEditorService and DeploymentQueueService, joined as
+/// MainWindow.RegisterServices joins them (see <see cref="JobTestBase"/>), against the stand-in's relay units.
+/// </summary>
+public sealed class PropertiesAndDeploymentTests : JobTestBase
+{
+    /// <summary>The group agents for relay units, as MainWindow.InitializeDeviceRegistry registers them.</summary>
+    public PropertiesAndDeploymentTests()
+    {
+        DeviceRegistry.ClearGroupRegistry();
+        DeviceRegistry.RegisterGroupAgents(transtype: "DefaultGroupAgent", agent: new OldDinRailOutputGroupAgent());
+        DeviceRegistry.RegisterGroupAgents(transtype: "RELDN4A", agent: new RELDN4AGateAgent());
+    }
+
+    /// <summary>
+    /// The stand-in's relay units lack PP values the relay model reads (its error-reporting, measurement and logic
+    /// attributes), and give CBusPowerSupplyControl as "0x1" where the model reads a decimal.
+    /// </summary>
+    private const string NeedsStandIn = "stand-in: relay PP values the relay model reads (see h15's report)";
+
+    private const string Relay = "254 12 RELDN4A 5504RDN 1234.5678 2.1.0";
+
+    private static PropertyEditorDisplayArgs Unit(bool fromnetwork) => new(PropertyEditorObjectType.CBusDevice, string.Empty, 254, 12, fromnetwork, "Home");
+
+    private static readonly PropertyEditorSaveArgs Save = new(254, "Home", 12);
+
+    private static async Task<INetworkJob> RunAsync(IDeploymentQueueService queue, INetworkJob job)
+    {
+        await queue.AddJobAsync(job);
+        await Task.WhenAny(job.Completion, Task.Delay(TimeSpan.FromSeconds(30)));
+        return job;
+    }
+
+    /// <summary>
+    /// Shows the unit as DisplaySingleObjectAsync does: loaded by GetSingleObjectAsync, then the only shown object.
+    /// The Display* and Clear* methods themselves can't run here: their error paths name System.Windows.Application,
+    /// and WPF doesn't load on this machine. The service's own test hook holds the shown objects.
+    /// </summary>
+    private static async Task<BaseRELDN> ShowAsync(IPropertyEditorService properties, bool fromnetwork)
+    {
+        var load = typeof(PropertyEditorService).GetMethod("GetSingleObjectAsync", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        var unit = await (Task<IPropertyEditorObject?>)load.Invoke(properties, new object[] { Unit(fromnetwork) })!;
+#pragma warning disable CS0618 // the first commit's test hook
+        var shown = ((PropertyEditorService)properties)._Test_ExposeDataobjectsSourceCache();
+#pragma warning restore CS0618
+        shown.Clear();
+        shown.AddOrUpdate(unit!);
+        return Assert.IsAssignableFrom<BaseRELDN>(unit);
+    }
+
+    /// <summary>
+    /// The network's groups loaded, as the explorer has them: a unit's group pickers then load none themselves on
+    /// the thread pool, where a load still running when the test ends would fail with no dialog service.
+    /// </summary>
+    private static async Task LoadGroupsAsync(INetworkService networks)
+    {
+        foreach (var application in networks.LookupNetwork(254).ObservableApplicationsCache.Items.ToList())
+        {
+            await networks.LoadGroupsForApplicationAsync(254, application.Address);
+        }
+    }
+
+    [Fact(Skip = NeedsStandIn)]
+    public async Task ProjectRelayLoadsChangesSavesAndReadsBackThenCancelAndResetRestoreIt()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await Get<IDeviceService>().AddDevice(254, "RELDN4A", "2.1.0", "5504RDN", "1234.5678", 12, false, "RELAY12", "RELAY12");
+        await LoadGroupsAsync(networks);
+        var properties = Get<IPropertyEditorService>();
+        var window = new PropertyEditorViewModel();
+
+        var relay = await ShowAsync(properties, false);
+        relay.ErrorReporting.RegularReportingInterval = 30;
+        Assert.True(relay.IsModified);
+        await properties.SaveChangesAsync(Save);
+        Assert.Equal(30, (await ShowAsync(properties, false)).ErrorReporting.RegularReportingInterval);
+
+        // Cancel re-initialises the unit from the attributes it was loaded with (its error-reporting section too).
+        relay = Assert.IsAssignableFrom<BaseRELDN>(Assert.Single(properties.DataObjects.Items));
+        relay.ErrorReporting.RegularReportingInterval = 60;
+        await properties.CancelChangesAsync();
+        Assert.Equal(30, relay.ErrorReporting.RegularReportingInterval);
+        Assert.False(relay.IsModified);
+
+        // Reset, in the Properties window, does the same for the one unit shown.
+        relay.ErrorReporting.RegularReportingInterval = 60;
+        await window.ResetDevice.Execute();
+        Assert.Equal(30, relay.ErrorReporting.RegularReportingInterval);
+    }
+
+    [Fact(Skip = NeedsStandIn)]
+    public async Task NetworkRelayChangeIsDeployedToTheUnitAndAlsoSavedToTheProject()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.OpenNetworkAsync(254);
+        server.AddLiveUnits(Relay);
+        var properties = Get<IPropertyEditorService>();
+
+        var relay = await ShowAsync(properties, true);
+        relay.ErrorReporting.RegularReportingInterval = 30;
+        properties.SecondarySaveIsSelected = true;
+        await properties.SaveChangesAsync(Save);
+
+        // A deploy job for the unit, then an extract job into the project.
+        var jobs = Get<IDeploymentQueueService>().Jobs.Items.ToList();
+        Assert.Equal(2, jobs.Count);
+        await Task.WhenAny(Task.WhenAll(jobs.Select(j => j.Completion)), Task.Delay(TimeSpan.FromSeconds(30)));
+        Assert.All(jobs, job => Assert.Equal(NetworkJobState.Completed, job.State));
+        Assert.Equal(30, (await ShowAsync(properties, true)).ErrorReporting.RegularReportingInterval);
+        await LoadGroupsAsync(networks);
+        Assert.Equal(30, (await ShowAsync(properties, false)).ErrorReporting.RegularReportingInterval);
+    }
+
+    [Fact(Skip = NeedsStandIn)]
+    public async Task ProjectRelayAlsoSavedToTheNetworkIsDeployedToTheUnit()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.OpenNetworkAsync(254);
+        server.AddLiveUnits(Relay);
+        await Get<IDeviceService>().AddDevice(254, "RELDN4A", "2.1.0", "5504RDN", "1234.5678", 12, false, "RELAY12", "RELAY12");
+        await LoadGroupsAsync(networks);
+        var properties = Get<IPropertyEditorService>();
+
+        // The scan lists the live relay; the property editor offers the network save only for a unit it lists.
+        var live = Get<ILiveNetworkService>();
+        await live.StartNetworkScan(254);
+        for (var i = 0; i < 100 && live.LookupLiveNetwork(254).ScanStatus == NetworkScanStatus.InProgress; i++)
+        {
+            await Task.Delay(100);
+        }
+
+        var relay = await ShowAsync(properties, false);
+        relay.ErrorReporting.RegularReportingInterval = 30;
+        properties.SecondarySaveIsSelected = true;
+        await properties.SaveChangesAsync(Save);
+
+        var deploy = Assert.Single(Get<IDeploymentQueueService>().Jobs.Items);
+        await Task.WhenAny(deploy.Completion, Task.Delay(TimeSpan.FromSeconds(30)));
+        Assert.Equal(NetworkJobState.Completed, deploy.State);
+        var onunit = await Get<IDeploymentQueueService>().ReadPPAttributesAsync("Home", 254, 12, new[] { "ErrorReportingRegularReportInterval" });
+        Assert.Equal(30, IxneNor.CBus.Core.DataHelper.ConvertToInteger(onunit["ErrorReportingRegularReportInterval"], 16));
+    }
+
+    [Fact]
+    public async Task ExtractAndDeployJobsRunInTheQueueAndAFailingJobShowsItsError()
+    {
+        await OpenProjectWithNetworkAsync();
+        await Get<INetworkService>().OpenNetworkAsync(254);
+        server.AddLiveUnits(Relay);
+        var queue = Get<IDeploymentQueueService>();
+
+        var extract = await RunAsync(queue, queue.CreateExtractCBusJob("Home", 254, 12, "RELAY12"));
+        Assert.Equal(NetworkJobState.Completed, extract.State);
+        Assert.Contains(await Get<IDeviceService>().GetDevicesAsync(254), d => d.Address == 12);
+
+        var attributes = new Dictionary<string, string> { ["ErrorReportingRegularReportInterval"] = "1E" };
+        var deploy = await RunAsync(queue, queue.CreateDeployCBusJob("Home", 254, 12, "RELDN4A", "2.1.0", "RELAY12", attributes, true));
+        Assert.Equal(NetworkJobState.Completed, deploy.State);
+        Assert.Equal("1E", (await queue.ReadPPAttributesAsync("Home", 254, 12, attributes.Keys))["ErrorReportingRegularReportInterval"]);
+
+        // No unit answers at 40: the job ends in Error and shows why.
+        var failing = await RunAsync(queue, queue.CreateDeployCBusJob("Home", 254, 40, "RELDN4A", "2.1.0", "RELAY40", attributes, true));
+        Assert.Equal(NetworkJobState.Error, failing.State);
+        Assert.Equal(IxneNor.CBus.Language.DeploymentQueue.Job_Error_UnitNotFound, failing.Message);
+    }
+}
