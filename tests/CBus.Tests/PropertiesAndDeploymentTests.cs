@@ -84,22 +84,22 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
         var window = new PropertyEditorViewModel();
 
         var relay = await ShowAsync(properties, false);
-        relay.ErrorReporting.RegularReportingInterval = 30;
+        relay.ErrorReporting.ErrorReportAdvanced.CbusVoltageWarningSetThreshold = 22;
         Assert.True(relay.IsModified);
         await properties.SaveChangesAsync(Save);
-        Assert.Equal(30, (await ShowAsync(properties, false)).ErrorReporting.RegularReportingInterval);
+        Assert.Equal(22, (await ShowAsync(properties, false)).ErrorReporting.ErrorReportAdvanced.CbusVoltageWarningSetThreshold);
 
-        // Cancel re-initialises the unit from the attributes it was loaded with (its error-reporting section too).
+        // Cancel re-initialises the unit from the attributes it was loaded with.
         relay = Assert.IsAssignableFrom<BaseRELDN>(Assert.Single(properties.DataObjects.Items));
-        relay.ErrorReporting.RegularReportingInterval = 60;
+        relay.ErrorReporting.ErrorReportAdvanced.CbusVoltageWarningSetThreshold = 24;
         await properties.CancelChangesAsync();
-        Assert.Equal(30, relay.ErrorReporting.RegularReportingInterval);
+        Assert.Equal(22, relay.ErrorReporting.ErrorReportAdvanced.CbusVoltageWarningSetThreshold);
         Assert.False(relay.IsModified);
 
         // Reset, in the Properties window, does the same for the one unit shown.
-        relay.ErrorReporting.RegularReportingInterval = 60;
+        relay.ErrorReporting.ErrorReportAdvanced.CbusVoltageWarningSetThreshold = 24;
         await window.ResetDevice.Execute();
-        Assert.Equal(30, relay.ErrorReporting.RegularReportingInterval);
+        Assert.Equal(22, relay.ErrorReporting.ErrorReportAdvanced.CbusVoltageWarningSetThreshold);
     }
 
     [Fact(Skip = NeedsStandIn)]

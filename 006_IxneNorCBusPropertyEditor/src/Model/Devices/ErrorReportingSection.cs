@@ -268,7 +268,10 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             "ErrorReportingTriggerGroup",
             "ErrorReportingResendActionSelector",
             "ErrorReportingAcknowledgeAllActionSelector",
-            "NetworkPathForErrorReportsAndMeasurements"
+            "NetworkPathForErrorReportsAndMeasurements",
+            // ErrorReportAdvanced's keys: it reads them, and SerialiseAllAttributes keeps only keys listed here.
+            "CBusVoltWarningSetThreshold", "CBusVoltWarningClearThreshold", "CBusVoltCriticalSetThreshold", "CBusVoltCriticalClearThreshold",
+            "PowerSupplyWarningSetThreshold", "PowerSupplyWarningClearThreshold", "UnitOverTempSetThreshold", "UnitOverTempClearThreshold"
         };
 
         public override void InitialiseFromAttributes(IDictionary<AttribueDetail, IDictionary<string, string>> attributes,
@@ -359,9 +362,9 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                         this.RaisePropertyChanged(nameof(DestinationNetwork));
                     }
 
-                    // Receives the section-filtered db attributes and the full ppattributes (it
-                    // filters its own). It runs only when ppattributes is not null.
-                    ErrorReportAdvanced.InitialiseFromAttributes(errorSectionDbAttributeNames, ppattributes, customattributes, daliattributes, isInitializing, isCancel);
+                    // Receives the same section-filtered dictionaries. It runs only when
+                    // ppattributes is not null.
+                    ErrorReportAdvanced.InitialiseFromAttributes(errorSectionDbAttributeNames, errorsectionppattributes, customattributes, daliattributes, isInitializing, isCancel);
                 }
             }
             finally
