@@ -32,7 +32,15 @@ namespace IxneNor.CBus.Commission.ViewModels
             NotAccess
         }
 
-
+#if OTHER_VERSION
+        // A repeat of the copy that builds, in CBusDevicesViewModel.cs.
+        private enum PropertyEditorSource
+        {
+            None,
+            Project,
+            Network
+        }
+#endif
 
         /// <summary>
         /// Run Scan on background Thread
@@ -119,9 +127,9 @@ namespace IxneNor.CBus.Commission.ViewModels
                 Networks.Confirmation_DuplicateAddressesFoundMessage,
                 DialogButton.OKCancel);
 
-            // A null result or Cancel leaves the network untouched.
+            // A null result or No leaves the network untouched.
             if (result != null
-                && result.Reason == DialogReason.Ok)
+                && result.Reason == DialogReason.Yes)
             {
                 await this.UnravelNetwork.Execute();
             }
