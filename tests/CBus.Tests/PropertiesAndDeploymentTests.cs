@@ -26,6 +26,12 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
         DeviceRegistry.RegisterGroupAgents(transtype: "RELDN4A", agent: new RELDN4AGateAgent());
     }
 
+    public override void Dispose()
+    {
+        DeviceRegistry.ClearGroupRegistry();
+        base.Dispose();
+    }
+
     /// <summary>
     /// The stand-in's relay units lack PP values the relay model reads (its error-reporting, measurement and logic
     /// attributes), and give CBusPowerSupplyControl as "0x1" where the model reads a decimal.
