@@ -268,7 +268,10 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             "ErrorReportingTriggerGroup",
             "ErrorReportingResendActionSelector",
             "ErrorReportingAcknowledgeAllActionSelector",
-            "NetworkPathForErrorReportsAndMeasurements"
+            "NetworkPathForErrorReportsAndMeasurements",
+            // ErrorReportAdvanced's keys: it reads them, and SerialiseAllAttributes keeps only keys listed here.
+            "CBusVoltWarningSetThreshold", "CBusVoltWarningClearThreshold", "CBusVoltCriticalSetThreshold", "CBusVoltCriticalClearThreshold",
+            "PowerSupplyWarningSetThreshold", "PowerSupplyWarningClearThreshold", "UnitOverTempSetThreshold", "UnitOverTempClearThreshold"
         };
 
         public override void InitialiseFromAttributes(IDictionary<AttribueDetail, IDictionary<string, string>> attributes,
