@@ -80,7 +80,7 @@ namespace IxneNor.CBus.Commission.Services
                     {
                         // When several units answer at one address, the save stops after
                         // deployment. No database writes, custom attributes or extract job follow.
-                        await dialogService.ShowErrorDialogAsync(Language.Common.Error, Language.DeploymentQueue.Job_Error_MultipleUnitsFound).ConfigureAwait(false);
+                        await dialogService.ShowErrorDialogAsync(Language.PropertyEditor.MultipleResponseRecievedForSameAddressCaption, Language.PropertyEditor.MultipleResponseRecievedForSameAddressErrorMessage).ConfigureAwait(false);
                         return new KeyValuePair<bool, bool>(true, false);
                     }
                 }
@@ -96,7 +96,7 @@ namespace IxneNor.CBus.Commission.Services
                     }
                     catch (Core.MultipleResponseRecievedException ex)
                     {
-                        await dialogService.ShowErrorDialogAsync(Language.Common.Error, Language.DeploymentQueue.Job_Error_MultipleUnitsFound).ConfigureAwait(false);
+                        await dialogService.ShowErrorDialogAsync(Language.PropertyEditor.MultipleResponseRecievedForSameAddressCaption, Language.PropertyEditor.MultipleResponseRecievedForSameAddressErrorMessage).ConfigureAwait(false);
                         return new KeyValuePair<bool, bool>(true, false);
                     }
                 }
