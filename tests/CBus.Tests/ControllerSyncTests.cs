@@ -1,0 +1,114 @@
+using System.Reactive.Linq;
+using System.Text.Json.Nodes;
+using ControllerStandIn;
+using IxneNor.CBus.Commission.ViewModels;
+using IxneNor.CBus.Services;
+using NLog.Targets;
+using Xunit;
+
+namespace CBus.Tests;
+
+/// <summary>
+/// The controller-sync job as ObjectSyncControlHandler runs it below its windows: the authentication view model signs
+/// in to the controller stand-in at the address and port the user types, then ControllerSyncStatusUpdateViewModel
+/// pulls or pushes the tags of network 254 between it and project Home on the C-Gate stand-in (see
+/// <see cref="JobTestBase"/>). Both reach the step that sorts the tags into conflicts, new tags and duplicates, and
+/// stop there: that step hands the status window (a System.Windows.Window) to the conflict and duplicate windows, so
+/// the runtime here, which has no WPF, cannot compile it, and nothing is written on either side.
+/// </summary>
+public sealed class ControllerSyncTests : JobTestBase
+{
+    private readonly ControllerStandInServer controller = new(0, "admin", "secret");
+    private readonly MemoryTarget log = new() { Layout = "${exception:format=tostring}" };
+
+    public ControllerSyncTests()
+    {
+        controller.Start();
+        var configuration = new NLog.Config.LoggingConfiguration();
+        configuration.AddRuleForOneLevel(NLog.LogLevel.Error, log);
+        NLog.LogManager.Configuration = configuration;
+    }
+
+    public override void Dispose()
+    {
+        NLog.LogManager.Configuration = null;
+        controller.Dispose();
+        base.Dispose();
+    }
+
+    /// <summary>
+    /// Project Home: group 1 "Hall" on network 254's Lighting application (56) and a controller (5500NAC, units group
+    /// 0) added from the library. The controller calls the group "Hallway" and holds a new group 2 "Kitchen".
+    /// </summary>
+    private async Task<INetworkService> ProjectAndControllerWithAConflictAsync()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.CreateGroupAsync(254, 56, 1, "Hall");
+        var library = new LibraryViewModel(254);
+        await library.Load.Execute();
+        for (var i = 0; i < 200 && !library.LibraryUnits.Any(u => u.CatalogNumber == "5500NAC"); i++) await Task.Delay(50);
+        library.SelectedCatalogDevice = library.LibraryUnits.First(u => u.CatalogNumber == "5500NAC");
+        await library.Add.Execute();
+        controller.Seed("""
+            {"cbustagmaps": [
+              {"address": "254/56/1", "cbustagmap": {"network": "Main", "application": "Lighting", "group": "Hallway", "levels": []}},
+              {"address": "0/56/2", "cbustagmap": {"network": "Main", "application": "Lighting", "group": "Kitchen", "levels": [{"value": 128, "text": "Half"}]}}]}
+            """);
+        return networks;
+    }
+
+    /// <summary>Signs in on a temporary connection, as the user does: address and port typed in.</summary>
+    private async Task<CBusControllerAuthenticationViewModel> SignInAsync()
+    {
+        var authentication = new CBusControllerAuthenticationViewModel(null) { IPAddress = "127.0.0.1", HttpsPort = controller.Port, Password = "secret" };
+        await authentication.Authenticate.Execute();
+        Assert.True(authentication.IsAuthenticatedSuccessfully, authentication.AuthenticationError);
+        Assert.Equal(254, authentication.CBusSettings.Localnetwork);
+        return authentication;
+    }
+
+    /// <summary>
+    /// The sync ran its downloads and then failed where it sorts the tags (the failure logged names that step), ended
+    /// as complete and closed its connection. Closing the status window, in its catch, cannot load either.
+    /// </summary>
+    private async Task StopsAtTheConflictStep(CBusControllerAuthenticationViewModel authentication, ControllerSyncStatusUpdateViewModel sync, Func<Task> run, string step)
+    {
+        var stop = await Assert.ThrowsAsync<FileNotFoundException>(run);
+        Assert.StartsWith("PresentationFramework", stop.FileName);
+        var failure = Assert.Single(log.Logs);
+        Assert.Contains("PresentationFramework", failure);
+        Assert.Contains($"ControllerSyncStatusUpdateViewModel.{step}()", failure);
+        Assert.True(sync.IsOperationCompleted);
+        Assert.Null(authentication.HttpClient);
+    }
+
+    [Fact]
+    public async Task PullWithAConflictStopsAtTheConflictStepAndImportsNothing()
+    {
+        var networks = await ProjectAndControllerWithAConflictAsync();
+        var authentication = await SignInAsync();
+        var sync = new ControllerSyncStatusUpdateViewModel("NAC");
+
+        await StopsAtTheConflictStep(authentication, sync, () => sync.ExecutePullAsync(authentication, 254, 0), "ValidateTagsForRetrieveOperation");
+
+        Assert.Equal(IxneNor.CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_Status_RetrieveComplete, sync.StatusMessage);
+        var groups = (await networks.GetGroupsAsync("Home", 254, 56)).ToDictionary(g => g.Address, g => g.Name);
+        Assert.Equal("Hall", groups[1]);
+        Assert.False(groups.ContainsKey(2));
+    }
+
+    [Fact]
+    public async Task PushWithAConflictStopsAtTheConflictStepAndWritesNothing()
+    {
+        var networks = await ProjectAndControllerWithAConflictAsync();
+        await networks.CreateGroupAsync(254, 56, 3, "Porch");
+        var before = controller.State().ToJsonString();
+        var authentication = await SignInAsync();
+        var sync = new ControllerSyncStatusUpdateViewModel("NAC");
+
+        await StopsAtTheConflictStep(authentication, sync, () => sync.ExecutePushAsync(authentication, 254, 0), "ValidateTagsForTransferOperationAsync");
+
+        Assert.Equal(IxneNor.CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_Status_TransferComplete, sync.StatusMessage);
+        Assert.Equal(before, controller.State().ToJsonString());
+    }
+}
