@@ -2,6 +2,7 @@ using System.Reactive.Linq;
 using System.Text.Json.Nodes;
 using ControllerStandIn;
 using IxneNor.CBus.Commission.ViewModels;
+using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;
 using NLog.Targets;
 using Xunit;
@@ -110,5 +111,26 @@ public sealed class ControllerSyncTests : JobTestBase
 
         Assert.Equal(IxneNor.CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_Status_TransferComplete, sync.StatusMessage);
         Assert.Equal(before, controller.State().ToJsonString());
+    }
+
+    /// <summary>
+    /// The pull and push show the conflict window only when its view model has project rows as soon as it is made: a
+    /// level that the controller names otherwise ("Dim" for the project's "Half" at 128) is such a row.
+    /// </summary>
+    [Fact]
+    public void ALevelConflictIsListedAsSoonAsTheConflictWindowModelIsMade()
+    {
+        static Dictionary<string, CacCBusTagmapExt> Tag(string level) => new()
+        {
+            ["254/56/1"] = new() { Address = "254/56/1", CBusTagmap = new() { Network = "Main", Application = "Lighting", Group = "Hall", Levels = [new() { Value = 128, Text = level }] } },
+        };
+        var project = Tag("Half");
+        var controller = Tag("Dim");
+        controller["254/56/1"].CBusTagmap.SetConflictLevels(controller["254/56/1"].CBusTagmap.Levels);
+
+        var resolve = new ControllerSyncConflictResolveViewModel("NAC", "127.0.0.1", new(), new(), new(), new(), project, controller, new(), true);
+
+        Assert.Equal("Hall/Half", Assert.Single(resolve.ProjectItems).Name);
+        Assert.Equal("Hall/Dim", Assert.Single(resolve.ControllerItems).Name);
     }
 }

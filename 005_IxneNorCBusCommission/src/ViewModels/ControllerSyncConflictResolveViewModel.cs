@@ -58,10 +58,10 @@ namespace IxneNor.CBus.Commission.ViewModels
             controlleritemslists = new List<ConflictObjectModel>();
             duplicatetags = duplicateTags;
             ispulloperation = isPullOperation;
-            // The constructor returns at the first await inside the fill, so ProjectItems,
-            // ControllerItems, the skip list and ErrorDeviceTypeConflictExist may still be
-            // incomplete when it returns. An exception thrown during the fill is not raised to the
-            // caller of the constructor.
+            // The fill awaits nothing that yields, so ProjectItems and ControllerItems are complete
+            // when the constructor returns: the sync reads their count at once to decide whether to
+            // show the window. An exception thrown during the fill is not raised to the caller of
+            // the constructor.
             Action initializeAction = async () => await InitializeResolveItemsList(dbconflicttagmap, controllerconflicttagmap, dbconflictobjs, controllerconflictobjs, dbconflictlevels, controlconflictlevels);
             initializeAction.Invoke();
         }
@@ -134,9 +134,6 @@ namespace IxneNor.CBus.Commission.ViewModels
                         if (dblevel == null) { continue; }
                         controlleritemslists.Add(new ConflictObjectModel(controlitem.CBusTagmap.Network, controlitem.CBusTagmap.Application, controlitem.CBusTagmap.Group + "/" + conflictedlevel.Text, controlitem.Address));
                         projectitemslists.Add(new ConflictObjectModel(dbitem.CBusTagmap.Network, dbitem.CBusTagmap.Application, dbitem.CBusTagmap.Group + "/" + dblevel.Text, dbitem.Address));
-                        // This yields after each level row and costs at least 10 ms per row, so 50
-                        // rows take about half a second.
-                        await Task.Delay(10);
                     }
                 }
             }
