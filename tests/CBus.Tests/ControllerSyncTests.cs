@@ -26,7 +26,7 @@ public sealed class ControllerSyncTests : JobTestBase
     {
         controller.Start();
         var configuration = new NLog.Config.LoggingConfiguration();
-        configuration.AddRuleForOneLevel(NLog.LogLevel.Error, log);
+        configuration.AddRuleForOneLevel(NLog.LogLevel.Error, log, "*" + nameof(ControllerSyncStatusUpdateViewModel));
         NLog.LogManager.Configuration = configuration;
     }
 
@@ -69,7 +69,7 @@ public sealed class ControllerSyncTests : JobTestBase
     }
 
     /// <summary>
-    /// The sync ran its downloads and then failed where it sorts the tags (the failure logged names that step), ended
+    /// The sync ran its downloads and then failed where it sorts the tags (the failure it logged names that step), ended
     /// as complete and closed its connection. Closing the status window, in its catch, cannot load either.
     /// </summary>
     private async Task StopsAtTheConflictStep(CBusControllerAuthenticationViewModel authentication, ControllerSyncStatusUpdateViewModel sync, Func<Task> run, string step)
