@@ -1,5 +1,4 @@
 using System.Reactive.Linq;
-using System.Text.Json.Nodes;
 using ControllerStandIn;
 using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Models;
