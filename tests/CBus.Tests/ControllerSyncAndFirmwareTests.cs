@@ -10,9 +10,8 @@ using Xunit;
 namespace CBus.Tests;
 
 /// <summary>
-/// The firmware update job through the updater RelayFirmwareDeviceViewModel runs. The controller-sync jobs are not here:
-/// a pull or push talks to the controller's web service, which no stand-in serves, and a conflict is resolved in a WPF
-/// window.
+/// The firmware update job through the updater RelayFirmwareDeviceViewModel runs. The controller-sync jobs are in
+/// ControllerSyncTests.
 /// </summary>
 public sealed class ControllerSyncAndFirmwareTests
 {
