@@ -123,13 +123,13 @@ namespace IxneNor.CBus.Commission.ViewModels
 
         private string addmultiplechannelnameprefix;
 
-        protected string defaultdevicename;
+        protected string defaultdevicename = Networks.Group_DefaultDeviceName;
 
-        protected string defaultchannelname;
+        protected string defaultchannelname = Networks.Group_DefaultChannelName;
 
-        protected string deletedevicechannelcaption; 
+        protected string deletedevicechannelcaption = Networks.Confirmation_DeleteChannelCaption; 
 
-        protected string deletedevicechannelmessage;
+        protected string deletedevicechannelmessage = Networks.Confirmation_DeleteChannelMessage;
 
         internal ObservableAsPropertyHelper<bool> isaddmultiplepopupclosedhelper;
 
@@ -283,6 +283,10 @@ namespace IxneNor.CBus.Commission.ViewModels
                                                 {
                                                     return deviceexists ? deviceexists && typemismatch : false;
                                                 }).ToProperty(this, x => x.HasAddMultipleValidationError);
+
+            // A null change set sets the add-multiple count and name prefixes to their defaults,
+            // before the check below first reads them.
+            RefreshAddMultipleDeviceChannelsData(null);
 
             // The fourth value is AddMultipleChannelCount. The prefixes must pass the CGate
             // parameter check, and then be at most 22 characters long.
@@ -556,7 +560,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             {
                 var result = await dialogservice.ShowConfirmationDialogAsync(deletedevicechannelcaption, deletedevicechannelmessage, DialogButton.YesNo);
 
-                if (result?.Reason == DialogReason.Right)
+                if (result?.Reason == DialogReason.Yes)
                 {
                     // Groups the checked rows by device, so each device gets one delete call. For
                     // example, (4,1), (4,2) and (7,0) become {4: [1,2], 7: [0]}.
