@@ -117,7 +117,7 @@ public sealed class DaliTests : JobTestBase
         Assert.Equal(new[] { 5, 7 }, ShortAddresses(line));
     }
 
-    [Fact(Skip = "DeployDaliLineJob compares config versions, and ConfigVersion.Equals (002 DaliExtParamProxyResponse.cs:102) throws on every comparison (reported).")]
+    [Fact]
     public async Task DeployWritesTheProjectSettingsToTheDevice()
     {
         var line = await ScanLineAAsync();

@@ -99,7 +99,7 @@ namespace IxneNor.CBus.Models.Dali.ExtParams
         /// <summary>
         /// A null argument never equals an instance.
         /// </summary>
-        public bool Equals(ConfigVersion? other) => other != null && Major.Equals(other.Major) && Minor.Equals(other.Minor);
+        public bool Equals(ConfigVersion? other) => other is not null && Major.Equals(other.Major) && Minor.Equals(other.Minor);
 
         public static bool operator ==(ConfigVersion? left, ConfigVersion? right) => left is { } && left.Equals(right);
 
