@@ -327,6 +327,7 @@ namespace IxneNor.CBus.Commission.Services
             {
                 CheckCGateConnection();
                 var applications = await CGate.SendApplicationListCommandAsync("//" + ProjectName);
+                await _LoadApplicationsAsync();
             }
             finally
             {
