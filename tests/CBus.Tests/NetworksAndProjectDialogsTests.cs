@@ -61,7 +61,9 @@ public sealed class NetworksAndProjectDialogsTests : JobTestBase
         await WaitUntil(() => devices.NetworkDevices.Any(d => d.Address == 200 && d.Catalogue != null));
 
         // CBusDevicesViewModel.ExecuteMakeNetwork, once its confirmation is answered Yes.
-        var dialog = new NewNetworkViewModel(devices.NetworkDevices.Single(d => d.Address == 200), 254) { NetworkName = "Far" };
+        var dialog = new NewNetworkViewModel(devices.NetworkDevices.Single(d => d.Address == 200), 254);
+        await WaitUntil(() => dialog.SelectedNetworkAddressesIndex == 0);
+        dialog.NetworkName = "Far";
         await dialog.MakeNetwork.Execute();
         return dialog;
     }
