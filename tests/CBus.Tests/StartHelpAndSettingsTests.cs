@@ -152,7 +152,7 @@ public sealed class StartHelpAndSettingsTests : JobTestBase
         Assert.Contains("CBus.Commission.dll", rows[SupportCategory.Application]);
         Assert.Equal(new[] { "Version", "Maximum Memory (MB)", "Memory Used (MB)", "Java Version" }, rows[SupportCategory.CGate]);
         Assert.Contains("CommandApi", rows[SupportCategory.CGateApiVersions]);
-        Assert.Contains("CBus.Commission", rows[SupportCategory.Assemblies]);
+        Assert.Contains("NLog", rows[SupportCategory.Assemblies]);
         Assert.DoesNotContain(support.Information, x => x.Category != SupportCategory.Assemblies && string.IsNullOrEmpty(x.Value));
         Assert.True(await support.Copy.CanExecute.FirstAsync());
     }
