@@ -1,5 +1,9 @@
 // Stand-in for the C-Gate server (see Program.cs): projects, their networks, the project database (DB* commands) and
-// group levels, with GET and SET on C-Gate, networks and groups.
+// group levels, with GET and SET on C-Gate, networks and groups. With a projects folder, each project is kept as the
+// file <folder>/<Name>/<Name>.db: one line for each attribute of its tree, as DBGET prints it
+// ("Project/Network[1]/TagName=Main"), and one "DALI <unit path> <json>" line for each DALI gateway's saved project
+// side. PROJECT NEW and SAVE write the file, LOAD reads it, DIR lists the folders that hold one, RENAME and DELETE act
+// on the folder; a closed project is dropped from memory.
 using System.Globalization;
 using System.Text.RegularExpressions;
 
@@ -35,7 +39,7 @@ public sealed partial class CGateStandInServer
             case "NEW":
                 {
                     if (string.IsNullOrWhiteSpace(name) || t.Length < 3) throw new CGateError(400, "Syntax error: project name expected.");
-                    if (projects.ContainsKey(name)) throw new CGateError(405, $"Project {name} already exists.");
+                    if (projects.ContainsKey(name) || IsStored(name)) throw new CGateError(405, $"Project {name} already exists.");
                     var project = new Project(name, new Node("Project", NewOid()), new Node("Installation", NewOid()));
                     Name(project.Root, name);
                     project.Root.Set("Description", string.Empty);
@@ -43,6 +47,7 @@ public sealed partial class CGateStandInServer
                     projects[name] = project;
                     project.Loaded = true;
                     current = name;
+                    WriteProject(project);
                     return One(200, $"OK: //{name}");
                 }
             case "LOAD":
@@ -52,18 +57,30 @@ public sealed partial class CGateStandInServer
             case "SAVE":
             case "CLOSE":
                 {
-                    var project = Find(name);
-                    if (sub == "LOAD") project.Loaded = true;
+                    // LOAD reads the project's file unless the project is loaded already.
+                    var project = sub == "LOAD" && !(projects.TryGetValue(name ?? string.Empty, out var loaded) && loaded.Loaded) && IsStored(name) ? ReadProject(name) : Find(name);
+                    if (sub == "LOAD")
+                    {
+                        project.Loaded = true;
+                        projects[project.Name] = project;
+                    }
+
                     if (sub != "LOAD" && !project.Loaded) throw new CGateError(401, $"Project {name} is not loaded.");
                     if (sub is "LOAD" or "USE") current = project.Name;
                     if (sub == "START") project.Started = true;
                     if (sub == "STOP") project.Started = false;
-                    if (sub == "SAVE") project.Saved = DateTime.Now;
+                    if (sub == "SAVE")
+                    {
+                        project.Saved = DateTime.Now;
+                        WriteProject(project);
+                    }
+
                     if (sub == "CLOSE")
                     {
                         project.Loaded = project.Started = false;
                         project.OpenNetworks.Clear();
                         if (project.Name.Equals(current, StringComparison.OrdinalIgnoreCase)) current = null;
+                        if (ProjectsFolder != null) projects.Remove(project.Name);
                     }
 
                     return One(200, $"OK: //{project.Name}");
@@ -72,7 +89,9 @@ public sealed partial class CGateStandInServer
             case "DIR":
                 {
                     var all = t.Length > 2 && t[2].Equals("ALL", StringComparison.OrdinalIgnoreCase);
-                    var selected = projects.Values.Where(p => sub == "DIR" || p.Loaded).OrderBy(p => p.Name).ToList();
+                    var selected = (sub == "DIR" && ProjectsFolder != null
+                        ? StoredNames().Select(n => projects.TryGetValue(n, out var p) && p.Loaded ? p : ReadProject(n))
+                        : projects.Values.Where(p => sub == "DIR" || p.Loaded)).OrderBy(p => p.Name).ToList();
                     if (selected.Count == 0) return One(124, "No projects.");
                     return selected.Select(p => (123, all
                         ? $"name={p.Name} conversion={p.Conversion} date={p.Saved.ToString("d/M/yyyy", CultureInfo.InvariantCulture)} description={p.Root.Get("Description") ?? string.Empty}"
@@ -81,36 +100,44 @@ public sealed partial class CGateStandInServer
             case "RENAME":
             case "COPY":
                 {
-                    var project = Find(name);
+                    var project = Source(name);
                     var newname = Arg(t, 3);
-                    if (projects.ContainsKey(newname)) throw new CGateError(405, $"Project {newname} already exists.");
+                    if (projects.ContainsKey(newname) || IsStored(newname) || ProjectsFolder != null && Directory.Exists(Folder(newname))) throw new CGateError(405, $"Project {newname} already exists.");
                     if (sub == "RENAME")
                     {
-                        projects.Remove(project.Name);
+                        // The folder and its file take the new name; the file's lines are read under its name.
+                        if (IsStored(project.Name))
+                        {
+                            Directory.Move(Folder(project.Name), Folder(newname));
+                            File.Move(System.IO.Path.Combine(Folder(newname), project.Name + ".db"), DbFile(newname));
+                        }
+
+                        var inmemory = projects.Remove(project.Name);
                         if (project.Name.Equals(current, StringComparison.OrdinalIgnoreCase)) current = newname;
                         project.Name = newname;
                         Name(project.Root, newname);
-                        projects[newname] = project;
+                        if (inmemory) projects[newname] = project;
                     }
                     else
                     {
                         var copy = new Project(newname, project.Root.Copy(NewOid), project.Installation.Copy(NewOid));
                         Name(copy.Root, newname);
-                        projects[newname] = copy;
+                        Keep(copy);
                     }
 
                     return One(200, $"OK: //{newname}");
                 }
             case "DELETE":
                 {
-                    var project = Find(name);
+                    var project = Source(name);
                     projects.Remove(project.Name);
                     if (project.Name.Equals(current, StringComparison.OrdinalIgnoreCase)) current = null;
+                    if (IsStored(project.Name)) Directory.Delete(Folder(project.Name), true);
                     return One(200, $"OK: //{project.Name}");
                 }
             case "ARCHIVE":
                 {
-                    var project = Find(name);
+                    var project = Source(name);
                     archives[Arg(t, 3)] = (project.Root.Copy(NewOid), project.Installation.Copy(NewOid));
                     return One(200, "OK.");
                 }
@@ -119,7 +146,7 @@ public sealed partial class CGateStandInServer
                     if (!archives.TryGetValue(Arg(t, 3), out var archived)) throw NotFound(t[3]);
                     var project = new Project(name, archived.project.Copy(NewOid), archived.installation.Copy(NewOid));
                     Name(project.Root, name);
-                    projects[name] = project;
+                    Keep(project);
                     return One(200, $"OK: //{name}");
                 }
         }
@@ -219,6 +246,97 @@ public sealed partial class CGateStandInServer
         var project = text.StartsWith("//") ? Find(parts[0]) : Current();
         var network = FindNetwork(project, int.Parse(parts[^3])) ?? throw NotFound(text);
         return network.Children.FirstOrDefault(u => u.Name == "Unit" && u.Get("Address") == parts[^1]) ?? throw NotFound(text);
+    }
+
+    #endregion
+
+    #region Project files
+
+    private string Folder(string name) => System.IO.Path.Combine(ProjectsFolder, name);
+
+    private string DbFile(string name) => System.IO.Path.Combine(ProjectsFolder, name, name + ".db");
+
+    /// <summary>Whether the projects folder holds the project's file.</summary>
+    private bool IsStored(string name) => ProjectsFolder != null && !string.IsNullOrWhiteSpace(name) && File.Exists(DbFile(name));
+
+    /// <summary>The folders of the projects folder that hold a project file.</summary>
+    private IEnumerable<string> StoredNames() =>
+        Directory.Exists(ProjectsFolder) ? Directory.GetDirectories(ProjectsFolder).Select(System.IO.Path.GetFileName).Where(IsStored) : [];
+
+    /// <summary>A project as it stands: loaded (or kept in memory), else as its file holds it.</summary>
+    private Project Source(string name) =>
+        !string.IsNullOrWhiteSpace(name) && projects.TryGetValue(name, out var project) ? project : IsStored(name) ? ReadProject(name) : throw NotFound("//" + name);
+
+    /// <summary>A project made by COPY or RESTORE: its file, or with no projects folder, in memory.</summary>
+    private void Keep(Project project)
+    {
+        if (ProjectsFolder == null) projects[project.Name] = project;
+        else WriteProject(project);
+    }
+
+    private void WriteProject(Project project)
+    {
+        if (ProjectsFolder == null) return;
+        var lines = new List<string>();
+        foreach (var node in project.Root.Descendants().Concat(project.Installation.Descendants()))
+        {
+            lines.AddRange(node.OrderedAttributes().Select(a => $"{Path(node)}/{a.Key}={a.Value}"));
+        }
+
+        foreach (var unit in project.Root.Descendants().Where(dalisaved.ContainsKey))
+        {
+            lines.Add($"DALI {Path(unit)} {dalisaved[unit].ToJsonString()}");
+        }
+
+        Directory.CreateDirectory(Folder(project.Name));
+        File.WriteAllLines(DbFile(project.Name), lines);
+    }
+
+    /// <summary>The project in its file, under the file's name, not loaded; its OIDs stay, and new ones follow them.</summary>
+    private Project ReadProject(string name)
+    {
+        var file = DbFile(name);
+        var project = new Project(name, new Node("Project", NewOid()), new Node("Installation", NewOid())) { Saved = File.GetLastWriteTime(file) };
+        foreach (var line in File.ReadLines(file))
+        {
+            if (line.StartsWith("DALI "))
+            {
+                var fields = line.Split(' ', 3);
+                dalisaved[NodeAt(project, fields[1])] = System.Text.Json.Nodes.JsonNode.Parse(fields[2]).AsObject();
+                continue;
+            }
+
+            var equals = line.IndexOf('=');
+            if (equals < 0) continue;
+            var slash = line.LastIndexOf('/', equals);
+            if (slash < 0) continue;
+            NodeAt(project, line[..slash]).Set(line[(slash + 1)..equals], line[(equals + 1)..]);
+        }
+
+        Name(project.Root, name);
+        foreach (var node in project.Root.Descendants().Concat(project.Installation.Descendants()))
+        {
+            if (int.TryParse(node.Oid, out var oid) && oid > nextoid) nextoid = oid;
+        }
+
+        return project;
+    }
+
+    /// <summary>The element at a path as Path prints it ("Project/Network[2]/Interface"), made with the ones before it.</summary>
+    private Node NodeAt(Project project, string path)
+    {
+        var steps = path.Split('/');
+        var node = steps[0] == "Installation" ? project.Installation : project.Root;
+        foreach (var step in steps.Skip(1))
+        {
+            var (element, index) = Step(step);
+            var position = index == null ? 1 : int.Parse(index);
+            var same = node.Children.Where(c => c.Name == element).ToList();
+            while (same.Count < position) same.Add(node.Add(new Node(element, NewOid())));
+            node = same[position - 1];
+        }
+
+        return node;
     }
 
     #endregion

@@ -1,7 +1,8 @@
 // Stand-in for the C-Gate server (no real C-Gate here), written from the calls the program's C-Gate part (003) makes.
 // It keeps projects and their databases, each network's live units, group levels, programming (PP) sessions and
 // locks, error reports and DALI sessions in memory, and computes every answer from that state. It commands no
-// hardware. The class is split by area: Program.cs (server, connections, dispatch), Database.cs (projects, networks,
+// hardware. Each project is also kept as a file, <projects folder>/<Name>/<Name>.db (Database.cs), where the
+// program's export and import look for it. The class is split by area: Program.cs (server, connections, dispatch), Database.cs (projects, networks,
 // the project database), Units.cs (live units, scan, unravel, reports), Pp.cs (PP sessions), Catalog.cs (the unit
 // catalog), Controller.cs (controller tag lists), Dali.cs (DALI gateways, devices and sessions), DaliPath.cs (the paths
 // DALI sessions are read and written by).
@@ -19,27 +20,29 @@ namespace CGateStandIn;
 public static class Program
 {
     /// <summary>
-    /// --port N (default 20023) opens N, N+1, N+2; --live FILE loads live units (see AddLiveUnits); --dali FILE puts
+    /// --port N (default 20023) opens N, N+1, N+2; --projects FOLDER keeps the projects there (default
+    /// DefaultProjectsFolder); --live FILE loads live units (see AddLiveUnits); --dali FILE puts
     /// DALI devices on gateway lines (see AddLiveDaliDevices); --trace prints
     /// every line received and sent. Each line typed on standard input is a unit report (see UnitReports).
     /// </summary>
     public static void Main(string[] args)
     {
         var port = 20023; // CGateServer.DefaultCommandPort
-        string live = null, dali = null;
+        string live = null, dali = null, projectsfolder = CGateStandInServer.DefaultProjectsFolder;
         for (var i = 0; i < args.Length - 1; i++)
         {
             if (args[i] == "--port") port = int.Parse(args[i + 1]);
+            if (args[i] == "--projects") projectsfolder = args[i + 1];
             if (args[i] == "--live") live = args[i + 1];
             if (args[i] == "--dali") dali = args[i + 1];
         }
 
-        using var server = new CGateStandInServer(port);
+        using var server = new CGateStandInServer(port, projectsfolder);
         if (args.Contains("--trace")) server.Trace = Console.WriteLine;
         if (live != null) server.AddLiveUnits(File.ReadAllText(live));
         if (dali != null) server.AddLiveDaliDevices(File.ReadAllText(dali));
         server.Start();
-        Console.WriteLine($"C-Gate stand-in on 127.0.0.1: command {port}, event {port + 1}, status change {port + 2}. Ctrl+C stops it.");
+        Console.WriteLine($"C-Gate stand-in on 127.0.0.1: command {port}, event {port + 1}, status change {port + 2}; projects in {projectsfolder}. Ctrl+C stops it.");
         using var stop = new ManualResetEventSlim();
         Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.Set(); };
         server.ShutDown += (_, _) => stop.Set();
@@ -68,15 +71,31 @@ public sealed partial class CGateStandInServer : IDisposable
     private readonly Dictionary<int, Connection> connections = new();
     private int nextconnection;
 
-    public CGateStandInServer(int commandport)
+    /// <summary>
+    /// Projects are kept as files in projectsfolder (created when a project is first written); with none given they
+    /// are kept in memory only.
+    /// </summary>
+    public CGateStandInServer(int commandport, string projectsfolder = null)
     {
         CommandPort = commandport;
+        ProjectsFolder = projectsfolder;
         commandlistener = new TcpListener(IPAddress.Loopback, commandport);
         eventlistener = new TcpListener(IPAddress.Loopback, commandport + 1);
         statuslistener = new TcpListener(IPAddress.Loopback, commandport + 2);
     }
 
     public int CommandPort { get; }
+
+    /// <summary>Where each project is kept as &lt;Name&gt;/&lt;Name&gt;.db; null keeps them in memory only.</summary>
+    public string ProjectsFolder { get; }
+
+    /// <summary>
+    /// The folder the program exports from and imports to: Documents\C-Bus Commission\Projects. Documents is
+    /// Environment.SpecialFolder.MyDocuments: the user's Documents folder on Windows, $HOME/Documents (XDG_DOCUMENTS_DIR)
+    /// elsewhere, taken even when it does not exist yet.
+    /// </summary>
+    public static string DefaultProjectsFolder => System.IO.Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify), "C-Bus Commission", "Projects");
 
     /// <summary>When set, gets every command line received ("&gt; …") and every line sent back ("&lt; …").</summary>
     public Action<string> Trace { get; set; }
@@ -215,6 +234,12 @@ public sealed partial class CGateStandInServer : IDisposable
                         catch (Exception ex) when (ex is FormatException or ArgumentOutOfRangeException or IndexOutOfRangeException or OverflowException)
                         {
                             replies = [(400, "Syntax error.")];
+                            context.Stream = null;
+                        }
+                        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+                        {
+                            // A project file that cannot be read or written.
+                            replies = [(500, "Projects folder: " + ex.Message)];
                             context.Stream = null;
                         }
                     }

@@ -24,6 +24,9 @@ public abstract class JobTestBase : IDisposable
 {
     protected readonly CGateStandInServer server;
     private readonly string settingsfolder = Path.Combine(Path.GetTempPath(), "CBus.CommissionTests." + Guid.NewGuid().ToString("N"));
+
+    /// <summary>Where the stand-in keeps its projects as files: a temporary folder of this test's own.</summary>
+    protected readonly string projectsfolder = Path.Combine(Path.GetTempPath(), "CBus.Projects." + Guid.NewGuid().ToString("N"));
     protected readonly ICGateService cgate;
 
     protected JobTestBase()
@@ -36,7 +39,7 @@ public abstract class JobTestBase : IDisposable
             probe.Stop();
             try
             {
-                server = new CGateStandInServer(port);
+                server = new CGateStandInServer(port, projectsfolder);
                 server.Start();
                 break;
             }
@@ -89,6 +92,7 @@ public abstract class JobTestBase : IDisposable
         }
         server.Dispose();
         Directory.Delete(settingsfolder, true);
+        if (Directory.Exists(projectsfolder)) Directory.Delete(projectsfolder, true);
     }
 
     protected static T Get<T>() => Locator.Current.GetService<T>()!;
