@@ -82,10 +82,13 @@ public sealed partial class CGateStandInServer
     }
 
     /// <summary>
-    /// The PP values a unit type starts with, in the forms the property models read: Application (four application
-    /// bytes), per channel i (from 0) Ch{i}GroupAddress and Ch{i}AppIndexForGroupAddress, Ch{i}DimmerMode for
-    /// dimmers, CBusPowerSupplyControl, ClockGenEnable and Burden where the unit has them; a live unit also holds
-    /// its UnitName and SerialNumber.
+    /// The PP values a unit type starts with, in the forms the property models read and write back (so that a unit
+    /// just loaded is not modified): Application (four application bytes), per channel i (from 0) Ch{i}GroupAddress
+    /// and Ch{i}AppIndexForGroupAddress, Ch{i}DimmerMode for dimmers; for relays and dimmers the error-reporting
+    /// values (hex; groups, selectors and thresholds 0xff, none), ErrorReportingEnable and the measurement broadcast
+    /// options (0 or 1) and each logic group's LogicGA{g}Variable (bits); CBusPowerSupplyControl (decimal, the models
+    /// read it so), ClockGenEnable and Burden (0 or 1) where the unit has them; a live unit also holds its UnitName and
+    /// SerialNumber.
     /// </summary>
     private static PpValues PpDefaults(string unittype, string serial, bool live)
     {
@@ -111,9 +114,35 @@ public sealed partial class CGateStandInServer
             }
         }
 
-        if (entry.CurrentSupplied > 0) values.Set("CBusPowerSupplyControl", "0x1");
-        if (entry.HasClock) values.Set("ClockGenEnable", "0x0");
-        if (entry.HasBurden) values.Set("Burden", "0x0");
+        if (entry.Kind is UnitKind.Relay or UnitKind.Dimmer)
+        {
+            foreach (var n in new[] { "DeviceID", "ErrorReportingEnableLevel", "ErrorReportingRegularReportInterval" }) values.Set(n, "0x0");
+            foreach (var n in new[]
+            {
+                "ErrorReportingEnableGroup", "ErrorReportingTriggerGroup", "ErrorReportingResendActionSelector", "ErrorReportingAcknowledgeAllActionSelector",
+                "CBusVoltWarningSetThreshold", "CBusVoltWarningClearThreshold", "CBusVoltCriticalSetThreshold", "CBusVoltCriticalClearThreshold",
+                "PowerSupplyWarningSetThreshold", "PowerSupplyWarningClearThreshold", "UnitOverTempSetThreshold", "UnitOverTempClearThreshold",
+            })
+            {
+                values.Set(n, "0xff");
+            }
+
+            foreach (var n in new[]
+            {
+                "ErrorReportingEnable", "MeasurementRegularBroadcastOptLampHrs", "MeasurementRegularBroadcastOptPowerSupplyCurrent",
+                "MeasurementRegularBroadcastOptCBusVolt", "MeasurementRegularBroadcastOptUnitTemp",
+            })
+            {
+                values.Set(n, "0");
+            }
+
+            // Application index 1 (two bits, least significant first), no power recovery, the rest ones.
+            for (var g = 1; g <= 4; g++) values.Set($"LogicGA{g}Variable", "0 0 0 1 1 1 1 1");
+        }
+
+        if (entry.CurrentSupplied > 0) values.Set("CBusPowerSupplyControl", "1");
+        if (entry.HasClock) values.Set("ClockGenEnable", "0");
+        if (entry.HasBurden) values.Set("Burden", "0");
         return values;
     }
 

@@ -262,7 +262,7 @@ public sealed partial class CGateStandInServer
                 break;
             case "SETPOWERSUPPLY":
                 if (unit.Pp.Get("CBusPowerSupplyControl") == null) throw NotFound($"{target} power supply");
-                unit.Pp.Set("CBusPowerSupplyControl", Arg(t, 3) == "0" ? "0x0" : "0x1");
+                unit.Pp.Set("CBusPowerSupplyControl", Arg(t, 3) == "0" ? "0" : "1");
                 break;
             case "TESTDIMMERCHANNELCONDUCTION":
                 {
@@ -307,7 +307,7 @@ public sealed partial class CGateStandInServer
             var entry = CatalogEntry(unit.UnitType, unit.CatalogNumber);
             if (entry == null) continue;
             drawn += entry.CurrentDrawn;
-            if (unit.Pp.Get("CBusPowerSupplyControl") != "0x0") supplied += entry.CurrentSupplied;
+            if (unit.Pp.Get("CBusPowerSupplyControl") is not ("0" or "0x0")) supplied += entry.CurrentSupplied;
         }
 
         if (supplied <= 0) return 0;
@@ -457,7 +457,7 @@ public sealed partial class CGateStandInServer
             calculated++;
             drawn += entry.CurrentDrawn;
             var supply = unit.Children.FirstOrDefault(p => p.Name == "PP" && p.Get("Name") == "CBusPowerSupplyControl")?.Get("Value");
-            if (supply != "0x0") supplied += entry.CurrentSupplied;
+            if (supply is not ("0" or "0x0")) supplied += entry.CurrentSupplied;
             if (entry.Impedance > 0) admittance += 1.0 / entry.Impedance;
         }
 

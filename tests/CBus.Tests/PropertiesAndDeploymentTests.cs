@@ -32,12 +32,6 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
         base.Dispose();
     }
 
-    /// <summary>
-    /// The stand-in's relay units lack PP values the relay model reads (its error-reporting, measurement and logic
-    /// attributes), and give CBusPowerSupplyControl as "0x1" where the model reads a decimal.
-    /// </summary>
-    private const string NeedsStandIn = "stand-in: relay PP values the relay model reads (see h15's report)";
-
     private const string Relay = "254 12 RELDN4A 5504RDN 1234.5678 2.1.0";
 
     private static PropertyEditorDisplayArgs Unit(bool fromnetwork) => new(PropertyEditorObjectType.CBusDevice, string.Empty, 254, 12, fromnetwork, "Home");
@@ -80,7 +74,7 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
         }
     }
 
-    [Fact(Skip = NeedsStandIn)]
+    [Fact]
     public async Task ProjectRelayLoadsChangesSavesAndReadsBackThenCancelAndResetRestoreIt()
     {
         var networks = await OpenProjectWithNetworkAsync();
@@ -108,7 +102,7 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
         Assert.Equal(22, relay.ErrorReporting.ErrorReportAdvanced.CbusVoltageWarningSetThreshold);
     }
 
-    [Fact(Skip = NeedsStandIn)]
+    [Fact]
     public async Task NetworkRelayChangeIsDeployedToTheUnitAndAlsoSavedToTheProject()
     {
         var networks = await OpenProjectWithNetworkAsync();
@@ -131,7 +125,7 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
         Assert.Equal(30, (await ShowAsync(properties, false)).ErrorReporting.RegularReportingInterval);
     }
 
-    [Fact(Skip = NeedsStandIn)]
+    [Fact]
     public async Task ProjectRelayAlsoSavedToTheNetworkIsDeployedToTheUnit()
     {
         var networks = await OpenProjectWithNetworkAsync();
