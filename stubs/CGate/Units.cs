@@ -88,7 +88,10 @@ public sealed partial class CGateStandInServer
         Publish(events);
     }
 
-    /// <summary>EREPORT MESSAGE //P/N/A type category recent ack severe severity device channel databyte2.</summary>
+    /// <summary>
+    /// EREPORT MESSAGE //P/N/A type category recent ack severe severity device channel databyte2. Each goes out on the
+    /// status-change port; after an ACK the report goes out again as an acknowledged ERROR_REPORT.
+    /// </summary>
     private List<(int, string)> ErrorReportMessage(string[] t, List<(bool, string)> events)
     {
         var parts = Arg(t, 2).Split('/', StringSplitOptions.RemoveEmptyEntries);
@@ -125,6 +128,8 @@ public sealed partial class CGateStandInServer
         }
 
         events.Add((true, ErrorReportLine(project, report, type)));
+        // An acknowledged unit reports its error again, now with the acknowledged flag (ERROR_REPORT … y).
+        if (type == "ACK") events.Add((true, ErrorReportLine(project, report, "ERROR_REPORT")));
         return One(200, "OK.");
     }
 

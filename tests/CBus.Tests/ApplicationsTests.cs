@@ -126,8 +126,7 @@ public sealed class ApplicationsTests : JobTestBase
         await Until(() => row.Severity == 3);
         Assert.True(await row.ACKCommand.CanExecute.FirstAsync());
         await row.ACKCommand.Execute();
-        var log = Get<IProjectService>().ApplicationLogList;
-        await Until(() => log.Items.Any(l => l.Key.Contains(" ACK ") && new ErrorLogData(l.Key).IsAcknowledged));
+        await Until(() => row.IsAcknowledged);
         await row.ClearCommand.Execute();
         await Until(() => row.Error == null);
     }
