@@ -29,6 +29,7 @@ public sealed class ProjectFilesTests : JobTestBase
             // Delete, once confirmed.
             await projects.DeleteProjectAsync("Home");
             Assert.False(Directory.Exists(Path.Combine(projectsfolder, "Home")));
+            Assert.DoesNotContain(await projects.GetProjectsAsync(), p => p.Name == "Home");
 
             // Import once its open dialog has given the file: a .zip copy, unpacked into the folder named after its
             // .db entry (the program joins that name with Windows' "\"), then the list refreshed.
