@@ -1,4 +1,6 @@
 using System.Reactive.Linq;
+using System.Reflection;
+using IxneNor.CBus.Core;
 using IxneNor.CBus.Commission.Interfaces;
 using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Models;
@@ -121,5 +123,75 @@ public sealed class DevicesAndScanTests : JobTestBase
         Assert.True(completed);
         Assert.Equal(new[] { 1, 9 }, Live().LiveDevices.Items.Select(d => d.Address).OrderBy(a => a));
         Assert.Equal("5084GF", Live().LiveDevices.Items.Single(d => d.Address == 9).CatalogNumber);
+    }
+
+    [Fact]
+    public async Task AddManyFromTheLibraryPutsEveryRowInTheProject()
+    {
+        await OpenProjectWithNetworkAsync();
+        var library = new LibraryViewModel(254);
+        await library.Load.Execute();
+        await WaitUntil(() => library.LibraryUnits.Any(u => u.CatalogNumber == "5508RDN"));
+        library.SelectedCatalogDevice = library.LibraryUnits.First(u => u.CatalogNumber == "5508RDN");
+
+        // LibraryControl's handler makes the window's view model from the arguments; the test then does what the
+        // user does in the window: picks a quantity (the view binds QuantityToAdd to its combo box) and presses Add.
+        AddMultipleDeviceViewModel many = null!;
+        using var handler = Interactions.DisplaySecondaryWindow.RegisterHandler(async interaction =>
+        {
+            var p = (object[])interaction.Input.WindowParameters;
+            many = new AddMultipleDeviceViewModel(p[0], p[1], p[2], p[3], p[4], (int)p[5]);
+            typeof(AddMultipleDeviceViewModel).GetProperty(nameof(many.QuantityToAdd))!.SetValue(many, "3");
+            await WaitUntil(() => many.AddMultipleCatalogDeviceModels.Count == 3 && many.IsEnabledQuantityToAdd);
+            await many.Add.Execute();
+            interaction.SetOutput(true);
+        });
+        await library.ShowMultipleWindow.Execute();
+
+        // Add hands the rows to the device service without waiting for it: the units arrive after the window closes.
+        await WaitUntil(() => Get<IDeviceService>().GetDevicesAsync(254).Result.Count(u => u.CatalogNumber == "5508RDN") == 3);
+        var units = (await Get<IDeviceService>().GetDevicesAsync(254)).ToList();
+        Assert.Equal(3, units.Count);
+        Assert.Equal(3, units.Select(u => u.Address).Distinct().Count());
+        Assert.Equal(3, units.Select(u => u.DeviceName).Distinct().Count());
+    }
+
+    [Fact]
+    public async Task DeleteRemovesOnlyTheCheckedUnit()
+    {
+        var devices = await OpenDevicesViewAsync();
+        var deviceservice = Get<IDeviceService>();
+        await deviceservice.AddDevice(254, "RELDN8A", "2.1.0", "5508RDN", unitaddress: 1);
+        await deviceservice.AddDevice(254, "KEYB4A", "1.2.0", "5084GF", unitaddress: 2);
+        await WaitUntil(() => devices.ProjectDevices.Count == 2);
+
+        devices.ProjectDevices.Single(d => d.Address == 2).IsChecked = true;
+        devices.SelectedProjectDevice = devices.ProjectDevices.Single(d => d.Address == 2);
+        Assert.True(await devices.DeleteProjectDevice.CanExecute.FirstAsync());
+        // DeleteProjectDevice first asks in a message box; what it does on Yes:
+        var selected = devices.ProjectDevices.Where(x => x.IsChecked && x.Address.HasValue).Select(u => (u.Address!.Value, "SYS_DAL2".Equals(u.UnitType))).ToList();
+        await deviceservice.DeleteDevices(254, selected);
+
+        await WaitUntil(() => devices.ProjectDevices.Count == 1);
+        Assert.Equal("5508RDN", Assert.Single(await deviceservice.GetDevicesAsync(254)).CatalogNumber);
+    }
+
+    [Fact]
+    public async Task ConvertTurnsAnEarlierDimmerIntoItsSuccessor()
+    {
+        var devices = await OpenDevicesViewAsync();
+        await Get<IDeviceService>().AddDevice(254, "DIMDN8", "1.4.0", "5508D1A", unitaddress: 3);
+        await WaitUntil(() => devices.ProjectDevices.Count == 1);
+        devices.SelectedProjectDevice = devices.ProjectDevices[0];
+        Assert.True(await devices.ConvertUnit.CanExecute.FirstAsync());
+
+        // ConvertUnit opens its window over this view model, made as ExecuteConvertUnit makes it.
+        bool? completed = null;
+        var convert = new ConvertUnitViewModel(254, devices.SelectedProjectDevice, ok => completed = ok, Get<IDeviceService>());
+        await convert.ConvertUnit.Execute();
+
+        Assert.True(completed);
+        var unit = Assert.Single(await Get<IDeviceService>().GetDevicesAsync(254));
+        Assert.Equal(("DIMDD8", "5508D1D"), (unit.UnitType, unit.CatalogNumber));
     }
 }
