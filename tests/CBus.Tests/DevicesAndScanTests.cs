@@ -1,5 +1,4 @@
 using System.Reactive.Linq;
-using System.Reflection;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Commission.Interfaces;
 using IxneNor.CBus.Commission.ViewModels;
@@ -192,6 +191,7 @@ public sealed class DevicesAndScanTests : JobTestBase
 
         Assert.True(completed);
         var unit = Assert.Single(await Get<IDeviceService>().GetDevicesAsync(254));
-        Assert.Equal(("DIMDD8", "5508D1D"), (unit.UnitType, unit.CatalogNumber));
+        // The name it had from its catalogue number follows the new one.
+        Assert.Equal(("DIMDD8", "5508D1D", "5508D1D"), (unit.UnitType, unit.CatalogNumber, unit.DeviceName));
     }
 }
