@@ -145,10 +145,12 @@ public sealed class DevicesAndScanTests : JobTestBase
             await many.Add.Execute();
             interaction.SetOutput(true);
         });
+        // Add hands the rows to the device service without waiting for it: the units arrive after the window closes.
+        var added = new TaskCompletionSource();
+        Get<IDeviceService>().ProjectDevicesChanged += (_, e) => added.TrySetResult();
         await library.ShowMultipleWindow.Execute();
 
-        // Add hands the rows to the device service without waiting for it: the units arrive after the window closes.
-        await WaitUntil(() => Get<IDeviceService>().GetDevicesAsync(254).Result.Count(u => u.CatalogNumber == "5508RDN") == 3);
+        await added.Task.WaitAsync(TimeSpan.FromSeconds(10));
         var units = (await Get<IDeviceService>().GetDevicesAsync(254)).ToList();
         Assert.Equal(3, units.Count);
         Assert.Equal(3, units.Select(u => u.Address).Distinct().Count());

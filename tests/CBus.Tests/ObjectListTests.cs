@@ -1,8 +1,10 @@
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using System.Reflection;
 using IxneNor.CBus.Commission.Classes;
 using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Services;
+using ReactiveUI;
 using Xunit;
 
 namespace CBus.Tests;
@@ -37,22 +39,30 @@ public sealed class ObjectListTests : JobTestBase
         // Lighting (56) is one of the applications every new network gets.
         await networks.CreateGroupAsync(254, 56, 7, "Kitchen");
         await networks.CreateGroupAsync(254, 56, 8, "Hall");
-        // A NAC as the library adds it: its interface part (PC_…) makes the units group, the controller joins it.
+        // A NAC's units group as AddNACDevices makes it: the PC_ part makes the group, the controller joins it (the
+        // stand-in's catalog holds no PC_ part under the NAC's catalogue number, so the library's Add makes no group).
         var catalog = Get<ICatalogService>();
         await catalog.LoadCBusCatalog();
         var nac = catalog.ObservableDeviceCatalogCache.Items.Where(d => d.UnitType is "PC_CNICD" or "SYS_NAC").OrderBy(d => d.UnitType).ToList();
         await Get<IDeviceService>().AddNACDevices(254, nac);
+        var group = int.Parse((await Get<IDeviceService>().GetDevicesAsync(254)).Single(d => d.UnitType == "SYS_NAC").DeviceGroupId);
+
+        // As when the explorer has shown the network: its applications and groups are in the cache, so the manager's
+        // own preloads (started, not awaited) find them there.
+        await networks.PreLoadCacheForNetworkAsync(254);
 
         var saved = new TaskCompletionSource();
-        var manager = new ObjectListManagerViewModel(254, 0, "NAC", () => saved.TrySetResult());
-        await WaitUntil(() => manager.SelectedApplication?.Address == 56 && manager.GroupLists.Any(g => g.Address == 7) && !manager.IsBusy);
+        var manager = new ObjectListManagerViewModel(254, group, "NAC", () => saved.TrySetResult());
+        // The constructor starts loading the list (its OID first, then busy while its entries load) without waiting.
+        await manager.WhenAnyValue(x => x.IsBusy).SkipWhile(busy => !busy).FirstAsync(busy => !busy).ToTask().WaitAsync(TimeSpan.FromSeconds(10));
+        await WaitUntil(() => manager.SelectedApplication?.Address == 56 && manager.GroupLists.Any(g => g.Address == 7));
         manager.GroupLists.Single(g => g.Address == 7).IsChecked = true;
         await manager.AssignApplication.Execute();
         Assert.Equal("Kitchen", Assert.Single(manager.ObjectListItems).GroupName);
         await manager.SaveObjectLists.Execute();
         await saved.Task.WaitAsync(TimeSpan.FromSeconds(10));
 
-        var reopened = new ObjectListManagerViewModel(254, 0, "NAC", () => { });
+        var reopened = new ObjectListManagerViewModel(254, group, "NAC", () => { });
         await WaitUntil(() => reopened.ObjectListItems.Count == 1);
         var item = reopened.ObjectListItems[0];
         Assert.Equal((254, 56, 7, "Kitchen"), (item.NetworkAddress, item.ApplicationAddress, item.GroupAddress!.Value, item.GroupName));
