@@ -124,6 +124,7 @@ public sealed class DevicesAndScanTests : JobTestBase
         Assert.Equal("5084GF", Live().LiveDevices.Items.Single(d => d.Address == 9).CatalogNumber);
     }
 
+    /// <summary>Add many: the window (WPF) is replaced by what LibraryControl's handler and the user do in it.</summary>
     [Fact]
     public async Task AddManyFromTheLibraryPutsEveryRowInTheProject()
     {
@@ -157,6 +158,7 @@ public sealed class DevicesAndScanTests : JobTestBase
         Assert.Equal(3, units.Select(u => u.DeviceName).Distinct().Count());
     }
 
+    /// <summary>Delete: stops before the confirmation message box and does what the command does on Yes.</summary>
     [Fact]
     public async Task DeleteRemovesOnlyTheCheckedUnit()
     {
@@ -177,6 +179,7 @@ public sealed class DevicesAndScanTests : JobTestBase
         Assert.Equal("5508RDN", Assert.Single(await deviceservice.GetDevicesAsync(254)).CatalogNumber);
     }
 
+    /// <summary>Convert: the command's window (WPF) is replaced by its view model, made as the command makes it.</summary>
     [Fact]
     public async Task ConvertTurnsAnEarlierDimmerIntoItsSuccessor()
     {

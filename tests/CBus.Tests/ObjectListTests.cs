@@ -32,6 +32,7 @@ public sealed class ObjectListTests : JobTestBase
         Assert.True(condition());
     }
 
+    /// <summary>Assign, save, reopen: the window's check box is set on the group row, as its binding sets it.</summary>
     [Fact]
     public async Task AssignedGroupIsSavedAndListedOnReopen()
     {
