@@ -2,7 +2,10 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using DynamicData;
 using Ionic.Zip;
+using System.Reactive.Linq;
 using IxneNor.CBus.Commission.Classes;
+using IxneNor.CBus.Commission.Services;
+using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;
 using Xunit;
@@ -10,8 +13,8 @@ using Xunit;
 namespace CBus.Tests;
 
 /// <summary>
-/// The firmware update job through the updater RelayFirmwareDeviceViewModel runs. The controller-sync jobs are in
-/// ControllerSyncTests.
+/// The firmware update job: the updater view model and each device's path (the relay through the updater its view
+/// model runs). The controller-sync jobs are in ControllerSyncTests.
 /// </summary>
 public sealed class ControllerSyncAndFirmwareTests
 {
@@ -22,7 +25,9 @@ public sealed class ControllerSyncAndFirmwareTests
     private sealed class NoDeviceAttached : IFirmwareService
     {
         public int BootloaderChecks;
-        public IObservableCache<IUpgradableFirmwareDevice, string> Devices { get; } = new SourceCache<IUpgradableFirmwareDevice, string>(d => d.DeviceInstanceId).AsObservableCache();
+        /// <summary>What a scan of Windows' devices would list: nothing, unless a test puts a device there.</summary>
+        public readonly SourceCache<IUpgradableFirmwareDevice, string> Listed = new(d => d.DeviceInstanceId);
+        public IObservableCache<IUpgradableFirmwareDevice, string> Devices => Listed.AsObservableCache();
         public bool IsUpgrading => false;
         public void AddDevice(string deviceid, string vid, string pid) { }
         public void ExtractVidAndPid(string deviceid, out string vid, out string pid) => (vid, pid) = (string.Empty, string.Empty);
@@ -79,5 +84,58 @@ public sealed class ControllerSyncAndFirmwareTests
         Assert.True(service.BootloaderChecks > 1);
         Assert.Equal(FirmwareOperatingMode.Normal, updater.Mode);
         Directory.Delete(folder, true);
+    }
+
+    [Fact]
+    public async Task UpdaterWithNoDeviceAttachedListsNoneAndCannotUpgrade()
+    {
+        // As MainViewModel opens the firmware page, then the user presses Refresh.
+        var updater = new FirmwareUpdaterViewModel(new NoDeviceAttached(), null, new SchedulerService());
+        await updater.RefreshDevices.Execute();
+
+        Assert.Equal(0, updater.DeviceCount);
+        Assert.Empty(updater.Devices);
+        Assert.False(await updater.UpgradeDevices.CanExecute.FirstAsync());
+    }
+
+    [Fact]
+    public async Task BootloaderDeviceIsListedButCannotBeUpgraded()
+    {
+        // A unit in bootloader mode, as FirmwareService lists it from the USB devices; the refresh selects the only one.
+        var service = new NoDeviceAttached();
+        service.Listed.AddOrUpdate(new BootLoaderFirmwareDeviceViewModel { DeviceInstanceId = @"USB\VID_15A2&PID_0073\1", OperatingMode = FirmwareOperatingMode.BootLoader, SerialPortId = string.Empty });
+        var updater = new FirmwareUpdaterViewModel(service, null, new SchedulerService());
+        await updater.RefreshDevices.Execute();
+
+        var device = Assert.Single(updater.Devices);
+        Assert.True(device.IsSelected);
+        Assert.True(updater.HaveNonNormalOperatingModesConnected);
+        Assert.False(await updater.UpgradeDevices.CanExecute.FirstAsync());
+        await Assert.ThrowsAsync<NotSupportedException>(device.UpgradeDeviceAsync);
+    }
+
+    [Fact]
+    public async Task DeviceUpdatesWithNoDeviceAttachedEndInTheirErrorResults()
+    {
+        // Each device as FirmwareService lists it from its serial port, then unplugged; the upgrade runs as
+        // FirmwareService.UpgradeSelectedDevicesAsync runs it.
+        var service = new NoDeviceAttached();
+        var scheduler = new SchedulerService();
+        var devices = new (BaseUpgradableFirmwareDeviceViewModel Device, UpgradeResult Result, string Text)[]
+        {
+            (new DigitalDimmerFirmwareDeviceViewModel(null, service, scheduler), UpgradeResult.Failed, IxneNor.CBus.Language.Firmware.Error_Common_DeviceConnection),
+            (new KeyInputFirmwareDeviceViewModel(null, service, scheduler), UpgradeResult.DeviceConnection, IxneNor.CBus.Language.Firmware.Error_Common_DeviceConnection),
+            (new Dali2GatewayFirmwareDeviceViewModel(null, service, scheduler), UpgradeResult.IncompatibleDevice, IxneNor.CBus.Language.Firmware.Error_Common_IncompatibleDevice),
+            (new EdltFirmwareDeviceViewModel(null, scheduler), UpgradeResult.IncompatibleDevice, IxneNor.CBus.Language.Firmware.Error_Common_IncompatibleDevice),
+        };
+        foreach (var (device, result, text) in devices)
+        {
+            device.SerialPortId = "COM9";
+            device.IsSelected = true;
+            await device.UpgradeDeviceAsync();
+
+            Assert.Equal((result, text), (device.Result.Result, device.Result.ResultText));
+            Assert.False(device.IsExecuting);
+        }
     }
 }
