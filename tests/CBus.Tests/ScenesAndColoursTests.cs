@@ -14,7 +14,7 @@ namespace CBus.Tests;
 /// </summary>
 public sealed class ScenesAndColoursTests : JobTestBase
 {
-    /// <summary>A six-key unit on network 254 with lighting (56) in its first application slot.</summary>
+    /// <summary>A new six-key unit on network 254 with lighting (56) in its first application slot.</summary>
     private async Task<BaseNccKeyInputDevice> KeyUnitAsync(params (string Key, string Value)[] pp)
     {
         var networks = await OpenProjectWithNetworkAsync();
@@ -26,6 +26,12 @@ public sealed class ScenesAndColoursTests : JobTestBase
         device.NetworkAddress = 254;
         var ppattributes = new Dictionary<string, string>
         {
+            ["SceneCount"] = DeviceConstants.KeyInputUnit_SceneCount_PpPropertyDefaultValue,
+            ["SceneOffsets"] = DeviceConstants.KeyInputUnit_SceneOffsets_PpPropertyDefaultValue,
+            ["SceneBucket"] = DeviceConstants.KeyInputUnit_SceneBucket_PpPropertyDefaultValue,
+            ["SequenceCount"] = "0x4",
+            ["SequenceOffsets"] = "0x0 0x3 0x6 0x9",
+            ["SequenceBucket"] = string.Join(" ", Enumerable.Repeat("0x80 0xff 0x0", 4).Concat(Enumerable.Repeat("0xff", 160))),
             ["Application"] = "38 FF FF FF",
             ["CBusVoltWarningSetThreshold"] = "FF",
             ["CBusVoltWarningClearThreshold"] = "FF",
@@ -37,9 +43,6 @@ public sealed class ScenesAndColoursTests : JobTestBase
             ["UserColourAngle"] = "00 00",
             ["UserColourSextant"] = "00 00",
             ["DynamicIndicatorColourControlGroup"] = "FF FF FF FF FF",
-            ["SceneCount"] = "0",
-            ["SceneOffsets"] = string.Join(" ", Enumerable.Repeat("00", 8)),
-            ["SceneBucket"] = string.Join(" ", Enumerable.Repeat("FF", 216)),
         };
         foreach (var (key, value) in pp)
         {
