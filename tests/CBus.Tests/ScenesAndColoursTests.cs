@@ -155,4 +155,58 @@ public sealed class ScenesAndColoursTests : JobTestBase
         reopened.InitialiseFromAttributes(db, pp, custom, dali);
         Assert.Equal(new[] { 7, 9 }, reopened.SceneRowModelCollection[0].SceneItems.Select(i => i.GroupAddress).Order());
     }
+
+    [Fact]
+    public async Task PastedSceneKeepsItsOwnItems()
+    {
+        var manager = OpenSceneManager(await KeyUnitAsync());
+        manager.SelectAllGroups = true;
+        await manager.AddSceneItem.Execute();
+
+        // Scene 1 copied into scene 2, whose hall is then dimmed: scene 1 keeps its own hall level.
+        await manager.CopyScene.Execute();
+        manager.SelectedSceneLabel = manager.SceneLabelsUpdated[1];
+        await manager.PasteScene.Execute();
+        manager.SceneItems.Single(i => i.GroupAddress == 9).Level = 33;
+
+        Assert.Equal(new[] { 7, 9 }, manager.SceneItems.Select(i => i.GroupAddress));
+        Assert.Equal(255, manager.SceneLabelsUpdated[0].SceneItems.Single(i => i.GroupAddress == 9).Level);
+    }
+
+    [Fact]
+    public async Task LiveLevelsAreCapturedAndSentOnAnOpenScannedNetwork()
+    {
+        // The unit's network opened and scanned as the devices view does it; the kitchen is at 100.
+        server.AddLiveUnits("254 20 KEYB6A 5086GF 99.9 1.2.0");
+        var device = await KeyUnitAsync();
+        var devices = new CBusDevicesViewModel(254);
+        devices.Activator.Activate();
+        await devices.ScanNetwork.Execute();
+        await cgate.RampNetworkGroupLevel("Home", 254, 56, 7, 100, 0, false);
+
+        var manager = OpenSceneManager(device);
+        manager.SelectAllGroups = true;
+        await manager.AddSceneItem.Execute();
+        await Until(() => manager.CanSendLevels);
+
+        // The window binds the capture button after the manager is built.
+        Assert.True(await manager.CaptureLevelsCommand.CanExecute.FirstAsync());
+        await manager.CaptureLevelsCommand.Execute();
+        Assert.Equal(100, manager.SceneItems.Single(i => i.GroupAddress == 7).Level);
+
+        manager.SendLevels = true;
+        manager.SelectedSceneItem = manager.SceneItems.Single(i => i.GroupAddress == 9);
+        manager.SelectedSceneItem.Level = 77;
+        await Until(() => cgate.GetNetworkGroupLevel("Home", 254, 56, 9).Result == 77);
+    }
+
+    private static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 100 && !condition(); i++)
+        {
+            await Task.Delay(50);
+        }
+
+        Assert.True(condition());
+    }
 }

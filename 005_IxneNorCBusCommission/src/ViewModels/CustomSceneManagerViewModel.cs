@@ -214,7 +214,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             selectedApplication = availableApplicationList?.First();
             networkAddressHelper = networkObservable.Select(x => x.Address).ToProperty(this, x => x.NetworkAddress, scheduler: schedulerService.Dispatcher);
 
-            // True only while the network interface is Available and its live scan is Completed.
+            // True only while the network interface is OPEN and its live scan is Completed.
             // Each Switch re-subscribes when the network, its state or address, its live entry or
             // its scan status changes. Publish and RefCount share one subscription between
             // CanSendLevels and the capture command.
@@ -230,7 +230,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 .Switch()
                 .Select(x => x.liveNet.WhenAnyValue(a => a.ScanStatus).Select(_ => x))
                 .Switch()
-                .Select(x => x.net.InterfaceState == NetworkInterfaceState.Available && x.liveNet.ScanStatus == NetworkScanStatus.Completed)
+                .Select(x => x.net.InterfaceState == NetworkInterfaceState.OPEN && x.liveNet.ScanStatus == NetworkScanStatus.Completed)
                 .DistinctUntilChanged()
                 .Throttle(TimeSpan.FromMilliseconds(50))
                 .Publish()
@@ -645,8 +645,8 @@ namespace IxneNor.CBus.Commission.ViewModels
         void ExecuteCopyScene()
         {
             Log.Trace($"Entered {nameof(ExecuteCopyScene)}");
-            // The list is new but holds the same item objects as the source scene, and paste adds
-            // those same objects.
+            // The list is new but holds the same item objects as the source scene; paste adds
+            // copies of them, so the two scenes do not share items.
             CopiedSceneItems = new ObservableCollection<SceneItemRowModel>(SelectedSceneLabel.SceneItems.ToList());
             Log.Trace($"Exited {nameof(ExecuteCopyScene)}");
         }
@@ -663,7 +663,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 IEnumerable<SceneItemRowModel> diffItems = CopiedSceneItems.Where(x => !SceneItems.Contains(x, sceneItemComparer));
                 foreach (var item in diffItems)
                 {
-                    this.SceneItems.Add(item);
+                    this.SceneItems.Add(new SceneItemRowModel(item.AppName, item.GroupName, item.AppIndex, item.GroupAddress, item.Level, item.RampRate, item.SceneEditable));
                 }
 
                 UpdateSceneItems();
