@@ -88,7 +88,10 @@ public sealed partial class CGateStandInServer
         Publish(events);
     }
 
-    /// <summary>EREPORT MESSAGE //P/N/A type category recent ack severe severity device channel databyte2.</summary>
+    /// <summary>
+    /// EREPORT MESSAGE //P/N/A type category recent ack severe severity device channel databyte2. Each goes out on the
+    /// status-change port; after an ACK the report goes out again as an acknowledged ERROR_REPORT.
+    /// </summary>
     private List<(int, string)> ErrorReportMessage(string[] t, List<(bool, string)> events)
     {
         var parts = Arg(t, 2).Split('/', StringSplitOptions.RemoveEmptyEntries);
@@ -125,6 +128,8 @@ public sealed partial class CGateStandInServer
         }
 
         events.Add((true, ErrorReportLine(project, report, type)));
+        // An acknowledged unit reports its error again, now with the acknowledged flag (ERROR_REPORT … y).
+        if (type == "ACK") events.Add((true, ErrorReportLine(project, report, "ERROR_REPORT")));
         return One(200, "OK.");
     }
 
@@ -262,7 +267,7 @@ public sealed partial class CGateStandInServer
                 break;
             case "SETPOWERSUPPLY":
                 if (unit.Pp.Get("CBusPowerSupplyControl") == null) throw NotFound($"{target} power supply");
-                unit.Pp.Set("CBusPowerSupplyControl", Arg(t, 3) == "0" ? "0x0" : "0x1");
+                unit.Pp.Set("CBusPowerSupplyControl", Arg(t, 3) == "0" ? "0" : "1");
                 break;
             case "TESTDIMMERCHANNELCONDUCTION":
                 {
@@ -307,7 +312,7 @@ public sealed partial class CGateStandInServer
             var entry = CatalogEntry(unit.UnitType, unit.CatalogNumber);
             if (entry == null) continue;
             drawn += entry.CurrentDrawn;
-            if (unit.Pp.Get("CBusPowerSupplyControl") != "0x0") supplied += entry.CurrentSupplied;
+            if (unit.Pp.Get("CBusPowerSupplyControl") is not ("0" or "0x0")) supplied += entry.CurrentSupplied;
         }
 
         if (supplied <= 0) return 0;
@@ -457,7 +462,7 @@ public sealed partial class CGateStandInServer
             calculated++;
             drawn += entry.CurrentDrawn;
             var supply = unit.Children.FirstOrDefault(p => p.Name == "PP" && p.Get("Name") == "CBusPowerSupplyControl")?.Get("Value");
-            if (supply != "0x0") supplied += entry.CurrentSupplied;
+            if (supply is not ("0" or "0x0")) supplied += entry.CurrentSupplied;
             if (entry.Impedance > 0) admittance += 1.0 / entry.Impedance;
         }
 
