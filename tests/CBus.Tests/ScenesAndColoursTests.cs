@@ -29,9 +29,9 @@ public sealed class ScenesAndColoursTests : JobTestBase
             ["SceneCount"] = DeviceConstants.KeyInputUnit_SceneCount_PpPropertyDefaultValue,
             ["SceneOffsets"] = DeviceConstants.KeyInputUnit_SceneOffsets_PpPropertyDefaultValue,
             ["SceneBucket"] = DeviceConstants.KeyInputUnit_SceneBucket_PpPropertyDefaultValue,
-            ["SequenceCount"] = "0x4",
-            ["SequenceOffsets"] = "0x0 0x3 0x6 0x9",
-            ["SequenceBucket"] = string.Join(" ", Enumerable.Repeat("0x80 0xff 0x0", 4).Concat(Enumerable.Repeat("0xff", 160))),
+            ["SequenceCount"] = DeviceConstants.KeyInputUnit_SequenceCount_PpPropertyDefaultValue,
+            ["SequenceOffsets"] = DeviceConstants.KeyInputUnit_SequenceOffsets_PpPropertyDefaultValue,
+            ["SequenceBucket"] = DeviceConstants.KeyInputUnit_SequenceBucket_PpPropertyDefaultValue,
             ["Application"] = "38 FF FF FF",
             ["CBusVoltWarningSetThreshold"] = "FF",
             ["CBusVoltWarningClearThreshold"] = "FF",
@@ -139,7 +139,7 @@ public sealed class ScenesAndColoursTests : JobTestBase
         Assert.Equal(new[] { 255, 9, 255, 255, 255 }, pp["DynamicIndicatorColourControlGroup"].ConvertHexaIntArrayToIntArray());
     }
 
-    [Fact(Skip = "NccKeyInputSceneMemoryMapper.SerialiseToBucket writes a 240-entry bucket that InitialiseFromBucket refuses (216)")]
+    [Fact]
     public async Task SavedSceneReopensWithTheUnit()
     {
         var device = await KeyUnitAsync();

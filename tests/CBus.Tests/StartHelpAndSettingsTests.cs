@@ -137,10 +137,11 @@ public sealed class StartHelpAndSettingsTests : JobTestBase
         {
             support = new SupportInformationViewModel(null, null);
             support.Activator.Activate();
-            // The rows load after activation returns; the assemblies come last.
-            for (var i = 0; i < 100 && !support.Information.Any(x => x.Category == SupportCategory.Assemblies); i++)
+            // The rows load after activation returns; the assemblies come last, one by one.
+            for (var (i, count) = (0, -1); i < 100 && (count != support.Information.Count || !support.Information.Any(x => x.Category == SupportCategory.Assemblies)); i++)
             {
-                await Task.Delay(50);
+                count = support.Information.Count;
+                await Task.Delay(100);
             }
             interaction.SetOutput(true);
         }))

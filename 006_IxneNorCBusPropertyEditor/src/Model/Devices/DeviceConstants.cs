@@ -806,13 +806,14 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             (string.Join(' ', Enumerable.Repeat("0xff", 192)));
 
         /// <summary>
-        /// This is 4 "0x80 0xff 0x0 " triples (12 tokens), then 320 "0xff" tokens, 332 in all. It
+        /// This is 4 "0x80 0xff 0x0 " triples (12 tokens), then 160 "0xff" tokens (4 sequences of 8
+        /// items of 5), 172 in all, the size NccKeyInputSequenceMemoryMapper reads and writes. It
         /// is single-spaced for the same reason as the scene bucket: the trailing space of the
         /// repeated part joins it to the "0xff" run.
         /// </summary>
         public static readonly string KeyInputUnit_SequenceBucket_PpPropertyDefaultValue =
             string.Join(string.Empty, Enumerable.Repeat("0x80 0xff 0x0 ", 4)) +
-            (string.Join(' ', Enumerable.Repeat("0xff", 320)));
+            (string.Join(' ', Enumerable.Repeat("0xff", 4 * 8 * 5)));
 
         /// <summary>
         /// The scene bucket default is 8 triples (24 tokens), then 192 "0xff" tokens, 216 in all.

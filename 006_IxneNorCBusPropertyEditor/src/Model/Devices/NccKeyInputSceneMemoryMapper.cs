@@ -82,7 +82,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             int sceneCount = sceneCollection.Scenes.Count;
             var sceneOffsets = new int[8];
             Array.Fill(sceneOffsets, 0);
-            var sceneBucket = new int[6 * 8 + 8 * 8 * 3];
+            var sceneBucket = new int[3 * 8 + 8 * 8 * 3];
             // Slots not written stay 0xFF, which the reader treats as an unused group address.
             Array.Fill(sceneBucket, 0xFF);
             int sceneIndex = 0;
