@@ -10,6 +10,7 @@
 // (dimmers), KEYB2A, KEYB4A, KEYB6A (key units), PCINTU (PC interface), PC_CNICD (network interface), BRIDGE2N and
 // BRIDGE2F (network bridge: near side, and far side on the bridged network), SYS_NAC (controller), SYS_DAL2 (DALI
 // gateway).
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -173,6 +174,7 @@ public sealed partial class CGateStandInServer : IDisposable
     private sealed class Connection
     {
         public string SessionId { get; } = Guid.NewGuid().ToString("N")[..8];
+        public DateTime Started { get; } = DateTime.Now;
         public string Tag { get; set; }
         public bool ShutdownRequested { get; set; }
         public StreamWriter Writer { get; set; }
@@ -401,7 +403,8 @@ public sealed partial class CGateStandInServer : IDisposable
             case "SESSION_ID":
                 if (sub == "ALL")
                 {
-                    return connections.Values.Select(c => (300, $"sessionID={c.SessionId} origin=command from=127.0.0.1" + (c.Tag == null ? string.Empty : $" tag={c.Tag}"))).ToList();
+                    // from= is when the session started (yyyyMMdd-HHmmss), the form the session list reads.
+                    return connections.Values.Select(c => (300, $"sessionID={c.SessionId} origin=command from={c.Started.ToString("yyyyMMdd-HHmmss", CultureInfo.InvariantCulture)}" + (c.Tag == null ? string.Empty : $" tag={c.Tag}"))).ToList();
                 }
 
                 if (sub == "TAG")

@@ -91,7 +91,7 @@ public sealed class StartHelpAndSettingsTests : JobTestBase
     /// Start (a server older than the program needs) and exit: ShutdownCGate asks a local C-Gate with no other command
     /// session to shut down, and confirms it.
     /// </summary>
-    [Fact(Skip = "stand-in: SESSION_ID ALL answers from=127.0.0.1 where the session list (Session) reads the session's start time, yyyyMMdd-HHmmss")]
+    [Fact]
     public async Task ShutdownStopsTheLocalServerWithNoOtherSession()
     {
         var main = new MainViewModel();
