@@ -29,14 +29,15 @@ public sealed partial class CGateStandInServer
         new("PCINTU", "5500PCU", "DIN Rail USB PC Interface", "System - Interface", UnitKind.Interface, 0, 30000, 15, 0, true, true, "4.3.0"),
         new("PC_CNICD", "5500CN2", "DIN Rail Network Interface", "System - Interface", UnitKind.Interface, 0, 30000, 20, 0, true, true, "1.3.0"),
         new("BRIDGE2N", "5500NB", "Network Bridge, DIN rail", "System - Bridge", UnitKind.Bridge, 0, 30000, 20, 0, false, false, "4.1.0"),
-        new("BRIDGE2F", "5500NBF", "Network Bridge, far side (on the bridged network)", "System - Bridge", UnitKind.Bridge, 0, 30000, 20, 0, false, false, "4.1.0", Hidden: true),
+        new("BRIDGE2F", "5500NB", "Network Bridge, far side (on the bridged network)", "System - Bridge", UnitKind.Bridge, 0, 30000, 20, 0, false, false, "4.1.0", Hidden: true),
         new("SYS_NAC", "5500NAC", "Network Automation Controller", "System - Controller", UnitKind.Controller, 0, 30000, 18, 0, false, false, "1.10.0"),
         new("SYS_DAL2", "5502DAL", "DALI-2 Gateway, 2 lines", "Output - DALI Gateway", UnitKind.Gateway, 2, 30000, 20, 0, false, false, "5.0.4"),
     ];
 
+    /// <summary>By UnitType first: one catalog number may list several unit types (a bridge's two sides).</summary>
     private static CatalogUnit CatalogEntry(string unittype, string catalognumber) =>
-        Catalog.FirstOrDefault(c => c.CatalogNumber.Equals(catalognumber ?? string.Empty, StringComparison.OrdinalIgnoreCase))
-        ?? Catalog.FirstOrDefault(c => c.UnitType.Equals(unittype ?? string.Empty, StringComparison.OrdinalIgnoreCase));
+        Catalog.FirstOrDefault(c => c.UnitType.Equals(unittype ?? string.Empty, StringComparison.OrdinalIgnoreCase))
+        ?? Catalog.FirstOrDefault(c => c.CatalogNumber.Equals(catalognumber ?? string.Empty, StringComparison.OrdinalIgnoreCase));
 
     /// <summary>PP GET_UNIT_CATALOG: the catalog as XML, one 347 line each, between 343 and 344.</summary>
     private static List<(int, string)> CatalogLines()

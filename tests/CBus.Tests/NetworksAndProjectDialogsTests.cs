@@ -117,9 +117,9 @@ public sealed class NetworksAndProjectDialogsTests : JobTestBase
 
         Assert.True(dialog.DialogResult);
         Assert.Equal(("Annex", "bridge", "254/p/253"), (Lookup(253).TagName, Lookup(253).InterfaceType, Lookup(253).InterfaceAddress));
-        // The bridge's near side sits on 254 at the new network's number. (Its far side, BRIDGE2F, joins 253 only
-        // where the catalog lists it under the 5500NB catalog number.)
+        // The bridge's near side sits on 254 at the new network's number, its far side on 253 at the parent's.
         Assert.Equal(new[] { "253 BRIDGE2N" }, await UnitTypes(254));
+        Assert.Equal(new[] { "254 BRIDGE2F" }, await UnitTypes(253));
 
         await networks.OpenNetworkAsync(253);
         Assert.Equal((NetworkInterfaceState.OPEN, NetworkInterfaceState.OPEN), (Lookup(254).InterfaceState, Lookup(253).InterfaceState));
