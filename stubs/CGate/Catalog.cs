@@ -30,6 +30,7 @@ public sealed partial class CGateStandInServer
         new("PC_CNICD", "5500CN2", "DIN Rail Network Interface", "System - Interface", UnitKind.Interface, 0, 30000, 20, 0, true, true, "1.3.0"),
         new("BRIDGE2N", "5500NB", "Network Bridge, DIN rail", "System - Bridge", UnitKind.Bridge, 0, 30000, 20, 0, false, false, "4.1.0"),
         new("BRIDGE2F", "5500NB", "Network Bridge, far side (on the bridged network)", "System - Bridge", UnitKind.Bridge, 0, 30000, 20, 0, false, false, "4.1.0", Hidden: true),
+        new("PC_NAC", "5500NAC", "Network Automation Controller, its PC interface", "System - Controller", UnitKind.Controller, 0, 30000, 0, 0, false, false, "1.10.0", Hidden: true),
         new("SYS_NAC", "5500NAC", "Network Automation Controller", "System - Controller", UnitKind.Controller, 0, 30000, 18, 0, false, false, "1.10.0"),
         new("SYS_DAL2", "5502DAL", "DALI-2 Gateway, 2 lines", "Output - DALI Gateway", UnitKind.Gateway, 2, 30000, 20, 0, false, false, "5.0.4"),
     ];

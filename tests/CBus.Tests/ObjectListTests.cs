@@ -40,12 +40,12 @@ public sealed class ObjectListTests : JobTestBase
         // Lighting (56) is one of the applications every new network gets.
         await networks.CreateGroupAsync(254, 56, 7, "Kitchen");
         await networks.CreateGroupAsync(254, 56, 8, "Hall");
-        // A NAC's units group as AddNACDevices makes it: the PC_ part makes the group, the controller joins it (the
-        // stand-in's catalog holds no PC_ part under the NAC's catalogue number, so the library's Add makes no group).
-        var catalog = Get<ICatalogService>();
-        await catalog.LoadCBusCatalog();
-        var nac = catalog.ObservableDeviceCatalogCache.Items.Where(d => d.UnitType is "PC_CNICD" or "SYS_NAC").OrderBy(d => d.UnitType).ToList();
-        await Get<IDeviceService>().AddNACDevices(254, nac);
+        // The controller added from the library: its PC_ part makes the units group, the controller joins it.
+        var library = new LibraryViewModel(254);
+        await library.Load.Execute();
+        await WaitUntil(() => library.LibraryUnits.Any(u => u.CatalogNumber == "5500NAC"));
+        library.SelectedCatalogDevice = library.LibraryUnits.Single(u => u.CatalogNumber == "5500NAC");
+        await library.Add.Execute();
         var group = int.Parse((await Get<IDeviceService>().GetDevicesAsync(254)).Single(d => d.UnitType == "SYS_NAC").DeviceGroupId);
 
         // As when the explorer has shown the network: its applications and groups are in the cache, so the manager's
