@@ -28,10 +28,10 @@ public sealed partial class CGateStandInServer
         new("KEYB6A", "5086GF", "Key Input Unit, 6 Key", "Input - Key Unit", UnitKind.Key, 6, 25000, 18, 0, false, false, "1.2.0"),
         new("PCINTU", "5500PCU", "DIN Rail USB PC Interface", "System - Interface", UnitKind.Interface, 0, 30000, 15, 0, true, true, "4.3.0"),
         new("PC_CNICD", "5500CN2", "DIN Rail Network Interface", "System - Interface", UnitKind.Interface, 0, 30000, 20, 0, true, true, "1.3.0"),
-        new("BRIDGE2N", "5500NB", "Network Bridge, DIN rail", "System - Bridge", UnitKind.Bridge, 0, 30000, 20, 0, false, false, "4.1.0"),
-        new("BRIDGE2F", "5500NB", "Network Bridge, far side (on the bridged network)", "System - Bridge", UnitKind.Bridge, 0, 30000, 20, 0, false, false, "4.1.0", Hidden: true),
+        new("BRIDGE2N", "5500NB", "Network Bridge, DIN rail", "System - Bridge", UnitKind.Bridge, 0, 30000, 20, 0, true, true, "4.1.0"),
+        new("BRIDGE2F", "5500NB", "Network Bridge, far side (on the bridged network)", "System - Bridge", UnitKind.Bridge, 0, 30000, 20, 0, true, true, "4.1.0", Hidden: true),
         new("PC_NAC", "5500NAC", "Network Automation Controller, its PC interface", "System - Controller", UnitKind.Controller, 0, 30000, 0, 0, false, false, "1.10.0", Hidden: true),
-        new("SYS_NAC", "5500NAC", "Network Automation Controller", "System - Controller", UnitKind.Controller, 0, 30000, 18, 0, false, false, "1.10.0"),
+        new("SYS_NAC", "5500NAC", "Network Automation Controller", "System - Controller", UnitKind.Controller, 0, 30000, 18, 0, true, false, "1.10.0"),
         new("SYS_DAL2", "5502DAL", "DALI-2 Gateway, 2 lines", "Output - DALI Gateway", UnitKind.Gateway, 2, 30000, 20, 0, false, false, "5.0.4"),
     ];
 
@@ -89,8 +89,10 @@ public sealed partial class CGateStandInServer
     /// and Ch{i}AppIndexForGroupAddress, Ch{i}DimmerMode for dimmers; for relays and dimmers the error-reporting
     /// values (hex; groups, selectors and thresholds 0xff, none), ErrorReportingEnable and the measurement broadcast
     /// options (0 or 1) and each logic group's LogicGA{g}Variable (bits); CBusPowerSupplyControl (decimal, the models
-    /// read it so), ClockGenEnable and Burden (0 or 1) where the unit has them; a live unit also holds its UnitName and
-    /// SerialNumber.
+    /// read it so), ClockGenEnable and Burden (0 or 1) where the unit has them; a digital dimmer's four custom lamp
+    /// profiles (DimChProfile{p}*) and user dimming curves (UserDimCurve{A-D}X/Y); a bridge's Application (two bytes),
+    /// ApplicationConnectEnabled, BridgeAddress (seven networks) and BridgeCount; a live unit also holds its UnitName
+    /// and SerialNumber.
     /// </summary>
     private static PpValues PpDefaults(string unittype, string serial, bool live)
     {
@@ -142,11 +144,117 @@ public sealed partial class CGateStandInServer
             for (var g = 1; g <= 4; g++) values.Set($"LogicGA{g}Variable", "0 0 0 1 1 1 1 1");
         }
 
+        // The four custom lamp profiles and user dimming curves of a digital dimmer, at the values a new custom slot
+        // starts with (two bytes each, least significant first); a curve is one point then seven unused ones.
+        if (entry.UnitType is "DIMDD4" or "DIMDD8")
+        {
+            for (var p = 1; p <= 4; p++)
+            {
+                foreach (var (name, value) in new[]
+                {
+                    ("MinimumConduction", 1800), ("MaximumConduction", 8000), ("FadeWhenOnStepSize", 124), ("FadeToOffStepSize", 124),
+                    ("StartupDurationCycles", 0), ("StartupConduction", 3000), ("StartupFadeStepSize", 100), ("StartupFadeToTargetStepSize", 200),
+                })
+                {
+                    values.Set($"DimChProfile{p}{name}", TwoBytes(value));
+                }
+            }
+
+            foreach (var curve in "ABCD")
+            {
+                values.Set($"UserDimCurve{curve}X", string.Join(' ', Enumerable.Repeat(TwoBytes(0xffff), 8)));
+                values.Set($"UserDimCurve{curve}Y", string.Join(' ', Enumerable.Repeat(TwoBytes(0xffff), 7).Prepend(TwoBytes(0x251c))));
+            }
+        }
+
+        if (entry.UnitType is "DIMDD4" or "DIMDD8") values.Set("MeasurementRegularBroadcastOptChTemp", "0");
+
+        // A key unit: thresholds none; eight empty scenes and four empty sequences, each an entry of three bytes at
+        // its offset at the head of its bucket.
+        if (entry.Kind == UnitKind.Key)
+        {
+            foreach (var n in new[]
+            {
+                "CBusVoltWarningSetThreshold", "CBusVoltWarningClearThreshold", "CBusVoltCriticalSetThreshold", "CBusVoltCriticalClearThreshold",
+                "UnitOverTemperatureSetThreshold", "UnitOverTemperatureClearThreshold",
+            })
+            {
+                values.Set(n, "0xff");
+            }
+
+            foreach (var n in new[]
+            {
+                "ErrorReportingEnableGroup", "ErrorReportingTriggerGroup", "ErrorReportingResendActionSelector", "ErrorReportingAcknowledgeAllActionSelector",
+                "MeasurementRequestTriggerGroup", "ProfileEnableGroup", "CorridorLinkingLinkGroup", "CorridorLinkingCorridorGroup", "CorridorLinkingOfficeGroup",
+                "IndicatorActiveBrightnessControlGroup", "IndicatorIdleBrightnessControlGroup",
+            })
+            {
+                values.Set(n, "0xff");
+            }
+
+            foreach (var n in new[]
+            {
+                "DeviceID", "ErrorReportingEnableLevel", "ErrorReportingRegularReportInterval", "ProfileEnableGroupRestoreLevel", "IdleTimeout", "CorridorTimer",
+                "TemperatureOffset", "TemperatureStabilisationDelay", "IndicatorActiveBrightness", "IndicatorIdleBrightness",
+                "ControlGroupOptionsApplicationIndexForCorridorLinkingGroups", "ControlGroupOptionsApplicationIndexForSensorAlarmGroups",
+                "ControlGroupOptionsApplicationIndexForIndicatorControlGroups",
+            })
+            {
+                values.Set(n, "0x0");
+            }
+
+            values.Set("NetworkPathForErrorReportsAndMeasurements", string.Join(' ', Enumerable.Repeat("0xff", 6)));
+            values.Set("FeatureEnableLinkedWidgets", string.Join(' ', Enumerable.Repeat("0x0", 4)));
+
+            // Four profiles (the first one used), no key assigned to a widget and no indicator; four custom functions
+            // that do nothing; eight empty sequence labels.
+            for (var p = 0; p < 4; p++)
+            {
+                values.Set($"ProfileUsedMaskProfile{p}", p == 0 ? "1" : "0");
+                values.Set($"KeyToWidgetAssignmentBitmaskArrayProfile{p}", string.Join(' ', Enumerable.Repeat("0x0", 8)));
+                values.Set($"IndicatorAssignmentProfile{p}", string.Join(' ', Enumerable.Repeat("0xff", 8)));
+                values.Set($"CustomKeyFunction{p}", string.Join(' ', Enumerable.Repeat("0x0", 4)));
+            }
+
+            for (var l = 0; l < 8; l++) values.Set($"SequenceStringsLabel{l}", string.Empty);
+
+            // Sixteen unused widgets (type 0xff), indicators on colour 1 and off colour 0, restore level 0, each with the
+            // unused widget's fourteen setting bytes.
+            values.Set("WidgetPropertiesWidgetType", string.Join(' ', Enumerable.Repeat("0xff", 16)));
+            values.Set("WidgetPropertiesIndicatorOnColour", string.Join(' ', Enumerable.Repeat("0x1", 16)));
+            values.Set("WidgetPropertiesIndicatorOffColour", string.Join(' ', Enumerable.Repeat("0x0", 16)));
+            values.Set("WidgetRestoreLevels", string.Join(' ', Enumerable.Repeat("0x0", 16)));
+            for (var w = 0; w < 16; w++)
+            {
+                values.Set($"WidgetPropertiesSpecificPropertyStructBucket{w}", "0xff 0x8 0x2c 0x1 0x0 0x0 0xff 0x2 0x0 0xff 0xff 0xff 0xff 0xff");
+            }
+
+            foreach (var n in new[] { "UserColourSaturation", "UserColourAngle", "UserColourSextant" }) values.Set(n, "0x0 0x0");
+            values.Set("SceneCount", "0x8");
+            values.Set("SceneOffsets", string.Join(' ', Enumerable.Range(0, 8).Select(i => $"0x{3 * i:x}")));
+            values.Set("SceneBucket", string.Join(' ', Enumerable.Repeat("0x0 0xff 0x0", 8).Concat(Enumerable.Repeat("0xff", 216 - 24))));
+            values.Set("SequenceCount", "0x4");
+            values.Set("SequenceOffsets", string.Join(' ', Enumerable.Range(0, 4).Select(i => $"0x{3 * i:x}")));
+            values.Set("SequenceBucket", string.Join(' ', Enumerable.Repeat("0x80 0xff 0x0", 4).Concat(Enumerable.Repeat("0xff", 172 - 12))));
+        }
+
+        // A bridge passes no application and no network on by default.
+        if (entry.Kind == UnitKind.Bridge)
+        {
+            values.Set("Application", "0xff 0xff");
+            values.Set("ApplicationConnectEnabled", "0");
+            values.Set("BridgeAddress", string.Join(' ', Enumerable.Repeat("0xff", 7)));
+            values.Set("BridgeCount", "0x0");
+        }
+
         if (entry.CurrentSupplied > 0) values.Set("CBusPowerSupplyControl", "1");
         if (entry.HasClock) values.Set("ClockGenEnable", "0");
         if (entry.HasBurden) values.Set("Burden", "0");
         return values;
     }
+
+    /// <summary>A two-byte PP value: low byte then high byte, each in hex without leading zeros ("0x8 0x7" for 1800).</summary>
+    private static string TwoBytes(int value) => $"0x{value & 0xff:x} 0x{(value >> 8) & 0xff:x}";
 
     /// <summary>A database unit given its UnitType gets that type's PP values, if it has none yet.</summary>
     private void SetUnitPp(Node unit, string unittype)

@@ -123,7 +123,7 @@ public sealed partial class CGateStandInServer
             return LiveUnitAt(source).Pp;
         }
 
-        var target = Resolve(source[4..]);
+        var target = Resolve(source.StartsWith("/db//") ? source[3..] : source[4..]);
         if (target.Attribute != null || target.Nodes.Count != 1 || target.Nodes[0].Name != "Unit") throw NotFound(source);
         node = target.Nodes[0];
         var values = new PpValues();

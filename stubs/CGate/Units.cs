@@ -179,6 +179,7 @@ public sealed partial class CGateStandInServer
             new("Address", unit.Address.ToString()),
             new("Type", unit.UnitType),
             new("Serial", unit.Serial),
+            new("SerialNumber", unit.Serial),
             new("Version", unit.Firmware),
             new("FirmwareVersion", unit.Firmware),
             new("PartName", unit.Pp.Get("UnitName") ?? string.Empty),
