@@ -32,7 +32,7 @@ public sealed partial class CGateStandInServer
         new("BRIDGE2F", "5500NB", "Network Bridge, far side (on the bridged network)", "System - Bridge", UnitKind.Bridge, 0, 30000, 20, 0, true, true, "4.1.0", Hidden: true),
         new("PC_NAC", "5500NAC", "Network Automation Controller, its PC interface", "System - Controller", UnitKind.Controller, 0, 30000, 0, 0, false, false, "1.10.0", Hidden: true),
         new("SYS_NAC", "5500NAC", "Network Automation Controller", "System - Controller", UnitKind.Controller, 0, 30000, 18, 0, true, false, "1.10.0"),
-        new("SYS_DAL2", "5502DAL", "DALI-2 Gateway, 2 lines", "Output - DALI Gateway", UnitKind.Gateway, 2, 30000, 20, 0, false, false, "5.0.4"),
+        new("SYS_DAL2", "5502DAL", "DALI-2 Gateway, 2 lines", "Output - DALI Gateway", UnitKind.Gateway, 2, 30000, 20, 0, true, false, "5.0.4"),
     ];
 
     /// <summary>By UnitType first: one catalog number may list several unit types (a bridge's two sides).</summary>
@@ -91,8 +91,9 @@ public sealed partial class CGateStandInServer
     /// options (0 or 1) and each logic group's LogicGA{g}Variable (bits); CBusPowerSupplyControl (decimal, the models
     /// read it so), ClockGenEnable and Burden (0 or 1) where the unit has them; a digital dimmer's four custom lamp
     /// profiles (DimChProfile{p}*) and user dimming curves (UserDimCurve{A-D}X/Y); a bridge's Application (two bytes),
-    /// ApplicationConnectEnabled, BridgeAddress (seven networks) and BridgeCount; a live unit also holds its UnitName
-    /// and SerialNumber.
+    /// ApplicationConnectEnabled, BridgeAddress (seven networks) and BridgeCount; a key unit's thresholds, scenes,
+    /// sequences, profiles, keys, widgets and colours; a DALI gateway's Project; a live unit also holds its UnitName and
+    /// SerialNumber.
     /// </summary>
     private static PpValues PpDefaults(string unittype, string serial, bool live)
     {
@@ -246,6 +247,9 @@ public sealed partial class CGateStandInServer
             values.Set("BridgeAddress", string.Join(' ', Enumerable.Repeat("0xff", 7)));
             values.Set("BridgeCount", "0x0");
         }
+
+        // A DALI gateway keeps the name of the project it was programmed from: none yet.
+        if (entry.Kind == UnitKind.Gateway) values.Set("Project", string.Empty);
 
         if (entry.CurrentSupplied > 0) values.Set("CBusPowerSupplyControl", "1");
         if (entry.HasClock) values.Set("ClockGenEnable", "0");

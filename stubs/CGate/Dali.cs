@@ -498,23 +498,51 @@ public sealed partial class CGateStandInServer
 
     private static JsonObject DaliUnknown(int address) => new() { ["shortAddress"] = address, ["isKnown"] = false };
 
-    /// <summary>A gateway's settings: C-Bus applications, and per line the object id of each short address and each object's settings.</summary>
+    /// <summary>
+    /// A gateway's settings: C-Bus applications, its sixteen logic groups (no group), no network path for its error
+    /// reports and measurements, and per line the object id of each
+    /// short address, each object's settings and the scene triggers.
+    /// </summary>
     private static JsonObject DaliProxy() => new()
     {
         ["configVersion"] = null,
         ["lightingApplications"] = new JsonObject { ["app1"] = 56, ["app2"] = 255, ["app3"] = 255, ["app4"] = 255 },
+        ["logicGroups"] = new JsonArray(Enumerable.Range(0, 16).Select(_ => (JsonNode)new JsonObject
+        {
+            ["restoreToPreviousLevel"] = false, ["applicationIndex"] = 0, ["groupAddress"] = 255,
+        }).ToArray()),
+        ["networkPathErrorReportAndMeasurements"] = new JsonObject { ["path"] = new JsonArray(Enumerable.Repeat(255, 6).Select(n => (JsonNode)n).ToArray()) },
+        ["logicGroupRestoreLevel"] = new JsonArray(Enumerable.Range(0, 16).Select(_ => (JsonNode)new JsonObject { ["level"] = 0 }).ToArray()),
         ["line"] = new JsonArray(DaliProxyLine(), DaliProxyLine()),
     };
 
+    /// <summary>
+    /// A line's settings: 97 objects (64 short addresses, 16 groups, broadcast, 16 virtual groups) on no group, and 17
+    /// scene triggers (16 groups and broadcast) on no trigger group.
+    /// </summary>
     private static JsonObject DaliProxyLine() => new()
     {
         ["shortAddressToOid"] = new JsonObject { ["map"] = new JsonObject() },
-        ["objectProperties"] = new JsonArray(Enumerable.Range(0, 64).Select(_ => (JsonNode)new JsonObject
+        ["objectProperties"] = new JsonArray(Enumerable.Range(0, 97).Select(_ => (JsonNode)new JsonObject
         {
             ["applicationIndex"] = 0,
             ["groupAddress"] = 255,
             ["secondaryGroupAddress"] = 255,
             ["tertiaryGroupAddress"] = 255,
+            ["warnBeforeOffTime"] = 0,
+            ["warnBeforeOffLevel"] = 1,
+            ["logicAssignmentBitmask16"] = 0,
+            ["disableDaliToCbus"] = false,
+            ["minLogic"] = true,
+            ["colourZone"] = 15,
+            ["colourType"] = 3,
+            ["fadeInstantOff"] = 0,
+            ["fadeInstantMax"] = 0,
+            ["fadeInstantLvl"] = 3,
+        }).ToArray()),
+        ["sceneTriggerMap"] = new JsonArray(Enumerable.Range(0, 17).Select(_ => (JsonNode)new JsonObject
+        {
+            ["actionSelector"] = new JsonObject(), ["triggerGroup"] = 255,
         }).ToArray()),
         ["usedDevices"] = new JsonObject { ["members"] = new JsonArray() },
     };
