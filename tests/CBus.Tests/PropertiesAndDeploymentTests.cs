@@ -18,11 +18,12 @@ namespace CBus.Tests;
 /// </summary>
 public sealed class PropertiesAndDeploymentTests : JobTestBase
 {
-    /// <summary>The group agents for relay units, as MainWindow.InitializeDeviceRegistry registers them.</summary>
+    /// <summary>The group agents for relay and dimmer units, as MainWindow.InitializeDeviceRegistry registers them.</summary>
     public PropertiesAndDeploymentTests()
     {
         DeviceRegistry.ClearGroupRegistry();
         DeviceRegistry.RegisterGroupAgents(transtype: "DefaultGroupAgent", agent: new OldDinRailOutputGroupAgent());
+        DeviceRegistry.RegisterGroupAgents(transtype: "DIMDD4", agent: new CBusDIMDD4CGateAgent());
         DeviceRegistry.RegisterGroupAgents(transtype: "RELDN4A", agent: new RELDN4AGateAgent());
     }
 
@@ -50,7 +51,10 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
     /// The Display* and Clear* methods themselves can't run here: their error paths name System.Windows.Application,
     /// and WPF doesn't load on this machine. The service's own test hook holds the shown objects.
     /// </summary>
-    private static async Task<BaseRELDN> ShowAsync(IPropertyEditorService properties, bool fromnetwork)
+    private static async Task<BaseRELDN> ShowAsync(IPropertyEditorService properties, bool fromnetwork) =>
+        Assert.IsAssignableFrom<BaseRELDN>(await ShowUnitAsync(properties, fromnetwork));
+
+    private static async Task<IPropertyEditorObject> ShowUnitAsync(IPropertyEditorService properties, bool fromnetwork)
     {
         var load = typeof(PropertyEditorService).GetMethod("GetSingleObjectAsync", BindingFlags.NonPublic | BindingFlags.Instance)!;
         var unit = await (Task<IPropertyEditorObject?>)load.Invoke(properties, new object[] { Unit(fromnetwork) })!;
@@ -59,7 +63,7 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
 #pragma warning restore CS0618
         shown.Clear();
         shown.AddOrUpdate(unit!);
-        return Assert.IsAssignableFrom<BaseRELDN>(unit);
+        return unit!;
     }
 
     /// <summary>
@@ -100,6 +104,21 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
         relay.ErrorReporting.ErrorReportAdvanced.CbusVoltageWarningSetThreshold = 24;
         await window.ResetDevice.Execute();
         Assert.Equal(22, relay.ErrorReporting.ErrorReportAdvanced.CbusVoltageWarningSetThreshold);
+    }
+
+    [Fact]
+    public async Task DimmerWithItsLampProfilesAndCurvesLoadsUnmodifiedFromTheProjectAndTheNetwork()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await Get<IDeviceService>().AddDevice(254, "DIMDD4", "3.2.0", "5504D2D", "1234.5679", 12, false, "DIMMER12", "DIMMER12");
+        await networks.LoadApplicationsAsync();
+        await LoadGroupsAsync(networks);
+        await networks.OpenNetworkAsync(254);
+        server.AddLiveUnits("254 12 DIMDD4 5504D2D 1234.5679 3.2.0");
+        var properties = Get<IPropertyEditorService>();
+
+        Assert.False(Assert.IsType<DIMDD4>(await ShowUnitAsync(properties, false)).IsModified);
+        Assert.False(Assert.IsType<DIMDD4>(await ShowUnitAsync(properties, true)).IsModified);
     }
 
     [Fact]
