@@ -111,6 +111,7 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
     {
         var networks = await OpenProjectWithNetworkAsync();
         await Get<IDeviceService>().AddDevice(254, "DIMDD4", "3.2.0", "5504D2D", "1234.5679", 12, false, "DIMMER12", "DIMMER12");
+        // The applications the dimmer's agent made, loaded as the explorer loads them after an add.
         await networks.LoadApplicationsAsync();
         await LoadGroupsAsync(networks);
         await networks.OpenNetworkAsync(254);
