@@ -68,14 +68,7 @@ namespace IxneNor.CBus.Services
         Discard,
         Continue,
         Apply,
-        Import,
-        // Other names callers use for the members above.
-        Primary = Yes,
-        SecondaryButton = Yes,
-        Right = Yes,
-        BottomButton3 = Yes,
-        Dialog_Result3 = Yes,
-        Tertiary = No
+        Import
     }
 
     public enum DialogType
