@@ -187,12 +187,13 @@ namespace IxneNor.CBus.CGate.CommandApi
 			else
 			{
 				// The worker is detached before the reader closes, so the reader's failure is not
-				// reported as a disrupted connection racing this method.
+				// reported as a disrupted connection racing this method. The worker makes the reader
+				// when it starts, so right after a connect there may be none yet.
 				var worker = backGrounWorker;
 				backGrounWorker = null;
-				worker.CancelAsync();
-				reader.Close();
-				worker.Dispose();
+				worker?.CancelAsync();
+				reader?.Close();
+				worker?.Dispose();
 
 				if (issecureconnection && sslstream != null)
 				{
