@@ -105,6 +105,23 @@ public sealed class ApplicationsTests : JobTestBase
     }
 
     [Fact]
+    public async Task GroupRowShowsTheLevelItsGroupWasRampedTo()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.OpenNetworkAsync(254);
+        await networks.CreateGroupAsync(254, 56, 1, "Hall");
+        await networks.LoadApplicationsForNetworkAsync(networks.LookupNetwork(254));
+        await cgate.RampNetworkGroupLevel("Home", 254, 56, 1, 128, 0, false);
+
+        // Live levels are on by default; the view runs Refresh when it opens.
+        var lighting = new LightingTypeApplicationViewModel(254, 56);
+        await lighting.Refresh.Execute();
+        var row = Assert.IsType<GroupRowModel>(Assert.Single(lighting.Groups));
+        Assert.Equal(128, row.CurrentLevel);
+        Assert.Equal("Level 128", row.CurrentLevelText);
+    }
+
+    [Fact]
     public async Task AddErrorReportingChannelThenAcknowledgeAndClearItsReport()
     {
         server.AddLiveUnits("254 12 RELDN8A 5508RDN 1234.56 2.1.0");
@@ -139,6 +156,15 @@ public sealed class ApplicationsTests : JobTestBase
         var emergency = new EmergencyAndExitLightingApplicationViewModel(254, 238);
         emergency.Activator.Activate();
         await emergency.Refresh.Execute();
+
+        // A DTT out of 90-1440 is refused with its message (the warning that lists it needs the dialog service,
+        // which can't load here, so add mode ends there) and no group is made.
+        await emergency.EnterGroupAddMode.Execute();
+        var refused = emergency.Groups.OfType<NewTestGroupRowModel>().Single();
+        refused.DTT = 10;
+        await emergency.SaveNewGroup.Execute(false);
+        Assert.Equal(new[] { IxneNor.CBus.Language.Networks.Validation_AddressInRange }, refused.DTTValidation.Errors);
+        Assert.Null(networks.LookupGroup(254, 238, refused.Address));
 
         await emergency.EnterGroupAddMode.Execute();
         var newgroup = emergency.Groups.OfType<NewTestGroupRowModel>().Single();

@@ -143,6 +143,15 @@ public sealed class DevicesAndScanTests : JobTestBase
             many = new AddMultipleDeviceViewModel(p[0], p[1], p[2], p[3], p[4], (int)p[5]);
             typeof(AddMultipleDeviceViewModel).GetProperty(nameof(many.QuantityToAdd))!.SetValue(many, "3");
             await WaitUntil(() => many.AddMultipleCatalogDeviceModels.Count == 3 && many.IsEnabledQuantityToAdd);
+            // Row 0's name typed into row 2's name cell (bound to EditableName; the view binds SelectedDevice to the
+            // grid's row) is refused and disables Add; a name of its own is taken.
+            typeof(AddMultipleDeviceViewModel).GetProperty(nameof(many.SelectedDevice))!.SetValue(many, 2);
+            many.BeginEdit();
+            var refused = Assert.Throws<ArgumentException>(() => many.EditableName = many.AddMultipleCatalogDeviceModels[0].Name);
+            Assert.Equal(IxneNor.CBus.Language.PropertyEditor.ErrorUniqueDeviceName, refused.Message);
+            Assert.False(many.IsEnabledAddDevice);
+            many.EditableName = "Hall relay";
+            Assert.True(many.IsEnabledAddDevice);
             await many.Add.Execute();
             interaction.SetOutput(true);
         });
@@ -156,6 +165,7 @@ public sealed class DevicesAndScanTests : JobTestBase
         Assert.Equal(3, units.Count);
         Assert.Equal(3, units.Select(u => u.Address).Distinct().Count());
         Assert.Equal(3, units.Select(u => u.DeviceName).Distinct().Count());
+        Assert.Contains("Hall relay", units.Select(u => u.DeviceName));
     }
 
     /// <summary>Delete: stops before the confirmation message box and does what the command does on Yes.</summary>

@@ -100,14 +100,16 @@ namespace IxneNor.CBus.Commission.ViewModels
             // Transform, so tiles are built only for matching applications. With resetThreshold
             // 100, a change set of more than 100 items re-sorts the whole list instead of moving
             // items one at a time. Changes are moved onto the dispatcher before Bind because
-            // ApplicationTiles is bound to the UI.
+            // ApplicationTiles is bound to the UI. A refresh updates a cached application in place:
+            // AutoRefresh passes its property changes on, and Transform rebuilds its tile.
             this.WhenActivated((Action<IDisposable> disposables) =>
             {
                 //..Create observable to Sort, Filter and bind to the viewmodel
                 disposables(networkobservable.SelectMany(x => x.ObservableApplicationsCache.Connect())
                                  .Filter(app => app.Address != 255)
+                                 .AutoRefresh()
                                  .Filter(filter)
-                                 .Transform(app => CreateTile(app))
+                                 .Transform(app => CreateTile(app), transformOnRefresh: true)
                                  .Sort(sort, resetThreshold: 100)
                                  .ObserveOn(schedulerservice.Dispatcher)
                                  .Bind(ApplicationTiles)

@@ -6,6 +6,7 @@ using DynamicData.Binding;
 using ReactiveUI;
 using IxneNor.CBus.CGate.CommandApi;
 using IxneNor.CBus.Commission.Classes;
+using IxneNor.CBus.Commission.Interfaces;
 using IxneNor.CBus.Core;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;
@@ -44,6 +45,8 @@ namespace IxneNor.CBus.Commission.ViewModels
         private readonly INetworkService networkservice;
         private readonly IProjectService projectservice;
         private readonly IDialogService dialogservice;
+        private readonly ICGateService cgateservice = Splat.Locator.Current.GetService<ICGateService>();
+        private readonly ISettingsService settingsservice = Splat.Locator.Current.GetService<ISettingsService>();
 
         protected readonly int networkaddress;
         protected readonly int applicationaddress;
@@ -515,6 +518,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             try
             {
                 await networkservice.LoadGroupsForApplicationAsync(networkaddress, applicationaddress);
+                await ReadCurrentLevelsAsync();
             }
             catch (Exception ex)
             {
@@ -526,6 +530,30 @@ namespace IxneNor.CBus.Commission.ViewModels
                 {
                     Log.Trace("Exited ExecuteRefreshAsync");
                 }
+        }
+
+        /// <summary>
+        /// While the C-Bus setting LiveLevels is on, each group row takes its group's level from the network. A level
+        /// that can't be read (the network not open, say) is logged and the rest are left as they were.
+        /// </summary>
+        private async Task ReadCurrentLevelsAsync()
+        {
+            if (settingsservice?.Settings?.CBusSettings.LiveLevels != true)
+            {
+                return;
+            }
+
+            try
+            {
+                foreach (var row in groupsobservablecollection.OfType<GroupRowModel>().ToList())
+                {
+                    row.CurrentLevel = await cgateservice.GetNetworkGroupLevel(projectservice.CurrentProject?.Name, networkaddress, applicationaddress, row.Address);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Warn(ex, nameof(ReadCurrentLevelsAsync));
+            }
         }
 
         public ReactiveCommand<Unit, Unit> EnterGroupAddMode { get; private set; }

@@ -961,7 +961,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     model.Validate(nameof(NewTestGroupRowModel.Name));
                     model.Validate(nameof(NewTestGroupRowModel.DTT));
 
-                    if (model.NameValidation.IsValid && model.AddressValidation.IsValid)
+                    if (model.NameValidation.IsValid && model.AddressValidation.IsValid && model.DTTValidation.IsValid)
                     {
                         await this.networkservice.CreateTestGroupAsync(this.networkaddress, model.Address, model.Name, model.DTT);
                         // Add mode is left before it may be entered again, so the next new row is
@@ -979,11 +979,12 @@ namespace IxneNor.CBus.Commission.ViewModels
                     }
                     else
                     {
-                        // The message lists address errors and then name errors, one bulleted line
-                        // each.
+                        // The message lists address errors, then name errors, then DTT errors, one
+                        // bulleted line each.
                         var errormessage =
                             string.Join("\r\n", model.AddressValidation.Errors.Select(e => "• " + e)) + "\r\n" +
-                            string.Join("\r\n", model.NameValidation.Errors.Select(e => "• " + e));
+                            string.Join("\r\n", model.NameValidation.Errors.Select(e => "• " + e)) + "\r\n" +
+                            string.Join("\r\n", model.DTTValidation.Errors.Select(e => "• " + e));
                         await this.dialogservice.ShowWarningDialogAsync(Networks.Group_ValidationFailedCaption, errormessage);
                     }
                 }

@@ -66,12 +66,22 @@ namespace IxneNor.CBus.Commission.ViewModels
             set { }
         }
 
+        /// <summary>
+        /// The group's level on the network, as the application view reads it while the C-Bus setting LiveLevels is on.
+        /// </summary>
         public int CurrentLevel
         {
             get => this.currentlevel;
-            set => this.RaiseAndSetIfChanged(ref this.currentlevel, value);
+            set
+            {
+                this.RaiseAndSetIfChanged(ref this.currentlevel, value);
+                this.RaisePropertyChanged(nameof(CurrentLevelText));
+            }
         }
 
-        public string CurrentLevelText => "Off";
+        /// <summary>
+        /// The current level named as a level at that address is by default ("Level 128").
+        /// </summary>
+        public string CurrentLevelText => IxneNor.CBus.Core.CBusConstants.GetFormattedLevelName(this.applicationaddress, this.CurrentLevel);
     }
 }

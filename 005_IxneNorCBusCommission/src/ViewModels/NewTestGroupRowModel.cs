@@ -70,6 +70,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             // Validate later updates.
             AddressValidation = GetValidationState(propertyname: nameof(Address));
             NameValidation = GetValidationState(propertyname: nameof(Name));
+            DTTValidation = GetValidationState(propertyname: nameof(DTT));
 
             // Both predicates query the network service each time they run, so groups added after
             // construction are taken into account. AvailableAddresses stays a snapshot.
@@ -107,6 +108,11 @@ namespace IxneNor.CBus.Commission.ViewModels
         }
 
         public PropertyValidationState NameValidation
+        {
+            get;
+        }
+
+        public PropertyValidationState DTTValidation
         {
             get;
         }
