@@ -219,9 +219,11 @@ public sealed partial class CGateStandInServer
                     var type = Arg(t, 6).ToUpperInvariant();
                     int? address = t.Length > 7 ? DaliAddressArg(t[7]) : null;
                     var name = line < 0 ? "lines A and B" : $"line {(line == 0 ? 'A' : 'B')}";
+                    // The search asks each short address of each line in turn: one step delay an address.
                     context.Stream =
                     [
-                        new StreamLine(120, $"progress: Searching {name} for DALI devices, plan: Search", () => DaliExtract(session, gateway, line, type, address, devices: true)),
+                        new StreamLine(120, $"progress: Searching {name} for DALI devices, plan: Search"),
+                        new StreamLine(120, $"progress: Searched {name}, plan: SearchCompleted", () => DaliExtract(session, gateway, line, type, address, devices: true), (address == null ? 64 : 1) * (line < 0 ? 2 : 1)),
                         new StreamLine(120, $"progress: Reading the gateway parameters, plan: CdgParam", () => DaliExtract(session, gateway, line, type, address, devices: false)),
                         new StreamLine(200, "OK: SESSION EXTRACT " + id),
                     ];
@@ -606,7 +608,7 @@ public sealed partial class CGateStandInServer
             .Where(n => n != null).ToHashSet();
 
     private static int? DaliInt(JsonNode node) =>
-        node is JsonValue value && value.TryGetValue<double>(out var number) && number == Math.Floor(number) ? (int)number : null;
+        node is JsonValue value && double.TryParse(value.ToJsonString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var number) && number == Math.Floor(number) ? (int)number : null;
 
     private static bool DaliKnown(JsonNode ecg) => ecg?["isKnown"] is JsonValue known && known.TryGetValue<bool>(out var k) && k;
 

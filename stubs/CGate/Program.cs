@@ -62,7 +62,7 @@ public static class Program
 /// <summary>Listens on 127.0.0.1: command port, event port (+1), status-change port (+2).</summary>
 public sealed partial class CGateStandInServer : IDisposable
 {
-    /// <summary>Pause before each line of a long command (NET SYNC, NET UNRAVEL), so that STOP can reach it.</summary>
+    /// <summary>Pause before each line of a long command (NET SYNC, NET UNRAVEL, DALI EXTRACT), so that STOP can reach it.</summary>
     private static readonly TimeSpan StepDelay = TimeSpan.FromMilliseconds(5);
 
     private readonly TcpListener commandlistener, eventlistener, statuslistener;
@@ -189,8 +189,8 @@ public sealed partial class CGateStandInServer : IDisposable
         public List<StreamLine> Stream { get; set; }
     }
 
-    /// <summary>One line of a long command; Apply changes the state the line reports, when the line goes out.</summary>
-    private sealed record StreamLine(int Code, string Text, Action Apply = null, bool Pause = true);
+    /// <summary>One line of a long command, after Pauses step delays; Apply changes the state the line reports, when the line goes out.</summary>
+    private sealed record StreamLine(int Code, string Text, Action Apply = null, int Pauses = 1);
 
     private void ServeCommands(TcpClient client)
     {
@@ -308,7 +308,7 @@ public sealed partial class CGateStandInServer : IDisposable
             {
                 for (var i = 0; i < steps.Count; i++)
                 {
-                    if (steps[i].Pause) await Task.Delay(StepDelay);
+                    if (steps[i].Pauses > 0) await Task.WhenAny(Task.Delay(StepDelay * steps[i].Pauses, stop.Token));
                     bool stopped;
                     lock (gate)
                     {

@@ -340,7 +340,7 @@ public sealed partial class CGateStandInServer
         foreach (var unit in byaddress.Where(g => g.Count() == 1).Select(g => g.Single()))
         {
             steps.Add(new(120, $"Net Sync: synchronizing unit at address {unit.Address}"));
-            steps.Add(new(120, $"Net Sync: address={unit.Address} type={unit.UnitType} version={unit.Firmware} serial={unit.Serial} catalog={unit.CatalogNumber}", () => unit.Synced = DateTime.Now, false));
+            steps.Add(new(120, $"Net Sync: address={unit.Address} type={unit.UnitType} version={unit.Firmware} serial={unit.Serial} catalog={unit.CatalogNumber}", () => unit.Synced = DateTime.Now, 0));
         }
 
         steps.Add(new(200, $"OK: //{project.Name}/{network}"));

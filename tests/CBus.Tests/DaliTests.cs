@@ -2,6 +2,7 @@ using System.Reactive.Linq;
 using IxneNor.CBus.CGate.CommandApi;
 using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Core.Classes;
+using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.Services;
 using IxneNor.CBus.Services.Interfaces.Queue;
@@ -62,11 +63,7 @@ public sealed class DaliTests : JobTestBase
     public async Task LibraryAddPutsADeviceOnTheLineAndProjectReaddressGivesItAShortAddress()
     {
         await AddGatewayAsync();
-        var library = new DaliLibraryViewModel(254, 10, 0);
-        await library.Load.Execute();
-        await WaitUntilAsync(() => library.LibraryUnits.Count > 0);
-        library.SelectedCatalogDevice = library.LibraryUnits.First(u => u.NameKey == "DALI_ECG_DT6");
-        await library.Add.Execute();
+        await LibraryAddAsync("DALI_ECG_DT6");
         var channel = (await ProjectChannelsAsync()).Single();
         Assert.Equal(-1, channel.ShortAddress);
 
@@ -79,6 +76,33 @@ public sealed class DaliTests : JobTestBase
         await readdress.Readdress.Execute();
 
         Assert.Equal(7, (await ProjectChannelsAsync()).Single().ShortAddress);
+    }
+
+    [Fact]
+    public async Task TwoLibraryAddsOnOneLineGetDifferentObjectIds()
+    {
+        await AddGatewayAsync();
+        await LibraryAddAsync("DALI_ECG_DT6", "DALI_ECG_GENERIC_x2");
+
+        Assert.Equal(new[] { 0, 1, 2 }, (await ProjectChannelsAsync()).Select(c => c.DaliOid).Order());
+    }
+
+    [Fact]
+    public async Task CancelScanStopsTheLineScanAndTheNextScanRuns()
+    {
+        await AddGatewayAsync();
+        var line = new DaliLineViewModel(254, 10, 0);
+        line.Activator.Activate();
+        await line.QuickScanNetwork.Execute();
+        await WaitUntilAsync(() => line.NetworkStatusMessage == Networks.DaliDeviceWorkspace_SearchingForDaliDevices);
+
+        await line.CancelScanNetwork.Execute();
+
+        await Assert.ThrowsAsync<CommandCancelledException>(() => Get<IDeploymentQueueService>().Jobs.Items.Last().Completion);
+        Assert.Equal(DaliLineViewModel.NetworkStatusEnum.Open, line.NetworkStatus);
+        await line.QuickScanNetwork.Execute();
+        await WaitUntilAsync(() => line.NetworkStatus == DaliLineViewModel.NetworkStatusEnum.Scanned);
+        Assert.Equal(new[] { 3, 5 }, ShortAddresses(line));
     }
 
     [Fact]
@@ -201,6 +225,19 @@ public sealed class DaliTests : JobTestBase
         var networks = await OpenProjectWithNetworkAsync();
         await networks.OpenNetworkAsync(254);
         await Get<IDeviceService>().AddDevice(254, "SYS_DAL2", "5.0.4", "DALI2GW", unitaddress: 10);
+    }
+
+    /// <summary>Devices of these types added to line A from the DALI library, one after the other.</summary>
+    private static async Task LibraryAddAsync(params string[] types)
+    {
+        var library = new DaliLibraryViewModel(254, 10, 0);
+        await library.Load.Execute();
+        await WaitUntilAsync(() => library.LibraryUnits.Count > 0);
+        foreach (var type in types)
+        {
+            library.SelectedCatalogDevice = library.LibraryUnits.First(u => u.NameKey == type);
+            await library.Add.Execute();
+        }
     }
 
     /// <summary>The gateway's line A scanned from the line's view model as the Scan button does.</summary>

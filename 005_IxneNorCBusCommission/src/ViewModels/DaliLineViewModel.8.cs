@@ -397,7 +397,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             {
                 // Every exception is logged and swallowed, so a failed cancel never reaches the
                 // user.
-                await livenetworkservice.StopNetworkScan(networkaddress);
+                await livenetworkservice.StopDaliNetworkScan(networkaddress, deviceaddress, linenumber);
             }
             catch (Exception e)
             {

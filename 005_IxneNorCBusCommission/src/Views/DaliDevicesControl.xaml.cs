@@ -137,6 +137,7 @@ namespace IxneNor.CBus.Commission.Views
 			}));
 			d(this.BindCommand(ViewModel, vm => vm.FiftyFiftyTransaction, v => v.ProjectContextMenuFiftyIdentify));
 			d(this.BindCommand(ViewModel, vm => vm.FiftyFiftyTransaction, v => v.NetworkContextMenuFiftyIdentify));
+			d(this.BindCommand(ViewModel, vm => vm.FiftyFiftyTransaction, v => v.DaliFiftyFiftyTransactionMenuItem));
 			d(this.BindCommand(ViewModel, vm => vm.RemoveDevices, v => v.DeleteProjectDeviceMenuItem));
 			d(this.BindCommand(ViewModel, vm => vm.RemoveNetworkDevices, v => v.DaliRemoveDeviceMenuItem));
 			d(this.BindCommand(ViewModel, vm => vm.NetworkProperties, v => v.NetworkPropetiesContextMenu));
