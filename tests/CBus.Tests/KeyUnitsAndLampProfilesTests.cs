@@ -113,6 +113,53 @@ public sealed class KeyUnitsAndLampProfilesTests : JobTestBase
     }
 
     [Fact]
+    public async Task KeyOverviewArrowsMoveBetweenTheTwoWidgetsOfAKey()
+    {
+        // Widgets 0 and 1 (lighting) both on key 1; key 2 has none.
+        var device = KeyUnit(("WidgetPropertiesWidgetType", "00 00 FF FF FF FF FF FF FF FF FF FF FF FF FF FF"),
+            ("KeyToWidgetAssignmentBitmaskArrayProfile0", "0003 0000 0000 0000 0000 0000"));
+        var overview = await OpenOverviewAsync(device);
+
+        overview.SelectNextWidget(0, 0);
+        Assert.Equal(1, overview.KeyAssignmentTiles[0].WidgetIndex);
+        overview.SelectPreviousWidget(0, 1);
+        Assert.Equal(0, overview.KeyAssignmentTiles[0].WidgetIndex);
+        overview.SelectNextWidget(1, 0);
+        Assert.Equal(NccKeyInputWidgetType.NotSupported.ToDisplayNccKeyInputWidgetType(), overview.KeyAssignmentTiles[1].WidgetType);
+    }
+
+    [Fact]
+    public async Task ProfileNamesComeFromTheEnableGroupAndAProfileEnabledInTheDialogIsWritten()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.LoadApplicationsForNetworkAsync(networks.LookupNetwork(254));
+        await networks.CreateGroupAsync(254, 203, 5, "Profiles");
+        string[] names = { "Day", "Night", "Away", "Party" };
+        for (var level = 0; level < 4; level++) await networks.CreateLevelAsync(254, 203, 5, level, names[level]);
+        var device = KeyUnit();
+        device.NetworkAddress = 254;
+        device.ProfileEnableGroupSection.ProfileEnableGroup.SelectedGroupAddress = 5;
+        Assert.Equal("Day", Assert.Single(device.ProfileEnableGroupSection.FilteredProfileList).DisplayValue);
+
+        // As NccKeyInputProfileEnableGroupControl: the dialog is built from the arguments, profile 2 enabled, OK.
+        using var handler = Interactions.DisplaySecondaryWindow.RegisterHandler(async interaction =>
+        {
+            var dialog = new EditNccKeyInputUnitProfilesViewModel((NccKeyInputEditProfilesDialogArgs)interaction.Input.WindowParameters[0]);
+            for (var i = 0; i < 100 && dialog.Profile1Name != "Day"; i++) await Task.Delay(50);
+            dialog.IsProfile3Enabled = true;
+            dialog.Profile3Name = "Holiday";
+            for (var i = 0; i < 100 && dialog.Profile3Name != "Holiday"; i++) await Task.Delay(50);
+            await dialog.OkCommand.Execute();
+            interaction.SetOutput(dialog.GetOutput());
+        });
+        await device.ProfileEnableGroupSection.EditProfilesDialog.Execute();
+
+        Assert.Equal(new[] { "Day", "Holiday" }, device.ProfileEnableGroupSection.FilteredProfileList.Select(x => x.DisplayValue));
+        device.SerialiseAllAttributes(out _, out var pp, out _, out _);
+        Assert.Equal(new[] { "1", "0", "1", "0" }, Enumerable.Range(0, 4).Select(i => pp[$"ProfileUsedMaskProfile{i}"]));
+    }
+
+    [Fact]
     public async Task NewCustomLampProfileOpensWithValuesInRangeAndSaves()
     {
         var lamp = ((BaseDIMDDX)DeviceFactory.GetDeviceByUnitType("DIMDD8", "DIMDD8")).Channels[0].Advanced.LampProfile;

@@ -69,7 +69,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             var keySection = _arrayKeySectionCollection[SelectedProfile][keyIndex];
 
             var widgetSelected = keySection.WidgetsCollection
-                .First(x => x.Widget.WidgetIndex == widgetIndex);
+                .FirstOrDefault(x => x.Widget.WidgetIndex == widgetIndex);
+            if (widgetSelected == null) return;
 
             var indexOfCurrentWidgetSelected = keySection.WidgetsCollection.IndexOf(widgetSelected);
 
@@ -100,7 +101,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             var keySection = _arrayKeySectionCollection[SelectedProfile][keyIndex];
 
             var widgetSelected = keySection.WidgetsCollection
-                .First(x => x.Widget.WidgetIndex == widgetIndex);
+                .FirstOrDefault(x => x.Widget.WidgetIndex == widgetIndex);
+            if (widgetSelected == null) return;
 
             var indexOfCurrentWidgetSelected = keySection.WidgetsCollection.IndexOf(widgetSelected);
 

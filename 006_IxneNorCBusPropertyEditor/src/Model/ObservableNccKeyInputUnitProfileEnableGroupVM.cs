@@ -22,6 +22,7 @@ namespace IxneNor.CBus.PropertyEditor.Model
     public class ObservableNccKeyInputUnitProfileEnableGroupVM : BaseNccKeyInputUnitProfileEnableGroupVM
     {
         private readonly SourceCache<NccKeyInputProfile, int> _profileCache;
+        private readonly BaseNccKeyInputDevice _parentDevice;
 
         private readonly ReadOnlyObservableCollection<NccKeyInputProfile> _profileCollection;
         public override ReadOnlyObservableCollection<NccKeyInputProfile> ProfileList => _profileCollection;
@@ -42,20 +43,21 @@ namespace IxneNor.CBus.PropertyEditor.Model
 
 
         public ObservableNccKeyInputUnitProfileEnableGroupVM(
-            ValidatableDevice parentDevice,
+            BaseNccKeyInputDevice parentDevice,
             CbusObservableGroup profileEnableGroupObservable,
             SourceCache<NccKeyInputProfile, int> profileCache)
             : base(parentDevice, profileEnableGroupObservable)
         {
             Log.Trace($"Entered {nameof(ObservableNccKeyInputUnitProfileEnableGroupVM)}");
             _profileCache = profileCache;
+            _parentDevice = parentDevice;
 
             // RefCount lets both pipelines below share one cache connection. AutoRefresh re-emits
             // when a profile property changes, so toggling IsEnabled re-runs the filter.
             var wiseInteronProfileCache = _profileCache.Connect().AutoRefresh().RefCount();
 
             wiseInteronProfileCache
-                .Transform(x => new NccKeyInputProfile(x))
+                .Transform(x => new NccKeyInputProfile(x), transformOnRefresh: true)
                 .SortBy(x => x.Index)
                 .Bind(out _profileCollection)
                 .Subscribe()
@@ -67,7 +69,7 @@ namespace IxneNor.CBus.PropertyEditor.Model
                 {
                     DisplayValue = x.Name,
                     SelectedValue = x.Index,
-                })
+                }, transformOnRefresh: true)
                 .SortBy(x => x.SelectedValue)
                 .Bind(out _filteredProfileCollection)
                 .Subscribe()
@@ -112,6 +114,7 @@ namespace IxneNor.CBus.PropertyEditor.Model
                 _profileCache.Lookup(3).Value.IsEnabled = dialogArgsResult.Profile4Enabled;
                 this.RaisePropertyChanged(nameof(ProfileList));//Used to force reevaluate the profile list after update
                 RestoreProfileIndex = dialogArgsResult.RestoreProfileValue;
+                await _parentDevice.UpdateProfileNames();
             }
         }
     }

@@ -178,7 +178,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             // Lists that follow the unit's network and applications.
             this.WhenAnyValue(x => x.NetworkAddress).Skip(1).Subscribe(_ => NetworkPathSupport.UpdateGetReachableNetworks(NetworkAddress));
             applicationsPropertyChangeSet.AutoRefresh(x => x.SelectedApplicationAddress).Subscribe(_ => UpdateAppNames());
-            profileEnableGroupSection.ProfileEnableGroup.WhenAnyValue(x => x.SelectedGroupAddress).Subscribe(_ => UpdateSelectedDisplayProfile());
+            profileEnableGroupSection.ProfileEnableGroup.WhenAnyValue(x => x.SelectedGroupAddress).Subscribe(async _ => await UpdateProfileNames());
             ForEachApplicationAddressChanged((previousAddress, newAddress, appIndex) => OnApplicationChange(previousAddress, newAddress, appIndex + 1));
         }
 
@@ -2207,7 +2207,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         /// take default names. Levels are loaded first if the group has none cached. Failures are
         /// logged and shown in a dialog on the dispatcher.
         /// </summary>
-        private async Task UpdateProfileNames()
+        internal async Task UpdateProfileNames()
         {
             Log.Trace("Entered");
             try
