@@ -141,7 +141,8 @@ public sealed class KeyUnitsAndLampProfilesTests : JobTestBase
         device.ProfileEnableGroupSection.ProfileEnableGroup.SelectedGroupAddress = 5;
         Assert.Equal("Day", Assert.Single(device.ProfileEnableGroupSection.FilteredProfileList).DisplayValue);
 
-        // As NccKeyInputProfileEnableGroupControl: the dialog is built from the arguments, profile 2 enabled, OK.
+        // As NccKeyInputProfileEnableGroupControl: the dialog (which applies its values on the dispatcher) is built
+        // from the arguments; profile 2 (its third row) is enabled and renamed, then OK.
         using var handler = Interactions.DisplaySecondaryWindow.RegisterHandler(async interaction =>
         {
             var dialog = new EditNccKeyInputUnitProfilesViewModel((NccKeyInputEditProfilesDialogArgs)interaction.Input.WindowParameters[0]);
