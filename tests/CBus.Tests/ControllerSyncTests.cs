@@ -12,9 +12,9 @@ namespace CBus.Tests;
 /// The controller-sync job as ObjectSyncControlHandler runs it below its windows: the authentication view model signs
 /// in to the controller stand-in at the address and port the user types, then ControllerSyncStatusUpdateViewModel
 /// pulls or pushes the tags of network 254 between it and project Home on the C-Gate stand-in (see
-/// <see cref="JobTestBase"/>). Both reach the step that sorts the tags into conflicts, new tags and duplicates, and
-/// stop there: that step hands the status window (a System.Windows.Window) to the conflict and duplicate windows, so
-/// the runtime here, which has no WPF, cannot compile it, and nothing is written on either side.
+/// <see cref="JobTestBase"/>). The pull stops at the step that sorts the tags into conflicts, new tags and duplicates:
+/// that step hands the status window (a System.Windows.Window) to the conflict and duplicate windows, so the runtime
+/// here, which has no WPF, cannot compile it. The push sorts them and stops only where it shows one of those windows.
 /// </summary>
 public sealed class ControllerSyncTests : JobTestBase
 {
@@ -38,9 +38,9 @@ public sealed class ControllerSyncTests : JobTestBase
 
     /// <summary>
     /// Project Home: group 1 "Hall" on network 254's Lighting application (56) and a controller (5500NAC, units group
-    /// 0) added from the library. The controller calls the group "Hallway" and holds a new group 2 "Kitchen".
+    /// 0) added from the library.
     /// </summary>
-    private async Task<INetworkService> ProjectAndControllerWithAConflictAsync()
+    private async Task<INetworkService> ProjectWithAControllerAsync()
     {
         var networks = await OpenProjectWithNetworkAsync();
         await networks.CreateGroupAsync(254, 56, 1, "Hall");
@@ -49,6 +49,13 @@ public sealed class ControllerSyncTests : JobTestBase
         for (var i = 0; i < 200 && !library.LibraryUnits.Any(u => u.CatalogNumber == "5500NAC"); i++) await Task.Delay(50);
         library.SelectedCatalogDevice = library.LibraryUnits.First(u => u.CatalogNumber == "5500NAC");
         await library.Add.Execute();
+        return networks;
+    }
+
+    /// <summary>The controller calls the project's group 1 "Hallway" and holds a new group 2 "Kitchen".</summary>
+    private async Task<INetworkService> ProjectAndControllerWithAConflictAsync()
+    {
+        var networks = await ProjectWithAControllerAsync();
         controller.Seed("""
             {"cbustagmaps": [
               {"address": "254/56/1", "cbustagmap": {"network": "Main", "application": "Lighting", "group": "Hallway", "levels": []}},
@@ -58,9 +65,9 @@ public sealed class ControllerSyncTests : JobTestBase
     }
 
     /// <summary>Signs in on a temporary connection, as the user does: address and port typed in.</summary>
-    private async Task<CBusControllerAuthenticationViewModel> SignInAsync()
+    private async Task<CBusControllerAuthenticationViewModel> SignInAsync(ControllerStandInServer to = null)
     {
-        var authentication = new CBusControllerAuthenticationViewModel(null) { IPAddress = "127.0.0.1", HttpsPort = controller.Port, Password = "secret" };
+        var authentication = new CBusControllerAuthenticationViewModel(null) { IPAddress = "127.0.0.1", HttpsPort = (to ?? controller).Port, Password = "secret" };
         await authentication.Authenticate.Execute();
         Assert.True(authentication.IsAuthenticatedSuccessfully, authentication.AuthenticationError);
         Assert.Equal(254, authentication.CBusSettings.Localnetwork);
@@ -68,14 +75,15 @@ public sealed class ControllerSyncTests : JobTestBase
     }
 
     /// <summary>
-    /// The sync ran its downloads and then failed where it sorts the tags (the failure it logged names that step), ended
-    /// as complete and closed its connection. Closing the status window, in its catch, cannot load either.
+    /// The sync ran its downloads and then failed where it sorts the tags or shows their conflicts (the failure it logged
+    /// last names that step), ended as complete and closed its connection. Closing the status window, in its catch,
+    /// cannot load either.
     /// </summary>
     private async Task StopsAtTheConflictStep(CBusControllerAuthenticationViewModel authentication, ControllerSyncStatusUpdateViewModel sync, Func<Task> run, string step)
     {
         var stop = await Assert.ThrowsAsync<FileNotFoundException>(run);
         Assert.StartsWith("PresentationFramework", stop.FileName);
-        var failure = Assert.Single(log.Logs);
+        var failure = log.Logs[^1];
         Assert.Contains("PresentationFramework", failure);
         Assert.Contains($"ControllerSyncStatusUpdateViewModel.{step}()", failure);
         Assert.True(sync.IsOperationCompleted);
@@ -110,6 +118,32 @@ public sealed class ControllerSyncTests : JobTestBase
 
         Assert.Equal(IxneNor.CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_Status_TransferComplete, sync.StatusMessage);
         Assert.Equal(before, controller.State().ToJsonString());
+    }
+
+    /// <summary>
+    /// With Study (level 128 "Half") and Porch added, a push to the empty controller writes the project's three groups
+    /// and none of its placeholder groups at 255; a push to a controller holding Study as 0/56/2 (0: its local
+    /// network) writes Hall and Porch and no second Study.
+    /// </summary>
+    [Fact]
+    public async Task PushWritesEachProjectGroupOnceAndNoPlaceholder()
+    {
+        var networks = await ProjectWithAControllerAsync();
+        await networks.CreateGroupAsync(254, 56, 2, "Study");
+        await networks.CreateLevelAsync(254, 56, 2, 128, "Half");
+        await networks.CreateGroupAsync(254, 56, 3, "Porch");
+        await networks.PreLoadCacheForNetworkAsync(254); // as the units view does, where the controller's properties open
+        using var holding = new ControllerStandInServer(0, "admin", "secret");
+        holding.Start();
+        holding.Seed("""{"cbustagmaps": [{"address": "0/56/2", "cbustagmap": {"network": "Main", "application": "Lighting", "group": "Study", "levels": [{"value": 128, "text": "Half"}]}}]}""");
+        static string[] Tags(ControllerStandInServer c) => c.State()["cbustagmaps"]!.AsArray().Select(t => (string)t!["address"]!).ToArray();
+
+        await new ControllerSyncStatusUpdateViewModel("NAC").ExecutePushAsync(await SignInAsync(), 254, 0);
+        await new ControllerSyncStatusUpdateViewModel("NAC").ExecutePushAsync(await SignInAsync(holding), 254, 0);
+
+        Assert.Equal(["254/56/1", "254/56/2", "254/56/3"], Tags(controller));
+        Assert.Equal(["0/56/2", "254/56/1", "254/56/3"], Tags(holding));
+        Assert.Empty(log.Logs);
     }
 
     /// <summary>

@@ -32,7 +32,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     // and the loop stops on its first pass, so no duplicates are collected.
                     if (controllercbustagmaps == null || !controllercbustagmaps.Any())
                     {
-                        newtagmapneedstocreate = dbtagmaps.Values.Where(x => IsValidNewTagmap(x)).ToDictionary(x => x.Address);
+                        newtagmapneedstocreate = dbtagmaps.Values.Where(x => IsValidNewTagmap(x, true)).ToDictionary(x => x.Address);
                         break;
                     }
 
@@ -42,9 +42,13 @@ namespace IxneNor.CBus.Commission.ViewModels
                     }
                     else
                     {
-                        var matchingitem = controllercbustagmaps.FirstOrDefault(x => x.Address.Equals(dbItem.Address));
+                        // A controller address on network 0 is read as the local network, as the
+                        // retrieve reads it; the tag is then compared and updated at the controller's address.
+                        var matchingitem = controllercbustagmaps.FirstOrDefault(x => x.Address.Equals(dbItem.Address) ||
+                            (x.Address.Split('/')[0] == "0" && dbItem.Address.Equals(localnetworkaddress + x.Address[1..])));
                         if (matchingitem != null)
                         {
+                            dbItem.Address = matchingitem.Address;
                             bool levelsmatching = AreLevelsEqual(dbItem.CBusTagmap.Levels, matchingitem.CBusTagmap.Levels);
                             bool aretagsmatching = IsMatchingTagMaps(dbItem, matchingitem);
 
@@ -115,7 +119,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                                 tagmapupdaterequired[dbItem.Address] = dbItem;
                             }
                         }
-                        else
+                        else if (IsValidNewTagmap(dbItem, true))
                         {
                             newtagmapneedstocreate[dbItem.Address] = dbItem;
                         }
@@ -177,7 +181,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                             }
                         }
 
-                        var result = controllersyncservice.ShowResolveConflictWindow(WindowHandler, resolveViewModel);
+                        var result = ShowResolveConflictWindow(resolveViewModel);
                         if (result.Reason == DialogReason.Continue)
                         {
                             objsneedstoskip = resolveViewModel.GetObjectsNeedsToSkip();
@@ -216,7 +220,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         }
                     }
 
-                    var dlgresult = controllersyncservice.ShowDuplicateWindow(WindowHandler, this);
+                    var dlgresult = ShowDuplicateWindow();
                     if (dlgresult.Reason != DialogReason.Continue)
                     {
                         CloseStatusUpdateDialog();
@@ -235,5 +239,12 @@ namespace IxneNor.CBus.Commission.ViewModels
                 throw;
             }
         }
+
+        // The conflict and duplicate windows take the status window (a WPF Window) as parent. They are
+        // called from here so that the sort above loads no WPF type until a window is to be shown.
+        private DialogResult ShowResolveConflictWindow(ControllerSyncConflictResolveViewModel resolveViewModel) =>
+            controllersyncservice.ShowResolveConflictWindow(WindowHandler, resolveViewModel);
+
+        private DialogResult ShowDuplicateWindow() => controllersyncservice.ShowDuplicateWindow(WindowHandler, this);
     }
 }

@@ -327,9 +327,9 @@ namespace IxneNor.CBus.Commission.ViewModels
         /// True means the entry may be created. The address needs at least two components, the
         /// network must not be skipped, and the application must be supported. Application 238 is
         /// refused on an iscontrollershacdevice controller, and nothing may already exist at the
-        /// address's own level.
+        /// address's own level. A transfer, whose tags all stand in the project, skips that last check.
         /// </summary>
-        private bool IsValidNewTagmap(CacCBusTagmapExt newtagmap)
+        private bool IsValidNewTagmap(CacCBusTagmapExt newtagmap, bool transfer = false)
         {
             if (newtagmap is null) return false;
 
@@ -351,7 +351,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
                 if (iscontrollershacdevice && appaddress == 238) return false;
 
-                if (addrcomponents.Length == 2 && this.networkservice.LookupApplication(networkaddress, appaddress) != null)
+                if (!transfer && addrcomponents.Length == 2 && this.networkservice.LookupApplication(networkaddress, appaddress) != null)
                 {
                     return false;
                 }
@@ -362,21 +362,21 @@ namespace IxneNor.CBus.Commission.ViewModels
                     // or more.
                     if (grpaddress == CBusConstants.GROUP_ADDRESS_UPPER_LIMIT) return false;
 
-                    if (addrcomponents.Length == 3 && this.networkservice.LookupGroup(networkaddress, appaddress, grpaddress) != null)
+                    if (!transfer && addrcomponents.Length == 3 && this.networkservice.LookupGroup(networkaddress, appaddress, grpaddress) != null)
                     {
                         return false;
                     }
 
                     if (addrcomponents.Length > 3 && int.TryParse(addrcomponents[3], out int channeladdress))
                     {
-                        if (addrcomponents.Length == 4 && this.networkservice.LookupChannel(networkaddress, appaddress, grpaddress, channeladdress) != null)
+                        if (!transfer && addrcomponents.Length == 4 && this.networkservice.LookupChannel(networkaddress, appaddress, grpaddress, channeladdress) != null)
                         {
                             return false;
                         }
 
                         if (addrcomponents.Length > 4 && int.TryParse(addrcomponents[4], out int subchanneladdress))
                         {
-                            if (addrcomponents.Length == 5 && this.networkservice.LookupSubChannel(networkaddress, appaddress, grpaddress, channeladdress, subchanneladdress) != null)
+                            if (!transfer && addrcomponents.Length == 5 && this.networkservice.LookupSubChannel(networkaddress, appaddress, grpaddress, channeladdress, subchanneladdress) != null)
                             {
                                 return false;
                             }
