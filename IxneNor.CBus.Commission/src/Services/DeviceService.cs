@@ -92,7 +92,7 @@ namespace IxneNor.CBus.Commission.Services
         public event EventHandler<DevicesChangedEventArgs> ProjectDevicesChanged;
         public event EventHandler<DaliDevicesChangedEventArgs> ProjectDaliDevicesChanged;
 
-        // Another version of RegexUnitGroupPath (full "//project/..." paths); the one built, for the "Project/Network[n]/..." keys that SendDBGetArrayCommandAsync returns, is in DeviceService.5.cs.
+        // Another version of RegexUnitGroupPath (full "//project/..." paths); the one built, for the "Project/Network[n]/..." keys that SendDBGetArrayCommandAsync returns, is in DeviceService.DaliAddRemoveAndRenames.cs.
 #if OTHER_VERSION
         /// <summary>
         /// Captures the network index, unit index and property name from a database array path. A

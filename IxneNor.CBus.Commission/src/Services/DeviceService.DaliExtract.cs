@@ -238,7 +238,7 @@ namespace IxneNor.CBus.Commission.Services {
             }
         }
 
-        // Another version of ExtractDaliDevice_PreValidateLineDeviceAsync; the one built is in DeviceService.8.cs.
+        // Another version of ExtractDaliDevice_PreValidateLineDeviceAsync; the one built is in DeviceService.DaliPreValidateAndPowerSupplyScan.cs.
 #if OTHER_VERSION
         private async Task ExtractDaliDevice_PreValidateLineDeviceAsync(string sessionId, int lineIndex, int shortAddress)
         {
@@ -271,7 +271,7 @@ namespace IxneNor.CBus.Commission.Services {
         }
 #endif
 
-        // Another version of ExtractCascadeReconciledDeviceAsync; the one built is in DeviceService.7.cs.
+        // Another version of ExtractCascadeReconciledDeviceAsync; the one built is in DeviceService.DaliCascadeReconcile.cs.
 #if OTHER_VERSION
         /// <summary>
         /// Rewrites one channel's group application mappings twice, first to 255 and then back to

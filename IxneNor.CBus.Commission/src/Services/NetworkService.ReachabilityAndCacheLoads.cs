@@ -449,7 +449,7 @@ namespace IxneNor.CBus.Commission.Services
             }
         }
 
-        // Another version of LoadApplicationsForNetworkAsync; the one built is in NetworkService.11.cs.
+        // Another version of LoadApplicationsForNetworkAsync; the one built is in NetworkService.ApplicationAndChannelLoads.cs.
 #if OTHER_VERSION
         /// <summary>
         /// Retrieves all applications of a network via GetAll and adds them to the current networks application cache.
@@ -515,7 +515,7 @@ namespace IxneNor.CBus.Commission.Services
         }
 #endif
 
-        // Another version of LoadGroupsForApplicationAsync; the one built is in NetworkService.12.cs.
+        // Another version of LoadGroupsForApplicationAsync; the one built is in NetworkService.DeviceChannelAndGroupLoads.cs.
 #if OTHER_VERSION
         public async Task LoadGroupsForApplicationAsync(int networkaddress, int applicationaddress)
         {
@@ -618,7 +618,7 @@ namespace IxneNor.CBus.Commission.Services
         }
 #endif
 
-        // Another version of LoadDeviceChannelsForApplicationAsync; the one built is in NetworkService.12.cs.
+        // Another version of LoadDeviceChannelsForApplicationAsync; the one built is in NetworkService.DeviceChannelAndGroupLoads.cs.
 #if OTHER_VERSION
         public async Task LoadDeviceChannelsForApplicationAsync(int networkaddress, int applicationaddress)
         {
@@ -668,7 +668,7 @@ namespace IxneNor.CBus.Commission.Services
         }
 #endif
 
-        // Another version of LoadChannelsForDevicesAsync; the one built is in NetworkService.11.cs.
+        // Another version of LoadChannelsForDevicesAsync; the one built is in NetworkService.ApplicationAndChannelLoads.cs.
 #if OTHER_VERSION
         public async Task LoadChannelsForDevicesAsync(int networkaddress, int applicationaddress, int deviceAddress)
         {
