@@ -48,19 +48,19 @@ namespace IxneNor.CBus.Commission.Services
                     return Enumerable.Empty<IState>();
                 }
 
-                ICountry location2;
+                ICountry location;
                 // Any failure to load location data for the ISO code is swallowed. The caller then
                 // gets an empty state list instead of an exception.
                 try
                 {
-                    location2 = CountryLoader.LoadLocationData(info.Iso);
+                    location = CountryLoader.LoadLocationData(info.Iso);
                 }
                 catch( System.Exception )
                 {
-                    location2 = null;
+                    location = null;
                 }
                 Log.Trace("Exited GetStatesOfCountry()");
-                return location2?.States ?? Enumerable.Empty<IState>();
+                return location?.States ?? Enumerable.Empty<IState>();
             }
         }
 

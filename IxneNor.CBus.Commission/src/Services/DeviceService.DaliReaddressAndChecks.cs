@@ -158,9 +158,9 @@ namespace IxneNor.CBus.Commission.Services
                         saToOidMap.Remove(srcShortAddressKey);
                         {
                             int? freeObjectIdInt = ReaddressDaliDevice_GetNextFreeObjectId(saToOidMap);
-                            if (freeObjectIdInt is int freeObjectIdInt1)
+                            if (freeObjectIdInt is int freeObjectId)
                             {
-                                saToOidMap[srcShortAddressKey] = freeObjectIdInt1;
+                                saToOidMap[srcShortAddressKey] = freeObjectId;
                             }
                             else
                             {
@@ -177,9 +177,9 @@ namespace IxneNor.CBus.Commission.Services
                         srcShortAddressKey = srcShortAddress.ToString();
                         {
                             int? freeObjectIdInt = ReaddressDaliDevice_GetNextFreeObjectId(saToOidMap);
-                            if (freeObjectIdInt is int freeObjectIdInt2)
+                            if (freeObjectIdInt is int freeObjectId)
                             {
-                                saToOidMap[srcShortAddressKey] = freeObjectIdInt2;
+                                saToOidMap[srcShortAddressKey] = freeObjectId;
                             }
                             else
                             {

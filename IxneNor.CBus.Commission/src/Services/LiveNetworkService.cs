@@ -1354,18 +1354,18 @@ namespace IxneNor.CBus.Commission.Services
 
                 try
                 {
-                    var extractline1 = extractline ?? DaliConstants.ToDaliLineEnum(linenumber);
+                    var linetoextract = extractline ?? DaliConstants.ToDaliLineEnum(linenumber);
                     string extractLineFriendlyName;
-                    if (extractline1 == DaliConstants.DaliLine.BOTH)
+                    if (linetoextract == DaliConstants.DaliLine.BOTH)
                     {
                         extractLineFriendlyName = (livedalinetwork.GatewayName ?? "Full Gateway") + " [BOTH Lines]";
                     }
                     else
                     {
-                        extractLineFriendlyName = livedalinetwork.Name ?? extractline1.ToString();
+                        extractLineFriendlyName = livedalinetwork.Name ?? linetoextract.ToString();
                     }
 
-                    var extractJob = this.deploymentqueueservice.CreateExtractDaliLineJob(projectservice.CurrentProject.Name, networkaddress, deviceaddress, linenumber, callback, extracttype.Value, extractline1, ecgShortAddress, null, commandid, extractLineFriendlyName);
+                    var extractJob = this.deploymentqueueservice.CreateExtractDaliLineJob(projectservice.CurrentProject.Name, networkaddress, deviceaddress, linenumber, callback, extracttype.Value, linetoextract, ecgShortAddress, null, commandid, extractLineFriendlyName);
 
                     // AddJobAsync is invoked on the dispatcher scheduler, and the scan then waits
                     // on the job's Completion for the result.

@@ -294,7 +294,7 @@ namespace IxneNor.CBus.Commission.Services
                         }
                         else
                         {
-                            var application = network.Applications.First(a0 => a0.Address.Equals(a.Value.Address));
+                            var application = network.Applications.First(app => app.Address.Equals(a.Value.Address));
                             application.Address = a.Value.Address;
                             application.Name = a.Value.Name;
                             application.Description = a.Value.Description;

@@ -94,9 +94,9 @@ namespace IxneNor.CBus.Commission.Services
                                 {
                                     if (subchannels.TryGetValue(devicenumber, out var subchannelList))
                                     {
-                                        if (subchannelList.TryGetValue(channelnumber, out var subchannels2))
+                                        if (subchannelList.TryGetValue(channelnumber, out var channelsubchannels))
                                         {
-                                            foreach (var (sunChannelNumber, subChannel) in subchannels2)
+                                            foreach (var (subChannelNumber, subChannel) in channelsubchannels)
                                             {
                                                 // A null CustomProperties means this sub-channel is
                                                 // not queried. It gets an empty set, and the
@@ -109,7 +109,7 @@ namespace IxneNor.CBus.Commission.Services
 
                                                 var subChPropertyResponse = await CGate
                                                     .SendDBGetArrayCommandAsync(
-                                                        $"//{ProjectName}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]/Device[{devicenumber}]/Channel[{channelnumber}]/SubChannel[{sunChannelNumber}]/CustomProperties/CustomProperty");
+                                                        $"//{ProjectName}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]/Device[{devicenumber}]/Channel[{channelnumber}]/SubChannel[{subChannelNumber}]/CustomProperties/CustomProperty");
                                                 
                                                 var customSubChannels = new Dictionary<string, CustomProperty>();
                                                 MapResponseToSubChannelCustomProperties(subChPropertyResponse,
@@ -120,7 +120,7 @@ namespace IxneNor.CBus.Commission.Services
                                             // This runs after every sub-channel in this channel
                                             // has its custom properties, so the channel receives
                                             // them already filled.
-                                            channel.UpdateSubChannels(subchannels2.Values, new SubChannelCoreEqualityComparer());
+                                            channel.UpdateSubChannels(channelsubchannels.Values, new SubChannelCoreEqualityComparer());
                                         }
                                     }
 
@@ -141,12 +141,12 @@ namespace IxneNor.CBus.Commission.Services
                                     // this channel by device number and then by channel number.
                                     MapResponseToCustomDeviceChannels(customChannelPropertyResponse, customChannelProperties);
 
-                                    if (customChannelProperties.TryGetValue(devicenumber, out var subChannelsList))
+                                    if (customChannelProperties.TryGetValue(devicenumber, out var deviceChannelProperties))
                                     {
-                                        if (subChannelsList.TryGetValue(channelnumber, out var customProperties1))
+                                        if (deviceChannelProperties.TryGetValue(channelnumber, out var channelProperties))
                                         {
                                             channel.CustomProperties.UpdateCustomproperties(
-                                                customProperties1.Values);
+                                                channelProperties.Values);
                                         }
                                     }
                                 }
