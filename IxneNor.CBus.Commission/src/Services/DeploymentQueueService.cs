@@ -273,8 +273,7 @@ namespace IxneNor.CBus.Commission.Services
             {
                 // No limits are placed on delay. When failmessage is null, no failure message is
                 // set.
-                var job = new DummyNetworkJob(delay, activity, targetnetwork, failmessage);
-                return job;
+                return new DummyNetworkJob(delay, activity, targetnetwork, failmessage);
             }
             finally
             {
@@ -344,8 +343,7 @@ namespace IxneNor.CBus.Commission.Services
             try
             {
                 // Only this job is given the project service and the device service.
-                var job = new ExtractCBusJob(CGate, projectservice, networkservice, DeviceService, prjname, networkaddr, unitaddr, partname);
-                return job;
+                return new ExtractCBusJob(CGate, projectservice, networkservice, DeviceService, prjname, networkaddr, unitaddr, partname);
             }
             finally
             {
@@ -392,8 +390,7 @@ namespace IxneNor.CBus.Commission.Services
 
             try
             {
-                var job = new ExtractDaliLineJob(CGate, networkservice, prjname, networkaddr, deviceaddr, linenbr, handler, extracttype, extractline, extractSa, copyProjectToNetwork, commandid, linename);
-                return job;
+                return new ExtractDaliLineJob(CGate, networkservice, prjname, networkaddr, deviceaddr, linenbr, handler, extracttype, extractline, extractSa, copyProjectToNetwork, commandid, linename);
             }
             finally
             {
@@ -577,8 +574,7 @@ namespace IxneNor.CBus.Commission.Services
             {
                 // Unlike the deploy factories, this job takes only the line number and name, with
                 // no line enum or deploy type.
-                var job = new SaveToNvmDaliJob(CGate, networkservice, PropertyEditorService, prjname, networkaddr, deviceaddr, linenbr, linename);
-                return job;
+                return new SaveToNvmDaliJob(CGate, networkservice, PropertyEditorService, prjname, networkaddr, deviceaddr, linenbr, linename);
             }
             finally
             {

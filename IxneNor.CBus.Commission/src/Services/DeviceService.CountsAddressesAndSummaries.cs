@@ -337,8 +337,7 @@ namespace IxneNor.CBus.Commission.Services
             {
                 // Same member names as the filled result, with every member empty, so dynamic
                 // callers can read OID, tagname, partname and devicename either way.
-                var returnValue = new { OID = string.Empty, tagname = string.Empty, partname = string.Empty, devicename = string.Empty };
-                return returnValue;
+                return new { OID = string.Empty, tagname = string.Empty, partname = string.Empty, devicename = string.Empty };
             }
             string OID = string.Empty;
             string tagname = string.Empty;
@@ -372,8 +371,7 @@ namespace IxneNor.CBus.Commission.Services
                     }
                 }
             }
-            var returnObj = new { OID, tagname, partname, devicename };
-            return returnObj;
+            return new { OID, tagname, partname, devicename };
         }
 
         private async Task UpdatePartNameForExistingDevice(string OID, string partName)

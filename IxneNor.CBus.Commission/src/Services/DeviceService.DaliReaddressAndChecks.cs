@@ -530,8 +530,7 @@ namespace IxneNor.CBus.Commission.Services
                 // The count covers every device on the line. Any single channel with this address
                 // and reconciled=1 makes the result true.
                 string reconciledPath = $"count(/catalog/line[{lineIndex}]/device[*]/channels[@shortAddress={shortAddress} and @reconciled=1]) > 0";
-                var result = bool.Parse(await CGate.SendDaliGetCommandAsync(sessionId, reconciledPath));
-                return result;
+                return bool.Parse(await CGate.SendDaliGetCommandAsync(sessionId, reconciledPath));
             }
             finally
             {
@@ -550,8 +549,7 @@ namespace IxneNor.CBus.Commission.Services
             {
                 // Any channel on the line with this OID and reconciled=1 makes the result true.
                 string reconciledPath = $"count(/catalog/line[{lineIndex}]/device[*]/channels[@daliOid={objectId} and @reconciled=1]) > 0";
-                var result = bool.Parse(await CGate.SendDaliGetCommandAsync(sessionId, reconciledPath));
-                return result;
+                return bool.Parse(await CGate.SendDaliGetCommandAsync(sessionId, reconciledPath));
             }
             finally
             {
@@ -571,8 +569,7 @@ namespace IxneNor.CBus.Commission.Services
                 // The reconciled flag is ignored, so an unreconciled channel holding the OID also
                 // counts.
                 string reconciledPath = $"count(/catalog/line[{lineIndex}]/device[*]/channels[@daliOid={objectId}]) > 0";
-                var result = bool.Parse(await CGate.SendDaliGetCommandAsync(sessionId, reconciledPath));
-                return result;
+                return bool.Parse(await CGate.SendDaliGetCommandAsync(sessionId, reconciledPath));
             }
             finally
             {
@@ -587,8 +584,7 @@ namespace IxneNor.CBus.Commission.Services
             {
                 string shortAddressPath = $"/catalog/line[{lineIndex}]/device[{deviceIndex}]/channels[{channelIndex}]/shortAddress";
                 // int.Parse throws if the reply is empty or not a plain integer.
-                var result = int.Parse(await CGate.SendDaliGetCommandAsync(sessionId, shortAddressPath));
-                return result;
+                return int.Parse(await CGate.SendDaliGetCommandAsync(sessionId, shortAddressPath));
             }
             finally
             {
@@ -604,8 +600,7 @@ namespace IxneNor.CBus.Commission.Services
                 // This checks the project catalog; the network-side view is checked under cdg
                 // below.
                 string existsPath = $"count(/catalog/line[{lineIndex}]/device[*]/channels[@shortAddress={shortAddress}]) > 0";
-                var result = bool.Parse(await CGate.SendDaliGetCommandAsync(sessionId, existsPath));
-                return result;
+                return bool.Parse(await CGate.SendDaliGetCommandAsync(sessionId, existsPath));
             }
             finally
             {
@@ -620,8 +615,7 @@ namespace IxneNor.CBus.Commission.Services
                 // Only network entries flagged isKnown=1 count. Unknown entries at the same
                 // address are ignored.
                 string existsPath = $"count(/cdg/line[{lineIndex}]/ecg[@shortAddress={shortAddress} and @isKnown=1]) > 0";
-                var result = bool.Parse(await CGate.SendDaliGetCommandAsync(sessionId, existsPath));
-                return result;
+                return bool.Parse(await CGate.SendDaliGetCommandAsync(sessionId, existsPath));
             }
             finally
             {
@@ -634,8 +628,7 @@ namespace IxneNor.CBus.Commission.Services
             try
             {
                 string existsPath = $"count(/cdg/line[{lineIndex}]/ecg[@shortAddress={shortAddress} and @isConflicting=1]) > 0";
-                var result = bool.Parse(await CGate.SendDaliGetCommandAsync(sessionId, existsPath));
-                return result;
+                return bool.Parse(await CGate.SendDaliGetCommandAsync(sessionId, existsPath));
             }
             finally
             {
@@ -651,8 +644,7 @@ namespace IxneNor.CBus.Commission.Services
                 // "> 63" means at least 64 known devices, which is one for every short address
                 // from 0 to 63.
                 string countPath = $"count(/cdg/line[{lineIndex}]/ecg[@isKnown=1]) > 63";
-                var result = bool.Parse(await CGate.SendDaliGetCommandAsync(sessionId, countPath));
-                return result;
+                return bool.Parse(await CGate.SendDaliGetCommandAsync(sessionId, countPath));
             }
             finally
             {

@@ -492,7 +492,7 @@ namespace IxneNor.CBus.Commission.Services
                 {
                     // The upper bound is inclusive. An unknown application gives an empty list
                     // rather than an error.
-                    int _maxGroupAddress = (int)CBusConstants.GetMaxGroupAddressPerApplication(applicationaddress);
+                    int _maxGroupAddress = CBusConstants.GetMaxGroupAddressPerApplication(applicationaddress);
                     for (int groupaddress = 0; groupaddress <= _maxGroupAddress; groupaddress++)
                     {
                         var res = application.ObservableGroupsCache.Lookup(groupaddress);

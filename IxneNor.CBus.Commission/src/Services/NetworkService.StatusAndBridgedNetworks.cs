@@ -176,8 +176,7 @@ namespace IxneNor.CBus.Commission.Services
             }
 
             // Overlapping subtrees can add the same address more than once.
-            var listofbridgeednetworks = bridgednetworks.Distinct();
-            return listofbridgeednetworks;
+            return bridgednetworks.Distinct();
         }
 
         public string GetLinkedBridgedNetwork(int deviceaddress)
@@ -228,16 +227,14 @@ namespace IxneNor.CBus.Commission.Services
                     }
                 }
 
-                var listofbridgeednetworks = childBridgeNetwork.Distinct();
-                return listofbridgeednetworks;
+                return childBridgeNetwork.Distinct();
             }
             catch (Exception exception)
             {
                 // If building the tree throws, the error is logged and whatever was collected so
                 // far is returned, rather than rethrowing.
                 Log.Error(exception);
-                var listofbridgeednetworks = childBridgeNetwork.Distinct();
-                return listofbridgeednetworks;
+                return childBridgeNetwork.Distinct();
             }
             finally
             {
