@@ -434,7 +434,6 @@ namespace IxneNor.CBus.Commission.Services
                     }
                 }
 
-                // CBUSME-139 
                 // The project file has a placeholder device at address 255
 
                 // While its possible for users to add a valid device at this address
