@@ -84,7 +84,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
             });
 
         // Another version of the closing handler (a save check with another CheckIfModifiedAndSaveChanges);
-        // the handler registered is HandleProjectIsClosing (PropertyEditorService.6.cs).
+        // the handler registered is HandleProjectIsClosing (PropertyEditorService.DaliSecondarySaveAndClosing.cs).
 #if OTHER_VERSION
         // SetOutput is called only after the save check has finished, so the project close waits
         // for the installer's answer and any save.

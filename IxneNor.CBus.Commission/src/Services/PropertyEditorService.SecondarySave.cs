@@ -134,7 +134,7 @@ namespace IxneNor.CBus.Commission.Services
             }
         }
 
-        // Another version of ReadDaliGatewayNetworkAttributesAsync (through a data-modifier builder that exists in no part); the one built is in PropertyEditorService.12.cs.
+        // Another version of ReadDaliGatewayNetworkAttributesAsync (through a data-modifier builder that exists in no part); the one built is in PropertyEditorService.DaliGatewayNetworkReads.cs.
 #if OTHER_VERSION
         private async Task<Dictionary<int, IDictionary<string, string>>> ReadDaliGatewayNetworkAttributesAsync(string projectname, int networkaddress, int deviceaddress, string unittype)
         {
@@ -159,7 +159,7 @@ namespace IxneNor.CBus.Commission.Services
         }
 #endif
 
-        // Another version of ReadDaliGatewayProjectAttributesAsync (through a data-modifier builder that exists in no part); the one built is in PropertyEditorService.13.cs.
+        // Another version of ReadDaliGatewayProjectAttributesAsync (through a data-modifier builder that exists in no part); the one built is in PropertyEditorService.DaliGatewayProjectReads.cs.
 #if OTHER_VERSION
         private async Task<Dictionary<int, IDictionary<string, string>>> ReadDaliGatewayProjectAttributesAsync(string projectname, int networkaddress, int deviceaddress, string unittype)
         {
@@ -185,7 +185,7 @@ namespace IxneNor.CBus.Commission.Services
         }
 #endif
 
-        // Another version of WriteDaliGatewayNetworkAttributesAsync (through job builders that exist in no part); the one built is in PropertyEditorService.19.cs.
+        // Another version of WriteDaliGatewayNetworkAttributesAsync (through job builders that exist in no part); the one built is in PropertyEditorService.DaliGatewayNetworkWrites.cs.
 #if OTHER_VERSION
         private async Task WriteDaliGatewayNetworkAttributesAsync(CBusDevice device, IDictionary<int, IDictionary<string, string>> modifieddali)
         {
@@ -227,7 +227,7 @@ namespace IxneNor.CBus.Commission.Services
         }
 #endif
 
-        // Another version of WriteDaliGatewayProjectAttributesAsync (through a data-modifier builder that exists in no part); the one built is in PropertyEditorService.20.cs.
+        // Another version of WriteDaliGatewayProjectAttributesAsync (through a data-modifier builder that exists in no part); the one built is in PropertyEditorService.DaliGatewayProjectWrites.cs.
 #if OTHER_VERSION
         private async Task WriteDaliGatewayProjectAttributesAsync(CBusDevice device, PropertyEditorSaveArgs args, IDictionary<int, IDictionary<string, string>> modifieddali)
         {

@@ -15,7 +15,7 @@ namespace IxneNor.CBus.Commission.Services
     public partial class PropertyEditorService : BaseDataService, IPropertyEditorService
     {
         // Named SaveTemplateAsync in its version; joined as SaveNetworkDevice, which
-        // SaveCBusDeviceObjectAsync (PropertyEditorService.14.cs) calls for a unit read from the network.
+        // SaveCBusDeviceObjectAsync (PropertyEditorService.CBusDeviceSave.cs) calls for a unit read from the network.
         public async Task<KeyValuePair<bool, bool>> SaveNetworkDevice(IPropertyEditorObject device, PropertyEditorSaveArgs args, IDictionary<AttribueDetail, IDictionary<string, string>> alldb, IDictionary<string, string> allpp, IDictionary<string, string> allcustom)
         {
             var d = (CBusDevice)device;

@@ -18,7 +18,7 @@ namespace IxneNor.CBus.Commission.Services
     public partial class PropertyEditorService : BaseDataService, IPropertyEditorService
     {
         // Named SaveCBusDeviceObjectAsync in its version; joined as DbSecondarysave, the secondary save
-        // ("also save to the network") that SaveCBusDeviceObjectAsync (PropertyEditorService.14.cs) runs
+        // ("also save to the network") that SaveCBusDeviceObjectAsync (PropertyEditorService.CBusDeviceSave.cs) runs
         // for a project unit.
         public async Task DbSecondarysave(IPropertyEditorObject device,PropertyEditorSaveArgs args)
         {

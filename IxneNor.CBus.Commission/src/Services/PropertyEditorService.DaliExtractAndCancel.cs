@@ -73,7 +73,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
 #endif
 
     // The extract that follows a DALI channel's network save when "Also save to the project" is ticked
-    // (PropertyEditorService.15.cs); the device carries the project, network and unit addresses.
+    // (PropertyEditorService.DaliChannelNetworkSave.cs); the device carries the project, network and unit addresses.
     public Task SaveDaliChannelNetworkObjectAsync(IPropertyEditorObject device,
         IDictionary<string, object> attributes)
     {

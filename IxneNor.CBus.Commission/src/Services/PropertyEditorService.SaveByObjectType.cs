@@ -114,7 +114,7 @@ namespace IxneNor.CBus.Commission.Services
             return true;
         }
 
-        // Another version of SaveCBusDeviceObjectAsync; the one built is in PropertyEditorService.14.cs.
+        // Another version of SaveCBusDeviceObjectAsync; the one built is in PropertyEditorService.CBusDeviceSave.cs.
 #if OTHER_VERSION
         /// <summary>
         /// Saves one C-Bus device. The unsaved parameter-page warning comes first, and answering No
@@ -271,7 +271,7 @@ namespace IxneNor.CBus.Commission.Services
         }
 
         // Another version of SaveNetworkDevice (it writes "!OID/…" database attributes, and a unit read
-        // from the network has no OID in the project); the one built is in PropertyEditorService.18.cs.
+        // from the network has no OID in the project); the one built is in PropertyEditorService.NetworkDeviceSave.cs.
 #if OTHER_VERSION
         /// <summary>
         /// Writes happen in a fixed order: database attributes first, then one parameter-page
@@ -504,7 +504,7 @@ namespace IxneNor.CBus.Commission.Services
         }
 
         // Another version of DbSecondarysave (needs ICGateService.SaveProjectAsync/ServerAddress and a
-        // ProjectFile that no part holds); the one built is in PropertyEditorService.8.cs.
+        // ProjectFile that no part holds); the one built is in PropertyEditorService.DbSecondarySave.cs.
 #if OTHER_VERSION
         private async Task DbSecondarysave(IPropertyEditorObject device, PropertyEditorSaveArgs args)
         {
@@ -568,7 +568,7 @@ namespace IxneNor.CBus.Commission.Services
             return await this.GetDaliChannelProjectObjectAsync(args);
         }
 
-        // Another version of GetDaliChannelNetworkObjectAsync; the one built is in PropertyEditorService.9.cs.
+        // Another version of GetDaliChannelNetworkObjectAsync; the one built is in PropertyEditorService.DaliChannelNetworkLoad.cs.
 #if OTHER_VERSION
         private async Task<IPropertyEditorObject> GetDaliChannelNetworkObjectAsync(PropertyEditorDisplayArgs args)
         {
@@ -580,7 +580,7 @@ namespace IxneNor.CBus.Commission.Services
         }
 #endif
 
-        // Another version of GetDaliChannelProjectObjectAsync; the one built is in PropertyEditorService.10.cs.
+        // Another version of GetDaliChannelProjectObjectAsync; the one built is in PropertyEditorService.DaliChannelProjectLoad.cs.
 #if OTHER_VERSION
         private async Task<IPropertyEditorObject> GetDaliChannelProjectObjectAsync(PropertyEditorDisplayArgs args)
         {
@@ -601,7 +601,7 @@ namespace IxneNor.CBus.Commission.Services
             return namesetserialised;
         }
 
-        // Another version of SaveDaliChannelObjectAsync; the one built is in PropertyEditorService.16.cs.
+        // Another version of SaveDaliChannelObjectAsync; the one built is in PropertyEditorService.DaliChannelSave.cs.
 #if OTHER_VERSION
         /// <summary>
         /// Only integer keys in LocallyModifiedProps are DALI channel edits; keys of other types
@@ -636,7 +636,7 @@ namespace IxneNor.CBus.Commission.Services
         }
 #endif
 
-        // Another version of SaveDaliChannelNetworkObjectAsync; the one built is in PropertyEditorService.15.cs.
+        // Another version of SaveDaliChannelNetworkObjectAsync; the one built is in PropertyEditorService.DaliChannelNetworkSave.cs.
 #if OTHER_VERSION
         /// <summary>
         /// Expects Parent to be the DALI network, Parent.Parent the device and Parent.Parent.Parent
@@ -795,7 +795,7 @@ namespace IxneNor.CBus.Commission.Services
 
         // Another version of SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync (needs property-editor contexts,
         // PrimaryPropertyEditorContext and SecondaryPropertyEditorContext, that no part holds); the one built is the local function
-        // of SaveDaliChannelNetworkObjectAsync(IPropertyEditorObject, ...) in PropertyEditorService.7.cs.
+        // of SaveDaliChannelNetworkObjectAsync(IPropertyEditorObject, ...) in PropertyEditorService.DaliExtractAndCancel.cs.
 #if OTHER_VERSION
         private async Task SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync(
             string projectname,
@@ -836,7 +836,7 @@ namespace IxneNor.CBus.Commission.Services
         }
 #endif
 
-        // Another version of SaveDaliChannelProjectObjectAsync (needs DaliDevice keys and a ProjectObjectService that exist in no part); the one built is in PropertyEditorService.17.cs.
+        // Another version of SaveDaliChannelProjectObjectAsync (needs DaliDevice keys and a ProjectObjectService that exist in no part); the one built is in PropertyEditorService.DaliChannelProjectSave.cs.
 #if OTHER_VERSION
         /// <summary>
         /// Later pairs overwrite values set by earlier ones, and the channel is stored once after

@@ -190,8 +190,8 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
             dalidevice.LineNumber, dalidevice.ShortAddress);
 
         // Extraction runs only after the gateway push has finished. The extract built is the one
-        // SaveDaliChannelNetworkObjectAsync(IPropertyEditorObject, ...) in PropertyEditorService.7.cs starts;
-        // the copies below and in PropertyEditorService.4.cs need types no part holds.
+        // SaveDaliChannelNetworkObjectAsync(IPropertyEditorObject, ...) in PropertyEditorService.DaliExtractAndCancel.cs starts;
+        // the copies below and in PropertyEditorService.SaveByObjectType.cs need types no part holds.
         if (SecondarySaveIsSelected)
 #if OTHER_VERSION
             await SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync(
@@ -205,7 +205,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
         Log.Trace("Exited SaveDaliChannelNetworkObjectAsync");
     }
 
-    // Another version of SaveDaliChannelNetworkObjectAsync_DeployNetworkDaliDevice; the one built is in PropertyEditorService.4.cs.
+    // Another version of SaveDaliChannelNetworkObjectAsync_DeployNetworkDaliDevice; the one built is in PropertyEditorService.SaveByObjectType.cs.
 #if OTHER_VERSION
     async Task
         SaveDaliChannelNetworkObjectAsync_DeployNetworkDaliDevice(string projectname, int networkaddress,
@@ -349,7 +349,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
 
     // Another version of SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync (needs NetworkDiscoveryService,
     // NetworkEditorHelper and MainWindowViewModel.IsEmbeddedNetwork, which no part holds); the one built is the local function
-    // of SaveDaliChannelNetworkObjectAsync(IPropertyEditorObject, ...) in PropertyEditorService.7.cs.
+    // of SaveDaliChannelNetworkObjectAsync(IPropertyEditorObject, ...) in PropertyEditorService.DaliExtractAndCancel.cs.
 #if OTHER_VERSION
     async Task SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync(string projectname,
         int networkaddress,
