@@ -519,13 +519,13 @@ namespace IxneNor.CBus.Commission.Services
             }
 
             // Anything after a second '=' would fall into later elements and be ignored.
-            string currentSupplyInStringFormat = splitResponse[1]; // X will now always the second element in splitResponse
+            string currentLevelInStringFormat = splitResponse[1]; // X will now always the second element in splitResponse
 
             int currentLevel = 0;
 
             // Only the integer parse is checked. The 0-255 range is not enforced here, so the
             // value is returned as parsed.
-            if (!int.TryParse(currentSupplyInStringFormat, out currentLevel))
+            if (!int.TryParse(currentLevelInStringFormat, out currentLevel))
             {
                 throw new CommandException(CGate.Error_Command_InvalidResponseFormat);
             }

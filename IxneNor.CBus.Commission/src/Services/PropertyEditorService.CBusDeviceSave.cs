@@ -25,41 +25,41 @@ namespace IxneNor.CBus.Commission.Services
 			if (!(device is PropertyEditor.Model.Devices.CBusDevice)) throw new ArgumentException("device must be of type CBusDevice");
 			if (!args.Network.HasValue) throw new ArgumentException("args.Network must not be null");
 
-			var objbase = (PropertyEditor.Model.Devices.CBusDevice)device;
+			var cbusdevice = (PropertyEditor.Model.Devices.CBusDevice)device;
 			var network = args.Network.GetValueOrDefault();
-			var application = objbase.UnitAddress;
-			if (objbase.IsNetworkDevice)
+			var unitAddress = cbusdevice.UnitAddress;
+			if (cbusdevice.IsNetworkDevice)
 			{
 				// Network devices serialise every attribute, while database devices below
 				// serialise only modified ones.
 				device.SerialiseAllAttributes(out var oidattributes, out var projattributes, out var secondaryattributes, out var modifieddali);
 
-				var daliagent = DeviceRegistry.GetGroupAgents(objbase.UnitType);
+				var groupAgent = DeviceRegistry.GetGroupAgents(cbusdevice.UnitType);
 				// When the unit type has a registered group agent, it filters which project
 				// attributes are saved; otherwise they pass through unchanged.
-				projattributes = daliagent != null ? daliagent.GetValidAttributesForSaving(projattributes) : projattributes;
+				projattributes = groupAgent != null ? groupAgent.GetValidAttributesForSaving(projattributes) : projattributes;
 
 				(var projectsaveresult, var secondaryresult) = await this.SaveNetworkDevice(device, args, oidattributes, projattributes, secondaryattributes);
 				// DALI gateway writes run only after the project save succeeds. Once they run, the
 				// method returns true even if the secondary save failed.
 				if (projectsaveresult && modifieddali != null && modifieddali.Any())
 				{
-					await WriteDaliGatewayNetworkAttributesAsync(objbase, modifieddali);
+					await WriteDaliGatewayNetworkAttributesAsync(cbusdevice, modifieddali);
 
-					if ("SYS_DAL2".Equals(objbase.UnitType))
+					if ("SYS_DAL2".Equals(cbusdevice.UnitType))
 					{
 						Log.Trace("SaveCBusDeviceObjectAsync IsNetwork=true Create CreateDeployDaliGatewayJob");
 						// Passes false when a secondary save is selected and null otherwise, so
 						// the job never receives true.
 						bool? deploysecondary = SecondarySaveIsSelected ? false : null;
-						var deploymentjob = this.deploymentQueueService.CreateDeployDaliGatewayJob(args.ProjectName, network, application, -1, objbase.TagName ?? objbase.Name, deploysecondary);
+						var deploymentjob = this.deploymentQueueService.CreateDeployDaliGatewayJob(args.ProjectName, network, unitAddress, -1, cbusdevice.TagName ?? cbusdevice.Name, deploysecondary);
 
 						deploymentjob.WhenAnyValue(x => x.State).Subscribe(x => Log.Trace("[Commisson -> {0}] Network Deployment Job State: {1}", device.DisplayName, x));
 						// The deployment job is queued before the save-to-memory job, so memory is
 						// saved after the new settings are deployed.
 						await deploymentQueueService.AddJobAsync(deploymentjob);
 						Log.Trace("SaveCBusDeviceObjectAsync IsNetwork=true Create CreateSaveToNvmDaliJob");
-						var nvmjob = this.deploymentQueueService.CreateSaveToNvmDaliJob(args.ProjectName, network, application, -1, objbase.TagName ?? objbase.Name);
+						var nvmjob = this.deploymentQueueService.CreateSaveToNvmDaliJob(args.ProjectName, network, unitAddress, -1, cbusdevice.TagName ?? cbusdevice.Name);
 						await deploymentQueueService.AddJobAsync(nvmjob);
 					}
 
@@ -75,7 +75,7 @@ namespace IxneNor.CBus.Commission.Services
 				var shouldsaveindb = await SaveDbDevice(device, args, oidattributes, projattributes, secondaryattributes);
 				if (shouldsaveindb && modifieddali != null && modifieddali.Any())
 				{
-					await WriteDaliGatewayProjectAttributesAsync(objbase, args, modifieddali);
+					await WriteDaliGatewayProjectAttributesAsync(cbusdevice, args, modifieddali);
 				}
 
 				// The secondary save runs only after the database save succeeded.

@@ -37,7 +37,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
         {
             var commandDaliCommonParams102 =
                 $"/cdg/line[{dalidevice.LineNumber + 1}]/ecg[{deviceAddress}]/commonParams102";
-            var daliParamsplagin = new DaliCommonParams102Response
+            var daliCommonParams102 = new DaliCommonParams102Response
             {
                 MinimumLevel = dalidevice.MinimumLevel,
                 MaximumLevel = dalidevice.MaximumLevel,
@@ -47,7 +47,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
                 GroupMembershipBitmask16 = dalidevice.GroupMembershipBitmask16
             };
             await CGate.SendDaliSetCommandAsync(dalidevice.DaliSessionId, commandDaliCommonParams102,
-                DaliJsonConvert.SerializeObject(daliParamsplagin));
+                DaliJsonConvert.SerializeObject(daliCommonParams102));
         }
 
         if (modifieddali[dalidevice.LineNumber].Any(x => x.Key.StartsWith("emergencyParams202")))
@@ -177,10 +177,10 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
             if (DataHelper.TryParseDynamicItemNum(kvp.Key,
                     out var propertyIndex))
             {
-                var commandVirtualGroups =
+                var commandObjectProperties =
                     $"cdg/extParams/proxy/line[{dalidevice.LineNumber + 1}]/objectProperties[{propertyIndex}]";
                 var propertyXvalue = kvp.Value;
-                await CGate.SendDaliSetCommandAsync(dalidevice.DaliSessionId, commandVirtualGroups, propertyXvalue);
+                await CGate.SendDaliSetCommandAsync(dalidevice.DaliSessionId, commandObjectProperties, propertyXvalue);
             } //end if
 
         // Runs only after every group command has succeeded. A missing network or unit address is

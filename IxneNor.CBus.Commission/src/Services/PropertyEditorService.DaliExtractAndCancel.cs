@@ -198,10 +198,10 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
         // reset again on the dispatcher.
         return Task.WhenAll(
             cbusDevice.IsNetworkDevice || existOnNetwork
-                ? RequestUnitStatus2Async()
+                ? RequestUnitStatusAsync()
                 : DisposeProjectObjectAsync(obj));
 
-        async Task RequestUnitStatus2Async()
+        async Task RequestUnitStatusAsync()
         {
             // Cleared in the finally block, so the flag never stays set after a failed reload.
             cbusDevice.IsStatusUpdating = true;

@@ -182,20 +182,20 @@ namespace IxneNor.CBus.Commission.Services
                             await CGate.SendDaliSetCommandAsync(sessionName, $"{DaliConstants.DaliNetProxy}/networkPathErrorReportAndMeasurements", networkPathErrorReportAndMeasurements, CommandPriority.Low).ConfigureAwait(false);
                         }
                         //logic groups
-                        var keys = dictionary.Where(x => x.Key.StartsWith("logicGroups"));
+                        var logicGroups = dictionary.Where(x => x.Key.StartsWith("logicGroups"));
                         // For logic groups the key only selects the attribute. For groupAddress
                         // and restoreToPreviousLevel the value sent is read from the device model,
                         // and only applicationIndex sends the stored string.
-                        foreach (var line in keys)
+                        foreach (var keyValuePair in logicGroups)
                         {
-                            var valueXPath = $"{DaliConstants.DaliNetProxy}/{line.Key}";
+                            var valueXPath = $"{DaliConstants.DaliNetProxy}/{keyValuePair.Key}";
 
                             //if valueXPath is array item then
                             if (DataHelper.TryParseDynamicItemNum(valueXPath, out int num))
                             {
                                 if (valueXPath.EndsWith("applicationIndex"))
                                 {
-                                    var value = dictionary[line.Key];
+                                    var value = dictionary[keyValuePair.Key];
                                     await CGate.SendDaliSetCommandAsync(sessionName, valueXPath, value, CommandPriority.Low).ConfigureAwait(false);
                                 }
                                 else if (valueXPath.EndsWith("groupAddress"))
@@ -225,12 +225,12 @@ namespace IxneNor.CBus.Commission.Services
                         }
 
                         //Logic Gruops Restore levels has seperate tag hence added here
-                        var keys1 = dictionary.Where(x => x.Key.StartsWith("logicGroupRestoreLevel"));
+                        var logicGroupRestoreLevels = dictionary.Where(x => x.Key.StartsWith("logicGroupRestoreLevel"));
                         // "logicGroupRestoreLevel" does not start with "logicGroups", so the loop
                         // above never handles these keys. Each one is written only here.
-                        foreach(var line in keys1)
+                        foreach(var keyValuePair in logicGroupRestoreLevels)
                         {
-                            var valueXPath = $"{DaliConstants.DaliNetProxy}/{line.Key}";
+                            var valueXPath = $"{DaliConstants.DaliNetProxy}/{keyValuePair.Key}";
 
                             //if valueXPath is array item then
                             if (DataHelper.TryParseDynamicItemNum(valueXPath, out int num))

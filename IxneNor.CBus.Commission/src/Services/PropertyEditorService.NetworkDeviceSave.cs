@@ -118,20 +118,20 @@ namespace IxneNor.CBus.Commission.Services
                     dbchangedattributes[AttribueDetail.BaseDbAttribute] = new Dictionary<string, string>();
                 }
 
-                var ragDb = dbchangedattributes[AttribueDetail.BaseDbAttribute];
+                var baseDbAttributes = dbchangedattributes[AttribueDetail.BaseDbAttribute];
 
                 // When both "UnitName" and PartName changed, "UnitName" wins and PartName is
                 // ignored.
                 if (ppchangedattributes.ContainsKey("UnitName"))
                 {
-                    ragDb = await UpdateDbAttributeForPartNameifRequired(ragDb, args.ProjectName, network, address, ppchangedattributes["UnitName"]).ConfigureAwait(false);
+                    baseDbAttributes = await UpdateDbAttributeForPartNameifRequired(baseDbAttributes, args.ProjectName, network, address, ppchangedattributes["UnitName"]).ConfigureAwait(false);
                 }
                 else if (ppchangedattributes.ContainsKey(nameof(CBusDevice.PartName)))
                 {
-                    ragDb = await UpdateDbAttributeForPartNameifRequired(ragDb, args.ProjectName, network, address, ppchangedattributes[nameof(CBusDevice.PartName)]).ConfigureAwait(false);
+                    baseDbAttributes = await UpdateDbAttributeForPartNameifRequired(baseDbAttributes, args.ProjectName, network, address, ppchangedattributes[nameof(CBusDevice.PartName)]).ConfigureAwait(false);
                 }
 
-                dbchangedattributes[AttribueDetail.BaseDbAttribute] = ragDb;
+                dbchangedattributes[AttribueDetail.BaseDbAttribute] = baseDbAttributes;
 
                 if (dbchangedattributes.Any())
                 {
