@@ -597,8 +597,7 @@ namespace IxneNor.CBus.Commission.Services
             Log.Trace("entered TryMultiGetJsonStringSetSerialised");
             var nameSet = await this.CGate.TryMultiGetJsonStringSet(sessionid, path);
 
-            var namesetserialised = DaliJsonConvert.SerializeObject(nameSet);
-            return namesetserialised;
+            return DaliJsonConvert.SerializeObject(nameSet);
         }
 
         // Another version of SaveDaliChannelObjectAsync; the one built is in PropertyEditorService.DaliChannelSave.cs.
