@@ -404,7 +404,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
                     return;
                 }
 
-                // Only networks whose scan status is Connected are refreshed. Devices on other
+                // Only networks whose scan status is Completed are refreshed. Devices on other
                 // networks keep their current status.
                 var scannedLiveNetworks = liveNetworkService.LiveNetworks.Items.Where(x => x.ScanStatus.Equals(NetworkScanStatus.Completed));
                 if (scannedLiveNetworks.Any(x => x.Address.Equals(cbusDevice.NetworkAddress)))
