@@ -484,17 +484,17 @@ namespace IxneNor.CBus.Commission.Services
 		private static Dictionary<string, string> ParseDBGetResponse(IEnumerable<string> commandresponse)
 		{
 			Dictionary<string, string> result = new();
-			foreach (string temp1 in commandresponse)
+			foreach (string responseLine in commandresponse)
 			{
-				string temp = temp1;
-				if (temp1.IndexOf("]", StringComparison.OrdinalIgnoreCase) != -1)
+				string line = responseLine;
+				if (responseLine.IndexOf("]", StringComparison.OrdinalIgnoreCase) != -1)
 				{
-					temp = temp1[(temp1.IndexOf("]", StringComparison.OrdinalIgnoreCase) + 2)..];
+					line = responseLine[(responseLine.IndexOf("]", StringComparison.OrdinalIgnoreCase) + 2)..];
 				}
 
-				int idx = temp.IndexOf('=', StringComparison.OrdinalIgnoreCase);
-				string param = temp[4..idx];
-				string value = temp[(idx + 1)..];
+				int idx = line.IndexOf('=', StringComparison.OrdinalIgnoreCase);
+				string param = line[4..idx];
+				string value = line[(idx + 1)..];
 
 				result.Add(param, value);
 			}
@@ -537,20 +537,20 @@ namespace IxneNor.CBus.Commission.Services
 		private static Dictionary<string, string> ParsePPGetResponse(IEnumerable<string> commandresponse)
 		{
 			Dictionary<string, string> result = new();
-			foreach (string temp1 in commandresponse)
+			foreach (string responseLine in commandresponse)
 			{
-				string temp = temp1;
+				string line = responseLine;
 
-				if (temp1.IndexOf("]", StringComparison.OrdinalIgnoreCase) != -1)
+				if (responseLine.IndexOf("]", StringComparison.OrdinalIgnoreCase) != -1)
 				{
-					temp = temp1[(temp1.IndexOf("]", StringComparison.OrdinalIgnoreCase) + 2)..].TrimStart();
+					line = responseLine[(responseLine.IndexOf("]", StringComparison.OrdinalIgnoreCase) + 2)..].TrimStart();
 				}
 
-				if (temp.StartsWith("315-") || temp.StartsWith("315 "))
+				if (line.StartsWith("315-") || line.StartsWith("315 "))
 				{
-					int idx = temp.IndexOf('=', StringComparison.OrdinalIgnoreCase);
-					string param = temp[4..idx];
-					string value = temp[(idx + 1)..];
+					int idx = line.IndexOf('=', StringComparison.OrdinalIgnoreCase);
+					string param = line[4..idx];
+					string value = line[(idx + 1)..];
 
 					result.Add(param, value);
 				}
