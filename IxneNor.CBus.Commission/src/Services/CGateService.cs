@@ -687,8 +687,7 @@ namespace IxneNor.CBus.Commission.Services
 
                 if (response is not null)
                 {
-                    var oid = response[(response.IndexOf("OID=") + 4)..];
-                    return oid;
+                    return response[(response.IndexOf("OID=") + 4)..];
                 }
 
                 // No response line gives null here rather than an exception.
