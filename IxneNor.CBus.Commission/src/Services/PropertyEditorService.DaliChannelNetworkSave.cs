@@ -37,7 +37,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
         {
             var commandDaliCommonParams102 =
                 $"/cdg/line[{dalidevice.LineNumber + 1}]/ecg[{deviceAddress}]/commonParams102";
-            var daliParamsplagin = new DaliCommonParams102Response
+            var daliCommonParams102 = new DaliCommonParams102Response
             {
                 MinimumLevel = dalidevice.MinimumLevel,
                 MaximumLevel = dalidevice.MaximumLevel,
@@ -47,7 +47,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
                 GroupMembershipBitmask16 = dalidevice.GroupMembershipBitmask16
             };
             await CGate.SendDaliSetCommandAsync(dalidevice.DaliSessionId, commandDaliCommonParams102,
-                DaliJsonConvert.SerializeObject(daliParamsplagin));
+                DaliJsonConvert.SerializeObject(daliCommonParams102));
         }
 
         if (modifieddali[dalidevice.LineNumber].Any(x => x.Key.StartsWith("emergencyParams202")))
@@ -177,10 +177,10 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
             if (DataHelper.TryParseDynamicItemNum(kvp.Key,
                     out var propertyIndex))
             {
-                var commandVirtualGroups =
+                var commandObjectProperties =
                     $"cdg/extParams/proxy/line[{dalidevice.LineNumber + 1}]/objectProperties[{propertyIndex}]";
                 var propertyXvalue = kvp.Value;
-                await CGate.SendDaliSetCommandAsync(dalidevice.DaliSessionId, commandVirtualGroups, propertyXvalue);
+                await CGate.SendDaliSetCommandAsync(dalidevice.DaliSessionId, commandObjectProperties, propertyXvalue);
             } //end if
 
         // Runs only after every group command has succeeded. A missing network or unit address is
@@ -190,8 +190,8 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
             dalidevice.LineNumber, dalidevice.ShortAddress);
 
         // Extraction runs only after the gateway push has finished. The extract built is the one
-        // SaveDaliChannelNetworkObjectAsync(IPropertyEditorObject, ...) in PropertyEditorService.7.cs starts;
-        // the copies below and in PropertyEditorService.4.cs need types no part holds.
+        // SaveDaliChannelNetworkObjectAsync(IPropertyEditorObject, ...) in PropertyEditorService.DaliExtractAndCancel.cs starts;
+        // the copies below and in PropertyEditorService.SaveByObjectType.cs need types no part holds.
         if (SecondarySaveIsSelected)
 #if OTHER_VERSION
             await SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync(
@@ -205,7 +205,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
         Log.Trace("Exited SaveDaliChannelNetworkObjectAsync");
     }
 
-    // Another version of SaveDaliChannelNetworkObjectAsync_DeployNetworkDaliDevice; the one built is in PropertyEditorService.4.cs.
+    // Another version of SaveDaliChannelNetworkObjectAsync_DeployNetworkDaliDevice; the one built is in PropertyEditorService.SaveByObjectType.cs.
 #if OTHER_VERSION
     async Task
         SaveDaliChannelNetworkObjectAsync_DeployNetworkDaliDevice(string projectname, int networkaddress,
@@ -349,7 +349,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
 
     // Another version of SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync (needs NetworkDiscoveryService,
     // NetworkEditorHelper and MainWindowViewModel.IsEmbeddedNetwork, which no part holds); the one built is the local function
-    // of SaveDaliChannelNetworkObjectAsync(IPropertyEditorObject, ...) in PropertyEditorService.7.cs.
+    // of SaveDaliChannelNetworkObjectAsync(IPropertyEditorObject, ...) in PropertyEditorService.DaliExtractAndCancel.cs.
 #if OTHER_VERSION
     async Task SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync(string projectname,
         int networkaddress,

@@ -73,7 +73,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
 #endif
 
     // The extract that follows a DALI channel's network save when "Also save to the project" is ticked
-    // (PropertyEditorService.15.cs); the device carries the project, network and unit addresses.
+    // (PropertyEditorService.DaliChannelNetworkSave.cs); the device carries the project, network and unit addresses.
     public Task SaveDaliChannelNetworkObjectAsync(IPropertyEditorObject device,
         IDictionary<string, object> attributes)
     {
@@ -198,10 +198,10 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
         // reset again on the dispatcher.
         return Task.WhenAll(
             cbusDevice.IsNetworkDevice || existOnNetwork
-                ? RequestUnitStatus2Async()
+                ? RequestUnitStatusAsync()
                 : DisposeProjectObjectAsync(obj));
 
-        async Task RequestUnitStatus2Async()
+        async Task RequestUnitStatusAsync()
         {
             // Cleared in the finally block, so the flag never stays set after a failed reload.
             cbusDevice.IsStatusUpdating = true;

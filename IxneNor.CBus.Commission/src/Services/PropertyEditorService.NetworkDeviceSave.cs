@@ -15,7 +15,7 @@ namespace IxneNor.CBus.Commission.Services
     public partial class PropertyEditorService : BaseDataService, IPropertyEditorService
     {
         // Named SaveTemplateAsync in its version; joined as SaveNetworkDevice, which
-        // SaveCBusDeviceObjectAsync (PropertyEditorService.14.cs) calls for a unit read from the network.
+        // SaveCBusDeviceObjectAsync (PropertyEditorService.CBusDeviceSave.cs) calls for a unit read from the network.
         public async Task<KeyValuePair<bool, bool>> SaveNetworkDevice(IPropertyEditorObject device, PropertyEditorSaveArgs args, IDictionary<AttribueDetail, IDictionary<string, string>> alldb, IDictionary<string, string> allpp, IDictionary<string, string> allcustom)
         {
             var d = (CBusDevice)device;
@@ -118,20 +118,20 @@ namespace IxneNor.CBus.Commission.Services
                     dbchangedattributes[AttribueDetail.BaseDbAttribute] = new Dictionary<string, string>();
                 }
 
-                var ragDb = dbchangedattributes[AttribueDetail.BaseDbAttribute];
+                var baseDbAttributes = dbchangedattributes[AttribueDetail.BaseDbAttribute];
 
                 // When both "UnitName" and PartName changed, "UnitName" wins and PartName is
                 // ignored.
                 if (ppchangedattributes.ContainsKey("UnitName"))
                 {
-                    ragDb = await UpdateDbAttributeForPartNameifRequired(ragDb, args.ProjectName, network, address, ppchangedattributes["UnitName"]).ConfigureAwait(false);
+                    baseDbAttributes = await UpdateDbAttributeForPartNameifRequired(baseDbAttributes, args.ProjectName, network, address, ppchangedattributes["UnitName"]).ConfigureAwait(false);
                 }
                 else if (ppchangedattributes.ContainsKey(nameof(CBusDevice.PartName)))
                 {
-                    ragDb = await UpdateDbAttributeForPartNameifRequired(ragDb, args.ProjectName, network, address, ppchangedattributes[nameof(CBusDevice.PartName)]).ConfigureAwait(false);
+                    baseDbAttributes = await UpdateDbAttributeForPartNameifRequired(baseDbAttributes, args.ProjectName, network, address, ppchangedattributes[nameof(CBusDevice.PartName)]).ConfigureAwait(false);
                 }
 
-                dbchangedattributes[AttribueDetail.BaseDbAttribute] = ragDb;
+                dbchangedattributes[AttribueDetail.BaseDbAttribute] = baseDbAttributes;
 
                 if (dbchangedattributes.Any())
                 {
