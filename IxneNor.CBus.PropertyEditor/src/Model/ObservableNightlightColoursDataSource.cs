@@ -117,7 +117,7 @@ namespace IxneNor.CBus.PropertyEditor.Model
 
                 var device = (IxneNor.CBus.PropertyEditor.Model.Devices.CBusDevice)parentDevice;
 
-                var iPM = new StaticPropertyModelProvider<BaseGroupVM, Devices.ValidatableDevice>(dynamicGroupName, (Devices.CBusDevice)device);
+                var iPM = new StaticPropertyModelProvider<BaseGroupVM, Devices.ValidatableDevice>(dynamicGroupName, device);
 
                 var dynamicColor = new DynamicColor()
                 {

@@ -142,7 +142,7 @@ public class CbusObservableLevel : BaseLevelVM, IIndexedDisplayNameSupported
         // Until then, ToolTip is null and EditButtonIsEnabled is false.
         _toolTip = this
             .WhenAnyValue(x => x.SelectedLevelAddress)
-            .Select(x => (string?)$" {x} ")
+            .Select(x => $" {x} ")
             .ToProperty(this, x => x.ToolTip, scheduler: schedulerService.Dispatcher)
             .DisposeWith(viewDisposable);
 

@@ -2142,7 +2142,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     {
                         // The channel-level object has no per-object key, so it always starts from
                         // this fixed default record.
-                        daliLineObjectProp = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>((string)"{\"groupAddress\":255,\"warnBeforeOffLevel\":1,\"logicAssignmentBitmask16\":0,\"applicationIndex\":0,\"disableDaliToCbus\":false,\"minLogic\":true,\"warnBeforeOffTime\":0,\"colourZone\":15,\"colourType\":3,\"fadeInstantOff\":0,\"fadeInstantMax\":0,\"fadeInstantLvl\":3,\"secondaryGroupAddress\":255,\"tertiaryGroupAddress\":255}");
+                        daliLineObjectProp = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>("{\"groupAddress\":255,\"warnBeforeOffLevel\":1,\"logicAssignmentBitmask16\":0,\"applicationIndex\":0,\"disableDaliToCbus\":false,\"minLogic\":true,\"warnBeforeOffTime\":0,\"colourZone\":15,\"colourType\":3,\"fadeInstantOff\":0,\"fadeInstantMax\":0,\"fadeInstantLvl\":3,\"secondaryGroupAddress\":255,\"tertiaryGroupAddress\":255}");
                     }
                     else
                     {
@@ -2159,7 +2159,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                             // A missing record is logged and replaced by the same fixed default
                             // used for the channel level, so loading continues.
                             Log.Error($"InitialiseFromAttributes missing object props: {key}");
-                            daliLineObjectProp = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>((string)"{\"groupAddress\":255,\"warnBeforeOffLevel\":1,\"logicAssignmentBitmask16\":0,\"applicationIndex\":0,\"disableDaliToCbus\":false,\"minLogic\":true,\"warnBeforeOffTime\":0,\"colourZone\":15,\"colourType\":3,\"fadeInstantOff\":0,\"fadeInstantMax\":0,\"fadeInstantLvl\":3,\"secondaryGroupAddress\":255,\"tertiaryGroupAddress\":255}");
+                            daliLineObjectProp = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>("{\"groupAddress\":255,\"warnBeforeOffLevel\":1,\"logicAssignmentBitmask16\":0,\"applicationIndex\":0,\"disableDaliToCbus\":false,\"minLogic\":true,\"warnBeforeOffTime\":0,\"colourZone\":15,\"colourType\":3,\"fadeInstantOff\":0,\"fadeInstantMax\":0,\"fadeInstantLvl\":3,\"secondaryGroupAddress\":255,\"tertiaryGroupAddress\":255}");
                         }
                     }
 

@@ -64,7 +64,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             // Backdoor injection used since onlt called once during ptoperty editor object creation
             this.networkService = Locator.Current.GetService<INetworkService>();
             // Save the owning device
-            this.parentDevice = parentPEObject as BasePropertyEditorObject;
+            this.parentDevice = parentPEObject;
 
             _supportedProfileCount = supportedProfileCount;
 

@@ -125,7 +125,7 @@ public class NccKeyInputWidgetLinked
                 // type falls back to 0. The fields are set directly to skip the
                 // WidgetIndexSelected setter, which would lock selection and refresh the parent.
                 _controlwidget = _widgets.FirstOrDefault(x => x.WidgetIndex == _widgetIndexSelected);
-                _widgetTypeSelected = (NccKeyInputWidgetType)(_controlwidget?.ClassWidgetType ?? 0);
+                _widgetTypeSelected = _controlwidget?.ClassWidgetType ?? 0;
                 this.RaisePropertyChanged(nameof(WidgetIndexSelected));
                 this.RaisePropertyChanged(nameof(WidgetTypeSelected));
             });
@@ -505,7 +505,7 @@ public class NccKeyInputWidgetLinked
         if (_widgets != null)
         {
             _controlwidget = _widgets.FirstOrDefault(x => x.WidgetIndex == WidgetIndexSelected);
-            _widgetTypeSelected = (NccKeyInputWidgetType)(_controlwidget?.ClassWidgetType ?? 0);
+            _widgetTypeSelected = _controlwidget?.ClassWidgetType ?? 0;
         }
 
         // When the list is empty, it is seeded with the current control widget alone so the combo
@@ -546,7 +546,7 @@ public class NccKeyInputWidgetLinked
                 : _widgetIndexItems.FirstOrDefault().SelectedValue;
 
             _controlwidget = _widgets.FirstOrDefault(x => x.WidgetIndex == _widgetIndexSelected);
-            _widgetTypeSelected = (NccKeyInputWidgetType)(_controlwidget?.ClassWidgetType ?? 0);
+            _widgetTypeSelected = _controlwidget?.ClassWidgetType ?? 0;
 
             this.RaisePropertyChanged(nameof(WidgetIndexSelected));
             this.RaisePropertyChanged(nameof(WidgetTypeSelected));
@@ -811,7 +811,7 @@ public class NccKeyInputWidgetLinked
 
         if (oldWidget is IRampRateWidgetProperty RampRateWidgetProperty)
         {
-            RampRate = (int)RampRateWidgetProperty.RampRate;
+            RampRate = RampRateWidgetProperty.RampRate;
         }
 
         // Control-widget selection is enabled only here. Choosing a widget through
