@@ -587,8 +587,7 @@ namespace IxneNor.CBus.PropertyEditor
 
         public virtual ValidationResult Validate()
         {
-            var results = new ValidationResult();
-            return results;
+            return new ValidationResult();
         }
 
 

@@ -94,8 +94,7 @@ namespace IxneNor.CBus.PropertyEditor
                 if (converterAttr != null)
                 {
                     var convtype = Type.GetType(converterAttr.ConverterTypeName);
-                    var conv = Activator.CreateInstance(convtype) as TypeConverter;
-                    return conv;
+                    return Activator.CreateInstance(convtype) as TypeConverter;
                 }
                 return this.ConverterCore;
             }

@@ -21,8 +21,7 @@ namespace IxneNor.CBus.PropertyEditor.Controls
             ActiproSoftware.Windows.Controls.Grids.PropertyEditors.CategoryEditor categoryEditor,
             IDataFactoryRequest request)
         {
-            var model = new PropertyEditorExtendedCategoryEditorModel(categoryEditor);
-            return model;
+            return new PropertyEditorExtendedCategoryEditorModel(categoryEditor);
         }
 
         protected override ICategoryModel CreateCategoryModel(string name, IDataFactoryRequest request)
@@ -95,8 +94,7 @@ namespace IxneNor.CBus.PropertyEditor.Controls
             }
             // OrderBy is stable, so rows with equal SortOrder keep the order in which they were
             // added.
-            var returnModel = models.OrderBy(m => m.SortOrder).ToList();
-            return returnModel;
+            return models.OrderBy(m => m.SortOrder).ToList();
         }
 
         private IDictionary<object, List<IPropertyModel>> GetPromotedObjectWithModel(

@@ -548,8 +548,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                 Properties = { new CategoryEditorProperty() { PropertyName = nameof(ChannelStatusValues) } }
             };
 
-            var editors = new CategoryEditorCollection { logicgroupeditor, onoffeditor, channelstatus };
-            return editors;
+            return new CategoryEditorCollection { logicgroupeditor, onoffeditor, channelstatus };
         }
 
         /// <summary>
@@ -886,11 +885,10 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         /// </summary>
         public List<NCCLogicGroup> GetLogicGroups()
         {
-            var list = new List<NCCLogicGroup>()
+            return new List<NCCLogicGroup>()
             {
                 LogicGroup1,LogicGroup2,LogicGroup3,LogicGroup4
             };
-            return list;
         }
         #endregion
 

@@ -783,14 +783,13 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         /// </summary>
         public List<NCCLogicGroup> GetLogicGroups()
         {
-            List<NCCLogicGroup> ncclogicgrps = new()
+            return new()
             {
                 LogicGroup1,
                 LogicGroup2,
                 LogicGroup3,
                 LogicGroup4
             };
-            return ncclogicgrps;
         }
 
         /// <summary>

@@ -73,8 +73,7 @@ public class CbusObservableBridgeApplicationSupport : ApplicationSupportingDevic
                     if (currentIndex >= apps.Count) return Enumerable.Empty<int>();
                     var currentAddress = apps.ElementAt(currentIndex);
                     // Unlike the device variant, no slot hides 255.
-                    var baseExclusions = apps.Where(a => a != currentAddress && a != 255);
-                    return baseExclusions;
+                    return apps.Where(a => a != currentAddress && a != 255);
                 });
 
             var cappConfig = appConfig;

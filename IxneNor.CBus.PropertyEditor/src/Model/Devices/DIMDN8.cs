@@ -206,8 +206,7 @@ public class DIMDN8 : CbusObservableApplicationSupport, IOutputDeviceEssentials
 		string UnusedGroupValue = string.Format("0x{0:x}", CBusDataFactory.UnusedAddress);
 		string groupvaluesoftwochannels = GetValuesofAttributeInList(getgroupvalue);
 		string unusedvalues = string.Join(" ", Enumerable.Repeat(UnusedGroupValue, targetResults - supportedChannel));
-		string groupvaluestofourchannels = groupvaluesoftwochannels + " " + unusedvalues;
-		return groupvaluestofourchannels;
+		return groupvaluesoftwochannels + " " + unusedvalues;
 	}
 
 	private string GetValuesofAttributeInList(Func<DimmerChannel, string> getattributevalue)
@@ -436,7 +435,6 @@ public class DIMDN8 : CbusObservableApplicationSupport, IOutputDeviceEssentials
 
 	private string SerailizeApplicationForDIMDN8()
 	{
-		 string serializedapplication = SerializeApplicationValues() + " " + DataHelper.ConvertToHexaDecimal((int)Addresses.UnusedApplication);
-		 return serializedapplication;
+		 return SerializeApplicationValues() + " " + DataHelper.ConvertToHexaDecimal((int)Addresses.UnusedApplication);
 	}
 }
