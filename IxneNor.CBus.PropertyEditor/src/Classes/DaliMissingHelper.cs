@@ -400,9 +400,9 @@ public class DaliMissingHelper
         {
             var (app, gr) = item;
             retval[app] = new();
-            foreach (var item2 in gr)
+            foreach (var groupLevels in gr)
             {
-                var (grp, lev) = item2;
+                var (grp, lev) = groupLevels;
                 // AddToGroupLevels creates an existing entry for every used group. A group absent
                 // from the network gets an empty entry, so all of its referenced levels are
                 // reported missing.
@@ -559,9 +559,9 @@ public class DaliMissingHelper
         {
             var (app, gr) = item;
             retval[app] = new();
-            foreach (var item2 in gr)
+            foreach (var groupLevels in gr)
             {
-                var (grp, lev) = item2;
+                var (grp, lev) = groupLevels;
                 retval[app][grp] = lev.Distinct().Except(existingGroupLevels[app][grp]).ToList();
             }
         }

@@ -2668,9 +2668,9 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             {
                 if (attributes.ContainsKey(item.Key))
                 {
-                    foreach (KeyValuePair<string, string> item1 in item.Value)
+                    foreach (KeyValuePair<string, string> attribute in item.Value)
                     {
-                        if (attributes[item.Key].ContainsKey(item1.Key)) attributes[item.Key][item1.Key] = item1.Value;
+                        if (attributes[item.Key].ContainsKey(attribute.Key)) attributes[item.Key][attribute.Key] = attribute.Value;
                     }
                 }
             }

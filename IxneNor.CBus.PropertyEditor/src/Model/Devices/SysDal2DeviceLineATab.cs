@@ -532,16 +532,16 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices {
                         }
 
                         // Dali - Broadcast Group
-                        var keyIndex2 = DaliConstants.BroadcastIndex + DaliConstants.DaliGroupOffsetIndexA + 1;
-                        var key2 = DaliConstants.KeyDaliObjectPropertiesX(keyIndex2);
-                        DaliLineObjectPropertyResponse obj2;
-                        if (dict.ContainsKey(key2)) {
-                            obj2 = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(dict[key2]);
+                        var broadcastKeyIndex = DaliConstants.BroadcastIndex + DaliConstants.DaliGroupOffsetIndexA + 1;
+                        var broadcastKey = DaliConstants.KeyDaliObjectPropertiesX(broadcastKeyIndex);
+                        DaliLineObjectPropertyResponse broadcastObj;
+                        if (dict.ContainsKey(broadcastKey)) {
+                            broadcastObj = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(dict[broadcastKey]);
                         } else {
-                            Log.Error("InitialiseFromAttributes missing object props: " + key2);
-                            obj2 = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>("{\"groupAddress\":255,\"warnBeforeOffLevel\":1,\"logicAssignmentBitmask16\":0,\"applicationIndex\":0,\"disableDaliToCbus\":false,\"minLogic\":true,\"warnBeforeOffTime\":0,\"colourZone\":15,\"colourType\":3,\"fadeInstantOff\":0,\"fadeInstantMax\":0,\"fadeInstantLvl\":3,\"secondaryGroupAddress\":255,\"tertiaryGroupAddress\":255}");
+                            Log.Error("InitialiseFromAttributes missing object props: " + broadcastKey);
+                            broadcastObj = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>("{\"groupAddress\":255,\"warnBeforeOffLevel\":1,\"logicAssignmentBitmask16\":0,\"applicationIndex\":0,\"disableDaliToCbus\":false,\"minLogic\":true,\"warnBeforeOffTime\":0,\"colourZone\":15,\"colourType\":3,\"fadeInstantOff\":0,\"fadeInstantMax\":0,\"fadeInstantLvl\":3,\"secondaryGroupAddress\":255,\"tertiaryGroupAddress\":255}");
                         }
-                        ObjectPropertiesSection.InitialiseToObjectPropertiesSection(obj2, BroadcastGroup, configVersion_parsed);
+                        ObjectPropertiesSection.InitialiseToObjectPropertiesSection(broadcastObj, BroadcastGroup, configVersion_parsed);
 
                         // Dali - Virtual Groups
                         for (var i = 0; i < DaliConstants.VirtGroupsToShow; i++) {
@@ -651,11 +651,11 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices {
             }
 
             // Dali - Broadcast Group
-            var keyIndex2 = DaliConstants.BroadcastIndex + DaliConstants.DaliGroupOffsetIndexA + 1;
-            var key2 = DaliConstants.KeyDaliObjectPropertiesX(keyIndex2);
-            var obj2 = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initial_dict[key2]);
-            ObjectPropertiesSection.SerialiseToDaliLineObjectProperties(BroadcastGroup, obj2);
-            dict[key2] = DaliJsonConvert.SerializeObject(obj2);
+            var broadcastKeyIndex = DaliConstants.BroadcastIndex + DaliConstants.DaliGroupOffsetIndexA + 1;
+            var broadcastKey = DaliConstants.KeyDaliObjectPropertiesX(broadcastKeyIndex);
+            var broadcastObj = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initial_dict[broadcastKey]);
+            ObjectPropertiesSection.SerialiseToDaliLineObjectProperties(BroadcastGroup, broadcastObj);
+            dict[broadcastKey] = DaliJsonConvert.SerializeObject(broadcastObj);
 
             //DALI Virtual Groups
             for (var i = 0; i < DaliConstants.VirtGroupsToShow; i++) {
