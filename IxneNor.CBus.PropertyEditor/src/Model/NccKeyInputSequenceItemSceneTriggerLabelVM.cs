@@ -70,7 +70,7 @@ namespace IxneNor.CBus.PropertyEditor.Model
 
             // The application index is a constant. It is wrapped in a one-value observable because
             // the helper takes an observable.
-            var groupApp = CbusObservableHelper.TryLatestApplicationObservable(networkObservable, Observable.Return(202), networkService);
+            var groupApp = CbusObservableHelper.TryLatestApplicationObservable(networkObservable, Observable.Return((int)KnownApplication.TRIGGER), networkService);
 
             _group = new CbusObservableGroup(_networkObservable, groupApp, null, groupConfig, new BaseGroupVM.GroupServices(schedulerService, networkService, dialogService));
 

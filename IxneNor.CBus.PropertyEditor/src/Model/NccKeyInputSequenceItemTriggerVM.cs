@@ -27,7 +27,7 @@ public class NccKeyInputSequenceItemTriggerVM : BaseNccKeyInputSequenceItemVM
 
         // The application address is fixed, so the trigger group list and the level list always
         // come from this one application, whatever the device uses elsewhere.
-        IObservable<int> applicationAddressObservable = Observable.Return(202);
+        IObservable<int> applicationAddressObservable = Observable.Return((int)KnownApplication.TRIGGER);
 
         IObservable<Application?> applicationObservable
             = _networkObservable

@@ -76,7 +76,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                                     .Select(networkService.LookupNetwork)
                                     .WhereNotNull();
             var enableControlApplication = networkObservable.TryLatestApplicationObservable(Observable.Return(203), networkService);
-            var triggerApplication = networkObservable.TryLatestApplicationObservable(Observable.Return(202), networkService);
+            var triggerApplication = networkObservable.TryLatestApplicationObservable(Observable.Return((int)KnownApplication.TRIGGER), networkService);
             var indicatorApplication = ApplicationAtIndex(this.WhenAnyValue(x => x.IndicatorAppIndex));
             var corridorApplication = ApplicationAtIndex(this.WhenAnyValue(x => x.CorridorLinkingAppIndex));
             var alarmApplication = ApplicationAtIndex(this.WhenAnyValue(x => x.AlarmAppIndex));

@@ -61,7 +61,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                                         .Select(networkService.LookupNetwork)
                                         .WhereNotNull();
             var enableControlApplication = networkObservable.TryLatestApplicationObservable(Observable.Return(203), networkService);
-            var triggerApplication = networkObservable.TryLatestApplicationObservable(Observable.Return(202), networkService);
+            var triggerApplication = networkObservable.TryLatestApplicationObservable(Observable.Return((int)KnownApplication.TRIGGER), networkService);
             var groupServices = new BaseGroupVM.GroupServices(schedulerService, networkService, dialogService);
             var levelServices = new BaseLevelVM.LevelServices(schedulerService, networkService, dialogService);
 

@@ -79,7 +79,7 @@ public class NccKeyInputWidgetFanCycle : BaseNccKeyInputWidget, IGroupWidgetProp
         };
         // The trigger group and the action selector always use this single fixed application,
         // whatever application Group is set to.
-        var applicationAddressesStream = Observable.Return(202);
+        var applicationAddressesStream = Observable.Return((int)KnownApplication.TRIGGER);
 
         // trigger control application referenced through networkService
         var applicationObservable = CbusObservableHelper.TryLatestApplicationObservable(

@@ -76,7 +76,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                                         .Select(networkService.LookupNetwork)
                                         .WhereNotNull();
             var applicationEnableControlObservable = networkObservable.TryLatestApplicationObservable(Observable.Return(203), networkService);
-            var applicationTriggerObservable = networkObservable.TryLatestApplicationObservable(Observable.Return(202), networkService);
+            var applicationTriggerObservable = networkObservable.TryLatestApplicationObservable(Observable.Return((int)KnownApplication.TRIGGER), networkService);
             var groupServices = new BaseGroupVM.GroupServices(schedulerService, networkService, dialogService);
             var levelServices = new BaseLevelVM.LevelServices(schedulerService, networkService, dialogService);
 
