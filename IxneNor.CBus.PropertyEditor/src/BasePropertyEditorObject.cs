@@ -406,10 +406,10 @@ namespace IxneNor.CBus.PropertyEditor
 					const string oid = "OID";
 					if (attributes.ContainsKey(AttribueDetail.BaseDbAttribute))
 					{
-						var d = attributes[AttribueDetail.BaseDbAttribute];
-						if (d != null)
+						var baseDbAttributes = attributes[AttribueDetail.BaseDbAttribute];
+						if (baseDbAttributes != null)
 						{
-                            OID = d.ContainsKey(oid) ? d[oid] : string.Empty;
+                            OID = baseDbAttributes.ContainsKey(oid) ? baseDbAttributes[oid] : string.Empty;
                         }
 
 					}
@@ -441,25 +441,25 @@ namespace IxneNor.CBus.PropertyEditor
 		}
 		internal void RaiseConnectedPropertyChangeFor([CallerMemberName] string propertyName = null)
 		{
-			var a = GetConnectedPropertiesNameList(propertyName);
+			var connectedProperties = GetConnectedPropertiesNameList(propertyName);
 
             // no connected properties
-            if (a == null)
+            if (connectedProperties == null)
                 return;
 
             // If this object is not in the cancel mode then raise the property changed event.
             // During cancel this function is called but connected properties don't need to be updated as these will be updated as soon as cancel call has been finished.
             if (!IsCancel)
 		    {
-                foreach (var s in a)
+                foreach (var connectedProperty in connectedProperties)
                 {
                     // Null or empty names in the list are skipped.
-                    if (string.IsNullOrEmpty(s))
+                    if (string.IsNullOrEmpty(connectedProperty))
                     {
                         continue;
                     }
 
-                    this.RaisePropertyChanged(s);
+                    this.RaisePropertyChanged(connectedProperty);
                 }
             }
 			
