@@ -1,4 +1,4 @@
-// Stand-in for the C-Gate server (no real C-Gate here), written from the calls the program's C-Gate part (003) makes.
+// Stand-in for the C-Gate server (no real C-Gate here), written from the calls the program's C-Gate part (CBus.CGate) makes.
 // It keeps projects and their databases, each network's live units, group levels, programming (PP) sessions and
 // locks, error reports and DALI sessions in memory, and computes every answer from that state. It commands no
 // hardware. Each project is also kept as a file, <projects folder>/<Name>/<Name>.db (Database.cs), where the

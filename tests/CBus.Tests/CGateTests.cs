@@ -10,7 +10,7 @@ using Xunit;
 
 namespace CBus.Tests;
 
-/// <summary>003's command classes and connections against the C-Gate stand-in on a free loopback port.</summary>
+/// <summary>CBus.CGate's command classes and connections against the C-Gate stand-in on a free loopback port.</summary>
 public sealed class CGateTests : IDisposable
 {
     private readonly CGateStandInServer server;

@@ -16,7 +16,7 @@ using Xunit;
 
 namespace CBus.Tests;
 
-/// <summary>The start, projects, networks and group-level jobs through 005's own services (see <see cref="JobTestBase"/>).</summary>
+/// <summary>The start, projects, networks and group-level jobs through CBus.Commission's own services (see <see cref="JobTestBase"/>).</summary>
 public sealed class CommissionTests : JobTestBase
 {
     [Fact]

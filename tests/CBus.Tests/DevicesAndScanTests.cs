@@ -10,7 +10,7 @@ using Xunit;
 namespace CBus.Tests;
 
 /// <summary>
-/// The scan and reconcile and devices jobs through 005's own view models and services (see <see cref="JobTestBase"/>),
+/// The scan and reconcile and devices jobs through CBus.Commission's own view models and services (see <see cref="JobTestBase"/>),
 /// against live units put on the stand-in's network 254.
 /// </summary>
 public sealed class DevicesAndScanTests : JobTestBase

@@ -17,7 +17,7 @@ using Xunit;
 namespace CBus.Tests;
 
 /// <summary>
-/// The program's jobs through 005's own services, joined as MainWindow.RegisterServices joins them, against the
+/// The program's jobs through CBus.Commission's own services, joined as MainWindow.RegisterServices joins them, against the
 /// C-Gate stand-in on a free loopback port (settings reach the connection through SettingsService).
 /// </summary>
 public abstract class JobTestBase : IDisposable

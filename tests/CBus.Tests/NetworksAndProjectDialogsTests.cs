@@ -12,7 +12,7 @@ namespace CBus.Tests;
 
 /// <summary>
 /// The networks job (explorer, new network dialog, network node) and the new and rename project dialogs through
-/// 005's own view models (see <see cref="JobTestBase"/>). Where the program shows a window or a confirmation first,
+/// CBus.Commission's own view models (see <see cref="JobTestBase"/>). Where the program shows a window or a confirmation first,
 /// a test does what the code does once the window closes with OK or Yes.
 /// </summary>
 public sealed class NetworksAndProjectDialogsTests : JobTestBase

@@ -10,7 +10,7 @@ using Xunit;
 namespace CBus.Tests;
 
 /// <summary>
-/// The object lists job through 005's own view model and services (see <see cref="JobTestBase"/>): a NAC's units
+/// The object lists job through CBus.Commission's own view model and services (see <see cref="JobTestBase"/>): a NAC's units
 /// group on network 254, its object list managed as the Properties window's object sync control opens it.
 /// </summary>
 public sealed class ObjectListTests : JobTestBase

@@ -7,7 +7,7 @@ using Xunit;
 namespace CBus.Tests;
 
 /// <summary>
-/// Export and import of a project (issue 19): the stand-in keeps each project as &lt;Name&gt;/&lt;Name&gt;.db in its projects
+/// Export and import of a project: the stand-in keeps each project as &lt;Name&gt;/&lt;Name&gt;.db in its projects
 /// folder, the folder that ProjectViewModel's Export zips and ProjectsViewModel's Import unpacks into.
 /// </summary>
 public sealed class ProjectFilesTests : JobTestBase

@@ -13,7 +13,7 @@ using Xunit;
 namespace CBus.Tests;
 
 /// <summary>
-/// The properties and deploy/extract jobs through 005's PropertyEditorService and DeploymentQueueService, joined as
+/// The properties and deploy/extract jobs through CBus.Commission's PropertyEditorService and DeploymentQueueService, joined as
 /// MainWindow.RegisterServices joins them (see <see cref="JobTestBase"/>), against the stand-in's relay units.
 /// </summary>
 public sealed class PropertiesAndDeploymentTests : JobTestBase

@@ -14,7 +14,7 @@ using Xunit;
 namespace CBus.Tests;
 
 /// <summary>
-/// The start, help, about and support-information, and settings jobs through 005's own view models and services (see
+/// The start, help, about and support-information, and settings jobs through CBus.Commission's own view models and services (see
 /// <see cref="JobTestBase"/>).
 /// </summary>
 public sealed class StartHelpAndSettingsTests : JobTestBase
