@@ -65,8 +65,7 @@ namespace IxneNor.CBus.CGate.CommandApi
                 // Only the name is wrapped in quotes, so a name containing spaces stays one token.
                 // For example, address 5 and name Main Hall give 5 "Main Hall".
                 string formattedName = EscapeName(NetworkName);
-                string result = $"{base.ToString()} DBCREATENET {Address} {formattedName} {Networktype} {InterfaceAddress}\r\n";                
-                return result;
+                return $"{base.ToString()} DBCREATENET {Address} {formattedName} {Networktype} {InterfaceAddress}\r\n";
             }
             finally
             {

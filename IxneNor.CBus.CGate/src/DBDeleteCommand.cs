@@ -46,8 +46,7 @@ namespace IxneNor.CBus.CGate.CommandApi
             {
                 // The address is written as given, without quoting, so a value holding spaces
                 // becomes several tokens on the line.
-                string result = $"{base.ToString()} DBDELETE {this.DBAddress}\r\n";                
-                return result;
+                return $"{base.ToString()} DBDELETE {this.DBAddress}\r\n";
             }
             finally
             {

@@ -55,8 +55,7 @@ namespace IxneNor.CBus.CGate.CommandApi
             {
                 // The address is appended unquoted, so it must already be a single token to be
                 // sent as one field.
-                string result = $"{base.ToString()} DBGET {this.ParameterAddress}\r\n";                
-                return result;
+                return $"{base.ToString()} DBGET {this.ParameterAddress}\r\n";
             }
             finally
             {

@@ -76,8 +76,7 @@ namespace IxneNor.CBus.CGate.CommandApi
                 // Without the tag map the last field is empty, so the separator stays. For
                 // example, attribute A and address X give "DBGETJSON A X " with a trailing space.
                 string param3 = $"DBGETJSON {this.ParameterAttribute} {this.ParameterAddress} {(includeTagmap ? "yes" : "")}";
-                string result = $"{base.ToString()} {param3}\r\n";                
-                return result;
+                return $"{base.ToString()} {param3}\r\n";
             }
             finally
             {

@@ -66,8 +66,7 @@ namespace IxneNor.CBus.CGate.CommandApi
             {
                 // Neither field is quoted, so a Value containing spaces is sent as several
                 // separate tokens after the address.
-                string result = $"{base.ToString()} DBSETSAFE {this.ParameterAddress} {this.Value}\r\n";                
-                return result;
+                return $"{base.ToString()} DBSETSAFE {this.ParameterAddress} {this.Value}\r\n";
             }
             finally
             {

@@ -76,8 +76,7 @@ namespace IxneNor.CBus.CGate.CommandApi
                     }
                 }
 
-                string result = $"{base.ToString()} DO {this.ObjectIdentifier} {methodName} {pars}\r\n";                
-                return result;
+                return $"{base.ToString()} DO {this.ObjectIdentifier} {methodName} {pars}\r\n";
             }
             finally
             {

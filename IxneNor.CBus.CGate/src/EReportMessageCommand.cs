@@ -45,8 +45,7 @@ namespace IxneNor.CBus.CGate.CommandApi
             {
                 // Parameter is appended unquoted after MESSAGE. A null value interpolates as
                 // empty.
-                string result = $"{base.ToString()} EREPORT MESSAGE {Parameter}\r\n";                
-                return result;
+                return $"{base.ToString()} EREPORT MESSAGE {Parameter}\r\n";
             }
             finally
             {

@@ -56,8 +56,7 @@ namespace IxneNor.CBus.CGate.CommandApi
                 // separating space. Object X alone gives "GET X"; with address Y it gives "GET X
                 // Y".
                 string parAddress = string.IsNullOrWhiteSpace(ParameterAddress) ? string.Empty : " " + ParameterAddress;
-                string result = $"{base.ToString()} GET {this.ObjectIdentifier}{parAddress}\r\n";                
-                return result;
+                return $"{base.ToString()} GET {this.ObjectIdentifier}{parAddress}\r\n";
             }
             finally
             {

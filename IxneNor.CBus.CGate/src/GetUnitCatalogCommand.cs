@@ -52,8 +52,7 @@ namespace IxneNor.CBus.CGate.CommandApi
             this.Log.Trace("Entered ToString()");            
             try
             {
-                string result = $"{base.ToString()} PP GET_UNIT_CATALOG\r\n";                
-                return result;
+                return $"{base.ToString()} PP GET_UNIT_CATALOG\r\n";
             }
             finally
             {

@@ -49,8 +49,7 @@ public class IdCommand : CGateCommand
 
     public override string ToString()
     {
-        string result = $"{base.ToString()} ID {UnitAddress} {IdentifyType}\r\n";
-        return result;
+        return $"{base.ToString()} ID {UnitAddress} {IdentifyType}\r\n";
     }
 
 

@@ -43,7 +43,6 @@ public class NetCheckUnitCommand : CGateCommand
 
     public override string ToString()
     {
-        string result = $"{base.ToString()} NET CHECKUNIT {NetworkAddress} {UnitAddresses}\r\n";
-        return result;
+        return $"{base.ToString()} NET CHECKUNIT {NetworkAddress} {UnitAddresses}\r\n";
     }
 }

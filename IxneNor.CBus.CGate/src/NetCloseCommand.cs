@@ -66,8 +66,7 @@ namespace IxneNor.CBus.CGate.CommandApi
             try
             {
                 // For example, network 3 gives "NET CLOSE 3". The int needs no quoting.
-                string result = $"{base.ToString()} NET CLOSE {NetworkAddress}\r\n";                
-                return result;
+                return $"{base.ToString()} NET CLOSE {NetworkAddress}\r\n";
             }
             finally
             {

@@ -67,8 +67,7 @@ namespace IxneNor.CBus.CGate.CommandApi
             try
             {
                 // For example, network 3 gives "NET DELETE 3". The int needs no quoting.
-                string result = $"{base.ToString()} NET DELETE {NetworkAddress}\r\n";                
-                return result;
+                return $"{base.ToString()} NET DELETE {NetworkAddress}\r\n";
             }
             finally
             {

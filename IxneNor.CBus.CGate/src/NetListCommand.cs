@@ -77,8 +77,7 @@ namespace IxneNor.CBus.CGate.CommandApi
                 // A null name set after construction is treated like empty, giving "NET LIST "
                 // with a trailing space before CRLF.
                 string databasePath = this.ProjectName ?? "";
-                string result = $"{base.ToString()} NET LIST {databasePath}\r\n";                
-                return result;
+                return $"{base.ToString()} NET LIST {databasePath}\r\n";
             }
             finally
             {

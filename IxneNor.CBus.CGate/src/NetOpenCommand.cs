@@ -73,8 +73,7 @@ namespace IxneNor.CBus.CGate.CommandApi
             {
                 // For example, project P and network 5 give "NET OPEN //P/5". A null project
                 // yields "///5".
-                string result = $"{base.ToString()} NET OPEN //{ProjectName}/{NetworkAddress}\r\n";                
-                return result;
+                return $"{base.ToString()} NET OPEN //{ProjectName}/{NetworkAddress}\r\n";
             }
             finally
             {

@@ -86,8 +86,7 @@ namespace IxneNor.CBus.CGate.CommandApi
                 // alone gives "NET SYNC 5" followed by two spaces; network 5 with fast and 3
                 // retries gives "NET SYNC 5 fast 3".
                 string retries = this.Retries?.ToString() ?? "";
-                string result = $"{base.ToString()} NET SYNC {NetworkAddress} {parFast} {retries}\r\n";               
-                return result;
+                return $"{base.ToString()} NET SYNC {NetworkAddress} {parFast} {retries}\r\n";
             }
             finally
             {

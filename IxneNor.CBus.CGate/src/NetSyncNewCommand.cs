@@ -81,8 +81,7 @@ namespace IxneNor.CBus.CGate.CommandApi
             this.Log.Trace("Entered ToString()");            
             try
             {
-                string result = $"{base.ToString()} NET SYNCNEW {NetworkAddress} {UnitAddress}\r\n";                
-                return result;
+                return $"{base.ToString()} NET SYNCNEW {NetworkAddress} {UnitAddress}\r\n";
             }
             finally
             {

@@ -81,8 +81,7 @@ namespace IxneNor.CBus.CGate.CommandApi
                 // The line always ends with a space before CRLF. Network 5 gives "NET UNRAVEL 5"
                 // plus two spaces, and with MATCHDB it gives "NET UNRAVEL 5 MATCHDB ".
                 string parMatchDb = this.MatchDb? "MATCHDB":"";
-                string result = $"{base.ToString()} NET UNRAVEL {NetworkAddress} {parMatchDb} \r\n";
-                return result;
+                return $"{base.ToString()} NET UNRAVEL {NetworkAddress} {parMatchDb} \r\n";
             }
             finally
             {

@@ -67,8 +67,7 @@ namespace IxneNor.CBus.CGate.CommandApi
             {
                 // The session name is sent unquoted, so a name containing spaces becomes several
                 // tokens.
-                string result = $"{base.ToString()} PP END {SessionName}\r\n";                
-                return result;
+                return $"{base.ToString()} PP END {SessionName}\r\n";
             }
             finally
             {

@@ -78,8 +78,7 @@ namespace IxneNor.CBus.CGate.CommandApi
             {
                 // For example, session S and parameter P give "PP GET S P". A null field becomes
                 // empty but keeps its separating space.
-                string result = $"{base.ToString()} PP GET {this.SessionName} {this.ParameterName}\r\n";                
-                return result;
+                return $"{base.ToString()} PP GET {this.SessionName} {this.ParameterName}\r\n";
             }
             finally
             {

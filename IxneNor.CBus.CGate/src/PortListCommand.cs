@@ -54,8 +54,7 @@ namespace IxneNor.CBus.CGate.CommandApi
             this.Log.Trace("Entered ToString()");            
             try
             {
-                string result = $"{base.ToString()} PORT LIST\r\n";
-                return result;
+                return $"{base.ToString()} PORT LIST\r\n";
             }
             finally
             {

@@ -95,9 +95,7 @@ namespace IxneNor.CBus.Core.Classes
             var value = ConvertToBitmask64(bitarray);
             // On a little-endian host the byte swap puts addresses 0-7 in the first two hex
             // digits: {0} gives 0100000000000000, {8} gives 0001000000000000.
-            var result = IPAddress.HostToNetworkOrder(value).ToString("X16");
-
-            return result;
+            return IPAddress.HostToNetworkOrder(value).ToString("X16");
         }
     }
 }
