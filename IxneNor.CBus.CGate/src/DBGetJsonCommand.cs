@@ -75,8 +75,8 @@ namespace IxneNor.CBus.CGate.CommandApi
             {
                 // Without the tag map the last field is empty, so the separator stays. For
                 // example, attribute A and address X give "DBGETJSON A X " with a trailing space.
-                string param3 = $"DBGETJSON {this.ParameterAttribute} {this.ParameterAddress} {(includeTagmap ? "yes" : "")}";
-                return $"{base.ToString()} {param3}\r\n";
+                string commandtext = $"DBGETJSON {this.ParameterAttribute} {this.ParameterAddress} {(includeTagmap ? "yes" : "")}";
+                return $"{base.ToString()} {commandtext}\r\n";
             }
             finally
             {

@@ -137,8 +137,8 @@ public static class CGateUtilities
             string receivedmessage = string.Empty;
             int bytesreceived;
 
-            string expected1 = "201 Service ready:";
-            string expected2 = "600 Critical operation. Type CONFIRM to continue.";
+            string expectedgreeting = "201 Service ready:";
+            string expectedconfirmrequest = "600 Critical operation. Type CONFIRM to continue.";
 
             using TcpClient tcpclient = new(host, port);
             NetworkStream ns = tcpclient.GetStream();
@@ -146,7 +146,7 @@ public static class CGateUtilities
             // Read greeting message
             bytesreceived = ns.Read(buffer, 0, buffer.Length);
             receivedmessage = Encoding.ASCII.GetString(buffer, 0, bytesreceived);
-            if (!receivedmessage.Contains(expected1, StringComparison.OrdinalIgnoreCase))
+            if (!receivedmessage.Contains(expectedgreeting, StringComparison.OrdinalIgnoreCase))
             {
                 throw new Exception("C-Gate did not respond in the expected manner");
             }
@@ -157,7 +157,7 @@ public static class CGateUtilities
             // Read and verify the shutdown response
             bytesreceived = ns.Read(buffer, 0, buffer.Length);
             receivedmessage = Encoding.ASCII.GetString(buffer, 0, bytesreceived);
-            if (!receivedmessage.Contains(expected2, StringComparison.OrdinalIgnoreCase))
+            if (!receivedmessage.Contains(expectedconfirmrequest, StringComparison.OrdinalIgnoreCase))
             {
                 throw new Exception("C-Gate did not respond to shutdown command in the expected manner");
             }
