@@ -76,12 +76,12 @@ namespace IxneNor.CBus.Core
         public static bool IsSupportedApplication(int applicationaddress)
         {
             // Supported means 48 to 127 inclusive plus the five single addresses listed.
-            return applicationaddress >= 48 && applicationaddress <= 127 ||
-                   applicationaddress == 202 ||
-                   applicationaddress == 203 ||
-                   applicationaddress == 206 ||
-                   applicationaddress == 228 ||
-                   applicationaddress == 238;
+            return applicationaddress >= CBusConstants.APPLICATION_ADDRESS_LIGHTING_START && applicationaddress <= CBusConstants.APPLICATION_ADDRESS_LIGHTING_END ||
+                   applicationaddress == CBusConstants.APPLICATION_ADDRESS_TRIGGER_CONTROL ||
+                   applicationaddress == CBusConstants.APPLICATION_ADDRESS_ENABLE_CONTROL ||
+                   applicationaddress == CBusConstants.APPLICATION_ADDRESS_ERROR_REPORTING ||
+                   applicationaddress == CBusConstants.APPLICATION_ADDRESS_MEASUREMENT ||
+                   applicationaddress == CBusConstants.APPLICATION_ADDRESS_EMERGENCY_EXIT;
         }
 
         public static string GetDeviceTypeString(int devicetypeid)
@@ -172,9 +172,9 @@ namespace IxneNor.CBus.Core
             // clamped, so counts above capacity give more than 100.
             return applicationAddress switch
             {
-                205 => DataHelper.ConvertToPercentage(24, groupCount),
-                238 => DataHelper.ConvertToPercentage(64, groupCount),
-                _ => DataHelper.ConvertToPercentage(255, groupCount),
+                CBusConstants.APPLICATION_ADDRESS_MULTIROOM_AUDIO => DataHelper.ConvertToPercentage(CBusConstants.MAX_ZONES_AUDIO, groupCount),
+                CBusConstants.APPLICATION_ADDRESS_EMERGENCY_EXIT => DataHelper.ConvertToPercentage(CBusConstants.MAX_TESTGROUPS_EEL, groupCount),
+                _ => DataHelper.ConvertToPercentage(CBusConstants.MAX_GROUPS_PER_APPLICATION, groupCount),
             };
         }
 
@@ -182,10 +182,10 @@ namespace IxneNor.CBus.Core
         {
             return applicationAddress switch
             {
-                202 => Networks.Application_TriggerGroups,
-                205 => Networks.Application_AudioZones,
-                203 => Networks.Application_EnableGroups,
-                238 => Networks.Application_TestGroups,
+                CBusConstants.APPLICATION_ADDRESS_TRIGGER_CONTROL => Networks.Application_TriggerGroups,
+                CBusConstants.APPLICATION_ADDRESS_MULTIROOM_AUDIO => Networks.Application_AudioZones,
+                CBusConstants.APPLICATION_ADDRESS_ENABLE_CONTROL => Networks.Application_EnableGroups,
+                CBusConstants.APPLICATION_ADDRESS_EMERGENCY_EXIT => Networks.Application_TestGroups,
                 _ => Networks.Application_Groups,
             };
         }
@@ -194,8 +194,8 @@ namespace IxneNor.CBus.Core
         {
             return applicationAddress switch
             {
-                202 => Networks.Application_ActionSelectors,
-                203 => Networks.Application_Values,
+                CBusConstants.APPLICATION_ADDRESS_TRIGGER_CONTROL => Networks.Application_ActionSelectors,
+                CBusConstants.APPLICATION_ADDRESS_ENABLE_CONTROL => Networks.Application_Values,
                 _ => Networks.Application_Levels,
             };
         }

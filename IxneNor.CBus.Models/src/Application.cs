@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using DynamicData;
 using DynamicData.Binding;
+using IxneNor.CBus.Core;
 using ReactiveUI;
 
 namespace IxneNor.CBus.Models
@@ -132,7 +133,7 @@ namespace IxneNor.CBus.Models
         {
             groupscache.EditDiff(groups, diffcomparer);
 
-            GroupCount = groupscache.Items.ToList().Count(x => x.Address != 255);
+            GroupCount = groupscache.Items.ToList().Count(x => x.Address != CBusConstants.UNUSED_GROUP_ADDRESS);
         }
 
         /// <summary>
@@ -204,7 +205,7 @@ namespace IxneNor.CBus.Models
         {
             firstlayercache.EditDiff(groups, diffcomparer);
 
-            TopLayerCount = firstlayercache.Items.ToList().Count(x => x.Address != 255);
+            TopLayerCount = firstlayercache.Items.ToList().Count(x => x.Address != CBusConstants.UNUSED_GROUP_ADDRESS);
         }
 
         public void AddAPP_GP(APP_GP group)

@@ -1,4 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
+using IxneNor.CBus.Core;
 using IxneNor.CBus.Language;
 
 namespace IxneNor.CBus.Services.Classes.Extensions
@@ -9,7 +10,7 @@ namespace IxneNor.CBus.Services.Classes.Extensions
         {
                 // Both 255 and -1 give the unused-application name without a lookup. Otherwise a
                 // null service or an unknown application yields null.
-                return (applicationAddress == 255 || applicationAddress == -1) ? PropertyEditor.UnusedApplicationName :
+                return (applicationAddress == CBusConstants.UNUSED_APPLICATION_ADDRESS || applicationAddress == -1) ? PropertyEditor.UnusedApplicationName :
                         networkService?.LookupApplication(networkAddress, applicationAddress)?.Name;
         }
     }

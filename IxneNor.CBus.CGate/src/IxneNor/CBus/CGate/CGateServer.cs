@@ -2,6 +2,7 @@ using System.ComponentModel.DataAnnotations;
 
 using ReactiveUI;
 
+using IxneNor.CBus.Core;
 using IxneNor.CBus.Models;
 
 namespace IxneNor.CBus.CGate;
@@ -60,7 +61,7 @@ public class CGateServer : BaseModel
         UseSsl = usessl;
     }
 
-    [Range(0, 65535)]
+    [Range(0, CBusConstants.MAX_NETWORK_PORT)]
     public int CommandPort
     {
         get => commandport;
@@ -71,7 +72,7 @@ public class CGateServer : BaseModel
         }
     }
 
-    [Range(0, 65535)]
+    [Range(0, CBusConstants.MAX_NETWORK_PORT)]
     public int CommandSslPort
     {
         get => commandsslport;
@@ -82,7 +83,7 @@ public class CGateServer : BaseModel
         }
     }
 
-    [Range(0, 65535)]
+    [Range(0, CBusConstants.MAX_NETWORK_PORT)]
     public int ConfigChangePort
     {
         get => configchangeport;
@@ -93,7 +94,7 @@ public class CGateServer : BaseModel
         }
     }
 
-    [Range(0, 65535)]
+    [Range(0, CBusConstants.MAX_NETWORK_PORT)]
     public int ConfigChangeSslPort
     {
         get => configchangesslport;
@@ -110,7 +111,7 @@ public class CGateServer : BaseModel
         set => this.RaiseAndSetIfChanged(ref connectiontype, value);
     }
 
-    [Range(0, 65535)]
+    [Range(0, CBusConstants.MAX_NETWORK_PORT)]
     public int EventPort
     {
         get => eventport;
@@ -121,7 +122,7 @@ public class CGateServer : BaseModel
         }
     }
 
-    [Range(0, 65535)]
+    [Range(0, CBusConstants.MAX_NETWORK_PORT)]
     public int EventSslPort
     {
         get => eventsslport;
@@ -138,7 +139,7 @@ public class CGateServer : BaseModel
         set => this.RaiseAndSetIfChanged(ref host, value);
     }
 
-    [Range(0, 65535)]
+    [Range(0, CBusConstants.MAX_NETWORK_PORT)]
     public int StatusChangePort
     {
         get => statuschangeport;
@@ -149,7 +150,7 @@ public class CGateServer : BaseModel
         }
     }
 
-    [Range(0, 65535)]
+    [Range(0, CBusConstants.MAX_NETWORK_PORT)]
     public int StatusChangeSslPort
     {
         get => statuschangesslport;
@@ -190,9 +191,9 @@ public class CGateServer : BaseModel
         {
             value = 0;
         }
-        else if (value > 65535)
+        else if (value > CBusConstants.MAX_NETWORK_PORT)
         {
-            value = 65535;
+            value = CBusConstants.MAX_NETWORK_PORT;
         }
     }
 

@@ -5,6 +5,8 @@ using System.Text;
 
 using Microsoft.Win32;
 
+using IxneNor.CBus.Core;
+
 using NLog;
 
 namespace IxneNor.CBus.CGate;
@@ -109,7 +111,7 @@ public static class CGateUtilities
             throw new FormatException("\"" + value + "\" is not a valid port value");
         }
 
-        if ((int)port is < 0 or > 65535)
+        if ((int)port is < 0 or > CBusConstants.MAX_NETWORK_PORT)
         {
             throw new ArgumentOutOfRangeException("value", "" + port + " is outside the valid port range 0..65535");
         }
@@ -124,7 +126,7 @@ public static class CGateUtilities
             throw new ArgumentNullException(nameof(host));
         }
 
-        if ((int)port is < 0 or > 65535)
+        if ((int)port is < 0 or > CBusConstants.MAX_NETWORK_PORT)
         {
             throw new ArgumentOutOfRangeException($"{port} is outside the valid port range 0..65535");
         }
