@@ -89,9 +89,9 @@ namespace IxneNor.CBus.Core
             // The first eight digits must parse and be at most 1048575. "010485764095" fails here
             // and "010485754095" passes.
             string prefix = displayserial.Substring(0, displayserial.Length - 4);
-            if (Int32.TryParse(prefix, out int result))
+            if (Int32.TryParse(prefix, out int shoporderpart))
             {
-                if (result > MAX_SHOPORDER_PART)
+                if (shoporderpart > MAX_SHOPORDER_PART)
                 {
                     return false;
                 }
@@ -102,9 +102,9 @@ namespace IxneNor.CBus.Core
             }
 
             string suffix = displayserial[^4..];
-            if (Int32.TryParse(suffix, out int result2))
+            if (Int32.TryParse(suffix, out int serialpart))
             {
-                if (result2 > MAX_SERIAL_PART)
+                if (serialpart > MAX_SERIAL_PART)
                 {
                     return false;
                 }

@@ -20,10 +20,10 @@ namespace IxneNor.CBus.Models
             }
             else
             {
-                var nap = new CustomPropertiesCoreEqualityComparer();
+                var custompropertiescomparer = new CustomPropertiesCoreEqualityComparer();
                 return x.Address == y.Address
                     && x.Name == y.Name
-                    && nap.Equals(x.CustomProperties, y.CustomProperties);
+                    && custompropertiescomparer.Equals(x.CustomProperties, y.CustomProperties);
             }
         }
 
