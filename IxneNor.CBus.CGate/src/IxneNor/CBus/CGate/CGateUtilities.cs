@@ -5,6 +5,8 @@ using System.Text;
 
 using Microsoft.Win32;
 
+using IxneNor.CBus.Core;
+
 using NLog;
 
 namespace IxneNor.CBus.CGate;
@@ -109,7 +111,7 @@ public static class CGateUtilities
             throw new FormatException("\"" + value + "\" is not a valid port value");
         }
 
-        if ((int)port is < 0 or > 65535)
+        if ((int)port is < 0 or > CBusConstants.MAX_NETWORK_PORT)
         {
             throw new ArgumentOutOfRangeException("value", "" + port + " is outside the valid port range 0..65535");
         }
@@ -124,7 +126,7 @@ public static class CGateUtilities
             throw new ArgumentNullException(nameof(host));
         }
 
-        if ((int)port is < 0 or > 65535)
+        if ((int)port is < 0 or > CBusConstants.MAX_NETWORK_PORT)
         {
             throw new ArgumentOutOfRangeException($"{port} is outside the valid port range 0..65535");
         }
@@ -137,8 +139,8 @@ public static class CGateUtilities
             string receivedmessage = string.Empty;
             int bytesreceived;
 
-            string expected1 = "201 Service ready:";
-            string expected2 = "600 Critical operation. Type CONFIRM to continue.";
+            string expectedgreeting = "201 Service ready:";
+            string expectedconfirmrequest = "600 Critical operation. Type CONFIRM to continue.";
 
             using TcpClient tcpclient = new(host, port);
             NetworkStream ns = tcpclient.GetStream();
@@ -146,7 +148,7 @@ public static class CGateUtilities
             // Read greeting message
             bytesreceived = ns.Read(buffer, 0, buffer.Length);
             receivedmessage = Encoding.ASCII.GetString(buffer, 0, bytesreceived);
-            if (!receivedmessage.Contains(expected1, StringComparison.OrdinalIgnoreCase))
+            if (!receivedmessage.Contains(expectedgreeting, StringComparison.OrdinalIgnoreCase))
             {
                 throw new Exception("C-Gate did not respond in the expected manner");
             }
@@ -157,7 +159,7 @@ public static class CGateUtilities
             // Read and verify the shutdown response
             bytesreceived = ns.Read(buffer, 0, buffer.Length);
             receivedmessage = Encoding.ASCII.GetString(buffer, 0, bytesreceived);
-            if (!receivedmessage.Contains(expected2, StringComparison.OrdinalIgnoreCase))
+            if (!receivedmessage.Contains(expectedconfirmrequest, StringComparison.OrdinalIgnoreCase))
             {
                 throw new Exception("C-Gate did not respond to shutdown command in the expected manner");
             }
