@@ -17,8 +17,7 @@ public static class IObservableExtension
     /// </summary>
     public static IObservable<bool> Or(this IObservable<bool> observable1, IObservable<bool> observable2)
     {
-        var resultSequence = observable1.CombineLatest(observable2, (x, y) => x | y);
-        return resultSequence;
+        return observable1.CombineLatest(observable2, (x, y) => x | y);
     }
 
     /// <summary>
@@ -26,8 +25,7 @@ public static class IObservableExtension
     /// </summary>
     public static IObservable<bool> And(this IObservable<bool> observable1, IObservable<bool> observable2)
     {
-        var resultSequence = observable1.CombineLatest(observable2, (x, y) => x & y);
-        return resultSequence;
+        return observable1.CombineLatest(observable2, (x, y) => x & y);
     }
 
     /// <summary>

@@ -220,7 +220,7 @@ internal class ExtractCBusJob : BaseNetworkJob
             foreach (var (attribute, value) in deviceattributes)
                 await cgateservice.SendPPSetCommandAsync(session.SessionName, attribute, value, CommandPriority.High);
 
-            await cgateservice.SendPPSaveCommandAsync(session.SessionName, dbaddress, (string)null, CommandPriority.High);
+            await cgateservice.SendPPSaveCommandAsync(session.SessionName, dbaddress, null, CommandPriority.High);
         }
         finally
         {

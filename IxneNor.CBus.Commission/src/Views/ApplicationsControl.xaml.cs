@@ -152,8 +152,7 @@ namespace IxneNor.CBus.Commission.Views
         /// </summary>
         private string FormatTitle(int count, string networkname)
         {
-            var result = $"{Networks.ApplicationsWorkspace_Title} ({count}) - {networkname}";
-            return result;
+            return $"{Networks.ApplicationsWorkspace_Title} ({count}) - {networkname}";
         }
 
         /// <summary>

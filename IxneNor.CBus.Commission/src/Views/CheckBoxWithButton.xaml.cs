@@ -69,7 +69,7 @@ public partial class CheckBoxWithButton : BaseReactiveCompositePropertyView<Chec
 			{
 				// The first window parameter picks the dialog. A CBusDevice means a status read,
 				// and anything else means switching the power supply.
-				if (((object[])context.Input.WindowParameters)[0] as CBusDevice is { } cbusDevice)
+				if (context.Input.WindowParameters[0] as CBusDevice is { } cbusDevice)
 				{
 					context.SetOutput(GetUpdateOfStatusInitalizationInPE(cbusDevice));
 				}

@@ -130,14 +130,14 @@ namespace IxneNor.CBus.Commission.Views
                 var window = new AddMultipleDaliDeviceWindow
                 {
                     ViewModel = new AddMultipleDaliDeviceViewModel(
-                        ((object[])interaction.Input.WindowParameters)[0],
-                        ((object[])interaction.Input.WindowParameters)[1],
-                        ((object[])interaction.Input.WindowParameters)[2],
-                        ((object[])interaction.Input.WindowParameters)[3],
-                        ((object[])interaction.Input.WindowParameters)[4],
-                        (int)((object[])interaction.Input.WindowParameters)[5],
-                        (int)((object[])interaction.Input.WindowParameters)[6],
-                        (int)((object[])interaction.Input.WindowParameters)[7]),
+                        interaction.Input.WindowParameters[0],
+                        interaction.Input.WindowParameters[1],
+                        interaction.Input.WindowParameters[2],
+                        interaction.Input.WindowParameters[3],
+                        interaction.Input.WindowParameters[4],
+                        (int)interaction.Input.WindowParameters[5],
+                        (int)interaction.Input.WindowParameters[6],
+                        (int)interaction.Input.WindowParameters[7]),
                     Owner = Window.GetWindow(this)
                 };
 

@@ -134,7 +134,7 @@ public partial class LibraryControl
         {
             // Parameters must be an object array of at least six entries whose sixth is a boxed
             // int, or these casts throw.
-            var parameters = (object[])interaction.Input.WindowParameters;
+            var parameters = interaction.Input.WindowParameters;
             var view = new AddMultipleDeviceWindow
             {
                 ViewModel = new AddMultipleDeviceViewModel(parameters[0],

@@ -300,8 +300,7 @@ namespace IxneNor.CBus.Commission.Views {
 
             // Otherwise the text counts as pre-selected only when it equals the name of the view
             // model's selected group. With no selected group, the comparison is against null.
-            var matchesExistingSelection = dropDownText == ViewModel!.SelectedGroup?.Name;
-            return matchesExistingSelection;
+            return dropDownText == ViewModel!.SelectedGroup?.Name;
         }
 
         private void CheckBoxButton_Checked() {
