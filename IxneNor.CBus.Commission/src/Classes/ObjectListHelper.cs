@@ -4,6 +4,7 @@ using Interfaces;
 using Models;
 using PropertyEditor.Model.Devices;
 using Services;
+using IxneNor.CBus.Core;
 using IxneNor.CBus.Services;
 using System;
 using System.Collections.Concurrent;
@@ -264,7 +265,7 @@ public sealed class ObjectListHelper : BaseService
 
         // For application 238 the channel is stored as DaliLine plus DaliObjectId instead of
         // ChannelAddress.
-        if (objectitem.ApplicationAddress != 238)
+        if (objectitem.ApplicationAddress != CBusConstants.APPLICATION_ADDRESS_EMERGENCY_EXIT)
         {
             await this.cgateservice.SendDBSetCommandAsync($"//{projectname}/!{oid}/ChannelAddress", $"{objectitem.ChannelId}");
         }

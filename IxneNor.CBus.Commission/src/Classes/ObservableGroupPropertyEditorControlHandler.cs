@@ -4,6 +4,7 @@ using CGate.CommandApi;
 using PropertyEditor;
 using PropertyEditor.Model.Devices;
 using Services;
+using IxneNor.CBus.Core;
 using IxneNor.CBus.Services;
 using System;
 using System.Diagnostics.CodeAnalysis;
@@ -38,7 +39,7 @@ internal class ObservableGroupPropertyEditorControlHandler : PropertyErrorHandle
     internal int? ExecuteShowAddDialog(Window parentWindow, int networkAddress, int applicationAddress)
     {
         var application = this.networkService.LookupApplication(networkAddress, applicationAddress);
-        if (applicationAddress == 255 || application == null)
+        if (applicationAddress == CBusConstants.UNUSED_APPLICATION_ADDRESS || application == null)
         {
             _ = this.dialogService.ShowErrorDialogAsync(Language.Error_NoAvailableGroupAddressesCaption, Language.Error_NoApplicationAtGivenIndex);
             return null;
@@ -78,7 +79,7 @@ internal class ObservableGroupPropertyEditorControlHandler : PropertyErrorHandle
         try
         {
             var group = this.networkService.LookupGroup(networkAddress, applicationAddress, groupAddressToEdit);
-            if (groupAddressToEdit == 255 || group is null)
+            if (groupAddressToEdit == CBusConstants.UNUSED_GROUP_ADDRESS || group is null)
             {
                 throw new ArgumentException($"The provided group at path {networkAddress}/{applicationAddress}/{groupAddressToEdit} is not loaded in memory for edit operation");
             }
@@ -111,7 +112,7 @@ internal class ObservableGroupPropertyEditorControlHandler : PropertyErrorHandle
         try
         {
             var applicationWhereGroupIsTobeAdded = this.networkService.LookupApplication(networkAddress, applicationAddress);
-            if (applicationAddress == 255 || applicationWhereGroupIsTobeAdded == null)
+            if (applicationAddress == CBusConstants.UNUSED_APPLICATION_ADDRESS || applicationWhereGroupIsTobeAdded == null)
             {
                 _ = this.dialogService.ShowCustomDialog(CBus.Language.Common.Error, Language.Error_NoAvailableGroupAddressesCaption, Language.Error_NoApplicationAtGivenIndex, buttons: new DialogButton[] { DialogButton.Ok }, defaultbutton: DialogButton.Ok, icon: DialogType.Error);
                 return null;

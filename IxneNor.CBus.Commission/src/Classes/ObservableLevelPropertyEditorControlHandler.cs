@@ -8,6 +8,7 @@ namespace IxneNor.CBus.Commission.Classes
     using CBus.CGate.CommandApi;
     using CBus.Commission.ViewModels;
     using CBus.Commission.Views;
+    using CBus.Core;
     using CBus.Language;
     using CBus.Models;
     using CBus.Services;
@@ -197,7 +198,7 @@ namespace IxneNor.CBus.Commission.Classes
 
         internal bool IsValidGroup( int groupaddress)
         {
-            if(groupaddress == 255)
+            if(groupaddress == CBusConstants.UNUSED_GROUP_ADDRESS)
             {
                 return false;
             }

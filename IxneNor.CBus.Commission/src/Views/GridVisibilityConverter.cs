@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
+using IxneNor.CBus.Core;
 using IxneNor.CBus.Models;
 
 namespace IxneNor.CBus.Commission.Views
@@ -23,11 +24,11 @@ namespace IxneNor.CBus.Commission.Views
             else if (parameter != null && parameter is string && value != null && value is IxneNor.CBus.Models.Application)
             {
                 var app = value as IxneNor.CBus.Models.Application;
-                if ((app.Address == 206 || app.Address == 228) && ((string)parameter).Equals("DeviceGrid"))
+                if ((app.Address == CBusConstants.APPLICATION_ADDRESS_ERROR_REPORTING || app.Address == CBusConstants.APPLICATION_ADDRESS_MEASUREMENT) && ((string)parameter).Equals("DeviceGrid"))
                 {
                     return Visibility.Visible;
                 }
-                else if (app.Address == 238 && ((string)parameter).Equals("EELDeviceGrid"))
+                else if (app.Address == CBusConstants.APPLICATION_ADDRESS_EMERGENCY_EXIT && ((string)parameter).Equals("EELDeviceGrid"))
                 {
                     return Visibility.Visible;
                 }
