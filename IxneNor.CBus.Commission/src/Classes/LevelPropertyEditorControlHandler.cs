@@ -322,20 +322,20 @@ namespace IxneNor.CBus.Commission.Classes
                 var maxMinDifference = maxConduction - minConduction;
                 var fadeStepSizeHertzProduct = fadeStepSizePpAttribute * mainsFrequency * 2;
 
-                var temp = maxMinDifference / fadeStepSizeHertzProduct;
+                var softTurn = maxMinDifference / fadeStepSizeHertzProduct;
 
                 //To negate the 0 value
-                if ((temp % 1) == 0)
+                if ((softTurn % 1) == 0)
                 {
                     // A whole-number quotient, zero included, gets 0.01 added, so 0 becomes 0.01
                     // and 2 becomes 2.01. The check runs before rounding, so 1.999 rounds to 2.00
                     // and is returned without the addition.
-                    return temp + 0.01M;
+                    return softTurn + 0.01M;
                 }
 
                 // decimal.Round uses banker's rounding by default: 0.125 gives 0.12 and 0.135
                 // gives 0.14.
-                return decimal.Round(temp, 2);
+                return decimal.Round(softTurn, 2);
             }
             catch (DivideByZeroException)
             {
@@ -362,15 +362,15 @@ namespace IxneNor.CBus.Commission.Classes
                 var dMaxMinDifference = startUpConduction - minConduction;
                 var dStartUpFadeStepSizePpAttributeHertzProduct = startUpFadeStepSizePpAttribute * mainsFrequency * 2M;
 
-                var temp = dMaxMinDifference / dStartUpFadeStepSizePpAttributeHertzProduct;
+                var kickStart = dMaxMinDifference / dStartUpFadeStepSizePpAttributeHertzProduct;
 
                 //To negate the 0 value
-                if ((temp % 1) == 0)
+                if ((kickStart % 1) == 0)
                 {
-                    return temp + 0.01M;
+                    return kickStart + 0.01M;
                 }
 
-                return decimal.Round(temp, 2);
+                return decimal.Round(kickStart, 2);
             }
             catch (DivideByZeroException)
             {
@@ -390,17 +390,17 @@ namespace IxneNor.CBus.Commission.Classes
             {
                 // Example at 50 Hz: 100 cycles give 1, returned as 1.1; 25 cycles give 0.25, which
                 // banker's rounding turns into 0.2.
-                var temp = startupDurationCycle / (mainFrequency * 2);
+                var kickStartDuration = startupDurationCycle / (mainFrequency * 2);
 
                 //To negate the 0 value
-                if ((temp % 1) == 0)
+                if ((kickStartDuration % 1) == 0)
                 {
                     // The whole-number addition here is 0.1, matching the single decimal place
                     // used below.
-                    return temp + 0.1M;
+                    return kickStartDuration + 0.1M;
                 }
 
-                return decimal.Round(temp, 1);
+                return decimal.Round(kickStartDuration, 1);
             }
             catch (DivideByZeroException)
             {

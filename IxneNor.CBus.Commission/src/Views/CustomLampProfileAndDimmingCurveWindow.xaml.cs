@@ -686,13 +686,13 @@ public partial class CustomLampProfileAndDimmingCurveWindow
                 // "1.50".
                 if (tempList[1].Length >= 2)
                 {
-                    string temp1 = tempList[1].Substring(0, 2);
-                    propertyTextBox.Text = tempList[0] + dot + temp1;
+                    string fraction = tempList[1].Substring(0, 2);
+                    propertyTextBox.Text = tempList[0] + dot + fraction;
                 }
                 else
                 {
-                    string temp1 = tempList[1].PadRight(2, zero);
-                    propertyTextBox.Text = tempList[0] + dot + temp1;
+                    string fraction = tempList[1].PadRight(2, zero);
+                    propertyTextBox.Text = tempList[0] + dot + fraction;
                 }
             }
 
@@ -761,13 +761,13 @@ public partial class CustomLampProfileAndDimmingCurveWindow
             {
                 if (tempList[1].Length >= 1)
                 {
-                    string temp1 = tempList[1].Substring(0, 1);
-                    propertyTextBox.Text = tempList[0] + dot + temp1;
+                    string fraction = tempList[1].Substring(0, 1);
+                    propertyTextBox.Text = tempList[0] + dot + fraction;
                 }
                 else
                 {
-                    string temp1 = tempList[1].PadRight(1, zero);
-                    propertyTextBox.Text = tempList[0] + dot + temp1;
+                    string fraction = tempList[1].PadRight(1, zero);
+                    propertyTextBox.Text = tempList[0] + dot + fraction;
                 }
             }
 
