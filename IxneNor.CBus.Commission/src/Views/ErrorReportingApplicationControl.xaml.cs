@@ -360,9 +360,9 @@ namespace IxneNor.CBus.Commission.Views
         /// </summary>
         private void HandleDeviceChannelsDataGridTab(KeyEventArgs e)
         {
-            bool shiftown = Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift);
+            bool shiftDown = Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift);
             // Shift+Tab is left to the grid's normal backward navigation.
-            if (shiftown)
+            if (shiftDown)
             {
                 return;
             }
