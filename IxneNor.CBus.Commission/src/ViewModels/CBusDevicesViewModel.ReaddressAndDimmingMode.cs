@@ -9,9 +9,9 @@ using IxneNor.CBus.Core;
 
 namespace IxneNor.CBus.Commission.ViewModels
 {
-    // Members moved from CBusDevicesViewModel.12.cs, a piece of another version of this
+    // Members moved from CBusDevicesViewModel.OtherVersion.cs, a piece of another version of this
     // class that is left out of the build (its constructor and commands are bound nowhere). These
-    // three are the ones CBusDevicesViewModel.2.cs binds: ConfirmChannelDimmingMode,
+    // three are the ones CBusDevicesViewModel.Activation.cs binds: ConfirmChannelDimmingMode,
     // ReaddressToMatchNetwork (ExecuteReaddressAsync) and ReaddressToMatchProject
     // (ExecuteViewMatchedUnitsAsync).
     public partial class CBusDevicesViewModel

@@ -177,7 +177,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
         #region UnIdentify
 
-        // Another version of ExecuteStopIdentifyAsync; the one built is in DaliLineViewModel.8.cs.
+        // Another version of ExecuteStopIdentifyAsync; the one built is in DaliLineViewModel.AddressingRemoveAndExtract.cs.
 #if OTHER_VERSION
         public async Task ExecuteStopIdentifyAsync()
         {

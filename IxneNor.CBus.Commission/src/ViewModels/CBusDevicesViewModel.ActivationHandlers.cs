@@ -29,7 +29,7 @@ namespace IxneNor.CBus.Commission.ViewModels
     {
 #if OTHER_VERSION
         // Another version's dialogs, shown through window services this version does not have.
-        // The copies that build are in CBusDevicesViewModel.13.cs.
+        // The copies that build are in CBusDevicesViewModel.ScanAndDialogs.cs.
         private async Task ShowDuplicateDeviceDialogAsync()
         {
             // The main window is enabled before the dialog opens. Nothing in this method disables

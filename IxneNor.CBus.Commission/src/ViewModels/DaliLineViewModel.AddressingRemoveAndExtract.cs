@@ -438,7 +438,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         {
                             Log.Trace("Device(s) to be removed are unreconciled - remove in place");
                             // Another version removed every unreconciled device on the line here; the build removes the
-                            // selected devices through ExecuteDeleteAsync (DaliLineViewModel.12.cs).
+                            // selected devices through ExecuteDeleteAsync (DaliLineViewModel.RefreshDeleteAndReset.cs).
 #if OTHER_VERSION
                             // Captured before the service call, which changes the devices on the
                             // line.
@@ -531,7 +531,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             await ExecuteExtractSpecifiedDevicesAsync(CheckableNetworkDevices.SelectedItems, true);
         }
 
-        // Another version of ExecuteExtractSpecifiedDevicesAsync; the one built is in DaliLineViewModel.11.cs.
+        // Another version of ExecuteExtractSpecifiedDevicesAsync; the one built is in DaliLineViewModel.ExtractFiftyFiftyAndIdentify.cs.
 #if OTHER_VERSION
         /// <summary>
         /// Extracts the given devices to the project in list order. For single-channel devices

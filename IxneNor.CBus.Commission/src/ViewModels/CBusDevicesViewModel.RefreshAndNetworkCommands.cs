@@ -299,7 +299,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 #if OTHER_VERSION
                 // Another version's fetch, through services this version does not have (device
                 // statuses, network version tags). The copy that builds is the #else branch below,
-                // which loads through LoadProjectDevicesAsync (CBusDevicesViewModel.11.cs).
+                // which loads through LoadProjectDevicesAsync (CBusDevicesViewModel.ActivationHandlers.cs).
                 var deviceStatuses = await deviceservice.GetDeviceStatuses(networkaddress);
 
                 bool isSuccessful = false;
@@ -395,8 +395,8 @@ namespace IxneNor.CBus.Commission.ViewModels
         }
 #if OTHER_VERSION
         // Another version's migration: it needs IDeviceService.GetApplicationSettingsDevices,
-        // which no part holds. The activation in CBusDevicesViewModel.2.cs calls this version's
-        // ProcessNewunit (CBusDevicesViewModel.13.cs) instead.
+        // which no part holds. The activation in CBusDevicesViewModel.Activation.cs calls this version's
+        // ProcessNewunit (CBusDevicesViewModel.ScanAndDialogs.cs) instead.
         public async Task MigrateExistingDeviceNameIfRequired(int networkaddress)
         {
             try
@@ -463,7 +463,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         }
 #if OTHER_VERSION
         // Another version's scan, through services this version does not have (priority state,
-        // the IP layer's driver type). The copy that builds is in CBusDevicesViewModel.13.cs.
+        // the IP layer's driver type). The copy that builds is in CBusDevicesViewModel.ScanAndDialogs.cs.
         private async Task ExecuteScanAsync(CancellationToken ct)
         {
 

@@ -129,7 +129,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         /// </summary>
         public ReactiveCommand<Unit, Unit> NetworkProperties { get; private set; }
 
-        // Other versions of ExecuteRefreshAsync and ExecuteRefreshDaliLiveNetworkOnlyAsync; the ones built are in DaliLineViewModel.12.cs.
+        // Other versions of ExecuteRefreshAsync and ExecuteRefreshDaliLiveNetworkOnlyAsync; the ones built are in DaliLineViewModel.RefreshDeleteAndReset.cs.
 #if OTHER_VERSION
         /// <summary>
         /// Execute refresh data from <see cref="LiveDaliNetwork"/>.
@@ -388,8 +388,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Trace("Exited (ExecuteDeploySelectedDevicesAsync)");
         }
 
-        // Other versions of ExecuteIdentifyAsync and ExecuteStopIdentifyAsync; the ones built are in DaliLineViewModel.11.cs and
-        // DaliLineViewModel.8.cs.
+        // Other versions of ExecuteIdentifyAsync and ExecuteStopIdentifyAsync; the ones built are in DaliLineViewModel.ExtractFiftyFiftyAndIdentify.cs and
+        // DaliLineViewModel.AddressingRemoveAndExtract.cs.
 #if OTHER_VERSION
         /// <summary>
         /// Requests blinking device symbols in C-Bus Toolkit.
@@ -483,7 +483,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         }
 
         // Other versions of ExecuteReconcileAsync and ExecuteUnReconcileAsync; the ones built are in
-        // DaliLineViewModel.CommandBindings.cs and DaliLineViewModel.12.cs.
+        // DaliLineViewModel.CommandBindings.cs and DaliLineViewModel.RefreshDeleteAndReset.cs.
 #if OTHER_VERSION
         /// <summary>
         /// Requests reconcile project device with network device in C-Bus Toolkit.
@@ -615,7 +615,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             }
         }
 
-        // Another version of ExecuteFiftyFiftyTransactionAsync; the one built is in DaliLineViewModel.11.cs.
+        // Another version of ExecuteFiftyFiftyTransactionAsync; the one built is in DaliLineViewModel.ExtractFiftyFiftyAndIdentify.cs.
 #if OTHER_VERSION
         /// <summary>
         /// Requests trigger fifty fifty transaction in C-Bus Toolkit.
@@ -903,7 +903,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Trace("Exited (ExecuteRefreshStatusInfoScanAsync)");
         }
 
-        // Another version of ExecuteFullScanAsync; the one built is in DaliLineViewModel.8.cs.
+        // Another version of ExecuteFullScanAsync; the one built is in DaliLineViewModel.AddressingRemoveAndExtract.cs.
 #if OTHER_VERSION
         /// <summary>
         /// Requests full scan network in C-Bus Toolkit.
@@ -941,7 +941,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Trace("Exited (ExecuteQuickRefreshAsync)");
         }
 
-        // Another version of ExecuteResetAllAsync; the one built is in DaliLineViewModel.12.cs.
+        // Another version of ExecuteResetAllAsync; the one built is in DaliLineViewModel.RefreshDeleteAndReset.cs.
 #if OTHER_VERSION
         /// <summary>
         /// Reset all devices available on the DALI Line

@@ -527,7 +527,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         }
 
 #if OTHER_VERSION
-        // Repeats of the copies that build, in CBusDevicesViewModel.FromPiece12.cs.
+        // Repeats of the copies that build, in CBusDevicesViewModel.ReaddressAndDimmingMode.cs.
         private async Task ExecuteReaddressAsync()
         {
             try

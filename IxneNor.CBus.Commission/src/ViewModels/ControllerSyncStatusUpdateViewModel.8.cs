@@ -1,5 +1,0 @@
-namespace IxneNor.CBus.Commission.ViewModels;
-
-public partial class ControllerSyncStatusUpdateViewModel : ValidatableViewModel
-{
-}
