@@ -1054,7 +1054,7 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 		// loop finishes, and the select-all state is recomputed afterwards.
 		await Task.Run(delegate
 		{
-			foreach (ObjectListItemModel objectListItem in (IEnumerable<ObjectListItemModel>)ObjectListItems)
+			foreach (ObjectListItemModel objectListItem in ObjectListItems)
 			{
 				objectListItem.UpdateIsChecked(state);
 			}
@@ -1068,7 +1068,7 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 		IsGroupGridBusy = true;
 		await Task.Run(delegate
 		{
-			foreach (GridItemModel group in (IEnumerable<GridItemModel>)GroupLists)
+			foreach (GridItemModel group in GroupLists)
 			{
 				group.UpdateIsChecked(value);
 			}
@@ -1082,7 +1082,7 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 		IsDeviceGridBusy = true;
 		await Task.Run(delegate
 		{
-			foreach (ObjectListDeviceChannelModel device in (IEnumerable<ObjectListDeviceChannelModel>)DeviceLists)
+			foreach (ObjectListDeviceChannelModel device in DeviceLists)
 			{
 				device.UpdateIsChecked(value);
 			}
@@ -1096,7 +1096,7 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 		IsEELDeviceGridBusy = true;
 		await Task.Run(delegate
 		{
-			foreach (ObjectListDeviceChannelSubChannelModel device in (IEnumerable<ObjectListDeviceChannelSubChannelModel>)EELDeviceLists)
+			foreach (ObjectListDeviceChannelSubChannelModel device in EELDeviceLists)
 			{
 				device.UpdateIsChecked(value);
 			}
@@ -1109,12 +1109,12 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 	{
 		if (ObjectListItems != null && ObjectListItems.Any((ObjectListItemModel x) => x.IsChecked))
 		{
-			ObjectListItemModel[] array = ObjectListItems.Where((ObjectListItemModel x) => x.IsChecked).ToArray();
+			ObjectListItemModel[] checkeditems = ObjectListItems.Where((ObjectListItemModel x) => x.IsChecked).ToArray();
 			// Only entries that already have an OID are queued for deletion on the gateway.
 			// Entries assigned in this session were never written, so they are only dropped from
 			// the cache.
-			deletedobjects.AddRange(array.Where((ObjectListItemModel x) => !string.IsNullOrEmpty(x.OID)));
-			objectlistitemsourcecache.Remove((IEnumerable<ObjectListItemModel>)array);
+			deletedobjects.AddRange(checkeditems.Where((ObjectListItemModel x) => !string.IsNullOrEmpty(x.OID)));
+			objectlistitemsourcecache.Remove((IEnumerable<ObjectListItemModel>)checkeditems);
 			IsModified = true;
 		}
 		return Task.CompletedTask;
@@ -1224,9 +1224,9 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 			}
 			// An entry without an OID has never been written, so only those are added. Entries
 			// loaded from the object list keep their OID and are not sent again.
-			foreach (ObjectListItemModel item2 in ObjectListItems.Where((ObjectListItemModel x) => string.IsNullOrEmpty(x.OID)))
+			foreach (ObjectListItemModel newitem in ObjectListItems.Where((ObjectListItemModel x) => string.IsNullOrEmpty(x.OID)))
 			{
-				await ObjectListHelper.Instance.AddOrUpdateObjectList(nacobjectlistoid, item2);
+				await ObjectListHelper.Instance.AddOrUpdateObjectList(nacobjectlistoid, newitem);
 				saverequired = true;
 			}
 			// The project is saved only when at least one delete or add was sent. Saving with no
@@ -1372,9 +1372,9 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 			// For example, a previous row that has gone and a click on row 3 check rows 0 to 3.
 			int i = ObjectListItems.IndexOf(selectedobjectitem);
 			int j = ObjectListItems.IndexOf(value);
-			int num = Math.Min(i, j);
-			int num2 = Math.Max(i, j);
-			if (num >= ObjectListItems.Count || num2 >= ObjectListItems.Count)
+			int rangestart = Math.Min(i, j);
+			int rangeend = Math.Max(i, j);
+			if (rangestart >= ObjectListItems.Count || rangeend >= ObjectListItems.Count)
 			{
 				return;
 			}
@@ -1382,7 +1382,7 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 			// replaces the whole check state.
 			for (int k = 0; k < ObjectListItems.Count; k++)
 			{
-				if (k >= num && k <= num2)
+				if (k >= rangestart && k <= rangeend)
 				{
 					ObjectListItems[k].UpdateIsChecked(true);
 					continue;
@@ -1394,7 +1394,7 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 		else if (ObjectListItems.Count((ObjectListItemModel x) => x.IsChecked) > 0)
 		{
 			IsBusy = true;
-			foreach (ObjectListItemModel objectListItem in (IEnumerable<ObjectListItemModel>)ObjectListItems)
+			foreach (ObjectListItemModel objectListItem in ObjectListItems)
 			{
 				objectListItem.UpdateIsChecked(false);
 			}
@@ -1423,13 +1423,13 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 				// selection are checked, and all others are unchecked.
 				int j = GroupLists.IndexOf(selectedgroup);
 				int k = GroupLists.IndexOf(value);
-				int num = Math.Min(j, k);
-				int num2 = Math.Max(j, k);
-				if (num < GroupLists.Count && num2 < GroupLists.Count)
+				int rangestart = Math.Min(j, k);
+				int rangeend = Math.Max(j, k);
+				if (rangestart < GroupLists.Count && rangeend < GroupLists.Count)
 				{
 					for (int l = 0; l < GroupLists.Count; l++)
 					{
-						if (l >= num && l <= num2)
+						if (l >= rangestart && l <= rangeend)
 						{
 							GroupLists[l].UpdateIsChecked(true);
 							continue;
@@ -1465,13 +1465,13 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 				// Same range rule as the group grid.
 				int j = DeviceLists.IndexOf(selecteddevice);
 				int k = DeviceLists.IndexOf(value);
-				int num = Math.Min(j, k);
-				int num2 = Math.Max(j, k);
-				if (num < DeviceLists.Count && num2 < DeviceLists.Count)
+				int rangestart = Math.Min(j, k);
+				int rangeend = Math.Max(j, k);
+				if (rangestart < DeviceLists.Count && rangeend < DeviceLists.Count)
 				{
 					for (int l = 0; l < DeviceLists.Count; l++)
 					{
-						if (l >= num && l <= num2)
+						if (l >= rangestart && l <= rangeend)
 						{
 							DeviceLists[l].UpdateIsChecked(true);
 							continue;
@@ -1507,13 +1507,13 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 				// Same range rule as the group grid.
 				int j = EELDeviceLists.IndexOf(selectedeeldevice);
 				int k = EELDeviceLists.IndexOf(value);
-				int num = Math.Min(j, k);
-				int num2 = Math.Max(j, k);
-				if (num < EELDeviceLists.Count && num2 < EELDeviceLists.Count)
+				int rangestart = Math.Min(j, k);
+				int rangeend = Math.Max(j, k);
+				if (rangestart < EELDeviceLists.Count && rangeend < EELDeviceLists.Count)
 				{
 					for (int l = 0; l < EELDeviceLists.Count; l++)
 					{
-						if (l >= num && l <= num2)
+						if (l >= rangestart && l <= rangeend)
 						{
 							EELDeviceLists[l].UpdateIsChecked(true);
 							continue;

@@ -239,10 +239,10 @@ namespace IxneNor.CBus.Commission.ViewModels
                                 // leaves the disk untouched.
                                 this.ImportedProjectName = Path.GetFileNameWithoutExtension(databasefile);
                                 var args = new SecondaryWindowArgs(SecondaryWindow.ProjectNameConflict, ImportedProjectName, this.dialogservice, this.schedulerservice);
-                                string? result1 = await Interactions.DisplaySecondaryWindow.Handle(args) as string;
-                                if (!string.IsNullOrEmpty(result1))
+                                string? chosenprojectname = await Interactions.DisplaySecondaryWindow.Handle(args) as string;
+                                if (!string.IsNullOrEmpty(chosenprojectname))
                                 {
-                                    if (result1.Equals(ImportedProjectName))
+                                    if (chosenprojectname.Equals(ImportedProjectName))
                                     {
                                     
                                         System.IO.Directory.Delete(targetpath, true);
@@ -269,7 +269,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                                                 break;
                                             }
                                         }
-                                        var newdatabasename = result1 + ".db";
+                                        var newdatabasename = chosenprojectname + ".db";
                                         newloc += "\\" + Path.GetFileNameWithoutExtension(newdatabasename);
 
                                         // An existing folder with the new name is deleted without
@@ -459,8 +459,8 @@ namespace IxneNor.CBus.Commission.ViewModels
                     }
                 }
                 var args = new SecondaryWindowArgs(SecondaryWindow.NewProject);
-                var result1 = await Interactions.DisplaySecondaryWindow.Handle(args);
-                var newproject = result1 as string;
+                var windowresult = await Interactions.DisplaySecondaryWindow.Handle(args);
+                var newproject = windowresult as string;
                 Log.Debug("newproject = " + newproject);
                 // An empty or whitespace name from the dialog means the user cancelled.
                 if(!string.IsNullOrWhiteSpace(newproject))
