@@ -209,8 +209,7 @@ namespace IxneNor.CBus.Commission.ViewModels
       if (!DeviceConstants.UnitsWithLatestVersions.ContainsKey(UnitType)) { return false; }
 
       var latestversion = DeviceConstants.UnitsWithLatestVersions[UnitType];
-      var result = DataHelper.VersionComparison(Firmware, latestversion) > 0;
-      return result;
+      return DataHelper.VersionComparison(Firmware, latestversion) > 0;
     }
     /// <summary>
     /// Does the application look up

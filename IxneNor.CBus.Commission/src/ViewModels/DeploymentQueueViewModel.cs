@@ -68,8 +68,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             // view deactivates. It is rebuilt on the next activation.
             this.WhenActivated(dispose => ViewModelActivated(dispose));
 
-            var istabactive = this.WhenAnyValue(x => x.SelectedTabIndex).Select(s => s == 0);
-            var istabcompleted = this.WhenAnyValue(x => x.SelectedTabIndex).Select(s => s == 1);
+            var istabactive = this.WhenAnyValue(x => x.SelectedTabIndex).Select(s => s == TabActive);
+            var istabcompleted = this.WhenAnyValue(x => x.SelectedTabIndex).Select(s => s == TabCompleted);
 
             // Commands for Queue Ribbon
             var cancreatecommandcanexecute = Observable.Return(false);

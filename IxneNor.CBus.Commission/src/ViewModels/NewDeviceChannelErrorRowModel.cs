@@ -379,11 +379,10 @@ public class NewDeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel
 			ValidationResult validationResult = ((IValidator<NewDeviceChannelErrorRowModel>)validator).Validate(this, (ValidationStrategy<NewDeviceChannelErrorRowModel> strategy) => strategy.IncludeProperties(propertyname));
 			PropertyValidationState validationState = GetValidationState(propertyname);
 			validationState.IsValid = validationResult.IsValid;
-			PropertyValidationState obj = validationState;
 			IList<ValidationFailure> errors = validationResult.Errors;
-			IEnumerable<string> enumerable = errors?.Select((ValidationFailure f) => f.ErrorMessage);
+			IEnumerable<string> errormessages = errors?.Select((ValidationFailure f) => f.ErrorMessage);
 			// Null errors are replaced by the shared empty list, so bindings never see null.
-			obj.Errors = enumerable ?? PropertyValidationState.Empty;
+			validationState.Errors = errormessages ?? PropertyValidationState.Empty;
 		}
 	}
 

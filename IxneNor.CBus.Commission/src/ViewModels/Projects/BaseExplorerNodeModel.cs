@@ -144,8 +144,7 @@ namespace IxneNor.CBus.Commission.ViewModels.Projects
                 // A node with a blank Name always passes, so unnamed nodes are never hidden by a
                 // text filter.
                 Predicate<BaseExplorerNodeModel> filterFunction = explorernode => string.IsNullOrWhiteSpace(filter) || string.IsNullOrWhiteSpace(explorernode?.Name) || explorernode.Name.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0;
-                bool result = Filter(filterFunction);
-                return result;
+                return Filter(filterFunction);
             }
         }
 
