@@ -8,12 +8,12 @@ using NLog;
 namespace IxneNor.CBus.Commission.Views
 {
     /// <summary>
-    /// Interaction logic for DALIDevicesNodeControl.xaml
+    /// Interaction logic for DaliDevicesNodeControl.xaml
     /// </summary>
     public partial class DaliDevicesNodeControl : BaseReactiveView<DaliDevicesViewModel>
     {
         /// <summary>
-        /// DALIDevicesNodeControl constructor
+        /// DaliDevicesNodeControl constructor
         /// </summary>
         public DaliDevicesNodeControl()
         {

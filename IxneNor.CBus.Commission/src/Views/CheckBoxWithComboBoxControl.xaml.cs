@@ -6,7 +6,7 @@ using Resources = IxneNor.CBus.Language;
 namespace IxneNor.CBus.Commission.Views
 {
     /// <summary>
-    /// Interaction logic for CheckBoxWithComboboxControl.xaml
+    /// Interaction logic for CheckBoxWithComboBoxControl.xaml
     /// </summary>
        
     [ReactiveUiViewPropertyEditor(typeof(CheckBoxWithComboboxVM))]
