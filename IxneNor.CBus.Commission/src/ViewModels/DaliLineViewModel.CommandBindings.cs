@@ -185,8 +185,8 @@ public partial class DaliLineViewModel
             // Any other exception shows an empty detail.
             var casemessage = ex switch
             {
-                ReconcileException ex2 => ex2.Message,
-                CommandException ex2 => ex2.ServerMessage,
+                ReconcileException reconcileException => reconcileException.Message,
+                CommandException commandException => commandException.ServerMessage,
                 _ => ""
             };
         
