@@ -197,7 +197,7 @@ namespace IxneNor.CBus.Core
 
             var avaialble = addresses.Except(excludedAddresses);
 
-            return avaialble.Any() ? avaialble.First() : (int?)null;
+            return avaialble.Any() ? avaialble.First() : null;
         }
 
         public const int INBUILT_POWERSUPPLY_DEFAULT = 0;

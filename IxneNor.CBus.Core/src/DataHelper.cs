@@ -332,7 +332,7 @@ namespace IxneNor.CBus.Core
         {
             // A maxcount of 0 gives Infinity or NaN instead of throwing. For example, 12 of 24
             // gives 50.
-            return ((float)groupcount / Convert.ToSingle(maxcount)) * 100;
+            return (groupcount / Convert.ToSingle(maxcount)) * 100;
         }
 
 
@@ -416,7 +416,7 @@ namespace IxneNor.CBus.Core
         public static int? StringToNullableInt(string value)
         {
             // Null or non-integer text gives null.
-            return int.TryParse(value, out int finalvalue) ? finalvalue : (int?)null;
+            return int.TryParse(value, out int finalvalue) ? finalvalue : null;
         }
 
         public static string NullableIntToString(int? value)
@@ -447,7 +447,7 @@ namespace IxneNor.CBus.Core
 
         public static decimal? StringToNullableDecimal(string value)
         {
-            return decimal.TryParse(value, out decimal decimalValue) ? decimalValue : (decimal?)null;
+            return decimal.TryParse(value, out decimal decimalValue) ? decimalValue : null;
         }
 
         public static double ConvertToColorPickerHue(int sextant, int angle)

@@ -14,7 +14,7 @@ namespace IxneNor.CBus.Core
         /// Null when there is no range, otherwise true only when start and end are equal, e.g.
         /// 5..5. Index.Value is read as given, without checking whether it counts from the end.
         /// </summary>
-        public bool? IsSingleAddress => AddressRange is null ? (bool?)null : AddressRange.Value.End.Value - AddressRange.Value.Start.Value == 0;
+        public bool? IsSingleAddress => AddressRange is null ? null : AddressRange.Value.End.Value - AddressRange.Value.Start.Value == 0;
 
         /// <summary>
         /// Kept out of JSON, so the codes are not written when this type is serialized.

@@ -268,7 +268,7 @@ namespace IxneNor.CBus.Models
             {
                 // The average stage value is scaled by 0.95 on top of the starting 5. For example,
                 // if the stages average 50, the result is 5 + 50 × 0.95 = 52.5.
-                return 5 + (float)LiveDevices.Items.Sum(x => (int)x.ScanStage) / (float)liveDeviceCount * 0.95;
+                return 5 + LiveDevices.Items.Sum(x => (int)x.ScanStage) / (float)liveDeviceCount * 0.95;
             }
             // The result is also 100 when there are no devices and NetSync is neither None nor
             // Started.

@@ -139,7 +139,7 @@ public sealed class DevicesAndScanTests : JobTestBase
         AddMultipleDeviceViewModel many = null!;
         using var handler = Interactions.DisplaySecondaryWindow.RegisterHandler(async interaction =>
         {
-            var p = (object[])interaction.Input.WindowParameters;
+            var p = interaction.Input.WindowParameters;
             many = new AddMultipleDeviceViewModel(p[0], p[1], p[2], p[3], p[4], (int)p[5]);
             typeof(AddMultipleDeviceViewModel).GetProperty(nameof(many.QuantityToAdd))!.SetValue(many, "3");
             await WaitUntil(() => many.AddMultipleCatalogDeviceModels.Count == 3 && many.IsEnabledQuantityToAdd);

@@ -193,7 +193,7 @@ public class AirConditioningLogProcessor : IApplicationLogProcessor
     /// </summary>
     private decimal LevelChangedInfoForZoneTemprature(string level)
     {
-        return decimal.Round(decimal.Parse(level) / (decimal)256, 1);
+        return decimal.Round(decimal.Parse(level) / 256, 1);
     }
 
     /// <summary>
@@ -202,7 +202,7 @@ public class AirConditioningLogProcessor : IApplicationLogProcessor
     /// </summary>
     private decimal LevelChangedInfoForZoneHumidity(string level)
     {
-        return decimal.Round(decimal.Parse(level) / (decimal)100, 1);
+        return decimal.Round(decimal.Parse(level) / 100, 1);
     }
 
     /// <summary>
@@ -495,7 +495,7 @@ public class AirConditioningLogProcessor : IApplicationLogProcessor
     private string TemreatureInfo(string temperature, string rawFlag)
     {
         var tempInfo = decimal.Parse(temperature);
-        return rawFlag == "0" ? decimal.Round(tempInfo / (decimal)256, 1) + "°C" : decimal.Round(tempInfo / 100, 1) + "%";
+        return rawFlag == "0" ? decimal.Round(tempInfo / 256, 1) + "°C" : decimal.Round(tempInfo / 100, 1) + "%";
     }
 
     private string HumidityInfo(string percent, string rawFlag)

@@ -425,7 +425,7 @@ namespace IxneNor.CBus.Commission.Classes
                 // so a minimum above the maximum gives a negative step. The 0.01 added there makes
                 // the round trip inexact: difference 100 and soft turn 1.01 at 50 Hz give 100 /
                 // 101 ≈ 0.990, not 1.
-                return (decimal)(maxBrightness - minBrightness) / (softTurn * (decimal)mainsFrequency * 2);
+                return (maxBrightness - minBrightness) / (softTurn * mainsFrequency * 2);
             }
             catch (DivideByZeroException)
             {
@@ -448,7 +448,7 @@ namespace IxneNor.CBus.Commission.Classes
             {
                 // Inverse of the kick-start formula, with the same int difference and the same
                 // inexact round trip.
-                return (decimal)(kickStartBrightness - minBrightness) / (kickStart * (decimal)mainsFrequency * 2);
+                return (kickStartBrightness - minBrightness) / (kickStart * mainsFrequency * 2);
             }
             catch (DivideByZeroException)
             {

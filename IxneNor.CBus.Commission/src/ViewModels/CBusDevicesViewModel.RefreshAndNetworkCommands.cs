@@ -157,7 +157,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                             // removed here.
                             var results = lst.Where(x => x.Serial == ad.SerialNumber);
                             if (results.Any() && ad.Address != null)
-                                results.First().Address = (int)ad.Address;
+                                results.First().Address = ad.Address;
                             //For checking APP or PUN is changed
                             var deviceName = ad.DeviceName;
                             if (!lst.Any(c => c.Name == deviceName))

@@ -26,8 +26,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             // Address is nullable on this row model (the search filter tests HasValue).
             // Nullable<T> does not itself implement IComparable, so the key has to be cast. A row
             // without an address then gives a null key to the comparer.
-            this.ProjectAddressAscending = new SortContainer<CBusDeviceRowModel>(this.ProjectDevicesSortParameters, Language.Networks.Sort_AddressAscending, SortExpressionComparer<CBusDeviceRowModel>.Ascending(m => (IComparable)m.Address));
-            this.ProjectAddressDescending = new SortContainer<CBusDeviceRowModel>(this.ProjectDevicesSortParameters, Language.Networks.Sort_AddressDescending, SortExpressionComparer<CBusDeviceRowModel>.Descending(m => (IComparable)m.Address));
+            this.ProjectAddressAscending = new SortContainer<CBusDeviceRowModel>(this.ProjectDevicesSortParameters, Language.Networks.Sort_AddressAscending, SortExpressionComparer<CBusDeviceRowModel>.Ascending(m => m.Address));
+            this.ProjectAddressDescending = new SortContainer<CBusDeviceRowModel>(this.ProjectDevicesSortParameters, Language.Networks.Sort_AddressDescending, SortExpressionComparer<CBusDeviceRowModel>.Descending(m => m.Address));
             // From here on the keys are passed to the comparer without a cast, because their types
             // convert to IComparable directly.
             this.ProjectTagNameAscending = new SortContainer<CBusDeviceRowModel>(this.ProjectDevicesSortParameters, Language.Networks.Sort_Device_TagNameAscending, SortExpressionComparer<CBusDeviceRowModel>.Ascending(m => m.Name));
@@ -121,8 +121,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             this.NetworkApplication4Descending = new SortContainer<CBusNetworkDeviceRowModel>(this.NetworkDevicesSortParameters, Language.Networks.Sort_Device_Application4Descending, SortExpressionComparer<CBusNetworkDeviceRowModel>.Descending(m => m.Application4));
             this.NetworkVoltageAscending = new SortContainer<CBusNetworkDeviceRowModel>(this.NetworkDevicesSortParameters, Language.Networks.Sort_Device_VoltageAscending, SortExpressionComparer<CBusNetworkDeviceRowModel>.Ascending(m => m.Voltage));
             this.NetworkVoltageDescending = new SortContainer<CBusNetworkDeviceRowModel>(this.NetworkDevicesSortParameters, Language.Networks.Sort_Device_VoltageDescending, SortExpressionComparer<CBusNetworkDeviceRowModel>.Descending(m => m.Voltage));
-            this.StatusAscending = new SortContainer<CBusNetworkDeviceRowModel>(this.NetworkDevicesSortParameters, Language.Networks.Sort_StatusAscending, SortExpressionComparer<CBusNetworkDeviceRowModel>.Descending(m => (IComparable)m.DeviceStatus));
-            this.StatusDescending = new SortContainer<CBusNetworkDeviceRowModel>(this.NetworkDevicesSortParameters, Language.Networks.Sort_Status_Descending, SortExpressionComparer<CBusNetworkDeviceRowModel>.Ascending(m => (IComparable)m.DeviceStatus));
+            this.StatusAscending = new SortContainer<CBusNetworkDeviceRowModel>(this.NetworkDevicesSortParameters, Language.Networks.Sort_StatusAscending, SortExpressionComparer<CBusNetworkDeviceRowModel>.Descending(m => m.DeviceStatus));
+            this.StatusDescending = new SortContainer<CBusNetworkDeviceRowModel>(this.NetworkDevicesSortParameters, Language.Networks.Sort_Status_Descending, SortExpressionComparer<CBusNetworkDeviceRowModel>.Ascending(m => m.DeviceStatus));
 
             // The order of these Add calls is the order of the options in
             // NetworkDevicesSortParameters. Keep each ascending/descending pair adjacent.

@@ -1083,8 +1083,8 @@ namespace IxneNor.CBus.Commission.ViewModels
                 // steps is 1000, so the minimum is 9000 / 100000 = 0.09. The maximum is 9000 / 100
                 // = 90, capped to 2.00. With Min 1000 and Max 1100, steps equals the difference,
                 // giving 0.01 - 1.00.
-                decimal FormulaOne = Math.Round(((decimal)DifferenceBetweenMinMaxBrigtness / (decimal)(PercentSteps * MainsFrequency * 2)), 2);
-                decimal FormulaTwo = Math.Round(((decimal)DifferenceBetweenMinMaxBrigtness / (decimal)(MainsFrequency * 2)), 2);
+                decimal FormulaOne = Math.Round((DifferenceBetweenMinMaxBrigtness / (decimal)(PercentSteps * MainsFrequency * 2)), 2);
+                decimal FormulaTwo = Math.Round((DifferenceBetweenMinMaxBrigtness / (decimal)(MainsFrequency * 2)), 2);
                 if (FormulaOne < .01M) 
                     FormulaOne = .01M;
                 decimal DynamicMaxRange = FormulaTwo < 2.00M ? FormulaTwo : 2.00M;
@@ -1132,9 +1132,9 @@ namespace IxneNor.CBus.Commission.ViewModels
                     // The difference is 2500 and steps is 1000, so 2500 / 100000 = 0.025, which
                     // decimal Math.Round (ties to even) makes 0.02. DynamicRange is 25, so turn-on
                     // is 0.02 - 4.00 and recovery is 0.1 - 25.0.
-                    decimal FormulaOne = Math.Round((decimal)KickstartDifferenceBetweenMinMaxBrigtness / (decimal)(PercentSteps * MainsFrequency * 2), 2);
+                    decimal FormulaOne = Math.Round(KickstartDifferenceBetweenMinMaxBrigtness / (decimal)(PercentSteps * MainsFrequency * 2), 2);
                     FormulaOne = IsValidMinRangeForKickstartTurnOn(FormulaOne);
-                    decimal DynamicRange = (decimal)KickstartDifferenceBetweenMinMaxBrigtness / (decimal)(MainsFrequency * 2);
+                    decimal DynamicRange = KickstartDifferenceBetweenMinMaxBrigtness / (decimal)(MainsFrequency * 2);
                     decimal DynamicLargeRangeOne = Math.Round(DynamicRange, 1);
                     decimal DynamicLargeRangeTwo = Math.Round(DynamicRange, 2);
                     decimal DynamicMaxRange = DynamicLargeRangeTwo < 4.00M ? DynamicLargeRangeTwo : 4.00M;
@@ -1169,10 +1169,10 @@ namespace IxneNor.CBus.Commission.ViewModels
                 dataCalculator
                 .CalculateFadeStepSizePpAttribute(MinBrightness, MaxBrightness, value, MainsFrequency));
             decimal NewSoftTurnValue = dataCalculator.CalculateSoftTurnFromRespectivePpAttribute(
-                (decimal)MinBrightness, 
-                (decimal)MaxBrightness,
-                (decimal)StepSize, 
-                (decimal)MainsFrequency);
+                MinBrightness,
+                MaxBrightness,
+                StepSize,
+                MainsFrequency);
             return NewSoftTurnValue;
         }
 
@@ -1184,7 +1184,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 .CalculateStartUpDuration(
                     value,
                     MainsFrequency));
-            return dataCalculator.CalculateKickStartDuration(StepSizeCalculation, (decimal)MainsFrequency);
+            return dataCalculator.CalculateKickStartDuration(StepSizeCalculation, MainsFrequency);
         }
 
         private decimal RecalculateKickStartValueForUI(decimal value)
@@ -1198,10 +1198,10 @@ namespace IxneNor.CBus.Commission.ViewModels
                     value, 
                     MainsFrequency));
             decimal NewValue = dataCalculator.CalculateKickStartFromRespectivePpAttribute(
-                (decimal)MinBrightness, 
-                (decimal)KickstartBrightness,
-                (decimal)StepSize,
-                (decimal)MainsFrequency);            
+                MinBrightness,
+                KickstartBrightness,
+                StepSize,
+                MainsFrequency);            
             return NewValue;
         }
 

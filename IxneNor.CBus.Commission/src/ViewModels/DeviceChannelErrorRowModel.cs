@@ -313,7 +313,7 @@ public class DeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel, IEdita
     {
         if (propertyname != null)
         {
-            ValidationResult result = ((IValidator<DeviceChannelErrorRowModel>)validator)
+            ValidationResult result = validator
                 .Validate(this, strategy => strategy.IncludeProperties(propertyname));
             PropertyValidationState state = GetValidationState(propertyname);
             state.IsValid = result.IsValid;

@@ -119,7 +119,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             //  Application Title
             this.titlepropertyhelper = application_source
-                .Select(a => (string)$"{a.Name} - {this.applicationaddress}")
+                .Select(a => $"{a.Name} - {this.applicationaddress}")
                 .ToProperty(this, x => x.Title);
 
             #endregion

@@ -53,7 +53,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             // The format gets the address as argument 0; "Level {0}" with address 5 gives "Level
             // 5".
             nameformat = levelName;
-            Name = (string.Format(nameformat, Address) as string);
+            Name = string.Format(nameformat, Address);
             // NameText must exist before the Address subscription below, because that subscription
             // fires at once with the current address and reads NameText.IsModified.
             NameText = new Variance<string>(Name);
@@ -114,7 +114,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         {
             if (!NameText.IsModified)
             {
-                NameText.Original = Name = (string.Format(nameformat, address) as string);
+                NameText.Original = Name = string.Format(nameformat, address);
             }
         }
 

@@ -498,12 +498,12 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 		groupnumber = groupNumber;
 		DeviceName = deviceName;
 		savecompletedhandler = savecompleted;
-		schedulerservice = Locator.Current.GetService<ISchedulerService>((string)null);
-		projectservice = Locator.Current.GetService<IProjectService>((string)null);
-		networkservice = Locator.Current.GetService<INetworkService>((string)null);
-		deviceservice = Locator.Current.GetService<IDeviceService>((string)null);
-		cgateservice = Locator.Current.GetService<ICGateService>((string)null);
-		dialogservice = Locator.Current.GetService<IDialogService>((string)null);
+		schedulerservice = Locator.Current.GetService<ISchedulerService>(null);
+		projectservice = Locator.Current.GetService<IProjectService>(null);
+		networkservice = Locator.Current.GetService<INetworkService>(null);
+		deviceservice = Locator.Current.GetService<IDeviceService>(null);
+		cgateservice = Locator.Current.GetService<ICGateService>(null);
+		dialogservice = Locator.Current.GetService<IDialogService>(null);
 		// The reachable set is fixed at construction. FilterReachableNetworks consults it for
 		// every network.
 		reachablenetworks = networkservice.GetReachableNetworks(networkAddress, out var _);
@@ -682,9 +682,9 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 		IObservable<bool> cansave = this.WhenAnyValue<ObjectListManagerViewModel, bool, bool, bool, bool, bool>((Expression<Func<ObjectListManagerViewModel, bool>>)((ObjectListManagerViewModel x) => x.IsBusy), (Expression<Func<ObjectListManagerViewModel, bool>>)((ObjectListManagerViewModel x) => x.IsGroupGridBusy), (Expression<Func<ObjectListManagerViewModel, bool>>)((ObjectListManagerViewModel x) => x.IsDeviceGridBusy), (Expression<Func<ObjectListManagerViewModel, bool>>)((ObjectListManagerViewModel x) => x.IsEELDeviceGridBusy), (bool isbusy, bool isgroupgridbusy, bool isdevicegridbusy, bool iseeldevicegridbusy) => !isbusy && !isgroupgridbusy && !isdevicegridbusy && !iseeldevicegridbusy);
 		IObservable<bool> canremove = this.WhenAnyValue<ObjectListManagerViewModel, bool, bool, bool, bool, bool, int>((Expression<Func<ObjectListManagerViewModel, bool>>)((ObjectListManagerViewModel x) => x.IsBusy), (Expression<Func<ObjectListManagerViewModel, bool>>)((ObjectListManagerViewModel x) => x.IsGroupGridBusy), (Expression<Func<ObjectListManagerViewModel, bool>>)((ObjectListManagerViewModel x) => x.IsDeviceGridBusy), (Expression<Func<ObjectListManagerViewModel, bool>>)((ObjectListManagerViewModel x) => x.IsEELDeviceGridBusy), (Expression<Func<ObjectListManagerViewModel, int>>)((ObjectListManagerViewModel x) => x.ObjectListCheckedItemsCount), (bool isbusy, bool isgroupgridbusy, bool isdevicegridbusy, bool iseeldevicegridbusy, int count) => !isbusy && !isgroupgridbusy && !isdevicegridbusy && !iseeldevicegridbusy && count > 0);
 		IObservable<bool> canassign = this.WhenAnyValue<ObjectListManagerViewModel, bool, bool, bool, bool, bool, int>((Expression<Func<ObjectListManagerViewModel, bool>>)((ObjectListManagerViewModel x) => x.IsBusy), (Expression<Func<ObjectListManagerViewModel, bool>>)((ObjectListManagerViewModel x) => x.IsGroupGridBusy), (Expression<Func<ObjectListManagerViewModel, bool>>)((ObjectListManagerViewModel x) => x.IsDeviceGridBusy), (Expression<Func<ObjectListManagerViewModel, bool>>)((ObjectListManagerViewModel x) => x.IsEELDeviceGridBusy), (Expression<Func<ObjectListManagerViewModel, int>>)((ObjectListManagerViewModel x) => x.GroupsCheckedItemsCount), (bool isbusy, bool isgroupgridbusy, bool isdevicegridbusy, bool iseeldevicegridbusy, int count) => !isbusy && !isgroupgridbusy && !isdevicegridbusy && !iseeldevicegridbusy && count > 0);
-		RemoveAssignedApplication = ReactiveCommand.CreateFromTask((Func<Task>)ExecuteRemoveAssignedApplication, canremove);
-		AssignApplication = ReactiveCommand.CreateFromTask((Func<Task>)ExecuteAssignApplication, canassign);
-		SaveObjectLists = ReactiveCommand.CreateFromTask((Func<Task>)ExecuteSaveObjectLists, cansave);
+		RemoveAssignedApplication = ReactiveCommand.CreateFromTask(ExecuteRemoveAssignedApplication, canremove);
+		AssignApplication = ReactiveCommand.CreateFromTask(ExecuteAssignApplication, canassign);
+		SaveObjectLists = ReactiveCommand.CreateFromTask(ExecuteSaveObjectLists, cansave);
 		ObjectSortParameters = new SortParameterData<ObjectListItemModel>();
 		ConfigureObjectSortParameters();
 		IObservable<IComparer<ObjectListItemModel>> objectscomparer = ObjectSortParameters.WhenAnyValue((SortParameterData<ObjectListItemModel> x) => x.SelectedItem)
@@ -731,7 +731,7 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 			{
 				return false;
 			}
-			CustomProperty errordevicetype = errordevice.CustomProperties.ObservableCustomPropertiesCache.Items.FirstOrDefault((Func<CustomProperty, bool>)((CustomProperty x) => x.Name.Equals("ErrorDeviceType")));
+			CustomProperty errordevicetype = errordevice.CustomProperties.ObservableCustomPropertiesCache.Items.FirstOrDefault((CustomProperty x) => x.Name.Equals("ErrorDeviceType"));
 			if (errordevicetype == null || string.IsNullOrEmpty(errordevicetype.Value))
 			{
 				// Writes the field without raising a change. The SelectedApplication setter raises
@@ -867,7 +867,7 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 
 	private void UpdateObjectListsWithData(IEnumerable<ObjectListItemModel> objects)
 	{
-		objectlistitemsourcecache.Edit((Action<ISourceUpdater<ObjectListItemModel, int>>)delegate(ISourceUpdater<ObjectListItemModel, int> obj)
+		objectlistitemsourcecache.Edit(delegate(ISourceUpdater<ObjectListItemModel, int> obj)
 		{
 			obj.AddOrUpdate(objects);
 		});

@@ -191,7 +191,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             // Rename and Replace both set true, so DialogResult alone does not show which one was
             // chosen.
             DialogResult = true;
-            Log.Debug((string)$"{nameof(DialogResult)} = {DialogResult}");
+            Log.Debug($"{nameof(DialogResult)} = {DialogResult}");
             Log.Trace($"Exited {nameof(ExecuteRename)}");
         }
 
@@ -199,7 +199,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         {
             Log.Trace($"Entered { nameof(ExecuteRename)}");
             DialogResult = true;
-            Log.Debug((string)$"{nameof(DialogResult)} = {DialogResult}");
+            Log.Debug($"{nameof(DialogResult)} = {DialogResult}");
             Log.Trace($"Exited {nameof(ExecuteRename)}");
         }
 
@@ -211,7 +211,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             // Clearing Name also reruns validation and clears the clash flag unless the existing
             // name is empty.
             Name = string.Empty;
-            Log.Debug((string)$"{nameof(DialogResult)} = {DialogResult}");
+            Log.Debug($"{nameof(DialogResult)} = {DialogResult}");
             Log.Trace($"Exited {nameof(ExecuteCancel)}");
         }
 

@@ -491,7 +491,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         CBusDevice cbusdevice => cbusdevice.DeviceName,
                         CBusDeviceGroup group => group.DeviceName,
                         DaliDevice dalidevice => dalidevice.CommonName,
-                        IPropertyEditorTab tab => ((IPropertyEditorObject)tab).DisplayName,
+                        IPropertyEditorTab tab => tab.DisplayName,
                         _ => string.Empty,
                     };
                 }

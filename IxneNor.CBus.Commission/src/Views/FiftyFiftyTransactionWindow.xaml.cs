@@ -20,7 +20,7 @@ namespace IxneNor.CBus.Commission.Views
             ProjectTreeListView.RootItem = ProjectRootNode;
             NetworkTreeListView.RootItem = NetworkRootNode;
 
-            this.WhenActivated((System.Action<System.Action<System.IDisposable>>)((System.Action<System.IDisposable> disposables) => ViewActivated(disposables)));
+            this.WhenActivated((System.Action<System.IDisposable> disposables) => ViewActivated(disposables));
         }
 
         public DaliFiftyReconcileProjectDeviceRowModel ProjectRootNode = new DaliFiftyReconcileProjectDeviceRowModel();

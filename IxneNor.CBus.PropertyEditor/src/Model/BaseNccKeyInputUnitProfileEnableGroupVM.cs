@@ -25,7 +25,7 @@ public abstract class BaseNccKeyInputUnitProfileEnableGroupVM : BaseCompositeVM
         _profileEnableGroupObservable = profileEnableGroupObservable;
 
         // Construction of additional fields and properties.
-        _modelProvider = new StaticPropertyModelProvider<BaseGroupVM, ValidatableDevice>((BaseGroupVM)_profileEnableGroupObservable, parentDevice);
+        _modelProvider = new StaticPropertyModelProvider<BaseGroupVM, ValidatableDevice>(_profileEnableGroupObservable, parentDevice);
 
         // When these properties change we want to be notified.
         TrackProperties(new[]

@@ -139,11 +139,11 @@ namespace IxneNor.CBus.PropertyEditor.Model
             {
                 // Renaming inside Edit mutates the item and emits no change, so the Refresh after
                 // it pushes the new name to the bound list.
-                nightlightColourProfileList.Edit((Action<ISourceUpdater<NameBasedNightlightColourProfile, int>>)(c =>
+                nightlightColourProfileList.Edit(c =>
                 {
                     var existing = c.Items.FirstOrDefault(x => x.Index == colorIndex);
                     existing.Name = colorName;
-                }));
+                });
                 nightlightColourProfileList.Refresh();
             }
         }
@@ -158,14 +158,14 @@ namespace IxneNor.CBus.PropertyEditor.Model
             {
                 // The existing instance is updated field by field, so bindings to it stay valid.
                 // Refresh then emits the change, which also raises IsModified.
-                customUserColors.Edit((Action<ISourceUpdater<CustomUserColor, int>>)(c =>
+                customUserColors.Edit(c =>
                 {
                     var existing = c.Items.FirstOrDefault(x => x.ColorIndex.Equals(colorSelection));
                     existing.UserColourName = updatedCustomColor.UserColourName;
                     existing.Saturation = updatedCustomColor.Saturation;
                     existing.Angle = updatedCustomColor.Angle;
                     existing.Sextant = updatedCustomColor.Sextant;
-                }));
+                });
                 customUserColors.Refresh();
             }
             else

@@ -59,7 +59,7 @@ namespace IxneNor.CBus.Commission.ViewModels.Projects
                 .ForEachChange(app => app.Current.ApplyCurrentFilter())
                 .Sort(comparer, applicationsnamechange)
                 .WhereNotNull()
-                .DynamicSortBindCollection((IObservableCollection<BaseExplorerNodeModel>)this.Items)
+                .DynamicSortBindCollection(Items)
                 .Subscribe();
         }
 

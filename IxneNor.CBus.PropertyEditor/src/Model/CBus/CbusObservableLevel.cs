@@ -230,8 +230,8 @@ public class CbusObservableLevel : BaseLevelVM, IIndexedDisplayNameSupported
         }
 
         private bool PrintMembers(StringBuilder builder) {
-            builder.Append($"{nameof(Filter)} = {(object?)Filter}");
-            builder.Append($", {nameof(Sort)} = {(object?)Sort}");
+            builder.Append($"{nameof(Filter)} = {Filter}");
+            builder.Append($", {nameof(Sort)} = {Sort}");
             builder.Append($", {nameof(LoadLevelsIfNotLoadedByOwner)} = {LoadLevelsIfNotLoadedByOwner.ToString()}");
             builder.Append($", {nameof(EditButtonIsVisible)} = {EditButtonIsVisible.ToString()}");
             builder.Append($", {nameof(AddButtonIsVisible)} = {AddButtonIsVisible.ToString()}");

@@ -199,9 +199,9 @@ namespace IxneNor.CBus.PropertyEditor.Model.CBus
             private bool PrintMembers(StringBuilder builder)
             {
                 builder.Append("Filter = ");
-                builder.Append((object?) Filter);
+                builder.Append(Filter);
                 builder.Append(", Sort = ");
-                builder.Append((object?) Sort);
+                builder.Append(Sort);
                 builder.Append(", LoadLevelsIfNotLoadedByOwner = ");
                 builder.Append(LoadLevelsIfNotLoadedByOwner.ToString());
                 builder.Append(", EditButtonIsVisible = ");

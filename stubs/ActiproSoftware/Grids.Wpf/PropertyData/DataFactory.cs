@@ -123,7 +123,7 @@ namespace ActiproSoftware.Windows.Controls.Grids.PropertyData
             var models = GetPropertyModels(parent.Value, request) ?? new List<IPropertyModel>();
             foreach (var model in models)
                 Attach(model, request);
-            return request?.SortComparer == null ? models : models.OrderBy(m => (IDataModel)m, request.SortComparer).ToList();
+            return request?.SortComparer == null ? models : models.OrderBy(m => m, request.SortComparer).ToList();
         }
 
         private void Attach(IPropertyModel model, IDataFactoryRequest request)

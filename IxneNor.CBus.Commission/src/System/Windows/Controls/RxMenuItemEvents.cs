@@ -991,8 +991,8 @@ namespace System.Windows.Controls
             // in step. Control raises this for a press whose ClickCount is 2, so a quick third
             // click adds nothing here.
             void Fn(object sender, MouseButtonEventArgs e) => obs.OnNext(e);
-            ((Control)this._data).MouseDoubleClick += Fn;
-            return Disposable.Create(() => ((Control)this._data).MouseDoubleClick -= Fn);
+            _data.MouseDoubleClick += Fn;
+            return Disposable.Create(() => _data.MouseDoubleClick -= Fn);
         });
 
         /// <summary>Gets Checked.</summary>

@@ -24,8 +24,8 @@ namespace IxneNor.CBus.CGate.CommandApi
                 return System.Reactive.Linq.Observable.Create<System.ComponentModel.PropertyChangingEventArgs>((obs) =>
                 {
                     System.ComponentModel.PropertyChangingEventHandler h=(sender,e)=>obs.OnNext(e);
-                    ((ReactiveUI.ReactiveObject)_data).PropertyChanging += h;
-                    return System.Reactive.Disposables.Disposable.Create(()=> ((ReactiveUI.ReactiveObject)_data).PropertyChanging -= h);
+                    _data.PropertyChanging += h;
+                    return System.Reactive.Disposables.Disposable.Create(()=> _data.PropertyChanging -= h);
                 });
             }
         }
@@ -37,8 +37,8 @@ namespace IxneNor.CBus.CGate.CommandApi
                 return System.Reactive.Linq.Observable.Create<System.ComponentModel.PropertyChangedEventArgs>((obs) =>
                 {
                     System.ComponentModel.PropertyChangedEventHandler h=(sender,e)=>obs.OnNext(e);
-                    ((ReactiveUI.ReactiveObject)_data).PropertyChanged += h;
-                    return System.Reactive.Disposables.Disposable.Create(()=> ((ReactiveUI.ReactiveObject)_data).PropertyChanged -= h);
+                    _data.PropertyChanged += h;
+                    return System.Reactive.Disposables.Disposable.Create(()=> _data.PropertyChanged -= h);
                 });
             }
         }

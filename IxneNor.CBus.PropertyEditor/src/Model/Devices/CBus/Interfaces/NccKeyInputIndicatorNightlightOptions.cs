@@ -120,7 +120,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices.CBus.Interfaces
                 .Filter(x => x.Index == 0 || x.IsEnabled)
                 .Transform(x => new KeyValueSelectionPair()
                     { DisplayValue = x.Name, SelectedValue = x.Index })
-                .SortBy(x => (IComparable)x.SelectedValue)
+                .SortBy(x => x.SelectedValue)
                 .Bind(out _filteredProfileCollection)
                 .Subscribe(_ =>
                 {
