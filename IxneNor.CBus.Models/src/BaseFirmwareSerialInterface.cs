@@ -680,16 +680,15 @@ namespace IxneNor.CBus.Models
 
                 while (DateTime.Now < timeout)
                 {
-                    // Completeness is checked first. With the base check, any entry at all,
-                    // including an InvalidCommand line, returns the dictionary, so the null branch
-                    // is reached only when an override requires more keys.
-                    if (HaveFullNccIdResponse(rawnccidentifyvalues))
-                    {
-                        return rawnccidentifyvalues;
-                    }
-                    else if (rawnccidentifyvalues.ContainsKey(InvalidCommand))
+                    // The rejection is checked first, so an InvalidCommand line returns null even
+                    // when the completeness check would accept the dictionary.
+                    if (rawnccidentifyvalues.ContainsKey(InvalidCommand))
                     {
                         return null;
+                    }
+                    else if (HaveFullNccIdResponse(rawnccidentifyvalues))
+                    {
+                        return rawnccidentifyvalues;
                     }
                 }
 
