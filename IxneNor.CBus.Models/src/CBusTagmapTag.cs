@@ -93,7 +93,7 @@ namespace IxneNor.CBus.Models
 
         public override bool Equals(object obj) => Equals(obj as CBusTagmapTag);
 
-        public override int GetHashCode() => (Network?.GetHashCode() ?? 0) ^ (Application?.GetHashCode() ?? 0) ^ (Group?.GetHashCode() ?? 0) ^ (Subgroup?.GetHashCode() ?? 0) ^ (Node?.GetHashCode() ?? 0);
+        public override int GetHashCode() => (string.IsNullOrEmpty(Network) ? 0 : Network.GetHashCode()) ^ (string.IsNullOrEmpty(Application) ? 0 : Application.GetHashCode()) ^ (string.IsNullOrEmpty(Group) ? 0 : Group.GetHashCode()) ^ (string.IsNullOrEmpty(Subgroup) ? 0 : Subgroup.GetHashCode()) ^ (string.IsNullOrEmpty(Node) ? 0 : Node.GetHashCode());
 
         public void SetConflictLevels(LevelTag[] levels)
         {
