@@ -58,7 +58,7 @@ public class CacCBusTagmap : IEquatable<CacCBusTagmap>
     /// The GetHashCode
     /// </summary>
     /// <returns>The <see cref="int"/></returns>
-    public override int GetHashCode() => (this.Address != null ? this.Address.GetHashCode() : 0) ^ (this.CBusTagmap != null ? this.CBusTagmap.GetHashCode() : 0);
+    public override int GetHashCode() => (!string.IsNullOrEmpty(this.Address) ? this.Address.GetHashCode() : 0) ^ (this.CBusTagmap != null ? this.CBusTagmap.GetHashCode() : 0);
 
     #endregion
 }

@@ -51,7 +51,7 @@ public class CacNetworkTag : IEquatable<CacNetworkTag>
     /// The GetHashCode
     /// </summary>
     /// <returns>The <see cref="int"/></returns>
-    public override int GetHashCode() => (this.Route != null ? this.Route.GetHashCode() : 0) ^ this.Destination.GetHashCode();
+    public override int GetHashCode() => (!string.IsNullOrEmpty(this.Route) ? this.Route.GetHashCode() : 0) ^ this.Destination.GetHashCode();
 
     #endregion
 }
