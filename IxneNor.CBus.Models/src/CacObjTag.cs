@@ -91,7 +91,7 @@ namespace IxneNor.CBus.Models
 
         public override bool Equals(object obj) => Equals(obj as CacObjTag);
 
-        public override int GetHashCode() => (Address?.GetHashCode() ?? 0) ^ (Groupaddress?.GetHashCode() ?? 0) ^ Timeoutperiod.GetHashCode() ^ Pollinterval.GetHashCode() ^ Lightsourcelife.GetHashCode() ^ Durationtesttimeout.GetHashCode() ^ Errorparams?.GetHashCode() ?? 0;
+        public override int GetHashCode() => (string.IsNullOrEmpty(Address) ? 0 : Address.GetHashCode()) ^ (string.IsNullOrEmpty(Groupaddress) ? 0 : Groupaddress.GetHashCode()) ^ Timeoutperiod.GetHashCode() ^ Lightsourcelife.GetHashCode() ^ Durationtesttimeout.GetHashCode() ^ Errorparams?.GetHashCode() ?? 0;
 
         #endregion
 

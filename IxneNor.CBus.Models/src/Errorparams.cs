@@ -25,7 +25,7 @@ namespace IxneNor.CBus.Models
 
         public override bool Equals(object obj) => Equals(obj as Errorparams);
 
-        public override int GetHashCode() => (CbeDevicetype?.GetHashCode() ?? 0) ^ IsNative.GetHashCode();
+        public override int GetHashCode() => (string.IsNullOrEmpty(CbeDevicetype) ? 0 : CbeDevicetype.GetHashCode()) ^ IsNative.GetHashCode();
 
         #endregion
     }
