@@ -31,6 +31,6 @@ namespace IxneNor.CBus.Models
 
         public override bool Equals(object obj) => Equals(obj as LevelTag);
 
-        public override int GetHashCode() => (Text?.GetHashCode() ?? 0) ^ Value.GetHashCode();
+        public override int GetHashCode() => (string.IsNullOrEmpty(Text) ? 0 : Text.GetHashCode()) ^ Value.GetHashCode();
     }
 }

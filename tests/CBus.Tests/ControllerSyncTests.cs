@@ -166,4 +166,21 @@ public sealed class ControllerSyncTests : JobTestBase
         Assert.Equal("Hall/Half", Assert.Single(resolve.ProjectItems).Name);
         Assert.Equal("Hall/Dim", Assert.Single(resolve.ControllerItems).Name);
     }
+
+    /// <summary>
+    /// The sync sorts tags and objects with Except and Distinct, so what their Equals counts equal must drop out there
+    /// too: a level read without "text" and one with "", an error object with and without a poll interval.
+    /// </summary>
+    [Fact]
+    public void TagsAndObjectsThatAreEqualDropOutOfTheSort()
+    {
+        static T Read<T>(string json) => System.Text.Json.JsonSerializer.Deserialize<T>(json);
+        var tag = Read<CBusTagmapTag>("""{"network": "Main", "group": "Hall", "levels": [{"value": 128}]}""");
+        var sametag = Read<CBusTagmapTag>("""{"network": "Main", "group": "Hall", "subgroup": "", "levels": [{"value": 128, "text": ""}]}""");
+        var obj = Read<CacObjTag>("""{"address": "254/206/1", "errorparams": {"cbe_devicetype": "DALI"}}""");
+        var polled = Read<CacObjTag>("""{"address": "254/206/1", "pollinterval": 30, "errorparams": {"cbe_devicetype": "DALI"}}""");
+
+        Assert.Single(new[] { tag, sametag }.Distinct());
+        Assert.Empty(new[] { polled }.Except([obj]));
+    }
 }
