@@ -256,8 +256,8 @@ namespace IxneNor.CBus.Models
                     received.ContainsKey(UpdaterIdTargetDetectedKey) &&
                     received.ContainsKey(UpdaterIdUidKey);
             }
-            // The manufacturer key is also stored under the whole trimmed line, so it is present
-            // only if that line is exactly the manufacturer text.
+            // The manufacturer key is stored under the constant whenever a line contains the
+            // manufacturer text.
             return received.ContainsKey(NormalIdManufacturerKey) &&
                 received.ContainsKey(NormalIdModelKey) &&
                 received.ContainsKey(NormalIdFirmwareKey) &&
@@ -405,11 +405,16 @@ namespace IxneNor.CBus.Models
             }
             foreach (var value in values)
             {
-                // The manufacturer line is kept under its full trimmed text, not under the
+                // The manufacturer line is kept under its full trimmed text and also under the
                 // constant.
                 if (value.Contains(NormalIdManufacturerKey, System.StringComparison.OrdinalIgnoreCase) || value.Contains(UpdaterIdManufacturerKey, System.StringComparison.OrdinalIgnoreCase))
                 {
                     rawidentifyvalues[value.Trim()] = string.Empty;
+                    rawidentifyvalues[NormalIdManufacturerKey] = string.Empty;
+                    if (value.Contains(NormalIdModelKey, System.StringComparison.OrdinalIgnoreCase) || value.Contains(UpdaterIdModelKey, System.StringComparison.OrdinalIgnoreCase))
+                    {
+                        rawidentifyvalues[NormalIdModelKey] = string.Empty;
+                    }
                     continue;
                 }
                 if (value.Contains(NormalIdModelKey, System.StringComparison.OrdinalIgnoreCase) || value.Contains(UpdaterIdModelKey, System.StringComparison.OrdinalIgnoreCase))

@@ -389,10 +389,17 @@ namespace IxneNor.CBus.Models
                 if (line.Contains(NormalIdManufacturerKey, StringComparison.OrdinalIgnoreCase)
                     || line.Contains(UpdaterIdManufacturerKey, StringComparison.OrdinalIgnoreCase))
                 {
-                    // The manufacturer and built-for lines are stored with the whole trimmed line
-                    // as the key. HaveFullIdResponse finds them only if the line is exactly the
-                    // constant.
+                    // The manufacturer line is stored under the whole trimmed line and under the
+                    // constant (with the model if the line holds it). The built-for line is stored
+                    // with the whole trimmed line as the key, so HaveFullIdResponse finds it only if
+                    // the line is exactly the constant.
                     rawidentifyvalues[line.Trim()] = string.Empty;
+                    rawidentifyvalues[NormalIdManufacturerKey] = string.Empty;
+                    if (line.Contains(NormalIdModelKey, StringComparison.OrdinalIgnoreCase)
+                        || line.Contains(UpdaterIdModelKey, StringComparison.OrdinalIgnoreCase))
+                    {
+                        rawidentifyvalues[NormalIdModelKey] = string.Empty;
+                    }
                 }
                 else if (line.Contains(NormalIdModelKey, StringComparison.OrdinalIgnoreCase)
                     || line.Contains(UpdaterIdModelKey, StringComparison.OrdinalIgnoreCase))
