@@ -163,12 +163,12 @@ namespace IxneNor.CBus.Models {
 			else if (values.ContainsKey(HardwareVersionKey2)) {
 				HWVersion = values[HardwareVersionKey2];
 			}
-			// A non-empty hardware version that has neither Tiva marker returns false, so the
+			// A non-empty hardware version that has no known board marker returns false, so the
 			// reply counts as incomplete.
 			if (!string.IsNullOrWhiteSpace(HWVersion)) {
 				// "(Tiva)" is not a substring of "(Tiva + NCC)", so NCC boards do not match here
 				// and go on to the next test.
-				if (HWVersion.IndexOf("(Tiva)", StringComparison.OrdinalIgnoreCase) > -1 || HWVersion.IndexOf("(Tiva + PCI)", StringComparison.OrdinalIgnoreCase) > -1) {
+				if (HWVersion.IndexOf("(Tiva)", StringComparison.OrdinalIgnoreCase) > -1 || HWVersion.IndexOf("(Tiva + PCI)", StringComparison.OrdinalIgnoreCase) > -1 || HWVersion.IndexOf("(Stellaris + PCI)", StringComparison.OrdinalIgnoreCase) > -1) {
 					return HaveFullVariant2IdResponse(values);
 				}
 				if (HWVersion.IndexOf("(Tiva + NCC)", StringComparison.OrdinalIgnoreCase) > -1) {
