@@ -60,9 +60,9 @@ namespace IxneNor.CBus.Models
 
             ProjectName = projectName;
             DeviceID = Convert.ToInt32(deviceId);
-            // Requires a third path segment, since Convert.ToInt32 throws FormatException on the
-            // empty fallback.
-            ApplicationAddress = Convert.ToInt32(applicationAddress);
+            // Left at its default when there is no third path segment.
+            if (applicationAddress.Length > 0)
+                ApplicationAddress = Convert.ToInt32(applicationAddress);
             Networkaddress = Convert.ToInt32(networkAddress);
             ChannelID = Convert.ToInt32(channelId);
             MessageType = typeOfData;
