@@ -46,7 +46,12 @@ namespace IxneNor.CBus.Models
 
         public override void Write(Utf8JsonWriter writer, Errorparams value, JsonSerializerOptions options)
         {
-            JsonSerializer.Serialize(writer, value, options);
+            writer.WriteStartObject();
+            if (value.CbeDevicetype != null)
+            {
+                writer.WriteString("cbe_devicetype", value.CbeDevicetype);
+            }
+            writer.WriteEndObject();
         }
     }
 }
