@@ -96,9 +96,8 @@ namespace IxneNor.CBus.Models
         }
 
         /// <summary>
-        /// Needs all six keys. The manufacturer line is stored under its whole trimmed text, so
-        /// that key matches only when the line is exactly ManufacturerVersionKey. Any extra text on
-        /// that line makes the wait run to its deadline.
+        /// Needs all six keys. The manufacturer line is stored under ManufacturerVersionKey
+        /// whatever else the line holds.
         /// </summary>
         protected override bool HaveFullIdResponse(IDictionary<string, string> values)
         {
@@ -170,7 +169,7 @@ namespace IxneNor.CBus.Models
                 {
                     if (value.Contains(ManufacturerVersionKey))
                     {
-                        rawidentifyvalues[value.Trim()] = "";
+                        rawidentifyvalues[ManufacturerVersionKey] = "";
                     }
                     else if (value.Contains(ModelVersionKey))
                     {

@@ -305,9 +305,8 @@ public class KeyInputFirmwareSerialInterface : BaseFirmwareSerialInterface
             return false;
         }
 
-        // The manufacturer entry is looked up by the constant, but ProcessIdResponse stores it
-        // under the whole trimmed line. It is therefore found only when that line holds the
-        // manufacturer text and nothing else.
+        // The manufacturer entry is looked up by the constant, under which ProcessIdResponse
+        // stores it whatever else the line holds.
         return received.ContainsKey(NormalIdManufacturerKey) &&
                 received.ContainsKey(NormalIdModelKey) &&
                 received.ContainsKey(NormalIdFirmwareKey) &&
@@ -574,7 +573,7 @@ public class KeyInputFirmwareSerialInterface : BaseFirmwareSerialInterface
         {
             if (value.Contains(NormalIdManufacturerKey, StringComparison.OrdinalIgnoreCase))
             {
-                rawidentifyvalues[value.Trim()] = "";
+                rawidentifyvalues[NormalIdManufacturerKey] = "";
             }
             else if (value.Contains(NormalIdModelKey, StringComparison.OrdinalIgnoreCase))
             {
