@@ -72,7 +72,7 @@ namespace IxneNor.CBus.Models
         /// bounds-check the application index. Missing parts of the response fall back to empty
         /// strings, false flags or a zero status.
         /// </summary>
-        public LiveDaliDevice(DaliEcgResponse device, bool isReconciled, bool? deviceUsed, DaliLineObjectPropertyResponse objectProperty, IList<int> lightingApplications)
+        public LiveDaliDevice(DaliEcgResponse device, bool isReconciled, bool? deviceUsed, DaliLineObjectPropertyResponse objectProperty, IList<int> lightingApplications) : this()
         {
             // Set default values for all of the string properties loaded from the response (ADDED in case the properties are null for mysterious reasons)
             ObjectId = string.Empty;
