@@ -48,11 +48,11 @@ namespace IxneNor.CBus.Models
         {
             LiveDaliDevices = dalidevicelist.AsObservableList();
 
-            // ScanProgress is recomputed whenever any device's ScanStage changes or DeviceCount
-            // changes. A change to DaliQuickScanStatus or ScanStatus alone does not push a new
-            // value.
+            // ScanProgress is recomputed whenever any device's ScanStage changes, DeviceCount
+            // changes, or DaliQuickScanStatus or ScanStatus changes.
             scanprogresspropertyhelper = Observable.Merge(LiveDaliDevices.Connect().MergeMany(d => d.WhenAnyValue(x => x.ScanStage)).Select(v => Unit.Default),
-                                                this.WhenAnyValue(x => x.DeviceCount).Select(v => Unit.Default))
+                                                this.WhenAnyValue(x => x.DeviceCount).Select(v => Unit.Default),
+                                                this.WhenAnyValue(x => x.ScanStatus, x => x.DaliQuickScanStatus).Select(v => Unit.Default))
                                      .Select(_ => GetProgress())
                                      .ToProperty(this, x => x.ScanProgress);
         }
