@@ -63,7 +63,8 @@ namespace IxneNor.CBus.Core
             else
             {
                 // Otherwise, trim the trailing zeros and decimal point
-                return value.ToString($"F{MaxDecimalPlaces}").TrimEnd('0').TrimEnd('.');
+                string fixedValue = value.ToString($"F{MaxDecimalPlaces}");
+                return MaxDecimalPlaces > 0 ? fixedValue.TrimEnd('0').TrimEnd('.') : fixedValue;
             }
         }
     }
