@@ -171,7 +171,7 @@ namespace IxneNor.CBus.CGate.CommandApi
                 throw new ArgumentNullException(nameof(server));
             }
 
-            if (client != null && client.Connected)
+            if (client != null)
             {
                 Log.Info("Disconnecting from current server");
                 Disconnect();
@@ -244,6 +244,14 @@ namespace IxneNor.CBus.CGate.CommandApi
             else if (!client.Connected)
             {
                 Log.Info("Not currently connected to a server");
+                _cancellationtokensource?.Cancel();
+                _cancellationtokensource = null;
+                sslstream?.Close();
+                sslstream = null;
+                reader = null;
+                writer = null;
+                client.Close();
+                client = null;
             }
             else
             {
@@ -437,7 +445,7 @@ namespace IxneNor.CBus.CGate.CommandApi
                 executingcommands.TryRemove(commandToRemove);
 
                 executionstate.Command.Result = CommandResult.Cancelled;
-                executionstate.CompletionSource.SetException(new CommandCancelledException());
+                executionstate.CompletionSource.TrySetException(new CommandCancelledException());
 
             }
         }
@@ -523,6 +531,13 @@ namespace IxneNor.CBus.CGate.CommandApi
                         // We read as much as we can from the server to avoid blocking and
                         // potentially missing commands on the stream.
                         var nread = await reader.ReadAsync(buf, cancellationtoken).ConfigureAwait(false);
+                        if (nread == 0)
+                        {
+                            // End of stream, the server closed the connection. Notify higher layers
+                            Log.Info("C-Gate closed the connection. exiting loop");
+                            CGateConnectionDisrupted?.Invoke(-1, EventArgs.Empty);
+                            break;
+                        }
 
                         // Append whatever we read to the line buffer.
                         linebuilder.Append(readbuffer, 0, nread);
@@ -589,7 +604,7 @@ namespace IxneNor.CBus.CGate.CommandApi
                                 var commandToRemove = executingcommands.FirstOrDefault(x => x.Key.Equals(commandid));
                                 executingcommands.TryRemove(commandToRemove);
 
-                                executionstate.CompletionSource.SetException(ex);
+                                executionstate.CompletionSource.TrySetException(ex);
                                 continue;
                             }
                             OnCommandProgress(command, response);
@@ -603,7 +618,7 @@ namespace IxneNor.CBus.CGate.CommandApi
                                 executingcommands.TryRemove(commandToRemove);
 
                                 // Signal to the caller that the command was completed
-                                executionstate.CompletionSource.SetResult();
+                                executionstate.CompletionSource.TrySetResult();
 
                             }
                         }
@@ -661,7 +676,7 @@ namespace IxneNor.CBus.CGate.CommandApi
                             if (executionstate.Command.Result == CommandResult.Executing)
                             {
                                 executionstate.Command.Result = CommandResult.Timeout;
-                                executionstate.CompletionSource.SetResult();
+                                executionstate.CompletionSource.TrySetResult();
                             }
 
                             var commandToRemove = executingcommands.FirstOrDefault(x => x.Key.Equals(commandid));

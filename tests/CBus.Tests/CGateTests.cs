@@ -94,6 +94,17 @@ public sealed class CGateTests : IDisposable
     }
 
     [Fact]
+    public async Task ServerClosingTheCommandPortReportsTheConnectionDisrupted()
+    {
+        var disrupted = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        connection.CGateConnectionDisrupted += (_, _) => disrupted.TrySetResult();
+
+        server.Dispose();
+
+        await disrupted.Task.WaitAsync(TimeSpan.FromSeconds(5));
+    }
+
+    [Fact]
     public async Task DbSetThenDbGetReturnsEveryLineAndMissingPathIs401()
     {
         await SendAsync(new ProjectNewCommand("Db"));
