@@ -33,12 +33,11 @@ public class DaliSessionLoadCommand : CGateCommand
             // 120 leaves Result and the error fields as they were.
             case 120:
                 break;
-            // 501 is handled exactly like 200: success, with ErrorCode -1 and no message. This
-            // code therefore never reaches the failure branch.
+            // 501 is an error reply: failure, with the reply code and the server message.
             case 501:
-                Result = CommandResult.Success;
-                ErrorCode = -1;
-                ErrorMessage = string.Empty;
+                Result = CommandResult.Failure;
+                ErrorCode = code;
+                ErrorMessage = server;
                 break;
             default:
                 Result = CommandResult.Failure;
