@@ -189,6 +189,10 @@ namespace IxneNor.CBus.CGate.CommandApi
 			catch (IOException ex)
 			{
 				Log.Error($"{ex.GetType().Name}: ({server.RemoteEndPoint}) {ex.Message}");
+				if (ReferenceEquals(eventinterface, server))
+				{
+					eventinterface = null;
+				}
 			}
 		}
 
