@@ -26,7 +26,7 @@ namespace IxneNor.CBus.CGate.CommandApi
 		/// <param name="source">Source of the event</param>
 		/// <param name="oid">Object identifier</param>
 		/// <param name="eventinfo">Remaining event information</param>
-		public EventInterfaceMessage(string eventtime, string eventcode, string source, string oid, string eventinfo)
+		public EventInterfaceMessage(string eventtime, string eventcode, string source, string oid, string eventinfo) : this()
 		{
 			EventTime = eventtime;
 			EventCode = eventcode;
