@@ -240,6 +240,12 @@ namespace IxneNor.CBus.CGate.CommandApi
 						backGrounWorker.ReportProgress(0, response);
 					}
 				}
+
+				if (!backGrounWorker.CancellationPending)
+				{
+					// Report event so we can process it on the UI thread
+					backGrounWorker.ReportProgress(-1, "Status change port closed by server.");
+				}
 			}
 			catch (System.IO.IOException)
 			{
