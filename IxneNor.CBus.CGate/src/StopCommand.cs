@@ -47,13 +47,14 @@ namespace IxneNor.CBus.CGate.CommandApi
         {
             Log.Trace("Entered CheckResponse()");
 
-            // Only code 207 means the stop was accepted. Code 200 and every other code are
+            // Codes 200 and 207 mean the stop was accepted. Every other code is
             // recorded as a failure with the code and reply text.
             SplitResponse(response, out var code, out var data);
 
             // Examine Response Code
             switch (code)
             {
+                case 200:
                 case 207:
                     Result = CommandResult.Success;
                     ErrorCode = -1;
