@@ -278,9 +278,9 @@ public static class AppStartup
         // list, 3 hash differs, 5 any exception.
         try
         {
-            // This is the process current directory, not the executable's folder, so launching
-            // from elsewhere checks that other directory.
-            var workingDirectory = Directory.GetCurrentDirectory();
+            // This is the executable's folder, so launching from elsewhere still checks the
+            // install folder.
+            var workingDirectory = AppContext.BaseDirectory;
 
             var skeletonFiles = GetExpectedFiles(workingDirectory);
             var actualFiles = GetActualFiles(workingDirectory);
@@ -334,7 +334,7 @@ public static class AppStartup
     {
         try
         {
-            var workingDirectory = Directory.GetCurrentDirectory();
+            var workingDirectory = AppContext.BaseDirectory;
 
             // Files named here skip inspection. Contains uses the default comparer here, so a name
             // must match in exact case.

@@ -60,9 +60,10 @@ public sealed class StartHelpAndSettingsTests : JobTestBase
     }
 
     /// <summary>
-    /// Start: AppStartup.Main runs its two checks in the current folder before any window, and a refusal shows a message
-    /// box (WPF), so the test runs the checks themselves: a folder holding a build of the program and no hash list is
-    /// refused by the hash check (code 5), and its unsigned file by the signature check (code 1).
+    /// Start: AppStartup.Main runs its two checks in the program's own folder (not the current one) before any window,
+    /// and a refusal shows a message box (WPF), so the test runs the checks themselves, from a current folder holding a
+    /// build of the program: the program's folder (here the tests') has no hash list, so the hash check refuses it
+    /// (code 5), and its unsigned files the signature check (code 1).
     /// </summary>
     [Fact]
     public void StartChecksRefuseAFolderWithoutHashListOrSignatures()
