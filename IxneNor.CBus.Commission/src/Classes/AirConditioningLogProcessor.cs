@@ -152,9 +152,9 @@ public class AirConditioningLogProcessor : IApplicationLogProcessor
         var deviceData = certifiedData[certifiedData.Length - 1];
 
         var eventInfo = string.Empty;
-        if (code == "hvac_schedule_entry")
+        if (code.ToLower() == "hvac_schedule_entry")
             eventInfo = string.Format(ApplicationLogMessages.Aircon_Schedule_Entry, TemreatureInfo(temperature, rawFlag), group, entry, FormatInfo(format), HvacScheduleModeInfo(mode), GetInputBoolInfo(pmInput), GetInputBoolInfo(amInput), GetInputBoolInfo(etInput), tiggerTimes);
-        else if (code == "humidity_schedule_entry")
+        else if (code.ToLower() == "humidity_schedule_entry")
             eventInfo = string.Format(ApplicationLogMessages.Aircon_Schedule_Entry, HumidityInfo(temperature, rawFlag), group, entry, FormatInfo(format), HumidityScheduleModeInfo(mode), GetInputBoolInfo(pmInput), GetInputBoolInfo(amInput), GetInputBoolInfo(etInput), tiggerTimes);
 
         return new ApplicationLogData()
@@ -177,7 +177,7 @@ public class AirConditioningLogProcessor : IApplicationLogProcessor
         var data = logSplit[4].Trim();
         var deviceId = data.Split('=').ToList().Last();
         // Any code other than "set_ward_on" yields the off message.
-        var eventInfo = code == "set_ward_on" ? ApplicationLogMessages.AirCon_SetWard_On : ApplicationLogMessages.AirCon_SetWard_Off;
+        var eventInfo = code.ToLower() == "set_ward_on" ? ApplicationLogMessages.AirCon_SetWard_On : ApplicationLogMessages.AirCon_SetWard_Off;
 
         return new ApplicationLogData()
         {
