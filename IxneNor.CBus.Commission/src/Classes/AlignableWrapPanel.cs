@@ -112,17 +112,17 @@ namespace IxneNor.CBus.Commission.Classes
 
                     accumulatedHeight += currentLineSize.Height;
                     currentLineSize = sz;
+                    firstInLine = i;
 
                     if (sz.Width > arrangeBounds.Width) //the element is wider then the constraint - give it a separate line                    
                     {
-                        // The oversized item is placed alone. ++i moves i past it, so the end
-                        // index passed here stays exclusive.
-                        ArrangeLine(accumulatedHeight, sz, arrangeBounds.Width, i, ++i);
+                        // The oversized item is placed alone. The end index passed here stays
+                        // exclusive, and the next line starts after it.
+                        ArrangeLine(accumulatedHeight, sz, arrangeBounds.Width, i, i + 1);
                         accumulatedHeight += sz.Height;
                         currentLineSize = new Size();
+                        firstInLine = i + 1;
                     }
-
-                    firstInLine = i;
 
                 }
                 else //continue to accumulate a line
@@ -181,7 +181,8 @@ namespace IxneNor.CBus.Commission.Classes
                     control.Arrange(new Rect(horizontalOffset, y, control.DesiredSize.Width, lineSize.Height));
                     horizontalOffset += control.DesiredSize.Width;
                 }
-                horizontalOffset += alignedGapWidth; // Adjust gap after blocks.
+                if (alignment == HorizontalAlignment.Stretch || alignment == HorizontalAlignment.Center)
+                    horizontalOffset += alignedGapWidth; // Gap before the Center and Right blocks.
             }
 
         }
