@@ -173,7 +173,7 @@ namespace IxneNor.CBus.Commission.Classes
                 foreach (var file in files)
                 {
                     var extension = Path.GetExtension(file);
-                    extension = extension[1..];
+                    extension = extension.TrimStart('.');
                     if (extensionFilter.Any() && !extensionFilter.Contains(extension, StringComparer.OrdinalIgnoreCase))
                         continue;
 
