@@ -197,4 +197,39 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
         Assert.Equal(NetworkJobState.Error, failing.State);
         Assert.Equal(IxneNor.CBus.Language.DeploymentQueue.Job_Error_UnitNotFound, failing.Message);
     }
+
+    /// <summary>
+    /// Jobs queued while their network is scanned wait (the devices view pauses standard jobs during a scan) and all run,
+    /// one after the other, once the scan ends and the queue resumes.
+    /// </summary>
+    [Fact]
+    public async Task JobsQueuedDuringAScanAllRunWhenItEnds()
+    {
+        await OpenProjectWithNetworkAsync();
+        await Get<INetworkService>().OpenNetworkAsync(254);
+        server.AddLiveUnits(Relay + "\n254 13 RELDN4A 5504RDN 1234.5679 2.1.0");
+        var live = Get<ILiveNetworkService>();
+        await live.StartNetworkScan(254);
+        for (var i = 0; i < 100 && live.LookupLiveNetwork(254).ScanStatus == NetworkScanStatus.InProgress; i++)
+        {
+            await Task.Delay(100);
+        }
+
+        var queue = Get<IDeploymentQueueService>();
+        live.LookupLiveNetwork(254).ScanStatus = NetworkScanStatus.InProgress;
+        queue.PauseStandardJobs(true);
+        var jobs = new[] { queue.CreateExtractCBusJob("Home", 254, 12, "RELAY12"), queue.CreateExtractCBusJob("Home", 254, 13, "RELAY13") };
+        foreach (var job in jobs)
+        {
+            await queue.AddJobAsync(job);
+        }
+
+        await Task.Delay(500);
+        Assert.All(jobs, job => Assert.Equal(NetworkJobState.Pending, job.State));
+        live.LookupLiveNetwork(254).ScanStatus = NetworkScanStatus.Completed;
+        queue.PauseStandardJobs(false);
+
+        await Task.WhenAny(Task.WhenAll(jobs.Select(j => j.Completion)), Task.Delay(TimeSpan.FromSeconds(10)));
+        Assert.All(jobs, job => Assert.Equal(NetworkJobState.Completed, job.State));
+    }
 }

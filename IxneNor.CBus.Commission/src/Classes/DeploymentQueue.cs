@@ -208,6 +208,8 @@ namespace IxneNor.CBus.Commission.Classes
                                 priorityjobs.Remove(job);
                                 job.Dispose();
                             }
+
+                            Wakeup();
                         }
                     }
                 }
