@@ -170,7 +170,7 @@ namespace IxneNor.CBus.Commission.Classes
             {
                 var options = new EnumerationOptions
                 {
-                    IgnoreInaccessible = false,            // return an empty list if this fails
+                    IgnoreInaccessible = false,            // throw if any folder cannot be read
                     MatchCasing = MatchCasing.CaseInsensitive,  // ignores casing on windows systems
                     MatchType = MatchType.Win32,
                     RecurseSubdirectories = true,
@@ -196,7 +196,7 @@ namespace IxneNor.CBus.Commission.Classes
             catch (Exception ex)
             {
                 Log.Error($"{ex.GetType().Name} - {ex.Message}");
-                results.Clear();
+                throw;
             }
 
             return results;
