@@ -90,7 +90,7 @@ public sealed class ObjectListHelper : BaseService
                     //Save Project
                     await this.cgateservice.SendProjectSaveAsync(projectname);
                 }
-                else
+                else if (response != null)
                 {
                     // Only the list's own OID is wanted; other keys are skipped and the first OID
                     // ends the scan.
