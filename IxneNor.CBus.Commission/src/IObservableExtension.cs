@@ -102,6 +102,6 @@ public static class IObservableExtension
             LogManager.GetCurrentClassLogger().Error($"{ex.GetType().Name} - {ex.Message}");
         }
 
-        return settingsModifiedObservable;
+        return null;
     }
 }
