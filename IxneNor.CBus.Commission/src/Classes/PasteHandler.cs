@@ -77,7 +77,11 @@ namespace IxneNor.CBus.Commission.Classes
 			// without a message.
 			var missingaddresses = from x in pastedaddress where pastedapplications.Any(i => i.Address == x) == false select x;
 			if (missingaddresses.Any())
+			{
+				if (data.CBusCopyData.Project.Name != projectservice.CurrentProject.Name)
+					await projectservice.CloseProjectAsync(data.CBusCopyData.Project.Name);
 				return;
+			}
 
 			bool isvalidapplicationname(string name) => IsValidApplicationName(name, existingapplications, pastedapplications);
 			bool isvalidapplicationaddress(int address) => IsValidApplicationAddress(address, range, availableaddresses, existingapplications, pastedapplications);
@@ -106,6 +110,8 @@ namespace IxneNor.CBus.Commission.Classes
 				else if (result is bool && (bool)result == false)
 				{
 					Log.Trace("User cancelled operation PasteApplicationsAsync");
+					if (data.CBusCopyData.Project.Name != projectservice.CurrentProject.Name)
+						await projectservice.CloseProjectAsync(data.CBusCopyData.Project.Name);
 					return;
 				}
 			}
@@ -149,7 +155,11 @@ namespace IxneNor.CBus.Commission.Classes
 
 			var missingaddresses = from x in pastedaddress where pastedgroups.Any(i => i.Address == x) == false select x;
 			if (missingaddresses.Any())
+			{
+				if (data.CBusCopyData.Project.Name != projectservice.CurrentProject.Name)
+					await projectservice.CloseProjectAsync(data.CBusCopyData.Project.Name);
 				return;
+			}
 
 			bool isvalidgroupname(string name) => IsValidGroupName(name, existinggroups, pastedgroups);
 			bool isvalidgroupaddress(int address) => IsValidGroupAddress(address, range, availableaddresses, existinggroups, pastedgroups);
@@ -168,6 +178,8 @@ namespace IxneNor.CBus.Commission.Classes
 				else if (result is bool && (bool)result == false)
 				{
 					Log.Trace("User cancelled operation PasteGroups");
+					if (data.CBusCopyData.Project.Name != projectservice.CurrentProject.Name)
+						await projectservice.CloseProjectAsync(data.CBusCopyData.Project.Name);
 					return;
 				}
 			}
@@ -252,7 +264,11 @@ namespace IxneNor.CBus.Commission.Classes
 
 			var missingaddresses = from x in pastedaddress where pastedlevels.Any(i => i.Address == x) == false select x;
 			if (missingaddresses.Any())
+			{
+				if (data.CBusCopyData.Project.Name != projectservice.CurrentProject.Name)
+					await projectservice.CloseProjectAsync(data.CBusCopyData.Project.Name);
 				return;
+			}
 
 			bool isvalidlevelname(string name) => IsValidLevelName(name, existinglevels, pastedlevels);
 			bool isvalidleveladdress(int address) => IsValidLevelAddress(address, range, availableaddresses, existinglevels, pastedlevels);
@@ -271,6 +287,8 @@ namespace IxneNor.CBus.Commission.Classes
 				else if (result is bool && (bool)result == false)
 				{
 					Log.Trace("User cancelled operation PasteLevels");
+					if (data.CBusCopyData.Project.Name != projectservice.CurrentProject.Name)
+						await projectservice.CloseProjectAsync(data.CBusCopyData.Project.Name);
 					return;
 				}
 			}
