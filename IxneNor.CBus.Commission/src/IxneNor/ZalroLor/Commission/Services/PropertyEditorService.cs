@@ -259,10 +259,9 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
 
                                     if (ActionSelectors)
                                     {
-                                        // The address comes from the first key in the dictionary,
-                                        // not from this line. It is parsed as an int and truncated
-                                        // to a byte.
-                                        var keyLogicalValue = extendedDevices.Keys.First();
+                                        // The address comes from this line's logical address. It
+                                        // is parsed as an int and truncated to a byte.
+                                        var keyLogicalValue = line.LogicalAddress;
 
                                         byte[] byteArray = new byte[16];
                                         var valuestr = ((ISysDal2DeviceLineTab)line).ActionSelector0;
@@ -381,13 +380,16 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
                 {
                     var extendedDevices = sysDevice.ExtendedDevicesModifyProperty;
 
-                    // Every line is paired with every edited entry, whatever its key. Each line's
-                    // commands are built once per entry, and are built even when no entry matches
-                    // that line.
+                    // Each line is paired only with the edited entry keyed by its logical address.
+                    // Lines with no matching entry produce no commands.
                     foreach (var line in sysDevice.ExtendedDevices)
                     {
                         foreach (var extendedDev in extendedDevices)
                         {
+                            if (extendedDev.Key != line.LogicalAddress)
+                            {
+                                continue;
+                            }
                             IDictionary<string, string> extendedProperty = extendedDev.Value;
 
                             // Group and Level are emitted only when the entry holds those keys.
@@ -406,9 +408,9 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
 
                             if (ActionSelectors)
                             {
-                                // As in the other branch, every line uses the first key of the
-                                // dictionary as its address.
-                                var keyLogicalValue = extendedDevices.Keys.First();
+                                // As in the other branch, every line uses its own logical
+                                // address.
+                                var keyLogicalValue = line.LogicalAddress;
 
                                 byte[] byteArray = new byte[16];
                                 var valuestr = ((ISysDal2DeviceLineTab)line).ActionSelector0;
