@@ -666,7 +666,7 @@ public partial class CustomLampProfileAndDimmingCurveWindow
         {
             // RemoveEmptyEntries means "." yields no parts and "5." yields one part, which is
             // formatted as "5.00".
-            string[] tempList = sampleText.Split(dot, StringSplitOptions.RemoveEmptyEntries);
+            string[] tempList = (sampleText.StartsWith(dot) ? zero + sampleText : sampleText).Split(dot, StringSplitOptions.RemoveEmptyEntries);
 
             if (tempList.Length == 0)
             {
@@ -743,7 +743,7 @@ public partial class CustomLampProfileAndDimmingCurveWindow
         }
         else
         {
-            string[] tempList = sampleText.Split(dot, StringSplitOptions.RemoveEmptyEntries);
+            string[] tempList = (sampleText.StartsWith(dot) ? zero + sampleText : sampleText).Split(dot, StringSplitOptions.RemoveEmptyEntries);
 
             if (tempList.Length == 0)
             {
