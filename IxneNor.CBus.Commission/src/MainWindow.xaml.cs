@@ -129,7 +129,7 @@ namespace IxneNor.CBus.Commission
 
             if (this.disposables.Count != 0)
             {
-                this.disposables.Dispose();
+                this.disposables.Clear();
             }
 
             this.WhenAnyValue(x => x.ViewModel.HaveBuildType)
