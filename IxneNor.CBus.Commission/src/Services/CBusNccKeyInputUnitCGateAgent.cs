@@ -811,7 +811,7 @@ namespace IxneNor.CBus.Commission.Services
                         // selects the first application in the list.
                         int appIndex = item.ApplicationIndex - 1;
 
-                        if (applications.Any() && applications.Count() > appIndex)
+                        if (appIndex > -1 && applications.Any() && applications.Count() > appIndex)
                         {
                             appaddress = applications.ElementAt(appIndex);
 
