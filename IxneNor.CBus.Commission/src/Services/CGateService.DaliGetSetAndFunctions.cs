@@ -228,7 +228,7 @@ namespace IxneNor.CBus.Commission.Services
                 {
                     // Keeps the server text from the first ';' found at or after position 60, with
                     // that ';' at the start of the kept text.
-                    errorMessage = ce.ServerMessage.Substring(ce.ServerMessage.IndexOf(';', 60));
+                    errorMessage = ce.ServerMessage.Length > 60 && ce.ServerMessage.IndexOf(';', 60) is int semi and >= 0 ? ce.ServerMessage.Substring(semi) : ce.ServerMessage;
                 }
                 else
                 {
@@ -472,7 +472,7 @@ namespace IxneNor.CBus.Commission.Services
                 if (ce.ServerCode == 501 && (ce.ServerMessage?.Contains("Cannot invoke") ?? false) && (ce.ServerMessage?.Contains(';') ?? false))
                 {
                     // Same trimming of the server message as in the reconcile check.
-                    errorMessage = ce.ServerMessage.Substring(ce.ServerMessage.IndexOf(';', 60));
+                    errorMessage = ce.ServerMessage.Length > 60 && ce.ServerMessage.IndexOf(';', 60) is int semi and >= 0 ? ce.ServerMessage.Substring(semi) : ce.ServerMessage;
                 }
                 else
                 {
@@ -529,7 +529,7 @@ namespace IxneNor.CBus.Commission.Services
                 string? errorMessage;
                 if (ce.ServerCode == 501 && (ce.ServerMessage?.Contains("Cannot invoke") ?? false) && (ce.ServerMessage?.Contains(';') ?? false))
                 {
-                    errorMessage = ce.ServerMessage.Substring(ce.ServerMessage.IndexOf(';', 60));
+                    errorMessage = ce.ServerMessage.Length > 60 && ce.ServerMessage.IndexOf(';', 60) is int semi and >= 0 ? ce.ServerMessage.Substring(semi) : ce.ServerMessage;
                 }
                 else
                 {
@@ -588,7 +588,7 @@ namespace IxneNor.CBus.Commission.Services
                 string? errorMessage;
                 if (ce.ServerCode == 501 && (ce.ServerMessage?.Contains("Cannot invoke") ?? false) && (ce.ServerMessage?.Contains(';') ?? false))
                 {
-                    errorMessage = ce.ServerMessage.Substring(ce.ServerMessage.IndexOf(';', 60));
+                    errorMessage = ce.ServerMessage.Length > 60 && ce.ServerMessage.IndexOf(';', 60) is int semi and >= 0 ? ce.ServerMessage.Substring(semi) : ce.ServerMessage;
                 }
                 else
                 {
@@ -645,7 +645,7 @@ namespace IxneNor.CBus.Commission.Services
                 string? errorMessage;
                 if (ce.ServerCode == 501 && (ce.ServerMessage?.Contains("Cannot invoke") ?? false) && (ce.ServerMessage?.Contains(';') ?? false))
                 {
-                    errorMessage = ce.ServerMessage.Substring(ce.ServerMessage.IndexOf(';', 60));
+                    errorMessage = ce.ServerMessage.Length > 60 && ce.ServerMessage.IndexOf(';', 60) is int semi and >= 0 ? ce.ServerMessage.Substring(semi) : ce.ServerMessage;
                 }
                 else
                 {
@@ -697,7 +697,7 @@ namespace IxneNor.CBus.Commission.Services
                 string? errorMessage;
                 if (ce.ServerCode == 501 && (ce.ServerMessage?.Contains("Cannot invoke") ?? false) && (ce.ServerMessage?.Contains(';') ?? false))
                 {
-                    errorMessage = ce.ServerMessage.Substring(ce.ServerMessage.IndexOf(';', 60));
+                    errorMessage = ce.ServerMessage.Length > 60 && ce.ServerMessage.IndexOf(';', 60) is int semi and >= 0 ? ce.ServerMessage.Substring(semi) : ce.ServerMessage;
                 }
                 else
                 {
