@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using IxneNor.CBus.CGate.CommandApi;
@@ -23,7 +24,7 @@ namespace IxneNor.CBus.Commission.Services
             string response = await CGate.SendDaliGetCommandAsync(sessionid, path, CommandPriority.Priority_10);
 
             // The count is parsed as a double and truncated to int. Any non-numeric reply throws.
-            if (Double.TryParse(response, out double result))
+            if (Double.TryParse(response, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double result))
             {
                 return (int)result;
             }
