@@ -57,7 +57,8 @@ namespace IxneNor.CBus.Commission.Services
 						await CGate.SendDaliSetCommandAsync(sessionId, $"{channelPath}/daliOid", channelDevice.ObjectId ?? "");
 						await CGate.SendDaliSetCommandAsync(sessionId, $"{channelPath}/shortAddress", channelDevice.ShortAddress ?? "");
 						// If several channels share a short address, the last one wins.
-						shortAddressToOidMap[channelDevice.ShortAddress] = channelDevice.ObjectId;
+						if (channelDevice.ShortAddress != null)
+							shortAddressToOidMap[channelDevice.ShortAddress] = channelDevice.ObjectId;
 
 						await InitDaliDeviceDefaults(sessionId, channelPath, channelDevice.UnitNameKey, channelDevice.ChannelsFeatureTypes[i]);
 					}
