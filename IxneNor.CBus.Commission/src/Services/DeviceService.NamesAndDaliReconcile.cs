@@ -386,7 +386,7 @@ namespace IxneNor.CBus.Commission.Services
                 case "RELDN16A":
                     return DeviceConstants.RELDN16AChannelCount;
                 case "RELDN8A":
-                    return DeviceConstants.RELDN16AChannelCount;
+                    return DeviceConstants.RELDN8AChannelCount;
                 case "RELDN4A":
                     return DeviceConstants.RELDN4AChannelCount;
                 default:
