@@ -189,6 +189,32 @@ public sealed class DevicesAndScanTests : JobTestBase
         Assert.Equal("5508RDN", Assert.Single(await deviceservice.GetDevicesAsync(254)).CatalogNumber);
     }
 
+    [Fact]
+    public async Task AddAfterADeleteTakesTheFreedAddress()
+    {
+        await OpenProjectWithNetworkAsync();
+        var deviceservice = Get<IDeviceService>();
+        await deviceservice.AddDevice(254, "RELDN8A", "2.1.0", "5508RDN", unitaddress: 1);
+        await deviceservice.DeleteDevices(254, new[] { (1, false) });
+
+        await deviceservice.AddDevice(254, "KEYB4A", "1.2.0", "5084GF", unitaddress: 1);
+
+        Assert.Equal("5084GF", Assert.Single(await deviceservice.GetDevicesAsync(254)).CatalogNumber);
+    }
+
+    [Fact]
+    public async Task AFailedAddEndsTheAddingSignal()
+    {
+        await OpenProjectWithNetworkAsync();
+        var deviceservice = Get<IDeviceService>();
+        var adding = new List<bool>();
+        using var subscription = deviceservice.AddingDevices.Subscribe(adding.Add);
+
+        await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => deviceservice.AddDevice(254, "RELDN8A", "2.1.0", "5508RDN", unitaddress: 255));
+
+        Assert.Equal(new[] { true, false }, adding);
+    }
+
     /// <summary>Convert: the command's window (WPF) is replaced by its view model, made as the command makes it.</summary>
     [Fact]
     public async Task ConvertTurnsAnEarlierDimmerIntoItsSuccessor()

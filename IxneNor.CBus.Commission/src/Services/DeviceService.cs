@@ -9,6 +9,7 @@ using Splat;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reactive.Subjects;
 using System.Text.RegularExpressions;
@@ -121,62 +122,72 @@ namespace IxneNor.CBus.Commission.Services
         {
             Log.Trace("Entered AddDevice");
             addingdevices.OnNext(true);
-          
-            CheckCGateConnection();
-            int nextavailableunitaddress = await NextAvailableUnitAddress(networkAddress);
-            // A caller-supplied address of 0 or more overrides the free one. The lookup above
-            // still runs, so the default -1 means "use the next free address".
-            nextavailableunitaddress = unitaddress > -1 ? unitaddress : nextavailableunitaddress;
-            // Repeating the previously used address skips the whole add: no unit is created, saved
-            // or signalled. The -1 reset on project close or network change lets the first add
-            // afterwards always proceed.
-            if (previousunitaddress != nextavailableunitaddress)
+            try
             {
-                previousunitaddress = nextavailableunitaddress;
-                // Unit addresses are one byte, limited here to 0–254. The check comes after the
-                // address is recorded in previousunitaddress.
-                if (nextavailableunitaddress < 0 || nextavailableunitaddress > 254) { throw new ArgumentOutOfRangeException("Unit address is the byte value and it should be in the range from 0-254"); }
-                var deviceName = await GetUniqueDeviceName(catalognumber, networkAddress);
-
-                // The add command returns the new object's id. All following property sets address
-                // the unit through the "!{oid}" form.
-                var oid = await CGate.SendDBAddCommandAsync($"//{projectservice.CurrentProject.Name}/Project/Network[Address={networkAddress}]", "Unit");
-                await CGate.SendDBSetCommandAsync($"!{oid}/UnitType", unittype);
-                await CGate.SendDBSetCommandAsync($"!{oid}/FirmwareVersion", firmwareVersion);
-
-                await CGate.SendDBSetCommandAsync($"!{oid}/UnitName", unitname);
-                await CGate.SendDBSetCommandAsync($"!{oid}/Address", nextavailableunitaddress.ToString());
-
-                await CGate.SendDBSetCommandAsync($"!{oid}/TagName", tagname);
-                await CGate.SendDBSetCommandAsync($"!{oid}/DeviceName", deviceName);
-
-                await CGate.SendDBSetCommandAsync($"!{oid}/SerialNumber", serialno);
-                await CGate.SendDBSetCommandAsync($"!{oid}/Description", description);
-                await CGate.SendDBSetCommandAsync($"!{oid}/CatalogNumber", catalognumber);
-                await CGate.SendDBSetCommandAsync($"!{oid}/GroupNumber", "");
-
-                // The project is saved before the DALI gateway session is set up and before the
-                // extra properties are created.
-                await CGate.SendProjectSaveAsync(projectservice.CurrentProject.Name);
-
-                // Only SYS_DAL2 units get the DALI gateway name and config version.
-                if ("SYS_DAL2".Equals(unittype))
+                CheckCGateConnection();
+                int nextavailableunitaddress = await NextAvailableUnitAddress(networkAddress);
+                // A caller-supplied address of 0 or more overrides the free one. The lookup above
+                // still runs, so the default -1 means "use the next free address".
+                nextavailableunitaddress = unitaddress > -1 ? unitaddress : nextavailableunitaddress;
+                // Repeating the previously used address skips the whole add: no unit is created, saved
+                // or signalled. The -1 reset on project close, network change, a delete or a failed add
+                // lets the first add afterwards always proceed.
+                if (previousunitaddress != nextavailableunitaddress)
                 {
-                    await AddDevice_TrySetCdgDevice(networkAddress, nextavailableunitaddress, deviceName, firmwareVersion);
+                    previousunitaddress = nextavailableunitaddress;
+                    // Unit addresses are one byte, limited here to 0–254. The check comes after the
+                    // address is recorded in previousunitaddress.
+                    if (nextavailableunitaddress < 0 || nextavailableunitaddress > 254) { throw new ArgumentOutOfRangeException("Unit address is the byte value and it should be in the range from 0-254"); }
+                    var deviceName = await GetUniqueDeviceName(catalognumber, networkAddress);
+
+                    // The add command returns the new object's id. All following property sets address
+                    // the unit through the "!{oid}" form.
+                    var oid = await CGate.SendDBAddCommandAsync($"//{projectservice.CurrentProject.Name}/Project/Network[Address={networkAddress}]", "Unit");
+                    await CGate.SendDBSetCommandAsync($"!{oid}/UnitType", unittype);
+                    await CGate.SendDBSetCommandAsync($"!{oid}/FirmwareVersion", firmwareVersion);
+
+                    await CGate.SendDBSetCommandAsync($"!{oid}/UnitName", unitname);
+                    await CGate.SendDBSetCommandAsync($"!{oid}/Address", nextavailableunitaddress.ToString());
+
+                    await CGate.SendDBSetCommandAsync($"!{oid}/TagName", tagname);
+                    await CGate.SendDBSetCommandAsync($"!{oid}/DeviceName", deviceName);
+
+                    await CGate.SendDBSetCommandAsync($"!{oid}/SerialNumber", serialno);
+                    await CGate.SendDBSetCommandAsync($"!{oid}/Description", description);
+                    await CGate.SendDBSetCommandAsync($"!{oid}/CatalogNumber", catalognumber);
+                    await CGate.SendDBSetCommandAsync($"!{oid}/GroupNumber", "");
+
+                    // The project is saved before the DALI gateway session is set up and before the
+                    // extra properties are created.
+                    await CGate.SendProjectSaveAsync(projectservice.CurrentProject.Name);
+
+                    // Only SYS_DAL2 units get the DALI gateway name and config version.
+                    if ("SYS_DAL2".Equals(unittype))
+                    {
+                        await AddDevice_TrySetCdgDevice(networkAddress, nextavailableunitaddress, deviceName, firmwareVersion);
+                    }
+
+                    var agent = IxneNor.CBus.PropertyEditor.Model.Devices.DeviceRegistry.GetGroupAgents(unittype);
+                    var customPropertiesSupportOutput = agent as ICustomPropertiesSupportAgent;
+                    if (customPropertiesSupportOutput != null)
+                    {
+                        await customPropertiesSupportOutput?.CreateExtraPropertiesIfRequired(projectservice.CurrentProject.Name, unittype, oid, networkAddress, nextavailableunitaddress, true);
+                    }
+
+                    //Trigger Events  
+
+                    ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = networkAddress, Operation = OperationTypes.Added });
                 }
-
-                var agent = IxneNor.CBus.PropertyEditor.Model.Devices.DeviceRegistry.GetGroupAgents(unittype);
-                var customPropertiesSupportOutput = agent as ICustomPropertiesSupportAgent;
-                if (customPropertiesSupportOutput != null)
-                {
-                    await customPropertiesSupportOutput?.CreateExtraPropertiesIfRequired(projectservice.CurrentProject.Name, unittype, oid, networkAddress, nextavailableunitaddress, true);
-                }
-
-                //Trigger Events  
-
-                ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = networkAddress, Operation = OperationTypes.Added });
             }
-            addingdevices.OnNext(false);
+            catch
+            {
+                previousunitaddress = -1;
+                throw;
+            }
+            finally
+            {
+                addingdevices.OnNext(false);
+            }
             Log.Trace("Exited AddDevice");
         }
 
@@ -255,9 +266,9 @@ namespace IxneNor.CBus.Commission.Services
 
                             unitgroupsdevicename = await AddUnitGroups(networkAddress, "NEWUNIT", nacdevice.Description, nacdevice.CatalogNumber, Nextavailableunitgroupaddress);
                             // An empty group name means no group was created. The batch stops
-                            // here, before the project save and the change event.
+                            // here; units already added are still saved and signalled.
                             if (string.IsNullOrEmpty(unitgroupsdevicename))
-                                return;
+                                break;
                             existinguniquedeviceName.Add(unitgroupsdevicename);
                         }
 
@@ -294,7 +305,7 @@ namespace IxneNor.CBus.Commission.Services
                     }
                     else
                     {
-                        return;
+                        break;
                     }
                 }
 
@@ -307,6 +318,9 @@ namespace IxneNor.CBus.Commission.Services
             catch (Exception ex)
             {
                 Log.Error(ex, "Error AddNACDevices");
+                previousunitaddress = -1;
+                addingdevices.OnNext(false);
+                throw;
             }
         }
 
@@ -343,7 +357,7 @@ namespace IxneNor.CBus.Commission.Services
         }
         /// <summary>
         /// Addresses and names come from the caller as given. There is no next-free lookup, no
-        /// previousunitaddress guard and no range check here. Any exception is logged and not
+        /// previousunitaddress guard and no range check here. Any exception is logged and
         /// rethrown.
         /// </summary>
         public async Task AddMultipleDevice(int networkAddress, List<AddMultipleCatalogDeviceModel> addmultipledevice)
@@ -410,6 +424,9 @@ namespace IxneNor.CBus.Commission.Services
             catch (Exception ex)
             {
                 Log.Error(ex, "Error AddMultipleDevice");
+                isDeviceAdditionCompleted = true;
+                addingdevices.OnNext(false);
+                throw;
             }
         }
 
@@ -430,10 +447,10 @@ namespace IxneNor.CBus.Commission.Services
                 customPropertyList.Add(new CustomProperty(Core.Classes.StringHelper.GetLoadTypePropertyNameForLampProfile(indx), ""));
                 customPropertyList.Add(new CustomProperty(Core.Classes.StringHelper.GetDimmingModePropertyNameForLampProfile(indx), ""));
                 customPropertyList.Add(new CustomProperty(Core.Classes.StringHelper.GetMainsFrequencyPropertyNameForLampProfile(indx), "50"));
-
-                var unitPath = "//" + projectservice.CurrentProject.Name + "/!" + dimmerDeviceOid;
-                await _CreateMultipleCustomProperties(customPropertyList, unitPath);
             }
+
+            var unitPath = "//" + projectservice.CurrentProject.Name + "/!" + dimmerDeviceOid;
+            await _CreateMultipleCustomProperties(customPropertyList, unitPath);
         }
 
         /// <summary>
@@ -458,6 +475,7 @@ namespace IxneNor.CBus.Commission.Services
                     await this.livenetworkservice.TryClearDaliLinesAndSession(networkaddress, unitaddress);
                 }
             }
+            previousunitaddress = -1;
 
             await CGate.SendProjectSaveAsync(projectservice.CurrentProject.Name);
 
@@ -545,6 +563,7 @@ namespace IxneNor.CBus.Commission.Services
                     }
                 }
             }
+            previousunitaddress = -1;
             await this.CGate.SendProjectSaveAsync(projectservice.CurrentProject.Name);
             //Trigger Events 
             ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = networkaddress, Operation = OperationTypes.Edited });
@@ -571,6 +590,7 @@ namespace IxneNor.CBus.Commission.Services
                     // Each deletion is saved and signalled separately, one event per affected
                     // network.
                     await CGate.SendDBDeleteCommandAsync($"{connectednetworkaddress}/p/{unitaddress}");
+                    previousunitaddress = -1;
                     await this.CGate.SendProjectSaveAsync(projectservice.CurrentProject.Name);
                     //Trigger Events 
                     ProjectDevicesChanged?.Invoke(this, new DevicesChangedEventArgs { NetworkAddress = connectednetworkaddress, Operation = OperationTypes.Edited });
@@ -647,7 +667,7 @@ namespace IxneNor.CBus.Commission.Services
 
             // The count arrives as text and may be fractional, so it is parsed as a double and
             // truncated. A non-numeric reply throws.
-            if (double.TryParse(response, out var result))
+            if (double.TryParse(response, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var result))
             {
                 return (int)result;
             }
