@@ -797,16 +797,16 @@ namespace IxneNor.CBus.Commission.Services
                             {
                                 if (sameproperty.PropertyKey != mergedproperty.PropertyKey
                                     && sameproperty.PropertyKey != null
-                                    && !mergedproperty.PropertyKey.Contains(namegroup.PropertyKey))
+                                    && (mergedproperty.PropertyKey == null || !mergedproperty.PropertyKey.Contains(namegroup.PropertyKey)))
                                 {
-                                    mergedproperty.PropertyKey += " " + sameproperty.PropertyKey;
+                                    mergedproperty.PropertyKey = mergedproperty.PropertyKey == null ? sameproperty.PropertyKey : mergedproperty.PropertyKey + " " + sameproperty.PropertyKey;
                                 }
 
                                 if (sameproperty.PropertyValue != mergedproperty.PropertyValue
                                     && sameproperty.PropertyValue != null
-                                    && !mergedproperty.PropertyValue.Contains(namegroup.PropertyKey))
+                                    && (mergedproperty.PropertyValue == null || !mergedproperty.PropertyValue.Contains(sameproperty.PropertyValue)))
                                 {
-                                    mergedproperty.PropertyValue += " " + sameproperty.PropertyValue;
+                                    mergedproperty.PropertyValue = mergedproperty.PropertyValue == null ? sameproperty.PropertyValue : mergedproperty.PropertyValue + " " + sameproperty.PropertyValue;
                                 }
                             }
 
@@ -959,11 +959,13 @@ namespace IxneNor.CBus.Commission.Services
             catch (TimeoutException tex)
             {
                 Log.Trace("Sending Cbus Application data to network " + networkaddress + " failed, exiting method early. Try Fix:", tex.Message);
+                await Task.Run(() => isDownloadingData = false);
                 return;
             }
             catch (Exception ex)
             {
                 Log.Fatal(ex, "GENERIC EXCEPTION: " + networkaddress);
+                await Task.Run(() => isDownloadingData = false);
                 return;
             }
         }
