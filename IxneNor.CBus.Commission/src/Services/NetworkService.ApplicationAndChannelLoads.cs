@@ -387,7 +387,7 @@ namespace IxneNor.CBus.Commission.Services
 
                             // One database query is sent per channel, and they run one after
                             // another.
-                            var resultchannelproperties = await this.CGate.SendDBGetArrayCommandAsync($"//{this.ProjectName}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]/Device[{deviceAddress}]/Channel[{channeladdress}]/CustomProperties/CustomProperty");
+                            var resultchannelproperties = await this.CGate.SendDBGetArrayCommandAsync($"//{this.ProjectName}/Project/Network[Address={networkaddress}]/Application[Address={applicationaddress}]/Device[Address={deviceAddress}]/Channel[{channeladdress}]/CustomProperties/CustomProperty");
                             NetworkService.MapResponseToCustomChannels(resultchannelproperties, mapping);
                             if (mapping.TryGetValue(channeladdress, out var properties))
                             {
