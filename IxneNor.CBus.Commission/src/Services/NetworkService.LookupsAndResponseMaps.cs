@@ -465,16 +465,17 @@ namespace IxneNor.CBus.Commission.Services
 
                 var applicationIndex = match.Groups["applicationindex"].Value;
                 var deviceIndex = match.Groups["deviceindex"].Value;
+                var channelIndex = match.Groups["channelindex"].Value;
                 var propertyName = match.Groups["propertyname"].Value;
 
-                // Channels here are keyed by the device index from the path.
-                var channel = channels.GetValueOrDefault(deviceIndex);
+                // Channels here are keyed by the channel index from the path.
+                var channel = channels.GetValueOrDefault(channelIndex);
                 if (channel == null)
                 {
                     // The channel takes the device's Address at construction, so the caller must
                     // set device.Address before calling this.
                     channel = new Channel(device.Address);
-                    channels[deviceIndex] = channel;
+                    channels[channelIndex] = channel;
                 }
 
                 if (propertyName == "Address")
