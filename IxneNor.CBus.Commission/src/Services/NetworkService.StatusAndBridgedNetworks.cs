@@ -334,7 +334,7 @@ namespace IxneNor.CBus.Commission.Services
             destinationnodes.Add(traversenode.Item.Address);
 
             var commoninter = sourcenodes.Intersect(destinationnodes);
-            int? commonancestor = commoninter?.FirstOrDefault();
+            int? commonancestor = commoninter?.Cast<int?>().FirstOrDefault();
 
             if (commonancestor.HasValue)
             {
