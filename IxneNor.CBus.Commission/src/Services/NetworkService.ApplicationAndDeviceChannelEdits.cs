@@ -69,11 +69,14 @@ namespace IxneNor.CBus.Commission.Services
                 {
                     await this.CGate.SendProjectSaveAsync(this.ProjectName);
 
-                    foreach (Application app in applications)
+                    if (network != null)
                     {
-                        network.AddApplication(app);
-                        //LoadApplicationsForNetworkAsync performance issue decided to load applications on demand only. When the project first loads and when a new application is added.
-                        await this.PreLoadCacheForApplicationAsync(network.Address, app.Address);
+                        foreach (Application app in applications)
+                        {
+                            network.AddApplication(app);
+                            //LoadApplicationsForNetworkAsync performance issue decided to load applications on demand only. When the project first loads and when a new application is added.
+                            await this.PreLoadCacheForApplicationAsync(network.Address, app.Address);
+                        }
                     }
                 }
             }
