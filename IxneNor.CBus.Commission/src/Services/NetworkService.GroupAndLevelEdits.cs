@@ -552,7 +552,8 @@ public partial class NetworkService : BaseDataService, INetworkService
         // deferred, so Any and DeleteLevelsAsync each evaluate it.
         IEnumerable<int> occupiedAddress =
             destinationremapped
-               .Where(i => !availableaddresses.Contains(i.DestinationAddress))
+               .Where(i => sourcelevelsaddresses.Contains(i.SourceAddress)
+                           && !availableaddresses.Contains(i.DestinationAddress))
                .Select(x => x.DestinationAddress);
 
         // Occupied destinations are deleted before copying so the copies can take those addresses.
@@ -730,9 +731,10 @@ public partial class NetworkService : BaseDataService, INetworkService
 
                 // Convert.ToInt32 throws on non-numeric text such as a header cell, and on numbers
                 // too large for an int. The caller's catch turns either case into a null result
-                // for the whole paste. The parsed address is not range-checked and does not use up
-                // a free address.
+                // for the whole paste. The parsed address is not range-checked, and it is removed
+                // from the free addresses so a later name-only line cannot take it.
                 address = Convert.ToInt32(first);
+                availableaddresses.Remove(address);
                 level = new Level() { Address = address, Name = last };
                 break;
         }
