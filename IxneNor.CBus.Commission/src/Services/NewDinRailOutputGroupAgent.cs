@@ -312,7 +312,7 @@ namespace IxneNor.CBus.Commission.Services
             // Whitespace-separated hex tokens, e.g. "38 FF" gives 56 and 255. 0xFF entries are
             // kept here and filtered out when applications are created.
             if (appstring != null)
-                applications = appstring.Split().Select(s => Convert.ToInt32(s, MAX_CHANNEL_NUMBER)).ToList();
+                applications = appstring.Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Select(s => Convert.ToInt32(s, MAX_CHANNEL_NUMBER)).ToList();
 
             return applications;
         }

@@ -51,7 +51,7 @@ namespace IxneNor.CBus.Commission.Services
                     {
                         // Whitespace-separated hex addresses, e.g. "01 1A FF" gives 1 and 26, with
                         // 0xFF skipped as unused.
-                        string[] groupaddresses = ppattr[GroupAddress].Split();
+                        string[] groupaddresses = ppattr[GroupAddress].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
                         foreach (var groupaddresshex in groupaddresses)
                         {
                             var groupaddress = Convert.ToInt32(groupaddresshex, 16);
@@ -104,7 +104,7 @@ namespace IxneNor.CBus.Commission.Services
             // If the attribute is absent, the result is an empty list, which skips group creation.
             var appstring = ppattr.GetValueOrDefault("Application");
             if (appstring != null)
-                applications = appstring.Split().Select(s => Convert.ToInt32(s, 16)).ToList();
+                applications = appstring.Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Select(s => Convert.ToInt32(s, 16)).ToList();
 
             return applications;
         }
