@@ -290,7 +290,8 @@ namespace IxneNor.CBus.Commission.Services
                                                          await CGate.SendProjectCloseAsync(CurrentProject.Name);
 
                                                          await GetProjectsAsync();
-                                                     });
+                                                     }).Unwrap()
+                    .ContinueWith(task => { if (task.IsFaulted) Log.Error(task.Exception); });
             }
 
             return true;
@@ -531,9 +532,9 @@ namespace IxneNor.CBus.Commission.Services
 
             Log.Info("Sending transform XML to SQL project command...");
 
-            CGate.SendTransformXMLtoSQLProjectAsync(projectname);
+            await CGate.SendTransformXMLtoSQLProjectAsync(projectname);
 
-            CGate.SendMigrateProjectAsync(projectname);
+            await CGate.SendMigrateProjectAsync(projectname);
 
             // Setting FinalizingProject in the cache also drives ProjectConversionIsRunning to
             // false through the WhenValueChanged subscription.
