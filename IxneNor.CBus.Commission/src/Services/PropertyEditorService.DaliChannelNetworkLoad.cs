@@ -297,10 +297,11 @@ namespace IxneNor.CBus.Commission.Services
                    .DeserializeObject<DaliLineObjectPropertyResponse[]>(daliObjectPropertyResponseJson);
 
             // Copies object-property entries 64 to 96 (33 entries) to keys 65 to 97. The response
-            // must be a non-null array of at least 97 entries. A null deserialisation throws
-            // NullReferenceException and a shorter array throws IndexOutOfRangeException.
+            // must be an array of at least 97 entries, or a shorter array throws
+            // IndexOutOfRangeException. A null response stores no key, so the device loads its
+            // defaults for them.
             for (var index = 64;
-                 index < 97;
+                 index < 97 && daliObjectPropertyResponse != null;
                  index++)
             {
                 ecgAttributes[DaliConstants.KeyDaliObjectPropertiesX(index+1)] =
@@ -311,7 +312,7 @@ namespace IxneNor.CBus.Commission.Services
             // the id falls in 64 to 96 this rewrites a key set by the loop above with the same
             // value. An id of -1 means the ObjectId was missing, so the step is skipped. The id
             // must be below the array length.
-            if (objectId > -1)
+            if (objectId > -1 && daliObjectPropertyResponse != null)
             {
                 var index = objectId;
                 ecgAttributes[DaliConstants.KeyDaliObjectPropertiesX(index+1)] =

@@ -271,8 +271,9 @@ namespace IxneNor.CBus.Commission.Services
             var objectPropertiesResponse = await commandProcessor.SendDaliGetCommandAsync(daliSessionName, objectPropertiesPath);
             var daliExtParamObjPropResponse = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse[]>(objectPropertiesResponse);
             // Positions 64 to 96 are stored under one-based keys 65 to 97. For example, i = 64
-            // writes KeyDaliObjectPropertiesX(65).
-            for (int i = 64; i < 97; i++)
+            // writes KeyDaliObjectPropertiesX(65). A null response stores no key, so the device
+            // loads its defaults for them.
+            for (int i = 64; i < 97 && daliExtParamObjPropResponse != null; i++)
             {
                 // Only device levels for now
                 channelData[DaliConstants.KeyDaliObjectPropertiesX(i + 1)] = DaliJsonConvert.SerializeObject(daliExtParamObjPropResponse[i]);
@@ -280,7 +281,7 @@ namespace IxneNor.CBus.Commission.Services
 
             // daliOid is -1 when the catalog gave no channel, and this guard keeps that -1 from
             // being used as an index.
-            if (daliOid > -1)
+            if (daliOid > -1 && daliExtParamObjPropResponse != null)
             {
                 // Add channel's object properties:
                 int decimalOid = daliOid;
