@@ -228,7 +228,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
 
             if (!string.IsNullOrEmpty(getSceneTriggerResult))
             {
-                daliLineSceneTriggerMapResponses = JsonConvert.DeserializeObject<DaliLineSceneTriggerMapResponse[]>(getSceneTriggerResult);
+                daliLineSceneTriggerMapResponses = new[] { JsonConvert.DeserializeObject<DaliLineSceneTriggerMapResponse>(getSceneTriggerResult) };
             }
             
             // Channel 4 gets the same dictionary instance as channel 0, not a copy, so a change
