@@ -123,7 +123,7 @@ namespace IxneNor.CBus.Commission.Services
 				shouldsaveininproject = true;
 			}
 
-			if (modifiedoidattributes != null && modifiedoidattributes.Any(x => x.Key.Equals("DeviceName")))
+			if (modifiedoidattributes != null && modifiedoidattributes.Any(x => x.Value != null && x.Value.Any(y => "DeviceName".Equals(y.Key))))
 			{
 				await deviceservice.UpdateDeviceNameInGroup(Convert.ToInt32(args.Network), deviceGroup.OID);
 				shouldsaveininproject = true;
