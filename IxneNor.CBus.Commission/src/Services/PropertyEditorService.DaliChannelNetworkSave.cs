@@ -357,7 +357,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
     {
         Log.Trace("Entered (SaveDaliChannelNetworkObjectAsync_ExtractSingleNetworkDaliDeviceAsync)");
 
-        await Observable.Start(async () =>
+        await await Observable.Start(async () =>
         {
             // The result is only logged; the description refresh below runs either way.
             var result = await ExtractDeviceToNetwork(projectname, networkaddress,
@@ -472,10 +472,10 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
         // Only DALI devices are handled; any other editor object reports failure without sending
         // anything.
         if (device is not DaliDevice daliDevice) return false;
-        // perform cgate specific restrictions
-        daliDevice.RecoveryLevel = Math.Clamp(daliDevice.RecoveryLevel, daliDevice.MinimumLevel, daliDevice.MaximumLevel);
         try
         {
+            // perform cgate specific restrictions
+            daliDevice.RecoveryLevel = Math.Clamp(daliDevice.RecoveryLevel, daliDevice.MinimumLevel, daliDevice.MaximumLevel);
             var modifieddali = ((IPropertyEditorObject)daliDevice).GetModifiedProperties();
             // Nothing modified means success with no controller command and no gateway push.
             if (modifieddali.Count > 0)
