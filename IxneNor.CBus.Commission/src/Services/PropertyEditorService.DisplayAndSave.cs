@@ -52,6 +52,11 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
                 }
 
                 var obj = DeviceFactory.GetDeviceByUnitType("", "");
+                if (obj is null)
+                {
+                    continue;
+                }
+
                 obj.OID = displayargs.Address.Value.ToString() ?? string.Empty;
 
                 obj.NetworkAddress = (int)displayargs.NetworkAddress;
@@ -59,11 +64,6 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
                 obj.DeviceAddress = displayargs.Address;
                 if (obj is BaseDevice basedevice)
                 { basedevice.IsNetworkDevice = false; }
-
-                if (obj is null)
-                {
-                    continue;
-                }
 
                 obj.NetworkAddress = (int)displayargs.NetworkAddress;
                 objs.Add(obj);
@@ -401,7 +401,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
             {
                 if (dataObject is not CBusDevice cbusDevice)
                 {
-                    return;
+                    continue;
                 }
 
                 // Only networks whose scan status is Completed are refreshed. Devices on other
