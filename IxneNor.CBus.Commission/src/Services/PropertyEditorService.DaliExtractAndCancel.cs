@@ -35,16 +35,20 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
             liveNetworkService.LookupLiveDevice(cbusdevice.NetworkAddress, cbusdevice.UnitAddress);
 
         // liveDevice of the network has been failed initial sync task, meaning the property editor should be able to force save the project data to network
-        if (liveDevice.Synchronization.IsFailedInitialSync)
+        if (liveDevice?.Synchronization.IsFailedInitialSync == true)
         {
-            // The transfer is started without awaiting it, so the deploy below begins at once and
-            // this method does not observe the transfer's outcome.
-            _ = cbusdevice.Project.TransferActiveDeviceParamsAsync(cbusdevice.CurrentProjectName,
-                cbusdevice.NetworkAddress, cbusdevice.UnitAddress);
-
+            // The transfer is awaited before the deploy begins, and its outcome is observed by the
+            // returned task.
             // This path passes no state callback, so RaisePropertyEditorSaved is not raised for a
             // device whose initial sync failed.
-            return DeployObjectAsync(cbusdevice);
+            return TransferThenDeployAsync();
+
+            async Task TransferThenDeployAsync()
+            {
+                await cbusdevice.Project.TransferActiveDeviceParamsAsync(cbusdevice.CurrentProjectName,
+                    cbusdevice.NetworkAddress, cbusdevice.UnitAddress);
+                await DeployObjectAsync(cbusdevice);
+            }
         }
 
         var queueservice = cgate.GetDeploymentQueueService();
