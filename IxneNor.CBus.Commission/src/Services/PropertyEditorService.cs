@@ -310,7 +310,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
 
     public async Task DisplayMultipleObjectsAsync(IEnumerable<(int DeviceIndex, int ChannelIndex)> indexes, PropertyEditorDisplayArgs args)
     {
-        IsBusy = false;
+        IsBusy = true;
 
         try
         {
@@ -350,7 +350,7 @@ public partial class PropertyEditorService : BaseDataService, IPropertyEditorSer
 
             IsBusy = false;
             await CheckIfModifiedAndSaveChanges(save);
-            IsBusy = false;
+            IsBusy = true;
 
             dataobjects.Clear();
             dataobjects.AddOrUpdate(objs);
