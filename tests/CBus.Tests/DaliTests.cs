@@ -79,6 +79,19 @@ public sealed class DaliTests : JobTestBase
     }
 
     [Fact]
+    public async Task RefreshReturnsOnceTheProjectDevicesAreListed()
+    {
+        await AddGatewayAsync();
+        await LibraryAddAsync("DALI_ECG_DT6");
+        var line = new DaliLineViewModel(254, 10, 0);
+        line.Activator.Activate();
+
+        await line.Refresh.Execute();
+
+        Assert.Single(line.ProjectChannelsList);
+    }
+
+    [Fact]
     public async Task TwoLibraryAddsOnOneLineGetDifferentObjectIds()
     {
         await AddGatewayAsync();

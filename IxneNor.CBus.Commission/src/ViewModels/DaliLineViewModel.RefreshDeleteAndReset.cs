@@ -27,7 +27,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         {
             this.Log.Trace("Entered (ExecuteRefreshAsync)");
 
-            await Observable.Start(async () =>
+            await await Observable.Start(async () =>
             {
                 await this.livenetworkservice.StartDaliNetworkAlreadyExtractedScan(networkaddress, deviceaddress, linenumber);
 
@@ -55,7 +55,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         {
             this.Log.Trace("Entered (ExecuteRefreshDaliLiveNetworkOnlyAsync)");
 
-            await Observable.Start(this.ReplaceAllLiveNetworkDevicesAsync, this.schedulerservice.Dispatcher);
+            await await Observable.Start(this.ReplaceAllLiveNetworkDevicesAsync, this.schedulerservice.Dispatcher);
 
             this.Log.Trace("Exited (ExecuteRefreshDaliLiveNetworkOnlyAsync)");
         }
