@@ -152,13 +152,14 @@ namespace IxneNor.CBus.Commission.ViewModels
             dispose(livedalinetworkhelper);
 
 
-            // One row model is built per live device. DisposeMany disposes a row when its device
-            // leaves the cache. ObserveOn comes before Bind so NetworkDevices is only mutated on
-            // the dispatcher.
+            // One row model is built per live device. Switch drops the devices of a replaced live
+            // line. DisposeMany disposes a row when its device leaves the cache. ObserveOn comes
+            // before Bind so NetworkDevices is only mutated on the dispatcher.
             dispose(
                 livenetworkservice.LiveDaliNetworks.WatchValue((networkaddress, deviceaddress, linenumber))
                 .WhereNotNull()
-                .SelectMany(ln => ln.LiveDaliDevices.Connect())
+                .Select(ln => ln.LiveDaliDevices.Connect())
+                .Switch()
                 .Transform(n => new DaliNetworkDeviceRowModel(n, networkaddress, networkservice, catalogservice)
                     {
                         ShortAddress = n.ShortAddress
