@@ -399,10 +399,10 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Trace("Entered (DaliLineViewModel.ExecuteIdentifyAsync)");
             try
             {
-                // Every project channel needs a distinct, non-null DeviceIndex. A null key or a
-                // repeated index throws inside the try, and the user then sees the generic
-                // identify error.
-                Dictionary<int, DaliDeviceRowModel> deviceIndexDict = ProjectChannelsList.ToDictionary(k => k.DeviceIndex).ToDictionary(k => k.Key.Value, v => v.Value);
+                // Every project channel needs a non-null DeviceIndex. A null key throws inside the
+                // try, and the user then sees the generic identify error. Channels sharing a device
+                // index are grouped, and a checked channel is preferred.
+                Dictionary<int, DaliDeviceRowModel> deviceIndexDict = ProjectChannelsList.GroupBy(k => k.DeviceIndex).ToDictionary(g => g.Key.Value, g => g.FirstOrDefault(r => r.IsChecked) ?? g.First());
 
                 //Do not call RunTaskRequestIdentifyIdentifyAsync if this deviceindex is not on the network otherwise you will get a refresh from the backend.
                 foreach (DaliNetworkDeviceRowModel item in CheckableNetworkDevices.Items)
@@ -752,9 +752,10 @@ namespace IxneNor.CBus.Commission.ViewModels
                 daliNetwork.ErrorCode = 0;
             }
 
+            NetworkViewModel? network_viewmodel = null;
             try
             {
-                NetworkViewModel? network_viewmodel = App.ViewModels.Where((m) => m.GetType() == typeof(NetworkViewModel) && ((NetworkViewModel)m).NetworkAddress == networkaddress)?.FirstOrDefault() as NetworkViewModel;
+                network_viewmodel = App.ViewModels.Where((m) => m.GetType() == typeof(NetworkViewModel) && ((NetworkViewModel)m).NetworkAddress == networkaddress)?.FirstOrDefault() as NetworkViewModel;
                 // A scan already flagged as running on the matching NetworkViewModel blocks a
                 // second one. The network is not touched in that case.
                 if (network_viewmodel?.LiveNetwork != null && network_viewmodel.LiveNetwork.IsScanRunning)
@@ -835,6 +836,10 @@ namespace IxneNor.CBus.Commission.ViewModels
                 if (ct.IsCancellationRequested)
                 {
                     Log.Trace("Packetdump - Cancellation of network devices scan");
+                    if (network_viewmodel?.LiveNetwork != null)
+                    {
+                        network_viewmodel.LiveNetwork.IsScanRunning = false;
+                    }
                     return;
                 }
 
@@ -845,6 +850,10 @@ namespace IxneNor.CBus.Commission.ViewModels
             catch (Exception ex)
             {
                 Log.Error("Exception in ExecuteOpenNetworkAndScanType", ex);
+                if (network_viewmodel?.LiveNetwork != null)
+                {
+                    network_viewmodel.LiveNetwork.IsScanRunning = false;
+                }
             }
             Log.Trace("Exited ExecuteOpenNetworkAndScanType");
         }
