@@ -178,6 +178,11 @@ namespace IxneNor.CBus.Commission.ViewModels
             var selectedNetworkDevice = CheckableNetworkDevices.SelectedItems.Count == 1 ? CheckableNetworkDevices.SelectedItems[0] : null;
             // This is null unless exactly one network device is selected.
             var oldShortAddress = selectedNetworkDevice?.ShortAddress;
+            if (!oldShortAddress.HasValue)
+            {
+                Log.Error("ExecuteNetworkDeviceReaddressOneAsync needs exactly one selected network device");
+                return;
+            }
 
             // setting the network short address may change the selected item index, and the panel won't render the indexed item if we do this before the capture
             DaliWorkspaceService.TrySetSingleReconciledProjectChannelByShortAddress(shortAddress);
