@@ -467,9 +467,9 @@ namespace IxneNor.CBus.Commission.ViewModels
 
 				try
 				{
-					// With ConfigureAwait(false) the rest may run off the UI thread, which is why
-					// EndProject is marshalled through the dispatcher.
-					await sessionManager.AutoCompleteAsync().ConfigureAwait(false);
+					// The rest resumes on the calling context, and EndProject is also marshalled
+					// through the dispatcher.
+					await sessionManager.AutoCompleteAsync();
 					await dispatcher.InvokeAsync(() =>
 					{
 						var editorMan = EditorManager ?? Ioc.Resolve<IEditorManagement>();
@@ -503,7 +503,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 				// Accepted is set, and the folders cleared on the UI thread, before the dialog
 				// closes.
 				autoCompleteConfirm.Accepted = true;
-				await dispatcher.InvokeAsync(() => EditorManager?.ClearRevitFolders());
+				await (await dispatcher.InvokeAsync(() => EditorManager?.ClearRevitFolders()) ?? Task.CompletedTask);
 				autoCompleteConfirm.Close();
 			});
 		}
@@ -742,7 +742,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
 		public async Task Handle(CirConfirmMessage message)
 		{
-			await dispatcher.InvokeAsync(() =>
+			await await dispatcher.InvokeAsync(() =>
 			{
 				foreach (var net in message.Results!)
 				{
@@ -772,7 +772,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 				return Task.WhenAll(message.Results!.Select(x => CommitDevice(x)));
 			});
 
-			await dispatcher.InvokeAsync(async () =>
+			await await dispatcher.InvokeAsync(async () =>
 			{
 				// Yielding first lets queued dispatcher work run before the address configuration
 				// message is handled.
