@@ -65,7 +65,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
         #region Properties
 
-        public string ObjectId => this.objectidpropertyhelper.Value;
+        public string ObjectId => this.objectidpropertyhelper?.Value;
 
         /// <summary>
         /// An ObjectId that is empty, "255" or "-1" is shown as the localized unassigned text. Any
@@ -79,15 +79,15 @@ namespace IxneNor.CBus.Commission.ViewModels
             set => this.RaiseAndSetIfChanged(ref shortaddress, value);
         }
 
-        public string DeviceType => this.devicetypepropertyhelper.Value;
+        public string DeviceType => this.devicetypepropertyhelper?.Value;
 
-        public string Name => this.namepropertyhelper.Value;
+        public string Name => this.namepropertyhelper?.Value;
 
-        public string Description => this.descriptionpropertyhelper.Value;
+        public string Description => this.descriptionpropertyhelper?.Value;
 
-        public string Application => this.applicationpropertyhelper.Value;
+        public string Application => this.applicationpropertyhelper?.Value;
 
-        public string CBusGroup => this.cbusgrouppropertyhelper.Value;
+        public string CBusGroup => this.cbusgrouppropertyhelper?.Value;
 
         public bool? DeviceUsed => this.deviceusedpropertyhelper?.Value;
 
@@ -354,22 +354,22 @@ namespace IxneNor.CBus.Commission.ViewModels
             this.DaliGroup15 = livedevice.DaliGroup15;
             this.DaliGroup16 = livedevice.DaliGroup16;
 
-            livedevice.WhenAnyValue(x => x.DaliGroup1).ToProperty(this, x => x.DaliGroup1, scheduler: this.schedulerService.Dispatcher);
-            livedevice.WhenAnyValue(x => x.DaliGroup2).ToProperty(this, x => x.DaliGroup2, scheduler: this.schedulerService.Dispatcher);
-            livedevice.WhenAnyValue(x => x.DaliGroup3).ToProperty(this, x => x.DaliGroup3, scheduler: this.schedulerService.Dispatcher);
-            livedevice.WhenAnyValue(x => x.DaliGroup4).ToProperty(this, x => x.DaliGroup4, scheduler: this.schedulerService.Dispatcher);
-            livedevice.WhenAnyValue(x => x.DaliGroup5).ToProperty(this, x => x.DaliGroup5, scheduler: this.schedulerService.Dispatcher);
-            livedevice.WhenAnyValue(x => x.DaliGroup6).ToProperty(this, x => x.DaliGroup6, scheduler: this.schedulerService.Dispatcher);
-            livedevice.WhenAnyValue(x => x.DaliGroup7).ToProperty(this, x => x.DaliGroup7, scheduler: this.schedulerService.Dispatcher);
-            livedevice.WhenAnyValue(x => x.DaliGroup8).ToProperty(this, x => x.DaliGroup8, scheduler: this.schedulerService.Dispatcher);
-            livedevice.WhenAnyValue(x => x.DaliGroup9).ToProperty(this, x => x.DaliGroup9, scheduler: this.schedulerService.Dispatcher);
-            livedevice.WhenAnyValue(x => x.DaliGroup10).ToProperty(this, x => x.DaliGroup10, scheduler: this.schedulerService.Dispatcher);
-            livedevice.WhenAnyValue(x => x.DaliGroup11).ToProperty(this, x => x.DaliGroup11, scheduler: this.schedulerService.Dispatcher);
-            livedevice.WhenAnyValue(x => x.DaliGroup12).ToProperty(this, x => x.DaliGroup12, scheduler: this.schedulerService.Dispatcher);
-            livedevice.WhenAnyValue(x => x.DaliGroup13).ToProperty(this, x => x.DaliGroup13, scheduler: this.schedulerService.Dispatcher);
-            livedevice.WhenAnyValue(x => x.DaliGroup14).ToProperty(this, x => x.DaliGroup14, scheduler: this.schedulerService.Dispatcher);
-            livedevice.WhenAnyValue(x => x.DaliGroup15).ToProperty(this, x => x.DaliGroup15, scheduler: this.schedulerService.Dispatcher);
-            livedevice.WhenAnyValue(x => x.DaliGroup16).ToProperty(this, x => x.DaliGroup16, scheduler: this.schedulerService.Dispatcher);
+            livedevice.WhenAnyValue(x => x.DaliGroup1).ObserveOn(this.schedulerService.Dispatcher).Subscribe(x => this.DaliGroup1 = x);
+            livedevice.WhenAnyValue(x => x.DaliGroup2).ObserveOn(this.schedulerService.Dispatcher).Subscribe(x => this.DaliGroup2 = x);
+            livedevice.WhenAnyValue(x => x.DaliGroup3).ObserveOn(this.schedulerService.Dispatcher).Subscribe(x => this.DaliGroup3 = x);
+            livedevice.WhenAnyValue(x => x.DaliGroup4).ObserveOn(this.schedulerService.Dispatcher).Subscribe(x => this.DaliGroup4 = x);
+            livedevice.WhenAnyValue(x => x.DaliGroup5).ObserveOn(this.schedulerService.Dispatcher).Subscribe(x => this.DaliGroup5 = x);
+            livedevice.WhenAnyValue(x => x.DaliGroup6).ObserveOn(this.schedulerService.Dispatcher).Subscribe(x => this.DaliGroup6 = x);
+            livedevice.WhenAnyValue(x => x.DaliGroup7).ObserveOn(this.schedulerService.Dispatcher).Subscribe(x => this.DaliGroup7 = x);
+            livedevice.WhenAnyValue(x => x.DaliGroup8).ObserveOn(this.schedulerService.Dispatcher).Subscribe(x => this.DaliGroup8 = x);
+            livedevice.WhenAnyValue(x => x.DaliGroup9).ObserveOn(this.schedulerService.Dispatcher).Subscribe(x => this.DaliGroup9 = x);
+            livedevice.WhenAnyValue(x => x.DaliGroup10).ObserveOn(this.schedulerService.Dispatcher).Subscribe(x => this.DaliGroup10 = x);
+            livedevice.WhenAnyValue(x => x.DaliGroup11).ObserveOn(this.schedulerService.Dispatcher).Subscribe(x => this.DaliGroup11 = x);
+            livedevice.WhenAnyValue(x => x.DaliGroup12).ObserveOn(this.schedulerService.Dispatcher).Subscribe(x => this.DaliGroup12 = x);
+            livedevice.WhenAnyValue(x => x.DaliGroup13).ObserveOn(this.schedulerService.Dispatcher).Subscribe(x => this.DaliGroup13 = x);
+            livedevice.WhenAnyValue(x => x.DaliGroup14).ObserveOn(this.schedulerService.Dispatcher).Subscribe(x => this.DaliGroup14 = x);
+            livedevice.WhenAnyValue(x => x.DaliGroup15).ObserveOn(this.schedulerService.Dispatcher).Subscribe(x => this.DaliGroup15 = x);
+            livedevice.WhenAnyValue(x => x.DaliGroup16).ObserveOn(this.schedulerService.Dispatcher).Subscribe(x => this.DaliGroup16 = x);
 
             // Fault property helpers
             this.isconflictinghelper = livedevice.WhenAnyValue(x => x.IsConflicting).ToProperty(this, x => x.IsConflicting, scheduler: this.schedulerService.Dispatcher);
