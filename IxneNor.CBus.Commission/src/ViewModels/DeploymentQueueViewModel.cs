@@ -129,7 +129,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             // This is enabled whenever the queue holds any job. ExecuteRemoveSelectedAsync
             // therefore checks the selection again itself.
             var cmremoveselectedcommandcanexecute = deploymentqueueservice.Jobs.Connect()
-                .IsNotEmpty();
+                .IsNotEmpty()
+                .ObserveOn(schedulerservice.Dispatcher);
 
             RetryCommand = ReactiveCommand.CreateFromTask(ExecuteRetry, cancreatecommandcanexecute);
             RetryAllCommand = ReactiveCommand.CreateFromTask(ExecuteRetryAll, retryallcommandcanexecute);
@@ -162,6 +163,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             // re-runs it over every row. A null or whitespace term matches everything.
             var searchtermfilter = this.WhenAnyValue(x => x.SearchTerm)
                 .Throttle(TimeSpan.FromMilliseconds(100))
+                .ObserveOn(schedulerservice.Dispatcher)
                 .Select(term => new Func<DeploymentQueueRowModel, bool>((model) =>
                     {
                         // if there's no term just return everything
