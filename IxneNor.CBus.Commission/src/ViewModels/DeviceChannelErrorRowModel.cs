@@ -70,7 +70,8 @@ public class DeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel, IEdita
 
         devicenamepropertyhelper = devicechannelobservable
             .Select(g => g.Name)
-            .ToProperty(this, o => o.DeviceName);
+            .ToProperty(this, o => o.DeviceName)
+            .DisposeWith(disposables);
 
         // Null or empty ErrorDeviceType values are skipped, so the property keeps its last value
         // and starts at 0.
@@ -81,7 +82,8 @@ public class DeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel, IEdita
             .WhereNotNull()
             .Where(x => !string.IsNullOrEmpty(x.Value))
             .Select(x => int.Parse(x.Value))
-            .ToProperty(this, o => o.ErrorDeviceType);
+            .ToProperty(this, o => o.ErrorDeviceType)
+            .DisposeWith(disposables);
 
         devicetypepropertyhelper = this.WhenAnyValue(x => x.ErrorDeviceType)
             .Select(x => CBusUtilities.GetDeviceTypeString(x))
@@ -90,7 +92,8 @@ public class DeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel, IEdita
         channelnamepropertyhelper = devicechannelobservable
             .SelectMany(g => g.ObservableChannelsCache.WatchValue(channel.Address))
             .Select(c => c.Name)
-            .ToProperty(this, o => o.ChannelName);
+            .ToProperty(this, o => o.ChannelName)
+            .DisposeWith(disposables);
 
         ChannelID = channel.Address;
 
@@ -165,7 +168,8 @@ public class DeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel, IEdita
         networkstatepropertyhelper = networkobservable
             .SelectMany(n => n.WhenAnyValue(x => x.InterfaceState))
             .ObserveOn(schedulerservice.Dispatcher)
-            .ToProperty(this, x => x.NetworkState);
+            .ToProperty(this, x => x.NetworkState)
+            .DisposeWith(disposables);
 
         // Acknowledge requires all of these: no name being edited, not yet acknowledged, network
         // Open, an error code, the row most recent or most severe, and a severity other than 0 or
@@ -358,7 +362,15 @@ public class DeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel, IEdita
         {
             if (NameValidation.IsValid)
             {
-                await networkservice.EditDeviceNameAsync(networkaddress, applicationaddress, DeviceID, NewDeviceName);
+                try
+                {
+                    await networkservice.EditDeviceNameAsync(networkaddress, applicationaddress, DeviceID, NewDeviceName);
+                }
+                catch (Exception ex)
+                {
+                    // A failed rename leaves the name as the network cache reports it.
+                    Log.Error(ex, "Failed to rename the device");
+                }
             }
             IsDeviceNameInEditMode = false;
         }
@@ -368,7 +380,15 @@ public class DeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel, IEdita
             IsChannelNameInEditMode = false;
             if (ChannelNameValidation.IsValid)
             {
-                await networkservice.EditDeviceChannelNameAsync(networkaddress, applicationaddress, DeviceID, ChannelID, NewChannelName);
+                try
+                {
+                    await networkservice.EditDeviceChannelNameAsync(networkaddress, applicationaddress, DeviceID, ChannelID, NewChannelName);
+                }
+                catch (Exception ex)
+                {
+                    // A failed rename leaves the name as the network cache reports it.
+                    Log.Error(ex, "Failed to rename the channel");
+                }
             }
         }
     }
