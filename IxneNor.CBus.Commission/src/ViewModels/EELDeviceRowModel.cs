@@ -73,14 +73,18 @@ namespace IxneNor.CBus.Commission.ViewModels
             var device = application.SelectMany(a => a.ObservableDeviceChannelsCache.WatchValue(subchannel.DeviceAddress));
             var channel = device.SelectMany(a => a.ObservableChannelsCache.WatchValue(subchannel.ParentAddress));
             var sub = channel.SelectMany(a => a.ObservableSubChannelsCache.WatchValue(subchannel.Address));
-            this.devicenamepropertyhelper = device.Select(g=>g.Name).ToProperty(this, o => o.DeviceName);
-            this.channelnamepropertyhelper = channel.Select(c=>c.Name).ToProperty(this, o => o.ChannelName);
+            this.devicenamepropertyhelper = device.Select(g=>g.Name).ToProperty(this, o => o.DeviceName)
+                .DisposeWith(this.disposables);
+            this.channelnamepropertyhelper = channel.Select(c=>c.Name).ToProperty(this, o => o.ChannelName)
+                .DisposeWith(this.disposables);
             this.ChannelID = subchannel.ParentAddress;
             // The channel address indexes into "ABCD", so addresses 0 to 3 give lines A to D. Any
             // other address makes Substring throw inside the observable pipeline.
-            this.linehelper = channel.Select(c => "ABCD".Substring(c.Address, 1)).ToProperty(this, o => o.Line);
+            this.linehelper = channel.Select(c => "ABCD".Substring(c.Address, 1)).ToProperty(this, o => o.Line)
+                .DisposeWith(this.disposables);
             this.SubChannelID = subchannel.Address;
-            this.subchannelnamepropertyhelper = sub.Select(c=>c.Name).ToProperty(this, o => o.SubChannelName);
+            this.subchannelnamepropertyhelper = sub.Select(c=>c.Name).ToProperty(this, o => o.SubChannelName)
+                .DisposeWith(this.disposables);
             
             // Only these two custom property names are read. A missing property leaves the
             // property's existing value, an empty one gives the default, and a non-numeric one
