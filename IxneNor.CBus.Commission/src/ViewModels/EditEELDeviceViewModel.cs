@@ -115,6 +115,11 @@ namespace IxneNor.CBus.Commission.ViewModels
             EnableValidation(v => v.LineName);
             EnableValidation(v => v.EELName);
 
+            // Editing any name after a failed save allows another attempt.
+            this.WhenAnyValue(x => x.CDGName, x => x.LineName, x => x.EELName)
+                .Subscribe(_ => EditFailed = false)
+                .DisposeWith(disposables);
+
             // Get the validation states
             CDGNameValidation = GetValidationState(nameof(CDGName));
             LineNameValidation = GetValidationState(nameof(LineName));
