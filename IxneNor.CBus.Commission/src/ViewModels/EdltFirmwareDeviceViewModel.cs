@@ -289,7 +289,7 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
             Log.Info($"Embedded NCC version reported by device = {embeddedversion}");
             // Decides whether the NCC update command is sent; the device's NCC identify results
             // are read again after the update.
-            var updatencc = currentversion is not null || embeddedversion is not null && embeddedversion > currentversion;
+            var updatencc = currentversion is null || embeddedversion is not null && embeddedversion > currentversion;
             if (updatencc)
             {
                 Log.Info("Sending NCC update command...");
