@@ -76,6 +76,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             _ = firmwareservice.Devices
                                .Connect()
                                .WhenValueChanged(device => device.IsSelected, true)
+                               .ObserveOn(schedulerservice.Dispatcher)
                                .Subscribe(_ => UpdateCanUpgrade());
 
             // This keeps IsBusy and CanRunUpgrade current while a device executes, which also
@@ -83,6 +84,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             _ = firmwareservice.Devices
                                .Connect()
                                .WhenValueChanged(device => device.IsExecuting, true)
+                               .ObserveOn(schedulerservice.Dispatcher)
                                .Subscribe(_ => UpdateCanUpgrade());
 
             // A running refresh disables the upgrade, and the check reruns when the refresh ends.
@@ -262,7 +264,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 // The refresh runs on the thread pool, off the dispatcher. The auto-select applies
                 // only when the list holds exactly one device; with zero or several, selection is
                 // left untouched.
-                await Observable.Start(() => { firmwareservice.RefreshAttachedDevices(); if (Devices.Count == 1) { Log.Info("Only 1 device connected to the system, selecting it by default"); Devices.First().IsSelected = true; } }, schedulerservice.ThreadPool);
+                await Observable.Start(() => { firmwareservice.RefreshAttachedDevices(); if (firmwareservice.Devices.Count == 1) { Log.Info("Only 1 device connected to the system, selecting it by default"); firmwareservice.Devices.Items.First().IsSelected = true; } }, schedulerservice.ThreadPool);
             }
             catch (Exception ex)
             {
