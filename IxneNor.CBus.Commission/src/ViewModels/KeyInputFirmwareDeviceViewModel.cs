@@ -223,7 +223,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             progress.Report(Language.Firmware.Progress_NCC_Check);
             Log.Info("NCC version reported by device = " + CurrentNccVersion);
             Log.Info($"NCC version reported by updater = {args.Firmware.UpdaterNccVersion}");
-            if (new Version(CurrentNccVersion).CompareTo(args.Firmware.UpdaterNccVersion) < 0)
+            if (!Version.TryParse(CurrentNccVersion, out var currentnccversion) ||
+                currentnccversion.CompareTo(args.Firmware.UpdaterNccVersion) < 0)
             {
                 progress.Report(Language.Firmware.Progress_Common_WritingUpdater);
                 Log.Info(Language.Firmware.Progress_Common_WritingUpdater);
@@ -513,7 +514,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             var upgradeversion = GetPackageVersionFromPackageName(FirmwarePackage);
             var args = new KeyInputUpgradeArgs
             {
-                BlHostApplication = Path.Combine(CommonData.DigitalDimmerFirmwareDirectory, "blhost.exe"),
+                BlHostApplication = Path.Combine(CommonData.KeyInputFirmwareDirectory, "blhost.exe"),
                 FirmwarePackage = FirmwarePackage,
                 FirmwarePackageVersion = GetPackageVersionFromPackageName(FirmwarePackage),
                 FirmwareVersion = CurrentFirmwareVersion,
