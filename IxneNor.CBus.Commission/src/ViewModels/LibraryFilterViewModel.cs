@@ -236,9 +236,9 @@ public class LibraryFilterViewModel : BaseViewModel
         Func<CatalogDevice, bool> hasFilterCriteriaEmpty = d => criteria.Count == 0;
         // The text before the first "-" is matched against MainCategory and the text after the
         // last "-" against SubCategory, both trimmed and case-insensitive. "Network - Relay"
-        // yields "Network" and "Relay". Each half may be found in a different entry of the list.
-        Func<CatalogDevice, bool> isInCriteria = d => criteria.Any(x => string.Equals(x.Split("-").First().Trim(), d.MainCategory, StringComparison.OrdinalIgnoreCase)) &&
-                                                      criteria.Any(x => string.Equals(x.Split("-").Last().Trim(), d.SubCategory, StringComparison.OrdinalIgnoreCase));
+        // yields "Network" and "Relay". Both halves must be found in the same entry of the list.
+        Func<CatalogDevice, bool> isInCriteria = d => criteria.Any(x => string.Equals(x.Split("-").First().Trim(), d.MainCategory, StringComparison.OrdinalIgnoreCase) &&
+                                                                        string.Equals(x.Split("-").Last().Trim(), d.SubCategory, StringComparison.OrdinalIgnoreCase));
 
         return d => hasFilterCriteriaEmpty(d) || isInCriteria(d);
     }
