@@ -108,28 +108,28 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             // Enables Add and ShowMultipleWindow only for a selected device that is neither a
             // BRIDGE nor a GATE type while the limit is not reached. These values are recomputed
-            // only when the selection changes. The type checks also update the bridge selection
-            // flags.
-            var isWithACDeviceSelected = this.WhenValueChanged(x => x.SelectedCatalogDevice)
-                .Select(x => x != null
+            // when the selection or the limit flag changes. The type checks also update the bridge
+            // selection flags.
+            var isWithACDeviceSelected = this.WhenAnyValue(x => x.SelectedCatalogDevice, x => x.IsMaxDeviceReached,
+                (x, maxReached) => x != null
                                   && !IsWiredBridgeDevice(x)
                                   && !IsWirelessBridgeDevice(x)
-                                  && !IsMaxDeviceReached);
+                                  && !maxReached);
 
 
             // Enables AddNetworkBridge only for BRIDGE types that are not also GATE types.
-            var isWithBridgeDeviceSelected = this.WhenValueChanged(x => x.SelectedCatalogDevice)
-                .Select(x => x != null
+            var isWithBridgeDeviceSelected = this.WhenAnyValue(x => x.SelectedCatalogDevice, x => x.IsMaxDeviceReached,
+                (x, maxReached) => x != null
                                   && IsWiredBridgeDevice(x)
                                   && !IsWirelessBridgeDevice(x)
-                                  && !IsMaxDeviceReached);
+                                  && !maxReached);
 
             // Enables HandleAddEvents for any selection except GATE types, so wired bridges are
             // included.
-            var isWithGateDeviceSelected = this.WhenValueChanged(x => x.SelectedCatalogDevice)
-                .Select(x => x != null
+            var isWithGateDeviceSelected = this.WhenAnyValue(x => x.SelectedCatalogDevice, x => x.IsMaxDeviceReached,
+                (x, maxReached) => x != null
                                   && !IsWirelessBridgeDevice(x)
-                                  && !IsMaxDeviceReached);
+                                  && !maxReached);
 
             UpdateMaxNumDeviceReachedStatus(false);
             this.Add = ReactiveCommand.CreateFromTask(ExecuteAddAsync, isWithACDeviceSelected).DisposeWith(disposables);
