@@ -203,6 +203,22 @@ public sealed class ApplicationsTests : JobTestBase
         await Until(() => row.CurrentValue != null && row.CurrentValue.Contains("21.5"));
     }
 
+    [Fact]
+    public async Task AddMultipleFormListsTheChosenDevicesChannels()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.CreateApplicationAsync(254, 228, CBusConstants.APPLICATION_NAME_MEASUREMENT, string.Empty);
+        var measurement = new MeasurementApplicationViewModel(254, 228);
+        measurement.Activator.Activate();
+        await measurement.EnterDeviceChannelAddMode.Execute();
+        await measurement.SaveNewDeviceChannel.Execute(false);
+        await Until(() => measurement.DeviceChannels.Count == 1 && measurement.DeviceChannels[0] is DeviceChannelMeasurementRowModel);
+
+        // The add-multiple form, pointed at the device just added, lists its channel.
+        measurement.AddMultipleDeviceStartAddress = measurement.DeviceChannels[0].DeviceID;
+        await Until(() => measurement.ExistingChannels?.Count == 1);
+    }
+
     private static async Task Until(Func<bool> condition)
     {
         for (var i = 0; i < 100 && !condition(); i++)

@@ -95,7 +95,7 @@ namespace IxneNor.CBus.Commission.ViewModels
          
             var network = networkservice.ObservableNetworksCache.WatchValue(networkaddress);
             // WatchValue emits the application with this address each time it is added or updated.
-            var application = network.SelectMany(n => n!.ObservableApplicationsCache.Connect()).WatchValue(applicationaddress);
+            var application = network.Select(n => n!.ObservableApplicationsCache.Connect()).Switch().WatchValue(applicationaddress);
 
             // The title takes the form "<name> - <application address>", for example "<name> -
             // 56".
@@ -117,7 +117,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             // emission comes from a selected item.
             var sortComparer = DeviceChannelsSortParameters.WhenAnyValue(x => x.SelectedItem).Select(o => o.Comparer);
 
-            var channels = application.SelectMany(application => application.ObservableDeviceChannelsCache.Connect()).WhereNotNull();
+            var channels = application.Select(application => application.ObservableDeviceChannelsCache.Connect()).Switch().WhereNotNull();
             // The list of available devices mirrors the application's device cache, one entry per
             // device.
             channels.Transform(ToAvailableDeviceChannelItem)
@@ -167,7 +167,6 @@ namespace IxneNor.CBus.Commission.ViewModels
             AddMultipleAvailableDeviceAddresses = Enumerable.Range(0, 255);
 
             //Add multiple channels
-            ExistingChannels = observableaddmultiplechannels;
             // WhenAnyValue emits the current value at once, so the device data is read during
             // construction and again on every start-address change.
             addmultipledevicestartaddress.Subscribe(RefreshChannelsData).DisposeWith(disposables);
@@ -177,13 +176,15 @@ namespace IxneNor.CBus.Commission.ViewModels
             var addmultiplechannels = application.CombineLatest(addmultipledevicestartaddress)
                 .CombineLatest(channels)
                 .DistinctUntilChanged()
-                .SelectMany(n => n.Item1.Item1.ObservableDeviceChannelsCache.WatchValue(n.Item1.Item2))
+                .Select(n => n.Item1.Item1.ObservableDeviceChannelsCache.WatchValue(n.Item1.Item2))
+                .Switch()
                 .WhereNotNull()
                 .Select(device => device.ObservableChannelsCache)
                 .Switch()
                 .DistinctUntilChanged();
           
             addmultiplechannels.Bind(out observableaddmultiplechannels).Subscribe().DisposeWith(disposables);
+            ExistingChannels = observableaddmultiplechannels;
 
             //Add multiple popup
             addmultipledevicepreviewhelper = this.WhenAnyValue(x => x.AddMultipleDeviceNamePrefix, x => x.AddMultipleDeviceStartAddress).Select((o) => string.IsNullOrEmpty(o.Item1) ? $"{o.Item2}" : $"{o.Item1} {o.Item2}")
@@ -233,12 +234,12 @@ namespace IxneNor.CBus.Commission.ViewModels
             base.ViewActivated(viewDisposable);
 
             var network = networkservice.ObservableNetworksCache.WatchValue(networkaddress);
-            var application = network.SelectMany(n => n!.ObservableApplicationsCache.Connect()).ObserveOn(schedulerservice.ThreadPool).WatchValue(applicationaddress);
+            var application = network.Select(n => n!.ObservableApplicationsCache.Connect()).Switch().ObserveOn(schedulerservice.ThreadPool).WatchValue(applicationaddress);
             // The helper is replaced on every activation. Application stays null until the first
             // activation has produced a value.
             applicationpropertyhelper = application.ToProperty(this, x => x.Application, deferSubscription: false, scheduler: schedulerservice.ThreadPool);
 
-            var channels = application.SelectMany(application => application.ObservableDeviceChannelsCache.Connect()).WhereNotNull();
+            var channels = application.Select(application => application.ObservableDeviceChannelsCache.Connect()).Switch().WhereNotNull();
             // Channels of all devices are flattened into one cache keyed by (device address,
             // channel address), so a channel change on any device reaches the subscription below.
             var channelcachekeychange = channels.TransformMany(p => p.ObservableChannelsCache, c => c.Address).ChangeKey((p) => (p.ParentAddress, p.Address));
