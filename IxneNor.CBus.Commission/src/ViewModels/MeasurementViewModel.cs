@@ -215,7 +215,17 @@ namespace IxneNor.CBus.Commission.ViewModels
             if (IsDeviceNameInEditMode)
             {
                 if (NameValidation.IsValid)
-                    await networkservice.EditDeviceNameAsync(networkaddress, applicationaddress, DeviceID, NewDeviceName);
+                {
+                    try
+                    {
+                        await networkservice.EditDeviceNameAsync(networkaddress, applicationaddress, DeviceID, NewDeviceName);
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failed rename leaves the name as the network cache reports it.
+                        Log.Error(ex, "Failed to rename the device");
+                    }
+                }
 
                 IsDeviceNameInEditMode = false;
             }
@@ -224,7 +234,17 @@ namespace IxneNor.CBus.Commission.ViewModels
             {
                 IsChannelNameInEditMode = false;
                 if (ChannelNameValidation.IsValid)
-                    await networkservice.EditDeviceChannelNameAsync(networkaddress, applicationaddress, DeviceID, ChannelID, NewChannelName);
+                {
+                    try
+                    {
+                        await networkservice.EditDeviceChannelNameAsync(networkaddress, applicationaddress, DeviceID, ChannelID, NewChannelName);
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failed rename leaves the name as the network cache reports it.
+                        Log.Error(ex, "Failed to rename the channel");
+                    }
+                }
             }
         }
 
@@ -244,8 +264,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             // This emits again whenever the network, application or device entry changes, so
             // DeviceName and ChannelName follow live renames.
             var deviceadress = network.SelectMany(n => n.ObservableApplicationsCache.WatchValue(applicationaddress)).SelectMany(a => a.ObservableDeviceChannelsCache.WatchValue(channel.ParentAddress));
-            devicenamepropertyhelper = deviceadress.Select(g => g.Name).ToProperty(this, o => o.DeviceName);
-            channelnamepropertyhelper = deviceadress.SelectMany(g => g.ObservableChannelsCache.WatchValue(channel.Address)).Select(c => c.Name).ToProperty(this, o => o.ChannelName);
+            devicenamepropertyhelper = deviceadress.Select(g => g.Name).ToProperty(this, o => o.DeviceName).DisposeWith(disposables);
+            channelnamepropertyhelper = deviceadress.SelectMany(g => g.ObservableChannelsCache.WatchValue(channel.Address)).Select(c => c.Name).ToProperty(this, o => o.ChannelName).DisposeWith(disposables);
 
             ChannelID = channel.Address;
 
@@ -344,14 +364,15 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             networkstatepropertyhelper = network.SelectMany(n => n.WhenAnyValue(x => x.InterfaceState))
                 .ObserveOn(schedulerservice.Dispatcher)
-                .ToProperty(this, x => x.NetworkState);
+                .ToProperty(this, x => x.NetworkState)
+                .DisposeWith(disposables);
         }
 
         #region Disposable
 
         /// <summary>
-        /// This disposes the validation subscriptions and the Bind subscription. The guard makes
-        /// repeated calls do nothing.
+        /// This disposes the validation subscriptions, the Bind subscription and the name and
+        /// network state helpers. The guard makes repeated calls do nothing.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
