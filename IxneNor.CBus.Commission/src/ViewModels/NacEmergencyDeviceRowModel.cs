@@ -32,7 +32,7 @@ public class NacEmergencyDeviceRowModel : BaseEmergencyDeviceRowModel
     NacEmergencyDeviceRowModel(DaliNacChannelSummary nacChannel, string cdgName, string lineName)
     {
         CDGName = cdgName;
-        LineAB = lineName;
+        LineName = lineName;
         ObjectID = nacChannel.DaliOid;
         EELName = nacChannel.EmergencyName ?? $"Untitled Emergency Device {nacChannel.DaliOid}";
         // A missing or non-numeric group address falls back to 255. Mode and light source life
@@ -56,7 +56,10 @@ public class NacEmergencyDeviceRowModel : BaseEmergencyDeviceRowModel
             var lineName = line.LineName ?? $"Untitled Line {DaliConstants.ToLineChar(lineIndex)}";
             foreach (var nacChannel in line.Channels)
             {
-                result.Add(new NacEmergencyDeviceRowModel(nacChannel, cdgName, lineName));
+                result.Add(new NacEmergencyDeviceRowModel(nacChannel, cdgName, lineName)
+                {
+                    LineAB = DaliConstants.ToLineChar(lineIndex).ToString()
+                });
             }
         }
         return result;
