@@ -885,6 +885,10 @@ namespace IxneNor.CBus.Commission.ViewModels
                 _actionSelector.ApplicationAddress == TriggerControlApplicationAddress)
             {
                 IObservableCache<Level, int> cache = networkService.LookupGroup(_actionSelector.NetworkAddress, _actionSelector.ApplicationAddress, groupAddress)?.ObservableLevelsCache;
+                if (cache == null)
+                {
+                    return;
+                }
 
                 List<int> levelIsFullList =
                     _actionSelector
