@@ -204,6 +204,18 @@ public sealed class NetworksAndProjectDialogsTests : JobTestBase
     }
 
     [Fact]
+    public async Task FiguresOfAClosedNetworkShowTheCalculatorError()
+    {
+        await OpenProjectWithNetworkAsync();
+        await Get<IDeviceService>().AddDevice(254, "RELDN8A", "2.1.0", "5508RDN", unitaddress: 1);
+
+        // The network is not open, so C-Gate refuses the calculator command.
+        var figures = new NetworkNodeViewModel(254, null, null, null);
+        await WaitUntil(() => figures.DeviceCount == 1 && figures.ResultsAndRecomendation != null);
+        Assert.Contains("not open", figures.ResultsAndRecomendation);
+    }
+
+    [Fact]
     public async Task NewProjectDialogCreatesTheProjectWithItsOwner()
     {
         await cgate.ConnectCommandInterfaceAsync();

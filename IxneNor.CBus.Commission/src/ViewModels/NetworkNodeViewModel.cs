@@ -192,9 +192,10 @@ namespace IxneNor.CBus.Commission.ViewModels
             catch (CommandException e)
             {
                 Log.Error(e, $"Error executing network calculator command for network address {network.Address}");
-                // DeviceCount is above zero here, so the reset leaves the result reading OK with
-                // zeroed figures.
+                // DeviceCount is above zero here, so the reset zeroes the figures and the result
+                // then shows the command error instead of OK.
                 this.ResetNetworkCalculationsDetailsToDefault();
+                this.ResultsAndRecomendation = e.Message;
             }
         }
 
