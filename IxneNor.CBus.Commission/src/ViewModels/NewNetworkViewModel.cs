@@ -746,31 +746,38 @@ namespace IxneNor.CBus.Commission.ViewModels
                                 .Where(n => n == NetworkScanStatus.Completed).Take(1)
                                 .Subscribe(async x =>
                                  {
-                                     LiveNetwork brgnetwork = this.livenetworkservice.LookupLiveNetwork(bridgenetworkaddress);
-                                     if (isFarDeviceReAddressRequired)
+                                     try
                                      {
-                                         // Assume that Far Bridge is present in the newly created network, and get the unit Id of Far Bridge
-                                         var farNetworkBridge = this.livenetworkservice.LookupLiveNetwork(bridgenetworkaddress)?.LiveDevices.Items.FirstOrDefault(device => device.UnitType.Equals("BRIDGE2F", StringComparison.OrdinalIgnoreCase) || device.UnitType.Equals("BRIDGE1F", StringComparison.OrdinalIgnoreCase));
-                                         // The far bridge is given the transit network's number as
-                                         // its unit address, the address the lookup for the far
-                                         // bridge below expects.
-                                         if (farNetworkBridge != null)
+                                         LiveNetwork brgnetwork = this.livenetworkservice.LookupLiveNetwork(bridgenetworkaddress);
+                                         if (isFarDeviceReAddressRequired)
                                          {
-                                             await this.livenetworkservice.ReaddressNetworkDevice(bridgenetworkaddress, farNetworkBridge.Address, transitnetworkaddress, false);
+                                             // Assume that Far Bridge is present in the newly created network, and get the unit Id of Far Bridge
+                                             var farNetworkBridge = this.livenetworkservice.LookupLiveNetwork(bridgenetworkaddress)?.LiveDevices.Items.FirstOrDefault(device => device.UnitType.Equals("BRIDGE2F", StringComparison.OrdinalIgnoreCase) || device.UnitType.Equals("BRIDGE1F", StringComparison.OrdinalIgnoreCase));
+                                             // The far bridge is given the transit network's number as
+                                             // its unit address, the address the lookup for the far
+                                             // bridge below expects.
+                                             if (farNetworkBridge != null)
+                                             {
+                                                 await this.livenetworkservice.ReaddressNetworkDevice(bridgenetworkaddress, farNetworkBridge.Address, transitnetworkaddress, false);
+                                             }
+                                         }
+                                         // Add the Far Bridge to the Network Cache
+                                         var bridgedevice = brgnetwork?.LiveDevices?.Items?.Where(x => x.Address == transitnetworkaddress).FirstOrDefault();
+                                         if (bridgedevice != null)
+                                         {
+                                             await deviceservice.AddDevice(bridgenetworkaddress, bridgedevice, bridgedevice.Address, false);
+                                         }
+
+                                         // Add the Near Bridge to the Network Cache
+                                         var nearbridgedevice = this.livenetworkservice.LookupLiveNetwork(transitnetworkaddress)?.LiveDevices?.Items?.Where(x => x.Address == bridgenetworkaddress).FirstOrDefault();
+                                         if (nearbridgedevice != null)
+                                         {
+                                             await deviceservice.AddDevice(transitnetworkaddress, nearbridgedevice, nearbridgedevice.Address, false);
                                          }
                                      }
-                                     // Add the Far Bridge to the Network Cache
-                                     var bridgedevice = brgnetwork?.LiveDevices?.Items?.Where(x => x.Address == transitnetworkaddress).FirstOrDefault();
-                                     if (bridgedevice != null)
+                                     catch (Exception ex)
                                      {
-                                         await deviceservice.AddDevice(bridgenetworkaddress, bridgedevice, bridgedevice.Address, false);
-                                     }
-
-                                     // Add the Near Bridge to the Network Cache
-                                     var nearbridgedevice = this.livenetworkservice.LookupLiveNetwork(transitnetworkaddress)?.LiveDevices?.Items?.Where(x => x.Address == bridgenetworkaddress).FirstOrDefault();
-                                     if (nearbridgedevice != null)
-                                     {
-                                         await deviceservice.AddDevice(transitnetworkaddress, nearbridgedevice, nearbridgedevice.Address, false);
+                                         this.Log.Error(ex, "Could not add the bridge devices");
                                      }
                                  }).DisposeWith(disposables);
 
