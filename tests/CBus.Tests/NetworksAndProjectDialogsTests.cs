@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Reactive.Linq;
 using IxneNor.CBus.Commission.Interfaces;
 using IxneNor.CBus.Commission.ViewModels;
@@ -238,6 +239,22 @@ public sealed class NetworksAndProjectDialogsTests : JobTestBase
         Assert.Equal(new[] { "Ann Owner", "Australia", "Tasmania", "Hobart", "1 Shore Road", "7000" },
             new[] { "Name", "Country", "State", "City", "Address", "PostalCode" }.Select(k => owner.Single(p => p.Key.EndsWith("/" + k)).Value));
         Assert.Contains(await Get<IProjectService>().GetProjectsAsync(), p => p.Name == "Villa" && p.Description == "Beach house");
+    }
+
+    [Fact]
+    public void NewProjectDialogOpensUnderANeutralCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        try
+        {
+            // "English" names no region in parentheses.
+            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en");
+            Assert.Equal("", new NewProjectViewModel().Country);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

@@ -5,6 +5,7 @@ namespace IxneNor.CBus.Commission.ViewModels
     using System.Collections.Generic;
     using System.Linq;
     using System.Reactive.Linq;
+    using System.Threading.Tasks;
     // 3rd party
     using CountryData;
     using FluentValidation;
@@ -281,12 +282,11 @@ namespace IxneNor.CBus.Commission.ViewModels
             set
             {
                 this.RaiseAndSetIfChanged(ref this.country, value);
-                // The backing field is written directly, so no change notification is raised for
-                // State. The view and the State validation subscription do not see the cleared
-                // value, and IsStateValid keeps its last result. The clearing runs whether or not
+                // State is cleared through its property, so the view and the State validation
+                // subscription see the cleared value. The clearing runs whether or not
                 // RaiseAndSetIfChanged changed anything, so assigning the same country again still
                 // clears the state.
-                this.state = null;
+                this.State = "";
             }
         }
         private string country;
@@ -372,9 +372,11 @@ namespace IxneNor.CBus.Commission.ViewModels
             // field, so the State clearing in the Country setter does not run here.
             string countryname = System.Globalization.CultureInfo.CurrentCulture.EnglishName;
             // The returned strings are of the form "English (United Kingdom)"
-            this.country = countryname.Substring(
-                countryname.IndexOf('(') + 1,
-                countryname.LastIndexOf(')') - countryname.IndexOf('(') - 1);
+            this.country = countryname.IndexOf('(') >= 0 && countryname.LastIndexOf(')') > countryname.IndexOf('(')
+                ? countryname.Substring(
+                    countryname.IndexOf('(') + 1,
+                    countryname.LastIndexOf(')') - countryname.IndexOf('(') - 1)
+                : "";
             // WhenAnyValue emits the current value as soon as it is subscribed. Country and State
             // are set here, before the subscriptions below, so both are validated once during
             // construction. State is "" rather than null because the null filters below would
@@ -447,7 +449,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             // Create is enabled only when every flag in canExecuteCreate is true. All flags start
             // false, and each is set only by Validate for its own property, so every field must
             // have been validated successfully at least once before Create can run.
-            this.Create = ReactiveCommand.Create(ExecuteCreate, canExecuteCreate);
+            this.Create = ReactiveCommand.CreateFromTask(ExecuteCreate, canExecuteCreate);
 
             // Here we map the IsExecuting bool of the CreateCommand instance to an
             // observable ObservableAsPropertyHelper which we can bind to in the view
@@ -739,7 +741,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             get;
             set;
         }
-        private async void ExecuteCreate()
+        private async Task ExecuteCreate()
         {
             Log.Trace("Entered ExecuteCreate");
             Log.Debug($"{nameof(DialogResult)} = {DialogResult}");
