@@ -72,4 +72,36 @@ public sealed class ObjectListTests : JobTestBase
         await WaitUntil(() => reopened.GroupLists.Any(g => g.Address == 8));
         Assert.DoesNotContain(reopened.GroupLists, g => g.Address == 7);
     }
+    /// <summary>New entries that the object search hides are saved too.</summary>
+    [Fact]
+    public async Task SaveWritesNewEntriesTheSearchHides()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.CreateGroupAsync(254, 56, 7, "Kitchen");
+        await networks.CreateGroupAsync(254, 56, 8, "Hall");
+        var library = new LibraryViewModel(254);
+        await library.Load.Execute();
+        await WaitUntil(() => library.LibraryUnits.Any(u => u.CatalogNumber == "5500NAC"));
+        library.SelectedCatalogDevice = library.LibraryUnits.Single(u => u.CatalogNumber == "5500NAC");
+        await library.Add.Execute();
+        var group = int.Parse((await Get<IDeviceService>().GetDevicesAsync(254)).Single(d => d.UnitType == "SYS_NAC").DeviceGroupId);
+        await networks.PreLoadCacheForNetworkAsync(254);
+
+        var saved = new TaskCompletionSource();
+        var manager = new ObjectListManagerViewModel(254, group, "NAC", () => saved.TrySetResult());
+        await manager.WhenAnyValue(x => x.IsBusy).SkipWhile(busy => !busy).FirstAsync(busy => !busy).ToTask().WaitAsync(TimeSpan.FromSeconds(10));
+        await WaitUntil(() => manager.SelectedApplication?.Address == 56 && manager.GroupLists.Count(g => g.Address is 7 or 8) == 2);
+        foreach (var row in manager.GroupLists.Where(g => g.Address is 7 or 8))
+        {
+            row.IsChecked = true;
+        }
+        await manager.AssignApplication.Execute();
+        manager.ObjectSearchText = "Kitchen";
+        await WaitUntil(() => manager.ObjectListItems.Count == 1);
+        await manager.SaveObjectLists.Execute();
+        await saved.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+        var reopened = new ObjectListManagerViewModel(254, group, "NAC", () => { });
+        await WaitUntil(() => reopened.ObjectListItems.Count == 2);
+    }
 }

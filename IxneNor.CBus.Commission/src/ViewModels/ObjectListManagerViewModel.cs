@@ -533,21 +533,19 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 		{
 			networkservice.PreLoadCacheForNetworkAsync(x.Value);
 		});
-		this.WhenAnyValue((Expression<Func<ObjectListManagerViewModel, ComboboxItemIntModel>>)((ObjectListManagerViewModel x) => x.SelectedNetwork)).WhereNotNull().Subscribe(delegate(ComboboxItemIntModel x)
-		{
-			networkservice.ObservableNetworksCache.WatchValue(x.Value)
-				.SelectMany((Network n) => n.ObservableApplicationsCache.Connect())
-				.Filter((Models.Application app) => app.Address != 255)
-				.ObserveOn(schedulerservice.Dispatcher)
-				.Bind(ApplicationLists, 25)
-				.Subscribe(delegate
-				{
-					// Whenever the application list changes, the application with address 56 is
-					// selected, or null if it is not present.
-					SelectedApplication = ApplicationLists?.FirstOrDefault((Models.Application b) => b.Address == 56);
-					this.RaisePropertyChanged("ApplicationCount");
-				});
-		});
+		this.WhenAnyValue((Expression<Func<ObjectListManagerViewModel, ComboboxItemIntModel>>)((ObjectListManagerViewModel x) => x.SelectedNetwork)).WhereNotNull().Select((ComboboxItemIntModel x) => networkservice.ObservableNetworksCache.WatchValue(x.Value)
+				.Select((Network n) => n.ObservableApplicationsCache.Connect()).Switch())
+			.Switch()
+			.Filter((Models.Application app) => app.Address != 255)
+			.ObserveOn(schedulerservice.Dispatcher)
+			.Bind(ApplicationLists, 25)
+			.Subscribe(delegate
+			{
+				// Whenever the application list changes, the application with address 56 is
+				// selected, or null if it is not present.
+				SelectedApplication = ApplicationLists?.FirstOrDefault((Models.Application b) => b.Address == 56);
+				this.RaisePropertyChanged("ApplicationCount");
+			});
 		GroupsSortParameters = new SortParameterData<GridItemModel>();
 		ConfigureGroupSortParameters();
 		// The group, device and subchannel grids all filter on GroupSearchText, each after 250 ms
@@ -843,6 +841,10 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 		catch (Exception exception)
 		{
 			Log.Error(exception);
+		}
+		finally
+		{
+			IsBusy = false;
 		}
 	}
 
@@ -1224,7 +1226,7 @@ public class ObjectListManagerViewModel : ValidatableViewModel
 			}
 			// An entry without an OID has never been written, so only those are added. Entries
 			// loaded from the object list keep their OID and are not sent again.
-			foreach (ObjectListItemModel newitem in ObjectListItems.Where((ObjectListItemModel x) => string.IsNullOrEmpty(x.OID)))
+			foreach (ObjectListItemModel newitem in objectlistitemsourcecache.Items.Where((ObjectListItemModel x) => string.IsNullOrEmpty(x.OID)))
 			{
 				await ObjectListHelper.Instance.AddOrUpdateObjectList(nacobjectlistoid, newitem);
 				saverequired = true;
