@@ -35,6 +35,10 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             Cancel = ReactiveCommand.Create(ExecuteCancel);
 
+            iscancelling = Cancel.IsExecuting.ToProperty(this, x => x.IsCancelling);
+            isrenaming = Rename.IsExecuting.ToProperty(this, x => x.IsRenaming);
+            isreplacing = Replace.IsExecuting.ToProperty(this, x => x.IsReplacing);
+
             Log.Trace("Exited constructor");
         }
 
