@@ -182,7 +182,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         Log.Info("Opening project " + this.Name);
                         await this.projectservice.OpenProjectAsync(this.Name);
                     },
-                    TaskScheduler.FromCurrentSynchronizationContext());
+                    TaskScheduler.FromCurrentSynchronizationContext()).Unwrap();
                 }
                 else
                 {
