@@ -52,7 +52,8 @@ namespace IxneNor.CBus.Commission.ViewModels.Projects
             // Items on the dispatcher.
             var applicationsbind = networkservice.ObservableNetworksCache
                 .WatchValue(networkaddress)
-                .SelectMany(network => network.ObservableApplicationsCache.Connect())
+                .Select(network => network.ObservableApplicationsCache.Connect())
+                .Switch()
                 .Filter(app => app.Address != 255)
                 .Transform(application => (BaseExplorerNodeModel)new ApplicationExplorerNodeModel(this, networkaddress, application.Address, schedulerservice, networkservice))
                 .ObserveOn(schedulerservice.Dispatcher)
