@@ -151,6 +151,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             // NoMatches reflects the current page only, so it is true whenever that page is empty.
             _ = this.WhenAnyValue(x => x.Projects.Count, (count) => count == 0).DistinctUntilChanged().ToProperty(this, x => x.NoMatches, out this.nomatches);
 
+            this.UpdateCgateServiceInstance(cgatesvc);
             this.Create = ReactiveCommand.CreateFromTask(this.ExecuteCreate, this.cancreate);
             this.Import = ReactiveCommand.CreateFromTask(this.ExecuteImport);
             this.FilterByDescription = ReactiveCommand.Create(this.ExecuteFilterByDescription);
@@ -213,6 +214,11 @@ namespace IxneNor.CBus.Commission.ViewModels
                             }                              
                         }
 
+
+                        if (string.IsNullOrEmpty(databasefile))
+                        {
+                            throw new InvalidDataException("The archive contains no project database.");
+                        }
 
                         if (!System.IO.Directory.Exists(targetpath))
                         {
