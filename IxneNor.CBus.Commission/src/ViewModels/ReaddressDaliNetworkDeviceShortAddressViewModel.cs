@@ -132,7 +132,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 .Except(NetworkDevices.Select(x => x.ShortAddress));
 
             // Picks the lowest free address. Example: if devices use 0, 1 and 5, this selects 2.
-            SelectedAddress = AvailableAddresses.FirstOrDefault();
+            SelectedAddress = AvailableAddresses.Cast<int?>().FirstOrDefault();
         }
     }
 }
