@@ -158,6 +158,6 @@ public class ReaddressDaliProjectDeviceShortAddressViewModel : ValidatableViewMo
 
 		AvailableAddresses = availableAddresses;
 		// The lowest free address is preselected, which also enables Readdress.
-		SelectedAddress = AvailableAddresses.FirstOrDefault();
+		SelectedAddress = AvailableAddresses.Select(a => (int?) a).FirstOrDefault();
 	}
 }
