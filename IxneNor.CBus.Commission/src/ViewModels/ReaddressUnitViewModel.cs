@@ -325,7 +325,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     : liveaddresses.Intersect(deviceaddresses);
 
                 AvailableAddress = availableaddresses;
-                SelectedAddress = AvailableAddress?.FirstOrDefault();
+                SelectedAddress = AvailableAddress?.Cast<int?>().FirstOrDefault();
 
                 if (!AvailableAddress.Any())
                 {
