@@ -70,7 +70,7 @@ namespace IxneNor.CBus.Commission.ViewModels
     /// <summary>
     /// Overloaded constructor
     /// </summary>
-    public RelayFirmwareDeviceViewModel(string serialportid, string description)
+    public RelayFirmwareDeviceViewModel(string serialportid, string description) : this()
     {
       SerialPortId = serialportid;
       Description = description;
