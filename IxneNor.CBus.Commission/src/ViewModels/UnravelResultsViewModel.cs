@@ -50,7 +50,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         {
             // WhereNotNull skips emissions for a network that is not present in the live cache.
             var unravelobservable = livenetworkservice.LiveNetworks.WatchValue(this.networkaddress).WhereNotNull()
-                                                      .SelectMany(network => network.UnravelResult.Connect())
+                                                      .Select(network => network.UnravelResult.Connect()).Switch()
                                                       .Filter(result => result.Outcome == UnravelOutcome.MOVED); // show only unravelled objects
 
             // The binding subscription is handed to the activation scope, so it ends on
