@@ -33,14 +33,19 @@ namespace IxneNor.CBus.Commission.ViewModels
           .MergeMany(row => row.WhenAnyValue(r => r.HasValidationError))
           .Subscribe(_ => OnValidationChanged())
           .DisposeWith(disposables);
+      // Recount when rows are added or removed
+      itemobservablecollection
+          .ToObservableChangeSet<IObservableCollection<T>, T>()
+          .Subscribe(_ => OnValidationChanged())
+          .DisposeWith(disposables);
     }
     /// <summary>
     /// Contains the number of validation errors
     /// </summary>
     public int ValidationErrorCount
     {
-      // This is recounted by scanning every item whenever any row's HasValidationError changes.
-      // That includes the initial value each row emits when it joins the collection.
+      // This is recounted by scanning every item whenever any row's HasValidationError changes
+      // or a row is added or removed.
       get => errorcount;
       // The setter is public, but any value written from outside is replaced on the next
       // validation change from a row.
