@@ -19,14 +19,13 @@ namespace IxneNor.CBus.Commission.ViewModels
             RuleFor(x => x.NewChannelName).NotEmpty().WithMessage(Networks.Validation_ChannelNameNotEmpty).Must(BeUniqueChannelName).WithMessage(Networks.Validation_ChannelNameUnique)
                 .MaximumLength(32).WithMessage(Networks.Validation_ChannelNameMaxLength)
                 .Must(ValidationPredicates.BeValidCGateParameter).WithMessage(Networks.Validation_ChannelNameAllowedCharacters);
-            // The When limits only this reserved-name check, and it tests ChannelName, not
-            // NewChannelName.
+            // The When limits only this reserved-name check, and it tests NewChannelName.
             RuleFor(x => x.NewChannelName)
                 .Must((x, s) => BeValidChannelName(x, s)).When(
-                    x => string.IsNullOrEmpty(x.ChannelName) == false &&
-                    BeUniqueChannelName(x.ChannelName) &&
-                    x.ChannelName.Length <= 32 &&
-                    ValidationPredicates.BeValidCGateParameter(x.ChannelName) == true, ApplyConditionTo.CurrentValidator)
+                    x => string.IsNullOrEmpty(x.NewChannelName) == false &&
+                    BeUniqueChannelName(x.NewChannelName) &&
+                    x.NewChannelName.Length <= 32 &&
+                    ValidationPredicates.BeValidCGateParameter(x.NewChannelName) == true, ApplyConditionTo.CurrentValidator)
                 .WithMessage(Networks.Validation_ReservedNameChannel);
         }
         public Predicate<string> IsUniqueChannelNameFunc;
