@@ -32,8 +32,12 @@ namespace IxneNor.CBus.Commission.Views
                 // A Target of another type leaves ViewModel null, so the button state is not
                 // tracked and clicks do nothing.
                 this.ViewModel = dynamicProperty.Target as InterlockChannelsSection;
-                this.ViewModel?.WhenAnyValue( x => x.CanAddInterlockSet ).Subscribe( v => this.AddButton.IsEnabled = v );
-                this.AddButton.Events().Click.Do(_ => (this.ViewModel as IChannelInterlockAddSupport)?.AddInterlockSet( null ) ).Subscribe();
+                var canAddSubscription = this.ViewModel?.WhenAnyValue( x => x.CanAddInterlockSet ).Subscribe( v => this.AddButton.IsEnabled = v );
+                if (canAddSubscription != null)
+                {
+                    disposable( canAddSubscription );
+                }
+                disposable( this.AddButton.Events().Click.Do(_ => (this.ViewModel as IChannelInterlockAddSupport)?.AddInterlockSet( null ) ).Subscribe() );
             }
         }
     }
