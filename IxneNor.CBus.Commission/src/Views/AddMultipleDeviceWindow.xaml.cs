@@ -278,11 +278,9 @@ public partial class AddMultipleDeviceWindow
         {
             try
             {
-                if (((DataGrid)sender).CurrentCell.Column != null)
+                if (((DataGrid)sender).CurrentCell.Column != null && Keyboard.FocusedElement is TextBox myDataGridCell)
                 {
-                    var myDataGridCell = (TextBox)sender;
-
-                    if (Validation.GetHasError(sender as FrameworkElement))
+                    if (Validation.GetHasError(myDataGridCell))
                     {
                         e.Handled = true;
 
