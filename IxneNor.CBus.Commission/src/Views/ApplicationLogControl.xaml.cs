@@ -65,7 +65,7 @@ public partial class ApplicationLogControl
         }).Subscribe());
 
         // Keeps the row chosen by the view model scrolled into view.
-        d(this.WhenAnyValue(v => v.ViewModel.SelectedItem).Subscribe(_ => this.ApplicationLogDataGrid.ScrollIntoView(this.ViewModel.SelectedItem)));
+        d(this.WhenAnyValue(v => v.ViewModel.SelectedItem).Subscribe(item => { if (item is object selected) { this.ApplicationLogDataGrid.ScrollIntoView(selected); } }));
 
         Log.Trace("Exited ViewActivated");
     }
