@@ -57,7 +57,8 @@ public partial class CheckBoxWithButton : BaseReactiveCompositePropertyView<Chec
 
 			// The handler is registered on the shared interaction, so every request reaches it,
 			// including those meant for other windows.
-			Interactions.DisplaySecondaryWindow.RegisterHandler(DisplayModalWindowAsSecondaryWindow);
+			Interactions.DisplaySecondaryWindow.RegisterHandler(DisplayModalWindowAsSecondaryWindow)
+			    .DisposeWith(d);
 		}
 
 		private void DisplayModalWindowAsSecondaryWindow(IInteractionContext<SecondaryWindowArgs, object> context)
