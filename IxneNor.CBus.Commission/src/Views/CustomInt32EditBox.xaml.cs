@@ -58,7 +58,7 @@ namespace IxneNor.CBus.Commission.Views
         {
             try
             {
-                // Setting Handled cancels the command whenever the clipboard holds any non-digit,
+                // Setting Handled cancels a paste whenever the clipboard holds any non-digit,
                 // so "-5" or "1,000" are blocked. Empty clipboard text passes.
                 if (e.Command == ApplicationCommands.Copy ||
                     e.Command == ApplicationCommands.Cut ||
@@ -68,7 +68,7 @@ namespace IxneNor.CBus.Commission.Views
                     string text = Clipboard.GetText();
                     
                     // Test for a match
-                    if (text != null)
+                    if (text != null && e.Command == ApplicationCommands.Paste)
                     {
                         e.Handled =
                             Regex.IsMatch(text, "[^0-9]+");
