@@ -511,13 +511,13 @@ namespace IxneNor.CBus.Commission.Views
             // reports back, whatever their addanother value.
             lock (this)
             {
-                if (savinggroup == false)
+                if (savinggroup == false && ViewModel != null)
                 {
                     savinggroup = true;
-                    ViewModel?
+                    ViewModel
                         .SaveNewGroup.Execute(addanother)
                         .ObserveOnDispatcher()
-                        .Subscribe();
+                        .Subscribe(_ => { }, _ => savinggroup = false, () => savinggroup = false);
                 }
             }
         }
@@ -604,7 +604,7 @@ namespace IxneNor.CBus.Commission.Views
                 // nothing below runs.
                 var cellInfo = cellinfo.FirstOrDefault();
                 var selectedrow = gen.ContainerFromItem(cellInfo.Item);
-                bool lastrow = gen.Items.Last() == cellInfo.Item;
+                bool lastrow = gen.Items.LastOrDefault() == cellInfo.Item;
 
                 var cellcolumn = cellInfo.Column;
                 if (cellcolumn is not null)
