@@ -193,16 +193,16 @@ namespace IxneNor.CBus.Commission.Views
         /// <summary>
         /// One Enter can reach this twice: the grid's PreviewKeyDown and the cell's KeyDown both
         /// call it. The flag lets only the first Execute through, and it stays closed until
-        /// SaveNewDeviceChannel emits a result.
+        /// SaveNewDeviceChannel emits a result or fails.
         /// </summary>
         private void SaveNewDeviceChannel(bool addanother)
         {
             lock (this)
             {
-                if (!savingdevicechannel)
+                if (!savingdevicechannel && ViewModel != null)
                 {
                     savingdevicechannel = true;
-                    ViewModel?.SaveNewDeviceChannel.Execute(addanother).ObserveOnDispatcher().Subscribe();
+                    ViewModel?.SaveNewDeviceChannel.Execute(addanother).ObserveOnDispatcher().Subscribe(_ => { }, _ => savingdevicechannel = false);
                 }
             }
         }
@@ -373,7 +373,7 @@ namespace IxneNor.CBus.Commission.Views
             DataGridCellInfo selectedcell = selectedcells.FirstOrDefault();
 
             DependencyObject dependencyObject = generator.ContainerFromItem(selectedcell.Item);
-            bool islastitem = generator.Items.Last() == selectedcell.Item;
+            bool islastitem = generator.Items.LastOrDefault() == selectedcell.Item;
             DataGridColumn? column = selectedcell.Column;
             if (column is not null)
             {
