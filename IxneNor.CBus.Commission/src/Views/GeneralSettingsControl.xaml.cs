@@ -38,105 +38,105 @@ public partial class GeneralSettingsControl : BaseReactiveView<GeneralSettingsVi
 
         // The index is converted to and from LoggingLevel, so the combo box items must be listed
         // in the enum's order.
-        this.Bind
+        disposable?.Invoke(this.Bind
         (
             ViewModel,
             viewmodel => viewmodel.LogLevel.Current,
             view => view.LoggingLevelComboBox.SelectedIndex,
             x => x.ToInt(),
             x => x.ParseEnum<LoggingLevel>()
-        );
+        ));
 
         // ExtractDays is a plain selection with no changed marker. The same index-to-enum ordering
         // applies to ExtractLog.
-        this.Bind
+        disposable?.Invoke(this.Bind
         (
             ViewModel,
             viewmodel => viewmodel.ExtractDays,
             view => view.ExtractLogComboBox.SelectedIndex,
             x => x.ToInt(),
             x => x.ParseEnum<ExtractLog>()
-        );
+        ));
 
         // The asterisk uses Hidden rather than Collapsed, so the label beside it keeps its place
         // when the value changes.
-        this.OneWayBind
+        disposable?.Invoke(this.OneWayBind
         (
             ViewModel,
             vm => vm.LogLevel.IsModified,
             view => view.LoggingLevelChangedTextBlock.Visibility,
             x => x ? Visibility.Visible : Visibility.Hidden
-        );
+        ));
 
-        this.OneWayBind
+        disposable?.Invoke(this.OneWayBind
         (
             ViewModel,
             vm => vm.LogLevel.IsModified,
             view => view.LoggingLevelTextBlock.FontWeight,
             x => x ? FontWeights.DemiBold : FontWeights.Normal
-        );
+        ));
 
-        this.Bind
+        disposable?.Invoke(this.Bind
         (
             ViewModel,
             vm => vm.RememberWindowLayout.Current,
             view => view.RememberLayoutToggleSwitch.IsChecked
-        );
+        ));
 
-        this.OneWayBind
+        disposable?.Invoke(this.OneWayBind
         (
             ViewModel,
             vm => vm.RememberWindowLayout.IsModified,
             view => view.RememberWindowLayoutChangedTextBlock.Visibility,
             x => x ? Visibility.Visible : Visibility.Hidden
-        );
+        ));
 
-        this.OneWayBind
+        disposable?.Invoke(this.OneWayBind
         (
             ViewModel,
             vm => vm.RememberWindowLayout.IsModified,
             view => view.RememberWindowLayoutTextBlock.FontWeight,
             x => x ? FontWeights.DemiBold : FontWeights.Normal
-        );
+        ));
         // The selected ExtractDays value is passed as the command parameter.
-        this.BindCommand
+        disposable?.Invoke(this.BindCommand
         (
             ViewModel,
             viewmodel => viewmodel.ExtractLogCommand,
             view => view.ExtractLogButton,
             viewmodel => viewmodel.ExtractDays
-        );
-        this.BindCommand
+        ));
+        disposable?.Invoke(this.BindCommand
         (
             ViewModel,
             viewmodel => viewmodel.ResetWindowLayoutCommand,
             view => view.ResetWindowLayoutButton
-        );
+        ));
 
         // As above, the items must follow the order of Temperature's values.
-        this.Bind
+        disposable?.Invoke(this.Bind
         (
             ViewModel,
             viewmodel => viewmodel.DefaultTemperature.Current,
             view => view.DefaultTemperatureUnitComboBox.SelectedIndex,
             x => x.ToInt(),
             x => x.ParseEnum<Temperature>()
-        );
-        this.OneWayBind
+        ));
+        disposable?.Invoke(this.OneWayBind
         (
             ViewModel,
             viewmodel => viewmodel.DefaultTemperature.IsModified,
             view => view.DefaultTemperatureUnitChangedTextBlock.Visibility,
             x => x ? Visibility.Visible : Visibility.Hidden
-        );
+        ));
 
-        this.OneWayBind
+        disposable?.Invoke(this.OneWayBind
         (
             ViewModel,
             viewmodel => viewmodel.DefaultTemperature.IsModified,
             view => view.DefaultTemperatureUnitTextBlock.FontWeight,
             x => x ? FontWeights.DemiBold : FontWeights.Normal
-        );
+        ));
     }
 
 }
