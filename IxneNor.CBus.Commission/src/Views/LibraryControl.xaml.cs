@@ -48,7 +48,7 @@ public partial class LibraryControl
         Log.Trace("Entered ViewActivated");
         if (disposable is null) throw new ArgumentNullException(nameof(disposable));
 
-        this.Bind(this.ViewModel, viewmodel => viewmodel.FilterViewModel, view => view.LibraryFilterControl.ViewModel);
+        disposable(this.Bind(this.ViewModel, viewmodel => viewmodel.FilterViewModel, view => view.LibraryFilterControl.ViewModel));
 
         disposable(this.Bind(this.ViewModel, viewmodel => viewmodel.FilterViewModel.SearchText,
             view => view.SearchTextBox.Text));
@@ -197,11 +197,16 @@ public partial class LibraryControl
 
     private void LibraryDeviceCatalogDataGrid_QueryContinueDrag(object sender, QueryContinueDragEventArgs e)
     {
-        // With no button or modifier held, or Escape down, the drag is cancelled and the flag
-        // cleared so a later move cannot restart it.
-        if (e.KeyStates == DragDropKeyStates.None || Keyboard.IsKeyDown(Key.Escape))
+        // With Escape down the drag is cancelled; with no button or modifier held it is dropped.
+        // Either way the flag is cleared so a later move cannot restart it.
+        if (Keyboard.IsKeyDown(Key.Escape))
         {
             e.Action = DragAction.Cancel;
+            this.dragstart = false;
+        }
+        else if (e.KeyStates == DragDropKeyStates.None)
+        {
+            e.Action = DragAction.Drop;
             this.dragstart = false;
         }
     }
