@@ -33,7 +33,7 @@ namespace IxneNor.CBus.Commission.Views
         private bool cancopylevels;
         /// <summary>
         /// Both flags are checked and set under lock(this) in SaveNewGroup/SaveNewLevel, and
-        /// cleared only when the matching view model command produces a result. One Enter press can
+        /// cleared when the matching view model command produces a result or fails. One Enter press can
         /// reach the grid's PreviewKeyDown and the cell's KeyDown, and a mouse-up can arrive too,
         /// but only one save runs until the first one returns.
         /// </summary>
@@ -469,7 +469,7 @@ namespace IxneNor.CBus.Commission.Views
                 if (!savinggroup)
                 {
                     savinggroup = true;
-                    ViewModel?.SaveNewGroup?.Execute(addanother).ObserveOnDispatcher().Subscribe();
+                    ViewModel?.SaveNewGroup?.Execute(addanother).ObserveOnDispatcher().Subscribe(_ => { }, _ => savinggroup = false);
                 }
             }
         }
@@ -645,7 +645,7 @@ namespace IxneNor.CBus.Commission.Views
                 if (!savinglevel)
                 {
                     savinglevel = true;
-                    ViewModel?.SaveNewLevel?.Execute(addanother).ObserveOnDispatcher().Subscribe();
+                    ViewModel?.SaveNewLevel?.Execute(addanother).ObserveOnDispatcher().Subscribe(_ => { }, _ => savinglevel = false);
                 }
             }
         }
