@@ -97,12 +97,12 @@ namespace IxneNor.CBus.Commission.Views
 
         private void UpdateAllCheckBox()
         {
-            // All associated gives true, some gives false, and none gives null. For example, with
-            // 3 channels and 1 associated the result is false. An empty list gives true.
-            AllCheckBox1.IsChecked = logicItems.All(c => c.LogicGA13Association) ? true : logicItems.Any(c => c.LogicGA13Association) ? false : null;
-            AllCheckBox2.IsChecked = logicItems.All(c => c.LogicGA14Association) ? true : logicItems.Any(c => c.LogicGA14Association) ? false : null;
-            AllCheckBox3.IsChecked = logicItems.All(c => c.LogicGA15Association) ? true : logicItems.Any(c => c.LogicGA15Association) ? false : null;
-            AllCheckBox4.IsChecked = logicItems.All(c => c.LogicGA16Association) ? true : logicItems.Any(c => c.LogicGA16Association) ? false : null;
+            // All associated gives true, some gives null, and none gives false. For example, with
+            // 3 channels and 1 associated the result is null. An empty list gives true.
+            AllCheckBox1.IsChecked = logicItems.All(c => c.LogicGA13Association) ? true : logicItems.Any(c => c.LogicGA13Association) ? null : false;
+            AllCheckBox2.IsChecked = logicItems.All(c => c.LogicGA14Association) ? true : logicItems.Any(c => c.LogicGA14Association) ? null : false;
+            AllCheckBox3.IsChecked = logicItems.All(c => c.LogicGA15Association) ? true : logicItems.Any(c => c.LogicGA15Association) ? null : false;
+            AllCheckBox4.IsChecked = logicItems.All(c => c.LogicGA16Association) ? true : logicItems.Any(c => c.LogicGA16Association) ? null : false;
         }
 
         private void AllCheckBox1_Click(object sender, RoutedEventArgs e)
