@@ -189,7 +189,8 @@ namespace IxneNor.CBus.Commission.Views
 
 		/// <summary>
 		/// Enter reaches both the grid's PreviewKeyDown and the cell's KeyDown, so one key press
-		/// can call this twice. The flag stops a second save until the command's result resets it.
+		/// can call this twice. The flag stops a second save until the command's result or failure
+		/// resets it.
 		/// </summary>
 		private void SaveNewDeviceChannel(bool addanother)
 		{
@@ -198,7 +199,7 @@ namespace IxneNor.CBus.Commission.Views
 				if (!savingdevicechannel)
 				{
 					savingdevicechannel = true;
-					this.ViewModel?.SaveNewDeviceChannel.Execute(addanother).ObserveOnDispatcher().Subscribe();
+					this.ViewModel?.SaveNewDeviceChannel.Execute(addanother).ObserveOnDispatcher().Subscribe(_ => { }, _ => savingdevicechannel = false);
 				}
 			}
 		}
@@ -356,9 +357,9 @@ namespace IxneNor.CBus.Commission.Views
 
 			var selectedCell = selectedCells.FirstOrDefault();
 			var selectedItemRow = itemGenerator.ContainerFromItem(selectedCell.Item);
-			// Only the last item is treated as the end of the grid. Throws if the grid has no
-			// items.
-			var isSelectedItemCurrentLastRow = itemGenerator.Items.Last() == selectedCell.Item; //can't get data row so is new row the last row, might be a better way but don't know how
+			// Only the last item is treated as the end of the grid. With no items there is no
+			// last item to compare.
+			var isSelectedItemCurrentLastRow = itemGenerator.Items.LastOrDefault() == selectedCell.Item; //can't get data row so is new row the last row, might be a better way but don't know how
 
 			var selectedColumn = selectedCell.Column;
 			if (selectedColumn != null)
