@@ -26,7 +26,6 @@ namespace IxneNor.CBus.Commission.Views
 
             this.InitializeComponent();
             this.schedulerService = Locator.Current.GetService<ISchedulerService>();
-            Interactions.DisplaySecondaryWindow.RegisterHandler(interaction => HandleDisplaySecondaryWindow(interaction));
 
             this.WhenActivated(disposables => this.ViewActivated(disposables));
 
@@ -38,6 +37,7 @@ namespace IxneNor.CBus.Commission.Views
             Log.Trace("Entered ViewActivated");
 
             base.ViewActivated(d);
+            Interactions.DisplaySecondaryWindow.RegisterHandler(interaction => HandleDisplaySecondaryWindow(interaction)).DisposeWith(d);
             this.OneWayBind(ViewModel, vm => vm.SequenceLabelsItemsSource, v => v.ComboBoxItem.ItemsSource).DisposeWith(d);
             // Clearing or replacing the items fires SelectionChanged with nothing added; skipping
             // those events keeps a cleared selection from being written back over
