@@ -217,7 +217,7 @@ namespace IxneNor.CBus.Commission.Views {
                 .Where(e => GroupComboBox.IsEditable && e.Key == Key.Return &&
                             e.Source is ComboBox {Text.Length: > 0})
                 .Where(e => !string.IsNullOrWhiteSpace(((ComboBox)e.Source).Text))
-                .Subscribe(async e => {
+                .Subscribe(e => {
                     // Enter on text that matches the selected group's name only clears the error
                     // state. Any other text is validated, and an invalid name marks the key press
                     // as handled.
@@ -227,18 +227,18 @@ namespace IxneNor.CBus.Commission.Views {
                         controlHandler.ClearValidityStatus();
                         return;
                     }
-                    var task = await ViewModel.ValidateGroupName.Execute(text);
+                    var task = controlHandler?.ValidateGroupName(ViewModel!.NetworkAddress, ViewModel!.ApplicationAddress, text) ?? false;
                     if (!task) e.Handled = true;
                 }).DisposeWith(d);
 
             // Handle losing focus, by executing an add if appropriate
             GroupComboBox.Events().PreviewLostKeyboardFocus
-                .Where(e => (!GroupComboBox.IsTextSearchEnabled &&
-                             ((ComboBox) e.Source).SelectedItem is Models.Group item &&
+                .Where(e => !GroupComboBox.IsTextSearchEnabled &&
+                            ((((ComboBox) e.Source).SelectedItem is Models.Group item &&
                              !item.Name.Equals(((ComboBox) e.Source).Text) &&
                              ((ComboBox) e.Source).SelectedItem != null) ||
                             (((ComboBox) e.Source).SelectedItem == null &&
-                             !string.IsNullOrEmpty(((ComboBox) e.Source).Text)))
+                             !string.IsNullOrEmpty(((ComboBox) e.Source).Text))))
                 .Select(e => ((ComboBox) e.Source).Text)
                 .InvokeCommand(ViewModel.AddNewGroupFromName)
                 .DisposeWith(d);
