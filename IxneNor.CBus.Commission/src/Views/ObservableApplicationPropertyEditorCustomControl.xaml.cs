@@ -234,7 +234,7 @@ namespace IxneNor.CBus.Commission.Views
                     else
                         return false;
                 })
-                .Subscribe(async e =>
+                .Subscribe(e =>
                 {
                  
                     var selected = (e.Source as ComboBox)?.SelectedItem as Application;
@@ -247,7 +247,7 @@ namespace IxneNor.CBus.Commission.Views
                         return;
                     }
 
-                    var isValid = await ViewModel.ValidateApplicationName.Execute(text);
+                    var isValid = controlHandler?.ValidateApplicationAdd(ViewModel.NetworkAddress, text) ?? false;
                     if (!isValid)
                         e.Handled = true;
                 }).DisposeWith(d);
@@ -262,14 +262,13 @@ namespace IxneNor.CBus.Commission.Views
                 .PreviewLostKeyboardFocus
                 .Where(e =>
                 {
-                    // Because && binds tighter than ||, this passes either when the drop-down is
-                    // closed and the typed text differs from the selected item's name, or when
-                    // nothing is selected and some text is typed; the IsTextSearchEnabled check
-                    // applies only to the first case.
+                    // With the drop-down closed, this passes either when the typed text differs
+                    // from the selected item's name, or when nothing is selected and some text is
+                    // typed.
                     return !ApplicationComboBox.IsTextSearchEnabled &&
-                           ((ComboBox)e.Source).SelectedItem != null &&
+                           (((ComboBox)e.Source).SelectedItem != null &&
                            ((Application)((ComboBox)e.Source).SelectedItem).Name.Equals(((ComboBox)e.Source).Text) == false ||
-                           ((ComboBox)e.Source).SelectedItem == null && string.IsNullOrEmpty(((ComboBox)e.Source).Text) == false;
+                           ((ComboBox)e.Source).SelectedItem == null && string.IsNullOrEmpty(((ComboBox)e.Source).Text) == false);
                 })
                 .Select(e => ((ComboBox)e.Source).Text)
                 .InvokeCommand(ViewModel.AddNewApplicationFromName)
