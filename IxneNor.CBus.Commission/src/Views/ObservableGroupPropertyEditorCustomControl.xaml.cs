@@ -256,7 +256,7 @@ public partial class ObservableGroupPropertyEditorCustomControl
                                  h.Text.Length > 0 &&
                                  !string.IsNullOrWhiteSpace(h.Text))
                      .Subscribe(
-                          async void (e) => {
+                          e => {
                               var selectedGroup
                                   = ((ComboBox)e.Source)
                                   .SelectedItem as Group;
@@ -268,25 +268,25 @@ public partial class ObservableGroupPropertyEditorCustomControl
                                   controlHandler.ClearValidityStatus();
                               }
                               else {
-                                  var match = await ViewModel.ValidateGroupName.Execute(text);
+                                  var match = controlHandler?.ValidateGroupName(ViewModel.NetworkAddress, ViewModel.ApplicationAddress, text) ?? false;
                                   if (!match) {
                                       e.Handled = true;
                                   }
                               }
                           }).DisposeWith(d);
 
-        // When focus leaves, text that is not the selected group's name, or any text with nothing
-        // selected, is sent to AddNewGroupFromName as a new group name. The cast assumes every
-        // item is a Group.
+        // When focus leaves with the drop-down closed, text that is not the selected group's name,
+        // or any text with nothing selected, is sent to AddNewGroupFromName as a new group name.
+        // The cast assumes every item is a Group.
         GroupComboBox.Events()
                      .PreviewLostKeyboardFocus
                      .Where(
                           e => !GroupComboBox.IsTextSearchEnabled &&
-                              (((ComboBox)e.Source).SelectedItem != null &&
+                              ((((ComboBox)e.Source).SelectedItem != null &&
                                !((Group)((ComboBox)e.Source).SelectedItem).Name
                                .Equals(((ComboBox)e.Source).Text)) ||
                               (((ComboBox)e.Source).SelectedItem == null &&
-                               !string.IsNullOrEmpty(((ComboBox)e.Source).Text)))
+                               !string.IsNullOrEmpty(((ComboBox)e.Source).Text))))
                      .Select(e => ((ComboBox)e.Source).Text)
                      .InvokeCommand(ViewModel.AddNewGroupFromName)
                      .DisposeWith(d);
