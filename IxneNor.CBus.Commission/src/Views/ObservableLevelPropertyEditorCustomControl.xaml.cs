@@ -277,7 +277,7 @@ namespace IxneNor.CBus.Commission.Views
 
                     return false;
                 })
-                .Subscribe(async e =>
+                .Subscribe(e =>
                 {
                     var selectedItem = (e.Source as ComboBox).SelectedItem as Level;
                     var text = (e.Source as ComboBox).Text;
@@ -292,7 +292,8 @@ namespace IxneNor.CBus.Commission.Views
                     }
                     else
                     {
-                        var isValid = await ViewModel.ValidateLevelName.Execute(text);
+                        // Validated synchronously so Handled is set while the key event is still being routed.
+                        var isValid = controlHandler?.ValidateLevelName(ViewModel.NetworkAddress, ViewModel.ApplicationAddress, ViewModel.GroupAddress, text) ?? false;
                         if (!isValid)
                         {
                             // Marks the Enter key as handled when the name is invalid; a valid
@@ -305,13 +306,12 @@ namespace IxneNor.CBus.Commission.Views
 
             LevelComboBox.Events().PreviewLostKeyboardFocus.Where(e =>
                     {
-                        // && binds tighter than ||. Add fires when the drop-down is closed and the
-                        // text differs from the selected level's name (selected "Level 2", text
-                        // "Hall" sends "Hall"), or when nothing is selected and the text is
-                        // non-empty.
-                        var result =
-                        !(LevelComboBox.IsTextSearchEnabled || ((ComboBox)e.Source).SelectedItem is null || ((Level)((ComboBox)e.Source).SelectedItem).Name.Equals(((ComboBox)e.Source).Text)) ||
-                          ((ComboBox)e.Source).SelectedItem is null && !string.IsNullOrEmpty(((ComboBox)e.Source).Text);
+                        // With the drop-down closed, add fires when the text differs from the
+                        // selected level's name (selected "Level 2", text "Hall" sends "Hall"), or
+                        // when nothing is selected and the text is non-empty.
+                        var result = !LevelComboBox.IsTextSearchEnabled &&
+                        (!(((ComboBox)e.Source).SelectedItem is null || ((Level)((ComboBox)e.Source).SelectedItem).Name.Equals(((ComboBox)e.Source).Text)) ||
+                          ((ComboBox)e.Source).SelectedItem is null && !string.IsNullOrEmpty(((ComboBox)e.Source).Text));
 
                         return result;
                     })
