@@ -49,6 +49,7 @@ namespace IxneNor.CBus.Commission.Views
             DataContext = ViewModel;
             Save.ToolTip = new ToolTip { Content = CBus.Language.PropertyEditor.PESaveToolTipMessage };
             CreateBindings();
+            disposable(Disposable.Create(() => disposables.Clear()));
             disposable(this.WhenAnyValue(v => v.ViewModel.IsBusy)
                 .ObserveOn(RxApp.MainThreadScheduler).Subscribe(isBusy =>
                 {
