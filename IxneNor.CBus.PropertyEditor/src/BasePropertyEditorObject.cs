@@ -275,9 +275,9 @@ namespace IxneNor.CBus.PropertyEditor
 			if (possiblekeys == null)
 				return;
 
-            // Once a key is recorded for the name, only that key is written, and nothing happens
-            // if this dictionary lacks it. There is no fallback to the other candidates.
-            if (attributekeyForInitialization.ContainsKey(attributeName))
+            // Once a key is recorded for the name and this dictionary holds it, only that key is
+            // written. Otherwise the candidates are tried as below.
+            if (attributekeyForInitialization.ContainsKey(attributeName) && attributes.ContainsKey((string)attributekeyForInitialization[attributeName]))
             {
                 if (attributes.ContainsKey((string)attributekeyForInitialization[attributeName]))
                 {
@@ -286,7 +286,7 @@ namespace IxneNor.CBus.PropertyEditor
             }
             else
             {
-                // Without a recorded key, every candidate that currently holds a real value is
+                // Without a usable recorded key, every candidate that currently holds a real value is
                 // overwritten. Keys that are missing or empty are never created.
                 foreach (var k in possiblekeys)
                 {
