@@ -45,7 +45,7 @@ namespace IxneNor.CBus.PropertyEditor.Controls
                         = viewmodel
                         .ComboBoxItemSource
                         .FirstOrDefault(a => a.SelectedValue == viewmodel.SelectedLabelIndex)
-                        .DisplayValue;
+                        ?.DisplayValue;
                 }
             });
         }
