@@ -13,6 +13,7 @@ namespace IxneNor.CBus.PropertyEditor.Controls
     {
         private int itemIndex;
         private bool useExpandableObjectConverter;
+        private INotifyPropertyChanged subscribedItem;
         public PropertyEditorDynamicPromotedItemPropertyModel(
             object target,
             PropertyDescriptor propertydescriptor,
@@ -27,6 +28,7 @@ namespace IxneNor.CBus.PropertyEditor.Controls
             if (this.Value is INotifyPropertyChanged deviceproperty)
             {
                 deviceproperty.PropertyChanged += Deviceproperty_PropertyChanged;
+                this.subscribedItem = deviceproperty;
             }
         }
 
@@ -76,7 +78,7 @@ namespace IxneNor.CBus.PropertyEditor.Controls
                 {
                     if (value != null)
                     {
-                        base.ValueCore = value;
+                        ((IList)base.ValueCore)[this.itemIndex] = value;
                     }
                 }
             }
@@ -86,9 +88,10 @@ namespace IxneNor.CBus.PropertyEditor.Controls
         protected override void Dispose(bool disposing)
         {
             // Undoes the subscription made in the constructor.
-            if (this.Value is INotifyPropertyChanged deviceproperty)
+            if (this.subscribedItem != null)
             {
-                deviceproperty.PropertyChanged -= Deviceproperty_PropertyChanged;
+                this.subscribedItem.PropertyChanged -= Deviceproperty_PropertyChanged;
+                this.subscribedItem = null;
             }
             base.Dispose(disposing);
         }
