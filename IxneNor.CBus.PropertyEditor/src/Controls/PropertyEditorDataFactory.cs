@@ -175,7 +175,7 @@ namespace IxneNor.CBus.PropertyEditor.Controls
 
                 if (promoteItemAttribute != null)
                 {
-                    var collection = propertyDescriptor.GetValue(target) as IEnumerable<object>;
+                    var collection = (propertyDescriptor.GetValue(target) as System.Collections.IEnumerable)?.Cast<object>() ?? Enumerable.Empty<object>();
                     var index = 0;
                     foreach (var item in collection)
                     {
