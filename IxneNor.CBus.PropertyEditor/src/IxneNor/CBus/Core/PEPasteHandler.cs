@@ -120,9 +120,12 @@ namespace IxneNor.CBus.Core
                         }
                         // The dialog rows' indexes become the paste set, and each row's chosen
                         // address and name is stored as remapped data.
-                        groupsToBeCopied = items.Select(x => x.Index);
-                        var ss = items.Select(x => new RemappedPasteData(x.Index, x.Address, x.Name));
-                        data.SetAlteredData(ss);
+                        if (items != null)
+                        {
+                            groupsToBeCopied = items.Select(x => x.Index);
+                            var ss = items.Select(x => new RemappedPasteData(x.Index, x.Address, x.Name));
+                            data.SetAlteredData(ss);
+                        }
                     }
                 }
 
