@@ -62,7 +62,14 @@ public class CbusObservableApplication : BaseApplicationVM, IIndexedDisplayNameS
                 .Where(x => x.ObservableApplicationsCache.Count == 0)
                 .Subscribe(async x =>
                 {
-                    await _networkService.LoadApplicationsForNetworkAsync(x);
+                    try
+                    {
+                        await _networkService.LoadApplicationsForNetworkAsync(x);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error(ex);
+                    }
                 })
                 .DisposeWith(_modelDisposable);
         }
