@@ -51,7 +51,7 @@ public class CbusObservableLevel : BaseLevelVM, IIndexedDisplayNameSupported
                 .DistinctUntilChanged(k => k?.Address)
                 .Where(x => x is not null && x.ObservableLevelsCache.Count is 0)
                 .CombineLatest(_applicationObservable, _networkObservable)
-                .Where(x => x.First is not null && x.First.Address is not 255)
+                .Where(x => x.First is not null && x.First.Address is not 255 && x.Second is not null)
                 .Subscribe(async x => {
                     // The subscriber is an async lambda, so a fault here would not reach the
                     // pipeline. It is caught, logged and shown as an error dialog instead.
