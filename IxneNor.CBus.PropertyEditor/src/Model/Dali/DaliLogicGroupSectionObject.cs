@@ -31,7 +31,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Dali
         {
             _basePropertyEditor = propertyEditor;
             // The index is zero-based but shown one-based, so index 0 gives the suffix 1.
-            DisplayName = $"{PropertyEditorResource.Logic_LogicGroup}{index + 1}";
+            DisplayName = string.Format(PropertyEditorResource.Logic_LogicGroup, index + 1);
             LogicObservableGroup = new CbusObservableApplicationGroup(networkObservable, applications, scrvsc,ntwrksvc,dgsvc, new CbusObservableApplicationGroup.ApplicationGroupConfig {LoadGroupsIfNotLoadedByOwner = false});
 			// WhenAnyValue also emits the current address at subscribe time, so visibility is
 			// evaluated once at construction and again on every group change.
