@@ -128,107 +128,114 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         /// <param name="currentAppIndex">Index of the current application.</param>
         private async void OnApplicationIndexChanged(int previousAppIndex, int currentAppIndex)
         {
-            // This method is async void, so the caller continues immediately and cannot await it
-            // or catch its exceptions. A previous index with no matching item only yields a null
-            // address. A current index with no matching item makes First throw
-            // InvalidOperationException.
-            var previousAppAddress = this.Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(previousAppIndex))?.Address;
-            var currentAppAddress = this.Group.SelectedAppIndexItemSource.First(x => x.Index.Equals(currentAppIndex)).Address;
-            // Without a previous application there is no group to carry over, so the selection is
-            // left untouched.
-            if (!previousAppAddress.HasValue)
+            try
             {
-                return;
-            }
-
-            ////Nothing to carry over when the group is unconfigured
-            if (this.Group.SelectedGroupAddress == 255)
-            {
-                return;
-            }
-
-            // If the new application is not in the cache, the method logs and stops, leaving the
-            // group address unchanged.
-            var newApplication = this.networkService.LookupApplication(this.NetworkAddress, currentAppAddress);
-
-            if (newApplication == null)
-            {
-                Log.Warn($"C-Bus application  {currentAppAddress}  not found in cache");
-                return;
-            }
-
-            // This checks the cached groups of the new application for the address already
-            // selected under the old one.
-            var isGroupAvailableInCurrentSelectedApplication = newApplication.ObservableGroupsCache.Items.Any(group => group.Address.Equals(this.Group.SelectedGroupAddress));
-
-            ////Case:1 If ObservableGroupsCache of respective application group not contains the group address that user selected then consider any one of below cases
-            if (!isGroupAvailableInCurrentSelectedApplication)
-            {
-                var usersChoice = await this.IsUserWillingToCreateGroup(newApplication.Name);
-
-                // Declining resets the selection to 255, the same unconfigured value checked
-                // above. No group is created.
-                if (!usersChoice)
+                // This method is async void, so the caller continues immediately and cannot await it
+                // or catch its exceptions; they are caught and logged below. A previous index with no
+                // matching item only yields a null address. A current index with no matching item
+                // makes First throw InvalidOperationException.
+                var previousAppAddress = this.Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(previousAppIndex))?.Address;
+                var currentAppAddress = this.Group.SelectedAppIndexItemSource.First(x => x.Index.Equals(currentAppIndex)).Address;
+                // Without a previous application there is no group to carry over, so the selection is
+                // left untouched.
+                if (!previousAppAddress.HasValue)
                 {
-                    this.Group.SelectedGroupAddress = 255;
                     return;
                 }
 
-                // A single-element array is used because the paste and GetGroupsAsync calls below
-                // take a collection of addresses.
-                int[] missingGroups = new[] { this.Group.SelectedGroupAddress };
-
-                // previousAppAddress was checked with HasValue above, so this conversion always
-                // receives a value.
-                var previousApplication = this.networkService.LookupApplication(this.NetworkAddress, Convert.ToInt32(previousAppAddress));
-
-                ////Case 2: Previous Application level doesnt available in  cloud and respective application group doesnt have group address that user selected. 
-                if (previousApplication == null)
+                ////Nothing to carry over when the group is unconfigured
+                if (this.Group.SelectedGroupAddress == 255)
                 {
-                    string GetFormattedMissingGroupName(int groupAddress)
-                    {
-                        string groupName = CBusConstants.GetFormattedGroupName(currentAppAddress, this.Group.SelectedGroupAddress);
-                        // Only one "(1)" suffix is tried, and the suffixed name is not checked
-                        // again.
-                        if (this.networkService.GroupNameExists(this.NetworkAddress, currentAppAddress, groupName))
-                        {
-                            groupName += "(1)";
-                        }
+                    return;
+                }
 
-                        return groupName;
+                // If the new application is not in the cache, the method logs and stops, leaving the
+                // group address unchanged.
+                var newApplication = this.networkService.LookupApplication(this.NetworkAddress, currentAppAddress);
+
+                if (newApplication == null)
+                {
+                    Log.Warn($"C-Bus application  {currentAppAddress}  not found in cache");
+                    return;
+                }
+
+                // This checks the cached groups of the new application for the address already
+                // selected under the old one.
+                var isGroupAvailableInCurrentSelectedApplication = newApplication.ObservableGroupsCache.Items.Any(group => group.Address.Equals(this.Group.SelectedGroupAddress));
+
+                ////Case:1 If ObservableGroupsCache of respective application group not contains the group address that user selected then consider any one of below cases
+                if (!isGroupAvailableInCurrentSelectedApplication)
+                {
+                    var usersChoice = await this.IsUserWillingToCreateGroup(newApplication.Name);
+
+                    // Declining resets the selection to 255, the same unconfigured value checked
+                    // above. No group is created.
+                    if (!usersChoice)
+                    {
+                        this.Group.SelectedGroupAddress = 255;
+                        return;
                     }
 
-                    var groupName = GetFormattedMissingGroupName(this.Group.SelectedGroupAddress);
-                    await this.networkService.CreateGroupAsync(this.NetworkAddress, currentAppAddress, this.Group.SelectedGroupAddress, groupName);
-                }
-                else
-                {
-                    ////Case:3 Previous Application level available in  cloud  and has  ObservableGroupsCache of respective application group doesnt contains the group address that user selected. Its Works like normal application change
-                    var pastedata = new CommissionPaste(CBusDataFactory.CreateGroupsDataObject(this.CurrentProjectName, this.NetworkAddress, previousApplication.Address, missingGroups.ToList()));
-                    // ConfigureAwait(true) resumes on the captured synchronization context, so the
-                    // later Group updates run there.
-                    await this.PasteHandler.PasteGroupsForPEApplicationChange(this.NetworkAddress, newApplication.Address, 0..254, pastedata).ConfigureAwait(true);
-                }
+                    // A single-element array is used because the paste and GetGroupsAsync calls below
+                    // take a collection of addresses.
+                    int[] missingGroups = new[] { this.Group.SelectedGroupAddress };
 
-                // After creating or pasting, the new application is queried again to see which of
-                // the requested addresses now actually exist.
-                var groupsInCurrentSelectedApplication = await this.networkService.GetGroupsAsync(this.CurrentProjectName, this.NetworkAddress, newApplication.Address, missingGroups).ConfigureAwait(true);
+                    // previousAppAddress was checked with HasValue above, so this conversion always
+                    // receives a value.
+                    var previousApplication = this.networkService.LookupApplication(this.NetworkAddress, Convert.ToInt32(previousAppAddress));
 
-                // This keeps only the addresses that are still absent after the create or paste.
-                missingGroups = missingGroups.Where(x => !groupsInCurrentSelectedApplication.Select(g => g.Address).Contains(x)).ToArray();
+                    ////Case 2: Previous Application level doesnt available in  cloud and respective application group doesnt have group address that user selected. 
+                    if (previousApplication == null)
+                    {
+                        string GetFormattedMissingGroupName(int groupAddress)
+                        {
+                            string groupName = CBusConstants.GetFormattedGroupName(currentAppAddress, this.Group.SelectedGroupAddress);
+                            // Only one "(1)" suffix is tried, and the suffixed name is not checked
+                            // again.
+                            if (this.networkService.GroupNameExists(this.NetworkAddress, currentAppAddress, groupName))
+                            {
+                                groupName += "(1)";
+                            }
 
-                if (!missingGroups.Contains(this.Group.SelectedGroupAddress))
-                {
-                    ////Case:4 User may have selected Off or unconfgured group
-                    this.Group.RaisePropertyChanged(nameof(this.Group.SelectedGroupAddress));
+                            return groupName;
+                        }
+
+                        var groupName = GetFormattedMissingGroupName(this.Group.SelectedGroupAddress);
+                        await this.networkService.CreateGroupAsync(this.NetworkAddress, currentAppAddress, this.Group.SelectedGroupAddress, groupName);
+                    }
+                    else
+                    {
+                        ////Case:3 Previous Application level available in  cloud  and has  ObservableGroupsCache of respective application group doesnt contains the group address that user selected. Its Works like normal application change
+                        var pastedata = new CommissionPaste(CBusDataFactory.CreateGroupsDataObject(this.CurrentProjectName, this.NetworkAddress, previousApplication.Address, missingGroups.ToList()));
+                        // ConfigureAwait(true) resumes on the captured synchronization context, so the
+                        // later Group updates run there.
+                        await this.PasteHandler.PasteGroupsForPEApplicationChange(this.NetworkAddress, newApplication.Address, 0..254, pastedata).ConfigureAwait(true);
+                    }
+
+                    // After creating or pasting, the new application is queried again to see which of
+                    // the requested addresses now actually exist.
+                    var groupsInCurrentSelectedApplication = await this.networkService.GetGroupsAsync(this.CurrentProjectName, this.NetworkAddress, newApplication.Address, missingGroups).ConfigureAwait(true);
+
+                    // This keeps only the addresses that are still absent after the create or paste.
+                    missingGroups = missingGroups.Where(x => !groupsInCurrentSelectedApplication.Select(g => g.Address).Contains(x)).ToArray();
+
+                    if (!missingGroups.Contains(this.Group.SelectedGroupAddress))
+                    {
+                        ////Case:4 User may have selected Off or unconfgured group
+                        this.Group.RaisePropertyChanged(nameof(this.Group.SelectedGroupAddress));
+                    }
+
+                    // This final check reads ObservableGroupsCache, not the query result above. If the
+                    // cache does not yet hold the address, the selection falls back to 255.
+                    if (!newApplication.ObservableGroupsCache.Items.Any(g => g.Address.Equals(this.Group.SelectedGroupAddress)))
+                    {
+                        this.Group.SelectedGroupAddress = 255;
+                    }
                 }
-
-                // This final check reads ObservableGroupsCache, not the query result above. If the
-                // cache does not yet hold the address, the selection falls back to 255.
-                if (!newApplication.ObservableGroupsCache.Items.Any(g => g.Address.Equals(this.Group.SelectedGroupAddress)))
-                {
-                    this.Group.SelectedGroupAddress = 255;
-                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error<Exception>(ex);
             }
         }
 
