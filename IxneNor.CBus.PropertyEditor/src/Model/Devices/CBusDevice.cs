@@ -429,7 +429,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         /// </summary>
         protected void InitialisePartName(IDictionary<string, string> attributes, IDictionary<string, string> ppattributes)
         {
-            if (IsNetworkDevice && (ppattributes.ContainsKey("UnitName") || ppattributes.ContainsKey("PartName")))
+            if (IsNetworkDevice && ppattributes != null && (ppattributes.ContainsKey("UnitName") || ppattributes.ContainsKey("PartName")))
             {
                 PartName = GetAttributeValue(ppattributes, new string[] { "UnitName", "PartName" }, nameof(PartName));
                 isPartNameFromDbAttribute = false;
