@@ -107,6 +107,22 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
     }
 
     [Fact]
+    public async Task ApplicationClearedInTheFirstSlotIsOfferedAgainInTheOthers()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await Get<IDeviceService>().AddDevice(254, "RELDN4A", "2.1.0", "5504RDN", "1234.5678", 12, false, "RELAY12", "RELAY12");
+        await networks.LoadApplicationsAsync();
+        await LoadGroupsAsync(networks);
+
+        var relay = await ShowAsync(Get<IPropertyEditorService>(), false);
+        Assert.Equal(56, relay.Applications[0].SelectedApplicationAddress);
+        Assert.DoesNotContain(relay.Applications[1].ApplicationItemsSource!, application => application.Address == 56);
+
+        relay.Applications[0].SelectedApplicationAddress = 255;
+        Assert.Contains(relay.Applications[1].ApplicationItemsSource!, application => application.Address == 56);
+    }
+
+    [Fact]
     public async Task DimmerWithItsLampProfilesAndCurvesLoadsUnmodifiedFromTheProjectAndTheNetwork()
     {
         var networks = await OpenProjectWithNetworkAsync();

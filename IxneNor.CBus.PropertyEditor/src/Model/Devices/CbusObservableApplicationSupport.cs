@@ -72,7 +72,7 @@ public class CbusObservableApplicationSupport : ApplicationSupportingDevices {
 
             var excludedAppsObservable = this.applicationsPropertyChangeSet
                 .AutoRefresh(x => x.SelectedApplicationAddress)
-                .Transform(x => x.SelectedApplicationAddress)
+                .Transform(x => x.SelectedApplicationAddress, true)
                 .QueryWhenChanged(apps => {
                     // Returns no exclusions while the list does not yet hold this slot.
                     if (currentIndex >= apps.Count) return Enumerable.Empty<int>();
@@ -113,7 +113,7 @@ public class CbusObservableApplicationSupport : ApplicationSupportingDevices {
     protected IDisposable ForEachApplicationAddressChanged(Action<int?, int, int> action) {
         return this.applicationsPropertyChangeSet
                 .AutoRefresh(x => x.SelectedApplicationAddress)
-                .Transform(x => x.SelectedApplicationAddress)
+                .Transform(x => x.SelectedApplicationAddress, true)
                 .ForEachItemChange(c => {
                     if (c.Reason == ListChangeReason.Replace) {
                         var i = c.CurrentIndex;
@@ -137,7 +137,7 @@ public class CbusObservableApplicationSupport : ApplicationSupportingDevices {
         get {
             return this.applicationsPropertyChangeSet
                        .AutoRefresh(x => x.SelectedApplicationAddress)
-                       .Transform(x => x.SelectedApplicationAddress)
+                       .Transform(x => x.SelectedApplicationAddress, true)
                        .QueryWhenChanged(apps => {
                            // Reports all four values as 255 until the list holds AppCount items.
                            if (apps.Count != this.AppCount) return (255, 255, 255, 255);
