@@ -1762,7 +1762,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                 case nameof(this.FailureLevel):
                     // Recovery and failure levels are hidden for the Blended and LogicOnly
                     // emergency subtypes.
-                    return !EmergencySubType.Equals(DaliEmergencySubType.Blended.ToString()) && !EmergencySubType.Equals(DaliEmergencySubType.LogicOnly.ToString());
+                    return !string.Equals(EmergencySubType, DaliEmergencySubType.Blended.ToString()) && !string.Equals(EmergencySubType, DaliEmergencySubType.LogicOnly.ToString());
 
                 case nameof(DaliVersionSupported):
                     return this.IsDaliVersionSupportedVisible;
@@ -1778,7 +1778,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 
                 // Shown only for non-network devices of the EmergencyOnly, Maintained or Blended
                 // subtype.
-                case nameof(LightSourceLife): return !this.IsNetworkDevice && (EmergencySubType.Equals(DaliEmergencySubType.EmergencyOnly.ToString()) || EmergencySubType.Equals(DaliEmergencySubType.Maintained.ToString()) || EmergencySubType.Equals(DaliEmergencySubType.Blended.ToString()));
+                case nameof(LightSourceLife): return !this.IsNetworkDevice && (string.Equals(EmergencySubType, DaliEmergencySubType.EmergencyOnly.ToString()) || string.Equals(EmergencySubType, DaliEmergencySubType.Maintained.ToString()) || string.Equals(EmergencySubType, DaliEmergencySubType.Blended.ToString()));
 
                 case nameof(CommonName):
                     // CommonName is always hidden, though it is still loaded and saved.
@@ -1790,7 +1790,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                 case nameof(this.ChannelObjectProperties):
                     // Group, scene and object-property editors are hidden for the same two
                     // subtypes as the recovery and failure levels.
-                    return !EmergencySubType.Equals(DaliEmergencySubType.Blended.ToString()) && !EmergencySubType.Equals(DaliEmergencySubType.LogicOnly.ToString());
+                    return !string.Equals(EmergencySubType, DaliEmergencySubType.Blended.ToString()) && !string.Equals(EmergencySubType, DaliEmergencySubType.LogicOnly.ToString());
             }
 
             return base.GetPropertyVisibility(propertyname);
