@@ -107,6 +107,22 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
     }
 
     [Fact]
+    public async Task OverTemperatureThresholdsOfferDisabledAsTheUnitStoresIt()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await Get<IDeviceService>().AddDevice(254, "RELDN4A", "2.1.0", "5504RDN", "1234.5678", 12, false, "RELAY12", "RELAY12");
+        await networks.LoadApplicationsAsync();
+        await LoadGroupsAsync(networks);
+
+        var advanced = (await ShowAsync(Get<IPropertyEditorService>(), false)).ErrorReporting.ErrorReportAdvanced;
+        Assert.Equal(255, advanced.UnitOverTemperatureSetThreshold);
+        foreach (var threshold in new[] { nameof(advanced.UnitOverTemperatureSetThreshold), nameof(advanced.UnitOverTemperatureClearThreshold) })
+        {
+            Assert.Contains(advanced.GetStandardValuesForProperty(threshold).Cast<KeyValueSelectionPair>(), choice => choice.SelectedValue == 255);
+        }
+    }
+
+    [Fact]
     public async Task ApplicationClearedInTheFirstSlotIsOfferedAgainInTheOthers()
     {
         var networks = await OpenProjectWithNetworkAsync();

@@ -227,6 +227,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             this.cbusPowerSupplyWarningClearThresholdList.Add(new KeyValueSelectionPair() { SelectedValue = 18, DisplayValue = $"{180} {LanguagePropertyEditor.MiliAmpere}" });
 
             //UnitOverTemperatureSetThreshold
+            this._unitOverTemperatureSetThresholdList.Add(new KeyValueSelectionPair() { SelectedValue = this._disabledLevel, DisplayValue = LanguagePropertyEditor.Disabled });
             for (var i = 1; i <= 80; i++)
             {
                 // For temperature, SelectedValue is the temperature itself in ℃. Set runs 1–80 and
@@ -235,6 +236,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             }
 
             //UnitOverTemperatureClearThreshold
+            this._unitOverTemperatureClearThresholdList.Add(new KeyValueSelectionPair() { SelectedValue = this._disabledLevel, DisplayValue = LanguagePropertyEditor.Disabled });
             for (var i = 0; i <= 79; i++)
             {
                 this._unitOverTemperatureClearThresholdList.Add(new KeyValueSelectionPair() { SelectedValue = i, DisplayValue = $"{i} ℃" });
