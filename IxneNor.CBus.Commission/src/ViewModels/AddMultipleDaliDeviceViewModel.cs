@@ -260,7 +260,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 // IsEnabledAddDevice with the same value.
                 updateSelectAlldevice(value);
                 this.RaiseAndSetIfChanged(ref isSelectedAll, value);
-                this.RaiseAndSetIfChanged(ref isEnabledAddDevice, value);
+                this.RaiseAndSetIfChanged(ref isEnabledAddDevice, value, nameof(IsEnabledAddDevice));
             }
         }
         public string DaliCatalogDevicesSearchTerm
