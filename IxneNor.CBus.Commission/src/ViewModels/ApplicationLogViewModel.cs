@@ -175,9 +175,8 @@ namespace IxneNor.CBus.Commission.ViewModels
         {
             if (e.StartsWith("#s#"))
             {
-                // TrimStart takes a set of characters, so it removes every leading '#' and 's',
-                // not just the three-character prefix.
-                return e.TrimStart('#', 's', '#').Trim();
+                // Removes the three-character prefix, then any further leading '#'.
+                return e.Substring(3).TrimStart('#').Trim();
             }
 
             return e.TrimStart('#').Trim();
