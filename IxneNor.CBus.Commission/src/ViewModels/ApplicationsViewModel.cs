@@ -65,7 +65,8 @@ namespace IxneNor.CBus.Commission.ViewModels
                                                     .ToProperty(this, x => x.NetworkName);
 
             //..Setup observable to create the application count
-            applicationcountpropertyhelper = networkobservable.SelectMany(x => x.ObservableApplicationsCache.Connect())
+            applicationcountpropertyhelper = networkobservable.Select(x => x.ObservableApplicationsCache.Connect())
+                                                              .Switch()
                                                               .Filter(app => app.Address != 255)
                                                               .Count()
                                                               .ToProperty(this, x => x.ApplicationCount);
@@ -105,7 +106,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             this.WhenActivated((Action<IDisposable> disposables) =>
             {
                 //..Create observable to Sort, Filter and bind to the viewmodel
-                disposables(networkobservable.SelectMany(x => x.ObservableApplicationsCache.Connect())
+                disposables(networkobservable.Select(x => x.ObservableApplicationsCache.Connect())
+                                 .Switch()
                                  .Filter(app => app.Address != 255)
                                  .AutoRefresh()
                                  .Filter(filter)
@@ -291,10 +293,15 @@ namespace IxneNor.CBus.Commission.ViewModels
                 //..Check to see if the error is due to a project file issue
                 if (Language.CGate.Error_Project_Load == exCommand.Message)
                 {
-                    // Only a command error whose message is the project-load error shows a dialog
-                    // here. Other command errors end without one.
+                    // A command error whose message is the project-load error names the project
+                    // here. Other command errors are logged and end in the generic error dialog.
                     Log.Error($"Project Load failed. Server response: {exCommand.ServerCode} {exCommand.ServerMessage}");
                     await dialogservice.ShowErrorDialogAsync(Networks.Application_PasteApplication, Language.CGate.Error_Project_Load + " \"" + data.CBusCopyData.Project.Name + "\"");
+                }
+                else
+                {
+                    Log.Error($"Paste failed. Server response: {exCommand.ServerCode} {exCommand.ServerMessage}");
+                    await dialogservice.ShowErrorDialogAsync(Networks.Application_PasteApplication, "Failed to complete operation");
                 }
             }
             catch
