@@ -105,6 +105,23 @@ public sealed class ApplicationsTests : JobTestBase
     }
 
     [Fact]
+    public async Task RenamedApplicationListsItsGroupsOnce()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.LoadApplicationsForNetworkAsync(networks.LookupNetwork(254));
+        await networks.CreateGroupAsync(254, 56, 7, "Kitchen");
+        var lighting = new LightingTypeApplicationViewModel(254, 56);
+        await lighting.Refresh.Execute();
+        await Until(() => lighting.Groups.Count == 1);
+
+        // The edit puts a new application entry, with its groups loaded again, in the cache.
+        await networks.EditApplicationAsync(254, 56, "Lights", string.Empty);
+        await Task.Delay(500);
+        Assert.Equal(1, lighting.GroupCount);
+        Assert.Single(lighting.Groups);
+    }
+
+    [Fact]
     public async Task GroupRowShowsTheLevelItsGroupWasRampedTo()
     {
         var networks = await OpenProjectWithNetworkAsync();

@@ -136,7 +136,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             IObservable<Application> applicationObservable = networkservice
                 .ObservableNetworksCache
                 .WatchValue(networkaddress)
-                .SelectMany(n => n.ObservableApplicationsCache.Connect())
+                .Select(n => n.ObservableApplicationsCache.Connect())
+                .Switch()
                 .WatchValue(applicationaddress);
 
             // For example, an application named X at address 56 gives the title "X - 56".
@@ -163,22 +164,23 @@ namespace IxneNor.CBus.Commission.ViewModels
             // change set refreshes the add-multiple address data but keeps the user-entered count
             // and name.
             applicationObservable
-                .SelectMany(application => application
+                .Select(application => application
                     .ObservableGroupsCache
-                    .Connect()
-                    .Filter(group => group.Address != 255)
-                    .Transform(group => new GroupRowModel(networkaddress, applicationaddress, group.Address, schedulerservice, networkservice) as BaseGroupRowModel)
-                    .Sort(groupSortParameterObservable)
-                    .Bind(groupsobservablecollection)
-                )
+                    .Connect())
+                .Switch()
+                .Filter(group => group.Address != 255)
+                .Transform(group => new GroupRowModel(networkaddress, applicationaddress, group.Address, schedulerservice, networkservice) as BaseGroupRowModel)
+                .Sort(groupSortParameterObservable)
+                .Bind(groupsobservablecollection)
                 .Subscribe(RefreshAddMultipleGroupsData)
                 .DisposeWith(disposables);
             // Counts the same filtered group stream, so address 255 is never counted.
             groupcountpropertyhelper = applicationObservable
-                .SelectMany(application => application
+                .Select(application => application
                     .ObservableGroupsCache
                     .Connect()
                     .Filter(group => group.Address != 255))
+                .Switch()
                 .Count()
                 .ToProperty(this, x => x.GroupCount);
             grouptitlepropertyhelper = this.WhenAnyValue(x => x.GroupCount)
@@ -263,7 +265,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             PasteGroupsCommand = ReactiveCommand.CreateFromTask(ExtractClipboardExecutePasteGroupsAsync);
             PasteExcelGroupsCommand = ReactiveCommand.CreateFromTask(ExecutePasteExcelGroupsAsync);
 
-            IObservable<bool> leveladd_canexecute = this.WhenAnyValue(x => x.IsControlInEditMode, x => x.IsLevelAddressAvailable, (editing, addressavailable) => !editing & addressavailable);
+            IObservable<bool> leveladd_canexecute = this.WhenAnyValue(x => x.IsControlInEditMode, x => x.IsLevelAddressAvailable, x => x.CheckableGroups.SingleItem, (editing, addressavailable, group) => !editing & addressavailable && group != null);
             IObservable<bool> leveledit_canexecute = this.WhenAnyValue(x => x.IsControlInEditMode, x => x.CheckableLevels.CheckedCount, (editing, count) => !editing && count > 0);
             IObservable<bool> savemultiplelevels_canexecute = this.WhenAnyValue(x => x.AddMultipleLevelsName, x => x.AddMultipleLevelsCount, (multiplelevelname, availablelevelscount) => CGateUtilities.IsValidCGateParameter(multiplelevelname) && multiplelevelname.Length <= 22 && availablelevelscount > 0);
             // Copying levels also needs a single checked group, because ExecuteLevelsCopy passes
@@ -850,6 +852,11 @@ namespace IxneNor.CBus.Commission.ViewModels
                     Log.Error($"Project Load failed. Server response: {ex.ServerCode} {ex.ServerMessage}");
                     await dialogservice.ShowErrorDialogAsync(Language.Networks.Group_PasteGroup, Language.CGate.Error_Project_Load + " \"" + projectname + "\"");
                 }
+                else
+                {
+                    Log.Error(ex);
+                    await dialogservice.ShowErrorDialogAsync(Language.Networks.Group_PasteGroup, Language.PropertyEditor.OperationFailed);
+                }
             }
             catch (NotSupportedException ex)
             {
@@ -937,6 +944,11 @@ namespace IxneNor.CBus.Commission.ViewModels
                 {
                     Log.Error($"Project Load failed. Server response: {ex.ServerCode} {ex.ServerMessage}");
                     await dialogservice.ShowErrorDialogAsync(Language.Networks.Level_PasteLevel, Language.CGate.Error_Project_Load + " \"" + projectname + "\"");
+                }
+                else
+                {
+                    Log.Error(ex);
+                    await dialogservice.ShowErrorDialogAsync(Language.Networks.Level_PasteLevel, Language.PropertyEditor.OperationFailed);
                 }
             }
             catch
@@ -1149,9 +1161,9 @@ namespace IxneNor.CBus.Commission.ViewModels
                 IObservable<IChangeSet<Level, int>> levelchanges =
                     networkservice
                     .ObservableNetworksCache.WatchValue(networkaddress)
-                    .SelectMany(n => n.ObservableApplicationsCache.WatchValue(applicationaddress))
-                    .SelectMany(a => a.ObservableGroupsCache.WatchValue(checkedaddress))
-                    .SelectMany(g => g.ObservableLevelsCache.Connect());
+                    .Select(n => n.ObservableApplicationsCache.WatchValue(applicationaddress)).Switch()
+                    .Select(a => a.ObservableGroupsCache.WatchValue(checkedaddress)).Switch()
+                    .Select(g => g.ObservableLevelsCache.Connect()).Switch();
 
                 IObservable<IComparer<BaseLevelRowModel>> levelsortparameterobservable = LevelSortParameters
                     .WhenAnyValue(x => x.SelectedItem)
