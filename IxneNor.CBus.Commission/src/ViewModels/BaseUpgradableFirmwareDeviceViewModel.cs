@@ -362,7 +362,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     //       the filtering, however it does not accept multiple extensions, so we manually filter using LINQ.
 
                     string extension = Path.GetExtension(file);
-                    string withoutdot = extension[1..extension.Length];
+                    string withoutdot = extension.Length > 0 ? extension[1..extension.Length] : extension;
 
                     // An empty filter accepts every file. Entries in the filter are given without
                     // the leading dot, e.g. "hex".
