@@ -224,7 +224,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 			set => this.RaiseAndSetIfChanged(ref selectedDeviceName, value);
         }
 		
-		public string Description => descriptionpropertyhelper.Value;
+		public string Description => descriptionpropertyhelper?.Value ?? string.Empty;
 
 		public string Serial
 		{
