@@ -214,7 +214,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             // Project readdress needs a single non-bridge device that is not on the IP layer, the
             // readdress/conversion flags below, and no pending extract job.
             var isnotreaddressmultiple = this.WhenAnyValue(x => x.SelectedProjectDevice, x => x != null && !IsBridgeDevice(x) && !IsMultipleDeviceSelected() && !IsIPLayer(x))
-                                             .And(isnotreaddressable.Or(isnotConvertUnitInProgressingUnit))
+                                             .And(isnotreaddressable.And(isnotConvertUnitInProgressingUnit))
                                              .And(extractionjobs)
                                              .DistinctUntilChanged()
                                              .ObserveOn(schedulerservice.Dispatcher);
