@@ -158,7 +158,12 @@ namespace IxneNor.CBus.Commission.ViewModels
                     ViewModel = convertUnitViewModel,
                     Owner = Window.GetWindow(System.Windows.Application.Current.MainWindow),
                 };
-                convertunitWindow.ShowDialog();
+                var result = convertunitWindow.ShowDialog();
+
+                if (ConvertUnitInProgress && HasUserCancelled(result))
+                {
+                    ConvertUnitCompleted(false);
+                }
 
             }
             else
@@ -216,14 +221,11 @@ namespace IxneNor.CBus.Commission.ViewModels
         }
 
         /// <summary>
-        /// Only a completed conversion clears ConvertUnitInProgress.
+        /// ConvertUnitInProgress is cleared whether or not the conversion completed.
         /// </summary>
         private void ConvertUnitCompleted(bool isConvertUnitCompleted)
         {
-            if (isConvertUnitCompleted)
-            {
-                ConvertUnitInProgress = false;
-            }
+            ConvertUnitInProgress = false;
         }
 
         private IEnumerable<CBusDeviceRowModel> GetPartiallyMatchedProjectDevices(CBusNetworkDeviceRowModel selecteddevice)
