@@ -43,8 +43,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             // Interface open errors and live-network errors share one property, so whichever
             // source changed last is the message shown.
             networkerrormessagepropertyhelper = Observable
-                .Merge(networkservice.ObservableNetworksCache.WatchValue(networkaddress).SelectMany(network => network.WhenAnyValue(n => n.InterfaceOpenError)),
-                       livenetworkservice.LiveNetworks.WatchValue(networkaddress).SelectMany(network => network.WhenAnyValue(x => x.ErrorMessage)))
+                .Merge(networkservice.ObservableNetworksCache.WatchValue(networkaddress).WhereNotNull().SelectMany(network => network.WhenAnyValue(n => n.InterfaceOpenError)),
+                       livenetworkservice.LiveNetworks.WatchValue(networkaddress).WhereNotNull().SelectMany(network => network.WhenAnyValue(x => x.ErrorMessage)))
                 .ToProperty(this, nameof(NetworkErrorMessage), scheduler: schedulerservice.Dispatcher);
 
             // Both sources are reduced to Unit, so any change to interface, scan or unravel state
