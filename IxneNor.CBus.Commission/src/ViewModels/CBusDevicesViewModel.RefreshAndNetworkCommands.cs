@@ -311,15 +311,16 @@ namespace IxneNor.CBus.Commission.ViewModels
                     await projectslist.EditAsync(l => l.Clear());
                     long networksync = 0;
 
-                    // Repeats until the live network lookup returns a value; each exception is
+                    // Repeats until the version tag is read; each exception is
                     // logged and the loop tries again, so networksync keeps the last tag that was
                     // read successfully.
                     while (!isSuccessful)
                     {
                         try
                         {
-                            isSuccessful = livenetworkservice.LookupLiveNetwork(networkaddress) != null;
+                            livenetworkservice.LookupLiveNetwork(networkaddress);
                             networksync = await networkservice.GetNetworkVersionTag(networkaddress);
+                            isSuccessful = true;
                         }
                         catch (Exception e)
                         {
@@ -404,9 +405,9 @@ namespace IxneNor.CBus.Commission.ViewModels
                 var catalogues = await deviceservice.GetApplicationSettingsDevices(networkaddress);
                 if (catalogues is not null && catalogues.Count() > 0)
                 {
-                    // Trim throws when a DeviceName is null. The outer catch then ends the whole
-                    // migration without logging it.
-                    var cataloguesWithBlankDeviceName = catalogues.Where(y => string.IsNullOrEmpty(y.DeviceName.Trim()));
+                    // A null or whitespace DeviceName counts as blank. Any exception here is caught
+                    // by the outer catch, which ends the whole migration without logging it.
+                    var cataloguesWithBlankDeviceName = catalogues.Where(y => string.IsNullOrWhiteSpace(y.DeviceName));
                     var nonUnknownDevices = await deviceservice.GetDevicesAsync(networkaddress);
 
                     // Migration runs only when at least one catalogue has a blank device name and
