@@ -88,7 +88,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         // For a SYS_DAL2 unit, two more jobs follow its own deploy job in list
                         // order: the gateway deploy job, then the save-to-NVM job. The save is
                         // queued after the gateway write.
-                        if ("SYS_DAL2".Equals(device.UnitType))
+                        if (job != null && "SYS_DAL2".Equals(device.UnitType))
                         {
                             var projectname = projectservice.CurrentProject?.Name;
                             Log.Trace("_ExecuteDeployAsync Create CreateDeployDaliGatewayJob");
@@ -103,9 +103,8 @@ namespace IxneNor.CBus.Commission.ViewModels
                     }
                 }
 
-                // Jobs are queued only after the whole list is built. An exception while building,
-                // for example reading Address.Value on a row without an address, therefore queues
-                // nothing and shows the generic deploy error.
+                // Jobs are queued only after the whole list is built. An exception while building
+                // therefore queues nothing and shows the generic deploy error.
                 foreach (var job in jobs)
                 {
                     // Refresh runs on the dispatcher each time any job in the batch reaches
