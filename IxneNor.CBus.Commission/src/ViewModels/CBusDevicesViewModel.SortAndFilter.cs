@@ -203,8 +203,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             // again and sees its contents at that moment.
             var noAddressDevices = this.ProjectDevices.Where(x => !x.Address.HasValue);
 
-            this.ProjectDevicesCount = this.ProjectDevices.Count() + noAddressDevices.Count();
-            this.CheckedProjectDevicesCount = this.ProjectDevices.Count(x => x.IsChecked) + noAddressDevices.Count(x => x.IsChecked);
+            this.ProjectDevicesCount = this.ProjectDevices.Count(x => x.Address.HasValue) + noAddressDevices.Count();
+            this.CheckedProjectDevicesCount = this.ProjectDevices.Count(x => x.IsChecked && x.Address.HasValue) + noAddressDevices.Count(x => x.IsChecked);
         }
     }
 }
