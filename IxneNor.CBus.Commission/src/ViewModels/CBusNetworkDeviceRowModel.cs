@@ -173,12 +173,12 @@ namespace IxneNor.CBus.Commission.ViewModels
         });
 
       // This subscription and the one for InbuiltPowerSupplyEnableRequired both write
-      // DeviceStatus. Whichever flag changed last sets the value, so a false on one flag clears a
+      // DeviceStatus. Each takes both flags into account, so a false on one flag keeps a
       // 1 set by the other.
       _ = this
         .WhenAnyValue(x => x.FirmwareUpgradeRequired)
         .ObserveOn(schedulerservice.Dispatcher)
-        .Subscribe(x => DeviceStatus = x ? 1 : 0);
+        .Subscribe(x => DeviceStatus = (x || InbuiltPowerSupplyEnableRequired) ? 1 : 0);
 
       _ = this.
          WhenAnyValue(x => x.InbuiltPowerSupplyEnabled)
@@ -194,7 +194,7 @@ namespace IxneNor.CBus.Commission.ViewModels
       _ = this.
          WhenAnyValue(x => x.InbuiltPowerSupplyEnableRequired)
          .ObserveOn(schedulerservice.Dispatcher)
-         .Subscribe(x => DeviceStatus = x ? 1 : 0);
+         .Subscribe(x => DeviceStatus = (x || FirmwareUpgradeRequired) ? 1 : 0);
     }
     /// <summary>
     /// Returns false when the unit type or firmware is missing, or when the unit type has no entry
