@@ -346,7 +346,14 @@ namespace IxneNor.CBus.Commission.ViewModels
                 //Reset
                 if (enteredTestMode)
                 {
-                    await this.EnableTestDimmerChannelConduction(unitpath, channelindex, CONDUCTION_TEST_EXIT_VALUE);
+                    try
+                    {
+                        await this.EnableTestDimmerChannelConduction(unitpath, channelindex, CONDUCTION_TEST_EXIT_VALUE);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error(ex);
+                    }
                 }
 
                 // Restored whether the test passed, failed or threw.
