@@ -83,19 +83,22 @@ namespace IxneNor.CBus.Commission.ViewModels
                         {
 
                             StatusMessage = IxneNor.CBus.Language.PropertyEditor.ControllerSyncStatusUpdateWindow_Status_TransferNetwork;
-                            // The controller's table is deleted first, then the database table is
-                            // posted as a single request.
+                            // The controller's table is deleted first, then the database table, if
+                            // there is one, is posted as a single request.
                             await authenticationViewModel.HttpClient.Request(CBusUtilities.GetNetworkPathSegment())
                             .WithBasicAuth(authenticationViewModel.UserName, authenticationViewModel.Password)
                             .WithHeader("Content-Type", "application/json")
                             .WithHeader("Accept", "application/json")
                             .DeleteAsync(cancellationToken: ControllerCancellationToken.Token);
-                            var routingstring = JsonSerializer.Serialize(dbroutingtable);
-                            await authenticationViewModel.HttpClient.Request(CBusUtilities.GetNetworkPathSegment())
-                            .WithBasicAuth(authenticationViewModel.UserName, authenticationViewModel.Password)
-                            .WithHeader("Content-Type", "application/json")
-                            .WithHeader("Accept", "application/json")
-                            .PostStringAsync(routingstring, cancellationToken: ControllerCancellationToken.Token);
+                            if (dbroutingtable != null)
+                            {
+                                var routingstring = JsonSerializer.Serialize(dbroutingtable);
+                                await authenticationViewModel.HttpClient.Request(CBusUtilities.GetNetworkPathSegment())
+                                .WithBasicAuth(authenticationViewModel.UserName, authenticationViewModel.Password)
+                                .WithHeader("Content-Type", "application/json")
+                                .WithHeader("Accept", "application/json")
+                                .PostStringAsync(routingstring, cancellationToken: ControllerCancellationToken.Token);
+                            }
                         }
 
 
