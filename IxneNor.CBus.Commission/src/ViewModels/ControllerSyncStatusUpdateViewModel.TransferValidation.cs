@@ -149,11 +149,11 @@ namespace IxneNor.CBus.Commission.ViewModels
                     (tagmapupdaterequired.Any() || (objsupdaterequired?.Any() == true) || (levelstoupdate?.Any() == true) ||
                      conflicteddbdevicetags.Any() || conflicteddberrorobjs.Any()))
                 {
-                    var controllerconflicttagmap = controllercbustagmaps.Where(x => tagmapupdaterequired.Any(a => a.Key.Equals(x.Address)))
+                    var controllerconflicttagmap = (controllercbustagmaps ?? Enumerable.Empty<CacCBusTagmapExt>()).Where(x => tagmapupdaterequired.Any(a => a.Key.Equals(x.Address)))
                                                                       ?.ToDictionary(x => x.Address);
                     var controllerconflictobjs = controllercbusobjs.Where(x => objsupdaterequired.Any(a => a.Key.Equals(x.Address)))
                                                                           ?.ToDictionary(x => x.Address);
-                    var controllerconflictlevels = controllercbustagmaps.Where(
+                    var controllerconflictlevels = (controllercbustagmaps ?? Enumerable.Empty<CacCBusTagmapExt>()).Where(
                       x => levelstoupdate.Any(a => a.Key.Equals(x.Address)))
                       .ToDictionary(x => x.Address);
 
