@@ -512,7 +512,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         return tagaddrcomponents != null && tagaddrcomponents.Length == 4 && int.TryParse(tagaddrcomponents[0], out var cchnetaddr) && netaddress == cchnetaddr &&
                         int.TryParse(tagaddrcomponents[1], out var cchappaddr) && appaddress == cchappaddr &&
                         int.TryParse(tagaddrcomponents[2], out var cchgrpaddr) &&
-                        int.TryParse(tagaddrcomponents[3], out var cchchnladdr) && (grpaddress != cchgrpaddr &&
+                        int.TryParse(tagaddrcomponents[3], out var cchchnladdr) && tag.CBusTagmap is not null && (grpaddress != cchgrpaddr &&
                         !string.IsNullOrEmpty(tag.CBusTagmap.Group) && tag.CBusTagmap.Group.Equals(sourcetag.CBusTagmap.Group) ||
                         (grpaddress == cchgrpaddr && chnladdress != cchchnladdr &&
                          !string.IsNullOrEmpty(tag.CBusTagmap.Subgroup) && tag.CBusTagmap.Subgroup.Equals(sourcetag.CBusTagmap.Subgroup)));
@@ -533,7 +533,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                         // different sub-channel address and the same Node label.
                         return tagaddrcomponents != null && tagaddrcomponents.Length == 5 && int.TryParse(tagaddrcomponents[0], out var cchnetaddr) && netaddress == cchnetaddr &&
                         int.TryParse(tagaddrcomponents[1], out var cchappaddr) && appaddress == cchappaddr &&
-                        int.TryParse(tagaddrcomponents[2], out var cchgrpaddr) && int.TryParse(tagaddrcomponents[3], out var cchchnladdr) && int.TryParse(tagaddrcomponents[4], out var cchsubchnladdr) && (grpaddress != cchgrpaddr &&
+                        int.TryParse(tagaddrcomponents[2], out var cchgrpaddr) && int.TryParse(tagaddrcomponents[3], out var cchchnladdr) && int.TryParse(tagaddrcomponents[4], out var cchsubchnladdr) && tag.CBusTagmap is not null && (grpaddress != cchgrpaddr &&
                         !string.IsNullOrEmpty(tag.CBusTagmap.Group) && tag.CBusTagmap.Group.Equals(sourcetag.CBusTagmap.Group) ||
                         (grpaddress == cchgrpaddr && chnladdress != cchchnladdr &&
                         !string.IsNullOrEmpty(tag.CBusTagmap.Subgroup) && tag.CBusTagmap.Subgroup.Equals(sourcetag.CBusTagmap.Subgroup)) ||
