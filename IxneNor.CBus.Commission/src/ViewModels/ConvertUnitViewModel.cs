@@ -169,6 +169,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 if ((dlgresult?.Reason == DialogReason.Yes))
                 {
                     await ExecuteConvertUnit();
+                    return;
                 }
                 else
                 {
