@@ -893,6 +893,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             /// Mains Frequency
             this.WhenAnyValue(x => x.FiftyHzFrequency).Subscribe(frequency50Hz =>
             {                
+                MainsFrequency = frequency50Hz ? 50 : 60;
                 // Update Dynamic Range for All Lamp Properties which are affected by the Mains Frequency.
                 UpdateMinBrightnessDynamicRange();
                 Validate(nameof(MinBrightness));
@@ -925,9 +926,6 @@ namespace IxneNor.CBus.Commission.ViewModels
                 // If the new frequency has no entry with that name, SelectedLoadType becomes null,
                 // which also disables the reset command.
                 SelectedLoadType = LoadTypes.Where(x => x.Name.Equals(selectedLoadTypeName)).ElementAtOrDefault(0);
-
-                // Set Mains Frequency.
-                MainsFrequency = frequency50Hz ? 50 : 60;
             });
 
             /// KickStart Duration Enabled
