@@ -65,6 +65,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 		///   Device description
 		/// </param>
 		public Dali2GatewayFirmwareDeviceViewModel(string serialportid, string description)
+			: this()
 		{
 			Log.Trace("Entered constructor(serialportid, description)");
 
