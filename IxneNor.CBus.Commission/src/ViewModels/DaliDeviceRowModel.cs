@@ -8,6 +8,7 @@ using Splat;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Reactive.Linq;
 
 namespace IxneNor.CBus.Commission.ViewModels {
     /// <summary>
@@ -444,25 +445,24 @@ namespace IxneNor.CBus.Commission.ViewModels {
             DaliGroup15 = channelSummary.DaliGroup15;
             DaliGroup16 = channelSummary.DaliGroup16;
 
-            // These subscriptions use the dispatcher scheduler from ISchedulerService with an
-            // initial value of false.
+            // These subscriptions deliver updates on the dispatcher scheduler from ISchedulerService.
             var scheduler = schedulerService.Dispatcher;
-            channelSummary.WhenAnyValue(x => x.DaliGroup1).ToProperty(this, x => x.DaliGroup1, false, scheduler);
-            channelSummary.WhenAnyValue(x => x.DaliGroup2).ToProperty(this, x => x.DaliGroup2, false, scheduler);
-            channelSummary.WhenAnyValue(x => x.DaliGroup3).ToProperty(this, x => x.DaliGroup3, false, scheduler);
-            channelSummary.WhenAnyValue(x => x.DaliGroup4).ToProperty(this, x => x.DaliGroup4, false, scheduler);
-            channelSummary.WhenAnyValue(x => x.DaliGroup5).ToProperty(this, x => x.DaliGroup5, false, scheduler);
-            channelSummary.WhenAnyValue(x => x.DaliGroup6).ToProperty(this, x => x.DaliGroup6, false, scheduler);
-            channelSummary.WhenAnyValue(x => x.DaliGroup7).ToProperty(this, x => x.DaliGroup7, false, scheduler);
-            channelSummary.WhenAnyValue(x => x.DaliGroup8).ToProperty(this, x => x.DaliGroup8, false, scheduler);
-            channelSummary.WhenAnyValue(x => x.DaliGroup9).ToProperty(this, x => x.DaliGroup9, false, scheduler);
-            channelSummary.WhenAnyValue(x => x.DaliGroup10).ToProperty(this, x => x.DaliGroup10, false, scheduler);
-            channelSummary.WhenAnyValue(x => x.DaliGroup11).ToProperty(this, x => x.DaliGroup11, false, scheduler);
-            channelSummary.WhenAnyValue(x => x.DaliGroup12).ToProperty(this, x => x.DaliGroup12, false, scheduler);
-            channelSummary.WhenAnyValue(x => x.DaliGroup13).ToProperty(this, x => x.DaliGroup13, false, scheduler);
-            channelSummary.WhenAnyValue(x => x.DaliGroup14).ToProperty(this, x => x.DaliGroup14, false, scheduler);
-            channelSummary.WhenAnyValue(x => x.DaliGroup15).ToProperty(this, x => x.DaliGroup15, false, scheduler);
-            channelSummary.WhenAnyValue(x => x.DaliGroup16).ToProperty(this, x => x.DaliGroup16, false, scheduler);
+            channelSummary.WhenAnyValue(x => x.DaliGroup1).ObserveOn(scheduler).Subscribe(v => DaliGroup1 = v);
+            channelSummary.WhenAnyValue(x => x.DaliGroup2).ObserveOn(scheduler).Subscribe(v => DaliGroup2 = v);
+            channelSummary.WhenAnyValue(x => x.DaliGroup3).ObserveOn(scheduler).Subscribe(v => DaliGroup3 = v);
+            channelSummary.WhenAnyValue(x => x.DaliGroup4).ObserveOn(scheduler).Subscribe(v => DaliGroup4 = v);
+            channelSummary.WhenAnyValue(x => x.DaliGroup5).ObserveOn(scheduler).Subscribe(v => DaliGroup5 = v);
+            channelSummary.WhenAnyValue(x => x.DaliGroup6).ObserveOn(scheduler).Subscribe(v => DaliGroup6 = v);
+            channelSummary.WhenAnyValue(x => x.DaliGroup7).ObserveOn(scheduler).Subscribe(v => DaliGroup7 = v);
+            channelSummary.WhenAnyValue(x => x.DaliGroup8).ObserveOn(scheduler).Subscribe(v => DaliGroup8 = v);
+            channelSummary.WhenAnyValue(x => x.DaliGroup9).ObserveOn(scheduler).Subscribe(v => DaliGroup9 = v);
+            channelSummary.WhenAnyValue(x => x.DaliGroup10).ObserveOn(scheduler).Subscribe(v => DaliGroup10 = v);
+            channelSummary.WhenAnyValue(x => x.DaliGroup11).ObserveOn(scheduler).Subscribe(v => DaliGroup11 = v);
+            channelSummary.WhenAnyValue(x => x.DaliGroup12).ObserveOn(scheduler).Subscribe(v => DaliGroup12 = v);
+            channelSummary.WhenAnyValue(x => x.DaliGroup13).ObserveOn(scheduler).Subscribe(v => DaliGroup13 = v);
+            channelSummary.WhenAnyValue(x => x.DaliGroup14).ObserveOn(scheduler).Subscribe(v => DaliGroup14 = v);
+            channelSummary.WhenAnyValue(x => x.DaliGroup15).ObserveOn(scheduler).Subscribe(v => DaliGroup15 = v);
+            channelSummary.WhenAnyValue(x => x.DaliGroup16).ObserveOn(scheduler).Subscribe(v => DaliGroup16 = v);
         }
 
         /// <summary>
