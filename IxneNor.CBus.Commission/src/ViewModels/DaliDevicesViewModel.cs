@@ -32,9 +32,9 @@ namespace IxneNor.CBus.Commission.ViewModels
         {
             get
             {
-                // The helper holds the tag name, not the formatted title. Reading Title before
-                // activation fails because the helper is not yet created.
-                return String.Format(Networks.DaliDeviceWorkspace_Title, titlepropertyhelper.Value);
+                // The helper holds the tag name, not the formatted title. Before activation the
+                // helper is not yet created, so the tag name is left empty.
+                return String.Format(Networks.DaliDeviceWorkspace_Title, titlepropertyhelper?.Value);
             }
         }
 
@@ -56,6 +56,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             // Registered under Title, so a tag-name change raises change notification for Title on
             // the dispatcher.
             titlepropertyhelper = networkservice.ObservableNetworksCache.WatchValue(networkaddress).Select(network => network.TagName).ToProperty(this, x => x.Title, scheduler: schedulerservice.Dispatcher);
+            dispose(titlepropertyhelper);
             
         }
 
