@@ -101,6 +101,26 @@ public sealed class DaliTests : JobTestBase
     }
 
     [Fact]
+    public async Task LibraryAddTurnsOffOnceTheLineHolds64Channels()
+    {
+        await AddGatewayAsync();
+        var library = new DaliLibraryViewModel(254, 10, 0);
+        await library.Load.Execute();
+        await WaitUntilAsync(() => library.LibraryUnits.Count > 0);
+        library.SelectedCatalogDevice = library.LibraryUnits.First(u => u.NameKey == "DALI_ECG_GENERIC_x2");
+        Assert.True(await library.Add.CanExecute.FirstAsync());
+
+        // The selection stays on the two-channel device while 32 of it fill the line.
+        for (var i = 0; i < 32; i++)
+        {
+            await library.Add.Execute();
+        }
+
+        Assert.Equal(64, (await ProjectChannelsAsync()).Length);
+        Assert.False(await library.Add.CanExecute.FirstAsync());
+    }
+
+    [Fact]
     public async Task CancelScanStopsTheLineScanAndTheNextScanRuns()
     {
         await AddGatewayAsync();

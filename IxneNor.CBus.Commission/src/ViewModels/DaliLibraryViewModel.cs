@@ -72,7 +72,7 @@ public class DaliLibraryViewModel : BaseViewModel
         var parameterfilter = this.WhenValueChanged(x => x.FilterViewModel.FilterCriteria)
             .Select(DaliLibraryFilterViewModel.BuildCriteriaFilter);
 
-        this.iscriteriafilteractivehelper = this.WhenAnyValue(x => x.FilterViewModel.FilterCriteria, (criteria) => (criteria).Count == 0 ? false : false)
+        this.iscriteriafilteractivehelper = this.WhenAnyValue(x => x.FilterViewModel.FilterCriteria, (criteria) => (criteria).Count == 0 ? false : true)
             .ToProperty(this, x => x.IsCriteriaFilterActive, scheduler: this.schedulerservice.Dispatcher);
 
         this.isfilteractivehelper = this.WhenAnyValue(x => x.FilterViewModel.FilterCriteria, x => x.FilterViewModel.SearchText, (criteria, searhtext) => !String.IsNullOrEmpty(searhtext) ? true : false)
@@ -94,8 +94,8 @@ public class DaliLibraryViewModel : BaseViewModel
         // device.
         this.WhenValueChanged(x => x.SelectedCatalogDevice).Subscribe(x => IsDeviceSelected = x is DaliCatalogDeviceModel);
 
-        // The max-channels flag is read only at the moment the selection changes.
-        var canAdd = this.WhenValueChanged(x => x.SelectedCatalogDevice).Select(x => x is DaliCatalogDeviceModel && !IsMaxChannelsReached);
+        // The add commands are re-evaluated whenever the selection or the max-channels flag changes.
+        var canAdd = this.WhenAnyValue(x => x.SelectedCatalogDevice, x => x.IsMaxChannelsReached, (device, maxReached) => device is DaliCatalogDeviceModel && !maxReached);
         IsMaxChannelsReached = true;
         this.Add = ReactiveCommand.CreateFromTask(this.ExecuteAddAsync, canAdd).DisposeWith(disposables);
         this.HandleAddEvents = ReactiveCommand.CreateFromTask(this.ExecuteAddEventHandler, canAdd).DisposeWith(disposables);
