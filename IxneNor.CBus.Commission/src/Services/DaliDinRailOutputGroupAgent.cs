@@ -168,7 +168,7 @@ public class DaliDinRailOutputGroupAgent : BaseDinRailOutputGroupAgent
 
 		// The attribute holds whitespace-separated hex, for example "38 C9" gives 56 and 201.
 		if (appstring != null)
-			applications = appstring.Split().Select(s => Convert.ToInt32(s, 16)).ToList();
+			applications = appstring.Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Select(s => Convert.ToInt32(s, 16)).ToList();
 
 		return applications;
 	}
