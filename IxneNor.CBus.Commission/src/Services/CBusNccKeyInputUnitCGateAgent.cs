@@ -1298,7 +1298,7 @@ namespace IxneNor.CBus.Commission.Services
 
             if (appstring != null)
                 applications = appstring
-                               .Split()
+                               .Split((char[])null, StringSplitOptions.RemoveEmptyEntries)
                                .Select(s => Convert.ToInt32(s, 16))
                                .ToList();
 
