@@ -203,11 +203,17 @@ namespace IxneNor.CBus.Commission.Views
 
         private void DaliLibraryDeviceCatalogDataGrid_QueryContinueDrag(object sender, QueryContinueDragEventArgs e)
         {
-            if (e.KeyStates == DragDropKeyStates.None || (Keyboard.IsKeyDown(Key.Escape)))
+            // With Escape down the drag is cancelled; with no button or modifier held it is dropped.
+            if (Keyboard.IsKeyDown(Key.Escape))
             {
                 e.Action = DragAction.Cancel;
                 // Clearing the flag means a later mouse move cannot start another drag without a
                 // fresh press.
+                dragstart = false;
+            }
+            else if (e.KeyStates == DragDropKeyStates.None)
+            {
+                e.Action = DragAction.Drop;
                 dragstart = false;
             }
         }
