@@ -289,7 +289,7 @@ namespace IxneNor.CBus.Commission.Views
                                 !string.IsNullOrWhiteSpace(cb.Text)
                     )
                     .Subscribe(
-                        async e =>
+                        e =>
                         {
                             var selectedGroup = (e.Source as ComboBox)?.SelectedItem as Group;
                             var text = (e.Source as ComboBox).Text;
@@ -302,7 +302,7 @@ namespace IxneNor.CBus.Commission.Views
                             }
                             else
                             {
-                                if (await ViewModel.ValidateGroupName.Execute(text) is var valid && !valid)
+                                if (!(controlHandler?.ValidateGroupName(ViewModel.NetworkAddress, ViewModel.ApplicationAddress, text) ?? false))
                                 {
                                     e.Handled = true;
                                 }
@@ -312,14 +312,13 @@ namespace IxneNor.CBus.Commission.Views
                     )
                     .DisposeWith(d);
                 
-                // This creates a group from the text when focus leaves with text that differs from
-                // the selected group's name. Because && binds before ||, typed text with no
-                // selection qualifies even while the drop-down is open.
+                // This creates a group from the text when focus leaves with the drop-down closed and
+                // text that differs from the selected group's name, or typed text with no selection.
                 GroupComboBox.Events()
                     .PreviewLostKeyboardFocus
                     .Where(e => !GroupComboBox.IsTextSearchEnabled &&
-                                (e.Source as ComboBox).SelectedItem != null && !((Group)(e.Source as ComboBox).SelectedItem).Name.Equals((e.Source as ComboBox).Text) ||
-                                ((e.Source as ComboBox).SelectedItem == null) && !string.IsNullOrEmpty((e.Source as ComboBox).Text)
+                                ((e.Source as ComboBox).SelectedItem != null && !((Group)(e.Source as ComboBox).SelectedItem).Name.Equals((e.Source as ComboBox).Text) ||
+                                ((e.Source as ComboBox).SelectedItem == null) && !string.IsNullOrEmpty((e.Source as ComboBox).Text))
                     )
                     .Select(
                         e => (e.Source as ComboBox).Text
