@@ -20,11 +20,6 @@ namespace IxneNor.CBus.Commission.Views
             Log.Trace("Entered NccKeyInputProfileEnableGroupControl");
             InitializeComponent();
 
-            // Unlike the bindings, this handler is registered in the constructor rather than on
-            // activation. Requests it does not match get no output, so other handlers can still
-            // answer them.
-            Interactions.DisplaySecondaryWindow.RegisterHandler(i => HandleDisplaySecondaryWindow(i));
-
             this.WhenActivated(this.ViewActivated);
 
             Log.Trace("Exited NccKeyInputProfileEnableGroupControl");
@@ -35,6 +30,10 @@ namespace IxneNor.CBus.Commission.Views
             Log.Trace("Entered ViewActivated");
             // The provider must be set on the child control before its own ViewActivated runs.
             base.ViewActivated(d);
+
+            // Requests this handler does not match get no output, so other handlers can still
+            // answer them.
+            Interactions.DisplaySecondaryWindow.RegisterHandler(i => HandleDisplaySecondaryWindow(i)).DisposeWith(d);
 
             ProfileEnableGroupGroupPEControl.PropertyModelProvider = ViewModel.ModelProvider;
             ProfileEnableGroupGroupPEControl.ViewActivated(d);
