@@ -20,8 +20,6 @@ namespace IxneNor.CBus.Commission.Views
             Log.Trace("Entered NccKeyInputDeviceKeyAssignmentSummaryControl");
             InitializeComponent();
 
-            Interactions.DisplaySecondaryWindow.RegisterHandler(i => HandleDisplaySecondaryWindow(i));
-
             this.WhenActivated(ViewActivated);
             Log.Trace("Exited NccKeyInputDeviceKeyAssignmentSummaryControl");
         }
@@ -30,6 +28,7 @@ namespace IxneNor.CBus.Commission.Views
         {
             Log.Trace("Entered ViewActivated");
             base.ViewActivated(d);
+            Interactions.DisplaySecondaryWindow.RegisterHandler(i => HandleDisplaySecondaryWindow(i)).DisposeWith(d);
             this.BindCommand(ViewModel, vm => vm.ManageKeyAssignmentOverviewWindow, v => v.KeyAssignmentsOverviewButton).DisposeWith(d);
             Log.Trace("Exited ViewActivated");
         }
