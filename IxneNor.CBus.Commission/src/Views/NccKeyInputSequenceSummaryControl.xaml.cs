@@ -15,9 +15,6 @@ namespace IxneNor.CBus.Commission.Views
         {
             Log.Trace("Entered NccKeyInputSequenceSummaryControl");
             InitializeComponent();
-            // The returned registration is not kept, so this handler stays registered after the
-            // view deactivates.
-            Interactions.DisplaySecondaryWindow.RegisterHandler(i => HandleDisplaySecondaryWindow(i));
 
             this.WhenActivated(ViewActivated);
 
@@ -28,6 +25,8 @@ namespace IxneNor.CBus.Commission.Views
         {
             Log.Trace("Entered ViewActivated");
             base.ViewActivated(d);
+
+            Interactions.DisplaySecondaryWindow.RegisterHandler(i => HandleDisplaySecondaryWindow(i)).DisposeWith(d);
 
             this.OneWayBind(ViewModel, vm => vm.UsedSequences, v => v.DeviceSequencesUsedTextBlock.Text)
                 .DisposeWith(d);
