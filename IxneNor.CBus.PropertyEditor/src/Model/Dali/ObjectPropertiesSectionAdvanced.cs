@@ -69,7 +69,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Dali
             // one-based, so value 0 shows as group 1.
             for (var value = 0; value < BitmaskUtilities.BITMASK16_BITCOUNT; value++)
             {
-                _logicAssignmentItems.Add(new KeyValueSelectionPair { SelectedValue = value, DisplayValue = $"{PropertyEditor.Logic_LogicGroup} {value+1}" });
+                _logicAssignmentItems.Add(new KeyValueSelectionPair { SelectedValue = value, DisplayValue = string.Format(PropertyEditor.Logic_LogicGroup, value+1) });
             }
 
             // fill with push button, scene operation, custom
