@@ -139,6 +139,21 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
     }
 
     [Fact]
+    public async Task BridgeApplicationChangedInTheFirstRuleIsOfferedAgainInTheSecond()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.LoadApplicationsAsync();
+        var bridge = new NetworkBridge { NetworkAddress = 254 };
+        var other = bridge.Applications[0].ApplicationItemsSource!.First(application => application.Address != 56 && application.Address != 255).Address;
+
+        bridge.Applications[0].SelectedApplicationAddress = 56;
+        Assert.DoesNotContain(bridge.Applications[1].ApplicationItemsSource!, application => application.Address == 56);
+
+        bridge.Applications[0].SelectedApplicationAddress = other;
+        Assert.Contains(bridge.Applications[1].ApplicationItemsSource!, application => application.Address == 56);
+    }
+
+    [Fact]
     public async Task DimmerWithItsLampProfilesAndCurvesLoadsUnmodifiedFromTheProjectAndTheNetwork()
     {
         var networks = await OpenProjectWithNetworkAsync();

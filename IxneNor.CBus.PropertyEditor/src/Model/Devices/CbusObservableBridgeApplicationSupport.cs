@@ -68,7 +68,7 @@ public class CbusObservableBridgeApplicationSupport : ApplicationSupportingDevic
 
             var excludedAppsObservable = this.applicationsPropertyChangeSet
                 .AutoRefresh(x => x.SelectedApplicationAddress)
-                .Transform(x => x.SelectedApplicationAddress)
+                .Transform(x => x.SelectedApplicationAddress, true)
                 .QueryWhenChanged(apps => {
                     if (currentIndex >= apps.Count) return Enumerable.Empty<int>();
                     var currentAddress = apps.ElementAt(currentIndex);
