@@ -466,7 +466,7 @@ namespace IxneNor.CBus.Commission.Views
         {
             lock (this)
             {
-                if (!savinggroup)
+                if (!savinggroup && ViewModel != null)
                 {
                     savinggroup = true;
                     ViewModel?.SaveNewGroup?.Execute(addanother).ObserveOnDispatcher().Subscribe(_ => { }, _ => savinggroup = false);
@@ -642,7 +642,7 @@ namespace IxneNor.CBus.Commission.Views
         {
             lock (this)
             {
-                if (!savinglevel)
+                if (!savinglevel && ViewModel != null)
                 {
                     savinglevel = true;
                     ViewModel?.SaveNewLevel?.Execute(addanother).ObserveOnDispatcher().Subscribe(_ => { }, _ => savinglevel = false);
