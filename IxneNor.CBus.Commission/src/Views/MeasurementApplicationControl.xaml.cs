@@ -196,7 +196,7 @@ namespace IxneNor.CBus.Commission.Views
 		{
 			lock (this)
 			{
-				if (!savingdevicechannel)
+				if (!savingdevicechannel && this.ViewModel != null)
 				{
 					savingdevicechannel = true;
 					this.ViewModel?.SaveNewDeviceChannel.Execute(addanother).ObserveOnDispatcher().Subscribe(_ => { }, _ => savingdevicechannel = false);
