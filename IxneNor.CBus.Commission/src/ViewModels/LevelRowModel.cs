@@ -41,9 +41,9 @@ namespace IxneNor.CBus.Commission.ViewModels
             IObservable<Level> nameobservable =
                 this.networkservice.ObservableNetworksCache
                     .WatchValue(networkaddr)
-                    .SelectMany(n => n.ObservableApplicationsCache.WatchValue(applicationaddr))
-                    .SelectMany(a => a.ObservableGroupsCache.WatchValue(groupaddr))
-                    .SelectMany(g => g.ObservableLevelsCache.WatchValue(leveladdr));
+                    .Select(n => n.ObservableApplicationsCache.WatchValue(applicationaddr)).Switch()
+                    .Select(a => a.ObservableGroupsCache.WatchValue(groupaddr)).Switch()
+                    .Select(g => g.ObservableLevelsCache.WatchValue(leveladdr)).Switch();
 
             // Until the first level arrives, Name reads null.
             this.namepropertyhelper = nameobservable.Select(g => g.Name).ToProperty(this, o => o.Name);
