@@ -48,8 +48,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             IObservable<Group> nameobservable =
                 this.networkservice.ObservableNetworksCache
                     .WatchValue(networkaddr)
-                    .SelectMany(n => n.ObservableApplicationsCache.WatchValue(applicationaddr))
-                    .SelectMany(a => a.ObservableGroupsCache.WatchValue(groupaddress));
+                    .Select(n => n.ObservableApplicationsCache.WatchValue(applicationaddr)).Switch()
+                    .Select(a => a.ObservableGroupsCache.WatchValue(groupaddress)).Switch();
 
             // Name follows the cached group's Name. Until the chain first emits, Name reads the
             // default null.
