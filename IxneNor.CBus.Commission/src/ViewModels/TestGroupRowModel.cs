@@ -82,8 +82,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             // This observable is useful for watching for the Group being edited. Don't dispose it.
             var groupobservable =
                 networkservice.ObservableNetworksCache.WatchValue(networkaddress)
-                              .SelectMany(n => n.ObservableApplicationsCache.WatchValue(applicationaddress)
-                              .SelectMany(a => a.ObservableGroupsCache.WatchValue(group.Address)));
+                              .Select(n => n.ObservableApplicationsCache.WatchValue(applicationaddress)
+                              .Select(a => a.ObservableGroupsCache.WatchValue(group.Address)).Switch()).Switch();
 
             // The group name comes only from the cache, so a rename elsewhere shows up here.
             namepropertyhelper = groupobservable.Select(g => g.Name).ToProperty(this, o => o.Name);
