@@ -52,7 +52,8 @@ namespace IxneNor.CBus.Commission.ViewModels.Projects
             // entry changes.
             var applicationitem = networkservice.ObservableNetworksCache
                 .WatchValue(networkaddress)
-                .SelectMany(network => network.ObservableApplicationsCache.Connect())
+                .Select(network => network.ObservableApplicationsCache.Connect())
+                .Switch()
                 .WatchValue(applicationaddress);
 
             // Name tracks the application's name. Until the first value arrives, it is the default
