@@ -59,29 +59,29 @@ namespace IxneNor.CBus.Commission.ViewModels.Projects
             deviceService = deviceservice;
             deploymentQueueService = deploymentqueueservice;
 
-            // SelectMany merges its inner streams, so property changes from every network instance
-            // this emits still reach the helpers below.
+            // Switch follows only the latest network instance this emits, so a replaced instance no
+            // longer reaches the helpers below.
             IObservable<Models.Network> onetwork = networkservice.ObservableNetworksCache.WatchValue(networkaddress);
 
             // deferSubscription false subscribes right away, so values are present before the view
             // first reads them.
             namepropertyhelper = onetwork
-                .SelectMany(n => n.WhenAnyValue(x => x.TagName))
+                .Select(n => n.WhenAnyValue(x => x.TagName)).Switch()
                 .ToProperty(this, x => x.Name, deferSubscription: false);
 
             // Only the interface state is moved to the dispatcher. The other helpers raise changes
             // on whichever thread the network changes on.
             networkstatepropertyhelper = onetwork
-                .SelectMany(n => n.WhenAnyValue(x => x.InterfaceState))
+                .Select(n => n.WhenAnyValue(x => x.InterfaceState)).Switch()
                 .ObserveOn(schedulerservice.Dispatcher)
                 .ToProperty(this, x => x.NetworkState, deferSubscription: false);
 
             // For address 254 and name "Level 1", the label is "(254) Level 1".
-            labelpropertyhelper = onetwork.SelectMany(n => n.WhenAnyValue(x => x.TagName, x => x.Address, (name, address) => $"({address}) {name}"))
+            labelpropertyhelper = onetwork.Select(n => n.WhenAnyValue(x => x.TagName, x => x.Address, (name, address) => $"({address}) {name}")).Switch()
                 .ToProperty(this, x => x.Label, deferSubscription: false);
 
             extrapropertyhelper = onetwork
-                .SelectMany(n => n.WhenAnyValue(x => x.NetworkPath))
+                .Select(n => n.WhenAnyValue(x => x.NetworkPath)).Switch()
                 .ToProperty(this, x => x.Extra, deferSubscription: false);
 
             // The four branches always appear in this order: C-Bus devices, DALI devices,
