@@ -59,13 +59,13 @@ public class NewDeviceChannelMeasurementRowModel : BaseDeviceChannelMeasurementR
         networkservice = networksvc ?? Locator.Current.GetService<INetworkService>();
 
         var application = networkservice.ObservableNetworksCache.WatchValue(networkaddress)
-                                        .SelectMany(n => n.ObservableApplicationsCache.Connect())
+                                        .Select(n => n.ObservableApplicationsCache.Connect()).Switch()
                                         .WatchValue(applicationaddress);
 
         DeviceChannels = devicesobservablecollection;
         // Entries at address 255 are dropped, so the bound list only holds addresses inside the
         // validated 0–254 range.
-        application.SelectMany(application => application.ObservableDeviceChannelsCache.Connect())
+        application.Select(application => application.ObservableDeviceChannelsCache.Connect()).Switch()
                    .Filter(device => device.Address != 255)
                    .Bind(devicesobservablecollection)
                    .Subscribe()
