@@ -263,9 +263,9 @@ namespace IxneNor.CBus.Commission.ViewModels
             var network = networkservice.ObservableNetworksCache.WatchValue(networkaddress);
             // This emits again whenever the network, application or device entry changes, so
             // DeviceName and ChannelName follow live renames.
-            var deviceadress = network.SelectMany(n => n.ObservableApplicationsCache.WatchValue(applicationaddress)).SelectMany(a => a.ObservableDeviceChannelsCache.WatchValue(channel.ParentAddress));
+            var deviceadress = network.Select(n => n.ObservableApplicationsCache.WatchValue(applicationaddress)).Switch().Select(a => a.ObservableDeviceChannelsCache.WatchValue(channel.ParentAddress)).Switch();
             devicenamepropertyhelper = deviceadress.Select(g => g.Name).ToProperty(this, o => o.DeviceName).DisposeWith(disposables);
-            channelnamepropertyhelper = deviceadress.SelectMany(g => g.ObservableChannelsCache.WatchValue(channel.Address)).Select(c => c.Name).ToProperty(this, o => o.ChannelName).DisposeWith(disposables);
+            channelnamepropertyhelper = deviceadress.Select(g => g.ObservableChannelsCache.WatchValue(channel.Address)).Switch().Select(c => c.Name).ToProperty(this, o => o.ChannelName).DisposeWith(disposables);
 
             ChannelID = channel.Address;
 
@@ -281,13 +281,13 @@ namespace IxneNor.CBus.Commission.ViewModels
                     UnitCode = string.IsNullOrEmpty(cp.Value) ? "FE" : cp.Value;
             }
 
-            var applications = network.SelectMany(n => n.ObservableApplicationsCache.Connect())
+            var applications = network.Select(n => n.ObservableApplicationsCache.Connect()).Switch()
                                       .WatchValue(applicationaddress);
 
             // The exposed collection stays the same instance. Bind below fills and updates it in
             // place.
             DeviceChannels = devicesobservablecollection;
-            var devicechannelcollection = applications.SelectMany(application => application.ObservableDeviceChannelsCache.Connect());
+            var devicechannelcollection = applications.Select(application => application.ObservableDeviceChannelsCache.Connect()).Switch();
             // filter network device (i.e. device address 255).
             devicechannelcollection.Filter(device => device.Address != 255)
                 .Bind(devicesobservablecollection)
@@ -362,7 +362,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     this.RaisePropertyChanged(nameof(NameValidation));
                 });
 
-            networkstatepropertyhelper = network.SelectMany(n => n.WhenAnyValue(x => x.InterfaceState))
+            networkstatepropertyhelper = network.Select(n => n.WhenAnyValue(x => x.InterfaceState)).Switch()
                 .ObserveOn(schedulerservice.Dispatcher)
                 .ToProperty(this, x => x.NetworkState)
                 .DisposeWith(disposables);
