@@ -65,7 +65,8 @@ namespace IxneNor.CBus.Commission.ViewModels
       // set relabels the whole application list.
       this.networkService.ObservableNetworksCache
                           .WatchValue(networkAddress) // for the same network address always observe data once display list first generate
-                          .SelectMany(n => n.ObservableApplicationsCache.Connect())
+                          .Select(n => n.ObservableApplicationsCache.Connect())
+                          .Switch()
                           .Subscribe(this.UpdateApplicationList);
     }
 
