@@ -65,8 +65,8 @@ public class DeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel, IEdita
         // or device entry changes.
         IObservable<Network> networkobservable = networkservice.ObservableNetworksCache.WatchValue(networkaddress);
         IObservable<DeviceChannel> devicechannelobservable = networkobservable
-            .SelectMany(n => n.ObservableApplicationsCache.WatchValue(applicationaddress))
-            .SelectMany(a => a.ObservableDeviceChannelsCache.WatchValue(channel.ParentAddress));
+            .Select(n => n.ObservableApplicationsCache.WatchValue(applicationaddress)).Switch()
+            .Select(a => a.ObservableDeviceChannelsCache.WatchValue(channel.ParentAddress)).Switch();
 
         devicenamepropertyhelper = devicechannelobservable
             .Select(g => g.Name)
@@ -78,7 +78,7 @@ public class DeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel, IEdita
         devicetypeintpropertyhelper = devicechannelobservable
             .Select(g => g.CustomProperties)
             .WhereNotNull()
-            .SelectMany(customs => customs.ObservableCustomPropertiesCache.WatchValue("ErrorDeviceType"))
+            .Select(customs => customs.ObservableCustomPropertiesCache.WatchValue("ErrorDeviceType")).Switch()
             .WhereNotNull()
             .Where(x => !string.IsNullOrEmpty(x.Value))
             .Select(x => int.Parse(x.Value))
@@ -90,7 +90,7 @@ public class DeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel, IEdita
             .ToProperty(this, o => o.ErrorDeviceTypeString);
 
         channelnamepropertyhelper = devicechannelobservable
-            .SelectMany(g => g.ObservableChannelsCache.WatchValue(channel.Address))
+            .Select(g => g.ObservableChannelsCache.WatchValue(channel.Address)).Switch()
             .Select(c => c.Name)
             .ToProperty(this, o => o.ChannelName)
             .DisposeWith(disposables);
@@ -98,13 +98,13 @@ public class DeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel, IEdita
         ChannelID = channel.Address;
 
         IObservable<Application> applicationobservable = networkobservable
-            .SelectMany(n => n.ObservableApplicationsCache.Connect())
+            .Select(n => n.ObservableApplicationsCache.Connect()).Switch()
             .WatchValue(applicationaddress);
 
         DeviceChannels = devicesobservablecollection;
 
         IObservable<IChangeSet<DeviceChannel, int>> devicechanges = applicationobservable
-            .SelectMany(app => app.ObservableDeviceChannelsCache.Connect());
+            .Select(app => app.ObservableDeviceChannelsCache.Connect()).Switch();
 
         // Entries at address 255 are kept out of DeviceChannels, so the device-name check never
         // matches them.
@@ -166,7 +166,7 @@ public class DeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel, IEdita
         // NetworkState is moved onto the dispatcher because the command availability built from it
         // is bound to the UI.
         networkstatepropertyhelper = networkobservable
-            .SelectMany(n => n.WhenAnyValue(x => x.InterfaceState))
+            .Select(n => n.WhenAnyValue(x => x.InterfaceState)).Switch()
             .ObserveOn(schedulerservice.Dispatcher)
             .ToProperty(this, x => x.NetworkState)
             .DisposeWith(disposables);
