@@ -59,8 +59,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             
             this.DeviceID = subchannel.DeviceAddress;
             var network = this.networkservice.ObservableNetworksCache.WatchValue(networkaddress);
-            var application = network.SelectMany(n => n.ObservableApplicationsCache.WatchValue(applicationaddress));
-            var groupschanged = application.SelectMany(application => application.ObservableGroupsCache.Connect());
+            var application = network.Select(n => n.ObservableApplicationsCache.WatchValue(applicationaddress)).Switch();
+            var groupschanged = application.Select(application => application.ObservableGroupsCache.Connect()).Switch();
             this.AvailableTestGroups = this.groupsavailablecollection;
             groupschanged
                 .Transform(EmergencyAndExitLightingApplicationViewModel.ToAvailableTestGroupItem)
@@ -70,9 +70,9 @@ namespace IxneNor.CBus.Commission.ViewModels
             
             // Each level watches the cache key of the level above, so the names follow renames and
             // replacements anywhere along network, application, device, channel and sub-channel.
-            var device = application.SelectMany(a => a.ObservableDeviceChannelsCache.WatchValue(subchannel.DeviceAddress));
-            var channel = device.SelectMany(a => a.ObservableChannelsCache.WatchValue(subchannel.ParentAddress));
-            var sub = channel.SelectMany(a => a.ObservableSubChannelsCache.WatchValue(subchannel.Address));
+            var device = application.Select(a => a.ObservableDeviceChannelsCache.WatchValue(subchannel.DeviceAddress)).Switch();
+            var channel = device.Select(a => a.ObservableChannelsCache.WatchValue(subchannel.ParentAddress)).Switch();
+            var sub = channel.Select(a => a.ObservableSubChannelsCache.WatchValue(subchannel.Address)).Switch();
             this.devicenamepropertyhelper = device.Select(g=>g.Name).ToProperty(this, o => o.DeviceName)
                 .DisposeWith(this.disposables);
             this.channelnamepropertyhelper = channel.Select(c=>c.Name).ToProperty(this, o => o.ChannelName)
