@@ -446,15 +446,17 @@ namespace IxneNor.CBus.Commission.ViewModels
             // Group change sets are delivered on the dispatcher, and the subscription is released
             // with the other disposables.
             networkservice.ObservableNetworksCache?.WatchValue(254)
-                ?.SelectMany(n =>
+                ?.Select(n =>
                 {
                     return n.ObservableApplicationsCache.Connect();
                 })
+                ?.Switch()
                 ?.WatchValue(56)
-                ?.SelectMany(x =>
+                ?.Select(x =>
                 {
                     return x.ObservableGroupsCache.Connect();
                 })
+                ?.Switch()
                 ?.ObserveOn(schedulerservice.Dispatcher)
                 .Subscribe(GroupChangeHandler)
                 .DisposeWith(disposables);
