@@ -114,7 +114,8 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             var application_source = this.networkservice.ObservableNetworksCache
                 .WatchValue(this.networkaddress)
-                .SelectMany(n => n.ObservableApplicationsCache.Connect())
+                .Select(n => n.ObservableApplicationsCache.Connect())
+                .Switch()
                 .WatchValue(this.applicationaddress);
 
             //  Application Title
@@ -138,7 +139,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 .Select(BuildFilter);
 
             //  Available Test Groups
-            var group_source = application_source.SelectMany(application => application.ObservableGroupsCache.Connect());
+            var group_source = application_source.Select(application => application.ObservableGroupsCache.Connect()).Switch();
             // This list keeps address 255, unlike the group rows, so devices can be set to
             // unassigned.
             this.AvailableTestGroups = groupsavailablecollection;
@@ -234,7 +235,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 .Subscribe(_ => this.OnCheckedGroupsChanged())
                 .DisposeWith(this.disposables);
 
-            var device_channels_source = application_source.SelectMany(application => application.ObservableDeviceChannelsCache.Connect()).WhereNotNull();
+            var device_channels_source = application_source.Select(application => application.ObservableDeviceChannelsCache.Connect()).Switch().WhereNotNull();
 
             //  Device - Device Data 
             device_channels_source
@@ -280,7 +281,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 .CombineLatest(devicestartaddressobservable)
                 .CombineLatest(device_channels_source)
                 .DistinctUntilChanged()
-                .SelectMany(n =>
+                .Select(n =>
                 {
                     // The two CombineLatest calls nest the tuple as ((application, device start
                     // address), device channel change set). The change set is used only so the
@@ -288,6 +289,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     var ((application, address), _) = n;
                     return application.ObservableDeviceChannelsCache.WatchValue(address);
                 })
+                .Switch()
                 .WhereNotNull();
 
             // Switch keeps only the channel cache of the most recently selected device, so an
@@ -321,11 +323,12 @@ namespace IxneNor.CBus.Commission.ViewModels
             var multiplesubchannels_source = multiplechannels_source
                 .CombineLatest(multiplechannels_startaddressobservable)
                 .DistinctUntilChanged()
-                .SelectMany(n =>
+                .Select(n =>
                 {
                     var (device, address) = n;
                     return device.ObservableChannelsCache.WatchValue(address);
                 })
+                .Switch()
                 .WhereNotNull();
 
             var multiplesubchannels_cache = multiplesubchannels_source
@@ -404,12 +407,12 @@ namespace IxneNor.CBus.Commission.ViewModels
             base.ViewActivated(viewDisposable);
 
             var network_source = this.networkservice.ObservableNetworksCache.WatchValue(this.networkaddress).ObserveOn(this.schedulerservice.ThreadPool);
-            var application_source = network_source.SelectMany(n => n.ObservableApplicationsCache.Connect()).WatchValue(this.applicationaddress);
+            var application_source = network_source.Select(n => n.ObservableApplicationsCache.Connect()).Switch().WatchValue(this.applicationaddress);
             // Application is only set here, so code that reads it needs the view to have been
             // activated.
             this.applicationpropertyhelper = application_source.ToProperty(this, x => x.Application, scheduler: this.schedulerservice.ThreadPool);
 
-            var device_channels_source = application_source.SelectMany(application => application.ObservableDeviceChannelsCache.Connect()).Do(x => { }).ObserveOn(this.schedulerservice.ThreadPool);
+            var device_channels_source = application_source.Select(application => application.ObservableDeviceChannelsCache.Connect()).Switch().Do(x => { }).ObserveOn(this.schedulerservice.ThreadPool);
 
             // Flattens devices into channels and then subchannels. The composite key keeps
             // subchannels unique across the application, since subchannel addresses repeat on
