@@ -34,13 +34,13 @@ namespace IxneNor.CBus.Commission.ViewModels
                 .Merge(
                     networkservice.ObservableNetworksCache
                         .WatchValue(networkaddress)
-                        .SelectMany(network => network.WhenAnyValue(n => n.InterfaceOpenError)),
+                        .Select(network => network.WhenAnyValue(n => n.InterfaceOpenError)).Switch(),
 
                     livenetworkservice.LiveNetworks.WatchValue(networkaddress)
-                        .SelectMany(network => network.WhenAnyValue(x => x.ErrorMessage)),
+                        .Select(network => network.WhenAnyValue(x => x.ErrorMessage)).Switch(),
 
                     livenetworkservice.LiveDaliNetworks.WatchValue((networkaddress, deviceaddress, linenumber)).WhereNotNull()
-                        .SelectMany(dalinetwork => dalinetwork.WhenAnyValue(x => x.ErrorMessage)))
+                        .Select(dalinetwork => dalinetwork.WhenAnyValue(x => x.ErrorMessage)).Switch())
                 .ToProperty(this, nameof(NetworkErrorMessage), scheduler: schedulerservice.Dispatcher);
 
             dispose(networkerrormessagepropertyhelper);
@@ -53,11 +53,11 @@ namespace IxneNor.CBus.Commission.ViewModels
                     networkservice.ObservableNetworksCache
                         .WatchValue(networkaddress)
                         .WhereNotNull()
-                        .SelectMany(network => network.WhenAnyValue(n => n.InterfaceState))
+                        .Select(network => network.WhenAnyValue(n => n.InterfaceState)).Switch()
                         .Select(_ => Unit.Default),
 
                     livenetworkservice.LiveDaliNetworks.WatchValue((networkaddress, deviceaddress, linenumber)).WhereNotNull()
-                        .SelectMany(livenetwork => livenetwork.WhenAnyValue(n => n.ScanStatus))
+                        .Select(livenetwork => livenetwork.WhenAnyValue(n => n.ScanStatus)).Switch()
                         .Select(_ => Unit.Default))
                 .Select(_ => GetNetworkSyncStatus())
                 .ObserveOn(schedulerservice.Dispatcher)
@@ -67,7 +67,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             fullScanSuccessPropertyHelper = livenetworkservice.LiveDaliNetworks.WatchValue((networkaddress, deviceaddress, linenumber))
                 .WhereNotNull()
-                .SelectMany(livenetwork => livenetwork.WhenAnyValue(n => n.FullScanSuccess))
+                .Select(livenetwork => livenetwork.WhenAnyValue(n => n.FullScanSuccess)).Switch()
                 .ObserveOn(schedulerservice.Dispatcher)
                 .ToProperty(this, x => x.FullScanSuccess, scheduler: schedulerservice.Dispatcher);
 
@@ -142,7 +142,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             dispose(
                 livenetworkservice.LiveDaliNetworks.WatchValue((networkaddress, deviceaddress, linenumber))
                     .WhereNotNull()
-                    .SelectMany(x => x.WhenAnyValue(n => n.DeviceCount))
+                    .Select(x => x.WhenAnyValue(n => n.DeviceCount)).Switch()
                     .ObserveOn(schedulerservice.Dispatcher)
                     .Subscribe(v => NetworkDevicesCount = v));
 
