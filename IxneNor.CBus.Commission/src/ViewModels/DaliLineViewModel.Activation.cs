@@ -37,8 +37,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             titlepropertyhelper = livenetworkservice.LiveDaliNetworks
                 .WatchValue(new ValueTuple<int, int, int>(networkaddress, deviceaddress, linenumber))
                 .WhereNotNull()
-                .SelectMany(dalinetwork => dalinetwork.WhenAnyValue(x => x.Name, x => x.GatewayName,
-                    (a, b) => a + " (" + b + ")"))
+                .Select(dalinetwork => dalinetwork.WhenAnyValue(x => x.Name, x => x.GatewayName,
+                    (a, b) => a + " (" + b + ")")).Switch()
                 .ToProperty(this, x => x.Title, scheduler: schedulerservice.Dispatcher);
             // Disposing the helper on deactivation stops the title subscription.
             dispose(titlepropertyhelper);
