@@ -43,16 +43,16 @@ namespace IxneNor.CBus.Commission.ViewModels
             // Interface open errors and live-network errors share one property, so whichever
             // source changed last is the message shown.
             networkerrormessagepropertyhelper = Observable
-                .Merge(networkservice.ObservableNetworksCache.WatchValue(networkaddress).WhereNotNull().SelectMany(network => network.WhenAnyValue(n => n.InterfaceOpenError)),
-                       livenetworkservice.LiveNetworks.WatchValue(networkaddress).WhereNotNull().SelectMany(network => network.WhenAnyValue(x => x.ErrorMessage)))
+                .Merge(networkservice.ObservableNetworksCache.WatchValue(networkaddress).WhereNotNull().Select(network => network.WhenAnyValue(n => n.InterfaceOpenError)).Switch(),
+                       livenetworkservice.LiveNetworks.WatchValue(networkaddress).WhereNotNull().Select(network => network.WhenAnyValue(x => x.ErrorMessage)).Switch())
                 .ToProperty(this, nameof(NetworkErrorMessage), scheduler: schedulerservice.Dispatcher);
 
             // Both sources are reduced to Unit, so any change to interface, scan or unravel state
             // recomputes the whole status from current values. Status reads Closed until the first
             // event.
             networkstatuspropertyhelper = Observable
-                .Merge(networkservice.ObservableNetworksCache.WatchValue(networkaddress).WhereNotNull().SelectMany(network => network.WhenAnyValue(n => n.InterfaceState)).Select(_ => Unit.Default),
-                       livenetworkservice     .LiveNetworks.WatchValue(networkaddress).WhereNotNull().SelectMany(livenetwork => livenetwork.WhenAnyValue(n => n.ScanStatus, n => n.UnravelStatus)).Select(_ => Unit.Default))
+                .Merge(networkservice.ObservableNetworksCache.WatchValue(networkaddress).WhereNotNull().Select(network => network.WhenAnyValue(n => n.InterfaceState)).Switch().Select(_ => Unit.Default),
+                       livenetworkservice     .LiveNetworks.WatchValue(networkaddress).WhereNotNull().Select(livenetwork => livenetwork.WhenAnyValue(n => n.ScanStatus, n => n.UnravelStatus)).Switch().Select(_ => Unit.Default))
                 .Select(_ => GetNetworkSyncStatus())
                 .ObserveOn(schedulerservice.Dispatcher)
                 .ToProperty(this, nameof(NetworkStatus), initialValue: NetworkStatusEnum.Closed);
@@ -91,7 +91,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             dispose(
                 livenetworkservice.LiveNetworks.WatchValue(networkaddress)
                 .WhereNotNull()
-                .SelectMany(x => x.WhenAnyValue(n => n.DeviceCount))
+                .Select(x => x.WhenAnyValue(n => n.DeviceCount)).Switch()
                 .ObserveOn(schedulerservice.Dispatcher)
                 .Subscribe(v =>
                 {
@@ -106,7 +106,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             dispose(
                 livenetworkservice.LiveNetworks.WatchValue(networkaddress)
                 .WhereNotNull()
-                .SelectMany(ln => ln.LiveDevices.Connect())
+                .Select(ln => ln.LiveDevices.Connect()).Switch()
                 .Transform(n => new CBusNetworkDeviceRowModel(n, networkaddress, networkservice, catalogservice, schedulerservice) { Address = n.Address })
                 .DisposeMany()
                 .Sort(networkdevicessortcomparer)
@@ -118,13 +118,13 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             networkscanprogresspropertyhelper = livenetworkservice.LiveNetworks.WatchValue(networkaddress)
                 .WhereNotNull()
-                .SelectMany(network => network.WhenAnyValue(x => x.ScanProgress))
+                .Select(network => network.WhenAnyValue(x => x.ScanProgress)).Switch()
                 .ObserveOn(schedulerservice.Dispatcher)
                 .ToProperty(this, nameof(NetworkScanProgress));
 
             networkunravelprogresspropertyhelper = livenetworkservice.LiveNetworks.WatchValue(networkaddress)
                 .WhereNotNull()
-                .SelectMany(network => network.WhenAnyValue(x => x.UnravelProgress))
+                .Select(network => network.WhenAnyValue(x => x.UnravelProgress)).Switch()
                 .ObserveOn(schedulerservice.Dispatcher)
                 .ToProperty(this, nameof(NetworkUnravelProgress));
 
@@ -157,7 +157,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     projectslist.Connect().Select(_ => Unit.Default),
                     // Update network devices after a scan only as tracking matchstatus on every property change has a performance penalty
                     // and updating only when a scan completes should suffice for matching to occur
-                    livenetworkservice.LiveNetworks.WatchValue(networkaddress).WhereNotNull().SelectMany(n => n.WhenAnyValue(network => network.ScanStatus)).Where(status => status == NetworkScanStatus.Completed).Delay(TimeSpan.FromMilliseconds(500)).Select(_ => Unit.Default)
+                    livenetworkservice.LiveNetworks.WatchValue(networkaddress).WhereNotNull().Select(n => n.WhenAnyValue(network => network.ScanStatus)).Switch().Where(status => status == NetworkScanStatus.Completed).Delay(TimeSpan.FromMilliseconds(500)).Select(_ => Unit.Default)
                     ).Throttle(TimeSpan.FromMilliseconds(100))
                 .ObserveOn(schedulerservice.Dispatcher)
                 .Subscribe(_ => UpdateMatchStatus())
