@@ -90,7 +90,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             dispose(livenetworkservice.LiveNetworks
                                     .WatchValue(networkaddress)
                                     .WhereNotNull()
-                                    .SelectMany(ln => ln.WhenAnyValue(n => n.ShowDuplicateDeviceConfirmation))
+                                    .Select(ln => ln.WhenAnyValue(n => n.ShowDuplicateDeviceConfirmation)).Switch()
                                     .Where(v => v)
                                     .ObserveOn(schedulerservice.Dispatcher)
                                     .Subscribe(async _ => await ShowDuplicateDeviceDialogAsync()));
@@ -99,7 +99,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             dispose(livenetworkservice.LiveNetworks
                                     .WatchValue(networkaddress)
                                     .WhereNotNull()
-                                    .SelectMany(ln => ln.WhenAnyValue(n => n.ShowUnravelResult))
+                                    .Select(ln => ln.WhenAnyValue(n => n.ShowUnravelResult)).Switch()
                                     .Where(v => v)
                                     .ObserveOn(schedulerservice.Dispatcher)
                                     .Subscribe(async _ => await ShowUnravelResult()));
