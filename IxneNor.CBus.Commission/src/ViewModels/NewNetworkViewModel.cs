@@ -742,7 +742,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                     // scan starts. WhereNotNull waits until the live network exists, and Take(1)
                     // runs the handler only on the first Completed status. The re-address flag it
                     // reads is assigned from the bridge verification before the scan is started.
-                    this.livenetworkservice.LiveNetworks.WatchValue(bridgenetworkaddress).WhereNotNull().SelectMany(n => n.WhenAnyValue(s => s.ScanStatus))
+                    this.livenetworkservice.LiveNetworks.WatchValue(bridgenetworkaddress).WhereNotNull().Select(n => n.WhenAnyValue(s => s.ScanStatus)).Switch()
                                 .Where(n => n == NetworkScanStatus.Completed).Take(1)
                                 .Subscribe(async x =>
                                  {
