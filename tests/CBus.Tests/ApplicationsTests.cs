@@ -236,6 +236,21 @@ public sealed class ApplicationsTests : JobTestBase
         await Until(() => measurement.ExistingChannels?.Count == 1);
     }
 
+    [Fact]
+    public async Task ErrorReportingAddMultipleFormListsTheChosenDevicesChannels()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.CreateApplicationAsync(254, 206, CBusConstants.APPLICATION_NAME_ERROR_REPORTING, string.Empty);
+        var errors = new ErrorReportingApplicationViewModel(254, 206);
+        errors.Activator.Activate();
+        await errors.EnterDeviceChannelAddMode.Execute();
+        await errors.SaveNewDeviceChannel.Execute(false);
+        await Until(() => errors.DeviceChannels.Count == 1 && errors.DeviceChannels[0] is DeviceChannelErrorRowModel);
+
+        errors.AddMultipleDeviceStartAddress = errors.DeviceChannels[0].DeviceID;
+        await Until(() => errors.ExistingChannels?.Count == 1);
+    }
+
     private static async Task Until(Func<bool> condition)
     {
         for (var i = 0; i < 100 && !condition(); i++)

@@ -145,10 +145,10 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             var networkobs = networkservice.ObservableNetworksCache.WatchValue(networkaddress);
 
-            var applicationobs = networkobs.SelectMany(n =>
+            var applicationobs = networkobs.Select(n =>
             {
                 return n.ObservableApplicationsCache.Connect();
-            }).WatchValue(applicationaddress);
+            }).Switch().WatchValue(applicationaddress);
 
             // The Application property is updated on the thread pool scheduler.
             applicationpropertyhelper = applicationobs.ToProperty(
@@ -184,7 +184,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             var devicechannelmodelsortcomparer = DeviceChannelsSortParameters.WhenAnyValue(x => x.SelectedItem).Select(o => o.Comparer);
 
-            var devicechildrenobs = applicationobs.SelectMany(application => application.ObservableDeviceChannelsCache.Connect()).WhereNotNull();
+            var devicechildrenobs = applicationobs.Select(application => application.ObservableDeviceChannelsCache.Connect()).Switch().WhereNotNull();
 
             devicechildrenobs.Transform(ToAvailableDeviceChannelItem).Bind(devicechannelsavailablecollection).Subscribe().DisposeWith(disposables);
 
@@ -233,22 +233,21 @@ namespace IxneNor.CBus.Commission.ViewModels
             // Range(0, 255) yields 0 to 254, so address 255 is never offered.
             AddMultipleAvailableDeviceAddresses = Enumerable.Range(DefaultMultipleStartAddress, 255);
 
-            ExistingChannels = observableaddmultiplechannels;
-
             addressobs.Subscribe(RefreshChannelsData).DisposeWith(disposables);
 
             // Follows the device at the chosen start address. Switch drops the previous device's
             // channel cache whenever the address, application or device set changes, so only the
             // latest device's channels are bound.
-            var multiplechanneladdressesobs = applicationobs.CombineLatest(addressobs).CombineLatest(devicechildrenobs).DistinctUntilChanged().SelectMany(n => {
+            var multiplechanneladdressesobs = applicationobs.CombineLatest(addressobs).CombineLatest(devicechildrenobs).DistinctUntilChanged().Select(n => {
                 (var application, var deviceaddress) = n.Item1;
                 return application.ObservableDeviceChannelsCache.WatchValue(deviceaddress);
-            }).WhereNotNull().Select(x => {
+            }).Switch().WhereNotNull().Select(x => {
                 return x.ObservableChannelsCache;
             }
             ).Switch().DistinctUntilChanged();
 
             multiplechanneladdressesobs.Bind(out observableaddmultiplechannels).Subscribe().DisposeWith(disposables);
+            ExistingChannels = observableaddmultiplechannels;
 
             // For example, prefix "Dev" with start 5 gives "Dev 5". An empty prefix gives "5".
             addmultipledevicepreviewhelper = this.WhenAnyValue(
@@ -344,9 +343,9 @@ namespace IxneNor.CBus.Commission.ViewModels
             base.ViewActivated(viewDisposable);
 
             var networkobs = networkservice.ObservableNetworksCache.WatchValue(networkaddress);
-            var applicationobs = networkobs.SelectMany(n => n.ObservableApplicationsCache.Connect()).ObserveOn(schedulerservice.ThreadPool).WatchValue(applicationaddress);
+            var applicationobs = networkobs.Select(n => n.ObservableApplicationsCache.Connect()).Switch().ObserveOn(schedulerservice.ThreadPool).WatchValue(applicationaddress);
 
-            var devicechildrenobs = applicationobs.SelectMany(application => application.ObservableDeviceChannelsCache.Connect()).WhereNotNull();
+            var devicechildrenobs = applicationobs.Select(application => application.ObservableDeviceChannelsCache.Connect()).Switch().WhereNotNull();
 
             // Channels from all devices are flattened into one stream. Channel addresses repeat
             // across devices, so the key pairs the parent address with the channel address.
