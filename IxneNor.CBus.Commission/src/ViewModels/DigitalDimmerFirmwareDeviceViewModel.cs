@@ -43,7 +43,7 @@ public class DigitalDimmerFirmwareDeviceViewModel : BaseUpgradableFirmwareDevice
         Log.Trace("Exited constructor");
     }
 
-    public DigitalDimmerFirmwareDeviceViewModel(string serialportid, string description)
+    public DigitalDimmerFirmwareDeviceViewModel(string serialportid, string description) : this()
     {
         Log.Trace("Entered constructor(serialportid, description)");
 
