@@ -48,10 +48,9 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
     }
 
     /// <summary>
-    /// This constructor sets no services and no package, so dialogservice stays null and
-    /// ExecuteSelectFirmwarePackageAsync throws.
+    /// The constructor above runs first, so the services and the newest package are set as there.
     /// </summary>
-    public EdltFirmwareDeviceViewModel(string serialportid, string description)
+    public EdltFirmwareDeviceViewModel(string serialportid, string description) : this()
     {
         Log.Trace("Entered constructor(serialportid, description)");
         SerialPortId = serialportid;
