@@ -37,7 +37,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             FirmwarePackage = GetMostRecentFirmwarePackage();
         }
 
-        public KeyInputFirmwareDeviceViewModel(string serialportid, string description)
+        public KeyInputFirmwareDeviceViewModel(string serialportid, string description) : this()
         {
             SerialPortId = serialportid;
             Description = description;
