@@ -105,6 +105,23 @@ public sealed class ApplicationsTests : JobTestBase
     }
 
     [Fact]
+    public async Task RenamedApplicationListsItsGroupsOnce()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.LoadApplicationsForNetworkAsync(networks.LookupNetwork(254));
+        await networks.CreateGroupAsync(254, 56, 7, "Kitchen");
+        var lighting = new LightingTypeApplicationViewModel(254, 56);
+        await lighting.Refresh.Execute();
+        await Until(() => lighting.Groups.Count == 1);
+
+        // The edit puts a new application entry, with its groups loaded again, in the cache.
+        await networks.EditApplicationAsync(254, 56, "Lights", string.Empty);
+        await Task.Delay(500);
+        Assert.Equal(1, lighting.GroupCount);
+        Assert.Single(lighting.Groups);
+    }
+
+    [Fact]
     public async Task GroupRowShowsTheLevelItsGroupWasRampedTo()
     {
         var networks = await OpenProjectWithNetworkAsync();
@@ -201,6 +218,37 @@ public sealed class ApplicationsTests : JobTestBase
         // The unit logs 2150 × 10^-2 in °C (unit code 0) on that channel.
         server.UnitReports($"254 12 measurement 228 {row.DeviceID} {row.ChannelID} 2150 -2 0");
         await Until(() => row.CurrentValue != null && row.CurrentValue.Contains("21.5"));
+    }
+
+    [Fact]
+    public async Task AddMultipleFormListsTheChosenDevicesChannels()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.CreateApplicationAsync(254, 228, CBusConstants.APPLICATION_NAME_MEASUREMENT, string.Empty);
+        var measurement = new MeasurementApplicationViewModel(254, 228);
+        measurement.Activator.Activate();
+        await measurement.EnterDeviceChannelAddMode.Execute();
+        await measurement.SaveNewDeviceChannel.Execute(false);
+        await Until(() => measurement.DeviceChannels.Count == 1 && measurement.DeviceChannels[0] is DeviceChannelMeasurementRowModel);
+
+        // The add-multiple form, pointed at the device just added, lists its channel.
+        measurement.AddMultipleDeviceStartAddress = measurement.DeviceChannels[0].DeviceID;
+        await Until(() => measurement.ExistingChannels?.Count == 1);
+    }
+
+    [Fact]
+    public async Task ErrorReportingAddMultipleFormListsTheChosenDevicesChannels()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.CreateApplicationAsync(254, 206, CBusConstants.APPLICATION_NAME_ERROR_REPORTING, string.Empty);
+        var errors = new ErrorReportingApplicationViewModel(254, 206);
+        errors.Activator.Activate();
+        await errors.EnterDeviceChannelAddMode.Execute();
+        await errors.SaveNewDeviceChannel.Execute(false);
+        await Until(() => errors.DeviceChannels.Count == 1 && errors.DeviceChannels[0] is DeviceChannelErrorRowModel);
+
+        errors.AddMultipleDeviceStartAddress = errors.DeviceChannels[0].DeviceID;
+        await Until(() => errors.ExistingChannels?.Count == 1);
     }
 
     private static async Task Until(Func<bool> condition)

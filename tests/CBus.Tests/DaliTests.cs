@@ -79,12 +79,45 @@ public sealed class DaliTests : JobTestBase
     }
 
     [Fact]
+    public async Task RefreshReturnsOnceTheProjectDevicesAreListed()
+    {
+        await AddGatewayAsync();
+        await LibraryAddAsync("DALI_ECG_DT6");
+        var line = new DaliLineViewModel(254, 10, 0);
+        line.Activator.Activate();
+
+        await line.Refresh.Execute();
+
+        Assert.Single(line.ProjectChannelsList);
+    }
+
+    [Fact]
     public async Task TwoLibraryAddsOnOneLineGetDifferentObjectIds()
     {
         await AddGatewayAsync();
         await LibraryAddAsync("DALI_ECG_DT6", "DALI_ECG_GENERIC_x2");
 
         Assert.Equal(new[] { 0, 1, 2 }, (await ProjectChannelsAsync()).Select(c => c.DaliOid).Order());
+    }
+
+    [Fact]
+    public async Task LibraryAddTurnsOffOnceTheLineHolds64Channels()
+    {
+        await AddGatewayAsync();
+        var library = new DaliLibraryViewModel(254, 10, 0);
+        await library.Load.Execute();
+        await WaitUntilAsync(() => library.LibraryUnits.Count > 0);
+        library.SelectedCatalogDevice = library.LibraryUnits.First(u => u.NameKey == "DALI_ECG_GENERIC_x2");
+        Assert.True(await library.Add.CanExecute.FirstAsync());
+
+        // The selection stays on the two-channel device while 32 of it fill the line.
+        for (var i = 0; i < 32; i++)
+        {
+            await library.Add.Execute();
+        }
+
+        Assert.Equal(64, (await ProjectChannelsAsync()).Length);
+        Assert.False(await library.Add.CanExecute.FirstAsync());
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Reactive.Linq;
 using IxneNor.CBus.Commission.Interfaces;
 using IxneNor.CBus.Commission.ViewModels;
@@ -204,6 +205,18 @@ public sealed class NetworksAndProjectDialogsTests : JobTestBase
     }
 
     [Fact]
+    public async Task FiguresOfAClosedNetworkShowTheCalculatorError()
+    {
+        await OpenProjectWithNetworkAsync();
+        await Get<IDeviceService>().AddDevice(254, "RELDN8A", "2.1.0", "5508RDN", unitaddress: 1);
+
+        // The network is not open, so C-Gate refuses the calculator command.
+        var figures = new NetworkNodeViewModel(254, null, null, null);
+        await WaitUntil(() => figures.DeviceCount == 1 && figures.ResultsAndRecomendation != null);
+        Assert.Contains("not open", figures.ResultsAndRecomendation);
+    }
+
+    [Fact]
     public async Task NewProjectDialogCreatesTheProjectWithItsOwner()
     {
         await cgate.ConnectCommandInterfaceAsync();
@@ -226,6 +239,22 @@ public sealed class NetworksAndProjectDialogsTests : JobTestBase
         Assert.Equal(new[] { "Ann Owner", "Australia", "Tasmania", "Hobart", "1 Shore Road", "7000" },
             new[] { "Name", "Country", "State", "City", "Address", "PostalCode" }.Select(k => owner.Single(p => p.Key.EndsWith("/" + k)).Value));
         Assert.Contains(await Get<IProjectService>().GetProjectsAsync(), p => p.Name == "Villa" && p.Description == "Beach house");
+    }
+
+    [Fact]
+    public void NewProjectDialogOpensUnderANeutralCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        try
+        {
+            // "English" names no region in parentheses.
+            CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("en");
+            Assert.Equal("", new NewProjectViewModel().Country);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

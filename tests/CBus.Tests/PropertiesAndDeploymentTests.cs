@@ -107,6 +107,53 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
     }
 
     [Fact]
+    public async Task OverTemperatureThresholdsOfferDisabledAsTheUnitStoresIt()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await Get<IDeviceService>().AddDevice(254, "RELDN4A", "2.1.0", "5504RDN", "1234.5678", 12, false, "RELAY12", "RELAY12");
+        await networks.LoadApplicationsAsync();
+        await LoadGroupsAsync(networks);
+
+        var advanced = (await ShowAsync(Get<IPropertyEditorService>(), false)).ErrorReporting.ErrorReportAdvanced;
+        Assert.Equal(255, advanced.UnitOverTemperatureSetThreshold);
+        foreach (var threshold in new[] { nameof(advanced.UnitOverTemperatureSetThreshold), nameof(advanced.UnitOverTemperatureClearThreshold) })
+        {
+            Assert.Contains(advanced.GetStandardValuesForProperty(threshold).Cast<KeyValueSelectionPair>(), choice => choice.SelectedValue == 255);
+        }
+    }
+
+    [Fact]
+    public async Task ApplicationClearedInTheFirstSlotIsOfferedAgainInTheOthers()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await Get<IDeviceService>().AddDevice(254, "RELDN4A", "2.1.0", "5504RDN", "1234.5678", 12, false, "RELAY12", "RELAY12");
+        await networks.LoadApplicationsAsync();
+        await LoadGroupsAsync(networks);
+
+        var relay = await ShowAsync(Get<IPropertyEditorService>(), false);
+        Assert.Equal(56, relay.Applications[0].SelectedApplicationAddress);
+        Assert.DoesNotContain(relay.Applications[1].ApplicationItemsSource!, application => application.Address == 56);
+
+        relay.Applications[0].SelectedApplicationAddress = 255;
+        Assert.Contains(relay.Applications[1].ApplicationItemsSource!, application => application.Address == 56);
+    }
+
+    [Fact]
+    public async Task BridgeApplicationChangedInTheFirstRuleIsOfferedAgainInTheSecond()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.LoadApplicationsAsync();
+        var bridge = new NetworkBridge { NetworkAddress = 254 };
+        var other = bridge.Applications[0].ApplicationItemsSource!.First(application => application.Address != 56 && application.Address != 255).Address;
+
+        bridge.Applications[0].SelectedApplicationAddress = 56;
+        Assert.DoesNotContain(bridge.Applications[1].ApplicationItemsSource!, application => application.Address == 56);
+
+        bridge.Applications[0].SelectedApplicationAddress = other;
+        Assert.Contains(bridge.Applications[1].ApplicationItemsSource!, application => application.Address == 56);
+    }
+
+    [Fact]
     public async Task DimmerWithItsLampProfilesAndCurvesLoadsUnmodifiedFromTheProjectAndTheNetwork()
     {
         var networks = await OpenProjectWithNetworkAsync();
@@ -196,5 +243,40 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
         var failing = await RunAsync(queue, queue.CreateDeployCBusJob("Home", 254, 40, "RELDN4A", "2.1.0", "RELAY40", attributes, true));
         Assert.Equal(NetworkJobState.Error, failing.State);
         Assert.Equal(IxneNor.CBus.Language.DeploymentQueue.Job_Error_UnitNotFound, failing.Message);
+    }
+
+    /// <summary>
+    /// Jobs queued while their network is scanned wait (the devices view pauses standard jobs during a scan) and all run,
+    /// one after the other, once the scan ends and the queue resumes.
+    /// </summary>
+    [Fact]
+    public async Task JobsQueuedDuringAScanAllRunWhenItEnds()
+    {
+        await OpenProjectWithNetworkAsync();
+        await Get<INetworkService>().OpenNetworkAsync(254);
+        server.AddLiveUnits(Relay + "\n254 13 RELDN4A 5504RDN 1234.5679 2.1.0");
+        var live = Get<ILiveNetworkService>();
+        await live.StartNetworkScan(254);
+        for (var i = 0; i < 100 && live.LookupLiveNetwork(254).ScanStatus == NetworkScanStatus.InProgress; i++)
+        {
+            await Task.Delay(100);
+        }
+
+        var queue = Get<IDeploymentQueueService>();
+        live.LookupLiveNetwork(254).ScanStatus = NetworkScanStatus.InProgress;
+        queue.PauseStandardJobs(true);
+        var jobs = new[] { queue.CreateExtractCBusJob("Home", 254, 12, "RELAY12"), queue.CreateExtractCBusJob("Home", 254, 13, "RELAY13") };
+        foreach (var job in jobs)
+        {
+            await queue.AddJobAsync(job);
+        }
+
+        await Task.Delay(500);
+        Assert.All(jobs, job => Assert.Equal(NetworkJobState.Pending, job.State));
+        live.LookupLiveNetwork(254).ScanStatus = NetworkScanStatus.Completed;
+        queue.PauseStandardJobs(false);
+
+        await Task.WhenAny(Task.WhenAll(jobs.Select(j => j.Completion)), Task.Delay(TimeSpan.FromSeconds(10)));
+        Assert.All(jobs, job => Assert.Equal(NetworkJobState.Completed, job.State));
     }
 }

@@ -90,7 +90,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             dispose(livenetworkservice.LiveNetworks
                                     .WatchValue(networkaddress)
                                     .WhereNotNull()
-                                    .SelectMany(ln => ln.WhenAnyValue(n => n.ShowDuplicateDeviceConfirmation))
+                                    .Select(ln => ln.WhenAnyValue(n => n.ShowDuplicateDeviceConfirmation)).Switch()
                                     .Where(v => v)
                                     .ObserveOn(schedulerservice.Dispatcher)
                                     .Subscribe(async _ => await ShowDuplicateDeviceDialogAsync()));
@@ -99,7 +99,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             dispose(livenetworkservice.LiveNetworks
                                     .WatchValue(networkaddress)
                                     .WhereNotNull()
-                                    .SelectMany(ln => ln.WhenAnyValue(n => n.ShowUnravelResult))
+                                    .Select(ln => ln.WhenAnyValue(n => n.ShowUnravelResult)).Switch()
                                     .Where(v => v)
                                     .ObserveOn(schedulerservice.Dispatcher)
                                     .Subscribe(async _ => await ShowUnravelResult()));
@@ -214,7 +214,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             // Project readdress needs a single non-bridge device that is not on the IP layer, the
             // readdress/conversion flags below, and no pending extract job.
             var isnotreaddressmultiple = this.WhenAnyValue(x => x.SelectedProjectDevice, x => x != null && !IsBridgeDevice(x) && !IsMultipleDeviceSelected() && !IsIPLayer(x))
-                                             .And(isnotreaddressable.Or(isnotConvertUnitInProgressingUnit))
+                                             .And(isnotreaddressable.And(isnotConvertUnitInProgressingUnit))
                                              .And(extractionjobs)
                                              .DistinctUntilChanged()
                                              .ObserveOn(schedulerservice.Dispatcher);

@@ -65,43 +65,46 @@ public class DeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel, IEdita
         // or device entry changes.
         IObservable<Network> networkobservable = networkservice.ObservableNetworksCache.WatchValue(networkaddress);
         IObservable<DeviceChannel> devicechannelobservable = networkobservable
-            .SelectMany(n => n.ObservableApplicationsCache.WatchValue(applicationaddress))
-            .SelectMany(a => a.ObservableDeviceChannelsCache.WatchValue(channel.ParentAddress));
+            .Select(n => n.ObservableApplicationsCache.WatchValue(applicationaddress)).Switch()
+            .Select(a => a.ObservableDeviceChannelsCache.WatchValue(channel.ParentAddress)).Switch();
 
         devicenamepropertyhelper = devicechannelobservable
             .Select(g => g.Name)
-            .ToProperty(this, o => o.DeviceName);
+            .ToProperty(this, o => o.DeviceName)
+            .DisposeWith(disposables);
 
         // Null or empty ErrorDeviceType values are skipped, so the property keeps its last value
         // and starts at 0.
         devicetypeintpropertyhelper = devicechannelobservable
             .Select(g => g.CustomProperties)
             .WhereNotNull()
-            .SelectMany(customs => customs.ObservableCustomPropertiesCache.WatchValue("ErrorDeviceType"))
+            .Select(customs => customs.ObservableCustomPropertiesCache.WatchValue("ErrorDeviceType")).Switch()
             .WhereNotNull()
             .Where(x => !string.IsNullOrEmpty(x.Value))
             .Select(x => int.Parse(x.Value))
-            .ToProperty(this, o => o.ErrorDeviceType);
+            .ToProperty(this, o => o.ErrorDeviceType)
+            .DisposeWith(disposables);
 
         devicetypepropertyhelper = this.WhenAnyValue(x => x.ErrorDeviceType)
             .Select(x => CBusUtilities.GetDeviceTypeString(x))
             .ToProperty(this, o => o.ErrorDeviceTypeString);
 
         channelnamepropertyhelper = devicechannelobservable
-            .SelectMany(g => g.ObservableChannelsCache.WatchValue(channel.Address))
+            .Select(g => g.ObservableChannelsCache.WatchValue(channel.Address)).Switch()
             .Select(c => c.Name)
-            .ToProperty(this, o => o.ChannelName);
+            .ToProperty(this, o => o.ChannelName)
+            .DisposeWith(disposables);
 
         ChannelID = channel.Address;
 
         IObservable<Application> applicationobservable = networkobservable
-            .SelectMany(n => n.ObservableApplicationsCache.Connect())
+            .Select(n => n.ObservableApplicationsCache.Connect()).Switch()
             .WatchValue(applicationaddress);
 
         DeviceChannels = devicesobservablecollection;
 
         IObservable<IChangeSet<DeviceChannel, int>> devicechanges = applicationobservable
-            .SelectMany(app => app.ObservableDeviceChannelsCache.Connect());
+            .Select(app => app.ObservableDeviceChannelsCache.Connect()).Switch();
 
         // Entries at address 255 are kept out of DeviceChannels, so the device-name check never
         // matches them.
@@ -163,9 +166,10 @@ public class DeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel, IEdita
         // NetworkState is moved onto the dispatcher because the command availability built from it
         // is bound to the UI.
         networkstatepropertyhelper = networkobservable
-            .SelectMany(n => n.WhenAnyValue(x => x.InterfaceState))
+            .Select(n => n.WhenAnyValue(x => x.InterfaceState)).Switch()
             .ObserveOn(schedulerservice.Dispatcher)
-            .ToProperty(this, x => x.NetworkState);
+            .ToProperty(this, x => x.NetworkState)
+            .DisposeWith(disposables);
 
         // Acknowledge requires all of these: no name being edited, not yet acknowledged, network
         // Open, an error code, the row most recent or most severe, and a severity other than 0 or
@@ -358,7 +362,15 @@ public class DeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel, IEdita
         {
             if (NameValidation.IsValid)
             {
-                await networkservice.EditDeviceNameAsync(networkaddress, applicationaddress, DeviceID, NewDeviceName);
+                try
+                {
+                    await networkservice.EditDeviceNameAsync(networkaddress, applicationaddress, DeviceID, NewDeviceName);
+                }
+                catch (Exception ex)
+                {
+                    // A failed rename leaves the name as the network cache reports it.
+                    Log.Error(ex, "Failed to rename the device");
+                }
             }
             IsDeviceNameInEditMode = false;
         }
@@ -368,7 +380,15 @@ public class DeviceChannelErrorRowModel : BaseDeviceChannelErrorRowModel, IEdita
             IsChannelNameInEditMode = false;
             if (ChannelNameValidation.IsValid)
             {
-                await networkservice.EditDeviceChannelNameAsync(networkaddress, applicationaddress, DeviceID, ChannelID, NewChannelName);
+                try
+                {
+                    await networkservice.EditDeviceChannelNameAsync(networkaddress, applicationaddress, DeviceID, ChannelID, NewChannelName);
+                }
+                catch (Exception ex)
+                {
+                    // A failed rename leaves the name as the network cache reports it.
+                    Log.Error(ex, "Failed to rename the channel");
+                }
             }
         }
     }

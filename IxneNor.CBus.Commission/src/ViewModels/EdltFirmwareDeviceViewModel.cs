@@ -48,10 +48,9 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
     }
 
     /// <summary>
-    /// This constructor sets no services and no package, so dialogservice stays null and
-    /// ExecuteSelectFirmwarePackageAsync throws.
+    /// The constructor above runs first, so the services and the newest package are set as there.
     /// </summary>
-    public EdltFirmwareDeviceViewModel(string serialportid, string description)
+    public EdltFirmwareDeviceViewModel(string serialportid, string description) : this()
     {
         Log.Trace("Entered constructor(serialportid, description)");
         SerialPortId = serialportid;
@@ -289,7 +288,7 @@ public class EdltFirmwareDeviceViewModel : BaseUpgradableFirmwareDeviceViewModel
             Log.Info($"Embedded NCC version reported by device = {embeddedversion}");
             // Decides whether the NCC update command is sent; the device's NCC identify results
             // are read again after the update.
-            var updatencc = currentversion is not null || embeddedversion is not null && embeddedversion > currentversion;
+            var updatencc = currentversion is null || embeddedversion is not null && embeddedversion > currentversion;
             if (updatencc)
             {
                 Log.Info("Sending NCC update command...");

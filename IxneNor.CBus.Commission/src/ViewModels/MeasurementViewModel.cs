@@ -215,7 +215,17 @@ namespace IxneNor.CBus.Commission.ViewModels
             if (IsDeviceNameInEditMode)
             {
                 if (NameValidation.IsValid)
-                    await networkservice.EditDeviceNameAsync(networkaddress, applicationaddress, DeviceID, NewDeviceName);
+                {
+                    try
+                    {
+                        await networkservice.EditDeviceNameAsync(networkaddress, applicationaddress, DeviceID, NewDeviceName);
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failed rename leaves the name as the network cache reports it.
+                        Log.Error(ex, "Failed to rename the device");
+                    }
+                }
 
                 IsDeviceNameInEditMode = false;
             }
@@ -224,7 +234,17 @@ namespace IxneNor.CBus.Commission.ViewModels
             {
                 IsChannelNameInEditMode = false;
                 if (ChannelNameValidation.IsValid)
-                    await networkservice.EditDeviceChannelNameAsync(networkaddress, applicationaddress, DeviceID, ChannelID, NewChannelName);
+                {
+                    try
+                    {
+                        await networkservice.EditDeviceChannelNameAsync(networkaddress, applicationaddress, DeviceID, ChannelID, NewChannelName);
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failed rename leaves the name as the network cache reports it.
+                        Log.Error(ex, "Failed to rename the channel");
+                    }
+                }
             }
         }
 
@@ -243,9 +263,9 @@ namespace IxneNor.CBus.Commission.ViewModels
             var network = networkservice.ObservableNetworksCache.WatchValue(networkaddress);
             // This emits again whenever the network, application or device entry changes, so
             // DeviceName and ChannelName follow live renames.
-            var deviceadress = network.SelectMany(n => n.ObservableApplicationsCache.WatchValue(applicationaddress)).SelectMany(a => a.ObservableDeviceChannelsCache.WatchValue(channel.ParentAddress));
-            devicenamepropertyhelper = deviceadress.Select(g => g.Name).ToProperty(this, o => o.DeviceName);
-            channelnamepropertyhelper = deviceadress.SelectMany(g => g.ObservableChannelsCache.WatchValue(channel.Address)).Select(c => c.Name).ToProperty(this, o => o.ChannelName);
+            var deviceadress = network.Select(n => n.ObservableApplicationsCache.WatchValue(applicationaddress)).Switch().Select(a => a.ObservableDeviceChannelsCache.WatchValue(channel.ParentAddress)).Switch();
+            devicenamepropertyhelper = deviceadress.Select(g => g.Name).ToProperty(this, o => o.DeviceName).DisposeWith(disposables);
+            channelnamepropertyhelper = deviceadress.Select(g => g.ObservableChannelsCache.WatchValue(channel.Address)).Switch().Select(c => c.Name).ToProperty(this, o => o.ChannelName).DisposeWith(disposables);
 
             ChannelID = channel.Address;
 
@@ -261,13 +281,13 @@ namespace IxneNor.CBus.Commission.ViewModels
                     UnitCode = string.IsNullOrEmpty(cp.Value) ? "FE" : cp.Value;
             }
 
-            var applications = network.SelectMany(n => n.ObservableApplicationsCache.Connect())
+            var applications = network.Select(n => n.ObservableApplicationsCache.Connect()).Switch()
                                       .WatchValue(applicationaddress);
 
             // The exposed collection stays the same instance. Bind below fills and updates it in
             // place.
             DeviceChannels = devicesobservablecollection;
-            var devicechannelcollection = applications.SelectMany(application => application.ObservableDeviceChannelsCache.Connect());
+            var devicechannelcollection = applications.Select(application => application.ObservableDeviceChannelsCache.Connect()).Switch();
             // filter network device (i.e. device address 255).
             devicechannelcollection.Filter(device => device.Address != 255)
                 .Bind(devicesobservablecollection)
@@ -342,16 +362,17 @@ namespace IxneNor.CBus.Commission.ViewModels
                     this.RaisePropertyChanged(nameof(NameValidation));
                 });
 
-            networkstatepropertyhelper = network.SelectMany(n => n.WhenAnyValue(x => x.InterfaceState))
+            networkstatepropertyhelper = network.Select(n => n.WhenAnyValue(x => x.InterfaceState)).Switch()
                 .ObserveOn(schedulerservice.Dispatcher)
-                .ToProperty(this, x => x.NetworkState);
+                .ToProperty(this, x => x.NetworkState)
+                .DisposeWith(disposables);
         }
 
         #region Disposable
 
         /// <summary>
-        /// This disposes the validation subscriptions and the Bind subscription. The guard makes
-        /// repeated calls do nothing.
+        /// This disposes the validation subscriptions, the Bind subscription and the name and
+        /// network state helpers. The guard makes repeated calls do nothing.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
