@@ -370,7 +370,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             finally
             {
                 IsInitialising = false;
-                isCancel = false;
+                IsCancel = false;
             }
         }
 
@@ -386,6 +386,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             base.SerialiseAllAttributes(out dbattributes, out ppattributes, out customattributes, out daliattributes);
 
             // Written as hex text, the inverse of the base-16 parsing in InitialiseFromAttributes.
+            ppattributes["DeviceID"] = DataHelper.ConvertToHexaDecimal(DeviceId);
             ppattributes["ErrorReportingEnableGroup"] = DataHelper.ConvertToHexaDecimal(ModeControlGroup.SelectedGroupAddress);
             ppattributes["ErrorReportingEnableLevel"] = DataHelper.ConvertToHexaDecimal(RegularReporting);
             ppattributes["ErrorReportingEnable"] = RestoreToPrevious == true ? "1" : "0";
