@@ -104,6 +104,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             try
             {
                 //set the parameters
+                isUpdatingAllBroadcastOptions = true;
 
                 LampHours = PPValue.ConvertPPValueToBool(ppattributes["MeasurementRegularBroadcastOptLampHrs"]);
                 PowerSupplyCurrent = PPValue.ConvertPPValueToBool(ppattributes["MeasurementRegularBroadcastOptPowerSupplyCurrent"]);
@@ -116,6 +117,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             }
             finally
             {
+                isUpdatingAllBroadcastOptions = false;
                 IsInitialising = false;
                 IsCancel = false;
             }
@@ -204,6 +206,8 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     // Without this flag, setting All to true from all-false would set LampHours
                     // true, recompute All as true && false && false && false = false, and flip All
                     // back in the middle of the update.
+                    if (isUpdatingAllBroadcastOptions)
+                        return;
                     isUpdatingAllBroadcastOptions = true;
                     LampHours = val;
                     PowerSupplyCurrent = val;
@@ -289,7 +293,16 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             // The base call loads the four shared options and runs this class's
             // InitializePropertyAll. Its finally clears IsInitialising and IsCancel, so they are
             // set again for the channel step.
-            base.InitialiseFromAttributes(attributes, ppattributes, customattributes, daliattributes, isInitializing, isCancel);
+            isUpdatingAllBroadcastOptions = true;
+            try
+            {
+                base.InitialiseFromAttributes(attributes, ppattributes, customattributes, daliattributes, isInitializing, isCancel);
+            }
+            catch
+            {
+                isUpdatingAllBroadcastOptions = false;
+                throw;
+            }
             IsInitialising = isInitializing;
             IsCancel = isCancel;
             // MeasurementRegularBroadcastOptChTemp must be present in ppattributes, or the indexer
@@ -298,10 +311,12 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             {
                 //set the parameters
                 ChannelTemperature = PPValue.ConvertPPValueToBool(ppattributes["MeasurementRegularBroadcastOptChTemp"]);
+                InitializePropertyAll();
 
             }
             finally
             {
+                isUpdatingAllBroadcastOptions = false;
                 IsInitialising = false;
                 IsCancel = false;
             }
@@ -364,6 +379,8 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                 x => x.All)
                 .Subscribe(val =>
                 {
+                    if (isUpdatingAllBroadcastOptions)
+                        return;
                     isUpdatingAllBroadcastOptions = true;
                     LampHours = val;
                     ChannelTemperature = val;
