@@ -163,10 +163,12 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 		private void InitializeStandardValuesForProperties()
 		{
 			// Initialize the list between 1°C and 80°C
+			_unitOverTemperatureSetThresholdList.Add(new KeyValueSelectionPair() { SelectedValue = _disabledLevel, DisplayValue = PropertyEditor.Disabled });
 			for (var i = 1; i <= 80; i++)
 				_unitOverTemperatureSetThresholdList.Add(new KeyValueSelectionPair() {SelectedValue = i, DisplayValue = $"{i} ℃", });
 			
 			// Initialize the list between 0°C and 79°C
+			_unitOverTemperatureClearThresholdList.Add(new KeyValueSelectionPair() { SelectedValue = _disabledLevel, DisplayValue = PropertyEditor.Disabled });
 			for (var i = 0; i <= 79; i++)
 				_unitOverTemperatureClearThresholdList.Add(new KeyValueSelectionPair() { SelectedValue = i, DisplayValue = $"{i} ℃"});
 		}
