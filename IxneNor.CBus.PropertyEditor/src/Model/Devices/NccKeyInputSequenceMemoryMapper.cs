@@ -30,7 +30,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             if (sequenceCount == 0) sequenceCount = 4;
 
             var result = new NccKeyInputSequenceCollection();
-            var availableItems = 8 * 8;
+            var availableItems = 4 * 8;
             for (int sequenceIndex = 0; sequenceIndex < sequenceCount; sequenceIndex++)
             {
                 var sequence = new NccKeyInputSequence();
