@@ -148,6 +148,8 @@ public class NccKeyInputWidgetFanCycle : BaseNccKeyInputWidget, IGroupWidgetProp
     /// </summary>
     private async void OnApplicationIndexChanged(int previousAppIndex, int currentAppIndex)
     {
+        try
+        {
         // Obtain the previous and current application addresses in reference based on the previous and current application indices
         var previousAppAddress = Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(previousAppIndex))?.Address;
         // The address is null when an index has no entry in the item source. The early exit below
@@ -237,6 +239,11 @@ public class NccKeyInputWidgetFanCycle : BaseNccKeyInputWidget, IGroupWidgetProp
                 name += "(1)";
             }
             return name;
+        }
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex);
         }
     }
 
