@@ -154,7 +154,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             // Complementary widget at that index.
             for (var i = 0; i < 16; i++)
             {
-                var isWidgetIndexInUse = keyItem.WidgetsCollection.Any(x => x.Widget.WidgetIndex == i);
+                var isWidgetIndexInUse = keyItem is not null && keyItem.WidgetsCollection.Any(x => x.Widget.WidgetIndex == i);
                 var widget = _parentDevice.ReadonlyWidgetSourceCache.Lookup(i);
                 var isWidgetComplementary = false;
                 if (widget != null
@@ -326,7 +326,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                 
                 if (needsUpdate)
                 {
-                    _parentDevice.ChangeWidgetType(widgetToUpdate.WidgetIndex, srcWidgetType, _keySection.KeyIndex);
+                    _parentDevice.ChangeWidgetType(widgetToUpdate.WidgetIndex, srcWidgetType, compKeyIndex);
                     // After the type change the widget is fetched again, so the function is
                     // written to what the parent now returns rather than to the earlier reference.
                     widgetToUpdate = _parentDevice.GetComplementaryWidget(compKeyIndex, srcWidgetIndex);
@@ -566,6 +566,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 
                     Activator.Dispose();
                     _modelDisposable.Dispose();
+                    _parentDevice.KeySectionRefreshTriggered -= KeySectionRefreshTriggeredHandler;
                     _logger = null;
                 }
 
