@@ -146,7 +146,7 @@ public class NccKeyInputWidgetIndicatorSubSection : BasePropertyEditorObject
         // the helper subscribes now, so IndicatorWidget has a value before the colour
         // subscriptions below are set up.
         _indicatorWidgetHelper = this.WhenAnyValue(x => x.IndicatorWidgetIndex)
-                                    .SelectMany(x =>
+                                    .Select(x =>
                                         {
                                             if (IsNonDefaultWidgetIndex(x))
                                             {
@@ -162,13 +162,15 @@ public class NccKeyInputWidgetIndicatorSubSection : BasePropertyEditorObject
                                                 return Observable.Return<BaseNccKeyInputWidget?>(null);
                                             }
                                         })
+                                    .Switch()
                                     .ToProperty(this, nameof(IndicatorWidget), deferSubscription: false);
 
         // when the indicator widget changes, watch it for any index changes for its on colour
         // and update the local indicator widget instance
         this.WhenAnyValue(x => x.IndicatorWidget)
             .WhereNotNull()
-            .SelectMany(x => x.WhenAnyValue(y => y.IndicatorOnColour))
+            .Select(x => x.WhenAnyValue(y => y.IndicatorOnColour))
+            .Switch()
             .Subscribe(x => NightlightOnColour.UpdateSelectedColourProfile(x));
 
         // watch for the on colour nightlight selection change for changes and update the widget on colour
@@ -190,7 +192,8 @@ public class NccKeyInputWidgetIndicatorSubSection : BasePropertyEditorObject
         // and update the local indicator widget instance
         this.WhenAnyValue(x => x.IndicatorWidget)
             .WhereNotNull()
-            .SelectMany(x => x.WhenAnyValue(y => y.IndicatorOffColour))
+            .Select(x => x.WhenAnyValue(y => y.IndicatorOffColour))
+            .Switch()
             .Subscribe(x => NightlightOffColour.UpdateSelectedColourProfile(x));
 
         // watch for the off colour nightlight selection change for changes and update the widget off colour
