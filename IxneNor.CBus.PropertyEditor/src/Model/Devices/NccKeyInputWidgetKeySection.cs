@@ -69,6 +69,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             // Widget property changes are buffered for 30 ms on the thread pool before filtering.
             // Bind falls back to a full reset when a change set has more than 25 changes.
             sourceeventsitems.AutoRefresh(changeSetBuffer, scheduler: this._schedulerService.ThreadPool)
+                .ObserveOn(this._schedulerService.Dispatcher)
                 .Filter(classfilter)
                 .Transform(x => new NccKeyInputWidgetIndexTypeSection(x, parentDevice, this))
                 .SortBy(x => x.Widget.WidgetIndex)
