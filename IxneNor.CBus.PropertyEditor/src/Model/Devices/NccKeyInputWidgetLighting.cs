@@ -411,9 +411,9 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     this.Group.RaisePropertyChanged(nameof(CbusObservableApplicationGroup.SelectedGroupAddress));
                 }
 
-                // This checks the cached groups. If the address is still absent there, the
+                // This checks the freshly fetched groups. If the address is still absent there, the
                 // selection is cleared to 255.
-                var isNoGroupsAvailableAfterChange = !newApplication.ObservableGroupsCache.Items.Any(g => g.Address.Equals(this.Group.SelectedGroupAddress));
+                var isNoGroupsAvailableAfterChange = missingGroups.Contains(this.Group.SelectedGroupAddress);
 
                 if (isNoGroupsAvailableAfterChange)
                 {
