@@ -387,6 +387,10 @@ public class NccKeyInputWidgetLinked
     /// </summary>
     private async void OnApplicationIndexChanged(int previousAppIndex, int currentAppIndex)
     {
+        if (Group.IsInitialising)
+        {
+            return;
+        }
         var previouseAppAddress = Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(previousAppIndex))?.Address;
         var currentAppAddress = Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(currentAppIndex))?.Address;
 
@@ -413,6 +417,12 @@ public class NccKeyInputWidgetLinked
         }
 
         var newApplication = networkService.LookupApplication(NetworkAddress, currentAppAddress.Value);
+
+        if (newApplication is null)
+        {
+            Group.SelectedGroupAddress = 255;
+            return;
+        }
 
         var isGroupAvailableInCurrentSelectedApplication = newApplication.ObservableGroupsCache.Items.Any(group => group.Address.Equals(Group.SelectedGroupAddress));
 
