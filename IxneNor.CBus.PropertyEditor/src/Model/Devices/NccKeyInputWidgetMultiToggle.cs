@@ -227,9 +227,9 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 
             // Index 0 is ignored here, which is what lets the forced refresh above pass through 0
             // without side effects.
-            _= this.WhenAnyValue(x => x.SelectedApplicationIndex).ObserveOn(this.schedulerService.Dispatcher).Subscribe(_ =>
+            _= this.WhenAnyValue(x => x.SelectedApplicationIndex).ObserveOn(this.schedulerService.Dispatcher).Subscribe(emittedIndex =>
             {
-                if (this.SelectedApplicationIndex != 0)
+                if (emittedIndex != 0 && emittedIndex == this.SelectedApplicationIndex)
                 {
                     int appAddress;
                     if (this.SelectedApplicationIndex == 5)
@@ -332,6 +332,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     }
 
                     var appNext = this.networkService.LookupApplication(this.NetworkAddress, currentAppAddress);
+                    if (appNext == null) continue;
                     var groupIsAvailable = appNext.ObservableGroupsCache.Items.Any(group => group.Address.Equals(Groups[i].SelectedGroupAddress));
 
                     // The group already exists in the new application, so the slot keeps its
