@@ -91,6 +91,8 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         /// </summary>
         private async void OnApplicationIndexChanged(int previousAppIndex, int currentAppIndex)
         {
+            try
+            {
             var previousAppAddress = Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(previousAppIndex))?.Address;
             var currentAppAddress = Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(currentAppIndex))?.Address;
             // if either application address is unknown then there's no need to validate group and application
@@ -180,6 +182,11 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     name += "(1)";
                 }
                 return name;
+            }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex);
             }
         }
 
