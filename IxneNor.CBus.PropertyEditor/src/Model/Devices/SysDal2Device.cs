@@ -1755,7 +1755,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     }
                     foreach (var group in cbusGroups)
                     {
-                        if (group.ApplicationAddress == applicationAddress)
+                        if (group.ApplicationAddress == previousApplication)
                         {
                             group.SelectedGroupAddress = 255;
                         }
