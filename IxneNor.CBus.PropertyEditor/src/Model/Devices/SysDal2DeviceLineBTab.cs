@@ -57,8 +57,8 @@ public class SysDal2DeviceLineBTab
     private const int LineBIndex = 1;
 
     /// <summary>
-    /// Used only on load, when an object-property key is absent. 255 fills the group address
-    /// fields.
+    /// Used on load and on save, when an object-property key is absent. 255 fills the group
+    /// address fields.
     /// </summary>
     private const string DefaultObjectPropertiesJson = "{\"groupAddress\":255,\"warnBeforeOffLevel\":1,\"logicAssignmentBitmask16\":0,\"applicationIndex\":0,\"disableDaliToCbus\":false,\"minLogic\":true,\"warnBeforeOffTime\":0,\"colourZone\":15,\"colourType\":3,\"fadeInstantOff\":0,\"fadeInstantMax\":0,\"fadeInstantLvl\":3,\"secondaryGroupAddress\":255,\"tertiaryGroupAddress\":255}";
     private const string DefaultSceneTriggerMapJson = "{\"actionSelector\":{},\"triggerGroup\":255}";
@@ -582,8 +582,8 @@ public class SysDal2DeviceLineBTab
                         {
                             Log.Error("InitialiseFromAttributes missing object props: " + objKey);
                             // A missing key is logged and replaced with default properties, so the
-                            // section still gets initialised. Save still reads the same key from
-                            // the initial attributes.
+                            // section still gets initialised. Save starts from the same defaults
+                            // for this key.
                             objProp = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(DefaultObjectPropertiesJson)!;
                         }
                         ObjectPropertiesSection.InitialiseToObjectPropertiesSection(objProp, DaliGroups[i], daliLineConfigVersion);
@@ -715,16 +715,16 @@ public class SysDal2DeviceLineBTab
                 var objKey = DaliConstants.KeyDaliObjectPropertiesX(attrIndex);
                 // The loaded JSON is deserialised again and only the section's fields are overlaid
                 // on it. Properties the section does not edit are written back exactly as they
-                // were loaded. Every object-property key must therefore be present in the initial
-                // line attributes.
-                var objProp = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initLineBAttrs[objKey])!;
+                // were loaded. A key absent from the initial line attributes starts from the
+                // default properties.
+                var objProp = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initLineBAttrs.GetValueOrDefault(objKey, DefaultObjectPropertiesJson))!;
                 ObjectPropertiesSection.SerialiseToDaliLineObjectProperties(DaliGroups[i], objProp);
                 lineBAttrs[objKey] = DaliJsonConvert.SerializeObject(objProp);
             }
             {
                 int attrIndex = 81;
                 var objKey = DaliConstants.KeyDaliObjectPropertiesX(attrIndex);
-                var objProp = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initLineBAttrs[objKey])!;
+                var objProp = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initLineBAttrs.GetValueOrDefault(objKey, DefaultObjectPropertiesJson))!;
                 ObjectPropertiesSection.SerialiseToDaliLineObjectProperties(BroadcastGroup, objProp);
                 lineBAttrs[objKey] = DaliJsonConvert.SerializeObject(objProp);
             }
@@ -732,7 +732,7 @@ public class SysDal2DeviceLineBTab
             {
                 var attrIndex = 81 + i + 1;
                 var objKey = DaliConstants.KeyDaliObjectPropertiesX(attrIndex);
-                var objProp = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initLineBAttrs[objKey])!;
+                var objProp = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initLineBAttrs.GetValueOrDefault(objKey, DefaultObjectPropertiesJson))!;
                 ObjectPropertiesSection.SerialiseToDaliLineObjectProperties(VirtualGroups[i], objProp);
                 lineBAttrs[objKey] = DaliJsonConvert.SerializeObject(objProp);
             }
