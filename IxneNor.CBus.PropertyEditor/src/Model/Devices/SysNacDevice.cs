@@ -110,7 +110,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     // the current language resources.
                     if (ppattributes.ContainsKey("ClockGenActive"))
                     {
-                        ((ClockGeneratorAndBurdenDeviceStatus) this.DeviceStatus).IsClockActive = PPValue.ConvertPPValueToBool(ppattributes["ClockGenActive"]) ? Language.PropertyEditor.ValueYes : Language.PropertyEditor.ValueNo;
+                        ((ClockGeneratorDeviceStatus) this.DeviceStatus).IsClockActive = PPValue.ConvertPPValueToBool(ppattributes["ClockGenActive"]) ? Language.PropertyEditor.ValueYes : Language.PropertyEditor.ValueNo;
                     }
                     // A missing ClockGenEnable key yields false. When ppattributes is null the
                     // flag keeps its previous value.
