@@ -43,13 +43,13 @@ namespace IxneNor.CBus.PropertyEditor.Model
                         // are not passed on.
                         var jsonConverterOption = new JsonSerializerOptions();
                         jsonConverterOption.Converters.Add(new LoadProfileDetailsJsonConverter());
-                        retrievedDetails.LoadProfileDetails = JsonSerializer.Deserialize<CustomLoadProfileDetails>(jsonValue, jsonConverterOption);
+                        retrievedDetails.LoadProfileDetails = string.IsNullOrEmpty(jsonValue) ? null : JsonSerializer.Deserialize<CustomLoadProfileDetails>(jsonValue, jsonConverterOption);
                     }
                     else if (propName == nameof(retrievedDetails.DimmingCurveDetails))
                     {
                         var jsonConverterOption = new JsonSerializerOptions();
                         jsonConverterOption.Converters.Add(new DimmingCurveDetailsJsonConverter());
-                        retrievedDetails.DimmingCurveDetails = JsonSerializer.Deserialize<CustomDimmingCurveDetails>(jsonValue, jsonConverterOption);
+                        retrievedDetails.DimmingCurveDetails = string.IsNullOrEmpty(jsonValue) ? null : JsonSerializer.Deserialize<CustomDimmingCurveDetails>(jsonValue, jsonConverterOption);
                     }
                     else
                     {
