@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -97,10 +98,10 @@ namespace IxneNor.CBus.PropertyEditor.Model
                              actualPropName == nameof(retrievedDetails.StartupFadeStepSize) ||
                              actualPropName == nameof(retrievedDetails.StartupFadeToTargetStepSize))
                     {
-                        // Parsed with the current culture, matching ToString in Write, then
+                        // Parsed with either a comma or a dot as the decimal separator, then
                         // rounded to two places using the default to-even rounding, so "0.125"
                         // becomes 0.12.
-                        prop.SetValue(retrievedDetails, Math.Round(Convert.ToDecimal(jsonValue),2));
+                        prop.SetValue(retrievedDetails, Math.Round(Convert.ToDecimal(jsonValue.Replace(',', '.'), CultureInfo.InvariantCulture),2));
                     }
 
                     else
