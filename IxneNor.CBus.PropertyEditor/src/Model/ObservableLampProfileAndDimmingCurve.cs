@@ -89,7 +89,12 @@ namespace IxneNor.CBus.PropertyEditor.Model
             var oldCurvePoints = currentDimmingCurve.CurvePoints;
             var minConduction = currentDimmingCurve.MinConduction;
             var maxConduction = currentDimmingCurve.MaxConduction;
-            var updatedCurveDetails = new CustomDimmingCurveDetails { CurveIndex = DimmingCurveViewModel.CurveSelection };
+            var updatedCurveDetails = new CustomDimmingCurveDetails
+            {
+                CurveIndex = DimmingCurveViewModel.CurveSelection,
+                MinConduction = (int)minConductionPercentage,
+                MaxConduction = (int)maxConductionPercentage
+            };
 
             // An equal min and max would divide by zero in the rescale below, so this branch clips
             // points instead of scaling them.
