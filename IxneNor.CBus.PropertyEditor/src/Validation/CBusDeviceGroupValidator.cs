@@ -32,14 +32,14 @@ namespace IxneNor.CBus.PropertyEditor.Validation
             {
                 RuleFor(cbus => cbus.LocalIpAddress)
                     .Must(ValidateIPaddress)
-                    .WithMessage(_errorMessage);
+                    .WithMessage(cbus => _errorMessage);
             });
 
             RuleSet("RemoteIpAddress", () =>
             {
                 RuleFor(cbus => cbus.RemoteIpAddress)
                      .Must(ValidateIPaddress)
-                    .WithMessage(_errorMessage);
+                    .WithMessage(cbus => _errorMessage);
             });
         }
 
