@@ -279,4 +279,27 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
         await Task.WhenAny(Task.WhenAll(jobs.Select(j => j.Completion)), Task.Delay(TimeSpan.FromSeconds(10)));
         Assert.All(jobs, job => Assert.Equal(NetworkJobState.Completed, job.State));
     }
+
+    [Fact]
+    public async Task NetworkRelayCancelledAfterAllBroadcastOptionsAreTurnedOnKeepsTheOptionsItHolds()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.OpenNetworkAsync(254);
+        server.AddLiveUnits(Relay);
+        var properties = Get<IPropertyEditorService>();
+
+        // The unit is given every option but the last one.
+        var options = (await ShowAsync(properties, true)).Measurement.RegularBroadCastOption;
+        options.LampHours = options.PowerSupplyCurrent = options.CBusVoltage = true;
+        await properties.SaveChangesAsync(Save);
+        var deploy = Assert.Single(Get<IDeploymentQueueService>().Jobs.Items);
+        await Task.WhenAny(deploy.Completion, Task.Delay(TimeSpan.FromSeconds(30)));
+
+        options = (await ShowAsync(properties, true)).Measurement.RegularBroadCastOption;
+        options.All = true;
+        await properties.CancelChangesAsync();
+        Assert.True(options.LampHours && options.PowerSupplyCurrent && options.CBusVoltage);
+        Assert.False(options.UnitTemperature || options.All);
+    }
+
 }
