@@ -302,4 +302,17 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
         Assert.False(options.UnitTemperature || options.All);
     }
 
+    [Fact]
+    public void NetworkAutomationControllerWithItsClockActiveLoads()
+    {
+        var controller = new SysNacDevice();
+        controller.InitialiseFromAttributes(
+            new Dictionary<AttribueDetail, IDictionary<string, string>>(),
+            new Dictionary<string, string> { ["ClockGenActive"] = "1", ["ClockGenEnable"] = "1" },
+            new Dictionary<string, string>(),
+            new Dictionary<int, IDictionary<string, string>>());
+
+        Assert.Equal(IxneNor.CBus.Language.PropertyEditor.ValueYes, ((ClockGeneratorDeviceStatus)controller.DeviceStatus).IsClockActive);
+        Assert.True(controller.IsClockGenerationEnabled);
+    }
 }
