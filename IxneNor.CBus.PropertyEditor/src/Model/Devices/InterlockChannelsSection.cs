@@ -123,7 +123,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                 // Runs in finally so a throw during loading does not leave the section flagged as
                 // initialising.
                 this.IsInitialising = false;
-                isCancel = false;
+                this.IsCancel = false;
             }
         }
 
