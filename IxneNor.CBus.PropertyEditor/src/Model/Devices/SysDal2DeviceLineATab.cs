@@ -200,6 +200,10 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices {
         /// </summary>
         private const int GatewayIndex = -1;
         private const int LineAIndex = 0;
+        /// <summary>
+        /// The properties load uses for an absent object-property key, so save starts from them too.
+        /// </summary>
+        private const string DefaultObjectPropertiesJson = "{\"groupAddress\":255,\"warnBeforeOffLevel\":1,\"logicAssignmentBitmask16\":0,\"applicationIndex\":0,\"disableDaliToCbus\":false,\"minLogic\":true,\"warnBeforeOffTime\":0,\"colourZone\":15,\"colourType\":3,\"fadeInstantOff\":0,\"fadeInstantMax\":0,\"fadeInstantLvl\":3,\"secondaryGroupAddress\":255,\"tertiaryGroupAddress\":255}";
         private readonly CbusObservableGroup wboEnableGroup;
         private readonly Func<string> _otherLineNameGetter;
         private readonly List<ObjectPropertiesSection> _daliGroups;
@@ -642,10 +646,9 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices {
                 var keyIndex = i + DaliConstants.DaliGroupOffsetIndexA + 1;
                 var key = DaliConstants.KeyDaliObjectPropertiesX(keyIndex);
                 // Each section is written onto the object first loaded from the device, so fields
-                // the section does not manage keep their loaded values. Unlike loading, there is
-                // no fallback here: every key must exist in the initial line dictionary, or the
-                // lookup throws.
-                var obj = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initial_dict[key]);
+                // the section does not manage keep their loaded values. As on load, a key absent
+                // from the initial line dictionary starts from the default properties.
+                var obj = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initial_dict.GetValueOrDefault(key, DefaultObjectPropertiesJson));
                 ObjectPropertiesSection.SerialiseToDaliLineObjectProperties(DaliGroups[i], obj);
                 dict[key] = DaliJsonConvert.SerializeObject(obj);
             }
@@ -653,7 +656,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices {
             // Dali - Broadcast Group
             var broadcastKeyIndex = DaliConstants.BroadcastIndex + DaliConstants.DaliGroupOffsetIndexA + 1;
             var broadcastKey = DaliConstants.KeyDaliObjectPropertiesX(broadcastKeyIndex);
-            var broadcastObj = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initial_dict[broadcastKey]);
+            var broadcastObj = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initial_dict.GetValueOrDefault(broadcastKey, DefaultObjectPropertiesJson));
             ObjectPropertiesSection.SerialiseToDaliLineObjectProperties(BroadcastGroup, broadcastObj);
             dict[broadcastKey] = DaliJsonConvert.SerializeObject(broadcastObj);
 
@@ -661,7 +664,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices {
             for (var i = 0; i < DaliConstants.VirtGroupsToShow; i++) {
                 var keyIndex = i + DaliConstants.DaliVirtualGroupOffsetIndexA + 1;
                 var key = DaliConstants.KeyDaliObjectPropertiesX(keyIndex);
-                var obj = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initial_dict[key]);
+                var obj = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initial_dict.GetValueOrDefault(key, DefaultObjectPropertiesJson));
                 ObjectPropertiesSection.SerialiseToDaliLineObjectProperties(VirtualGroups[i], obj);
                 dict[key] = DaliJsonConvert.SerializeObject(obj);
             }
