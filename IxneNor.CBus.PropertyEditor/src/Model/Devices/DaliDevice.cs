@@ -46,6 +46,10 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         private readonly SourceList<CbusObservableApplication> _applications;
         private readonly ReadOnlyObservableCollection<CbusObservableApplication> _applicationCollection;
         private readonly DaliMissingHelper missingHelper;
+        /// <summary>
+        /// The properties load uses for an absent object-property key, so save starts from them too.
+        /// </summary>
+        private const string DefaultObjectPropertiesJson = "{\"groupAddress\":255,\"warnBeforeOffLevel\":1,\"logicAssignmentBitmask16\":0,\"applicationIndex\":0,\"disableDaliToCbus\":false,\"minLogic\":true,\"warnBeforeOffTime\":0,\"colourZone\":15,\"colourType\":3,\"fadeInstantOff\":0,\"fadeInstantMax\":0,\"fadeInstantLvl\":3,\"secondaryGroupAddress\":255,\"tertiaryGroupAddress\":255}";
 
         [Browsable(false)]
         private readonly Subject<bool> ShouldTrackChangesSubject = new Subject<bool>();
@@ -2348,12 +2352,12 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             for (int i = 0; i < this.GroupMembership.Length; i++)
             {
                 // Each record starts from the initial line data, so fields this model never edits
-                // are kept. Only the application index and group address are replaced, and the key
-                // must exist in the initial data.
+                // are kept. Only the application index and group address are replaced. A key
+                // absent from the initial data starts from the default properties, as on load.
                 var initialLineData = initialdaliattributes[this.LineNumber];
                 int _objectId = i + 64 + 1;
                 string key = DaliConstants.KeyDaliObjectPropertiesX(_objectId);
-                var daliLine = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initialLineData[key]);
+                var daliLine = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initialLineData.GetValueOrDefault(key, DefaultObjectPropertiesJson));
                 // Model application 1 is stored as index 0.
                 daliLine.ApplicationIndex = this.GroupMembership[i].ApplicationIndex - 1;
                 daliLine.GroupAddress = this.GroupMembership[i].SelectedGroupAddress;
@@ -2387,7 +2391,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                 int _objectId = this.ObjectId + 1;
                 string key = DaliConstants.KeyDaliObjectPropertiesX(_objectId);
                 var initialLineData = initialdaliattributes[this.LineNumber];
-                var daliLine = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initialLineData[key]);
+                var daliLine = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initialLineData.GetValueOrDefault(key, DefaultObjectPropertiesJson));
                 ObjectPropertiesSection.SerialiseToDaliLineObjectProperties(this.ChannelObjectProperties, daliLine);
                 lineData[key] = DaliJsonConvert.SerializeObject(daliLine);
             }
@@ -2460,7 +2464,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                 var initialLineData = initialdaliattributes[this.LineNumber];
                 int _objectId = i + 81 + 1;
                 string key = DaliConstants.KeyDaliObjectPropertiesX(_objectId);
-                var daliLine = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initialLineData[key]);
+                var daliLine = DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(initialLineData.GetValueOrDefault(key, DefaultObjectPropertiesJson));
                 daliLine.ApplicationIndex = this.VirtualGroups[i].ApplicationIndex - 1;
                 daliLine.GroupAddress = this.VirtualGroups[i].SelectedGroupAddress;
                 lineData[key] = DaliJsonConvert.SerializeObject(daliLine);
