@@ -1,9 +1,13 @@
 using System.Reactive.Linq;
 using IxneNor.CBus.CGate.CommandApi;
 using IxneNor.CBus.Commission.ViewModels;
+using IxneNor.CBus.Core;
 using IxneNor.CBus.Core.Classes;
 using IxneNor.CBus.Language;
 using IxneNor.CBus.Models;
+using IxneNor.CBus.Models.Dali.ExtParams;
+using IxneNor.CBus.PropertyEditor;
+using IxneNor.CBus.PropertyEditor.Model.Devices;
 using IxneNor.CBus.Services;
 using IxneNor.CBus.Services.Interfaces.Queue;
 using Xunit;
@@ -248,6 +252,21 @@ public sealed class DaliTests : JobTestBase
         await queue.AddJobAsync(nogateway);
         await Assert.ThrowsAsync<CommandException>(() => nogateway.Completion);
         Assert.Equal(NetworkJobState.Error, nogateway.State);
+    }
+
+    [Fact]
+    public void LineBSavesAfterALoadWithoutItsObjectProperties()
+    {
+        // Line B as read with its scene trigger maps but no object-property keys, which load defaults.
+        var lineB = Enumerable.Range(1, 17).ToDictionary(i => DaliConstants.KeyDaliSceneTriggerMapsX(i), _ => "{\"actionSelector\":{},\"triggerGroup\":255}");
+        var gateway = (SysDal2Device)DeviceFactory.GetDeviceByUnitType("SYS_DAL2", "DALI2GW");
+        var unit = new Dictionary<string, string> { ["OID"] = "3", ["Address"] = "10", ["UnitName"] = "DALI2GW", ["TagName"] = "DALI2GW" };
+        gateway.InitialiseFromAttributes(new Dictionary<AttribueDetail, IDictionary<string, string>> { [AttribueDetail.BaseDbAttribute] = unit },
+            new Dictionary<string, string>(), new Dictionary<string, string>(), new Dictionary<int, IDictionary<string, string>> { [1] = lineB });
+
+        gateway.SerialiseAllAttributes(out _, out _, out _, out var dali);
+
+        Assert.Equal(255, DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(dali[1][DaliConstants.KeyDaliObjectPropertiesX(65)]).GroupAddress);
     }
 
     /// <summary>Project Home, network 254 open, a DALI-2 gateway added at unit 10 as the library adds it.</summary>
