@@ -195,4 +195,25 @@ public sealed class KeyUnitsAndLampProfilesTests : JobTestBase
         Assert.Equal(CBusConstants.StartupFadeToTargetStepSizeDefaultValue, slot.StartupFadeToTargetStepSize);
         Assert.Equal(50, slot.MainsFrequency);
     }
+
+    [Fact]
+    public void CustomCurveRescaledByTwoProfileChangesReturnsToItsWindow()
+    {
+        var lamp = ((BaseDIMDDX)DeviceFactory.GetDeviceByUnitType("DIMDD8", "DIMDD8")).Channels[0].Advanced.LampProfile;
+        // Custom profile B dims between 2000 and 6000; custom profile A keeps 1800 to 8000.
+        var profileB = lamp.LampProfileViewModel.CustomProfileDetails.Single(x => x.LoadProfileIndex == CBusConstants.Custom2Selection);
+        profileB.MinConduction = 2000;
+        profileB.MaxConduction = 6000;
+        var curve = new CustomDimmingCurveDetails();
+        curve.AddCurvePoints(100, 3000);
+        curve.AddCurvePoints(200, 7000);
+        lamp.DimmingCurveViewModel.UpdateDataSource(CBusConstants.Custom1Selection, curve);
+        lamp.DimmingCurveViewModel.CurveSelection = CBusConstants.Custom1Selection;
+
+        lamp.LampProfileViewModel.ProfileSelection = CBusConstants.Custom2Selection;
+        lamp.LampProfileViewModel.ProfileSelection = CBusConstants.Custom1Selection;
+
+        var points = lamp.DimmingCurveViewModel.CustomCurveDetails.Single(x => x.CurveIndex == CBusConstants.Custom1Selection).CurvePoints;
+        Assert.Equal(new[] { 2978, 6946 }, points.Select(p => p.Y));
+    }
 }
