@@ -1,4 +1,6 @@
 using System.Collections;
+using System.Globalization;
+using System.Text.Json;
 using System.Reactive.Linq;
 using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Commission.Views;
@@ -215,5 +217,26 @@ public sealed class KeyUnitsAndLampProfilesTests : JobTestBase
 
         var points = lamp.DimmingCurveViewModel.CustomCurveDetails.Single(x => x.CurveIndex == CBusConstants.Custom1Selection).CurvePoints;
         Assert.Equal(new[] { 2978, 6946 }, points.Select(p => p.Y));
+    }
+
+    [Fact]
+    public void LampProfileWrittenWithCommaDecimalsReadsOnADotDecimalMachine()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        try
+        {
+            var options = new JsonSerializerOptions();
+            options.Converters.Add(new LoadProfileDetailsJsonConverter());
+
+            var profile = JsonSerializer.Deserialize<CustomLoadProfileDetails>("{\"SoftTurnOn\":\"0,5\",\"KickStartDuration\":\"1,25\"}", options);
+
+            Assert.Equal(0.5m, profile.FadeWhenOnStepSize);
+            Assert.Equal(1.25m, profile.StartupDuration);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 }
