@@ -225,8 +225,8 @@ public class NccKeyInputWidgetFanCycle : BaseNccKeyInputWidget, IGroupWidgetProp
                 Group.RaisePropertyChanged(nameof(CbusObservableApplicationGroup.SelectedGroupAddress));
             }
 
-            // Double-check if the selected group address is in the current application filtered items, fallback to 255 (undefined group address) if false.
-            if (!newApplication.ObservableGroupsCache.Items.Any(g => g.Address.Equals(Group.SelectedGroupAddress)))
+            // Double-check if the selected group address is in the freshly fetched groups, fallback to 255 (undefined group address) if false.
+            if (missingGroups.Contains(Group.SelectedGroupAddress))
                 Group.SelectedGroupAddress = CBusConstants.NoSelectedGroupOrApplicationAddress;
         }
 
