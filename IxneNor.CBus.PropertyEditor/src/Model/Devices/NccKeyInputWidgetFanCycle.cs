@@ -148,6 +148,10 @@ public class NccKeyInputWidgetFanCycle : BaseNccKeyInputWidget, IGroupWidgetProp
     /// </summary>
     private async void OnApplicationIndexChanged(int previousAppIndex, int currentAppIndex)
     {
+        if (Group.IsInitialising)
+        {
+            return;
+        }
         try
         {
         // Obtain the previous and current application addresses in reference based on the previous and current application indices
