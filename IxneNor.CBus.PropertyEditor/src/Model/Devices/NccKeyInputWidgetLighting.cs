@@ -326,6 +326,8 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         /// </summary>
         private async void OnApplicationIndexChanged(int previousAppIndex, int currentAppIndex)
         {
+            try
+            {
             var previousAppAddress = this.Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(previousAppIndex))?.Address;
             var currentAppAddress = this.Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(currentAppIndex))?.Address;
 
@@ -420,6 +422,11 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     this.Group.SelectedGroupAddress = 255;
                 }
 
+            }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex);
             }
         }
 
