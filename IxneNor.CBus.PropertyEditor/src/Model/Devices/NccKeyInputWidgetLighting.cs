@@ -320,12 +320,17 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         }
 
         /// <summary>
-        /// Runs for every change of application index. If the selected group does not exist in the
+        /// Runs for every change of application index made outside loading. If the selected group does not exist in the
         /// new application, the user is asked whether to create it. If the user declines, the group
         /// selection is cleared to 255.
         /// </summary>
         private async void OnApplicationIndexChanged(int previousAppIndex, int currentAppIndex)
         {
+            if (this.Group.IsInitialising)
+            {
+                return;
+            }
+
             try
             {
             var previousAppAddress = this.Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(previousAppIndex))?.Address;
