@@ -391,6 +391,8 @@ public class NccKeyInputWidgetLinked
         {
             return;
         }
+        try
+        {
         var previouseAppAddress = Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(previousAppIndex))?.Address;
         var currentAppAddress = Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(currentAppIndex))?.Address;
 
@@ -466,6 +468,11 @@ public class NccKeyInputWidgetLinked
             // there, the selection is unassigned rather than left pointing at nothing.
             if (!newApplication.ObservableGroupsCache.Items.Any(g => g.Address.Equals(Group.SelectedGroupAddress)))
                 Group.SelectedGroupAddress = 255;
+        }
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex);
         }
     }
 
