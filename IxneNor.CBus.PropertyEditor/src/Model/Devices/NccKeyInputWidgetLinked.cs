@@ -464,9 +464,9 @@ public class NccKeyInputWidgetLinked
                 Group.RaisePropertyChanged(nameof(Group.SelectedGroupAddress));
             }
 
-            // A final check against the application's group cache. If the group is still absent
+            // A final check against the freshly fetched groups. If the group is still absent
             // there, the selection is unassigned rather than left pointing at nothing.
-            if (!newApplication.ObservableGroupsCache.Items.Any(g => g.Address.Equals(Group.SelectedGroupAddress)))
+            if (missingGroups.Contains(Group.SelectedGroupAddress))
                 Group.SelectedGroupAddress = 255;
         }
         }
