@@ -315,6 +315,8 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         /// </summary>
         private async void OnApplicationIndexChanged(IObservable<Network> networkObservable, int currentAppAddress, ReadOnlyObservableCollection<CbusObservableGroup> Groups)
         {
+            try
+            {
             if (this.previousAppAddress != -1)
             {
                 for (int i = 0; i < 8; i++)
@@ -381,6 +383,11 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     if (!appNext.ObservableGroupsCache.Items.Any(g => g.Address.Equals(Groups[i].SelectedGroupAddress)))
                         Groups[i].SelectedGroupAddress = 255;
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex);
             }
 
             // Recorded even when no slot needed work, so the next change compares against this
