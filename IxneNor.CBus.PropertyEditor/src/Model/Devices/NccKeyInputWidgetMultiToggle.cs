@@ -379,8 +379,8 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     }
 
                     // Set unused if group selected from one app
-                    // is not available in the current app
-                    if (!appNext.ObservableGroupsCache.Items.Any(g => g.Address.Equals(Groups[i].SelectedGroupAddress)))
+                    // is not available in the freshly fetched groups of the current app
+                    if (currentSelectedGroupInPreviousSelectedApplication.Contains(Groups[i].SelectedGroupAddress))
                         Groups[i].SelectedGroupAddress = 255;
                 }
             }
