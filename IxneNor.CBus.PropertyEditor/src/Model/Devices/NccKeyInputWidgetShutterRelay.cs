@@ -166,10 +166,9 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     Group.RaisePropertyChanged(nameof(Group.SelectedGroupAddress));
                 }
 
-                // This is the final check against the application's cache. If the group still is
+                // This is the final check against the freshly fetched groups. If the group still is
                 // not there after creating or pasting, the selection falls back to 255.
-                var isGroupNowAvailableInCurrentSelectedApplication = newApplication.ObservableGroupsCache.Items.Any(g => g.Address.Equals(Group.SelectedGroupAddress));
-                if (!isGroupNowAvailableInCurrentSelectedApplication)
+                if (missingGroups.Contains(Group.SelectedGroupAddress))
                     Group.SelectedGroupAddress = 255;
             }
 
