@@ -86,11 +86,15 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         }
 
         /// <summary>
-        /// Validation is skipped when either index has no known address, or when the group is 255.
+        /// Validation is skipped while loading, when either index has no known address, or when the group is 255.
         /// Otherwise the user is asked whether to add the group when the new application lacks it.
         /// </summary>
         private async void OnApplicationIndexChanged(int previousAppIndex, int currentAppIndex)
         {
+            if (Group.IsInitialising)
+            {
+                return;
+            }
             try
             {
             var previousAppAddress = Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(previousAppIndex))?.Address;
