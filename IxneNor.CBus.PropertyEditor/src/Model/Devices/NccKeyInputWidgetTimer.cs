@@ -315,9 +315,9 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                 if (!missingGroups.Contains(Group.SelectedGroupAddress))
                     Group.RaisePropertyChanged(nameof(Group.SelectedGroupAddress));
 
-                // Falls back to no group if the application's cached groups still lack the
+                // Falls back to no group if the freshly fetched groups still lack the
                 // address.
-                if (!newApplication.ObservableGroupsCache.Items.Any(g => g.Address.Equals(Group.SelectedGroupAddress)))
+                if (missingGroups.Contains(Group.SelectedGroupAddress))
                     Group.SelectedGroupAddress = 255;
             }
             }
