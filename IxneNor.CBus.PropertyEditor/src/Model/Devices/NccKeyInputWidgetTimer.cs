@@ -231,13 +231,17 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         }
 
         /// <summary>
-        /// Runs only when both indexes map to an application address and a group is selected. 255
+        /// Runs only outside loading, when both indexes map to an application address and a group is selected. 255
         /// is this class's "no group" value. If the group is missing from the new application, the
         /// user is asked. Declining clears the selection. Accepting copies the group from the
         /// previous application, or creates it when that application is not in the cache.
         /// </summary>
         private async void OnApplicationIndexChanged(int previousAppIndex, int currentAppIndex)
         {
+            if (Group.IsInitialising)
+            {
+                return;
+            }
             try
             {
             var previousAppAddress = Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(previousAppIndex))?.Address;
