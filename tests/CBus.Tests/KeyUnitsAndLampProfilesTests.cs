@@ -239,4 +239,24 @@ public sealed class KeyUnitsAndLampProfilesTests : JobTestBase
             CultureInfo.CurrentCulture = culture;
         }
     }
+
+    [Fact]
+    public async Task FanCycleApplicationChangeWhoseHandlerThrowsDoesNotEndTheProcess()
+    {
+        // The application index changes as the widget's editor changes it. The group is missing from the new
+        // application, so the handler asks; with no dialog service here the ask throws, as a failed C-Gate call would.
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.LoadApplicationsForNetworkAsync(networks.LookupNetwork(254));
+        await networks.CreateGroupAsync(254, 56, 5, "Fan");
+        var device = KeyUnit(("Application", "38 CB FF FF"),
+            ("WidgetPropertiesWidgetType", "04 FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF"),
+            ("WidgetPropertiesSpecificPropertyStructBucket0", "05 FF 00 00 FF FF FF FF FF FF FF FF FF FF"));
+        device.NetworkAddress = 254;
+        var fan = Assert.IsType<NccKeyInputWidgetFanCycle>(device.ReadonlyWidgetSourceCache.Lookup(0).Value);
+        Assert.Equal(5, fan.Group.SelectedGroupAddress);
+
+        fan.Group.ApplicationIndex = 2;
+        // An exception escaping the async void handler would end the test host from the thread pool.
+        await Task.Delay(200);
+    }
 }
