@@ -259,4 +259,22 @@ public sealed class KeyUnitsAndLampProfilesTests : JobTestBase
         // An exception escaping the async void handler would end the test host from the thread pool.
         await Task.Delay(200);
     }
+
+    [Fact]
+    public void IndicatorMovedToAnotherWidgetNoLongerFollowsTheFirstWidgetsColour()
+    {
+        // Widgets 0 and 1 (lighting) both on key 1.
+        var device = KeyUnit(("WidgetPropertiesWidgetType", "00 00 FF FF FF FF FF FF FF FF FF FF FF FF FF FF"),
+            ("KeyToWidgetAssignmentBitmaskArrayProfile0", "0003 0000 0000 0000 0000 0000"));
+        var indicator = device.KeySection[0].Indicator;
+        indicator.IndicatorWidgetIndex = 0;
+        indicator.IndicatorWidgetIndex = 1;
+        var second = device.ReadonlyWidgetSourceCache.Lookup(1).Value;
+        var colour = second.IndicatorOnColour;
+
+        device.ReadonlyWidgetSourceCache.Lookup(0).Value.IndicatorOnColour = colour == 5 ? 6 : 5;
+
+        Assert.Equal(colour, second.IndicatorOnColour);
+        Assert.Equal(colour, indicator.NightlightOnColour.SelectedNightlightColourProfile.Index);
+    }
 }
