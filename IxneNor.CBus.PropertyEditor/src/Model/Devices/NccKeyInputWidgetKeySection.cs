@@ -72,6 +72,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                 .ObserveOn(this._schedulerService.Dispatcher)
                 .Filter(classfilter)
                 .Transform(x => new NccKeyInputWidgetIndexTypeSection(x, parentDevice, this))
+                .DisposeMany()
                 .SortBy(x => x.Widget.WidgetIndex)
                 .Bind(out this.widgetsCollection, 25)
                 .Subscribe()
