@@ -277,4 +277,16 @@ public sealed class KeyUnitsAndLampProfilesTests : JobTestBase
         Assert.Equal(colour, second.IndicatorOnColour);
         Assert.Equal(colour, indicator.NightlightOnColour.SelectedNightlightColourProfile.Index);
     }
+
+    [Fact]
+    public void KeyUnitOverTemperatureThresholdsOfferDisabledAsTheUnitStoresIt()
+    {
+        var advanced = KeyUnit().ErrorReportingAdvancedSection;
+
+        Assert.Equal(255, advanced.UnitOverTemperatureSetThreshold);
+        foreach (var threshold in new[] { nameof(advanced.UnitOverTemperatureSetThreshold), nameof(advanced.UnitOverTemperatureClearThreshold) })
+        {
+            Assert.Contains(advanced.GetStandardValuesForProperty(threshold).Cast<KeyValueSelectionPair>(), choice => choice.SelectedValue == 255);
+        }
+    }
 }
