@@ -289,4 +289,15 @@ public sealed class KeyUnitsAndLampProfilesTests : JobTestBase
             Assert.Contains(advanced.GetStandardValuesForProperty(threshold).Cast<KeyValueSelectionPair>(), choice => choice.SelectedValue == 255);
         }
     }
+
+    [Fact]
+    public void KeyUnitWithErasedSequenceMemoryLoadsAndWritesItBack()
+    {
+        // As the scenes of a new unit: count 0 (all four), offsets 0, every byte 0xFF.
+        var device = KeyUnit(("SequenceCount", "0"), ("SequenceOffsets", "00 00 00 00"),
+            ("SequenceBucket", string.Join(" ", Enumerable.Repeat("FF", 172))));
+
+        device.SerialiseAllAttributes(out _, out var pp, out _, out _);
+        Assert.Equal(172, pp["SequenceBucket"].ConvertHexaIntArrayToIntArray().Length);
+    }
 }
