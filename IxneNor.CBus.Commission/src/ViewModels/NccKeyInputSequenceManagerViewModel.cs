@@ -53,7 +53,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         private const int ActionTypeLevelValue = 256;
         private const int MinimumLevelAddress = 0;
         private const int MaximumLevelAddress = 255;
-        private const int MaximumSequenceItems = 64;
+        private const int MaximumSequenceItems = 32;
         private const int MaximumSequenceCount = 4;
 
         /// <summary>
@@ -335,14 +335,14 @@ namespace IxneNor.CBus.Commission.ViewModels
                 .ToProperty(this, nameof(UsedSequenceItemsCount), deferSubscription: false, scheduler: schedulerService.Dispatcher)
                 .DisposeWith(_modelDisposable);
 
-            // Shows usage as a percentage of the 64-item limit. For example, 16 items give 25.0.
+            // Shows usage as a percentage of the 32-item limit. For example, 8 items give 25.0.
             _usedSequenceItemsCountProgressValueHelper = this
                 .WhenAnyValue(x => x.UsedSequenceItemsCount)
                 .Select(x => Convert.ToDouble(x) / Convert.ToDouble(MaximumSequenceItems) * 100)
                 .ToProperty(this, nameof(UsedSequenceItemsCountProgressValue), deferSubscription: false, scheduler: schedulerService.Dispatcher)
                 .DisposeWith(_modelDisposable);
 
-            // Convert.ToInt32 rounds half to even, so 8 items (12.5) show as "12%".
+            // Convert.ToInt32 rounds half to even, so 4 items (12.5) show as "12%".
             _usedSequenceItemsCountTextHelper = this
                 .WhenAnyValue(x => x.UsedSequenceItemsCountProgressValue).Select(x => $"{Convert.ToInt32(x)}%")
                 .ToProperty(this, nameof(UsedSequenceItemsCountText), deferSubscription: false, scheduler: schedulerService.Dispatcher)
@@ -377,8 +377,8 @@ namespace IxneNor.CBus.Commission.ViewModels
                 .ToProperty(this, nameof(ActionSelectorIsEnabled), deferSubscription: false, scheduler: schedulerService.Dispatcher)
                 .DisposeWith(_modelDisposable);
 
-            // Adding is allowed only when the total after adding stays within 64. For example, 60
-            // used plus 4 selected is allowed, and 60 plus 5 is not.
+            // Adding is allowed only when the total after adding stays within 32. For example, 28
+            // used plus 4 selected is allowed, and 28 plus 5 is not.
             IObservable<bool> canAddSelectedSequenceItem = this
                 .WhenAnyValue(x => x.SelectedSequence, x => x.UsedSequenceItemsCount, x => x.SelectedActionTypes.Count, (a, b, c) => a != null && c > 0 && (b + c <= MaximumSequenceItems))
                 .Select(x => x);
@@ -420,8 +420,8 @@ namespace IxneNor.CBus.Commission.ViewModels
             _copySelectedSequenceCommand = ReactiveCommand.CreateFromTask(PerformCopySelectedSequenceCommand, canCopySelectedSequence)
                 .DisposeWith(_modelDisposable);
 
-            // Pasting follows the same 64-item rule as adding, using the clipboard size. For
-            // example, 62 used plus 3 copied is refused.
+            // Pasting follows the same 32-item rule as adding, using the clipboard size. For
+            // example, 30 used plus 3 copied is refused.
             IObservable<bool> canPasteSelectedSequence = this
                 .WhenAnyValue(x => x.SelectedSequence, x => x.UsedSequenceItemsCount, x => x._clipboardSequenceItemsCollection.Count, (a, b, c) => a != null && c > 0 && (b + c <= MaximumSequenceItems))
                 .Select(x => x);
