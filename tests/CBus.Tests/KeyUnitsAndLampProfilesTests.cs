@@ -1,4 +1,6 @@
 using System.Collections;
+using System.Globalization;
+using System.Text.Json;
 using System.Reactive.Linq;
 using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Commission.Views;
@@ -194,5 +196,108 @@ public sealed class KeyUnitsAndLampProfilesTests : JobTestBase
         Assert.Equal(CBusConstants.FadeWhenOnStepSizeDefaultValue, slot.FadeWhenOnStepSize);
         Assert.Equal(CBusConstants.StartupFadeToTargetStepSizeDefaultValue, slot.StartupFadeToTargetStepSize);
         Assert.Equal(50, slot.MainsFrequency);
+    }
+
+    [Fact]
+    public void CustomCurveRescaledByTwoProfileChangesReturnsToItsWindow()
+    {
+        var lamp = ((BaseDIMDDX)DeviceFactory.GetDeviceByUnitType("DIMDD8", "DIMDD8")).Channels[0].Advanced.LampProfile;
+        // Custom profile B dims between 2000 and 6000; custom profile A keeps 1800 to 8000.
+        var profileB = lamp.LampProfileViewModel.CustomProfileDetails.Single(x => x.LoadProfileIndex == CBusConstants.Custom2Selection);
+        profileB.MinConduction = 2000;
+        profileB.MaxConduction = 6000;
+        var curve = new CustomDimmingCurveDetails();
+        curve.AddCurvePoints(100, 3000);
+        curve.AddCurvePoints(200, 7000);
+        lamp.DimmingCurveViewModel.UpdateDataSource(CBusConstants.Custom1Selection, curve);
+        lamp.DimmingCurveViewModel.CurveSelection = CBusConstants.Custom1Selection;
+
+        lamp.LampProfileViewModel.ProfileSelection = CBusConstants.Custom2Selection;
+        lamp.LampProfileViewModel.ProfileSelection = CBusConstants.Custom1Selection;
+
+        var points = lamp.DimmingCurveViewModel.CustomCurveDetails.Single(x => x.CurveIndex == CBusConstants.Custom1Selection).CurvePoints;
+        Assert.Equal(new[] { 2978, 6946 }, points.Select(p => p.Y));
+    }
+
+    [Fact]
+    public void LampProfileWrittenWithCommaDecimalsReadsOnADotDecimalMachine()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        try
+        {
+            var options = new JsonSerializerOptions();
+            options.Converters.Add(new LoadProfileDetailsJsonConverter());
+
+            var profile = JsonSerializer.Deserialize<CustomLoadProfileDetails>("{\"SoftTurnOn\":\"0,5\",\"KickStartDuration\":\"1,25\"}", options);
+
+            Assert.Equal(0.5m, profile.FadeWhenOnStepSize);
+            Assert.Equal(1.25m, profile.StartupDuration);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
+    public async Task FanCycleApplicationChangeWhoseHandlerThrowsDoesNotEndTheProcess()
+    {
+        // The application index changes as the widget's editor changes it. The group is missing from the new
+        // application, so the handler asks; with no dialog service here the ask throws, as a failed C-Gate call would.
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.LoadApplicationsForNetworkAsync(networks.LookupNetwork(254));
+        await networks.CreateGroupAsync(254, 56, 5, "Fan");
+        var device = KeyUnit(("Application", "38 CB FF FF"),
+            ("WidgetPropertiesWidgetType", "04 FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF"),
+            ("WidgetPropertiesSpecificPropertyStructBucket0", "05 FF 00 00 FF FF FF FF FF FF FF FF FF FF"));
+        device.NetworkAddress = 254;
+        var fan = Assert.IsType<NccKeyInputWidgetFanCycle>(device.ReadonlyWidgetSourceCache.Lookup(0).Value);
+        Assert.Equal(5, fan.Group.SelectedGroupAddress);
+
+        fan.Group.ApplicationIndex = 2;
+        // An exception escaping the async void handler would end the test host from the thread pool.
+        await Task.Delay(200);
+    }
+
+    [Fact]
+    public void IndicatorMovedToAnotherWidgetNoLongerFollowsTheFirstWidgetsColour()
+    {
+        // Widgets 0 and 1 (lighting) both on key 1.
+        var device = KeyUnit(("WidgetPropertiesWidgetType", "00 00 FF FF FF FF FF FF FF FF FF FF FF FF FF FF"),
+            ("KeyToWidgetAssignmentBitmaskArrayProfile0", "0003 0000 0000 0000 0000 0000"));
+        var indicator = device.KeySection[0].Indicator;
+        indicator.IndicatorWidgetIndex = 0;
+        indicator.IndicatorWidgetIndex = 1;
+        var second = device.ReadonlyWidgetSourceCache.Lookup(1).Value;
+        var colour = second.IndicatorOnColour;
+
+        device.ReadonlyWidgetSourceCache.Lookup(0).Value.IndicatorOnColour = colour == 5 ? 6 : 5;
+
+        Assert.Equal(colour, second.IndicatorOnColour);
+        Assert.Equal(colour, indicator.NightlightOnColour.SelectedNightlightColourProfile.Index);
+    }
+
+    [Fact]
+    public void KeyUnitOverTemperatureThresholdsOfferDisabledAsTheUnitStoresIt()
+    {
+        var advanced = KeyUnit().ErrorReportingAdvancedSection;
+
+        Assert.Equal(255, advanced.UnitOverTemperatureSetThreshold);
+        foreach (var threshold in new[] { nameof(advanced.UnitOverTemperatureSetThreshold), nameof(advanced.UnitOverTemperatureClearThreshold) })
+        {
+            Assert.Contains(advanced.GetStandardValuesForProperty(threshold).Cast<KeyValueSelectionPair>(), choice => choice.SelectedValue == 255);
+        }
+    }
+
+    [Fact]
+    public void KeyUnitWithErasedSequenceMemoryLoadsAndWritesItBack()
+    {
+        // As the scenes of a new unit: count 0 (all four), offsets 0, every byte 0xFF.
+        var device = KeyUnit(("SequenceCount", "0"), ("SequenceOffsets", "00 00 00 00"),
+            ("SequenceBucket", string.Join(" ", Enumerable.Repeat("FF", 172))));
+
+        device.SerialiseAllAttributes(out _, out var pp, out _, out _);
+        Assert.Equal(172, pp["SequenceBucket"].ConvertHexaIntArrayToIntArray().Length);
     }
 }

@@ -148,6 +148,12 @@ public class NccKeyInputWidgetFanCycle : BaseNccKeyInputWidget, IGroupWidgetProp
     /// </summary>
     private async void OnApplicationIndexChanged(int previousAppIndex, int currentAppIndex)
     {
+        if (Group.IsInitialising)
+        {
+            return;
+        }
+        try
+        {
         // Obtain the previous and current application addresses in reference based on the previous and current application indices
         var previousAppAddress = Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(previousAppIndex))?.Address;
         // The address is null when an index has no entry in the item source. The early exit below
@@ -223,8 +229,8 @@ public class NccKeyInputWidgetFanCycle : BaseNccKeyInputWidget, IGroupWidgetProp
                 Group.RaisePropertyChanged(nameof(CbusObservableApplicationGroup.SelectedGroupAddress));
             }
 
-            // Double-check if the selected group address is in the current application filtered items, fallback to 255 (undefined group address) if false.
-            if (!newApplication.ObservableGroupsCache.Items.Any(g => g.Address.Equals(Group.SelectedGroupAddress)))
+            // Double-check if the selected group address is in the freshly fetched groups, fallback to 255 (undefined group address) if false.
+            if (missingGroups.Contains(Group.SelectedGroupAddress))
                 Group.SelectedGroupAddress = CBusConstants.NoSelectedGroupOrApplicationAddress;
         }
 
@@ -237,6 +243,11 @@ public class NccKeyInputWidgetFanCycle : BaseNccKeyInputWidget, IGroupWidgetProp
                 name += "(1)";
             }
             return name;
+        }
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex);
         }
     }
 

@@ -320,12 +320,19 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         }
 
         /// <summary>
-        /// Runs for every change of application index. If the selected group does not exist in the
+        /// Runs for every change of application index made outside loading. If the selected group does not exist in the
         /// new application, the user is asked whether to create it. If the user declines, the group
         /// selection is cleared to 255.
         /// </summary>
         private async void OnApplicationIndexChanged(int previousAppIndex, int currentAppIndex)
         {
+            if (this.Group.IsInitialising)
+            {
+                return;
+            }
+
+            try
+            {
             var previousAppAddress = this.Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(previousAppIndex))?.Address;
             var currentAppAddress = this.Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(currentAppIndex))?.Address;
 
@@ -411,15 +418,20 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     this.Group.RaisePropertyChanged(nameof(CbusObservableApplicationGroup.SelectedGroupAddress));
                 }
 
-                // This checks the cached groups. If the address is still absent there, the
+                // This checks the freshly fetched groups. If the address is still absent there, the
                 // selection is cleared to 255.
-                var isNoGroupsAvailableAfterChange = !newApplication.ObservableGroupsCache.Items.Any(g => g.Address.Equals(this.Group.SelectedGroupAddress));
+                var isNoGroupsAvailableAfterChange = missingGroups.Contains(this.Group.SelectedGroupAddress);
 
                 if (isNoGroupsAvailableAfterChange)
                 {
                     this.Group.SelectedGroupAddress = 255;
                 }
 
+            }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex);
             }
         }
 

@@ -387,6 +387,12 @@ public class NccKeyInputWidgetLinked
     /// </summary>
     private async void OnApplicationIndexChanged(int previousAppIndex, int currentAppIndex)
     {
+        if (Group.IsInitialising)
+        {
+            return;
+        }
+        try
+        {
         var previouseAppAddress = Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(previousAppIndex))?.Address;
         var currentAppAddress = Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(currentAppIndex))?.Address;
 
@@ -413,6 +419,12 @@ public class NccKeyInputWidgetLinked
         }
 
         var newApplication = networkService.LookupApplication(NetworkAddress, currentAppAddress.Value);
+
+        if (newApplication is null)
+        {
+            Group.SelectedGroupAddress = 255;
+            return;
+        }
 
         var isGroupAvailableInCurrentSelectedApplication = newApplication.ObservableGroupsCache.Items.Any(group => group.Address.Equals(Group.SelectedGroupAddress));
 
@@ -452,10 +464,15 @@ public class NccKeyInputWidgetLinked
                 Group.RaisePropertyChanged(nameof(Group.SelectedGroupAddress));
             }
 
-            // A final check against the application's group cache. If the group is still absent
+            // A final check against the freshly fetched groups. If the group is still absent
             // there, the selection is unassigned rather than left pointing at nothing.
-            if (!newApplication.ObservableGroupsCache.Items.Any(g => g.Address.Equals(Group.SelectedGroupAddress)))
+            if (missingGroups.Contains(Group.SelectedGroupAddress))
                 Group.SelectedGroupAddress = 255;
+        }
+        }
+        catch (Exception ex)
+        {
+            Log.Error(ex);
         }
     }
 

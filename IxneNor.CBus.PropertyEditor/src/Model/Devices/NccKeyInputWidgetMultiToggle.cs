@@ -227,9 +227,9 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
 
             // Index 0 is ignored here, which is what lets the forced refresh above pass through 0
             // without side effects.
-            _= this.WhenAnyValue(x => x.SelectedApplicationIndex).ObserveOn(this.schedulerService.Dispatcher).Subscribe(_ =>
+            _= this.WhenAnyValue(x => x.SelectedApplicationIndex).ObserveOn(this.schedulerService.Dispatcher).Subscribe(emittedIndex =>
             {
-                if (this.SelectedApplicationIndex != 0)
+                if (emittedIndex != 0 && emittedIndex == this.SelectedApplicationIndex)
                 {
                     int appAddress;
                     if (this.SelectedApplicationIndex == 5)
@@ -315,6 +315,8 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         /// </summary>
         private async void OnApplicationIndexChanged(IObservable<Network> networkObservable, int currentAppAddress, ReadOnlyObservableCollection<CbusObservableGroup> Groups)
         {
+            try
+            {
             if (this.previousAppAddress != -1)
             {
                 for (int i = 0; i < 8; i++)
@@ -332,6 +334,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     }
 
                     var appNext = this.networkService.LookupApplication(this.NetworkAddress, currentAppAddress);
+                    if (appNext == null) continue;
                     var groupIsAvailable = appNext.ObservableGroupsCache.Items.Any(group => group.Address.Equals(Groups[i].SelectedGroupAddress));
 
                     // The group already exists in the new application, so the slot keeps its
@@ -376,10 +379,15 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     }
 
                     // Set unused if group selected from one app
-                    // is not available in the current app
-                    if (!appNext.ObservableGroupsCache.Items.Any(g => g.Address.Equals(Groups[i].SelectedGroupAddress)))
+                    // is not available in the freshly fetched groups of the current app
+                    if (currentSelectedGroupInPreviousSelectedApplication.Contains(Groups[i].SelectedGroupAddress))
                         Groups[i].SelectedGroupAddress = 255;
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex);
             }
 
             // Recorded even when no slot needed work, so the next change compares against this

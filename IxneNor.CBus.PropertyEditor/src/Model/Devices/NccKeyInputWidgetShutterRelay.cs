@@ -86,11 +86,17 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         }
 
         /// <summary>
-        /// Validation is skipped when either index has no known address, or when the group is 255.
+        /// Validation is skipped while loading, when either index has no known address, or when the group is 255.
         /// Otherwise the user is asked whether to add the group when the new application lacks it.
         /// </summary>
         private async void OnApplicationIndexChanged(int previousAppIndex, int currentAppIndex)
         {
+            if (Group.IsInitialising)
+            {
+                return;
+            }
+            try
+            {
             var previousAppAddress = Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(previousAppIndex))?.Address;
             var currentAppAddress = Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(currentAppIndex))?.Address;
             // if either application address is unknown then there's no need to validate group and application
@@ -164,10 +170,9 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     Group.RaisePropertyChanged(nameof(Group.SelectedGroupAddress));
                 }
 
-                // This is the final check against the application's cache. If the group still is
+                // This is the final check against the freshly fetched groups. If the group still is
                 // not there after creating or pasting, the selection falls back to 255.
-                var isGroupNowAvailableInCurrentSelectedApplication = newApplication.ObservableGroupsCache.Items.Any(g => g.Address.Equals(Group.SelectedGroupAddress));
-                if (!isGroupNowAvailableInCurrentSelectedApplication)
+                if (missingGroups.Contains(Group.SelectedGroupAddress))
                     Group.SelectedGroupAddress = 255;
             }
 
@@ -180,6 +185,11 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                     name += "(1)";
                 }
                 return name;
+            }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex);
             }
         }
 

@@ -231,13 +231,19 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         }
 
         /// <summary>
-        /// Runs only when both indexes map to an application address and a group is selected. 255
+        /// Runs only outside loading, when both indexes map to an application address and a group is selected. 255
         /// is this class's "no group" value. If the group is missing from the new application, the
         /// user is asked. Declining clears the selection. Accepting copies the group from the
         /// previous application, or creates it when that application is not in the cache.
         /// </summary>
         private async void OnApplicationIndexChanged(int previousAppIndex, int currentAppIndex)
         {
+            if (Group.IsInitialising)
+            {
+                return;
+            }
+            try
+            {
             var previousAppAddress = Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(previousAppIndex))?.Address;
             var currentAppAddress = Group.SelectedAppIndexItemSource.FirstOrDefault(x => x.Index.Equals(currentAppIndex))?.Address;
 
@@ -313,10 +319,15 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                 if (!missingGroups.Contains(Group.SelectedGroupAddress))
                     Group.RaisePropertyChanged(nameof(Group.SelectedGroupAddress));
 
-                // Falls back to no group if the application's cached groups still lack the
+                // Falls back to no group if the freshly fetched groups still lack the
                 // address.
-                if (!newApplication.ObservableGroupsCache.Items.Any(g => g.Address.Equals(Group.SelectedGroupAddress)))
+                if (missingGroups.Contains(Group.SelectedGroupAddress))
                     Group.SelectedGroupAddress = 255;
+            }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex);
             }
         }
 
