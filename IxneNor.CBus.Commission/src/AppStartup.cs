@@ -401,13 +401,13 @@ public static class AppStartup
 
                 switch (result)
                 {
-                    // Expired certificates and untrusted roots are still accepted. Any other
-                    // result rejects the file.
+                    // Expired certificates are still accepted. An untrusted root, or any other
+                    // result, rejects the file.
                     case AuthenticodeExaminer.SignatureCheckResult.Valid:
                     case AuthenticodeExaminer.SignatureCheckResult.CertificateExpired:
-                    case AuthenticodeExaminer.SignatureCheckResult.UntrustedRoot:
                         break;
 
+                    case AuthenticodeExaminer.SignatureCheckResult.UntrustedRoot:
                     default:
                         return 1;
                 }
