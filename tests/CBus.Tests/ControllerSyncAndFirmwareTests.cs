@@ -138,4 +138,20 @@ public sealed class ControllerSyncAndFirmwareTests
             Assert.False(device.IsExecuting);
         }
     }
+
+    [Fact]
+    public void GatewayPluggedInInBootloaderOrFlashloaderModeIsAdded()
+    {
+        // As Windows reports a DALI-2 gateway arriving on USB in each of its two HID modes.
+        foreach (var (vid, pid, mode) in new[] { ("1FC9", "0135", FirmwareOperatingMode.BootLoader), ("15A2", "0073", FirmwareOperatingMode.FlashLoader) })
+        {
+            var service = new FirmwareService();
+            var id = $@"USB\VID_{vid}&PID_{pid}\1";
+            service.AddDevice(id, vid, pid);
+
+            var gateway = Assert.IsType<Dali2GatewayFirmwareDeviceViewModel>(service.Devices.Lookup(id).Value);
+            Assert.Equal(mode, gateway.OperatingMode);
+        }
+    }
+
 }
