@@ -154,4 +154,17 @@ public sealed class ControllerSyncAndFirmwareTests
         }
     }
 
+    [Fact]
+    public void AddingAUnitTheScanListedAsNccBootloaderKeepsItsEntry()
+    {
+        // The refresh scan (Windows' device management, which this machine lacks) listed this 15A2/0073 unit as an
+        // NCC unit in bootloader mode; then Windows reports the same device again.
+        var service = new FirmwareService();
+        var id = @"USB\VID_15A2&PID_0073\1";
+        var listed = (SourceCache<IUpgradableFirmwareDevice, string>)typeof(FirmwareService).GetField("devices", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(service)!;
+        listed.AddOrUpdate(new BootLoaderFirmwareDeviceViewModel { DeviceInstanceId = id, OperatingMode = FirmwareOperatingMode.BootLoader, SerialPortId = string.Empty });
+        service.AddDevice(id, "15A2", "0073");
+
+        Assert.Equal(FirmwareOperatingMode.BootLoader, Assert.IsType<BootLoaderFirmwareDeviceViewModel>(service.Devices.Lookup(id).Value).OperatingMode);
+    }
 }
