@@ -87,7 +87,9 @@ namespace IxneNor.CBus.Commission.Services
                 }
                 else if (IsDali2GatewayDevice(vid, pid))
                 {
-                    device = this.GetDali2GatewayDevice(deviceid, vid, pid);
+                    // These pairs are the gateway's HID modes, which no serial port reports.
+                    var mode = this.GetDali2GatewayModeFromVidAndPid(vid, pid);
+                    device = this.GetDali2GatewayDevice(deviceid, vid, pid, mode == FirmwareOperatingMode.BootLoader, mode == FirmwareOperatingMode.FlashLoader);
                 }
             }
             else
@@ -440,6 +442,7 @@ namespace IxneNor.CBus.Commission.Services
             {
                 return new Dali2GatewayFirmwareDeviceViewModel(null, null, null)
                 {
+                    DeviceInstanceId = deviceid,
                     OperatingMode = FirmwareOperatingMode.BootLoader,
                 };
             }
@@ -449,12 +452,12 @@ namespace IxneNor.CBus.Commission.Services
                 this.Log.Debug("flashloader = true");
                 return new Dali2GatewayFirmwareDeviceViewModel(null, null, null)
                 {
+                    DeviceInstanceId = deviceid,
                     OperatingMode = FirmwareOperatingMode.FlashLoader,
                 };
             }
 
-            // Throws when no serial port reports this vid and pid. From AddDevice both flags stay
-            // false, so this Diagnostic path is the one taken.
+            // Throws when no serial port reports this vid and pid.
             var gdata = this.GetSerialDeviceInfoFromWMI(vid, pid) ?? throw new Exception("Could not locate C-Bus DALI-2 Gateway device");
 
             this.Log.Debug(gdata.ToString());
