@@ -94,11 +94,11 @@ namespace IxneNor.CBus.Commission.Services
             }
             else
             {
-                // The existing entry is kept, and only its mode is moved to match the pair the
-                // device now reports.
+                // The existing entry is kept, and only a gateway entry's mode is moved to match the
+                // pair the device now reports. An NCC bootloader entry for 15A2/0073 stays as it is.
                 if (IsDali2GatewayDevice(vid, pid))
                 {
-                    (device as Dali2GatewayFirmwareDeviceViewModel).UpdateMode(vid, pid);
+                    (device as Dali2GatewayFirmwareDeviceViewModel)?.UpdateMode(vid, pid);
                 }
             }
             if (device != null)
