@@ -197,6 +197,15 @@ namespace IxneNor.CBus.Commission.Services
                     .SelectMany(prop => prop.Value)
                     .ToDictionary(prop => prop.Key, prop => prop.Value);
 
+                // NOTE # 1: database parameter will cause FATAL error if db string is larger than 255 char limit.
+                // so adding validation to db string length and return error code if exceed the limit
+                // The check runs before anything is sent, for deployed and undeployed devices alike.
+                string errorMessage = string.Empty;
+                if (ContainsDbStringAttributeMoreThanMaxChar(modifieddb, ref errorMessage))
+                {
+                    throw new PropertyEditorException(errorMessage);
+                }
+
                 // If this throws, ApplyLocalChanges below is not reached, so the edits stay marked
                 // as locally modified.
                 var networkSaveResult = await this.SaveNetworkDevice(device, args, modifieddb, allpp, allcustom);
@@ -232,14 +241,6 @@ namespace IxneNor.CBus.Commission.Services
                         else if (deviceInfo == null || deviceInfo.HexArray == null)
                         {
                             await this.CGate.SendDBGetCommandAsync($"!{device.OID}/*", CommandPriority.High);
-                        }
-
-                        // NOTE # 1: database parameter will cause FATAL error if db string is larger than 255 char limit.
-                        // so adding validation to db string length and return error code if exceed the limit
-                        string errorMessage = string.Empty;
-                        if (ContainsDbStringAttributeMoreThanMaxChar(modifieddb, ref errorMessage))
-                        {
-                            throw new PropertyEditorException(errorMessage);
                         }
                     }
                     else
