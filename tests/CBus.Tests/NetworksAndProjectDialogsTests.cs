@@ -204,6 +204,33 @@ public sealed class NetworksAndProjectDialogsTests : JobTestBase
         await WaitUntil(() => explorer.Nodes[0].Items.Count == 0);
     }
 
+    /// <summary>
+    /// The project node's view model, as the workspace shows it when the project is selected in the explorer and
+    /// drops it when another node is selected: once its view has gone, the projects cache no longer holds it.
+    /// </summary>
+    [Fact]
+    public async Task ProjectNodeLeftInTheExplorerIsNotHeldByTheProjectsCache()
+    {
+        await OpenProjectWithNetworkAsync();
+
+        var node = ShowAndLeaveProjectNode();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+
+        Assert.False(node.IsAlive);
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static WeakReference ShowAndLeaveProjectNode()
+    {
+        var node = new ProjectNodeViewModel("Home");
+        node.Activator.Activate();
+        Assert.Contains("Home", node.Title);
+        node.Activator.Deactivate();
+        return new WeakReference(node);
+    }
+
     [Fact]
     public async Task FiguresOfAClosedNetworkShowTheCalculatorError()
     {
