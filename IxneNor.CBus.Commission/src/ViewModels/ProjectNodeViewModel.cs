@@ -40,8 +40,10 @@ namespace IxneNor.CBus.Commission.ViewModels
         private void ViewModelActivated(Action<IDisposable> dispose)
         {
             // Watches the cache entry keyed by the constructor's name, so Title follows later
-            // changes to that stored project's name.
+            // changes to that stored project's name. The watch ends when the view deactivates and
+            // starts again on the next activation.
             this.titlepropertyhelper = this.projectservice.ObservableProjectsCache.WatchValue(name).Select(x => x.Name).ToProperty(this, x => x.Title);
+            dispose(this.titlepropertyhelper);
         }
 
 
