@@ -57,9 +57,10 @@ namespace IxneNor.CBus.Commission.Views
 
         /// <summary>
         /// Runs on every activation. Being async void, nothing awaits it, so all failures are
-        /// caught and logged here.
+        /// caught and logged here. What it subscribes is added to d, which is disposed when the
+        /// view deactivates, even when the add comes after an await.
         /// </summary>
-        private async void ViewActivated(Action<IDisposable> d)
+        private async void ViewActivated(CompositeDisposable d)
         {
             try
             {
@@ -91,7 +92,7 @@ namespace IxneNor.CBus.Commission.Views
                                                                   extractdalijob.State == NetworkJobState.Running);
                             });
                             UpdateButtons();
-                        });
+                        }).DisposeWith(d);
                         // Firmware version of the SYS unit, addressed by project, network and unit
                         // address; the first returned value is used.
                         var unitpath = $"//{projectname}/Project/Network[address={cbusdevicegroup.NetworkAddress}]/Unit[Address={sysdeviceaddress}]/FirmwareVersion";
