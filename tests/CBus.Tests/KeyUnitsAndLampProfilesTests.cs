@@ -1,6 +1,8 @@
 using System.Collections;
+using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Text.Json;
+using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Commission.Views;
@@ -8,6 +10,8 @@ using IxneNor.CBus.Core;
 using IxneNor.CBus.PropertyEditor;
 using IxneNor.CBus.PropertyEditor.Model;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
+using IxneNor.CBus.Services;
+using OxyPlot;
 using ReactiveUI;
 using Xunit;
 
@@ -217,6 +221,37 @@ public sealed class KeyUnitsAndLampProfilesTests : JobTestBase
 
         var points = lamp.DimmingCurveViewModel.CustomCurveDetails.Single(x => x.CurveIndex == CBusConstants.Custom1Selection).CurvePoints;
         Assert.Equal(new[] { 2978, 6946 }, points.Select(p => p.Y));
+    }
+
+    /// <summary>Every scheduler one virtual clock, so the curve's throttled rescale runs when the test moves it.</summary>
+    private sealed class VirtualSchedulers(IScheduler clock) : ISchedulerService
+    {
+        public IScheduler CurrentThread => clock;
+        public IScheduler Dispatcher => clock;
+        public IScheduler Immediate => clock;
+        public IScheduler NewThread => clock;
+        public IScheduler ThreadPool => clock;
+    }
+
+    [Fact]
+    public void CustomCurveOfAProfileFromZeroBrightnessFollowsANewMinimum()
+    {
+        var lamp = ((BaseDIMDDX)DeviceFactory.GetDeviceByUnitType("DIMDD8", "DIMDD8")).Channels[0].Advanced.LampProfile;
+        // Custom profile A as stored with minimum brightness 0, its curve from 0 to 8000.
+        var slot = lamp.LampProfileViewModel.CustomProfileDetails.Single(x => x.LoadProfileIndex == CBusConstants.Custom1Selection);
+        slot.MinConduction = 0;
+        slot.MaxConduction = 8000;
+        var profile = new LampProfileAndDimCurveEditViewModelHelper().GetCustomLampProfileViewModel(slot, lamp.ChannelDimmingMode, CBusConstants.Custom1Selection, lamp.IsNetworkDevice);
+        var clock = new HistoricalScheduler();
+        // As LampProfileAndDimCurveEditViewModelHelper makes the curve, on the virtual clock.
+        var curve = new CustomDimmingCurveViewModel(profile, new VirtualSchedulers(clock)) { CurveIndex = CBusConstants.Custom1Selection };
+        curve.DimmingCurveChartPoints = new ObservableCollection<DataPoint>([new DataPoint(1, 0), new DataPoint(100, 8000)]);
+
+        // The user raises the minimum to 1000 in the edit window.
+        profile.MinBrightness = 1000;
+        clock.AdvanceBy(TimeSpan.FromSeconds(1));
+
+        Assert.Equal(new[] { 1000d, 8000d }, curve.DimmingCurveChartPoints.Select(p => p.Y));
     }
 
     [Fact]
