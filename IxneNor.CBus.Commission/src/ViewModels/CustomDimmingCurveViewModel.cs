@@ -115,8 +115,9 @@ namespace IxneNor.CBus.Commission.ViewModels
                         int minConduction = Convert.ToInt32(previousMinRange.ToString());
                         int maxConduction = Convert.ToInt32(previousMaxRange.ToString());
 
-                        // A zero bound skips the rescale and leaves the baseline unchanged.
-                        if (minConduction == 0 || maxConduction == 0)
+                        // A zero upper bound (no range to map from) skips the rescale and leaves
+                        // the baseline unchanged. A zero lower bound is mapped like any other.
+                        if (maxConduction == 0)
                         {
                             return;
                         }
