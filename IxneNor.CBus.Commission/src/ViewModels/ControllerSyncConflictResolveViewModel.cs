@@ -60,10 +60,9 @@ namespace IxneNor.CBus.Commission.ViewModels
             ispulloperation = isPullOperation;
             // The fill awaits nothing that yields, so ProjectItems and ControllerItems are complete
             // when the constructor returns: the sync reads their count at once to decide whether to
-            // show the window. An exception thrown during the fill is not raised to the caller of
-            // the constructor.
-            Action initializeAction = async () => await InitializeResolveItemsList(dbconflicttagmap, controllerconflicttagmap, dbconflictobjs, controllerconflictobjs, dbconflictlevels, controlconflictlevels);
-            initializeAction.Invoke();
+            // show the window. An exception thrown during the fill is raised to the caller of the
+            // constructor.
+            InitializeResolveItemsList(dbconflicttagmap, controllerconflicttagmap, dbconflictobjs, controllerconflictobjs, dbconflictlevels, controlconflictlevels).GetAwaiter().GetResult();
         }
         #endregion
 
