@@ -1,9 +1,11 @@
 using System.Reflection;
+using System.Reactive.Subjects;
 using DynamicData;
 using IxneNor.CBus.Commission.Services;
 using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.PropertyEditor;
+using IxneNor.CBus.PropertyEditor.Classes;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
 using IxneNor.CBus.Services;
 using IxneNor.CBus.Services.Interfaces.Queue;
@@ -314,5 +316,24 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
 
         Assert.Equal(IxneNor.CBus.Language.PropertyEditor.ValueYes, ((ClockGeneratorDeviceStatus)controller.DeviceStatus).IsClockActive);
         Assert.True(controller.IsClockGenerationEnabled);
+    }
+
+    [Fact]
+    public async Task ApplicationChosenWhileAnotherStillLoadsIsTheOneFollowed()
+    {
+        // Only the new application is cached; lighting (56) is on the network but must be loaded first.
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.CreateApplicationAsync(254, 48, "Cached", string.Empty);
+        var address = new Subject<int>();
+        var followed = new List<Application?>();
+        using var watch = Observable.Return(254).TryLatestNetworkObservable(networks)
+            .TryLatestApplicationObservable(address, networks).Subscribe(followed.Add);
+
+        address.OnNext(56);
+        address.OnNext(48);
+        for (var i = 0; i < 100 && networks.LookupApplication(254, 56) is null; i++) await Task.Delay(50);
+        await Task.Delay(500);
+
+        Assert.Equal(48, followed.Last()?.Address);
     }
 }
