@@ -1,11 +1,13 @@
 using System.Reflection;
 using System.Reactive.Subjects;
+using ActiproSoftware.Windows.Controls.Grids.PropertyData;
 using DynamicData;
 using IxneNor.CBus.Commission.Services;
 using IxneNor.CBus.Commission.ViewModels;
 using IxneNor.CBus.Models;
 using IxneNor.CBus.PropertyEditor;
 using IxneNor.CBus.PropertyEditor.Classes;
+using IxneNor.CBus.PropertyEditor.Controls;
 using IxneNor.CBus.PropertyEditor.Model.Devices;
 using IxneNor.CBus.Services;
 using IxneNor.CBus.Services.Interfaces.Queue;
@@ -335,5 +337,24 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
         await Task.Delay(500);
 
         Assert.Equal(48, followed.Last()?.Address);
+    }
+
+    [Fact]
+    public async Task InterlockSetOffersAChoiceListOnlyForItsChannelCount()
+    {
+        var sets = ((BaseRELDN)DeviceFactory.GetDeviceByUnitType("RELDN4A", "RELDN4A")).InterlockChannelsSection.InterlockSets;
+        sets.AddInterlockSet(null);
+        for (var i = 0; i < 100 && sets.InterlockSetSection.Count == 0; i++) await Task.Delay(50);
+
+        var set = Assert.Single(sets.InterlockSetSection);
+        var root = new PropertyEditorDataFactory().GetDataModels(new DataFactoryRequest(new[] { set }));
+        IEnumerable<IDataModel> All(IDataModel model) => model.Children.SelectMany(child => All(child).Prepend(child));
+        var rows = All(root).OfType<IPropertyModel>().Where(row => row.Target == set).ToList();
+
+        Assert.True(rows.Single(row => row.Name == nameof(NccInterlockSet.NumberOfChannelsSelected)).HasStandardValues);
+        // One row per channel of the set.
+        var priorities = rows.Where(row => row.Name == nameof(NccInterlockSet.ChannelPrioritySection)).ToList();
+        Assert.NotEmpty(priorities);
+        Assert.All(priorities, row => Assert.False(row.HasStandardValues));
     }
 }
