@@ -511,7 +511,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
         public override bool GetPropertyHasStandardValues(string propertyname) => propertyname switch
         {
             nameof(NumberOfChannelsSelected) => true,
-            _ => base.GetPropertyVisibility(propertyname)
+            _ => base.GetPropertyHasStandardValues(propertyname)
         };
 
         public override IEnumerable<object> GetStandardValuesForProperty(string propertyname) => propertyname switch
