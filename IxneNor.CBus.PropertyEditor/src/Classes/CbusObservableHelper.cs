@@ -121,7 +121,7 @@ namespace IxneNor.CBus.PropertyEditor.Classes
         /// <returns>An observable that represents an existing application, or null if nothing could be found (and it could not be loaded).</returns>
         public static IObservable<Application?> TryLatestApplicationObservable(this IObservable<Network?> networkObservable, IObservable<int> applicationAddressObservable, INetworkService networkService)
         {
-            // We do the selectMany > switch to ensure that this Property Editor always uses the latest version of the Application! (even if it was updated in the meantime)
+            // We do the select > switch to ensure that this Property Editor always uses the latest version of the Application! (even if it was updated in the meantime)
             // This way we are guaranteed that CurrentApplication always refers to the latest application object (with respect to changes)
             return networkObservable
                 .CombineLatest(applicationAddressObservable)
@@ -132,10 +132,10 @@ namespace IxneNor.CBus.PropertyEditor.Classes
                     var (network, applicationAddress) = k;
                     return (network?.Address, applicationAddress);
                 })
-                .SelectMany(async x =>
+                .Select(async x =>
                 {
-                    // Inner observables reach Switch in the order their tasks complete, not the
-                    // order in which the inputs arrived.
+                    // A lookup still loading when a newer input arrives is dropped by the first
+                    // Switch, so a late load cannot replace the newer application.
                     var (network, applicationAddress) = x;
 
                     // If empty, return null
@@ -165,7 +165,7 @@ namespace IxneNor.CBus.PropertyEditor.Classes
                     return network.ObservableApplicationsCache.WatchValue(applicationAddress);
                 })
                 // Ensure we always work with the latest application object
-                .Switch();
+                .Switch().Switch();
         }
 
         /// <summary>
@@ -182,7 +182,7 @@ namespace IxneNor.CBus.PropertyEditor.Classes
         public static IObservable<Group?> TryLatestGroupObservable(this IObservable<Network?> networkObservable, IObservable<Application?> applicationObservable, IObservable<int> groupAddressObservable, INetworkService networkService)
         {
             return networkObservable
-                // We do the selectMany > switch to ensure that this Property Editor always uses the latest version of the Group! (even if it was updated in the meantime)
+                // We do the select > switch to ensure that this Property Editor always uses the latest version of the Group! (even if it was updated in the meantime)
                 // This way we are guaranteed that the group always refers to the latest group object (with respect to changes)
                 .CombineLatest(applicationObservable, groupAddressObservable)
                 .DistinctUntilChanged(k =>
@@ -191,7 +191,7 @@ namespace IxneNor.CBus.PropertyEditor.Classes
                     var (network, application, groupAddress) = k;
                     return (network?.Address, application?.Address, groupAddress);
                 })
-                .SelectMany(async x =>
+                .Select(async x =>
                 {
                     var (network, application, groupAddress) = x;
 
@@ -223,7 +223,7 @@ namespace IxneNor.CBus.PropertyEditor.Classes
                     return application.ObservableGroupsCache.WatchValue(groupAddress);
                 })
                 // Ensure we always work with the latest group object
-                .Switch();
+                .Switch().Switch();
         }
     }
 }
