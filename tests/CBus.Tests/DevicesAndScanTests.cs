@@ -54,6 +54,19 @@ public sealed class DevicesAndScanTests : JobTestBase
     }
 
     [Fact]
+    public async Task ScanReturnsOnceTheNetworkSyncHasFoundTheUnits()
+    {
+        server.AddLiveUnits(LiveUnits);
+        var devices = await OpenDevicesViewAsync();
+
+        await devices.ScanNetwork.Execute();
+
+        // The units' data reads may still run; the network sync itself has ended.
+        Assert.Equal(NetSyncCommandStatus.Completed, Live()?.NetSyncStatus);
+        Assert.Equal(new[] { 1, 2 }, Live().LiveDevices.Items.Select(d => d.Address).Order());
+    }
+
+    [Fact]
     public async Task ReconcileMarksFullAndPartialMatches()
     {
         server.AddLiveUnits(LiveUnits);
