@@ -56,7 +56,8 @@ namespace IxneNor.CBus.Commission.ViewModels
                 projectDevice.MatchStatus = CBusDeviceMatchStatus.UNKNOWN;
             }
 
-            await Observable.Start(() => this.OpenAndScanNetworkAsync(), this.schedulerservice.ThreadPool);
+            // Observable.Start hands back the scan's task; the second await waits for the scan.
+            await await Observable.Start(() => this.OpenAndScanNetworkAsync(), this.schedulerservice.ThreadPool);
 
             this.Log.Trace("Exited (ExecuteScanAsync)");
         }
