@@ -81,11 +81,11 @@ namespace IxneNor.CBus.Commission.ViewModels
                         // refreshes after units 10 and 20, and once more after the loop.
                         if (counter % 10 == 0)
                         {
-                            await Observable.Start(() => this.ExecuteRefreshAsync(), this.schedulerservice.Dispatcher);
+                            await await Observable.Start(() => this.ExecuteRefreshAsync(), this.schedulerservice.Dispatcher);
                         }
                     }
                     // The final refresh covers the remainder that the every-tenth check skipped.
-                    await Observable.Start(() => this.ExecuteRefreshAsync(), this.schedulerservice.Dispatcher);
+                    await await Observable.Start(() => this.ExecuteRefreshAsync(), this.schedulerservice.Dispatcher);
 
                 }
             }
