@@ -653,7 +653,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Trace("Entered (ExecuteRefreshAsync)");
 
             // Runs the update on the dispatcher because it rewrites networklist and match status.
-            await Observable.Start(UpdateNetworkDevicesAsync, schedulerservice.Dispatcher);
+            await await Observable.Start(UpdateNetworkDevicesAsync, schedulerservice.Dispatcher);
 
             Log.Trace("Exited (ExecuteRefreshAsync)");
         }
