@@ -463,7 +463,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             try
             {
-                IEnumerable<PreviewEventUploadIssuesRaw> issues = await deviceservice.DownloadAllDevicesAsync(networkaddress);
+                IEnumerable<PreviewEventUploadIssuesRaw> issues = await deviceservice.ReadAllDevicesAsync(networkaddress);
 
                 // Issues are shown first; the success dialog still follows.
                 if (issues != null && issues.Any())
