@@ -63,8 +63,8 @@ namespace IxneNor.CBus.Commission.ViewModels
         {
             try
             {
-                // The main window stays disabled when this method returns. Nothing here enables it
-                // again.
+                // The main window stays disabled while the dialog is open; the finally below
+                // enables it again.
                 System.Windows.Application.Current.MainWindow.IsEnabled = false;
                 var UnravelDialogModel = new UnravelResultViewModel(liveNetwork, networkaddress, networkservice);
                 await ThreadingService.ExecuteOnUIThread(() =>
@@ -87,6 +87,10 @@ namespace IxneNor.CBus.Commission.ViewModels
             catch(Exception e)
             {
                 Log.Error(e);
+            }
+            finally
+            {
+                System.Windows.Application.Current.MainWindow.IsEnabled = true;
             }
         }
 #endif
