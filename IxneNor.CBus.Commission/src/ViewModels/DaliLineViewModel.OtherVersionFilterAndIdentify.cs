@@ -90,7 +90,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 				return;
 			}
 
-			if (network.InterfaceState == NetworkInterfaceState.OPEN)
+			if (network.InterfaceState == NetworkInterfaceState.CLOSED)
 			{
 				try
 				{
