@@ -45,6 +45,21 @@ public sealed class DaliTests : JobTestBase
     }
 
     [Fact]
+    public async Task ScanOpensTheClosedNetworkAndReadsScanned()
+    {
+        await AddGatewayAsync();
+        await Get<INetworkService>().CloseNetworkAsync(254);
+        var line = new DaliLineViewModel(254, 10, 0);
+        line.Activator.Activate();
+
+        await line.QuickScanNetwork.Execute();
+        await WaitUntilAsync(() => line.NetworkStatus == DaliLineViewModel.NetworkStatusEnum.Scanned);
+
+        Assert.Equal(DaliLineViewModel.NetworkStatusEnum.Scanned, line.NetworkStatus);
+        Assert.Equal(new[] { 3, 5 }, ShortAddresses(line));
+    }
+
+    [Fact]
     public async Task ReaddressMovesOneDeviceAndSwapExchangesTwo()
     {
         var line = await ScanLineAAsync();
