@@ -206,6 +206,20 @@ public partial class DaliLineViewModel
     {
         Log.Trace("Entered (ExecuteOpenNetworkAndScanType)");
 
+        // A closed network is opened first; a failure to open is only logged.
+        if (networkservice.LookupNetwork(networkaddress)?.InterfaceState == NetworkInterfaceState.CLOSED)
+        {
+            try
+            {
+                await networkservice.OpenNetworkAsync(networkaddress);
+                await Task.Delay(OPEN_SCAN_DELAY);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Exception in ExecuteOpenNetworkAndScanType");
+            }
+        }
+
         var scan = Observable.Start(
             async () =>
             {
