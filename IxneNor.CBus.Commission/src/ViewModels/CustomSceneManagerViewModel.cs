@@ -216,8 +216,8 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             // True only while the network interface is OPEN and its live scan is Completed.
             // Each Switch re-subscribes when the network, its state or address, its live entry or
-            // its scan status changes. Publish and RefCount share one subscription between
-            // CanSendLevels and the capture command.
+            // its scan status changes. Replay(1) and RefCount share one subscription between
+            // CanSendLevels and the capture command, and hand the last value to the later one.
             IObservable<bool> canSendLevelObservable = networkObservable
                 .WhereNotNull()
                 .Select(x => x.WhenAnyValue(a => a.InterfaceState, a => a.Address).Select(_ => x))
@@ -233,7 +233,7 @@ namespace IxneNor.CBus.Commission.ViewModels
                 .Select(x => x.net.InterfaceState == NetworkInterfaceState.OPEN && x.liveNet.ScanStatus == NetworkScanStatus.Completed)
                 .DistinctUntilChanged()
                 .Throttle(TimeSpan.FromMilliseconds(50))
-                .Publish()
+                .Replay(1)
                 .RefCount();
 
             canSendLevelsHelper = canSendLevelObservable.ToProperty(this, x => x.CanSendLevels, initialValue: false, scheduler: schedulerService.Dispatcher);
