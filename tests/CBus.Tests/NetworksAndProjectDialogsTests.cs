@@ -157,7 +157,8 @@ public sealed class NetworksAndProjectDialogsTests : JobTestBase
         Assert.True(dialog.DialogResult);
         Assert.Equal(("bridge", "254/p/200", NetworkInterfaceState.OPEN), (Lookup(200).InterfaceType, Lookup(200).InterfaceAddress, Lookup(200).InterfaceState));
         await WaitUntil(async () => (await UnitTypes(200)).SequenceEqual(new[] { "254 BRIDGE2F" }));
-        Assert.Equal(new[] { "200 BRIDGE2N" }, await UnitTypes(254));
+        // The near bridge is added after the far one, by the same scan-completion handler.
+        await WaitUntil(async () => (await UnitTypes(254)).SequenceEqual(new[] { "200 BRIDGE2N" }));
         Assert.Equal(new[] { 5, 254 }, Get<ILiveNetworkService>().LookupLiveNetwork(200).LiveDevices.Items.Select(d => d.Address).Order());
     }
 
