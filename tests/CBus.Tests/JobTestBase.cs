@@ -88,6 +88,9 @@ public abstract class JobTestBase : IDisposable
     {
         if (cgate.IsConnected)
         {
+            // A key unit's application-change handler, started at load, may still be reading groups: closing under
+            // it sends it to its error dialog, which is null here, and that would end the test host.
+            Thread.Sleep(300);
             cgate.DisconnectCommandInterface();
         }
         server.Dispose();
