@@ -138,4 +138,33 @@ public sealed class ControllerSyncAndFirmwareTests
             Assert.False(device.IsExecuting);
         }
     }
+
+    [Fact]
+    public void GatewayPluggedInInBootloaderOrFlashloaderModeIsAdded()
+    {
+        // As Windows reports a DALI-2 gateway arriving on USB in each of its two HID modes.
+        foreach (var (vid, pid, mode) in new[] { ("1FC9", "0135", FirmwareOperatingMode.BootLoader), ("15A2", "0073", FirmwareOperatingMode.FlashLoader) })
+        {
+            var service = new FirmwareService();
+            var id = $@"USB\VID_{vid}&PID_{pid}\1";
+            service.AddDevice(id, vid, pid);
+
+            var gateway = Assert.IsType<Dali2GatewayFirmwareDeviceViewModel>(service.Devices.Lookup(id).Value);
+            Assert.Equal(mode, gateway.OperatingMode);
+        }
+    }
+
+    [Fact]
+    public void AddingAUnitTheScanListedAsNccBootloaderKeepsItsEntry()
+    {
+        // The refresh scan (Windows' device management, which this machine lacks) listed this 15A2/0073 unit as an
+        // NCC unit in bootloader mode; then Windows reports the same device again.
+        var service = new FirmwareService();
+        var id = @"USB\VID_15A2&PID_0073\1";
+        var listed = (SourceCache<IUpgradableFirmwareDevice, string>)typeof(FirmwareService).GetField("devices", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(service)!;
+        listed.AddOrUpdate(new BootLoaderFirmwareDeviceViewModel { DeviceInstanceId = id, OperatingMode = FirmwareOperatingMode.BootLoader, SerialPortId = string.Empty });
+        service.AddDevice(id, "15A2", "0073");
+
+        Assert.Equal(FirmwareOperatingMode.BootLoader, Assert.IsType<BootLoaderFirmwareDeviceViewModel>(service.Devices.Lookup(id).Value).OperatingMode);
+    }
 }

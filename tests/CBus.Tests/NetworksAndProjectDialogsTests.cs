@@ -157,7 +157,8 @@ public sealed class NetworksAndProjectDialogsTests : JobTestBase
         Assert.True(dialog.DialogResult);
         Assert.Equal(("bridge", "254/p/200", NetworkInterfaceState.OPEN), (Lookup(200).InterfaceType, Lookup(200).InterfaceAddress, Lookup(200).InterfaceState));
         await WaitUntil(async () => (await UnitTypes(200)).SequenceEqual(new[] { "254 BRIDGE2F" }));
-        Assert.Equal(new[] { "200 BRIDGE2N" }, await UnitTypes(254));
+        // The near bridge is added after the far one, by the same scan-completion handler.
+        await WaitUntil(async () => (await UnitTypes(254)).SequenceEqual(new[] { "200 BRIDGE2N" }));
         Assert.Equal(new[] { 5, 254 }, Get<ILiveNetworkService>().LookupLiveNetwork(200).LiveDevices.Items.Select(d => d.Address).Order());
     }
 
@@ -202,6 +203,33 @@ public sealed class NetworksAndProjectDialogsTests : JobTestBase
         // ExecuteDeleteAsync on the network's node, once the confirmation is answered Yes.
         await networks.DeleteNetworkAsync(254);
         await WaitUntil(() => explorer.Nodes[0].Items.Count == 0);
+    }
+
+    /// <summary>
+    /// The project node's view model, as the workspace shows it when the project is selected in the explorer and
+    /// drops it when another node is selected: once its view has gone, the projects cache no longer holds it.
+    /// </summary>
+    [Fact]
+    public async Task ProjectNodeLeftInTheExplorerIsNotHeldByTheProjectsCache()
+    {
+        await OpenProjectWithNetworkAsync();
+
+        var node = ShowAndLeaveProjectNode();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+
+        Assert.False(node.IsAlive);
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static WeakReference ShowAndLeaveProjectNode()
+    {
+        var node = new ProjectNodeViewModel("Home");
+        node.Activator.Activate();
+        Assert.Contains("Home", node.Title);
+        node.Activator.Deactivate();
+        return new WeakReference(node);
     }
 
     [Fact]

@@ -463,7 +463,7 @@ namespace IxneNor.CBus.Commission.ViewModels
 
             try
             {
-                IEnumerable<PreviewEventUploadIssuesRaw> issues = await deviceservice.DownloadAllDevicesAsync(networkaddress);
+                IEnumerable<PreviewEventUploadIssuesRaw> issues = await deviceservice.ReadAllDevicesAsync(networkaddress);
 
                 // Issues are shown first; the success dialog still follows.
                 if (issues != null && issues.Any())
@@ -653,7 +653,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             Log.Trace("Entered (ExecuteRefreshAsync)");
 
             // Runs the update on the dispatcher because it rewrites networklist and match status.
-            await Observable.Start(UpdateNetworkDevicesAsync, schedulerservice.Dispatcher);
+            await await Observable.Start(UpdateNetworkDevicesAsync, schedulerservice.Dispatcher);
 
             Log.Trace("Exited (ExecuteRefreshAsync)");
         }
