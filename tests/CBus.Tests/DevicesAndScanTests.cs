@@ -248,4 +248,23 @@ public sealed class DevicesAndScanTests : JobTestBase
         // The name it had from its catalogue number follows the new one.
         Assert.Equal(("DIMDD8", "5508D1D", "5508D1D"), (unit.UnitType, unit.CatalogNumber, unit.DeviceName));
     }
+
+    [Fact]
+    public async Task ProjectReaddressOfAUnitGoneFromTheProjectReportsFailure()
+    {
+        var devices = await OpenDevicesViewAsync();
+        var deviceservice = Get<IDeviceService>();
+        await deviceservice.AddDevice(254, "RELDN8A", "2.1.0", "5508RDN", unitaddress: 2);
+        await WaitUntil(() => devices.ProjectDevices.Count == 1);
+
+        bool? completed = null;
+        var readdress = new ReaddressUnitViewModel(254, devices.ProjectDevices[0], ok => completed = ok);
+        await WaitUntil(() => readdress.AvailableAddress?.Contains(9) == true);
+        readdress.SelectedAddress = 9;
+        // The unit leaves the project while its readdress window is open: C-Gate refuses the new address.
+        await deviceservice.DeleteDevices(254, new[] { (2, false) });
+        await readdress.Readdress.Execute();
+
+        Assert.False(completed);
+    }
 }

@@ -630,6 +630,7 @@ namespace IxneNor.CBus.Commission.Services
             catch (Exception ex)
             {
                 Log.Error(ex);
+                throw;
             }
 
             Log.Trace("Exited ReaddressProjectDevice");
