@@ -203,6 +203,7 @@ namespace IxneNor.CBus.Commission.ViewModels
             catch (Exception ex)
             {
                 Log.Error(ex.Message);
+                ReaddressCompleted(false);
                 await dialogservice.ShowErrorDialogAsync(Language.Common.Error, Language.Projects.Error_UnableToReaddressNetworkDevice);
             }
         }

@@ -82,10 +82,15 @@ namespace IxneNor.CBus.Commission.ViewModels
                         }
                     }
                 }
+                else
+                {
+                    ReaddressCompleted(false);
+                }
             }
             catch (Exception e)
             {
                 Log.Error(e.Message);
+                ReaddressCompleted(false);
                 await dialogservice.ShowErrorDialogAsync(Language.Common.Error, Language.Projects.Error_UnableToReaddressToMatchNetwork);
             }
         }
