@@ -615,6 +615,10 @@ namespace IxneNor.CBus.Commission.ViewModels
                     }
                 }
             }
+            else
+            {
+                ReaddressCompleted(false);
+            }
         }
 #endif
 

@@ -130,6 +130,10 @@ namespace IxneNor.CBus.Commission.ViewModels
                     }
                 }
             }
+            else
+            {
+                ReaddressCompleted(false);
+            }
         }
     }
 }
