@@ -43,9 +43,21 @@ namespace IxneNor.CBus.Commission.ViewModels
 
         public CBusNetworkDeviceRowModel SelectedNoMatchDevice { get; set; }
 
-        public NetworkStatusEnum Status;
+        public NetworkStatusEnum Status
+        {
+            get => status;
+            set => this.RaiseAndSetIfChanged(ref status, value);
+        }
 
-        public bool ReaddressingInProgress;
+        public bool ReaddressingInProgress
+        {
+            get => readdressinginprogress;
+            set => this.RaiseAndSetIfChanged(ref readdressinginprogress, value);
+        }
+
+        private NetworkStatusEnum status;
+
+        private bool readdressinginprogress;
 
         private bool confirmchanneldimmingmodeinprogress;
 
