@@ -37,11 +37,29 @@ namespace IxneNor.CBus.Commission.ViewModels
 
         protected SourceList<CBusNetworkDeviceRowModel> networklist = new();
 
-        public CBusDeviceRowModel SelectedProjectDevice { get; set; }
+        public CBusDeviceRowModel SelectedProjectDevice
+        {
+            get => selectedprojectdevice;
+            set => this.RaiseAndSetIfChanged(ref selectedprojectdevice, value);
+        }
 
-        public CBusNetworkDeviceRowModel SelectedNetworkDevice { get; set; }
+        public CBusNetworkDeviceRowModel SelectedNetworkDevice
+        {
+            get => selectednetworkdevice;
+            set => this.RaiseAndSetIfChanged(ref selectednetworkdevice, value);
+        }
 
-        public CBusNetworkDeviceRowModel SelectedNoMatchDevice { get; set; }
+        public CBusNetworkDeviceRowModel SelectedNoMatchDevice
+        {
+            get => selectednomatchdevice;
+            set => this.RaiseAndSetIfChanged(ref selectednomatchdevice, value);
+        }
+
+        private CBusDeviceRowModel selectedprojectdevice;
+
+        private CBusNetworkDeviceRowModel selectednetworkdevice;
+
+        private CBusNetworkDeviceRowModel selectednomatchdevice;
 
         public NetworkStatusEnum Status
         {
