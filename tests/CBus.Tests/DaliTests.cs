@@ -284,6 +284,22 @@ public sealed class DaliTests : JobTestBase
         Assert.Equal(255, DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(dali[1][DaliConstants.KeyDaliObjectPropertiesX(65)]).GroupAddress);
     }
 
+    [Fact]
+    public void GatewayWithFirmwareButNoStoredConfigVersionLoadsItsLines()
+    {
+        // Firmware 5.0.4 on the unit, no config version stored with the gateway yet; line B as in the test above.
+        var lineB = Enumerable.Range(1, 17).ToDictionary(i => DaliConstants.KeyDaliSceneTriggerMapsX(i), _ => "{\"actionSelector\":{},\"triggerGroup\":255}");
+        var gatewayparams = new Dictionary<string, string> { ["configVersion"] = "null", ["networkPathErrorReportAndMeasurements"] = "null" };
+        var gateway = (SysDal2Device)DeviceFactory.GetDeviceByUnitType("SYS_DAL2", "DALI2GW");
+        var unit = new Dictionary<string, string> { ["OID"] = "3", ["Address"] = "10", ["UnitName"] = "DALI2GW", ["TagName"] = "DALI2GW", ["Version"] = "5.0.4" };
+        gateway.InitialiseFromAttributes(new Dictionary<AttribueDetail, IDictionary<string, string>> { [AttribueDetail.BaseDbAttribute] = unit },
+            new Dictionary<string, string>(), new Dictionary<string, string>(), new Dictionary<int, IDictionary<string, string>> { [-1] = gatewayparams, [1] = lineB });
+
+        gateway.SerialiseAllAttributes(out _, out _, out _, out var dali);
+
+        Assert.Equal(255, DaliJsonConvert.DeserializeObject<DaliLineObjectPropertyResponse>(dali[1][DaliConstants.KeyDaliObjectPropertiesX(65)]).GroupAddress);
+    }
+
     /// <summary>Project Home, network 254 open, a DALI-2 gateway added at unit 10 as the library adds it.</summary>
     private async Task AddGatewayAsync(string more = "")
     {

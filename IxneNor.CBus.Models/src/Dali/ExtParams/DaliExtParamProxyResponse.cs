@@ -101,7 +101,7 @@ namespace IxneNor.CBus.Models.Dali.ExtParams
         /// </summary>
         public bool Equals(ConfigVersion? other) => other is not null && Major.Equals(other.Major) && Minor.Equals(other.Minor);
 
-        public static bool operator ==(ConfigVersion? left, ConfigVersion? right) => left is { } && left.Equals(right);
+        public static bool operator ==(ConfigVersion? left, ConfigVersion? right) => left is null ? right is null : left.Equals(right);
 
         public static bool operator !=(ConfigVersion? left, ConfigVersion? right) => !(left == right);
 
