@@ -335,4 +335,14 @@ public sealed class KeyUnitsAndLampProfilesTests : JobTestBase
         device.SerialiseAllAttributes(out _, out var pp, out _, out _);
         Assert.Equal(172, pp["SequenceBucket"].ConvertHexaIntArrayToIntArray().Length);
     }
+
+    [Fact]
+    public void KeyUnitSavedWithoutSequencesLoadsBackWithNone()
+    {
+        KeyUnit().SerialiseAllAttributes(out _, out var saved, out _, out _);
+
+        var device = KeyUnit(("SequenceCount", saved["SequenceCount"]), ("SequenceOffsets", saved["SequenceOffsets"]), ("SequenceBucket", saved["SequenceBucket"]));
+
+        Assert.Equal(0, device.GlobalSection.UsedSequences.UsedSequences);
+    }
 }

@@ -26,9 +26,6 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
                 throw new ArgumentOutOfRangeException(nameof(sequenceBucket));
             }
 
-            // A stored count of zero is read as all four sequences, each taken from its offset.
-            if (sequenceCount == 0) sequenceCount = 4;
-
             var result = new NccKeyInputSequenceCollection();
             var availableItems = 4 * 8;
             for (int sequenceIndex = 0; sequenceIndex < sequenceCount; sequenceIndex++)
