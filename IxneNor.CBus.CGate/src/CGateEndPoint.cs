@@ -16,7 +16,7 @@ internal class CGateEndPoint : BaseModel, IDisposable
     private readonly StreamWriter writer;
     private readonly object lockobject = new();
 
-    private CGateEndPoint(Socket socket, bool usessl, Action<CGateEndPoint, string>? readcallback)
+    private CGateEndPoint(Socket socket, bool usessl, bool isserver, Action<CGateEndPoint, string>? readcallback)
     {
         this.socket = socket;
         Stream stream;
@@ -29,7 +29,14 @@ internal class CGateEndPoint : BaseModel, IDisposable
             SslStream sslStream = new(networkStream, false,
                 ValidateRemoteCertificate, SelectLocalCertificate);
 
-            sslStream.AuthenticateAsClient("Kipper Client");
+            if (isserver)
+            {
+                sslStream.AuthenticateAsServer(SelectLocalCertificate(sslStream, string.Empty, new X509CertificateCollection(), null, Array.Empty<string>())!);
+            }
+            else
+            {
+                sslStream.AuthenticateAsClient("Kipper Client");
+            }
 
             stream = sslStream;
         }
@@ -52,7 +59,7 @@ internal class CGateEndPoint : BaseModel, IDisposable
     public static async Task<CGateEndPoint> AcceptAsync(Socket listener, bool usessl, Action<CGateEndPoint, string>? readcallback)
     {
         Socket clientsocket = await Task<Socket>.Factory.FromAsync(listener.BeginAccept, listener.EndAccept, null);
-        return new CGateEndPoint(clientsocket, usessl, readcallback);
+        return new CGateEndPoint(clientsocket, usessl, true, readcallback);
     }
 
     public static CGateEndPoint Connect(IPEndPoint remoteendpoint, bool usessl, Action<CGateEndPoint, string>? readcallback)
@@ -60,7 +67,7 @@ internal class CGateEndPoint : BaseModel, IDisposable
         Socket socket = new(SocketType.Stream, ProtocolType.Tcp);
         socket.Connect(remoteendpoint);
 
-        return new CGateEndPoint(socket, usessl, readcallback);
+        return new CGateEndPoint(socket, usessl, false, readcallback);
     }
 
     private async Task ConsumeSocketAsync(Action<CGateEndPoint, string>? callback)
