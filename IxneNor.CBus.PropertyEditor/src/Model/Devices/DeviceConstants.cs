@@ -682,12 +682,12 @@ namespace IxneNor.CBus.PropertyEditor.Model.Devices
             list.Add(new KeyValueSelectionPair()
             {
                 SelectedValue = 0,
-                DisplayValue = IxneNor.CBus.Language.PropertyEditor.RestoreToPrevious
+                DisplayValue = IxneNor.CBus.Language.PropertyEditor.Off
             });
             list.Add(new KeyValueSelectionPair()
             {
                 SelectedValue = 1,
-                DisplayValue = IxneNor.CBus.Language.PropertyEditor.RestoreToPrevious
+                DisplayValue = IxneNor.CBus.Language.PropertyEditor.On
             });
 
             return list;
