@@ -861,7 +861,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         /// Acts only for application 202 and a group other than 255. If the group has no levels, or
         /// the selector lists none, level 0 is created with its formatted default name when it is
         /// missing (on the dispatcher) and then selected. If the current selection is not among the
-        /// listed levels, level 0 is selected.
+        /// listed levels, level 0 is selected. A group that cannot be looked up is left alone.
         /// </summary>
         async Task AutoGenerateMissingActionSelector((int groupAddress, int appAddress) addressPair)
         {
@@ -869,6 +869,10 @@ namespace IxneNor.CBus.Commission.ViewModels
             if (groupAddress != 255 && this.actionSelector.ApplicationAddress == 202)
             {
                 var levelCacheOptional = networkService.LookupGroup(this.actionSelector.NetworkAddress, this.actionSelector.ApplicationAddress, groupAddress)?.ObservableLevelsCache;
+                if (levelCacheOptional is null)
+                {
+                    return;
+                }
                 var levelAddressList = this.actionSelector.LevelItemsSource.Select(x => x.Address).ToList();
                 var isLevelUpToDate = false;
                 if (levelCacheOptional.Count == 0 || !levelAddressList.Any())
