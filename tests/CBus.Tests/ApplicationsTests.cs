@@ -260,4 +260,25 @@ public sealed class ApplicationsTests : JobTestBase
 
         Assert.True(condition());
     }
+
+    [Fact]
+    public async Task ErrorReportingAddMultipleClearsTheTypeMismatchOnAnotherDevice()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.CreateApplicationAsync(254, 206, CBusConstants.APPLICATION_NAME_ERROR_REPORTING, string.Empty);
+        // Device 1 stores a type the form does not offer; device 2 stores none (Any).
+        var unsupported = new DeviceChannel { Address = 1, Name = "Old" };
+        unsupported.CustomProperties.UpdateCustomproperties(new[] { new CustomProperty("ErrorDeviceType", "999") });
+        await networks.CreateMultipleChannelsAsync(254, 206, unsupported, new[] { new Channel(1) { Address = 0, Name = "A" } });
+        await networks.CreateMultipleChannelsAsync(254, 206, new DeviceChannel { Address = 2, Name = "New" }, new[] { new Channel(2) { Address = 0, Name = "B" } });
+        var errors = new ErrorReportingApplicationViewModel(254, 206);
+        errors.Activator.Activate();
+
+        errors.AddMultipleDeviceStartAddress = 1;
+        await Until(() => errors.HasAddMultipleValidationError);
+        errors.AddMultipleDeviceStartAddress = 2;
+
+        await Until(() => !errors.HasAddMultipleValidationError);
+        Assert.True(await errors.SaveMultipleDeviceChannels.CanExecute.FirstAsync());
+    }
 }

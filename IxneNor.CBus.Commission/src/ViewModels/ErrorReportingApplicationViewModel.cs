@@ -1004,6 +1004,7 @@ namespace IxneNor.CBus.Commission.ViewModels
         private void RefreshChannelsData(int deviceid)
         {
             AddMultipleValidationErrorMessage = string.Empty;
+            AddMultipleExistingDeviceTypeMismatch = false;
 
             var device = networkservice.LookupDevice(networkaddress, applicationaddress, deviceid);
             AddMultipleDeviceExists = device != null;
