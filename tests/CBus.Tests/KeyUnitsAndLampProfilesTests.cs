@@ -328,7 +328,7 @@ public sealed class KeyUnitsAndLampProfilesTests : JobTestBase
     [Fact]
     public void KeyUnitWithErasedSequenceMemoryLoadsAndWritesItBack()
     {
-        // As the scenes of a new unit: count 0 (all four), offsets 0, every byte 0xFF.
+        // As the scenes of a new unit: count 0 (no sequences), offsets 0, every byte 0xFF.
         var device = KeyUnit(("SequenceCount", "0"), ("SequenceOffsets", "00 00 00 00"),
             ("SequenceBucket", string.Join(" ", Enumerable.Repeat("FF", 172))));
 
