@@ -357,4 +357,21 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
         Assert.NotEmpty(priorities);
         Assert.All(priorities, row => Assert.False(row.HasStandardValues));
     }
+
+    /// <summary>A named attribute read fails when the unit's get fails for a reason other than a missing attribute (460).</summary>
+    [Fact]
+    public async Task AttributeReadFailsWhenTheUnitNoLongerAnswersAlone()
+    {
+        await OpenProjectWithNetworkAsync();
+        await Get<INetworkService>().OpenNetworkAsync(254);
+        server.AddLiveUnits(Relay);
+        var queue = Get<IDeploymentQueueService>();
+        Assert.Empty(await queue.ReadPPAttributesAsync("Home", 254, 12, new[] { "NoSuchAttribute" }));
+
+        // A second unit set to address 12 joins the network once the read is under way: the get fails with 409.
+        var joined = 0;
+        server.Trace = line => { if (line.Contains(" PP GET ") && Interlocked.Exchange(ref joined, 1) == 0) server.AddLiveUnits(Relay); };
+        var failure = await Assert.ThrowsAsync<IxneNor.CBus.CGate.CommandApi.CommandException>(() => queue.ReadPPAttributesAsync("Home", 254, 12, new[] { "ErrorReportingRegularReportInterval" }));
+        Assert.Equal(409, failure.ServerCode);
+    }
 }

@@ -56,9 +56,9 @@ namespace IxneNor.CBus.Commission.Classes
                 PPAttributes = new Dictionary<string, string>();
                 await cgateservice.SendPPLoadCommand(sessionname, unitpath, false, CommandPriority.High);
 
-                // Each name is fetched separately so that one failing attribute does not stop the
-                // rest. A name whose get throws a CommandException is left out of PPAttributes
-                // rather than stored with an empty value.
+                // Each name is fetched separately so that one missing attribute does not stop the
+                // rest. A name whose get fails with server code 460 is left out of PPAttributes
+                // rather than stored with an empty value; any other failure fails the job.
                 foreach (var attrname in ppattributenames)
                 {
                     try
@@ -74,6 +74,8 @@ namespace IxneNor.CBus.Commission.Classes
                             // attribute not in database, continue
                             continue;
                         }
+
+                        throw;
                     }
                 }
             }
