@@ -267,4 +267,22 @@ public sealed class DevicesAndScanTests : JobTestBase
 
         Assert.False(completed);
     }
+
+    /// <summary>After Add the window's list is empty: no rows counted, Add disabled.</summary>
+    [Fact]
+    public async Task AddManyLeavesAnEmptyList()
+    {
+        await OpenProjectWithNetworkAsync();
+        var library = new LibraryViewModel(254);
+        await library.Load.Execute();
+        await WaitUntil(() => library.LibraryUnits.Any(u => u.CatalogNumber == "5508RDN"));
+        var many = new AddMultipleDeviceViewModel(library.LibraryUnits.First(u => u.CatalogNumber == "5508RDN"), Get<ICatalogService>().ObservableDeviceCatalogCache, null, null, null, 254);
+        typeof(AddMultipleDeviceViewModel).GetProperty(nameof(many.QuantityToAdd))!.SetValue(many, "2");
+        await WaitUntil(() => many.AddMultipleCatalogDeviceModels.Count == 2 && many.IsEnabledQuantityToAdd);
+
+        await many.Add.Execute();
+
+        Assert.Equal("(0)", many.Devicecount);
+        Assert.False(many.IsEnabledAddDevice);
+    }
 }

@@ -595,12 +595,12 @@ namespace IxneNor.CBus.Commission.ViewModels
             }
             finally
             {
-                // Runs before the Clear below, so the count shown is the size of the batch just
-                // processed.
-                Devicecount = "(" + AddMultipleCatalogDeviceModels.Count.ToString() + ")";
-                await UpdateQuantityToAddCount();
+                // The rows and names are cleared first, so the count and the quantities offered
+                // are those of the emptied list.
                 existinguniquedevice.Clear();
                 AddMultipleCatalogDeviceModels.Clear();
+                Devicecount = "(" + AddMultipleCatalogDeviceModels.Count.ToString() + ")";
+                await UpdateQuantityToAddCount();
             }
             Log.Trace("Exited ExecuteAddMultipleDevice");
         }
