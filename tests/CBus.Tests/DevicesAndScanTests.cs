@@ -285,4 +285,24 @@ public sealed class DevicesAndScanTests : JobTestBase
         Assert.Equal("(0)", many.Devicecount);
         Assert.False(many.IsEnabledAddDevice);
     }
+
+    /// <summary>Add ends once the units are in the project (a failure in adding them reaches Add's error dialog).</summary>
+    [Fact]
+    public async Task AddManyEndsWithTheUnitsAdded()
+    {
+        await OpenProjectWithNetworkAsync();
+        var library = new LibraryViewModel(254);
+        await library.Load.Execute();
+        await WaitUntil(() => library.LibraryUnits.Any(u => u.CatalogNumber == "5508RDN"));
+        var many = new AddMultipleDeviceViewModel(library.LibraryUnits.First(u => u.CatalogNumber == "5508RDN"), Get<ICatalogService>().ObservableDeviceCatalogCache, null, null, null, 254);
+        typeof(AddMultipleDeviceViewModel).GetProperty(nameof(many.QuantityToAdd))!.SetValue(many, "3");
+        await WaitUntil(() => many.AddMultipleCatalogDeviceModels.Count == 3 && many.IsEnabledQuantityToAdd);
+        var added = false;
+        Get<IDeviceService>().ProjectDevicesChanged += (_, _) => added = true;
+
+        await many.Add.Execute();
+
+        Assert.True(added);
+        Assert.Equal(3, (await Get<IDeviceService>().GetDevicesAsync(254)).Count());
+    }
 }

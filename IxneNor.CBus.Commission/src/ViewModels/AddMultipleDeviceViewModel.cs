@@ -579,13 +579,13 @@ namespace IxneNor.CBus.Commission.ViewModels
                     {
                         if (result.Reason == DialogReason.Yes)
                         {
-                            deviceservice.AddMultipleDevice(networkAddress, AddMultipleCatalogDeviceModels.ToList());
+                            await deviceservice.AddMultipleDevice(networkAddress, AddMultipleCatalogDeviceModels.ToList());
                         }
                     }
                 }
                 else
                 {
-                    deviceservice.AddMultipleDevice(networkAddress, AddMultipleCatalogDeviceModels.ToList());
+                    await deviceservice.AddMultipleDevice(networkAddress, AddMultipleCatalogDeviceModels.ToList());
                 }
             }
             catch (Exception ex)
