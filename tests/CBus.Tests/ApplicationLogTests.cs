@@ -39,4 +39,14 @@ public sealed class ApplicationLogTests : JobTestBase
         Assert.Equal(rows, log.GridDataSource.Count);
         Assert.EndsWith("paused", log.GridDataSource[^1].Event);
     }
+
+    /// <summary>A humidity schedule entry's level (raw flag 0) is shown as a humidity, as a zone humidity is.</summary>
+    [Fact]
+    public void HumidityScheduleEntryShowsItsLevelAsAPercentage()
+    {
+        var row = IxneNor.CBus.Commission.Classes.LogProcessorProvider.GetApplicationLogService("aircon")
+            .ProcessLogData("aircon humidity_schedule_entry //Home/254/172 254 3 1 0 3 0 0 0 0 0 4525 #sourceunit=12 OID=1");
+
+        Assert.StartsWith("Schedule entry: 45.2%, 3, 1,", row.Event);
+    }
 }

@@ -501,6 +501,6 @@ public class AirConditioningLogProcessor : IApplicationLogProcessor
     private string HumidityInfo(string percent, string rawFlag)
     {
         var percentInfo = decimal.Parse(percent);
-        return rawFlag == "0" ? percent + "°C" : decimal.Round(percentInfo / 100, 1) + "%";
+        return rawFlag == "0" ? LevelChangedInfoForZoneHumidity(percent) + "%" : decimal.Round(percentInfo / 100, 1) + "%";
     }
 }
