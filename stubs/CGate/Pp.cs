@@ -63,21 +63,24 @@ public sealed partial class CGateStandInServer
             case "LOAD":
                 {
                     var source = Arg(t, 3);
-                    session.Values = PpSource(source, out var node).Copy();
+                    session.Values = PpSource(source, out _).Copy();
                     session.Source = source;
-                    // Without ALL, a live unit is asked for each named value when it is read (see GET).
-                    session.Asks = node == null && !Rest(t, 4).Equals("ALL", StringComparison.OrdinalIgnoreCase);
+                    // Without ALL, the source is asked for each named value when it is read (see GET).
+                    session.Asks = !Rest(t, 4).Equals("ALL", StringComparison.OrdinalIgnoreCase);
                     return One(200, $"OK: loaded {session.Values.Count} parameters from {source}");
                 }
             case "GET":
                 {
                     var name = Arg(t, 3);
-                    // The unit a session asks must still answer at its address (a unit gone or doubled fails the read).
-                    if (session.Asks && name != "*") LiveUnitAt(session.Source);
+                    // A live unit the session asks must still answer at its address (a unit gone or doubled fails the
+                    // read); a name the source it asks lacks is not in the database (460). With ALL, the session holds
+                    // the whole parameter set, and a name outside it is a bad ID.
+                    var asks = session.Asks && name != "*";
+                    if (asks && !session.Source.StartsWith("/db/", StringComparison.OrdinalIgnoreCase)) LiveUnitAt(session.Source);
                     var values = name == "*"
                         ? session.Values.Items
                         : session.Values.Items.Where(v => v.Key.Equals(name, StringComparison.OrdinalIgnoreCase)).ToList();
-                    if (values.Count == 0 && name != "*") throw new CGateError(460, $"Parameter not found: {name}");
+                    if (values.Count == 0 && asks) throw new CGateError(460, $"Parameter not in database: {name}");
                     if (values.Count == 0) throw NotFound($"{t[2]} {name}");
                     return values.Select(v => (315, $"{v.Key}={v.Value}")).ToList();
                 }
