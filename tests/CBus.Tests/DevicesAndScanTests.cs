@@ -168,7 +168,7 @@ public sealed class DevicesAndScanTests : JobTestBase
             await many.Add.Execute();
             interaction.SetOutput(true);
         });
-        // Add hands the rows to the device service without waiting for it: the units arrive after the window closes.
+        // Add waits for the device service to add the units; the window closes after that.
         var added = new TaskCompletionSource();
         Get<IDeviceService>().ProjectDevicesChanged += (_, e) => added.TrySetResult();
         await library.ShowMultipleWindow.Execute();
@@ -268,27 +268,12 @@ public sealed class DevicesAndScanTests : JobTestBase
         Assert.False(completed);
     }
 
-    /// <summary>After Add the window's list is empty: no rows counted, Add disabled.</summary>
+    /// <summary>
+    /// Add ends once the units are in the project (a failure in adding them reaches Add's error dialog), and leaves the
+    /// window's list empty: no rows counted, Add disabled.
+    /// </summary>
     [Fact]
-    public async Task AddManyLeavesAnEmptyList()
-    {
-        await OpenProjectWithNetworkAsync();
-        var library = new LibraryViewModel(254);
-        await library.Load.Execute();
-        await WaitUntil(() => library.LibraryUnits.Any(u => u.CatalogNumber == "5508RDN"));
-        var many = new AddMultipleDeviceViewModel(library.LibraryUnits.First(u => u.CatalogNumber == "5508RDN"), Get<ICatalogService>().ObservableDeviceCatalogCache, null, null, null, 254);
-        typeof(AddMultipleDeviceViewModel).GetProperty(nameof(many.QuantityToAdd))!.SetValue(many, "2");
-        await WaitUntil(() => many.AddMultipleCatalogDeviceModels.Count == 2 && many.IsEnabledQuantityToAdd);
-
-        await many.Add.Execute();
-
-        Assert.Equal("(0)", many.Devicecount);
-        Assert.False(many.IsEnabledAddDevice);
-    }
-
-    /// <summary>Add ends once the units are in the project (a failure in adding them reaches Add's error dialog).</summary>
-    [Fact]
-    public async Task AddManyEndsWithTheUnitsAdded()
+    public async Task AddManyEndsWithTheUnitsAddedAndAnEmptyList()
     {
         await OpenProjectWithNetworkAsync();
         var library = new LibraryViewModel(254);
@@ -297,12 +282,10 @@ public sealed class DevicesAndScanTests : JobTestBase
         var many = new AddMultipleDeviceViewModel(library.LibraryUnits.First(u => u.CatalogNumber == "5508RDN"), Get<ICatalogService>().ObservableDeviceCatalogCache, null, null, null, 254);
         typeof(AddMultipleDeviceViewModel).GetProperty(nameof(many.QuantityToAdd))!.SetValue(many, "3");
         await WaitUntil(() => many.AddMultipleCatalogDeviceModels.Count == 3 && many.IsEnabledQuantityToAdd);
-        var added = false;
-        Get<IDeviceService>().ProjectDevicesChanged += (_, _) => added = true;
 
         await many.Add.Execute();
 
-        Assert.True(added);
         Assert.Equal(3, (await Get<IDeviceService>().GetDevicesAsync(254)).Count());
+        Assert.Equal(("(0)", false), (many.Devicecount, many.IsEnabledAddDevice));
     }
 }
