@@ -374,4 +374,22 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
         var failure = await Assert.ThrowsAsync<IxneNor.CBus.CGate.CommandApi.CommandException>(() => queue.ReadPPAttributesAsync("Home", 254, 12, new[] { "ErrorReportingRegularReportInterval" }));
         Assert.Equal(409, failure.ServerCode);
     }
+
+    [Fact]
+    public async Task ApplicationIsFollowedInTheNetworkObjectThatReplacedItsOwn()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.CreateApplicationAsync(254, 48, "Cached", string.Empty);
+        var followed = new List<Application?>();
+        using var watch = Observable.Return(254).TryLatestNetworkObservable(networks)
+            .TryLatestApplicationObservable(Observable.Return(48), networks).Subscribe(followed.Add);
+
+        // Renamed on the server, the network is read again as a new object, with its applications.
+        await cgate.SendDBSetCommandAsync("//Home/Project/Network[Address=254]/TagName", "Renamed");
+        await networks.LoadNetworksAsync();
+        await networks.LoadApplicationsForNetworkAsync(networks.LookupNetwork(254));
+        await Task.Delay(500);
+
+        Assert.Same(networks.LookupApplication(254, 48), followed.Last());
+    }
 }

@@ -127,10 +127,10 @@ namespace IxneNor.CBus.PropertyEditor.Classes
                 .CombineLatest(applicationAddressObservable)
                 .DistinctUntilChanged(k =>
                 {
-                    // Keyed on addresses, not object references, so a new Network instance with an
-                    // unchanged address does not start another lookup or load.
+                    // Keyed on the network object, so a new Network instance with an unchanged
+                    // address is looked up again and its own applications cache is watched.
                     var (network, applicationAddress) = k;
-                    return (network?.Address, applicationAddress);
+                    return (network, applicationAddress);
                 })
                 .Select(async x =>
                 {
