@@ -392,4 +392,22 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
 
         Assert.Same(networks.LookupApplication(254, 48), followed.Last());
     }
+
+    [Fact]
+    public async Task GroupIsFollowedInTheApplicationObjectThatReplacedItsOwn()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.CreateApplicationAsync(254, 48, "Cached", string.Empty);
+        await networks.CreateGroupAsync(254, 48, 5, "Hall");
+        var network = Observable.Return(254).TryLatestNetworkObservable(networks);
+        var followed = new List<Group?>();
+        using var watch = network.TryLatestGroupObservable(network.TryLatestApplicationObservable(Observable.Return(48), networks),
+            Observable.Return(5), networks).Subscribe(followed.Add);
+
+        // Editing the application puts a new object, with its groups read again, in the network's cache.
+        await networks.EditApplicationAsync(254, 48, "Renamed", string.Empty);
+        await Task.Delay(500);
+
+        Assert.Same(networks.LookupGroup(254, 48, 5), followed.Last());
+    }
 }

@@ -187,9 +187,10 @@ namespace IxneNor.CBus.PropertyEditor.Classes
                 .CombineLatest(applicationObservable, groupAddressObservable)
                 .DistinctUntilChanged(k =>
                 {
-                    // Keyed on addresses only, as for applications.
+                    // Keyed on the network and application objects, as for applications, so a
+                    // replaced Application instance has its own groups cache watched.
                     var (network, application, groupAddress) = k;
-                    return (network?.Address, application?.Address, groupAddress);
+                    return (network, application, groupAddress);
                 })
                 .Select(async x =>
                 {
