@@ -410,4 +410,44 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
 
         Assert.Same(networks.LookupGroup(254, 48, 5), followed.Last());
     }
+
+    [Fact]
+    public async Task GroupPickerListsGroupsOfTheApplicationObjectThatReplacedItsOwn()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await Get<IDeviceService>().AddDevice(254, "RELDN4A", "2.1.0", "5504RDN", "1234.5678", 12, false, "RELAY12", "RELAY12");
+        await networks.LoadApplicationsAsync();
+        await LoadGroupsAsync(networks);
+        var picker = (await ShowAsync(Get<IPropertyEditorService>(), false)).ErrorReporting.ModeControlGroup;
+
+        // Editing the application puts a new object in the network's cache: a group added then goes into it.
+        await networks.EditApplicationAsync(254, 203, "Renamed", string.Empty);
+        await networks.CreateGroupAsync(254, 203, 7, "Added");
+        await Task.Delay(500);
+
+        Assert.Contains(picker.GroupItemsSource!, group => group.Address == 7);
+    }
+
+    [Fact]
+    public async Task GroupPickerLoadsGroupsOfTheApplicationReadAgainWithARenamedNetwork()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.LoadApplicationsAsync();
+        await networks.LoadGroupsForApplicationAsync(254, 203);
+        // Joined as the key unit's profiles dialog joins its enable group picker.
+        var network = Observable.Return(254).TryLatestNetworkObservable(networks);
+        var picker = new IxneNor.CBus.PropertyEditor.Model.CBus.CbusObservableGroup(network,
+            network.TryLatestApplicationObservable(Observable.Return(203), networks), null, null,
+            new IxneNor.CBus.PropertyEditor.Model.BaseGroupVM.GroupServices(Get<ISchedulerService>(), networks, null!));
+
+        // A group added on the server, then the network renamed there and read again, with its applications.
+        var group = "//Home/!" + await cgate.SendDBAddCommandAsync("254/203", "Group");
+        await cgate.SendDBSetCommandAsync(group + "/Address", "7");
+        await cgate.SendDBSetCommandAsync("//Home/Project/Network[Address=254]/TagName", "Renamed");
+        await networks.LoadNetworksAsync();
+        await networks.LoadApplicationsForNetworkAsync(networks.LookupNetwork(254));
+        await Task.Delay(500);
+
+        Assert.Contains(picker.GroupItemsSource!, g => g.Address == 7);
+    }
 }

@@ -64,15 +64,15 @@ public class CbusObservableGroup : BaseGroupVM, IIndexedDisplayNameSupported
         if (_config.LoadGroupsIfNotLoadedByOwner)
         {
             // Loading runs on the thread pool, off the dispatcher. It fires once per application
-            // address, and only while that application's cache is empty. A later network change
+            // object, and only while that application's cache is empty. A later network change
             // repeats the load with the last application that passed those checks.
             Log.Trace("Entered LoadGroupsIfNotLoadedByOwner");
-            // Load groups when Application address changes or when network address changes
+            // Load groups when Application object changes or when network address changes
 
             _applicationObservable
                 .ObserveOn(schedulerService.ThreadPool.DisableOptimizations(typeof(ISchedulerLongRunning)))
-                // Only respond to changes in ApplicationAddress
-                .DistinctUntilChanged(k => k?.Address)
+                // Only respond to changes in the Application object, so a replaced one is loaded too
+                .DistinctUntilChanged()
                 .Where(x => x is { ObservableGroupsCache.Count: 0 })
                 .CombineLatest(_networkObservable)
                 .Subscribe(
@@ -104,7 +104,7 @@ public class CbusObservableGroup : BaseGroupVM, IIndexedDisplayNameSupported
 
         // Filter and Sort apply only to the application's cache. A groupOptionsObservable passed
         // in is used as given, with neither applied. Switch drops the previous application's cache
-        // whenever the address changes, and a null application yields an empty cache, so the list
+        // whenever the application object changes, and a null application yields an empty cache, so the list
         // empties.
         IObservable<IChangeSet<Models.Group, int>> groupObservable =
 
@@ -114,8 +114,8 @@ public class CbusObservableGroup : BaseGroupVM, IIndexedDisplayNameSupported
             // Take the application (which provides the group collection) from the CbusAddress
             _applicationObservable
 
-                //Only respond to changes in ApplicationAddress
-                .DistinctUntilChanged(k => k?.Address)
+                //Only respond to changes in the Application object, so a replaced one's groups are watched
+                .DistinctUntilChanged()
 
                 // Take the collection of groups from the application
                 // ReSharper disable once ConvertClosureToMethodGroup
