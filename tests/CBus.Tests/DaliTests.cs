@@ -357,4 +357,25 @@ public sealed class DaliTests : JobTestBase
             await Task.Delay(100);
         }
     }
+
+    [Fact]
+    public async Task SceneActionSelectorListsLevelsOfTheGroupObjectThatReplacedItsOwn()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.LoadApplicationsAsync();
+        await networks.CreateGroupAsync(254, 202, 5, "Scene");
+        foreach (var application in networks.LookupNetwork(254).ObservableApplicationsCache.Keys.ToList()) await networks.LoadGroupsForApplicationAsync(254, application);
+        var gateway = (SysDal2Device)DeviceFactory.GetDeviceByUnitType("SYS_DAL2", "DALI2GW");
+        gateway.NetworkAddress = 254;
+        var map = gateway.LineA.SceneTriggerMap[0];
+        map.TriggerGroup.SelectedGroupAddress = 5;
+        await Task.Delay(500);
+
+        // A level added on the server, then the application edited: its groups are read again as new objects.
+        await cgate.SendDBAddSafeCommandAsync("254/202/5", "Level", "3", "Added");
+        await networks.EditApplicationAsync(254, 202, "Renamed", string.Empty);
+        await Task.Delay(500);
+
+        Assert.Contains(map.ActionSelectors[1].LevelItemsSource, level => level.Address == 3);
+    }
 }

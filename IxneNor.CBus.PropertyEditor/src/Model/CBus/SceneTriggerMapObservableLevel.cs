@@ -63,10 +63,10 @@ namespace IxneNor.CBus.PropertyEditor.Model.CBus
             {
                 Log.Trace("Entered LoadLevelsIfNotLoadedByOwner");
                 // Work runs on the thread pool, off the dispatcher. Repeats of the same group
-                // address are ignored. A load starts only when the group's level cache is empty
+                // object are ignored. A load starts only when the group's level cache is empty
                 // and its address is not 255.
                 _groupObservable.ObserveOn(schedulerService.ThreadPool.DisableOptimizations(typeof(ISchedulerLongRunning)))
-                    .DistinctUntilChanged(k => k?.Address)
+                    .DistinctUntilChanged()
                     .Where(x => x.ObservableLevelsCache.Count == 0)
                     .CombineLatest(_applicationObservable, _networkObservable)
                     .Where(x => x.Item1 is { } && x.Item1.Address != 255)
@@ -94,7 +94,7 @@ namespace IxneNor.CBus.PropertyEditor.Model.CBus
             // "<Unused>" entry then do not apply. Otherwise Switch follows only the newest group's
             // cache. Levels of an earlier group stop arriving.
             var addressObservable = (levelOptionsObservable ?? _groupObservable
-                .DistinctUntilChanged(k => k?.Address)
+                .DistinctUntilChanged()
                 .Select(group => group.ObservableLevelsCache)
                 .Switch()
                 .InvokeIfNotNull(_config.Filter)
