@@ -65,14 +65,22 @@ public sealed partial class CGateStandInServer
                     var source = Arg(t, 3);
                     session.Values = PpSource(source, out _).Copy();
                     session.Source = source;
+                    // Without ALL, the source is asked for each named value when it is read (see GET).
+                    session.Asks = !Rest(t, 4).Equals("ALL", StringComparison.OrdinalIgnoreCase);
                     return One(200, $"OK: loaded {session.Values.Count} parameters from {source}");
                 }
             case "GET":
                 {
                     var name = Arg(t, 3);
+                    // A live unit the session asks must still answer at its address (a unit gone or doubled fails the
+                    // read); a name the source it asks lacks is not in the database (460). With ALL, the session holds
+                    // the whole parameter set, and a name outside it is a bad ID.
+                    var asks = session.Asks && name != "*";
+                    if (asks && !session.Source.StartsWith("/db/", StringComparison.OrdinalIgnoreCase)) LiveUnitAt(session.Source);
                     var values = name == "*"
                         ? session.Values.Items
                         : session.Values.Items.Where(v => v.Key.Equals(name, StringComparison.OrdinalIgnoreCase)).ToList();
+                    if (values.Count == 0 && asks) throw new CGateError(460, $"Parameter not in database: {name}");
                     if (values.Count == 0) throw NotFound($"{t[2]} {name}");
                     return values.Select(v => (315, $"{v.Key}={v.Value}")).ToList();
                 }
@@ -152,6 +160,7 @@ public sealed partial class CGateStandInServer
     {
         public string Lock { get; } = lockname;
         public string Source { get; set; }
+        public bool Asks { get; set; }
         public PpValues Values { get; set; } = new();
     }
 

@@ -168,7 +168,7 @@ public sealed class DevicesAndScanTests : JobTestBase
             await many.Add.Execute();
             interaction.SetOutput(true);
         });
-        // Add hands the rows to the device service without waiting for it: the units arrive after the window closes.
+        // Add waits for the device service to add the units; the window closes after that.
         var added = new TaskCompletionSource();
         Get<IDeviceService>().ProjectDevicesChanged += (_, e) => added.TrySetResult();
         await library.ShowMultipleWindow.Execute();
@@ -247,5 +247,45 @@ public sealed class DevicesAndScanTests : JobTestBase
         var unit = Assert.Single(await Get<IDeviceService>().GetDevicesAsync(254));
         // The name it had from its catalogue number follows the new one.
         Assert.Equal(("DIMDD8", "5508D1D", "5508D1D"), (unit.UnitType, unit.CatalogNumber, unit.DeviceName));
+    }
+
+    [Fact]
+    public async Task ProjectReaddressOfAUnitGoneFromTheProjectReportsFailure()
+    {
+        var devices = await OpenDevicesViewAsync();
+        var deviceservice = Get<IDeviceService>();
+        await deviceservice.AddDevice(254, "RELDN8A", "2.1.0", "5508RDN", unitaddress: 2);
+        await WaitUntil(() => devices.ProjectDevices.Count == 1);
+
+        bool? completed = null;
+        var readdress = new ReaddressUnitViewModel(254, devices.ProjectDevices[0], ok => completed = ok);
+        await WaitUntil(() => readdress.AvailableAddress?.Contains(9) == true);
+        readdress.SelectedAddress = 9;
+        // The unit leaves the project while its readdress window is open: C-Gate refuses the new address.
+        await deviceservice.DeleteDevices(254, new[] { (2, false) });
+        await readdress.Readdress.Execute();
+
+        Assert.False(completed);
+    }
+
+    /// <summary>
+    /// Add ends once the units are in the project (a failure in adding them reaches Add's error dialog), and leaves the
+    /// window's list empty: no rows counted, Add disabled.
+    /// </summary>
+    [Fact]
+    public async Task AddManyEndsWithTheUnitsAddedAndAnEmptyList()
+    {
+        await OpenProjectWithNetworkAsync();
+        var library = new LibraryViewModel(254);
+        await library.Load.Execute();
+        await WaitUntil(() => library.LibraryUnits.Any(u => u.CatalogNumber == "5508RDN"));
+        var many = new AddMultipleDeviceViewModel(library.LibraryUnits.First(u => u.CatalogNumber == "5508RDN"), Get<ICatalogService>().ObservableDeviceCatalogCache, null, null, null, 254);
+        typeof(AddMultipleDeviceViewModel).GetProperty(nameof(many.QuantityToAdd))!.SetValue(many, "3");
+        await WaitUntil(() => many.AddMultipleCatalogDeviceModels.Count == 3 && many.IsEnabledQuantityToAdd);
+
+        await many.Add.Execute();
+
+        Assert.Equal(3, (await Get<IDeviceService>().GetDevicesAsync(254)).Count());
+        Assert.Equal(("(0)", false), (many.Devicecount, many.IsEnabledAddDevice));
     }
 }

@@ -328,11 +328,21 @@ public sealed class KeyUnitsAndLampProfilesTests : JobTestBase
     [Fact]
     public void KeyUnitWithErasedSequenceMemoryLoadsAndWritesItBack()
     {
-        // As the scenes of a new unit: count 0 (all four), offsets 0, every byte 0xFF.
+        // As the scenes of a new unit: count 0 (no sequences), offsets 0, every byte 0xFF.
         var device = KeyUnit(("SequenceCount", "0"), ("SequenceOffsets", "00 00 00 00"),
             ("SequenceBucket", string.Join(" ", Enumerable.Repeat("FF", 172))));
 
         device.SerialiseAllAttributes(out _, out var pp, out _, out _);
         Assert.Equal(172, pp["SequenceBucket"].ConvertHexaIntArrayToIntArray().Length);
+    }
+
+    [Fact]
+    public void KeyUnitSavedWithoutSequencesLoadsBackWithNone()
+    {
+        KeyUnit().SerialiseAllAttributes(out _, out var saved, out _, out _);
+
+        var device = KeyUnit(("SequenceCount", saved["SequenceCount"]), ("SequenceOffsets", saved["SequenceOffsets"]), ("SequenceBucket", saved["SequenceBucket"]));
+
+        Assert.Equal(0, device.GlobalSection.UsedSequences.UsedSequences);
     }
 }

@@ -357,4 +357,97 @@ public sealed class PropertiesAndDeploymentTests : JobTestBase
         Assert.NotEmpty(priorities);
         Assert.All(priorities, row => Assert.False(row.HasStandardValues));
     }
+
+    /// <summary>A named attribute read fails when the unit's get fails for a reason other than a missing attribute (460).</summary>
+    [Fact]
+    public async Task AttributeReadFailsWhenTheUnitNoLongerAnswersAlone()
+    {
+        await OpenProjectWithNetworkAsync();
+        await Get<INetworkService>().OpenNetworkAsync(254);
+        server.AddLiveUnits(Relay);
+        var queue = Get<IDeploymentQueueService>();
+        Assert.Empty(await queue.ReadPPAttributesAsync("Home", 254, 12, new[] { "NoSuchAttribute" }));
+
+        // A second unit set to address 12 joins the network once the read is under way: the get fails with 409.
+        var joined = 0;
+        server.Trace = line => { if (line.Contains(" PP GET ") && Interlocked.Exchange(ref joined, 1) == 0) server.AddLiveUnits(Relay); };
+        var failure = await Assert.ThrowsAsync<IxneNor.CBus.CGate.CommandApi.CommandException>(() => queue.ReadPPAttributesAsync("Home", 254, 12, new[] { "ErrorReportingRegularReportInterval" }));
+        Assert.Equal(409, failure.ServerCode);
+    }
+
+    [Fact]
+    public async Task ApplicationIsFollowedInTheNetworkObjectThatReplacedItsOwn()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.CreateApplicationAsync(254, 48, "Cached", string.Empty);
+        var followed = new List<Application?>();
+        using var watch = Observable.Return(254).TryLatestNetworkObservable(networks)
+            .TryLatestApplicationObservable(Observable.Return(48), networks).Subscribe(followed.Add);
+
+        // Renamed on the server, the network is read again as a new object, with its applications.
+        await cgate.SendDBSetCommandAsync("//Home/Project/Network[Address=254]/TagName", "Renamed");
+        await networks.LoadNetworksAsync();
+        await networks.LoadApplicationsForNetworkAsync(networks.LookupNetwork(254));
+        await Task.Delay(500);
+
+        Assert.Same(networks.LookupApplication(254, 48), followed.Last());
+    }
+
+    [Fact]
+    public async Task GroupIsFollowedInTheApplicationObjectThatReplacedItsOwn()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.CreateApplicationAsync(254, 48, "Cached", string.Empty);
+        await networks.CreateGroupAsync(254, 48, 5, "Hall");
+        var network = Observable.Return(254).TryLatestNetworkObservable(networks);
+        var followed = new List<Group?>();
+        using var watch = network.TryLatestGroupObservable(network.TryLatestApplicationObservable(Observable.Return(48), networks),
+            Observable.Return(5), networks).Subscribe(followed.Add);
+
+        // Editing the application puts a new object, with its groups read again, in the network's cache.
+        await networks.EditApplicationAsync(254, 48, "Renamed", string.Empty);
+        await Task.Delay(500);
+
+        Assert.Same(networks.LookupGroup(254, 48, 5), followed.Last());
+    }
+
+    [Fact]
+    public async Task GroupPickerListsGroupsOfTheApplicationObjectThatReplacedItsOwn()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await Get<IDeviceService>().AddDevice(254, "RELDN4A", "2.1.0", "5504RDN", "1234.5678", 12, false, "RELAY12", "RELAY12");
+        await networks.LoadApplicationsAsync();
+        await LoadGroupsAsync(networks);
+        var picker = (await ShowAsync(Get<IPropertyEditorService>(), false)).ErrorReporting.ModeControlGroup;
+
+        // Editing the application puts a new object in the network's cache: a group added then goes into it.
+        await networks.EditApplicationAsync(254, 203, "Renamed", string.Empty);
+        await networks.CreateGroupAsync(254, 203, 7, "Added");
+        await Task.Delay(500);
+
+        Assert.Contains(picker.GroupItemsSource!, group => group.Address == 7);
+    }
+
+    [Fact]
+    public async Task GroupPickerLoadsGroupsOfTheApplicationReadAgainWithARenamedNetwork()
+    {
+        var networks = await OpenProjectWithNetworkAsync();
+        await networks.LoadApplicationsAsync();
+        await networks.LoadGroupsForApplicationAsync(254, 203);
+        // Joined as the key unit's profiles dialog joins its enable group picker.
+        var network = Observable.Return(254).TryLatestNetworkObservable(networks);
+        var picker = new IxneNor.CBus.PropertyEditor.Model.CBus.CbusObservableGroup(network,
+            network.TryLatestApplicationObservable(Observable.Return(203), networks), null, null,
+            new IxneNor.CBus.PropertyEditor.Model.BaseGroupVM.GroupServices(Get<ISchedulerService>(), networks, null!));
+
+        // A group added on the server, then the network renamed there and read again, with its applications.
+        var group = "//Home/!" + await cgate.SendDBAddCommandAsync("254/203", "Group");
+        await cgate.SendDBSetCommandAsync(group + "/Address", "7");
+        await cgate.SendDBSetCommandAsync("//Home/Project/Network[Address=254]/TagName", "Renamed");
+        await networks.LoadNetworksAsync();
+        await networks.LoadApplicationsForNetworkAsync(networks.LookupNetwork(254));
+        await Task.Delay(500);
+
+        Assert.Contains(picker.GroupItemsSource!, g => g.Address == 7);
+    }
 }

@@ -37,15 +37,45 @@ namespace IxneNor.CBus.Commission.ViewModels
 
         protected SourceList<CBusNetworkDeviceRowModel> networklist = new();
 
-        public CBusDeviceRowModel SelectedProjectDevice { get; set; }
+        public CBusDeviceRowModel SelectedProjectDevice
+        {
+            get => selectedprojectdevice;
+            set => this.RaiseAndSetIfChanged(ref selectedprojectdevice, value);
+        }
 
-        public CBusNetworkDeviceRowModel SelectedNetworkDevice { get; set; }
+        public CBusNetworkDeviceRowModel SelectedNetworkDevice
+        {
+            get => selectednetworkdevice;
+            set => this.RaiseAndSetIfChanged(ref selectednetworkdevice, value);
+        }
 
-        public CBusNetworkDeviceRowModel SelectedNoMatchDevice { get; set; }
+        public CBusNetworkDeviceRowModel SelectedNoMatchDevice
+        {
+            get => selectednomatchdevice;
+            set => this.RaiseAndSetIfChanged(ref selectednomatchdevice, value);
+        }
 
-        public NetworkStatusEnum Status;
+        private CBusDeviceRowModel selectedprojectdevice;
 
-        public bool ReaddressingInProgress;
+        private CBusNetworkDeviceRowModel selectednetworkdevice;
+
+        private CBusNetworkDeviceRowModel selectednomatchdevice;
+
+        public NetworkStatusEnum Status
+        {
+            get => status;
+            set => this.RaiseAndSetIfChanged(ref status, value);
+        }
+
+        public bool ReaddressingInProgress
+        {
+            get => readdressinginprogress;
+            set => this.RaiseAndSetIfChanged(ref readdressinginprogress, value);
+        }
+
+        private NetworkStatusEnum status;
+
+        private bool readdressinginprogress;
 
         private bool confirmchanneldimmingmodeinprogress;
 
@@ -567,10 +597,15 @@ namespace IxneNor.CBus.Commission.ViewModels
                         }
                     }
                 }
+                else
+                {
+                    ReaddressCompleted(false);
+                }
             }
             catch (Exception e)
             {
                 Log.Error(e.Message);
+                ReaddressCompleted(false);
                 await dialogservice.ShowErrorDialogAsync(Language.Common.Error, Language.Projects.Error_UnableToReaddressToMatchNetwork);
             }
         }
@@ -609,6 +644,10 @@ namespace IxneNor.CBus.Commission.ViewModels
                         ReaddressCompleted(false);
                     }
                 }
+            }
+            else
+            {
+                ReaddressCompleted(false);
             }
         }
 #endif
